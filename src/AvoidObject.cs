@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty behaviour with no logic.
+/// </summary>
+public class AvoidObject : MonoBehaviour {
+    void Start () {}
+
+    void Update () {}
+}

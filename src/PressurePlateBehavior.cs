@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members; it only marks a GameObject.
+/// </summary>
+public class PressurePlateBehavior : MonoBehaviour
+{
+}

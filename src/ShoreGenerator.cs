@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Component with no members; adding it to an object has no effect.
+/// </summary>
+[ExecuteInEditMode]
+public class ShoreGenerator : MonoBehaviour {
+
+
+
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class StateLoader_BuildingWithLift : MonoBehaviour
+{
+    public Transform spawnPos;
+}

@@ -1,0 +1,31 @@
+using UnityEngine;
+using Cinemachine;
+
+/// <summary>
+/// Loader for the boss area; only the bossDefeated state changes anything, every other value leaves
+/// the scene as authored.
+/// </summary>
+public class StateLoader_BulletBossSpace : MonoBehaviour
+{
+    public enum MyState
+    {
+        inital,
+        bossDefeated,
+    }
+
+    public WarpPoint warpPoint;
+    public BossBridgePoweredByOrbs bossBridge;
+
+    public void LoadSceneState(MyState myState)
+    {
+        switch (myState)
+        {
+            default:
+                break;
+            case MyState.bossDefeated:
+                // The defeated state only ever turns the bridge off, animated.
+                bossBridge.SetBridgeActive(setActive: false, doAnime: true);
+                break;
+        }
+    }
+}

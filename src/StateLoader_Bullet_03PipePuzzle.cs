@@ -1,0 +1,11 @@
+using UnityEngine;
+using Cinemachine;
+
+/// <summary>
+/// Camera reference only; no load logic.
+/// </summary>
+public class StateLoader_Bullet_03PipePuzzle : MonoBehaviour
+{
+    
+    public CameraBlendBox cameraBlendBox;
+}

@@ -1,0 +1,48 @@
+using UnityEngine;
+using Cinemachine;
+
+/// <summary>
+/// Restores the main area.
+/// </summary>
+public class StateLoader_CloakWorld_14GreenInGreen_02BMainArea : MonoBehaviour
+{
+    public enum MyState
+    {
+        inital,
+        reachedKeyHive,
+        areaComplete,
+    }
+
+    public CloakShiftPosition cloakShiftPosition;
+    [Space]
+    public WarpPoint warpPoint;
+    public KeyBarrierCluster keyBarrier1;
+    public KeyBarrierCluster keyBarrier2;
+    public KeyKiller keyKiller;
+    public GameObject liftMoveBackTrigger;
+
+    public void LoadSceneState(MyState myState)
+    {
+        switch (myState)
+        {
+            default: break;
+            case MyState.reachedKeyHive:
+                // The reached state only moves the cloak shift into place, with sorting order 3,
+                // not as first build.
+                cloakShiftPosition.LoadIntoPosition(isFirstBuild: false, setSortingOrder: 3);
+                break;
+            // The complete state does not repeat the cloak shift placement done by reachedKeyHive.
+            case MyState.areaComplete:
+
+                keyBarrier1.SetLoad_RemovedByKey();
+                keyBarrier2.SetLoad_RemovedByKey();
+                // The killer object is switched off outright.
+                keyKiller.gameObject.SetActive(false);
+
+                // Disables the trigger that would send the lift back.
+                liftMoveBackTrigger.SetActive(false);
+
+                break;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using Cinemachine;
+
+/// <summary>
+/// Holds the three orb containers; no load logic.
+/// </summary>
+public class StateLoader_SunWorld : MonoBehaviour
+{
+    public OrbContainer orbContainerCloak;
+    public OrbContainer orbContainerTransversium;
+    public OrbContainer orbContainerTeleport;
+}

@@ -1,0 +1,13 @@
+namespace Welbelor.Platform
+{
+    using Welbelor.Save;
+    using UnityEngine;
+
+    /// <summary>
+    /// Has no members, so attaching it adds no behaviour.
+    /// </summary>
+    public class GameCoreSuspendHandler : MonoBehaviour
+    {
+
+    }
+}
