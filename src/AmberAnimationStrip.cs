@@ -118,7 +118,7 @@ public class AmberAnimationStrip : MonoBehaviour, IReadableMeshDependency
         UpdateAmberRendering();
 
         float newSpring = 0;
-        if (keyKiller.GetState() != KeyKiller.KeyKillerState.Inactive)
+        if (keyKiller.GetState() != KeyKiller.KeyKillerState.closed)
         {
             float x = keyKiller.springTransform.position.x - keyKiller.springTargetTransform.position.x;
             float z = keyKiller.springTransform.position.z - keyKiller.springTargetTransform.position.z;

@@ -59,7 +59,7 @@ public class AncestorCocoonLogic : MonoBehaviour
 		// Only exactly 2 unlocks. Any plate going up relocks at once.
 		if (platesDownCount == 2)
 		{
-			pressurePlateInteractive.SetIsSealedOff(active: false);
+			pressurePlateInteractive.SetIsSealedOff(s: false);
 			pressurePlateInteractive.Unlock();
 		}
 	}
@@ -67,7 +67,7 @@ public class AncestorCocoonLogic : MonoBehaviour
 	private void PlateUp()
 	{
 		platesDownCount--;
-		pressurePlateInteractive.SetIsSealedOff(active: true);
+		pressurePlateInteractive.SetIsSealedOff(s: true);
 		pressurePlateInteractive.Lock();
 	}
 

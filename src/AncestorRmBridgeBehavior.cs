@@ -1,6 +1,4 @@
-using NaughtyAttributes;
 using UnityEngine;
-using UnityEngine.Rendering.LookDev;
 
 /// <summary>
 /// Cheat-key toggle for the bridge: B extends and lights it, R retracts; the light turns off only

@@ -7,7 +7,6 @@ using UnityEngine.Playables;
 using Rand = UnityEngine.Random;
 using UnityEngine.Rendering.Universal;
 using static Unity.Mathematics.math;
-using URandom = BitCode.URandom;
 using CameraShake;
 
 

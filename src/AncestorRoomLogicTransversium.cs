@@ -1,7 +1,6 @@
 using CameraShake;
 using UnityEngine;
 using UnityEngine.Playables;
-using URandom = BitCode.URandom;
 
 /// <summary>
 /// Room sequence driven by flags and timers rather than a state enum. timer counts from the player

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public static class Audio
 {
-    public static void Play(AudioSourceController srcCtrl, MonoBehaviour script)
+    public static void Play(this AudioSourceController srcCtrl, MonoBehaviour script)
     {
         // Does nothing for a null or inactive controller, so callers can pass unset fields.
         if (srcCtrl != null && srcCtrl.isActiveAndEnabled)
@@ -25,7 +25,7 @@ public static class Audio
             srcCtrl.SchedulePlayAt(position, Vector3.zero, Vector3.up, Vector3.forward, AudioSourceController.PlayMode.RoundRobin);
         }
     }
-    public static void PlayAtTransform(AudioSourceController srcCtrl, Transform transform, MonoBehaviour script)
+    public static void PlayAtTransform(this AudioSourceController srcCtrl, Transform transform, MonoBehaviour script)
     {
         if (srcCtrl != null && srcCtrl.isActiveAndEnabled)
         {
@@ -41,7 +41,7 @@ public static class Audio
         }
     }
 
-    public static void Stop(AudioSourceController srcCtrl, MonoBehaviour script)
+    public static void Stop(this AudioSourceController srcCtrl, MonoBehaviour script)
     {
         if (srcCtrl != null && srcCtrl.isActiveAndEnabled)
         {

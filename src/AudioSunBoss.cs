@@ -23,7 +23,7 @@ public class AudioSunBoss : UniverseBehaviour
 	public UniverseEvent evtTennisPlayerDeflect;
 	public UniverseEvent evtTennisBossDeflect;
 
-	SunLift.AudioState stateCurrent = SunLift.AudioState.Nothing;
+	SunLift.AudioState stateCurrent = SunLift.AudioState.Unknown;
 
 	AudioParameterGlobal paramStage;
 

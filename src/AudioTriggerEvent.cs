@@ -1,5 +1,4 @@
 using FMODUnity;
-using FMODUnityResonance;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using FMODUnityResonance;
 using FMODUnity;
 using FMOD.Studio;
 using Debug = UnityEngine.Debug;

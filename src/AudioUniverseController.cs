@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using FMODUnityResonance;
 using FMODUnity;
 using FMOD.Studio;
 using Debug = UnityEngine.Debug;

@@ -1,5 +1,4 @@
 using FMODUnity;
-using FMODUnityResonance;
 using UnityEngine;
 
 public class AudioUniverseMicrophone : MonoBehaviour
@@ -147,7 +146,7 @@ public class AudioUniverseMicrophone : MonoBehaviour
     
     #region Lerping Functions
     
-    public void SetListenerPositionOverTime(Transform goToTransform, float lerpTime)
+    public void SetListenerPositionOverTime(Transform goToTransform, float lerpTime = 1f)
     {
         if (!_isLerping)
         {

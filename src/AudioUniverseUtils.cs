@@ -1,5 +1,4 @@
 using UnityEngine;
-using FMODUnityResonance;
 
 public static class AudioUniverseUtils
 {

@@ -763,7 +763,7 @@ public class BombBeetle : MonoBehaviour, iStompable
 
 	public PlayerAnimation.StompType GetStompType()
 	{
-		if (this.bossTransversium.GetBossState() == BossTransversium.MyState.idle)
+		if (this.bossTransversium.GetBossState() == BossTransversium.MyState.sleeping)
 		{
 			return PlayerAnimation.StompType.standard;
 		}

@@ -1,6 +1,5 @@
 using DebugViewBookmarks;
 using Welbelor;
-using ZalmeRia.Royale;
 using UnityEngine;
 
 /// <summary>

@@ -153,7 +153,7 @@ public class BossOrb : MonoBehaviour
     /// Particles already emitted keep living after Stop, so HasLivingParticles can stay true for a
     /// while.
     /// </summary>
-    public void HideOrb(bool stopParticles)
+    public void HideOrb(bool stopParticles = true)
     {
         _orbRenderer.enabled = false;
         _flareRenderer.enabled = false;

@@ -710,7 +710,7 @@ public class BossTransversium : MonoBehaviour
 				distToDropBlob = distBetweenBlobs;
 				if (poopingVfxEnabled)
 				{
-					trailblobs[blobIndex].SpawnBlob(updatedPos, 2);
+					trailblobs[blobIndex].SpawnBlob(updatedPos, 2, false, null);
 					blobIndex++;
 					if (blobIndex == trailblobs.Length)
 					{
@@ -1049,7 +1049,7 @@ public class BossTransversium : MonoBehaviour
 	{
 		if (coll.gameObject == bombBeetle.orb.gameObject)
 		{
-			bombBeetle.HitByBoss();
+			bombBeetle.HitByBoss(false);
 		}
 	}
 

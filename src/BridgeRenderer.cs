@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using NaughtyAttributes;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
-using UnityEngine.Scripting.APIUpdating;
 using UnityEngine.SceneManagement;
 using UnityEngine.Serialization;
 using Unity.Mathematics;
-using Valve.VR;
 
 /// <summary>
 /// Hidden helper camera owned by a BridgeRenderer; it is disabled so it renders only when

@@ -445,7 +445,7 @@ public class BulletAbilityBuildingMover : MonoBehaviour {
 			// turned off.
 			if (num2 >= 1f) {
 				isMoving = false;
-				Globals.player.SetForcedCustomMovingGround();
+				Globals.player.SetForcedCustomMovingGround(null);
 				if (attachRumble != null) {
 					RumbleManager.Rumble(attachRumble, base.gameObject);
 				}

@@ -1,5 +1,3 @@
-using Gameplay.Characters.Bosses.Fights.Core;
-using Gameplay.Mechanics.Gates;
 using UnityEngine;
 
 /// <summary>

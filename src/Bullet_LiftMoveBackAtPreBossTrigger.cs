@@ -1,4 +1,3 @@
-using Gameplay.Milestones;
 using UnityEngine;
 
 public class Bullet_LiftMoveBackAtPreBossTrigger : MonoBehaviour

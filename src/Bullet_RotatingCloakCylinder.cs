@@ -1,5 +1,3 @@
-using Gameplay.Mechanics.Orbs;
-using Gameplay.Milestones;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Gameplay.Mechanics.Orbs;
 using UnityEngine;
 
 public class Bullet_SuitcasePuzzleSolvedAudioLogic : MonoBehaviour

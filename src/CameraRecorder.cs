@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Shapes;
 using UnityEngine;
 
 [RemoveForBuild(DestroyGameObject = true)]

@@ -177,9 +177,9 @@ public class CameraScript : UniverseBehaviour
 		return startFOV;
 	}
 
-	public void SetIsWarpCharging(bool b)
+	public void SetIsWarpCharging(bool value)
 	{
-		isWarpCharging = b;
+		isWarpCharging = value;
 	}
 
 	public void SetLerpSpeedScale(float lSpeedScale)

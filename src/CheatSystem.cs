@@ -1,4 +1,3 @@
-using Cinemachine;
 using InControl;
 using System;
 using TMPro;

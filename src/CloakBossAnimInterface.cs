@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using CameraShake;
 using FIMSpace.FTail;
 using UnityEngine;
-using static AnimUtils;
+using AnimUtils;
+using Gameplay.Bosses.Cloak;
 
 /// <summary>
 /// Bridges gameplay calls to the boss Animator: each Play method starts an animator state and

@@ -1,6 +1,5 @@
 using BitCode;
 using UnityEngine;
-using UnityEngine.Jobs;
 using UnityEngine.Rendering;
 using Debug = UnityEngine.Debug;
 

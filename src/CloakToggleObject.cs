@@ -2,9 +2,7 @@ using System;
 using System.Diagnostics;
 using BitCode;
 using DG.Tweening;
-using DG.Tweening.Core;
 using Gameplay;
-using ProBuilder2.MeshOperations;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using UnityEngine.Serialization;
@@ -985,9 +983,9 @@ public class CloakToggleObject : MonoBehaviour, iStompable
 
 	private bool stompDisabled;
 
-	public void SetStompForceDisabled(bool b)
+	public void SetStompForceDisabled(bool disable)
 	{
-		stompDisabled = b;
+		stompDisabled = disable;
 	}
 
 	public bool IsStompEnabled()

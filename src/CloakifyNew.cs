@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Arch.CoreFeatures.BuiltinGameplay.Universe.RendererFeatures;
-using MagicaCloth;
-using Press.Utility;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.Rendering;

@@ -315,7 +315,7 @@ public class CloakifyRealtime : MonoBehaviour
         // Passing the identity through the inverse GPU projection cancels the conversion Unity
         // applies when the projection is set, so clip space stays equal to the voxel transform and
         // covers the volume as [-1,1] on every axis.
-        cmd.SetViewProjectionMatrices(trn, GetInverseGPUProjectionMatrix(float4x4.identity, true));
+        cmd.SetViewProjectionMatrices(trn, GetInverseGPUProjectionMatrix(Unity.Mathematics.float4x4.identity, true));
 
 
         // At least one of the JFA modes must be on; when all three are off, binary separable is

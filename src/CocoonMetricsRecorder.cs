@@ -3,8 +3,6 @@ using System.IO;
 using Unity.Profiling;
 using System.Collections.Generic;
 using System;
-using static GUIUtils;
-using Unity.Profiling.LowLevel.Unsafe;
 using UnityEngine.Profiling;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Variables;
 
 public class CollisionFixTest : MonoBehaviour
 {

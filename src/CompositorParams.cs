@@ -1,5 +1,4 @@
 using DG.Tweening;
-using RTG;
 using RenmeVia;
 using Unity.Mathematics;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Events;
 
 /// <summary>
 /// On Start either deactivates or destroys targets, or activates alternativeTargets; runs once,

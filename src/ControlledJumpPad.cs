@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using ProBuilder2.Common;
-using Security;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Rendering;

@@ -43,8 +43,8 @@ public class CustomCam_SunFlyingOrbs : MonoBehaviour
 	void Update ()
 	{
 		if (camModeActive) {
-			if (pedestalAnimationLogic.myState == Ch1HUBMainPedestalAnimationLogic.State.closedFinished) {
-				// Snaps to full while the pedestal is closedFinished, then fades over 5 seconds
+			if (pedestalAnimationLogic.myState == Ch1HUBMainPedestalAnimationLogic.MyState.finished) {
+				// Snaps to full while the pedestal is finished, then fades over 5 seconds
 				// once it leaves that state.
 				frac = 1;
 			} else {

@@ -1,4 +1,4 @@
-using DebugMenuSystem;
+using static DebugMenuSystem;
 using Welbelor;
 
 /// <summary>

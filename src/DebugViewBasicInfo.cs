@@ -1,9 +1,8 @@
 using System;
 using BitCode.Performance;
-using DebugMenuSystem;
+using static DebugMenuSystem;
 using Welbelor;
 using Welbelor.Platform;
-using ZalmeRia.Royale;
 using UnityEngine;
 using UnityEngine.Profiling;
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
-using DebugMenuSystem;
+using static DebugMenuSystem;
 using UnityEngine;
 
 /// <summary>

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
-using DebugMenuSystem;
+using static DebugMenuSystem;
 using Welbelor.DynamicLoading;
-using ZalmeRia.Royale.Environment;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

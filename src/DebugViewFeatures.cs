@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using DebugMenuSystem;
+using static DebugMenuSystem;
 using UnityEngine;
 
 /// <summary>

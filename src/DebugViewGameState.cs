@@ -1,7 +1,8 @@
 using System;
 using Welbelor.Save;
 using UnityEngine;
-using DebugMenuSystem;
+using static DebugMenuSystem;
+using Utility;
 
 /// <summary>
 /// Debug terminal page that jumps to any game state or loads, deletes and clears saved progress.
@@ -61,7 +62,7 @@ public class DebugViewGameState : IDebugView
 		if (menuResult >= 0 && menuResult < stateCount)
 		{
 			var gameState = GetState(menuResult);
-			LoadUtils.ReloadGame(gameState, reloadAdditive: false, reloadPlayer: true, reloadMultiverse: true);
+			LoadUtils.ReloadGame(gameState, showSplash: false, showLoadingBar: true, clearSwitches: true);
 		}
 		else if(menuResult == stateCount)
 		{
@@ -97,8 +98,8 @@ public class DebugViewGameState : IDebugView
 	LoadGameStateSystem.GameStates LoadSaveData()
 	{
 		var state = SaveSystem.Instance.GameProgressSave.savedData.gameState;
-		// Unlike a jump to a fixed state, this keeps the multiverse as it is.
-		LoadUtils.ReloadGame(state, reloadAdditive: false, reloadPlayer: true, reloadMultiverse: false);
+		// Unlike a jump to a fixed state, this keeps the saved switches.
+		LoadUtils.ReloadGame(state, showSplash: false, showLoadingBar: true, clearSwitches: false);
 
 		return state;
 	}

@@ -1,5 +1,5 @@
 using UnityEngine;
-using DebugMenuSystem;
+using static DebugMenuSystem;
 
 /// <summary>
 /// Debug page that starts, stops and saves metrics recording and prints the recorder's status.
@@ -49,16 +49,16 @@ public class DebugViewMetrics : IDebugView
 		// follow at 3 and 4.
 		switch (menuResult) {
 		case 0:
-			metricsRecorder.SetMetricsRecording(enabled: true, save: true);
+			metricsRecorder.SetMetricsRecording(recordingEnabled: true, autosave: true);
 			break;
 		case 1:
 			// Recording stops without its own save and the JSON is written right after, so
 			// stopping always saves once.
-			metricsRecorder.SetMetricsRecording(enabled: false, save: false);
+			metricsRecorder.SetMetricsRecording(recordingEnabled: false, autosave: false);
 			metricsRecorder.SaveToJSON();
 			break;
 		case 3:
-			metricsRecorder.SetMetricsRecording(enabled: true, save: false);
+			metricsRecorder.SetMetricsRecording(recordingEnabled: true, autosave: false);
 			break;
 		case 4:
 			metricsRecorder.SaveToJSON();

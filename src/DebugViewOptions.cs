@@ -1,5 +1,5 @@
 using UnityEngine;
-using DebugMenuSystem;
+using static DebugMenuSystem;
 
 /// <summary>
 /// Debug page that lists game config items and changes the highlighted one with Left, Right and

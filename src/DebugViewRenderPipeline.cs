@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using DebugMenuSystem;
+using static DebugMenuSystem;
 
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.Profiling;
-using DebugMenuSystem;
+using static DebugMenuSystem;
 
 // Status line at the top of the screen
 // Shows FPS, resolution, build, device, GPU and audio information

@@ -223,7 +223,7 @@ public class EdgeTrigger : MonoBehaviour
         // Perpendicular to surface A's normal, so this direction lies in surface A's plane, across
         // the edge.
         Vector3 planeB = Vector3.Cross(edgeRight, surfaceUp).normalized;
-        MathUtils.LinePlaneIntersection(out edgePos, surfacePos, planeB, surfaceUp2, surfacePos2);
+        MathUtils.LinePlaneIntersection(ref edgePos, surfacePos, planeB, surfaceUp2, surfacePos2);
         Vector3 lineDirection = (edgePos - surfacePos).normalized;
         // The point curveDistance back from the edge toward surface A, where the arc meets that
         // surface.
@@ -237,7 +237,7 @@ public class EdgeTrigger : MonoBehaviour
         Vector3 surfaceOffsetPos = vector + surfaceUp * offsetLength;
         // The span that GetEdgeFraction maps onto 0..1.
         fractionDistance = Vector3.Distance(surfaceOffsetPos, edgeOffsetPos);
-        MathUtils.LinePlaneIntersection(out edgePivot, vector, surfaceUp, edgeForward, edgePos);
+        MathUtils.LinePlaneIntersection(ref edgePivot, vector, surfaceUp, edgeForward, edgePos);
         float num = Vector3.Dot(edgeUp, (edgePos - edgePivot).normalized);
         // The sign is positive when the edge lies above the pivot along edgeUp and negative when
         // below. The gizmo draws these red and yellow.

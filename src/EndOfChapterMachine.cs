@@ -4,7 +4,7 @@ using Welbelor.Save;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Serialization;
-using static Welbelor.Save.LoadGameStateSystem;
+using static LoadGameStateSystem;
 
 
 public class EndOfChapterMachine : MonoBehaviour {

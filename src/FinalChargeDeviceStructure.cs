@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using BitCode;
-using mj.buildings.utilities;
 using UnityEngine;
+using Gameplay;
 using Random = UnityEngine.Random;
 
 public class FinalChargeDeviceStructure : MonoBehaviour

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ByteSheep.Events;
 
 /// <summary>
 /// Reports to the footprint system when the player inside this trigger drops below waterHeight, and

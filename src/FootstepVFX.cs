@@ -1,5 +1,4 @@
 using UnityEngine;
-using ByteSheep.Events;
 
 /// <summary>
 /// Adds a ripple at the animation event source's position on each player footstep, except on

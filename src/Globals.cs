@@ -15,6 +15,8 @@ using UnityEngine;
 /// </summary>
 public class Globals : MonoBehaviour 
 {
+    public enum WarpDirection { None, In, Out }
+
     #region Inspector
 
     public GameObject hologramPrefab;

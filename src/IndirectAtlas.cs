@@ -528,8 +528,8 @@ public class IndirectAtlas : MonoBehaviour
                     voronoiToWorld.inverse;
                 // Limits are inset by half a texel so sampling never blends into a neighbouring
                 // chart. Example: viewport 0, resolution 64 gives min 0.5/64.
-                indirectMins[i] = math.float4((c.viewport + 0.5f) / (float3) resolution, 0);
-                IndirectMaxs[i] = math.float4((c.viewport + c.resolution - 0.5f) / (float3) resolution, 0);
+                indirectMins[i] = math.float4(((float3) c.viewport + 0.5f) / (float3) resolution, 0);
+                IndirectMaxs[i] = math.float4(((float3) (c.viewport + c.resolution) - 0.5f) / (float3) resolution, 0);
             }
 
             if (Application.isPlaying)

@@ -2,7 +2,6 @@ using InControl;
 using Welbelor.Save;
 using Welbelor.UI;
 using UnityEngine;
-using UnityEngine.Events;
 
 public class IntroSequence : MonoBehaviour
 {

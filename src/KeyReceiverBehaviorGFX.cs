@@ -1,4 +1,3 @@
-using Artngame.SKYMASH.TWLS;
 using BitCode;
 using TMPro;
 using UnityEngine;

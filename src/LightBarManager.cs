@@ -1,6 +1,5 @@
 using UnityEngine;
 using Welbelor.Platform;
-using UnityEngine.Events;
 
 /// <summary>
 /// Fades the controller light bar toward the colour of the current orb ability over one second in

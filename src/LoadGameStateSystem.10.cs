@@ -1,8 +1,7 @@
 using System.Diagnostics;
-using Audio;
+using static Audio;
 using BitCode;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.Serialization;
 using Debug = UnityEngine.Debug;
 

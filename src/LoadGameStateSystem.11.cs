@@ -4,7 +4,7 @@ using UnityEngine;
 /// Holds the progress enums that saves and per-area state loaders use to describe how far the
 /// player has come.
 /// </summary>
-public class LoadGameStateSystem : MonoBehaviour
+public partial class LoadGameStateSystem : MonoBehaviour
 {
     /// <summary>
     /// Secret ids are explicit numbers; keep existing values stable, and note 14 and 15 are not

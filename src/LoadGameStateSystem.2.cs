@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Welbelor.Save;
-using Kamgam.UGUIComponentAnimator;
 using UnityEngine;
 
 public partial class LoadGameStateSystem : MonoBehaviour

@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using DG.Tweening;
 using Welbelor;
 using Welbelor.Save;
-using GuidSystemLib;
 using UnityEngine;
+using Gameplay;
 
 public partial class LoadGameStateSystem : MonoBehaviour
 {

@@ -1,8 +1,5 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using SpawningBoxCollectiveTools;
-using DamageParameters;
-using SceneLoadUnloadPersistentRuntimePlus;
 
 public partial class LoadGameStateSystem : MonoBehaviour
 {

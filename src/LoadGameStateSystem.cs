@@ -3,11 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using BitCode.Mathematics;
-using BitCodePhysics;
 using Welbelor;
 using Welbelor.UI;
 using UnityEngine.Serialization;
+using Gameplay;
 
 public partial class LoadGameStateSystem : MonoBehaviour
 {

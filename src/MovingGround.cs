@@ -1,7 +1,4 @@
-using LitJson;
-using CustomUpdate;
 using UnityEngine;
-using UnityEngine.Events;
 
 // The purpose of this script is to transfer velocity information to the 
 // player as well as to carry them along with the moving object

@@ -1,7 +1,5 @@
 using UnityEngine;
-using LitJson;
 using System;
-using CustomUpdate;
 
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Events;
 
 /// <summary>
 /// Moves liftBlock toward target once every listed orb switch has an orb, and carries colliders and

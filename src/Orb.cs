@@ -1,8 +1,6 @@
 using System;
-using Core.Cheats;
 using FMODUnity;
 using Gameplay;
-using Gameplay.Objects.MachinesNamespace;
 using UnityEngine;
 
 public class Orb : MonoBehaviour

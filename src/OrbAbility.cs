@@ -1,6 +1,5 @@
 using FMODUnity;
 
-using DigitalOpus.MB.Core;
 using Gameplay.OrbAndAbilities;
 using UnityEngine;
 

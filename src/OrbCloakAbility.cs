@@ -1,8 +1,6 @@
 using FMODUnity;
-using DigitalOpus.MB.Core;
 using UnityEngine;
 using Gameplay.OrbAndAbilities;
-using SickDev.CommandSystem;
 
 public class OrbCloakAbility : MonoBehaviour
 {

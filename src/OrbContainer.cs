@@ -255,7 +255,7 @@ public class OrbContainer : MonoBehaviour, IHasSceneViewMenus
 				Universe universe = orbAttached.GetUniverse();
 				if (universe != null)
 				{
-					universe.PreloadIndirect();
+					universe.PreloadIndirect(true);
 				}
 			}
 			if ((bool)slamDunkAudio)

@@ -1,7 +1,4 @@
-using BitStrap;
 using UnityEngine;
-using UXI;
-using SharedGame;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.Serialization;
 

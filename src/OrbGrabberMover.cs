@@ -1,4 +1,3 @@
-using BitStrap;
 using UnityEngine;
 
 /// <summary>

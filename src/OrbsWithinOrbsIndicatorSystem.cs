@@ -28,7 +28,7 @@ public class OrbsWithinOrbsIndicatorSystem : MonoBehaviour {
     /// Restores the carried flags from saved data; once set, flags are only ever set to true
     /// afterwards.
     /// </summary>
-    public void SetLoad_OrbsHasBeenCarriedStates(bool transversium, bool cloak, bool teleport, bool bullet) {
+    public void SetLoad_OrbsHasBeenCarriedStates(bool transversium, bool cloak = false, bool teleport = false, bool bullet = false) {
         transversiumOrbHasBeenCarried   = transversium;
         cloakOrbHasBeenCarried          = cloak;
         teleportOrbHasBeenCarried        = teleport;

@@ -847,9 +847,9 @@ public class PlayerAnimation : MonoBehaviour
     }
 
 
-    public void SetDeepWater(bool isInDeepWater, float waterSpeedScale)
+    public void SetDeepWater(bool deepWater, float waterSpeedScale)
     {
-        _isInDeepWater = isInDeepWater;
+        _isInDeepWater = deepWater;
         _deepWaterSpeedScale = waterSpeedScale;
     }
 

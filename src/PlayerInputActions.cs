@@ -102,7 +102,7 @@ public class PlayerInputActions : PlayerActionSet
 
 	private readonly DeviceBindingSource Binding_RightSR = new DeviceBindingSource(InputControlType.RightSR);
 
-	private readonly KeyBindingSource Binding_Q = new KeyBindingSource(Key.Q);
+	private readonly KeyBindingSource Binding_Q = new KeyBindingSource(InControl.Key.Q);
 
 	public PlayerInputActions()
 	{
@@ -140,11 +140,11 @@ public class PlayerInputActions : PlayerActionSet
 		// Keyboard defaults are added on every platform except PS4, PS5 and Switch.
 		if (Application.platform != RuntimePlatform.PS4 && Application.platform != RuntimePlatform.PS5 && Application.platform != RuntimePlatform.Switch)
 		{
-			playerInputActions.Action.AddDefaultBinding(Key.Space);
-			playerInputActions.Up.AddDefaultBinding(Key.UpArrow);
-			playerInputActions.Down.AddDefaultBinding(Key.DownArrow);
-			playerInputActions.Left.AddDefaultBinding(Key.LeftArrow);
-			playerInputActions.Right.AddDefaultBinding(Key.RightArrow);
+			playerInputActions.Action.AddDefaultBinding(InControl.Key.Space);
+			playerInputActions.Up.AddDefaultBinding(InControl.Key.UpArrow);
+			playerInputActions.Down.AddDefaultBinding(InControl.Key.DownArrow);
+			playerInputActions.Left.AddDefaultBinding(InControl.Key.LeftArrow);
+			playerInputActions.Right.AddDefaultBinding(InControl.Key.RightArrow);
 		}
 		// The default gamepad confirm is Action2 when the platform swaps confirm buttons,
 		// otherwise Action1.
@@ -174,7 +174,7 @@ public class PlayerInputActions : PlayerActionSet
 	private bool OnBindingFound(PlayerAction action, BindingSource binding)
 	{
 		bool flag = false;
-		if (ExpectedBindingType == binding.BindingSourceType && !(binding == new KeyBindingSource(Key.Escape)) && !(binding == new KeyBindingSource(Key.LeftCommand)))
+		if (ExpectedBindingType == binding.BindingSourceType && !(binding == new KeyBindingSource(InControl.Key.Escape)) && !(binding == new KeyBindingSource(InControl.Key.LeftCommand)))
 		{
 			flag = true;
 		}

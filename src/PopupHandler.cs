@@ -1,5 +1,5 @@
 using UnityEngine;
-using DebugMenuSystem;
+using static DebugMenuSystem;
 
 // Show timed popup notifications at the bottom of the terminal
 public class PopupHandler

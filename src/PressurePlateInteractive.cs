@@ -249,7 +249,7 @@ public class PressurePlateInteractive : UniverseBehaviour, iStompable
         return this.isLocked;
     }
 
-    public void Unlock(bool forceUnlock)
+    public void Unlock(bool forceUnlock = false)
     {
         if (this.stayLocked && !forceUnlock)
         {

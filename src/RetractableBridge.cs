@@ -1,4 +1,4 @@
-using Audio;
+using static Audio;
 using UnityEngine;
 using UnityEngine.Serialization;
 
@@ -301,7 +301,7 @@ public class RetractableBridge : MonoBehaviour
 			if (stretchAudIsPlaying)
 			{
 				paramSpeed.Set(0f);
-				Audio.Audio.Stop(audStretch, this);
+				Audio.Stop(audStretch, this);
 				stretchAudIsPlaying = false;
 			}
 		}
@@ -313,7 +313,7 @@ public class RetractableBridge : MonoBehaviour
 			}
 			if (!stretchAudIsPlaying)
 			{
-				Audio.Audio.Play(audStretch, this);
+				Audio.Play(audStretch, this);
 				stretchAudIsPlaying = true;
 			}
 		}

@@ -1,4 +1,3 @@
-using FluffyUnderware.Curvy;
 using UnityEngine;
 
 /// <summary>

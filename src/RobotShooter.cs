@@ -57,7 +57,7 @@ public class RobotShooter : MonoBehaviour, IRobotReceiver
 		// fires.
 		_loadedRobot.JumpPadJump(Quaternion.Euler(0f, transform.eulerAngles.y, 0f) * shootAim);
 		_loadedRobot.enabled = true;
-		_loadedRobot.SetGFXActive(active: true);
+		_loadedRobot.SetGFXActive(state: true);
 		pressurePlateInteractive.SetIsSealedOff(true);
 		_didShoot = true;
 		_shootTime = Time.time;
@@ -84,7 +84,7 @@ public class RobotShooter : MonoBehaviour, IRobotReceiver
 	public void ReceiveRobot(OrbBot robot)
 	{
 		_loadedRobot = robot;
-		_loadedRobot.SetNavAgentActive(active: false);
+		_loadedRobot.SetNavAgentActive(state: false);
 		pressurePlateInteractive.SetIsSealedOff(false);
 	}
 

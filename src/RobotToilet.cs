@@ -143,7 +143,7 @@ public class RobotToilet : MonoBehaviour, IRobotReceiver
 					// Instant flush skips walking to the dock: physics, navigation and the carried
 					// orb are switched off at once.
 					componentInParent.Rigidbody.isKinematic = true;
-					componentInParent.SetNavAgentActive(active: false);
+					componentInParent.SetNavAgentActive(state: false);
 					componentInParent.orbContainer.GetOrb().gameObject.SetActive(false);
 					componentInParent.SetDeactivated();
 					ReceiveRobot(componentInParent);

@@ -55,7 +55,7 @@ public class RobotToiletSequence : MonoBehaviour, IRobotReceiver
 			pressurePlateInteractive.SetIsSealedOff(false);
 			// With a plate the player triggers the flush; without one the robot is flushed as soon
 			// as it arrives.
-			pressurePlateInteractive.Unlock(forceLock: true);
+			pressurePlateInteractive.Unlock(forceUnlock: true);
 		}
 		else
 		{

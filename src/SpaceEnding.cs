@@ -1,5 +1,4 @@
 using BitCode;
-using Welbelor.Core;
 using Welbelor.Save;
 using Welbelor.UI;
 using TMPro;

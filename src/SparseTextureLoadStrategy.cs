@@ -1,5 +1,4 @@
 using Welbelor;
-using Welbelor.SparseTextures;
 
 /// <summary>
 /// How the sparse texture should be loaded.

@@ -1,11 +1,11 @@
 using System.Collections;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Welbelor.Save;
 using Welbelor.AssetManagement;
 using Welbelor.Achievements;
 using Welbelor.UI;
 using Welbelor.Platform;
+using Utility;
 
 /// <summary>
 /// Startup order: platform init, then loading shaders and UI, then save data and achievements, then

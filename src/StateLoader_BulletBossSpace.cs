@@ -1,5 +1,4 @@
 using UnityEngine;
-using Cinemachine;
 
 /// <summary>
 /// Loader for the boss area; only the bossDefeated state changes anything, every other value leaves
@@ -24,7 +23,7 @@ public class StateLoader_BulletBossSpace : MonoBehaviour
                 break;
             case MyState.bossDefeated:
                 // The defeated state only ever turns the bridge off, animated.
-                bossBridge.SetBridgeActive(setActive: false, doAnime: true);
+                bossBridge.SetBridgeActive(value: false, skipBlend: false);
                 break;
         }
     }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Cinemachine;
 
 /// <summary>
 /// Puts the three ability orbs into this world's containers when they have been taken by the

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Cinemachine;
 
 /// <summary>
 /// Holds only scene references for this room; it has no load logic of its own.

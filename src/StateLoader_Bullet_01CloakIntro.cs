@@ -1,5 +1,4 @@
 using UnityEngine;
-using Cinemachine;
 
 /// <summary>
 /// Spawn point and camera for the cloak intro; no load logic.

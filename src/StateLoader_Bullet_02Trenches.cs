@@ -1,5 +1,4 @@
 using UnityEngine;
-using Cinemachine;
 
 /// <summary>
 /// Spawn points, door container and iris door; no load logic.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Cinemachine;
 
 /// <summary>
 /// Spawn points and camera for the transversium puzzle; no load logic.

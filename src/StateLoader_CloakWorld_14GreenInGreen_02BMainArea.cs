@@ -1,5 +1,4 @@
 using UnityEngine;
-using Cinemachine;
 
 /// <summary>
 /// Restores the main area.
@@ -27,9 +26,9 @@ public class StateLoader_CloakWorld_14GreenInGreen_02BMainArea : MonoBehaviour
         {
             default: break;
             case MyState.reachedKeyHive:
-                // The reached state only moves the cloak shift into place, with sorting order 3,
-                // not as first build.
-                cloakShiftPosition.LoadIntoPosition(isFirstBuild: false, setSortingOrder: 3);
+                // The reached state only moves the cloak shift into place, at target 3 of the first
+                // route.
+                cloakShiftPosition.LoadIntoPosition(secondRoute: false, targetIndex: 3);
                 break;
             // The complete state does not repeat the cloak shift placement done by reachedKeyHive.
             case MyState.areaComplete:

@@ -3,6 +3,7 @@ using Welbelor.Save;
 using UnityEngine;
 using UnityEngine.Playables;
 using static LoadGameStateSystem;
+using Utility;
 
 /// <summary>
 /// Plays the secret ending cutscene and, when the timeline stops, wipes switches and restarts from

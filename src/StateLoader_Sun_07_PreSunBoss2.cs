@@ -21,7 +21,7 @@ public class StateLoader_Sun_07_PreSunBoss2 : MonoBehaviour
 	/// <summary>
 	/// Each orb is placed only if given, so a missing orb leaves its carrier empty.
 	/// </summary>
-	public void LoadCompleted(Orb bulletOrb, Orb cloakOrb)
+	public void LoadCompleted(Orb bulletOrb = null, Orb cloakOrb = null)
 	{
 		if (bulletOrb)
 		{

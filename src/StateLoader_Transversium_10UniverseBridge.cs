@@ -1,4 +1,3 @@
-using Gameplay.OrbMechanics;
 using UnityEngine;
 
 

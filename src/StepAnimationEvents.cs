@@ -1,6 +1,4 @@
-using Rewired;
 using UnityEngine;
-using MoreMountains.NiceVibrations;
 
 
 public class StepAnimationEvents : MonoBehaviour

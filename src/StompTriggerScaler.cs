@@ -1,5 +1,4 @@
 using UnityEngine;
-using uw;
 
 public class StompTriggerScaler : MonoBehaviour
 {

@@ -45,7 +45,7 @@ public class Stringy : MonoBehaviour
 
 		// Reverse edges: modifier is 1 at closeDistanceStart+marginB or nearer, 0 at
 		// closeDistanceEnd+marginB or farther.
-		float stiffnessModifier = Mathf.InverseLerp(closeDistanceEnd + marginB, closeDistanceStart + marginB, currentDistanceAToB);
+		float stiffnessModifier = Mathf.InverseLerp(closeDistanceEnd + this.marginB, closeDistanceStart + this.marginB, currentDistanceAToB);
 		float currentStiffness = Mathf.Lerp(stiffness, 1f, stiffnessModifier);
 
 		// Damped spring toward the midpoint plus gravity that shrinks as gravityTaper to the minus

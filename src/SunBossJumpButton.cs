@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using System;
 using UnityEngine;
 using UnityEngine.Serialization;
-using UnityEngine.Events;
 
 public class SunBossJumpButton : MonoBehaviour, iStompable
 {

@@ -91,8 +91,8 @@ public class SunBossOrbCarrierHandler : MonoBehaviour
 			orbFollow = false;
 		}
 
-		// The carrier's appear is retried after 3.5 seconds if it has gone back to Hidden.
-		if (orbCarrier.GetState() == SunLiftOrbCarrier.State.Hidden && stateTimer > 3.5f)
+		// The carrier's appear is retried after 3.5 seconds if it is still idle.
+		if (orbCarrier.GetState() == SunLiftOrbCarrier.State.idle && stateTimer > 3.5f)
 		{
 			orbCarrier.SetAppearState();
 		}

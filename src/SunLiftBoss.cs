@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
-using Framework;
 using Gameplay;
 using Welbelor.Achievements;
 using UnityEngine;
 using UnityEngine.Serialization;
+using AnimUtils;
 using Object = System.Object;
 
 /// <summary>

@@ -217,7 +217,7 @@ public class SunLiftChargeDevice : MonoBehaviour, iStompable
 				RumbleManager.StopRumble(rumbleCharge, base.gameObject);
 				if (triggerSave)
 				{
-					SaveSystem.Instance.TriggerSavePoint(gameState, disableMovement: false);
+					SaveSystem.Instance.TriggerSavePoint(gameState, force: false);
 				}
 			}
 			break;

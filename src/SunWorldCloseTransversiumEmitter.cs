@@ -1,7 +1,5 @@
 using Welbelor.Save;
-using Gameplay.Serialization.Save;
 using UnityEngine;
-using Logger = Debugging.Logger;
 
 /// <summary>
 /// Closes the emitter path once the player enters a trigger with no orbs left behind, optionally

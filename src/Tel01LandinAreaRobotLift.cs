@@ -1,5 +1,4 @@
 using BitCode;
-using FXProcedural;
 using Gameplay;
 using UnityEngine;
 using UnityEngine.AI;

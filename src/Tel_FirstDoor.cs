@@ -1,4 +1,5 @@
 using UnityEngine;
+using Gameplay;
 
 /// <summary>
 /// Door that lights up bottom to top and opens when the robot docks in its key hole, then fades its

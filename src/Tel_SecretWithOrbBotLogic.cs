@@ -1,7 +1,5 @@
-using BitCode.Serialization;
 using DG.Tweening;
 using UnityEngine;
-using Snippets;
 
 public class Tel_SecretWithOrbBotLogic : MonoBehaviour
 {

@@ -20,7 +20,7 @@ public class TestCloakToggleAnalyzer : UniverseBehaviour
         // Globals.player is dereferenced every frame, so this only works while a player exists.
         Vector3 playerPos = Globals.player.transform.position;
         DistanceAnalyzer dd = CloakToggleObject.distanceAnalyzer;
-        closeObjectCount = dd.Analyze2Closest(playerPos, maxDistance, out closest, out secondClosest);
+        closeObjectCount = dd.Analyze2Closest(playerPos, maxDistance, ref closest, ref secondClosest);
     }
 
     [RuntimeInfo]

@@ -1,5 +1,5 @@
 using UnityEngine;
-using DebugMenuSystem;
+using static DebugMenuSystem;
 
 /// <summary>
 /// Static key-value store for debug values, created the first time any value is set or read.

@@ -1,4 +1,3 @@
-using Welbelor.Scene;
 using UnityEngine;
 
 

@@ -461,7 +461,7 @@ public class UnlockTeleportAbility : MonoBehaviour
 
     private void Unlock()
     {
-        teleportOrb.UnlockAbility(allowMusicalOrbBehavior: false);
+        teleportOrb.UnlockAbility(cheat: false);
         teleportOrb.SetTransformToFollow(moveOrbHereWhenUnlockedTransform);
     }
 }

@@ -1,9 +1,6 @@
-using Sherbert.Framework.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.AddressableAssets;
-using UnityEngine.ResourceManagement;
-using UnityEngine.ResourceManagement.ResourceLocations;
 using Welbelor.Save;
 using Welbelor.Achievements;
 

@@ -711,7 +711,7 @@ public class WarpManager : MonoBehaviour {
         PlatformManager.Instance.ChangeLightBarColor(GetWarpTargetUniverse().type);
         Universe oldUni = currentUniverse;
 
-        Globals.player.ClearAllStompables(true);
+        Globals.player.ClearAllStompables();
         this.warpPoint = warpPoint;
         this.warpWithIntro = warpWithIntro;
         this.isBossThrowOut = isBossThrowOut;

@@ -802,7 +802,7 @@ public class WarpPoint : MonoBehaviour, iStompable
 		SetMaterialAndFX();
 	}
 
-	public void ActivateWarpPoint(bool initialWarpPointActivation)
+	public void ActivateWarpPoint(bool initialWarpPointActivation = true)
 	{
 		if (_universe == null)
 		{

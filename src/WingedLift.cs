@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Welbelor;
-using Rewired;
 using UnityEngine;
 
 /// <summary>
@@ -25,7 +24,7 @@ public class WingedLift : MonoBehaviour
 		// place.
 		this.pressurePlate.SetIsSealedOff(true);
 		PressurePlateInteractive pressurePlateInteractive = this.pressurePlate;
-		pressurePlateInteractive.plateDown = (PressurePlateInteractive.PressurePlateEvents)Delegate.Combine(pressurePlateInteractive.plateDown, new PressurePlateInteractive.PressurePlateEvents(this.OnPressurePlateDown));
+		pressurePlateInteractive.plateDown += new PressurePlateInteractive.PressurePlateEvents(this.OnPressurePlateDown);
 		this._rigidBody = base.GetComponent<Rigidbody>();
 		this._movingGround = base.GetComponent<MovingGround>();
 		this._movingGround.SetRigidBody(this._rigidBody);

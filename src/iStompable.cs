@@ -1,4 +1,4 @@
-using PlayerAnimation;
+using static PlayerAnimation;
 
 /// <summary>
 /// Objects the player can stomp. IStartedAStomp notifies the target when a stomp begins.

@@ -15,9 +15,9 @@ namespace AnimUtils
         /// Replace keeps the list position of the old event; without the flag duplicate ids are
         /// allowed.
         /// </summary>
-        public void Add(StateEventBase stateEvent, bool replaceIfIDExists = false)
+        public void Add(StateEventBase stateEvent, bool overrideExisting = false)
         {
-            if (replaceIfIDExists)
+            if (overrideExisting)
             {
                 for (int i = 0; i < _stateEvents.Count; i++)
                 {

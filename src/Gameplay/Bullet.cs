@@ -1,14 +1,11 @@
 using System;
-using DynamicDither;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Framework.Utils;
 
 using FMODUnity;
 using BitCode;
 using DG.Tweening;
 using Gameplay.StateMachine;
-using Gameplay.UI;
 using Unity.Mathematics;
 
 namespace Gameplay

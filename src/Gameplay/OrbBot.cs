@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Serialization;
 using System.Linq;
-using RumbleData;
 
 namespace Gameplay
 {

@@ -16,7 +16,7 @@ namespace Utility
         /// <summary>
         /// Reloads the game from established save file
         /// </summary>
-        public static Scene ReloadGame(LoadGameStateSystem.GameStates state, bool showSplash, bool showLoadingBar = false, bool clearSwitches = true, bool isPostCredits = false)
+        public static Scene ReloadGame(LoadGameStateSystem.GameStates state, bool showSplash = false, bool showLoadingBar = false, bool clearSwitches = true, bool isPostCredits = false)
         {
             // The loading screen is shown only when asked for and a UI manager exists.
             if (showLoadingBar && Globals.uiManager != null)

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using OrbAbility;
+using static OrbAbility;
 using UnityEngine;
 using UnityEngine.Serialization;
 

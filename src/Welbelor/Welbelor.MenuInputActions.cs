@@ -61,13 +61,13 @@ public class MenuInputActions : PlayerActionSet
          && Application.platform != RuntimePlatform.PS5
          && Application.platform != RuntimePlatform.Switch)
         {
-            actions.Up.AddDefaultBinding(Key.UpArrow);
-            actions.Down.AddDefaultBinding(Key.DownArrow);
-            actions.Left.AddDefaultBinding(Key.LeftArrow);
-            actions.Right.AddDefaultBinding(Key.RightArrow);
-            actions.Submit.AddDefaultBinding(Key.Return);
-            actions.Submit.AddDefaultBinding(Key.Space);
-            actions.Cancel.AddDefaultBinding(Key.Escape);
+            actions.Up.AddDefaultBinding(InControl.Key.UpArrow);
+            actions.Down.AddDefaultBinding(InControl.Key.DownArrow);
+            actions.Left.AddDefaultBinding(InControl.Key.LeftArrow);
+            actions.Right.AddDefaultBinding(InControl.Key.RightArrow);
+            actions.Submit.AddDefaultBinding(InControl.Key.Return);
+            actions.Submit.AddDefaultBinding(InControl.Key.Space);
+            actions.Cancel.AddDefaultBinding(InControl.Key.Escape);
         }
 	
         actions.Left.AddDefaultBinding(InputControlType.LeftStickLeft);

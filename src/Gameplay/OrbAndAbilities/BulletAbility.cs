@@ -1,8 +1,6 @@
 using System;
 using BitCode;
-using BitCode.Functional;
 using UnityEngine;
-using UnityEngine.TextCore;
 
 namespace Gameplay.OrbAndAbilities
 {

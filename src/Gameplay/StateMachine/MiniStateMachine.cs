@@ -40,7 +40,7 @@ namespace Gameplay.StateMachine
         /// Picks the first added state of type TM. If none matches, the old state has still been
         /// exited, and stays current without re-entering.
         /// </summary>
-        public void ChangeState<TM>( Action callback = null ) where TM : MiniStateBase<T>
+        public void ChangeState<TM>( Action onDone = null ) where TM : MiniStateBase<T>
         {
             _currentMiniState?.OnExit();
 
@@ -52,7 +52,7 @@ namespace Gameplay.StateMachine
                     _currentMiniState.OnEnter();
                     // Callback is set after OnEnter, so a state calling OnStateDone inside OnEnter
                     // sees the previous value.
-                    _currentMiniState.OnStateDone = callback;
+                    _currentMiniState.OnStateDone = onDone;
                     _subStateTime = 0f;
                     _subStateFixedTime = 0f;
 

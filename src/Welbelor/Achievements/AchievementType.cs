@@ -6,7 +6,7 @@ namespace Welbelor.Achievements
     /// </summary>
     public enum AchievementType
     {
-        Default,
+        None,
 
         Moon_Transversium1,
 

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using I2.Loc;
-using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Welbelor.Platform;

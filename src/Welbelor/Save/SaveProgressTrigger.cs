@@ -1,4 +1,3 @@
-using BitCode.Messaging;
 using UnityEngine;
 
 namespace Welbelor.Save

@@ -1,5 +1,4 @@
 using System;
-using BitCode.Messaging;
 using Welbelor.Save;
 using UnityEngine;
 

@@ -2,6 +2,7 @@ using DG.Tweening;
 using Welbelor.AssetManagement;
 using UnityEngine;
 using UnityEngine.UI;
+using Utility;
 
 namespace Welbelor.UI
 {

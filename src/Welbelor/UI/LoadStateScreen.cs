@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using Utility;
 
 namespace Welbelor.UI
 {
@@ -78,7 +79,7 @@ namespace Welbelor.UI
 
 			for (int i = 0; i < _allStates.Length; i++)
 			{
-				if (_allStates[i] == LoadGameStateSystem.GameStates.None)
+				if (_allStates[i] == LoadGameStateSystem.GameStates.test)
 				{
 					continue;
 				}
@@ -212,7 +213,7 @@ namespace Welbelor.UI
 					// reports loaded.
 					if (_mainScene.isLoaded)
 					{
-						UI.FadeOverlay(active: false, 0f);
+						UI.FadeOverlay(fadeIn: false, 0f);
 						UI.HideScreenAndClearHistory(this);
 						_currentState = State.Done;
 					}
@@ -329,9 +330,9 @@ namespace Welbelor.UI
 						// Example: wait 1 s and fade 0.2 s give a start 1 s from now.
 						_loadStartTime =
 							Time.realtimeSinceStartup + Mathf.Max(_waitToLoadTime, _fadeToBlackDuration);
-						UI.FadeOverlay(active: true, _fadeToBlackDuration, delegate
+						UI.FadeOverlay(fadeIn: true, _fadeToBlackDuration, delegate
 						{
-							UI.ShowLoadingScreen(transition: true);
+							UI.ShowLoadingScreen(show: true);
 							UI.GoBack();
 						});
 					}

@@ -3,6 +3,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.Serialization;
 using System;
 using System.Collections.Generic;
+using Utility;
 
 namespace Welbelor.UI
 {

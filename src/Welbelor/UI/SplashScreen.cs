@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using Welbelor.Platform;
+using Utility;
 
 namespace Welbelor.UI
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using Welbelor;
 using Welbelor.AssetManagement;
-using Welbelor.AssetManagement.Attributes;
 using Welbelor.Platform;
 using I2.Loc;
 using InControl;

@@ -177,7 +177,7 @@ namespace Welbelor.UI
 			OnTryChangeHighlightedItem?.Invoke(changed);
 		}
 
-		public void ShowCurrentAsModified(bool modified)
+		public void ShowCurrentAsModified(bool modified = true)
         {
 			_menu.HighlightedItem.SetModifiedState(modified);
         }

@@ -4,7 +4,7 @@ namespace Welbelor.UI
 {
     public class UIScreen : MonoBehaviour
     {
-        public UIScreenType Type = UIScreenType.MainMenu;
+        public UIScreenType Type = UIScreenType.Default;
         public UIAudioType OnEnterAudio = UIAudioType.EnterItem;
         public UIAudioType OnExitAudio = UIAudioType.ExitItem;
         protected UIManager UI;

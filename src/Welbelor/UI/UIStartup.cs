@@ -1,6 +1,4 @@
 using Welbelor.AssetManagement;
-using Welbelor.AssetManagement.Attributes;
-using Welbelor.AssetManagement.Results;
 using Welbelor.Platform;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -3,8 +3,6 @@ using DG.Tweening;
 using InControl;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UIElements;
-using UnityEngine.Video;
 using Color = UnityEngine.Color;
 
 namespace Welbelor.UI

@@ -1,5 +1,4 @@
 using CameraShake;
-using Cysharp.Threading.Tasks;
 using UnityEngine;
 
 namespace Gameplay.Bosses.Bullet

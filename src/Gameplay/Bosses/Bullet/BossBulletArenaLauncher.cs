@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Core.Audio;
-using Core.Events;
-using Core.Rumble;
 using UnityEngine;
 
 namespace Gameplay.Bosses.Bullet

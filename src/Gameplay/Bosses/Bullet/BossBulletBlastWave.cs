@@ -1,5 +1,3 @@
-using Core.Filters;
-using Sonigon;
 using UnityEngine;
 
 namespace Gameplay.Bosses.Bullet

@@ -160,7 +160,7 @@ namespace Gameplay.Bosses.Bullet
 			HandleCamTransition(idleCameraSettings, transitionSpeed);
 		}
 
-		public void TransitionToBattleCamera(float transitionSpeed)
+		public void TransitionToBattleCamera(float transitionSpeed = 5f)
 		{
 			_queuedTransition = null;
 			HandleCamTransition(battleCameraSettings, transitionSpeed);
@@ -168,7 +168,7 @@ namespace Gameplay.Bosses.Bullet
 			bulletBossCameraHelper_obvalor.FadeOutHelper();
 		}
 
-		public void TransitionToBattleSTILTCamera(float transitionSpeed)
+		public void TransitionToBattleSTILTCamera(float transitionSpeed = 5f)
 		{
 			_queuedTransition = null;
 			HandleCamTransition(battleCameraSTILTSettings, transitionSpeed);

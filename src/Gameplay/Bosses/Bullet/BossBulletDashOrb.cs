@@ -1,7 +1,5 @@
 using BitCode;
 using CameraShake;
-using Gameplay.DevTools;
-using Runtime.EntityInteraction;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Audio;
+using static Audio;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

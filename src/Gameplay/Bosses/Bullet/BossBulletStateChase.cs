@@ -7,11 +7,9 @@ using DG.Tweening;
 using FMODUnity;
 using Welbelor.Save;
 using Gameplay.StateMachine;
-using UI.Boss;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Random = UnityEngine.Random;
-using UI;
 
 namespace Gameplay.Bosses.Bullet
 {

@@ -1,8 +1,6 @@
 using System;
 using AnimationCurveClamped;
 using DG.Tweening;
-using Pathfinding.Util;
-using SkateCombatSystem;
 using UnityEngine;
 
 namespace Gameplay.Bosses.Bullet

@@ -1,4 +1,3 @@
-using CYDAREL.AssetEssentials;
 using UnityEngine;
 
 namespace Gameplay.Bosses.Cloak

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Decay;
 using UnityEngine;
 
 namespace Gameplay.Bosses.Cloak

@@ -1,5 +1,4 @@
 using System;
-using Decay;
 using Gameplay.Bosses.Cloak.States;
 using UnityEngine;
 

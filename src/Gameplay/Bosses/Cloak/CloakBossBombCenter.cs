@@ -1,7 +1,7 @@
 namespace Gameplay.Bosses.Cloak {
     using System;
     using System.Collections;
-    using Audio;
+    using static Audio;
     using CameraShake;
     using UnityEngine;
     using UnityEngine.Rendering.Universal;

@@ -1,5 +1,5 @@
 namespace Gameplay.Bosses.Cloak {
-    using Audio;
+    using static Audio;
     using CameraShake;
     using Gameplay.Bosses.Cloak.States;
     using Unity.Mathematics;

@@ -1,4 +1,3 @@
-using Pathfinding.RVO;
 using UnityEngine;
 
 namespace Gameplay.Bosses.Cloak

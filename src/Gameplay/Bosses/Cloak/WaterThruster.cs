@@ -2,7 +2,6 @@ using System;
 using CameraShake;
 using DG.Tweening;
 using FMOD.Studio;
-using Rewired;
 using TMPro;
 using UnityEngine;
 

@@ -66,8 +66,7 @@ namespace Gameplay.Bosses.Sun
 
         public override void OnFixedUpdate(float stateTime)
         {
-	        // Horizontal friction is applied on Z only; X keeps its knockback speed.
-	        stateMachine.ApplyFriction(frictionHorizontal, stateMachine.fallFriction, applyX: false, applyZ: true);
+	        stateMachine.ApplyFriction(frictionHorizontal, stateMachine.fallFriction, fallFrictionDecreased: false, fallFrictionNearSurface: true);
 	        stateMachine.ApplyGravity();
 	        
 	        // A zero stunDuration gives infinity or NaN; Clamp01 turns infinity into 1, so the

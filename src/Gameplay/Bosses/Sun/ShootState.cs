@@ -24,7 +24,7 @@ namespace Gameplay.Bosses.Sun
 		public float alignForce = 1f;
 		public float alignForceVertical = 1f;
 		public Transform bulletCharge;
-		public Bullet bullet;
+		public Gameplay.Bullet bullet;
 		[Space]
 		public float bulletSizeMax = 2.3f;
 		public AnimationCurve chargeAlignCurve;

@@ -91,7 +91,7 @@ namespace Gameplay.Bosses.Sun
 	    private void AlignState()
 	    {
 		    float playerHeight = stateMachine.player.GetPlayerHeight();
-		    PlayerController.State playerState = stateMachine.player.GetState();
+		    MiniStateBase<SunBossPlayerMovement> playerState = stateMachine.player.GetState();
 		    
 		    // Align waits, timer frozen, while the player is still arriving or above height 30;
 		    // the hand stays hidden meanwhile.

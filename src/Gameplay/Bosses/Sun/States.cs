@@ -1,6 +1,5 @@
 using UnityEngine;
 using Gameplay.StateMachine;
-using Gameplay.PlayerPeep;
 using System.Linq;
 
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Gameplay;
-using Gameplay.Bosses.Sun.Tests;
 using Gameplay.StateMachine;
 using InControl;
 using UnityEngine;

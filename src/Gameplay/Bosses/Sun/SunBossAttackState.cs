@@ -1,4 +1,3 @@
-using Gameplay.Bosses.Moon;
 using Gameplay.StateMachine;
 
 namespace Gameplay.Bosses.Sun

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Gameplay.CutsceneSystem;
 
 namespace Gameplay.Bosses.Sun {
     public class SunBossCheat : MonoBehaviour {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Serialization;
 using BitCode;
-using Lofelt.NiceVibrations;
 
 namespace Gameplay.Bosses.Sun
 {	
@@ -111,7 +110,7 @@ namespace Gameplay.Bosses.Sun
 					bool historyContainsType = false;
 					int tempIndex = attackHistoryIndex;
 					for (int j = 0; j < distance; j++) {
-						if (attackHistory[tempIndex] == attack.type || attackHistory[tempIndex] == SunBossAttack.None) {
+						if (attackHistory[tempIndex] == attack.type || attackHistory[tempIndex] == SunBossAttack.Unknown) {
 							historyContainsType = true;
 							break;
 						}

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Gameplay.StateMachine;
-using Lofelt.NiceVibrations;
 
 namespace Gameplay.Bosses.Sun
 {

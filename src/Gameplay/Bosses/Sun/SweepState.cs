@@ -255,7 +255,7 @@ namespace Gameplay.Bosses.Sun
                 {
                     // A wounded player is only stunned with a bounce back and no push; this branch
                     // never starts the cooldown.
-                    var damageResult = stateMachine.arenaHandler.DamagePlayer(sweeper.gameObject, Vector3.zero, setting.playerImpactAngularForce, setting.stunDuration, 6.0f, fatalHit: false, bounceBack: true, setting.playerHorizontalFriction, SunBossDanger.Type.Stun);
+                    var damageResult = stateMachine.arenaHandler.DamagePlayer(sweeper.gameObject, Vector3.zero, setting.playerImpactAngularForce, setting.stunDuration, 6.0f, collisionRequired: false, ignoreCoolDown: true, setting.playerHorizontalFriction, SunBossDanger.Type.Stun);
                 }
                 else
                 {
@@ -288,7 +288,7 @@ namespace Gameplay.Bosses.Sun
                     
                     impactForce.y = setting.playerImpactForceVertical;
                     
-                    var damageResult = stateMachine.arenaHandler.DamagePlayer(sweeper.gameObject, impactForce, setting.playerImpactAngularForce, setting.stunDuration, 6.0f, fatalHit: false, bounceBack: false, setting.playerHorizontalFriction, SunBossDanger.Type.Stun);
+                    var damageResult = stateMachine.arenaHandler.DamagePlayer(sweeper.gameObject, impactForce, setting.playerImpactAngularForce, setting.stunDuration, 6.0f, collisionRequired: false, ignoreCoolDown: false, setting.playerHorizontalFriction, SunBossDanger.Type.Stun);
                     if (damageResult)
                     {
                         // The cooldown starts only when the damage call reports success, so a

@@ -167,12 +167,12 @@ namespace Gameplay.Bosses.Sun
             stateMachine.eye.rotation = stateMachine.head.rotation;
         }
         
-        private void OnBodyHit(Bullet obj)
+        private void OnBodyHit(Gameplay.Bullet obj)
         {
             stateMachine.ChangeState<VulnerableState>();
         }
 
-        private void OnEyeHit(Bullet obj)
+        private void OnEyeHit(Gameplay.Bullet obj)
         {
             stateMachine.ChangeState<VulnerableState>();
         }

@@ -398,7 +398,7 @@ namespace Gameplay.Bosses.Teleport
 
         public void StartWarpOut()
         {
-            Globals.warpManager.StartWarpOut(_warpPoint, resetWarpAfter: false, changeWaveGuideNextWarpPoint: true);
+            Globals.warpManager.StartWarpOut(_warpPoint, warpWithIntro: false, isBossThrowOut: true);
             Globals.player.SetDesiredLookAt(Globals.player.transform.position + Globals.player.playerAnimation.transform.up);
             if (Globals.player.audioMicrophone != null)
             {

@@ -56,26 +56,26 @@ namespace Gameplay.Bosses.Teleport
       HandleCamTransition(explodeCameraSettings, transitionSpeed);
     }
 
-    public void TransitionToBattleCam(float transitionSpeed)
+    public void TransitionToBattleCam(float transitionSpeed = 3f)
     {
       _queuedTransition = null;
       HandleCamTransition(battleCameraSettings, transitionSpeed);
     }
 
-    public void TempTransitionToInitialCam(float transitionSpeed)
+    public void TempTransitionToInitialCam(float transitionSpeed = 3f)
     {
       _queuedTransition = null;
       print("initial camera");
       HandleCamTransition( initialCameraSettings, transitionSpeed);
     }
 
-    public void TransitionToBossIntro( float transitionSpeed )
+    public void TransitionToBossIntro( float transitionSpeed = 6f )
     {
       _queuedTransition = null;
       HandleCamTransition( bossIntroCameraSettings, transitionSpeed );
     }
     
-    public void TransitionToBombLaunched( float transitionSpeed )
+    public void TransitionToBombLaunched( float transitionSpeed = 3f )
     {
       _queuedTransition = null;
       HandleCamTransition( bombLaunchedCameraSettings, transitionSpeed );

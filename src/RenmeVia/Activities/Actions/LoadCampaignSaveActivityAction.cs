@@ -1,6 +1,7 @@
 using System;
 using Welbelor.Platform;
 using Welbelor.Save;
+using Utility;
 
 namespace RenmeVia.Activities.Actions
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using BitCode;
 using CameraShake;
-using Drebin;
 using Gameplay.Bosses;
 using Gameplay.Bosses.BossStateMachine;
 using UnityEngine;

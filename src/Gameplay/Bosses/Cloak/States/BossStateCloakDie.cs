@@ -1,10 +1,8 @@
-using Drebin;
 using UnityEngine;
 using CameraShake;
 using Welbelor.Save;
 using Gameplay.Bosses;
 using Gameplay.Bosses.BossStateMachine;
-using Iridium.SFX;
 
 namespace Gameplay.Bosses.Cloak.States
 {

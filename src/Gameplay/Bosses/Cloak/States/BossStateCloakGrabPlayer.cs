@@ -1,4 +1,3 @@
-using Drebin;
 using Gameplay.Bosses.BossStateMachine;
 using UnityEngine;
 
