@@ -127,7 +127,7 @@ public class AudioGlobals : MonoBehaviour {
 	/// </summary>
 	public static void UnRegisterAudioSource(AudioSourceController asc) {
 		if (sources.Remove(asc)) {
-			asc.StopIfPlaying();
+			Suspend(asc);
 		}
 	} // UnRegisterAudioSource()
 
@@ -231,7 +231,7 @@ public class AudioGlobals : MonoBehaviour {
 
 				case AudioSourceController.State.Ready:
 					if (IsCulled(asc, hasPlayer, playerPos)) {
-						asc.StopIfPlaying();
+						Suspend(asc);
 						return;
 					}
 					asc.UpdateSource();
@@ -256,6 +256,20 @@ public class AudioGlobals : MonoBehaviour {
 			}
 		}
 	} // UpdateSource()
+
+	/// <summary>
+	/// Takes a Ready source out of Ready, stopping it: DisabledWhilePlaying when it was playing,
+	/// else DisabledWhileStopped.
+	/// </summary>
+	private static void Suspend(AudioSourceController asc) {
+		bool wasPlaying = asc.isPlaying();
+		asc.StopIfPlaying();
+		if (wasPlaying) {
+			// StopIfPlaying only stops the slots it flagged as started; every slot is stopped here.
+			asc.Stop();
+			asc.state = AudioSourceController.State.DisabledWhilePlaying;
+		}
+	} // Suspend()
 
 	private static bool IsCulled(AudioSourceController asc, bool hasPlayer, Vector3 playerPos) {
 		return hasPlayer && !asc.ignoreCulling && asc.distanceCulling && asc.IsCulledOut(playerPos);

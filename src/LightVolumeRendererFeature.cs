@@ -22,9 +22,9 @@ public class LightVolumeRendererFeature : ScriptableRendererFeature {
 	public override void AddRenderPasses(ScriptableRenderer renderer, ref RenderingData renderingData) {
 	} // AddRenderPasses()
 
-	protected override void Dispose(bool disposing) {
+	private void OnDisable() {
 		RenderPipelineManager.beginCameraRendering -= BeginCameraRendering;
-	} // Dispose()
+	} // OnDisable()
 
 	public static void BeginCameraRendering(ScriptableRenderContext context, Camera camera) {
 		if (camera == null) {

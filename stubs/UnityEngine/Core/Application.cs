@@ -56,6 +56,8 @@ namespace UnityEngine
             EngineLoop.QuitRequested = true;
         }
 
+        internal static void ResetAll() => s_PersistentDataPath = null;
+
         internal static void RaiseQuitting()
         {
             if (quitting != null) EngineLoop.Invoke(quitting);

@@ -27,7 +27,11 @@ namespace UnityEngine
             GameObject cloneRoot = CloneObjects(srcRoot, map);
             cloneRoot.m_Name = srcRoot.m_Name + "(Clone)";
             foreach (var pair in new List<KeyValuePair<object, object>>(map))
-                if (pair.Key is Component sc) CopyFields(sc, (Component)pair.Value, map);
+                if (pair.Key is Component sc)
+                {
+                    CopyFields(sc, (Component)pair.Value, map);
+                    SerializedDefaults.Fill(pair.Value);
+                }
 
             // place: the clone starts as a root in the prefab scene (no lifecycle) and is moved into place
             Transform st = srcRoot.m_Transform, ct = cloneRoot.m_Transform;
@@ -92,6 +96,7 @@ namespace UnityEngine
             else clone = (Object)RuntimeHelpers.GetUninitializedObject(type);
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance) { [original] = clone };
             CopyFields(original, clone, map);
+            if (clone is ScriptableObject) SerializedDefaults.Fill(clone);
             clone.m_InstanceID = new Object().m_InstanceID;
             clone.m_Destroyed = false;
             clone.m_DestroyQueued = false;

@@ -1,12 +1,13 @@
 // The stand-in's own frame loop (not Unity API; the host drives it): lifecycle messages found by reflection and
 // cached per type, [DefaultExecutionOrder], Start before first Update, fixed steps, Update/LateUpdate, the
 // EarlyUpdate/FixedStep/Update/LateUpdate events for other stand-ins, coroutines, async operations, deferred destroys,
-// scene requests, Time, and Reset for tests.
+// scene requests, Time, the main-thread SynchronizationContext's queue, and Reset for tests.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
+using System.Threading;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -45,6 +46,7 @@ namespace UnityEngine
         static long s_Pass;
         static bool s_QuitHandled;
         static MonoBehaviour[] s_Buffer = new MonoBehaviour[256];
+        static readonly MainThreadContext s_Context = new MainThreadContext();
 
         // ---------------------------------------------------------------- host API
         public static void Run(int frames)
@@ -64,6 +66,18 @@ namespace UnityEngine
         }
 
         public static void RunFrame()
+        {
+            SynchronizationContext previous = SynchronizationContext.Current;
+            s_Context.m_MainThreadId = Thread.CurrentThread.ManagedThreadId;
+            if (previous != s_Context) SynchronizationContext.SetSynchronizationContext(s_Context);
+            try { RunFrameBody(); }
+            finally
+            {
+                if (previous != s_Context) SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
+        static void RunFrameBody()
         {
             Time.BeginFrame(FrameTime);
             Input.BeginFrame();
@@ -92,6 +106,7 @@ namespace UnityEngine
 
             ForEachBehaviour(t => t.Update);
             ResumeCoroutines(WaitFrame);
+            s_Context.RunQueued();
             Raise(Update);
             ForEachBehaviour(t => t.LateUpdate);
             Raise(LateUpdate);
@@ -122,6 +137,7 @@ namespace UnityEngine
             s_Coroutines.Clear();
             s_AsyncOps.Clear();
             s_FrameStartActions.Clear();
+            s_Context.Clear();
             s_FixedAccumulator = 0;
             QuitRequested = false;
             s_QuitHandled = false;
@@ -129,6 +145,7 @@ namespace UnityEngine
             Time.ResetAll();
             Input.ResetAll();
             Resources.ResetAll();
+            Application.ResetAll();
             PlayerPrefs.Reload();
         }
 

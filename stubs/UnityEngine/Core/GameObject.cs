@@ -129,6 +129,7 @@ namespace UnityEngine
             {
                 var c = (Component)Activator.CreateInstance(componentType, true);
                 c.m_GameObject = this;
+                SerializedDefaults.Fill(c);
                 return c;
             }
             catch (TargetInvocationException e)

@@ -35,6 +35,7 @@ namespace UnityEngine
             if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
             object obj = NewInstance(type);
             using (JsonDocument doc = Parse(json)) obj = ReadInto(doc.RootElement, obj, type);
+            SerializedDefaults.Fill(obj);
             return obj;
         }
 
@@ -42,6 +43,7 @@ namespace UnityEngine
         {
             if (string.IsNullOrEmpty(json) || objectToOverwrite == null) return;
             using (JsonDocument doc = Parse(json)) ReadInto(doc.RootElement, objectToOverwrite, objectToOverwrite.GetType());
+            if (!objectToOverwrite.GetType().IsValueType) SerializedDefaults.Fill(objectToOverwrite);
         }
 
         static JsonDocument Parse(string json) =>

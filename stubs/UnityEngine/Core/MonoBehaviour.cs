@@ -85,6 +85,7 @@ namespace UnityEngine
             {
                 var so = (ScriptableObject)Activator.CreateInstance(type, true);
                 so.m_Name = "";
+                SerializedDefaults.Fill(so);
                 return so;
             }
             catch (TargetInvocationException e)

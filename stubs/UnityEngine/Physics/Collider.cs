@@ -67,7 +67,7 @@ namespace UnityEngine
 		internal bool m_ShapeDirty = true;
 
 		// The world shape, kept until the transform (or, in a copy, which transform) or the collider's settings change.
-		internal PhysicsShape Shape
+		internal ref readonly PhysicsShape Shape
 		{
 			get
 			{
@@ -78,7 +78,7 @@ namespace UnityEngine
 					m_ShapeTransformId = t.GetInstanceID();
 					m_ShapeDirty = false;
 				}
-				return m_Shape;
+				return ref m_Shape;
 			}
 		}
 

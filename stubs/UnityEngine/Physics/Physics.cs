@@ -87,7 +87,7 @@ namespace UnityEngine
 		public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
 			int n = 0;
-			foreach (Collider c in PhysicsWorld.Colliders()) {
+			foreach (Collider c in LiveComponents<Collider>.items) {
 				if (n >= results.Length) break;
 				if (!Accepts(c, layerMask, queryTriggerInteraction)) continue;
 				if (c.Shape.Distance(position) <= radius) results[n++] = c;
@@ -97,7 +97,7 @@ namespace UnityEngine
 
 		public static bool CheckCapsule(Vector3 start, Vector3 end, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
-			foreach (Collider c in PhysicsWorld.Colliders())
+			foreach (Collider c in LiveComponents<Collider>.items)
 				if (Accepts(c, layerMask, queryTriggerInteraction) && c.Shape.SegmentDistance(start, end) <= radius) return true;
 			return false;
 		}
@@ -109,9 +109,10 @@ namespace UnityEngine
 		public static void SyncTransforms() { }
 
 		// ---- the queries ----
+		// A live collider on a layer of the mask, a trigger only when the rule lets triggers be hit.
 		internal static bool Accepts(Collider c, int layerMask, QueryTriggerInteraction q)
 		{
-			if ((layerMask & (1 << c.gameObject.layer)) == 0) return false;
+			if (!c.IsLive || (layerMask & (1 << c.gameObject.layer)) == 0) return false;
 			if (c.isTrigger) {
 				if (q == QueryTriggerInteraction.Ignore) return false;
 				if (q == QueryTriggerInteraction.UseGlobal && !queriesHitTriggers) return false;
@@ -125,7 +126,7 @@ namespace UnityEngine
 			Vector3 d = direction.normalized;
 			if (d == Vector3.zero) return false;
 			bool found = false;
-			foreach (Collider c in PhysicsWorld.Colliders()) {
+			foreach (Collider c in LiveComponents<Collider>.items) {
 				if (!Accepts(c, layerMask, q)) continue;
 				if (!c.Shape.Cast(origin, d, radius, maxDistance, out float dist, out Vector3 p, out Vector3 n, out _)) continue;
 				if (found && dist >= hitInfo.distance) continue;
@@ -142,7 +143,7 @@ namespace UnityEngine
 			var hits = new List<RaycastHit>();
 			Vector3 d = direction.normalized;
 			if (d == Vector3.zero) return hits;
-			foreach (Collider c in PhysicsWorld.Colliders()) {
+			foreach (Collider c in LiveComponents<Collider>.items) {
 				if (!Accepts(c, layerMask, q)) continue;
 				if (c.Shape.Cast(origin, d, radius, maxDistance, out float dist, out Vector3 p, out Vector3 n, out bool inside))
 					hits.Add(new RaycastHit { point = p, normal = n, distance = dist, m_Collider = c });

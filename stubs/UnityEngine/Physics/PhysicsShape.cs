@@ -35,7 +35,7 @@ namespace UnityEngine
 			return s;
 		}
 
-		public bool BoundsOverlap(in PhysicsShape o) =>
+		public readonly bool BoundsOverlap(in PhysicsShape o) =>
 			min.x <= o.max.x && max.x >= o.min.x && min.y <= o.max.y && max.y >= o.min.y && min.z <= o.max.z && max.z >= o.min.z;
 
 		// ---- closest points and distances ----
@@ -50,11 +50,11 @@ namespace UnityEngine
 		}
 
 		// Box frame: world point or direction to the box's own axes and back.
-		Vector3 ToBox(Vector3 v) => new Vector3(Vector3.Dot(v, ax), Vector3.Dot(v, ay), Vector3.Dot(v, az));
-		Vector3 FromBox(Vector3 v) => ax * v.x + ay * v.y + az * v.z;
+		readonly Vector3 ToBox(Vector3 v) => new Vector3(Vector3.Dot(v, ax), Vector3.Dot(v, ay), Vector3.Dot(v, az));
+		readonly Vector3 FromBox(Vector3 v) => ax * v.x + ay * v.y + az * v.z;
 
 		// Closest point of the solid shape to p (p itself when inside).
-		public Vector3 ClosestPoint(Vector3 p)
+		public readonly Vector3 ClosestPoint(Vector3 p)
 		{
 			if (isBox) {
 				Vector3 l = ToBox(p - center);
@@ -71,10 +71,10 @@ namespace UnityEngine
 			return q + d * (radius / m);
 		}
 
-		public float Distance(Vector3 p) => (p - ClosestPoint(p)).magnitude;
+		public readonly float Distance(Vector3 p) => (p - ClosestPoint(p)).magnitude;
 
 		// Smallest distance from the segment a-b to the shape (convex along the segment: golden-section search).
-		public float SegmentDistance(Vector3 a, Vector3 b)
+		public readonly float SegmentDistance(Vector3 a, Vector3 b)
 		{
 			if ((b - a).sqrMagnitude < 1e-12f) return Distance(a);
 			float lo = 0f, hi = 1f;
@@ -127,7 +127,7 @@ namespace UnityEngine
 
 		// Sweeps a sphere of radius sweep (0: a ray) from o along the unit direction d. Returns false when nothing is
 		// hit within maxDistance; startsInside is set when the swept sphere (or the ray origin) already overlaps the shape.
-		public bool Cast(Vector3 o, Vector3 d, float sweep, float maxDistance, out float distance, out Vector3 point, out Vector3 normal, out bool startsInside)
+		public readonly bool Cast(Vector3 o, Vector3 d, float sweep, float maxDistance, out float distance, out Vector3 point, out Vector3 normal, out bool startsInside)
 		{
 			distance = 0f; point = Vector3.zero; normal = Vector3.zero; startsInside = false;
 			if (!CrossesBounds(o, d, Math.Max(0f, sweep), maxDistance)) return false;
@@ -181,7 +181,7 @@ namespace UnityEngine
 		}
 
 		// Quick test of the swept segment against the world bounds grown by the sweep radius.
-		bool CrossesBounds(Vector3 o, Vector3 d, float sweep, float maxDistance)
+		readonly bool CrossesBounds(Vector3 o, Vector3 d, float sweep, float maxDistance)
 		{
 			float tmin = 0f, tmax = maxDistance;
 			for (int i = 0; i < 3; i++) {

@@ -104,6 +104,8 @@ namespace UnityEngine
 		// Bumped whenever a body comes or goes, so colliders look up attachedRigidbody again.
 		internal static int s_Epoch;
 
+		public Rigidbody() { s_Epoch++; }
+
 		internal override void OnEngineAwake() => s_Epoch++;
 		internal override void OnEngineEnable() { s_Epoch++; LiveComponents<Rigidbody>.Add(this); }
 		internal override void OnEngineDisable() { s_Epoch++; LiveComponents<Rigidbody>.Remove(this); }

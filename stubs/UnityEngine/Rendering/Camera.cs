@@ -1,7 +1,9 @@
-// Stand-in for UnityEngine.Camera: stored settings; projectionMatrix from fov/aspect/near/far (or the
-// orthographic size) unless set, worldToCameraMatrix from the transform unless set, cullingMatrix their
-// product unless set; point and ray conversions through those matrices; Camera.main is the enabled camera
-// tagged "MainCamera" (cameras register as they are enabled); the pre-cull/render callbacks are kept but never raised; Render is a no-op.
+// Stand-in for UnityEngine.Camera and GeometryUtility: stored settings; projectionMatrix from
+// fov/aspect/near/far (or the orthographic size) unless set, worldToCameraMatrix from the transform unless
+// set, cullingMatrix their product unless set; points and rays go through those matrices; Camera.main is the
+// first enabled camera tagged "MainCamera" (cameras register as they are enabled); the pre-cull/render
+// callbacks are kept but never raised; Render is a no-op. GeometryUtility computes frustum planes and
+// plane/box tests for real.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
@@ -134,7 +136,7 @@ namespace UnityEngine
 		public void RemoveCommandBuffers(CameraEvent evt) { m_CommandBuffers?.Remove(evt); }
 
 		public bool TryGetCullingParameters(bool stereoAware, out ScriptableCullingParameters cullingParameters) {
-			cullingParameters = new ScriptableCullingParameters { cullingMatrix = cullingMatrix };
+			cullingParameters = new ScriptableCullingParameters();
 			return true;
 		}
 	}

@@ -1,4 +1,4 @@
-// Stand-in support: clears the rendering statics (shader globals and keywords, RenderSettings, the current
+// Part of the rendering stand-ins: clears the rendering statics (shader globals and keywords, RenderSettings, the current
 // camera) when the host calls EngineLoop.Reset.
 using System.Runtime.CompilerServices;
 using UnityEngine.Rendering;
@@ -13,7 +13,6 @@ namespace UnityEngine
 				Shader.ResetGlobals();
 				Camera.ResetRegistry();
 				RenderSettings.sun = null;
-				RenderSettings.skybox = null;
 				RenderSettings.fog = false;
 				RenderSettings.ambientMode = AmbientMode.Skybox;
 				RenderSettings.ambientLight = new Color(0.2f, 0.2f, 0.2f, 1f);

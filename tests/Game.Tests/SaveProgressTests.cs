@@ -1,0 +1,157 @@
+using System.Collections.Generic;
+using System.IO;
+using Steamworks;
+using UnityEngine;
+using Utility;
+using Welbelor.Achievements;
+using Welbelor.Save;
+using Xunit;
+using static LoadGameStateSystem;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// Jobs 6 (save points), 7 (secrets and switches) and 18 (achievements).
+	/// </summary>
+	public class SaveProgressTests : EngineTest
+	{
+		static SaveSystem.GameProgressData Saved => UiHelpers.ReadProgress().savedData;
+
+		static void Reboot()
+		{
+			EngineLoop.Reset();
+			UiHelpers.BootSaveOnly();
+		}
+
+		[Fact]
+		public void Job06_SavePoints_MoveForwardOnly_ForcedStepBackKeepsMax_AndSurviveReboot()
+		{
+			SaveSystem save = UiHelpers.BootSaveOnly();
+			Assert.Equal(GameStates.intro, Saved.gameState);
+
+			save.TriggerSavePoint(GameStates.firstWarp);
+			UiHelpers.WaitSaved();
+			Assert.Equal(GameStates.firstWarp, Saved.gameState);
+			Assert.Equal(GameStates.firstWarp, Saved.maxGameState);
+
+			// An older state is ignored: nothing is saved.
+			save.TriggerSavePoint(GameStates.introFinished);
+			Assert.True(save.IsReady);
+			Assert.Equal(GameStates.firstWarp, save.GameProgressSave.savedData.gameState);
+
+			// Forced, the state goes back but the furthest state stays.
+			save.TriggerSavePoint(GameStates.introFinished, true);
+			UiHelpers.WaitSaved();
+			Assert.Equal(GameStates.introFinished, Saved.gameState);
+			Assert.Equal(GameStates.firstWarp, Saved.maxGameState);
+
+			Reboot();
+			Assert.Equal(GameStates.introFinished, SaveSystem.Instance.GameProgressSave.savedData.gameState);
+			Assert.Equal(GameStates.firstWarp, Saved.maxGameState);
+		}
+
+		[Theory]
+		[InlineData(UiHelpers.Version, false, GameStates.cloakBoss)]
+		[InlineData("older-build", false, GameStates.intro)]
+		[InlineData(UiHelpers.Version, true, GameStates.intro)]
+		public void Job06_Boot_KeepsSaveOfThisBuild_ResetsOtherBuildOrUnreadableFile(string version, bool corrupt, GameStates expected)
+		{
+			UiHelpers.WriteProgress(new SaveSystem.GameProgressData { gameState = GameStates.cloakBoss, maxGameState = GameStates.cloakBoss }, version);
+			if (corrupt)
+			{
+				File.WriteAllBytes(UiHelpers.ProgressFile, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20 });
+			}
+
+			UiHelpers.BootSaveOnly();
+
+			Assert.Equal(expected, SaveSystem.Instance.GameProgressSave.savedData.gameState);
+			Assert.Equal(expected, Saved.gameState);
+			Assert.Equal(expected, Saved.maxGameState);
+			Assert.Equal(UiHelpers.Version, UiHelpers.ReadProgress().buildVersion);
+		}
+
+		[Fact]
+		public void Job07_SecretsAndSwitches_SetOneBitEach_SaveOnce_ReloadClearsOnlySwitches()
+		{
+			SaveSystem save = UiHelpers.BootSaveOnly();
+
+			save.TriggerSavePoint(GameSecrets.Moon_Cloak2);
+			UiHelpers.WaitSaved();
+			save.TriggerSavePoint(GameSecrets.Password_Sun);
+			UiHelpers.WaitSaved();
+			save.TriggerSavePoint(GameStateSwitches.OrbBotBridgeLeftBehind);
+			UiHelpers.WaitSaved();
+			Assert.Equal((1 << 7) | (1 << 21), Saved.secrets);
+			Assert.Equal(1 << 4, Saved.switches);
+
+			// A secret already found, and None, do not save again.
+			save.TriggerSavePoint(GameSecrets.Moon_Cloak2);
+			save.TriggerSavePoint(GameSecrets.None);
+			save.TriggerSavePoint(GameStateSwitches.None);
+			Assert.True(save.IsReady);
+
+			// Reloading the game (load a save point, the end of the game) clears the switches only.
+			LoadUtils.ReloadGame(GameStates.firstWarp);
+			UiHelpers.WaitSaved();
+			Assert.Equal((1 << 7) | (1 << 21), Saved.secrets);
+			Assert.Equal(0, Saved.switches);
+			Assert.True(Saved.WasSecretFound(GameSecrets.Password_Sun));
+			Assert.False(Saved.WasSecretFound(GameSecrets.Moon_Cloak1));
+		}
+
+		[Fact]
+		public void Job18_Achievements_UnlockReachesSteamAndIsStored()
+		{
+			UiHelpers.BootSaveOnly();
+			var stored = new List<string>();
+			Callback<UserAchievementStored_t>.Create(p => stored.Add(p.m_rgchAchievementName));
+			var achievements = new GameObject("Achievements").AddComponent<AchievementsManager>();
+
+			achievements.UnlockAchievement(AchievementType.Game_Completed);
+			EngineLoop.Run(3);
+
+			Assert.True(SteamUserStats.GetAchievement("Game_Completed", out bool achieved) && achieved);
+			Assert.Contains("Game_Completed", stored);
+		}
+
+		[Fact]
+		public void Job18_Achievements_DelayedUnlockWaitsGameTime_NoneAndEarlyUnlocksDropped()
+		{
+			var achievements = new GameObject("Achievements").AddComponent<AchievementsManager>();
+			// Before the platform is up the unlock is dropped.
+			achievements.UnlockAchievement(AchievementType.Ability_Cloak);
+			UiHelpers.BootSaveOnly();
+			Assert.False(SteamUserStats.GetAchievement("Ability_Cloak", out bool early) && early);
+
+			achievements = new GameObject("Achievements").AddComponent<AchievementsManager>();
+			achievements.UnlockAchievement(AchievementType.None);
+			achievements.UnlockAchievementDelayed(AchievementType.Ability_Bullet, 1f);
+			Time.timeScale = 0f;
+			EngineLoop.Run(120);
+			Assert.False(SteamUserStats.GetAchievement("Ability_Bullet", out bool paused) && paused);
+			Time.timeScale = 1f;
+			EngineLoop.Run(70);
+			Assert.True(SteamUserStats.GetAchievement("Ability_Bullet", out bool done) && done);
+		}
+
+		[Fact]
+		public void Job18_Achievements_ResyncedAtBootFromMaxStateAndSecrets()
+		{
+			var progress = new SaveSystem.GameProgressData { gameState = GameStates.intro, maxGameState = GameStates.cloakAbilityUnlocked };
+			progress.SetSecretFound(GameSecrets.Moon_Teleport2, true);
+			progress.SetSecretFound(GameSecrets.Moon_Bullet3, true);
+			UiHelpers.WriteProgress(progress);
+
+			UiHelpers.BootSaveOnly();
+
+			foreach (string id in new[] { "Ability_Transversium", "Ability_Cloak", "Moon_Teleport2" })
+			{
+				Assert.True(SteamUserStats.GetAchievement(id, out bool on) && on, id);
+			}
+			foreach (string id in new[] { "Ability_Teleport", "Moon_Bullet3", "Game_Completed" })
+			{
+				Assert.False(SteamUserStats.GetAchievement(id, out bool on) && on, id);
+			}
+		}
+	}
+}
