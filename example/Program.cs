@@ -1,12 +1,141 @@
-// The start: plays Unity's part (registers the scenes' builders, loads the boot scene, runs the frame loop).
+// The start: plays Unity's part. Sets PERSISTENT_DATA_PATH if unset, registers the scenes' builders (Scenes.cs),
+// loads the boot scene and runs the frame loop until Application.Quit or the number of frames given on the command
+// line, printing what happens: scene loads, screens shown, saves written, achievements sent.
+// Usage: Example [frames [key ...]]; the keys (UnityEngine.KeyCode names) stand for the player's keyboard: once the
+// first screen is up they are pressed one per second, in order (e.g. `Example 2500 Space` starts the intro).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Steamworks;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using Welbelor.Save;
+using Welbelor.UI;
 
 public static class Program
 {
 	public static int Main(string[] args)
 	{
-		int frames = args.Length > 0 && int.TryParse(args[0], out int n) ? n : 600;
-		EngineLoop.Run(frames);
+		// Without a count: until the first screen (intro or title menu) has been up for a second. The save and
+		// platform work runs on worker threads, so how many frames the boot takes varies.
+		int frames = args.Length > 0 && int.TryParse(args[0], out int n) ? n : 20000;
+		bool untilFirstScreen = args.Length == 0;
+		int firstScreenFrame = -1;
+		var keys = new Queue<KeyCode>();
+		for (int k = 1; k < args.Length; k++) keys.Enqueue(Enum.Parse<KeyCode>(args[k], true));
+		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH")))
+			Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-example-data"));
+		Console.WriteLine("persistent data: " + Application.persistentDataPath);
+
+		var watch = new Watch();
+		SceneManager.sceneLoaded += (scene, mode) => Print("scene loaded: " + scene.name + " (" + mode + ")");
+		SceneManager.sceneUnloaded += scene => Print("scene unloaded: " + scene.name);
+		Callback<UserAchievementStored_t>.Create(a => Print("achievement sent to Steam: " + a.m_rgchAchievementName));
+		Scenes.Boot();
+		for (int i = 0; i < frames && !EngineLoop.QuitRequested; i++)
+		{
+			EngineLoop.RunFrame();
+			watch.Check();
+			if (firstScreenFrame < 0 && Scenes.TopScreen != null
+				&& (Scenes.TopScreen.Type == UIScreenType.Intro || Scenes.TopScreen.Type == UIScreenType.Pause_Splash))
+				firstScreenFrame = i;
+			if (untilFirstScreen && firstScreenFrame >= 0 && i - firstScreenFrame >= 60) break;
+			if (firstScreenFrame >= 0 && keys.Count > 0 && (i - firstScreenFrame) % 60 == 59)
+			{
+				KeyCode key = keys.Dequeue();
+				Print("key pressed: " + key);
+				Input.SetKey(key, true);
+				EngineLoop.RunFrame();
+				Input.SetKey(key, false);
+			}
+		}
+		Print(EngineLoop.QuitRequested ? "Application.Quit" : "stopped");
 		return 0;
+	}
+
+	static void Print(string line) => Console.WriteLine("[frame " + Time.frameCount + "] " + line);
+
+	/// <summary>Polls what the program reports: the top screen, the save files, the boot's milestones.</summary>
+	sealed class Watch
+	{
+		readonly Dictionary<string, DateTime> _files = new Dictionary<string, DateTime>();
+		readonly HashSet<string> _said = new HashSet<string>();
+		UIScreen _top;
+		bool _frozen;
+
+		public Watch()
+		{
+			// Files already there (from an earlier run) count as seen.
+			if (Directory.Exists(Application.persistentDataPath))
+				foreach (string file in Directory.GetFiles(Application.persistentDataPath, "*.far", SearchOption.AllDirectories))
+					_files[file] = File.GetLastWriteTimeUtc(file);
+		}
+
+		void Once(string key, bool when, Func<string> text)
+		{
+			if (when && _said.Add(key)) Print(text());
+		}
+
+		public void Check()
+		{
+			Once("platform", Welbelor.Platform.PlatformManager.Initialized, () => "PlatformManager created (Steam user " + SteamUser.GetSteamID() + ")");
+			SaveSystem save = SaveSystem.Instance;
+			Once("save", save != null && save.HasLoadedProgressSave && save.HasLoadedSettingsSave,
+				() => "saves loaded: gameState=" + save.GameProgressSave.savedData.gameState + " maxGameState=" + save.GameProgressSave.savedData.maxGameState
+					+ ", volume=" + save.GameSettingsSave.savedData.volume);
+			Once("wake", SceneActivator.IsWakeUpDone, () => "SceneActivator woke the main scene's sleeping components");
+			Once("config", SceneActivator.IsWakeUpDone && Globals.instance != null && !Globals.instance.config.isDirty,
+				() => "Globals applied its config (language " + I2.Loc.LocalizationManager.CurrentLanguage + ")");
+			Once("player", Globals.player != null && Scenes.TopScreen != null, () => "player placed at " + Globals.player.transform.position);
+			bool frozen = Globals.player != null && Globals.player.IsFrozen();
+			if (_frozen && !frozen && Globals.player != null) Print("player can move");
+			_frozen = frozen;
+
+			UIScreen top = Scenes.TopScreen;
+			if (!ReferenceEquals(top, _top))
+			{
+				_top = top;
+				if (top is SplashScreen menu)
+				{
+					var items = menu.GetComponentInChildren<UIMenuListControl>().CurrentMenuModel.Items.ConvertAll(item => item.Id);
+					Print("screen shown: title menu (" + string.Join(" / ", items) + ")");
+				}
+				else if (top != null) Print("screen shown: " + top.Type);
+			}
+
+			string dir = Application.persistentDataPath;
+			if (!Directory.Exists(dir)) return;
+			foreach (string file in Directory.GetFiles(dir, "*.far", SearchOption.AllDirectories))
+			{
+				DateTime t = File.GetLastWriteTimeUtc(file);
+				if (_files.TryGetValue(file, out DateTime seen) && seen == t) continue;
+				string what = Describe(file);
+				if (what == null) continue; // still being written: look again next frame
+				_files[file] = t;
+				Print("save written: " + Path.GetRelativePath(dir, file) + what);
+			}
+		}
+
+		static string Describe(string file)
+		{
+			try
+			{
+				byte[] bytes = File.ReadAllBytes(file);
+				if (file.EndsWith("UniverseProgressSave.far"))
+				{
+					var data = SaveSerializer.DeserializeSaveDataFromBytes<SaveSystem.GameProgressData>(bytes, true);
+					return " (encrypted; gameState=" + data.savedData.gameState + ")";
+				}
+				return " (plain; " + bytes.Length + " bytes)";
+			}
+			catch (IOException)
+			{
+				return null;
+			}
+			catch (Exception e)
+			{
+				return " (unreadable: " + e.GetType().Name + ")";
+			}
+		}
 	}
 }

@@ -184,13 +184,7 @@ public class AudioGlobals : MonoBehaviour {
 				sources.Remove(asc);
 				continue;
 			}
-			try {
-				UpdateSource(asc, hasPlayer, playerPos);
-			} catch (Exception e) {
-				// One broken source must not silence the others.
-				asc.state = AudioSourceController.State.UnknownError;
-				Debug.LogException(e);
-			}
+			UpdateSource(asc, hasPlayer, playerPos);
 		}
 	} // LateUpdate()
 
@@ -262,13 +256,7 @@ public class AudioGlobals : MonoBehaviour {
 	/// else DisabledWhileStopped.
 	/// </summary>
 	private static void Suspend(AudioSourceController asc) {
-		bool wasPlaying = asc.isPlaying();
 		asc.StopIfPlaying();
-		if (wasPlaying) {
-			// StopIfPlaying only stops the slots it flagged as started; every slot is stopped here.
-			asc.Stop();
-			asc.state = AudioSourceController.State.DisabledWhilePlaying;
-		}
 	} // Suspend()
 
 	private static bool IsCulled(AudioSourceController asc, bool hasPlayer, Vector3 playerPos) {

@@ -565,7 +565,7 @@ public class AudioSourceController : UniverseBehaviour, IEventInstanceController
 					if (inst.isValid())
 					{
                         StartEvtInstance(transformUpdateMode, time, inst);
-                        instState.maybePlaying = true;
+                        evtInstances[nextEvtInstanceRoundRobinIdx].maybePlaying = true;
 					}
 
 					// Advances even when the slot's handle is invalid and wraps around. With 3
@@ -584,7 +584,7 @@ public class AudioSourceController : UniverseBehaviour, IEventInstanceController
 						if (playbackState == PLAYBACK_STATE.STOPPED)
 						{
                             StartEvtInstance(transformUpdateMode, time, instState.instance);
-                            instState.maybePlaying = true;
+                            evtInstances[i].maybePlaying = true;
                             break;
 						}
 					}

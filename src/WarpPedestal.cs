@@ -190,6 +190,7 @@ public class WarpPedestal : MonoBehaviour, iStompable
 	private void Awake()
 	{
 		orbContainer = GetComponent<OrbContainer>();
+		lookAt = GetComponent<LookAt>();
 		if ((bool)animator)
 		{
 			animator.keepAnimatorStateOnDisable = true;

@@ -21,6 +21,9 @@ namespace Game.Tests
 			Directory.CreateDirectory(DataPath);
 			Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", DataPath);
 			EngineLoop.Reset();
+			// The game's statics start as in a fresh run.
+			PlayerInput.inputFrozen = false;
+			PlayerInput.inputFrozenByMenu = false;
 		}
 
 		public virtual void Dispose()

@@ -15,12 +15,65 @@ namespace Game.Tests
 	/// </summary>
 	public class SaveProgressTests : EngineTest
 	{
-		static SaveSystem.GameProgressData Saved => UiHelpers.ReadProgress().savedData;
+		static SaveSystem.GameProgressData Saved => BootHelpers.ReadProgress().savedData;
 
 		static void Reboot()
 		{
 			EngineLoop.Reset();
 			UiHelpers.BootSaveOnly();
+		}
+
+		static SaveProgressTrigger NewSaveTrigger(World w, GameStates state)
+		{
+			Transform t = WorldHelpers.Node("SaveProgressTrigger", w.Root, new Vector3(3f, 1f, 0f));
+			t.gameObject.SetActive(false);
+			var box = t.gameObject.AddComponent<BoxCollider>();
+			box.size = new Vector3(1f, 2f, 4f);
+			box.isTrigger = true;
+			var trigger = t.gameObject.AddComponent<SaveProgressTrigger>();
+			trigger.gameState = state;
+			t.gameObject.SetActive(true);
+			return trigger;
+		}
+
+		[Fact]
+		public void Job06_SaveProgressTrigger_PlayerWalksIn_ProgressFileRaised()
+		{
+			WorldHelpers.BuildWorld(w => NewSaveTrigger(w, GameStates.firstWarp));
+			Assert.Equal(GameStates.intro, Saved.gameState);
+
+			UiHelpers.WalkRight(30);
+			UiHelpers.WaitSaved();
+
+			Assert.Equal(GameStates.firstWarp, Saved.gameState);
+			Assert.Equal(GameStates.firstWarp, Saved.maxGameState);
+			Assert.Equal(UiHelpers.Version, BootHelpers.ReadProgress().buildVersion);
+		}
+
+		[Theory]
+		[InlineData("key", GameStates.firstWarp, false)]
+		[InlineData("orb", GameStates.firstWarp, false)]
+		[InlineData("", GameStates.test, false)]
+		[InlineData("force", GameStates.test, true)]
+		public void Job06_SaveProgressTrigger_NeedsKeyOrOrbWhenAsked_OlderStateOnlyWhenForced(string condition, GameStates state, bool saves)
+		{
+			World world = WorldHelpers.BuildWorld(w =>
+			{
+				SaveProgressTrigger trigger = NewSaveTrigger(w, state);
+				trigger.requirePlayerHasAKey = condition == "key";
+				trigger.forceReSave = condition == "force";
+				if (condition == "orb")
+				{
+					WorldHelpers.NewOrb("RequiredOrb", w.Root, new Vector3(-10f, 1f, 10f), null, null).gameObject.AddComponent<GuidComponent>().SetGuid("required_orb");
+					trigger.requireThatPlayerCarriesThisOrb_ref = new GuidReference("required_orb");
+				}
+			});
+
+			UiHelpers.WalkRight(30);
+			UiHelpers.WaitSaved();
+
+			Assert.True(world.Player.transform.position.x > 3f);
+			Assert.Equal(saves ? state : GameStates.intro, Saved.gameState);
 		}
 
 		[Fact]
@@ -59,7 +112,7 @@ namespace Game.Tests
 			UiHelpers.WriteProgress(new SaveSystem.GameProgressData { gameState = GameStates.cloakBoss, maxGameState = GameStates.cloakBoss }, version);
 			if (corrupt)
 			{
-				File.WriteAllBytes(UiHelpers.ProgressFile, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20 });
+				File.WriteAllBytes(BootHelpers.ProgressFile, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20 });
 			}
 
 			UiHelpers.BootSaveOnly();
@@ -67,7 +120,50 @@ namespace Game.Tests
 			Assert.Equal(expected, SaveSystem.Instance.GameProgressSave.savedData.gameState);
 			Assert.Equal(expected, Saved.gameState);
 			Assert.Equal(expected, Saved.maxGameState);
-			Assert.Equal(UiHelpers.Version, UiHelpers.ReadProgress().buildVersion);
+			Assert.Equal(UiHelpers.Version, BootHelpers.ReadProgress().buildVersion);
+		}
+
+		[Fact]
+		public void Job07_MoonChargeDevice_HoldAction_SecretSavedAndAchievementUnlocked()
+		{
+			MoonChargeDevice moon = null;
+			WorldHelpers.BuildWorld(w => moon = UiHelpers.NewMoonDevice(w, new Vector3(3f, 0f, 0f), GameSecrets.Moon_Cloak1, AchievementType.Moon_Cloak1));
+			UiHelpers.WalkRight(25);
+
+			WorldHelpers.Action(true);
+			EngineLoop.Run(60);
+			Assert.InRange(moon.GetChargeFrac(), 0.2f, 0.9f);
+			EngineLoop.Run(120);
+			UiHelpers.WaitSaved();
+
+			Assert.Equal(1 << (int)GameSecrets.Moon_Cloak1, Saved.secrets);
+			Assert.True(SteamUserStats.GetAchievement("Moon_Cloak1", out bool achieved) && achieved);
+		}
+
+		[Fact]
+		public void Job07_MoonChargeDevice_ReleasedEarlyNoSecret_FoundSecretLoadsFinished()
+		{
+			MoonChargeDevice moon = null;
+			WorldHelpers.BuildWorld(w => moon = UiHelpers.NewMoonDevice(w, new Vector3(3f, 0f, 0f), GameSecrets.Moon_Teleport1, AchievementType.Moon_Teleport1));
+			UiHelpers.WalkRight(25);
+			WorldHelpers.Action(true);
+			EngineLoop.Run(90);
+			WorldHelpers.Action(false);
+			EngineLoop.Run(120);
+			Assert.Equal(0f, moon.GetChargeFrac());
+			Assert.Equal(0, Saved.secrets);
+
+			// A secret found in an earlier run: the statue is gone at load and charging does nothing.
+			EngineLoop.Reset();
+			var progress = new SaveSystem.GameProgressData { gameState = GameStates.intro, maxGameState = GameStates.intro };
+			progress.SetSecretFound(GameSecrets.Moon_Teleport1, true);
+			UiHelpers.WriteProgress(progress);
+			WorldHelpers.BuildWorld(w => moon = UiHelpers.NewMoonDevice(w, new Vector3(3f, 0f, 0f), GameSecrets.Moon_Teleport1, AchievementType.Moon_Teleport1));
+			Assert.False(moon.moonAncestor.gameObject.activeSelf);
+			UiHelpers.WalkRight(25);
+			WorldHelpers.Action(true);
+			EngineLoop.Run(60);
+			Assert.Equal(0f, moon.GetChargeFrac());
 		}
 
 		[Fact]

@@ -1,8 +1,9 @@
 // Stand-in for UnityEngine.Animator and its value types (AnimatorStateInfo, AnimatorClipInfo, AnimatorTransitionInfo,
 // AnimatorControllerParameter(+Type), RuntimeAnimatorController, AnimatorCullingMode): a parameter store, and per layer
 // the state last set by Play/CrossFade*, whose time advances by speed in the frame loop's update (while the Animator is
-// enabled and active) and in Update(dt); every state's clip lasts one second; no transitions (they complete at once);
-// disabling resets states and parameters unless keepAnimatorStateOnDisable.
+// enabled and active) and in Update(dt); every state's clip lasts one second; no cross-fades (they complete at once);
+// a controller's exit-time transitions (RuntimeAnimatorController.AddExitTransition, the asset's graph) move on to the
+// next state once its time is reached; disabling resets states and parameters unless keepAnimatorStateOnDisable.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -37,6 +38,11 @@ namespace UnityEngine
 
 	public class RuntimeAnimatorController : Object
 	{
+		// The controller asset's transitions that leave a state on its exit time (host API: the asset's graph).
+		internal readonly List<(int from, string to, float exitTime)> m_ExitTransitions = new List<(int, string, float)>();
+
+		public void AddExitTransition(string fromState, string toState, float exitTime = 1f) =>
+			m_ExitTransitions.Add((Animator.StringToHash(fromState), toState, exitTime));
 	}
 
 	public struct AnimatorStateInfo
@@ -266,6 +272,13 @@ namespace UnityEngine
 		{
 			float dt = deltaTime * speed;
 			foreach (LayerState s in m_Layers.Values) s.time += dt;
+			if (runtimeAnimatorController == null) return;
+			foreach (KeyValuePair<int, LayerState> layer in new List<KeyValuePair<int, LayerState>>(m_Layers))
+				foreach ((int from, string to, float exitTime) t in runtimeAnimatorController.m_ExitTransitions)
+					if ((t.from == layer.Value.fullPath || t.from == layer.Value.shortName) && layer.Value.time >= t.exitTime * ClipLength) {
+						SetState(t.to, layer.Key, null);
+						break;
+					}
 		}
 
 		internal override void OnEngineEnable() => LiveComponents<Animator>.Add(this);

@@ -24,6 +24,9 @@ namespace UnityEngine
         const BindingFlags Inst = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         public static float FrameTime { get; set; } = 1f / 60f;
+        // A frame lasts at least this long in real time, so thread-pool work and Task.Delay (file IO in the save
+        // handlers, async platform init) progress beside the frames as they do in a running game.
+        public static int MinRealFrameMilliseconds { get; set; } = 1;
         public static bool QuitRequested { get; internal set; }
         public static readonly List<Exception> LoggedExceptions = new List<Exception>();
 
@@ -70,11 +73,14 @@ namespace UnityEngine
             SynchronizationContext previous = SynchronizationContext.Current;
             s_Context.m_MainThreadId = Thread.CurrentThread.ManagedThreadId;
             if (previous != s_Context) SynchronizationContext.SetSynchronizationContext(s_Context);
+            long start = Environment.TickCount64;
             try { RunFrameBody(); }
             finally
             {
                 if (previous != s_Context) SynchronizationContext.SetSynchronizationContext(previous);
             }
+            int rest = MinRealFrameMilliseconds - (int)(Environment.TickCount64 - start);
+            if (rest > 0) Thread.Sleep(rest);
         }
 
         static void RunFrameBody()

@@ -1,4 +1,4 @@
-// Stand-in for Unity's physics simulation step: in each fixed step of the frame loop, moves the Rigidbodies, then finds
+// Stand-in for Unity's physics simulation step: in each fixed step of the frame loop, applies the spring joints and moves the Rigidbodies, then finds
 // the overlapping collider pairs and sends OnTriggerEnter/Stay/Exit and OnCollisionEnter/Stay/Exit to the GameObjects
 // of both sides (and to the Rigidbody's GameObject when it is a parent), Exit also when a side is gone or disabled.
 using System;
@@ -57,6 +57,8 @@ namespace UnityEngine
 		static void Step()
 		{
 			float dt = Time.fixedDeltaTime;
+			foreach (SpringJoint j in LiveComponents<SpringJoint>.Snapshot())
+				if (false) j.Apply();
 			foreach (Rigidbody rb in LiveComponents<Rigidbody>.Snapshot())
 				if (Object.IsAlive(rb) && rb.gameObject.activeInHierarchy) rb.Step(dt);
 

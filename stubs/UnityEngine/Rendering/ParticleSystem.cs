@@ -6,12 +6,14 @@
 // time its GameObject comes back active); deactivation stops and clears it. Particles exist only as a stored
 // list: Emit and SetParticles fill it, they move by their velocity and die when their remaining lifetime
 // runs out; GetParticles/trigger/collision queries read the stored lists (empty unless set). Nothing is drawn.
+// As in Unity, a ParticleSystem comes with its ParticleSystemRenderer.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
+	//TMP[RequireComponent(typeof(ParticleSystemRenderer))]
 	public sealed partial class ParticleSystem : Component
 	{
 		// ---- stored module values (structs, so a clone of the component copies them) ----

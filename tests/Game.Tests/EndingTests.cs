@@ -1,0 +1,115 @@
+using Steamworks;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Welbelor.Save;
+using Welbelor.UI;
+using static LoadGameStateSystem;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Game.Tests
+{
+	/// <summary>Jobs 45-47: the end of the chapter, the endings and the end of the demo.</summary>
+	public class EndingTests : EngineTest
+	{
+		readonly ITestOutputHelper _out;
+		public EndingTests(ITestOutputHelper o)
+		{
+			_out = o;
+			BossHelpers.ResetGameStatics();
+		}
+
+		/// <summary>Boots the game, streams in the space ending scene and lets the final warp reach it.</summary>
+		static void PlayEnding()
+		{
+			BossHelpers.RegisterSpaceEnding("SpaceEnding", "SuperSecret");
+			Globals.instance.sceneActivator.LoadSceneDynamic("SpaceEnding");
+			Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<Welbelor.SpaceEndingWrapper>() != null, 60));
+			var wrapper = Object.FindObjectOfType<Welbelor.SpaceEndingWrapper>();
+			EngineLoop.Run(5);
+			Assert.False(wrapper.spaceEnding.gameObject.activeSelf);
+			wrapper.ActivateSpaceEnding(); // the final warp reaches space; the timeline plays and stops
+			Assert.True(EngineLoop.RunUntil(() => Scenes.TopScreen is CreditsScreen, 200), "no credits");
+		}
+
+		static bool SceneLoaded(string name) => SceneManager.GetSceneByName(name).isLoaded;
+
+		[Fact]
+		public void Job46_Ending_TimelineStopUnlocksGameCompletedRollsCreditsAndRestartsAtIntro()
+		{
+			BootHelpers.BootToFirstScreen();
+			Globals before = Globals.instance;
+			PlayEnding();
+			Assert.True(SteamUserStats.GetAchievement("Game_Completed", out bool achieved) && achieved);
+
+			Assert.True(EngineLoop.RunUntil(() => Scenes.TopScreen is IntroScreen && Globals.instance != before, 8000), "no restart");
+			Assert.False(SceneLoaded("SpaceEnding"));
+			Assert.False(SceneLoaded("SuperSecret"));
+			Assert.Equal(GameStates.intro, BootHelpers.ReadProgress().savedData.gameState);
+		}
+
+		[Theory]
+		[InlineData(5, false)]
+		[InlineData(6, true)]
+		public void Job46_Ending_SuperSecretSceneNeedsAllSixPasswords(int passwords, bool superSecret)
+		{
+			BootHelpers.BootToFirstScreen();
+			var all = new[] { GameSecrets.Password_Transversium, GameSecrets.Password_Cloak, GameSecrets.Password_Teleport,
+				GameSecrets.Password_Bullet, GameSecrets.Password_Bullet2, GameSecrets.Password_Sun };
+			for (int i = 0; i < passwords; i++)
+				SaveSystem.Instance.TriggerSavePoint(all[i]);
+			PlayEnding();
+			EngineLoop.Run(10);
+			Assert.Equal(superSecret, SceneLoaded("SuperSecret"));
+			Assert.False(SceneLoaded("SpaceEnding"));
+		}
+
+		[Fact]
+		public void Job47_DemoEnd_TriggerShowsCanvasAndFreezesPlayer()
+		{
+			EndDemoTrigger end = null;
+			GameObject hidden = null;
+			World w = WorldHelpers.BuildWorld(x =>
+			{
+				end = WorldHelpers.TriggerBox("EndDemo", x.Root, new Vector3(4, 0.5f, 0), new Vector3(2, 2, 4)).gameObject.AddComponent<EndDemoTrigger>();
+				end.endOfDemoCanvas = new GameObject("EndOfDemoCanvas");
+				end.endOfDemoCanvas.SetActive(false);
+				hidden = new GameObject("HiddenInDemo");
+				BossHelpers.Guid(hidden, "demo_hidden");
+				end.deactivate_ref = new GuidReference("demo_hidden");
+			});
+			Assert.False(hidden.activeSelf);
+
+			WorldHelpers.Arrows(Vector2.right);
+			EngineLoop.RunUntil(() => end.endOfDemoCanvas.activeSelf, 300);
+			WorldHelpers.Arrows(Vector2.zero);
+			_out.WriteLine("pos " + w.Player.transform.position);
+
+			Assert.True(end.endOfDemoCanvas.activeSelf);
+			Assert.True(w.Player.IsFrozen());
+			Assert.True(w.Player.IsPhysicsFrozen());
+		}
+
+		[Fact]
+		public void Job47_DemoEnd_CoreLiftPlateStompShowsGlobalCanvas()
+		{
+			PressurePlateInteractive plate = null;
+			World w = WorldHelpers.BuildWorld(x =>
+			{
+				plate = WorldHelpers.NewStompPlate("CoreLiftPlate", x.Root, new Vector3(3, 0, 0));
+				x.Root.gameObject.AddComponent<Sun_CoreLift>().warpPointPlaceholder = plate;
+				x.Globals.endOfDemoCanvas = new GameObject("EndOfDemoCanvas");
+				x.Globals.endOfDemoCanvas.SetActive(false);
+			});
+			WorldHelpers.Arrows(Vector2.right);
+			EngineLoop.RunUntil(() => w.Player.transform.position.x > 2.8f, 200);
+			WorldHelpers.Arrows(Vector2.zero);
+			EngineLoop.Run(30);
+			WorldHelpers.TapAction();
+			EngineLoop.RunUntil(() => w.Globals.endOfDemoCanvas.activeSelf, 120);
+
+			Assert.True(w.Globals.endOfDemoCanvas.activeSelf);
+			Assert.True(w.Player.IsFrozen());
+		}
+	}
+}

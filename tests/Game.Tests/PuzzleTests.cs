@@ -1,0 +1,379 @@
+using UnityEngine;
+using Xunit;
+using static Game.Tests.PuzzleHelpers;
+using static Game.Tests.WorldHelpers;
+
+namespace Game.Tests
+{
+	/// <summary>Jobs 32-39: keys, lifts, doors, pipes, robots, orb thieves, hazards and password puzzles.</summary>
+	public class PuzzleTests : EngineTest
+	{
+		static void NoErrors()
+		{
+			Assert.True(EngineLoop.LoggedExceptions.Count == 0, string.Join("\n", EngineLoop.LoggedExceptions));
+		}
+
+		[Fact]
+		public void Job33_Lift_PlateSendsTheBlockToTheOtherStationAndBack()
+		{
+			Lift lift = null;
+			World w = BuildWorld(x =>
+			{
+				lift = Lift(x.Root, new Vector3(5f, 0f, 10f), new Vector3(15f, 0f, 10f));
+				lift.pressurePlate = Plate(x.Root, new Vector3(4f, 0f, 0f));
+			});
+			Vector3 station1 = lift.target1.liftPoint.position, station2 = lift.target2.liftPoint.position;
+			Assert.Equal(station1, lift.liftBlock.position);
+			Assert.True(lift.target1.IsDoorOpen() && !lift.target2.IsDoorOpen());
+
+			WalkTo(w, new Vector3(4f, 0f, 0f));
+			Assert.Equal(Lift.LiftState.move, lift.CurrentState);
+			Assert.False(lift.target1.IsDoorOpen());
+			Assert.True(EngineLoop.RunUntil(() => lift.CurrentState == Lift.LiftState.idle, 300));
+			Assert.Equal(station2, lift.liftBlock.position);
+			Assert.True(lift.target2.IsDoorOpen() && !lift.target1.IsDoorOpen());
+
+			// Stepping off the plate raises it and calls the lift back.
+			WalkTo(w, Vector3.zero);
+			Assert.True(EngineLoop.RunUntil(() => lift.CurrentState == Lift.LiftState.idle && lift.liftBlock.position == station1, 300));
+			Assert.True(lift.target1.IsDoorOpen());
+			NoErrors();
+		}
+
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void Job34_Door_OrbInTheSwitchOpensTheDoorAndTakingItOutClosesIt(bool startOpen)
+		{
+			OrbSwitch sw = null;
+			Door door = null;
+			Orb orb = null;
+			World w = BuildWorld(x =>
+			{
+				NewContainer("Socket", x.Root, new Vector3(0f, 0f, 1.5f), "socket");
+				orb = NewOrb("Orb", x.Root, new Vector3(0f, 1f, 1.5f), null, "socket");
+				sw = Switch("Switch", x.Root, new Vector3(6f, 0f, 0f));
+				door = Door(x.Root, new Vector3(6f, 0f, 8f));
+				door.orbSwitch = sw;
+				door.startOpen = startOpen; // an open door is closed by the orb
+			});
+			Vector3 closed = door.doorL.localPosition + (startOpen ? Vector3.right * door.moveDistance : Vector3.zero);
+			Vector3 open = closed + Vector3.left * door.moveDistance;
+			Vector3 closedR = door.doorR.localPosition + (startOpen ? Vector3.left * door.moveDistance : Vector3.zero);
+			Assert.Equal(startOpen ? open : closed, door.doorL.localPosition);
+
+			PickUp(w, orb);
+			PutDown(w, sw.GetComponent<OrbContainer>());
+			EngineLoop.Run(60);
+			Assert.Equal(startOpen ? closed : open, door.doorL.localPosition);
+			Assert.Equal(startOpen ? closedR : closedR + Vector3.right * door.moveDistance, door.doorR.localPosition);
+
+			PickUp(w, orb);
+			EngineLoop.Run(60);
+			Assert.Equal(startOpen ? open : closed, door.doorL.localPosition);
+			NoErrors();
+		}
+
+		[Fact]
+		public void Job35_Pipe_OrbPutIntoTheEntranceTravelsTheSplineAndExits()
+		{
+			PipeSystem pipes = null;
+			Orb orb = null;
+			World w = BuildWorld(x =>
+			{
+				NewContainer("Socket", x.Root, new Vector3(0f, 0f, 1.5f), "socket");
+				orb = NewOrb("Orb", x.Root, new Vector3(0f, 1f, 1.5f), null, "socket");
+				pipes = Pipes(x.Root, new Vector3(5f, 1f, 0f), new Vector3(5f, 1f, 3f), new Vector3(8f, 2f, 6f), new Vector3(11f, 1f, 6f));
+			});
+			var entrance = pipes.GetComponentInChildren<PipeEntrance>();
+			var spline = pipes.GetComponentInChildren<SmoothPath>();
+			var exit = pipes.GetComponentInChildren<PipeEnding>().orbContainer;
+
+			PickUp(w, orb);
+			PutDown(w, entrance.orbContainer);
+			Assert.True(EngineLoop.RunUntil(() => orb.GetCurrentPipeSystem() == pipes, 10));
+			Assert.Null(entrance.orbContainer.GetOrb());
+			// Halfway along the spline the orb is at the curve's middle (it follows a spring-smoothed point on it).
+			Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(orb.transform.position, spline.GetPosition(0.5f)) < 0.3f, 300));
+			Assert.True(EngineLoop.RunUntil(() => exit.GetOrb() == orb, 300));
+			Assert.Null(orb.GetCurrentPipeSystem());
+			EngineLoop.Run(2);
+			Assert.Equal(exit.orbAttachPos.position, orb.transform.position);
+			NoErrors();
+		}
+	
+		/// <summary>A bullet hits the switch (its target takes the impact, as a flying bullet's ray hit does).</summary>
+		static void Hit(Gameplay.BulletSwitch sw)
+		{
+			sw.GetComponent<Gameplay.BulletAbilityBulletTarget>().OnImpact(null);
+			EngineLoop.Run(45);
+		}
+
+		static Gameplay.SwitchPassword PasswordWorld(out World w, out Orb orb)
+		{
+			Gameplay.SwitchPassword pw = null;
+			Orb o = null;
+			w = BuildWorld(x =>
+			{
+				NewContainer("Socket", x.Root, new Vector3(0f, 0f, 1.5f), "socket");
+				o = NewOrb("Orb", x.Root, new Vector3(0f, 1f, 1.5f), null, "socket");
+				pw = SwitchPassword(x, new Vector3(0f, 0f, 16f), 4);
+			});
+			orb = o;
+			return pw;
+		}
+
+		[Fact]
+		public void Job39_SwitchPassword_SwitchesHitInOrderOpenTheBridgeGate()
+		{
+			Gameplay.SwitchPassword pw = PasswordWorld(out World w, out Orb orb);
+			Vector3 down = pw.switchesDown.position;
+			Assert.Equal(down, pw.switchesHolder.position);
+
+			PickUp(w, orb);
+			WalkTo(w, new Vector3(0f, 0f, 11f));
+			Assert.True(EngineLoop.RunUntil(() => pw.switchesHolder.position == pw.switchesUp.position, 300), "the ring did not rise");
+			EngineLoop.Run(10);
+			foreach (Gameplay.BulletSwitch sw in pw.allSwitches)
+				Hit(sw);
+			Assert.True(EngineLoop.RunUntil(() => !pw.bridgeDoor.enabled, 900), "the gate did not open");
+			Assert.True(pw.extendingBridge.isExtended);
+			Assert.Equal(down, pw.switchesHolder.position);
+			NoErrors();
+		}
+	
+		[Fact]
+		public void Job39_SwitchPassword_WrongOrderResetsTheRingAndNeedsAnOrbToAppear()
+		{
+			Gameplay.SwitchPassword pw = PasswordWorld(out World w, out Orb orb);
+			// Arriving without an orb leaves the ring under water.
+			WalkTo(w, new Vector3(0f, 0f, 11f));
+			EngineLoop.Run(200);
+			Assert.Equal(pw.switchesDown.position, pw.switchesHolder.position);
+
+			WalkTo(w, new Vector3(0f, 0f, 1.5f), 0.3f);
+			PickUp(w, orb);
+			WalkTo(w, new Vector3(0f, 0f, 11f));
+			Assert.True(EngineLoop.RunUntil(() => pw.switchesHolder.position == pw.switchesUp.position, 300));
+			EngineLoop.Run(10);
+			foreach (int i in new[] { 1, 0, 2, 3 })
+				Hit(pw.allSwitches[i]);
+			// The ring sinks, the switches are switched off again while it is hidden, and it comes back up.
+			Assert.True(EngineLoop.RunUntil(() => pw.allSwitches[0].GetState() == Gameplay.BulletSwitch.State.SwitchedOff, 300));
+			Assert.True(EngineLoop.RunUntil(() => pw.switchesHolder.position == pw.switchesUp.position, 300));
+			Assert.True(pw.bridgeDoor.enabled);
+			Assert.False(pw.extendingBridge.isExtended);
+
+			foreach (Gameplay.BulletSwitch sw in pw.allSwitches)
+				Hit(sw);
+			Assert.True(EngineLoop.RunUntil(() => !pw.bridgeDoor.enabled, 900));
+			NoErrors();
+		}
+	
+		[Fact]
+		public void Job32_Key_LeavesTheHiveFollowsThePlayerIntoTheSwitchAndTheDoorOpensAndSaves()
+		{
+			Key key = null;
+			KeySwitch keySwitch = null;
+			KeyDoorBehavior door = null;
+			World w = BuildWorld(x =>
+			{
+				At<Cheat>("Cheat", x.Root, Vector3.zero).cheatKeysParent = Node("CheatKeys", x.Root, Vector3.zero);
+				key = KeyHive(x.Root, new Vector3(0f, 0f, 8f), new Vector3(3f, 0f, 3f), "key_switch", out _);
+				door = KeyDoor(x.Root, new Vector3(14f, 0f, 10f), "key_switch", new Vector3(14f, 0f, 20f), LoadGameStateSystem.GameStates.firstKeyHiveFinished, out keySwitch);
+			});
+			int switchedOn = 0;
+			keySwitch.switchOn += () => switchedOn++;
+			Assert.False(key.gameObject.activeSelf);
+
+			WalkTo(w, new Vector3(3f, 0f, 3f)); // touch the pole: the hive opens
+			EngineLoop.Run(240);
+			WalkTo(w, new Vector3(0f, 0f, 5.5f)); // come close: the key leaves the hive
+			Assert.True(EngineLoop.RunUntil(key.IsFollowingPlayer, 10));
+			WalkTo(w, new Vector3(4f, 0f, 0f));
+			EngineLoop.Run(60);
+			Vector3 offset = key.transform.position - w.Player.transform.position;
+			Assert.True(key.IsFollowingPlayer() && new Vector2(offset.x, offset.z).magnitude < 2f, "the key does not follow");
+			WalkTo(w, new Vector3(8f, 0f, 8f));
+
+			// Within reach of the switch the key flies into its hole and the switch turns on.
+			Assert.True(EngineLoop.RunUntil(() => switchedOn == 1, 900), "the key was not inserted");
+			Assert.False(key.gameObject.activeSelf);
+			Assert.Equal(keySwitch.keyHole.position, key.transform.position);
+
+			// The lit path leads to the door: standing at it opens the door, which saves.
+			WalkTo(w, new Vector3(14f, 0f, 18f));
+			Assert.True(EngineLoop.RunUntil(() => !door.collidersToRemoveAtTime[0].enabled, 900), "the door did not open");
+			UiHelpers.WaitSaved();
+			Assert.Equal(LoadGameStateSystem.GameStates.firstKeyHiveFinished, UiHelpers.ReadProgress().savedData.gameState);
+			NoErrors();
+		}
+	
+		static DeepWaterZone Water(Transform parent, Vector3 at, Vector3 size)
+		{
+			Box("Water", parent, at, size, true);
+			return parent.Find("Water").gameObject.AddComponent<DeepWaterZone>();
+		}
+
+		/// <summary>Distance the player covers walking right for half a second.</summary>
+		static float Stride(World w)
+		{
+			Vector3 start = w.Player.transform.position;
+			Arrows(Vector2.right);
+			EngineLoop.Run(30);
+			return w.Player.transform.position.x - start.x;
+		}
+
+		[Fact]
+		public void Job38_DeepWater_SlowsThePlayerWhileInsideAndOverlappingZonesKeepIt()
+		{
+			World w = BuildWorld(x =>
+			{
+				Water(x.Root, new Vector3(-5f, 0f, 0f), new Vector3(12f, 2f, 6f));
+				Water(Node("Pond", x.Root, Vector3.zero), new Vector3(3f, 0f, 0f), new Vector3(8f, 2f, 6f));
+			}, new Vector3(-25f, 0f, 0f));
+			Arrows(Vector2.right);
+			EngineLoop.Run(30); // up to speed
+			float dry = Stride(w);
+			Assert.True(EngineLoop.RunUntil(() => w.Player.transform.position.x > -9f, 120));
+			EngineLoop.Run(30);
+			Assert.InRange(Stride(w), dry * 0.4f, dry * 0.6f);
+			// Out of the first zone while in the second: still slowed; out of both: back to full speed.
+			Assert.True(EngineLoop.RunUntil(() => w.Player.transform.position.x > 3f, 300));
+			Assert.InRange(Stride(w), dry * 0.4f, dry * 0.6f);
+			Assert.True(EngineLoop.RunUntil(() => w.Player.transform.position.x > 8f, 300));
+			EngineLoop.Run(90);
+			Assert.InRange(Stride(w), dry * 0.95f, dry * 1.05f);
+			NoErrors();
+		}
+	
+		[Fact]
+		public void Job38_Butterfly_LandedStaysUntilTheRunningPlayerComesNearThenFliesAroundItsSpot()
+		{
+			Butterfly fly = null;
+			World w = BuildWorld(x =>
+			{
+				fly = At<Butterfly>("Butterfly", x.Root, new Vector3(12f, 3f, 0f));
+				fly.startLanded = true;
+				fly.firstScareDistance = 4f;
+				fly.wing1 = Child<MeshFilter>("Wing1", fly.transform).transform;
+				fly.wing2 = Child<MeshFilter>("Wing2", fly.transform).transform;
+			});
+			Vector3 landed = fly.transform.position;
+			Assert.Equal(3f - 2.825f, landed.y, 3);
+			EngineLoop.Run(300); // nobody near: it stays on the ground (it has never flown)
+			Assert.Equal(landed, fly.transform.position);
+
+			WalkTo(w, new Vector3(9f, 0f, 0f));
+			EngineLoop.Run(120);
+			Assert.True(fly.transform.position.y > landed.y + 0.5f, "it did not take off");
+			for (int i = 0; i < 10; i++)
+			{
+				EngineLoop.Run(60);
+				Vector3 d = fly.transform.position - new Vector3(12f, 3f, 0f);
+				Assert.True(new Vector2(d.x, d.z).magnitude < fly.targetPosRadius + 2f && Mathf.Abs(d.y) < 2f, "it flew away from its spot: " + d);
+			}
+			NoErrors();
+		}
+	
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void Job37_OrbThief_TakesTheCarriedOrbAndDropsItIntoAFreeContainer(bool leftTaken)
+		{
+			OrbGrabber thief = null;
+			OrbContainer left = null, right = null;
+			Orb orb = null;
+			World w = BuildWorld(x =>
+			{
+				NewContainer("Socket", x.Root, new Vector3(0f, 0f, 1.5f), "socket");
+				orb = NewOrb("Orb", x.Root, new Vector3(0f, 1f, 1.5f), null, "socket");
+				left = NewContainer("Left", x.Root, new Vector3(16f, 0f, -3f), "left");
+				right = NewContainer("Right", x.Root, new Vector3(16f, 0f, 3f));
+				if (leftTaken)
+					NewOrb("OtherOrb", x.Root, new Vector3(16f, 1f, -3f), null, "left");
+				thief = Thief(x.Root, new Vector3(8f, 0f, 0f), left, right);
+			});
+			OrbContainer free = leftTaken ? right : left;
+			PickUp(w, orb);
+			WalkTo(w, new Vector3(8f, 0f, 0f), 1f);
+			Assert.Null(w.Player.GetCarriedOrb());
+			Assert.True(thief.IsOrbGrabbed());
+			Assert.Equal(orb, thief.GetOrb());
+			Assert.True(EngineLoop.RunUntil(() => free.GetOrb() == orb, 900), "the orb was not dropped into the free container");
+			EngineLoop.Run(2);
+			Assert.Equal(free.orbAttachPos.position, orb.transform.position);
+			Assert.NotEqual(orb, (leftTaken ? left : right).GetOrb());
+			NoErrors();
+		}
+	
+		[Fact]
+		public void Job36_OrbBot_WithAnOrbFollowsThePlayerAndDocksInTheSocketItPasses()
+		{
+			Gameplay.OrbBot bot = null;
+			OrbRobotKeyHole socket = null;
+			Orb orb = null;
+			World w = BuildWorld(x =>
+			{
+				NewContainer("Socket", x.Root, new Vector3(0f, 0f, 1.5f), "socket");
+				orb = NewOrb("Orb", x.Root, new Vector3(0f, 1f, 1.5f), null, "socket");
+				bot = Bot(x.Root, new Vector3(5f, 0f, 0f));
+				socket = BotSocket(x.Root, new Vector3(5f, 0f, 15f));
+			});
+			Gameplay.OrbBot docked = null;
+			socket.botAttachedEvent += b => docked = b;
+
+			// Without an orb the bot stays where it is.
+			WalkTo(w, new Vector3(-6f, 0f, 0f));
+			EngineLoop.Run(60);
+			Assert.Equal(new Vector3(5f, 0f, 0f), bot.transform.position);
+
+			WalkTo(w, new Vector3(0f, 0f, 1.5f), 0.3f);
+			PickUp(w, orb);
+			PutDown(w, bot.orbContainer);
+			WalkTo(w, new Vector3(-8f, 0f, -5f));
+			EngineLoop.Run(120);
+			float gap = Vector3.Distance(bot.transform.position, w.Player.transform.position);
+			Assert.InRange(gap, 2f, bot.trackMinimumThreshold);
+
+			// Walking past the socket, the bot turns off to it and docks with its orb.
+			WalkTo(w, new Vector3(5f, 0f, 20f));
+			Assert.True(EngineLoop.RunUntil(() => docked == bot, 300), "the bot did not dock");
+			Assert.Equal(socket.GetAttachPosition(), bot.transform.position);
+			Assert.Equal(orb, socket.GetOrb());
+			NoErrors();
+		}
+	
+		[Fact]
+		public void Job33_Lift_OneWayOrbLiftStopsWhereItIsWhenTheOrbIsTaken()
+		{
+			Lift lift = null;
+			OrbSwitch sw = null;
+			Orb orb = null;
+			World w = BuildWorld(x =>
+			{
+				NewContainer("Socket", x.Root, new Vector3(0f, 0f, 1.5f), "socket");
+				orb = NewOrb("Orb", x.Root, new Vector3(0f, 1f, 1.5f), null, "socket");
+				sw = Switch("Switch", x.Root, new Vector3(4f, 0f, 0f));
+				lift = Lift(x.Root, new Vector3(5f, 0f, 10f), new Vector3(25f, 0f, 10f));
+				lift.orbSwitch = sw;
+				lift.onlyMoveOneWay = true;
+			});
+			PickUp(w, orb);
+			PutDown(w, sw.GetComponent<OrbContainer>());
+			Assert.True(EngineLoop.RunUntil(() => lift.CurrentState == Lift.LiftState.move, 5));
+			EngineLoop.Run(30);
+			PickUp(w, orb);
+			Assert.Equal(Lift.LiftState.paused, lift.CurrentState);
+			Vector3 stopped = lift.liftBlock.position;
+			Assert.True(stopped.x > lift.target1.liftPoint.position.x + 1f && stopped.x < lift.target2.liftPoint.position.x - 1f);
+			EngineLoop.Run(60);
+			Assert.Equal(stopped, lift.liftBlock.position);
+
+			PutDown(w, sw.GetComponent<OrbContainer>()); // goes on to the far station, never back
+			Assert.True(EngineLoop.RunUntil(() => lift.CurrentState == Lift.LiftState.idle, 600));
+			Assert.Equal(lift.target2.liftPoint.position, lift.liftBlock.position);
+			NoErrors();
+		}
+	}
+}

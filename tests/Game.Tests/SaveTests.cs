@@ -1,0 +1,57 @@
+using System.IO;
+using UnityEngine;
+using Welbelor.Save;
+using Xunit;
+using static Game.Tests.BootHelpers;
+using static LoadGameStateSystem;
+
+namespace Game.Tests
+{
+	/// <summary>The save's validity checks the boot (job 1) rests on: which files are kept, which give defaults.</summary>
+	public class SaveTests : EngineTest
+	{
+		public enum Case { OtherBuildNotVerified, Empty, PlainJson }
+
+		[Theory]
+		[InlineData(Case.OtherBuildNotVerified, GameStates.firstDoor)]
+		[InlineData(Case.Empty, GameStates.intro)]
+		[InlineData(Case.PlainJson, GameStates.intro)]
+		public void Job01_Boot_CaseKeptOrReplacedByDefaults(Case file, GameStates expected)
+		{
+			WriteProgress(GameStates.firstDoor, GameStates.firstDoor, file == Case.OtherBuildNotVerified ? "0.9" : Scenes.BuildVersion);
+			if (file == Case.Empty) File.WriteAllBytes(ProgressFile, new byte[0]);
+			if (file == Case.PlainJson)
+				File.WriteAllText(ProgressFile, "{\"fileName\":\"UniverseProgressSave\",\"buildVersion\":\"" + Scenes.BuildVersion
+					+ "\",\"saveVersion\":0,\"savedData\":{\"gameState\":25,\"maxGameState\":25,\"secrets\":0,\"switches\":0}}");
+
+			BootToFirstScreen(boot => FindSaveSystem(boot).verifyBuildId = file != Case.OtherBuildNotVerified);
+
+			Assert.Equal(expected, SaveSystem.Instance.GameProgressSave.savedData.maxGameState);
+			Assert.Equal(expected, ReadProgress().savedData.gameState); // rewritten by the boot, encrypted again
+		}
+
+		[Fact]
+		public void Job01_Boot_SettingsFile_PlainAndNotBuildChecked_KeptAsWritten()
+		{
+			Directory.CreateDirectory(SaveFolder);
+			string settings = "{\"fileName\":\"UniverseSettingsSave\",\"buildVersion\":\"0.9\",\"saveVersion\":0,\"savedData\":"
+				+ "{\"keyBindings\":\"\",\"language\":\"French\",\"rumbleOn\":false,\"volume\":0.4,\"brightness\":0.5}}";
+			File.WriteAllText(SettingsFile, settings);
+
+			BootToFirstScreen();
+
+			SaveSystem.GameSettingsData loaded = SaveSystem.Instance.GameSettingsSave.savedData;
+			Assert.Equal(0.4f, loaded.volume);
+			Assert.Equal("French", loaded.language);
+			Assert.False(loaded.rumbleOn);
+			Assert.Equal(settings, File.ReadAllText(SettingsFile)); // a file that loaded is not written back
+		}
+
+		static SaveSystem FindSaveSystem(UnityEngine.SceneManagement.Scene boot)
+		{
+			foreach (GameObject root in boot.GetRootGameObjects())
+				if (root.GetComponent<SaveSystem>() != null) return root.GetComponent<SaveSystem>();
+			return null;
+		}
+	}
+}

@@ -1,0 +1,287 @@
+using System.Reflection;
+using I2.Loc;
+using InControl;
+using UnityEngine;
+using Welbelor.Save;
+using Welbelor.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// Jobs 9-14: the settings reached from the pause menu, applied at once and written to the settings
+	/// file when their screen hides, and read back on the next boot.
+	/// </summary>
+	public class SettingsTests : EngineTest
+	{
+		static UIScreenType Top => Scenes.TopScreen.Type;
+
+		// Engine-wide values the settings change (kept by the engine, and by Globals across scene loads).
+		readonly int _width = Screen.width, _height = Screen.height;
+		readonly bool _fullScreen = Screen.fullScreen;
+		readonly Resolution[] _resolutions = Screen.resolutions;
+		readonly string _language = LocalizationManager.CurrentLanguage;
+
+		public override void Dispose()
+		{
+			base.Dispose();
+			Screen.SetResolution(_width, _height, _fullScreen);
+			Screen.resolutions = _resolutions;
+			LocalizationManager.CurrentLanguage = _language;
+			typeof(Globals).GetField("_lastSavedConfig", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		}
+
+		static void OpenSettings()
+		{
+			UiHelpers.BootToGame();
+			UiHelpers.PressPad(InputControlType.Start);
+			UiHelpers.Choose("settings");
+		}
+
+		static void BackToGame()
+		{
+			for (int i = 0; i < 4 && Top != UIScreenType.InGameScreen; i++)
+			{
+				BootHelpers.Press(KeyCode.Escape);
+			}
+			Assert.Equal(UIScreenType.InGameScreen, Top);
+		}
+
+		/// <summary>Quits the program (the engine writes its PlayerPrefs) and boots it again into the game.</summary>
+		static void Restart()
+		{
+			Application.Quit();
+			EngineLoop.RunFrame();
+			EngineLoop.Reset();
+			UiHelpers.BootToGame();
+		}
+
+		static float MasterVolume
+		{
+			get
+			{
+				AudioSystem.instance.studioSystem.getBus("bus:/", out FMOD.Studio.Bus bus);
+				bus.getVolume(out float volume);
+				return volume;
+			}
+		}
+
+		[Fact]
+		public void Job09_Volume_StepsDownAppliedToMasterBusAndSavedOnHide()
+		{
+			OpenSettings();
+			UiHelpers.Choose("volume");
+			BootHelpers.Press(KeyCode.LeftArrow);
+			BootHelpers.Press(KeyCode.LeftArrow);
+			BootHelpers.Press(KeyCode.Return);
+
+			Assert.Equal(0.6f, AudioGlobals.instance.GetVolume(), 3);
+			Assert.Equal(0.6f, MasterVolume, 3);
+			Assert.Equal(1f, UiHelpers.ReadSettings().savedData.volume);
+
+			BackToGame();
+			Assert.Equal(0.6f, UiHelpers.WaitSettingsFile(s => s.volume < 1f).volume, 3);
+
+			Restart();
+			Assert.Equal(0.6f, MasterVolume, 3);
+		}
+
+		[Fact]
+		public void Job09_Volume_ClampedTo0And1_UnchangedSettingsNotRewritten()
+		{
+			OpenSettings();
+			UiHelpers.Choose("volume");
+			BootHelpers.Press(KeyCode.RightArrow);
+			Assert.Equal(1f, AudioGlobals.instance.GetVolume());
+			for (int i = 0; i < 7; i++)
+			{
+				BootHelpers.Press(KeyCode.LeftArrow);
+			}
+			Assert.Equal(0f, AudioGlobals.instance.GetVolume());
+			BootHelpers.Press(KeyCode.Return);
+			BackToGame();
+			UiHelpers.WaitSettingsFile(s => s.volume == 0f);
+
+			// Opening and leaving a settings screen without a change writes nothing.
+			System.IO.File.Delete(BootHelpers.SettingsFile);
+			UiHelpers.PressPad(InputControlType.Start);
+			UiHelpers.Choose("settings");
+			UiHelpers.Choose("controller");
+			BackToGame();
+			EngineLoop.Run(30);
+			Assert.False(System.IO.File.Exists(BootHelpers.SettingsFile));
+		}
+
+		[Fact]
+		public void Job10_Language_ChosenInListAppliedAndSaved()
+		{
+			LocalizationManager.CurrentLanguage = "English";
+			OpenSettings();
+			UiHelpers.Choose("language");
+			Assert.Equal(UIScreenType.LanguageChange, Top);
+			Assert.Equal("English", UiHelpers.TopMenu.CurrentMenuModel.HighlightedItem.Id);
+
+			UiHelpers.Choose("German");
+			Assert.Equal("German", LocalizationManager.CurrentLanguage);
+			Assert.Equal(UIScreenType.Pause, Top);
+			Assert.Equal("German", UiHelpers.WaitSettingsFile(s => s.language == "German").language);
+		}
+
+		[Theory]
+		[InlineData(null, "English")]
+		[InlineData("Korean", "Korean")]
+		public void Job10_Language_AtBootSavedLanguageWins_ElseSteamLanguage(string saved, string expected)
+		{
+			LocalizationManager.CurrentLanguage = "French";
+			if (saved != null)
+			{
+				UiHelpers.WriteSettings(new SaveSystem.GameSettingsData { language = saved }, Scenes.BuildVersion);
+			}
+			UiHelpers.BootToGame();
+			Assert.Equal(expected, LocalizationManager.CurrentLanguage);
+		}
+
+		[Fact]
+		public void Job11_Brightness_AdjustedOnItsScreenAndSaved()
+		{
+			OpenSettings();
+			UiHelpers.Choose("graphics");
+			UiHelpers.Choose("brightness");
+			Assert.Equal(UIScreenType.BrightnessAdjust, Top);
+			BootHelpers.Press(KeyCode.RightArrow);
+			Assert.Equal(0.7f, Globals.instance.settingsManager.GetBrightness(), 3);
+			BootHelpers.Press(KeyCode.Return);
+			Assert.Equal(UIScreenType.Pause, Top);
+			Assert.Equal(0.7f, UiHelpers.WaitSettingsFile(s => s.brightness > 0.6f).brightness, 3);
+
+			BackToGame();
+			Restart();
+			Assert.Equal(0.7f, Globals.instance.settingsManager.GetBrightness(), 3);
+		}
+
+		[Fact]
+		public void Job12_ResolutionFullscreenAndFps_AppliedToTheEngine()
+		{
+			Screen.resolutions = new[]
+			{
+				new Resolution { width = 1024, height = 768, refreshRate = 60 },
+				new Resolution { width = 1280, height = 720, refreshRate = 60 },
+				new Resolution { width = 1680, height = 1050, refreshRate = 60 },
+				new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+			};
+			OpenSettings();
+			// First run: the largest resolution is set and remembered.
+			Assert.Equal(1920, Screen.width);
+			Assert.Equal(1, PlayerPrefs.GetInt("Welbelor.Cocoon.ResolutionIsSet"));
+
+			UiHelpers.Choose("graphics");
+			UiHelpers.Choose("resolution");
+			Assert.Equal(UIScreenType.ResolutionAdjust, Top);
+			BootHelpers.Press(KeyCode.LeftArrow);
+			Assert.Equal(1680, Screen.width);
+			Assert.Equal(1050, Screen.height);
+			BootHelpers.Press(KeyCode.LeftArrow);
+			BootHelpers.Press(KeyCode.LeftArrow);
+			// 4:3 is not offered.
+			Assert.Equal(1280, Screen.width);
+			BootHelpers.Press(KeyCode.Return);
+			Assert.Equal(UIScreenType.Pause, Top);
+
+			UiHelpers.Choose("fullscreen");
+			Assert.False(Screen.fullScreen);
+
+			UiHelpers.Choose("fps");
+			BootHelpers.Press(KeyCode.LeftArrow);
+			BootHelpers.Press(KeyCode.Return);
+			EngineLoop.Run(2);
+			Assert.Equal(30, Application.targetFrameRate);
+			Assert.Equal(2, QualitySettings.vSyncCount);
+			Assert.Equal((int)GameConfig.FrameRate.VSync30FPS, PlayerPrefs.GetInt("Welbelor.Cocoon.TargetFPS"));
+
+			BackToGame();
+			typeof(Globals).GetField("_lastSavedConfig", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			Restart();
+			// The next run keeps the resolution and reads the frame rate back from PlayerPrefs.
+			Assert.Equal(1280, Screen.width);
+			Assert.Equal(30, Application.targetFrameRate);
+		}
+
+		[Fact]
+		public void Job13_KeyboardRemap_ActionRebound_SavedAndLoadedOnNextBoot()
+		{
+			OpenSettings();
+			UiHelpers.Choose("keyboard");
+			Assert.Equal(UIScreenType.KeyboardSettings, Top);
+			UiHelpers.Choose("action");
+			Assert.True(PlayerInput.Actions.Action.IsListeningForBinding);
+			BootHelpers.Press(KeyCode.Z);
+			Assert.False(PlayerInput.Actions.Action.IsListeningForBinding);
+			Assert.Equal(new KeyBindingSource(InControl.Key.Z), PlayerInput.Actions.Action.Bindings[0]);
+
+			BackToGame();
+			string saved = UiHelpers.WaitSettingsFile(s => !string.IsNullOrEmpty(s.keyBindings)).keyBindings;
+			Assert.Equal(PlayerInput.Actions.Save(), saved);
+
+			Restart();
+			Assert.Equal(new KeyBindingSource(InControl.Key.Z), PlayerInput.Actions.Action.Bindings[0]);
+			Input.SetKey(KeyCode.Z, true);
+			EngineLoop.Run(1);
+			Assert.True(PlayerInput.Actions.Action.IsPressed);
+			Input.SetKey(KeyCode.Z, false);
+		}
+
+		[Fact]
+		public void Job13_KeyboardRemap_EscapeCancelsARebind_ResetDialogRestoresDefaults()
+		{
+			OpenSettings();
+			UiHelpers.Choose("keyboard");
+			UiHelpers.Choose("up");
+			BootHelpers.Press(KeyCode.Escape);
+			Assert.False(PlayerInput.Actions.Up.IsListeningForBinding);
+			Assert.Equal(new KeyBindingSource(InControl.Key.UpArrow), PlayerInput.Actions.Up.Bindings[0]);
+			Assert.Equal(UIScreenType.KeyboardSettings, Top);
+
+			BootHelpers.Press(KeyCode.Return);
+			BootHelpers.Press(KeyCode.W);
+			Assert.Equal(new KeyBindingSource(InControl.Key.W), PlayerInput.Actions.Up.Bindings[0]);
+			BootHelpers.Press(KeyCode.DownArrow);
+			UiHelpers.Choose("reset");
+			Assert.Equal(UIScreenType.Dialog, Top);
+			UiHelpers.Choose("option2");
+			Assert.Equal(UIScreenType.KeyboardSettings, Top);
+			Assert.Equal(new KeyBindingSource(InControl.Key.UpArrow), PlayerInput.Actions.Up.Bindings[0]);
+			Assert.Equal(PlayerInput.Actions.Save(), UiHelpers.WaitSettingsFile(s => s.keyBindings.Contains("UpArrow")).keyBindings);
+		}
+
+		[Fact]
+		public void Job14_ControllerSettings_RumbleOffAndAccessibilitySavedAndRestored()
+		{
+			OpenSettings();
+			UiHelpers.Choose("controller");
+			Assert.Equal(UIScreenType.ControllerSettings, Top);
+			Assert.True(RumbleManager.instance.isRumbleEnabled);
+			UiHelpers.Choose("rumble");
+			Assert.False(RumbleManager.instance.isRumbleEnabled);
+			UiHelpers.Choose("accessibility");
+			Assert.True(PlayerInput.GetAccessibility());
+
+			// Accessibility: the right stick moves and any face button acts.
+			UiHelpers.Pad.SetInput(InputControlType.RightStickLeft, 1f);
+			UiHelpers.Pad.SetInput(InputControlType.Action4, 1f);
+			EngineLoop.Run(1);
+			Assert.True(PlayerInput.Actions.Left.IsPressed);
+			Assert.True(PlayerInput.Actions.Action.IsPressed);
+			UiHelpers.Pad.SetInput(InputControlType.RightStickLeft, 0f);
+			UiHelpers.Pad.SetInput(InputControlType.Action4, 0f);
+
+			BackToGame();
+			var saved = UiHelpers.WaitSettingsFile(s => !s.rumbleOn);
+			Assert.Contains("RightStick", saved.keyBindings);
+
+			Restart();
+			Assert.False(RumbleManager.instance.isRumbleEnabled);
+			Assert.True(PlayerInput.GetAccessibility());
+			Assert.Equal(PlayerInputActions.JoystickActionMode.AllButtons, PlayerInput.Actions.JoystickActionBindingMode);
+		}
+	}
+}
