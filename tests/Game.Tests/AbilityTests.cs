@@ -240,5 +240,33 @@ namespace Game.Tests
 			Assert.True(cloak.GetToggleIsOn());
 			NoErrors();
 		}
+	
+		[Fact]
+		public void Job30_Turret_FiresTheBulletOrbAgainAndAgainUntilTheOrbIsTaken()
+		{
+			Orb orb = null;
+			OrbTurret turret = null;
+			Gameplay.BulletSwitch sw = null;
+			World w = BuildWorld(x =>
+			{
+				orb = AbilityOrb(x.Root, new Vector3(0f, 0f, 1.5f), "socket", OrbAbility.OrbAbilityTypes.Bullet, Orb.GfxStyles.Bullet);
+				BulletAbility(x.Root, orb);
+				turret = Turret(x.Root, new Vector3(4f, 0f, 4f));
+				sw = BulletSwitch("BulletSwitch", x.Root, new Vector3(14f, 1f, 4f)); // along the turret's right
+				sw.autoUnlock = true; // switches itself off a second after each hit
+			});
+			int hits = 0;
+			sw.switchActivated += () => hits++;
+			turret.shootInterval = 1.5f;
+
+			PickUp(w, orb);
+			PutDown(w, turret.orbContainer);
+			Assert.True(EngineLoop.RunUntil(() => hits == 2, 400), "the turret did not keep firing");
+
+			PickUp(w, orb);
+			EngineLoop.Run(300);
+			Assert.Equal(2, hits);
+			NoErrors();
+		}
 	}
 }

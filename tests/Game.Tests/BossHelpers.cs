@@ -2,6 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Gameplay.Bosses;
+using Gameplay.Bosses.BossStateMachine;
+using Gameplay.Bosses.Bullet;
+using Gameplay.Bosses.Cloak;
+using Gameplay.Bosses.Cloak.States;
+using Gameplay.Bosses.Sun;
+using Gameplay.Bosses.Teleport;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using static LoadGameStateSystem;
@@ -17,14 +24,12 @@ namespace Game.Tests
 		static readonly Assembly Engine = typeof(GameObject).Assembly;
 
 		/// <summary>
-		/// Fills the empty references of the components (and of their serializable nested objects) as a
-		/// scene holds them. A GameObject, Transform, engine component or ScriptableObject gets an object of
-		/// its own under <paramref name="parent"/> at the owner's position (renderers with a material of
-		/// their own; an empty array of them gets one; a material or mesh is a new one; a collider has no size; a mesh filter comes
-		/// with its renderer; a filler orb container takes no orb). A project component points at the one of its type already in the scene (live or
-		/// given, or made earlier by this call unless it is a small per-use part), else a new one is made and wired in turn, down to <paramref name="depth"/>
-		/// levels (a field named ...Prefab gets a prefab of its own); types in <paramref name="skip"/> stay empty.
-		/// Build under an inactive parent so that Awake runs once everything is set.
+		/// Fills the components' empty references (and their serializable nested objects') as a scene holds them:
+		/// engine parts, materials, meshes and settings assets get new ones under <paramref name="parent"/> at the
+		/// owner's position (seen things with a renderer, colliders without size, an empty engine array gets one);
+		/// a project component points at the scene's one of its type (live, given or made here; small per-use parts
+		/// excepted), else a new one is made and wired <paramref name="depth"/> levels down (...Prefab fields get a
+		/// prefab). Types in <paramref name="skip"/> stay empty. Build under an inactive parent, then activate.
 		/// </summary>
 		public static void Wire(Transform parent, IEnumerable<Component> components, int depth = 3, params Type[] skip)
 		{
@@ -43,9 +48,9 @@ namespace Game.Tests
 		/// <summary>Small parts a scene gives each user its own of; other project types are shared.</summary>
 		static readonly HashSet<Type> PerUse = new HashSet<Type>
 		{
-			typeof(CollisionEvents), typeof(Gameplay.Bosses.BossTrigger), typeof(Gameplay.Bosses.BossWeakSpot), typeof(AudioSourceController),
+			typeof(CollisionEvents), typeof(BossTrigger), typeof(BossWeakSpot), typeof(AudioSourceController),
 			typeof(OrbContainer), typeof(Orb), typeof(SpringPosition), typeof(LookAt), typeof(BossOrb), typeof(UniverseEvent),
-			typeof(Gameplay.Bosses.Cloak.CloakBossWall),
+			typeof(CloakBossWall),
 		};
 
 		sealed class Wiring
@@ -103,7 +108,7 @@ namespace Game.Tests
 			Object Make(Type t, string name, Vector3 at, int depth, bool prefab = false)
 			{
 				if (skip.Contains(t)) return null;
-				if (t == typeof(Material)) return new Material(Shader.Find("Standard"));
+				if (t == typeof(Material)) return Mat();
 				if (t == typeof(Mesh)) return new Mesh();
 				if (typeof(ScriptableObject).IsAssignableFrom(t))
 					return t.IsAbstract ? null : ScriptableObject.CreateInstance(t);
@@ -117,20 +122,32 @@ namespace Game.Tests
 				if (prefab) go = EngineLoop.NewPrefab(name);
 				else
 				{
+					// Each part hangs under a node of its own, as code may reach a part's parent.
+					var node = new GameObject(name + ".node").transform;
+					node.SetParent(parent, false);
 					go = new GameObject(name);
-					go.transform.SetParent(parent, false);
+					go.transform.SetParent(node, false);
 					go.transform.position = at;
 				}
-				if (t == typeof(GameObject)) return go;
-				if (t == typeof(Transform)) return go.transform;
+				if (t == typeof(GameObject))
+				{
+					go.AddComponent<MeshRenderer>().sharedMaterial = Mat(); // a scene object is mostly something seen
+					return go;
+				}
+				if (t == typeof(Transform))
+				{
+					go.AddComponent<MeshRenderer>().sharedMaterial = Mat();
+					return go.transform;
+				}
 				Component made = go.GetComponent(t) ?? go.AddComponent(t);
-				if (made is Renderer r) r.sharedMaterial = new Material(Shader.Find("Standard"));
+				if (made is Renderer r) r.sharedMaterial = Mat();
 				if (made is BoxCollider box) box.size = Vector3.zero; // shaped where a test needs it, else out of the way
+				if (made is ParticleSystem) (go.GetComponent<Renderer>() ?? go.AddComponent<ParticleSystemRenderer>()).sharedMaterial = Mat();
 				if (made is OrbContainer socket) socket.disablePutDown = true; // a filler socket takes no orb from the player
 				if (made is MeshFilter filter)
 				{
 					filter.sharedMesh = new Mesh();
-					go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+					go.AddComponent<MeshRenderer>().sharedMaterial = Mat();
 				}
 				if (!engine)
 				{
@@ -199,11 +216,12 @@ namespace Game.Tests
 			return (T)o;
 		}
 
-		public static T Add<T>(string name, Transform parent, Vector3 at) where T : Component
+		/// <summary>A new object carrying T under parent, at a position (default: the parent's).</summary>
+		public static T Add<T>(string name, Transform parent, Vector3? at = null) where T : Component
 		{
 			var go = new GameObject(name);
 			go.transform.SetParent(parent, false);
-			go.transform.position = at;
+			go.transform.position = at ?? (parent ? parent.position : Vector3.zero);
 			return go.GetComponent<T>() ?? go.AddComponent<T>();
 		}
 
@@ -235,19 +253,20 @@ namespace Game.Tests
 		}
 
 		static AnimationCurve Ramp() => AnimationCurve.Linear(0, 0, 1, 1);
+		static Material Mat() => new Material(Shader.Find("Standard"));
 
 		/// <summary>
 		/// The teleport boss arena (job 42) around <paramref name="center"/>: the arena handler with its
 		/// states, eight ring tiles, the boss with its three bodies, the bomb orb and the player's teleport orb.
 		/// </summary>
-		public static Gameplay.Bosses.Teleport.BossTeleportArenaHandler TeleportArena(Vector3 center,
-			Gameplay.Bosses.Teleport.BossTeleportArenaHandler.DebugStartPhases phase)
+		public static BossTeleportArenaHandler TeleportArena(Vector3 center,
+			BossTeleportArenaHandler.DebugStartPhases phase)
 		{
 			Transform h = Holder("TeleportArena");
-			var arena = Add<Gameplay.Bosses.Teleport.BossTeleportArenaHandler>("ArenaHandler", h, center);
-			arena.debugSkipTutorial = phase != Gameplay.Bosses.Teleport.BossTeleportArenaHandler.DebugStartPhases.None;
+			var arena = Add<BossTeleportArenaHandler>("ArenaHandler", h, center);
+			arena.debugSkipTutorial = phase != BossTeleportArenaHandler.DebugStartPhases.None;
 			arena.debugStartPhase = phase;
-			var boss = Add<MeshRenderer>("BossTeleport", h, center).gameObject.AddComponent<Gameplay.Bosses.Teleport.BossTeleport>();
+			var boss = Add<MeshRenderer>("BossTeleport", h, center).gameObject.AddComponent<BossTeleport>();
 			boss.arenaCenter = arena.transform;
 			boss.arenaHandler = arena;
 			arena.bossTeleport = boss;
@@ -262,25 +281,25 @@ namespace Game.Tests
 			for (int i = 0; i < 13; i++) cloakify.claokRenderers[i].renderer = Add<MeshRenderer>("Cloak" + i, cloakify.transform, center);
 			Set(anim, "_deathOrbTargets", Many<Transform>(3, "DeathOrbTarget", anim.transform));
 			Set(anim, "_deathCloakify", cloakify);
-			arena.arenaTiles = Many<Gameplay.Bosses.Teleport.BossTeleportArenaTile>(6, "Tile", h);
+			arena.arenaTiles = Many<BossTeleportArenaTile>(6, "Tile", h);
 			for (int i = 0; i < 6; i++)
 			{
-				Gameplay.Bosses.Teleport.BossTeleportArenaTile tile = arena.arenaTiles[i];
+				BossTeleportArenaTile tile = arena.arenaTiles[i];
 				tile.fieldIndex = i;
 				tile._bossTeleportArenaHandler = arena;
 				tile.transform.position = center + Quaternion.Euler(0, i * 60f, 0) * Vector3.forward * 12f;
 				tile.collisionEvents = Trigger<CollisionEvents>("TileTrigger", tile.transform, tile.transform.position, new Vector3(9, 4, 9));
 			}
-			var bomb = arena.bombOrbPrefab = Add<Gameplay.Bosses.Teleport.BossTeleportBombOrb>("BombOrb", h, center);
+			var bomb = arena.bombOrbPrefab = Add<BossTeleportBombOrb>("BombOrb", h, center);
 			bomb.arenaHandler = arena;
 			bomb.plantAnimator = Add<Animator>("Plant", h, center);
 			bomb.torpedoParentJoint = Add<Transform>("TorpedoJoint", bomb.plantAnimator.transform, center);
-			var orb = arena.bossTeleportOrb = Add<Gameplay.Bosses.Teleport.BossTeleportOrb>("TeleportOrb", h, center);
+			var orb = arena.bossTeleportOrb = Add<BossTeleportOrb>("TeleportOrb", h, center);
 			orb.arenaCenter = arena.transform;
 			orb.arenaHandler = arena;
 			orb.bossTeleport = boss;
 			orb.visualTeleportTarget = Add<SpringPosition>("VisualTeleportTarget", h, center).gameObject;
-			orb.orbSnap = Add<OrbContainer>("OrbSnap", h, center).gameObject.AddComponent<PullPhysicsOrb>().gameObject.AddComponent<Gameplay.Bosses.Cloak.PullPhysicsOrbSnap>();
+			orb.orbSnap = Add<OrbContainer>("OrbSnap", h, center).gameObject.AddComponent<PullPhysicsOrb>().gameObject.AddComponent<PullPhysicsOrbSnap>();
 			Set(arena, "idle.arenaTrigger", Trigger<CollisionEvents>("ArenaTrigger", h, center, new Vector3(30, 4, 30)));
 			Set(arena, "idle.preArenaTrigger", Trigger<CollisionEvents>("PreArenaTrigger", h, center + Vector3.back * 30, new Vector3(30, 4, 4)));
 			Set(arena, "restartBoss.duration", 0.5f);
@@ -288,7 +307,7 @@ namespace Game.Tests
 			Bridge(h, "teleport_bossBridge");
 			arena.warpPoints_ref = new GuidReference("teleport_warpPoint");
 			WorldHelpers.NewWarpPoint("WarpPoint", h, center + Vector3.forward * 20f, "teleport_warpPoint");
-			arena.cameraHandler = Add<Gameplay.Bosses.Teleport.BossTeleportCameraHandler>("CameraHandler", h, center);
+			arena.cameraHandler = Add<BossTeleportCameraHandler>("CameraHandler", h, center);
 			arena.cameraHandler.warpPoint_ref = new GuidReference("teleport_warpPoint");
 			arena.cameraHandler.blendBoxPivot = BlendBox("BossBlendBox", h, center);
 			// The fight's timings as the scene sets them (seconds).
@@ -367,13 +386,34 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// Turns a pull rotater as a player would: walks to its tethered orb, picks it up and walks along the arc
+		/// (and away from the tether's base, so it pulls) until the rotater is done.
+		/// </summary>
+		public static bool TurnPullRotater(World w, PullRotater rotater, Func<bool> done, int maxFrames)
+		{
+			Orb orb = rotater.pullPhysics.pullOrb;
+			PuzzleHelpers.WalkTo(w, orb.transform.position, 1.2f);
+			PuzzleHelpers.PickUp(w, orb);
+			for (int i = 0; i < maxFrames && !done(); i++)
+			{
+				Vector3 radial = rotater.objectToTranslate.position - rotater.rotationCenter.position;
+				Vector3 away = w.Player.transform.position - rotater.objectToTranslate.position;
+				Vector3 dir = new Vector3(radial.z, 0, -radial.x).normalized * rotater.pullSign + new Vector3(away.x, 0, away.z).normalized * 0.4f;
+				WorldHelpers.Arrows(new Vector2(Mathf.Abs(dir.x) > 0.38f ? Mathf.Sign(dir.x) : 0, Mathf.Abs(dir.z) > 0.38f ? Mathf.Sign(dir.z) : 0));
+				EngineLoop.RunFrame();
+			}
+			WorldHelpers.Arrows(Vector2.zero);
+			return done();
+		}
+
+		/// <summary>
 		/// Plays the cloak fight from the thruster's pull container as a player would: walks up to it, picks its
 		/// orb up and pulls away until the string snaps and the thruster lifts off, then hovers over the boss
 		/// and drops the bomb (the action button) whenever the beam is on it. Runs until done.
 		/// </summary>
-		public static bool FlyThrusterOntoBoss(Gameplay.Bosses.Cloak.BossCloak boss, Player player, Func<bool> done, int maxFrames)
+		public static bool FlyThrusterOntoBoss(BossCloak boss, Player player, Func<bool> done, int maxFrames)
 		{
-			Gameplay.Bosses.Cloak.WaterThruster thruster = boss.waterThruster;
+			WaterThruster thruster = boss.waterThruster;
 			Vector3 socket = thruster.pullPhysicsOrb.transform.position;
 			WorldHelpers.Arrows(Vector2.up);
 			EngineLoop.RunUntil(() => player.transform.position.z > socket.z - 1.5f, 300);
@@ -381,7 +421,7 @@ namespace Game.Tests
 			EngineLoop.Run(20);
 			WorldHelpers.TapAction();
 			WorldHelpers.Arrows(Vector2.down);
-			EngineLoop.RunUntil(() => thruster.ThrusterState == Gameplay.Bosses.Cloak.WaterThruster.ThrusterStates.Hover, 120);
+			EngineLoop.RunUntil(() => thruster.ThrusterState == WaterThruster.ThrusterStates.Hover, 120);
 			for (int i = 0; i < maxFrames && !done(); i++)
 			{
 				Vector3 d = boss.transform.position - player.transform.position;
@@ -398,14 +438,14 @@ namespace Game.Tests
 		/// Plays the teleport boss's final phase as a player would: keeps inside the ring on the far side from
 		/// the boss, and teleports onto the bomb orb once the boss has dropped its shield. Runs until done.
 		/// </summary>
-		public static bool DodgeAndTakeBomb(Gameplay.Bosses.Teleport.BossTeleportArenaHandler arena, Player player, Func<bool> done, int maxFrames)
+		public static bool DodgeAndTakeBomb(BossTeleportArenaHandler arena, Player player, Func<bool> done, int maxFrames)
 		{
 			Vector3 c = arena.transform.position;
 			for (int i = 0; i < maxFrames && !done(); i++)
 			{
-				Gameplay.Bosses.Teleport.BossTeleportBombOrb bomb = arena.bombOrbPrefab;
+				BossTeleportBombOrb bomb = arena.bombOrbPrefab;
 				Vector3 pos;
-				if (!arena.bossTeleport.ShieldActive && bomb.CurrentState == Gameplay.Bosses.Teleport.BossTeleportBombOrb.States.Idle)
+				if (!arena.bossTeleport.ShieldActive && bomb.CurrentState == BossTeleportBombOrb.States.Idle)
 					pos = bomb.transform.position;
 				else
 				{
@@ -500,7 +540,8 @@ namespace Game.Tests
 			boss.bombBeetle = Add<BombBeetle>("BombBeetle", h, center + Vector3.right * 6);
 			boss.bombBeetle.bossTransversium = boss;
 			boss.bombBeetle.bombRenderer = Add<MeshRenderer>("Bomb", boss.bombBeetle.transform, center);
-			boss.bombBeetle.bombRenderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = "InsideBombCreature" };
+			boss.bombBeetle.bombRenderer.sharedMaterial = Mat();
+			boss.bombBeetle.bombRenderer.sharedMaterial.name = "InsideBombCreature";
 			boss.bombBeetle.underSandMarker = Add<MeshRenderer>("UnderSandMarker", boss.bombBeetle.transform, center).transform;
 			boss.bombBeetle.particleSystemsParent = Add<ParticleSystem>("MontyMoleParticles", boss.bombBeetle.transform, center).transform;
 			boss.bossCamLogic = Add<BossTranversiumCameraLogic>("CameraLogic", h, center);
@@ -525,35 +566,35 @@ namespace Game.Tests
 		/// 5 units before the centre, and the camera logic. The boss starts at
 		/// <paramref name="debugPhase"/> (its debug field).
 		/// </summary>
-		public static Gameplay.Bosses.Cloak.BossCloak CloakArena(Vector3 center, int debugPhase, Vector3 thrusterAt)
+		public static BossCloak CloakArena(Vector3 center, int debugPhase, Vector3 thrusterAt)
 		{
 			Transform h = Holder("CloakArena");
 			CameraShakes();
 			var bossGo = new GameObject("BossCloak");
 			bossGo.transform.SetParent(h, false);
-			bossGo.transform.position = new Vector3(center.x, Gameplay.Bosses.Cloak.BossCloak.ArenaWaterLevel, center.z + 10);
-			var boss = bossGo.AddComponent<Gameplay.Bosses.Cloak.BossCloak>();
+			bossGo.transform.position = new Vector3(center.x, BossCloak.ArenaWaterLevel, center.z + 10);
+			var boss = bossGo.AddComponent<BossCloak>();
 			boss.bossPhase = debugPhase;
-			boss.states = new List<Gameplay.Bosses.BossStateMachine.BossStateBase>
+			boss.states = new List<BossStateBase>
 			{
-				bossGo.AddComponent<Gameplay.Bosses.Cloak.States.BossStateCloakIdle>(),
-				bossGo.AddComponent<Gameplay.Bosses.Cloak.States.BossStateCloakSurfaceChase>(),
-				bossGo.AddComponent<Gameplay.Bosses.Cloak.States.BossStateCloakBombLaunching>(),
-				bossGo.AddComponent<Gameplay.Bosses.Cloak.States.BossStateCloakTakeDamage>(),
-				bossGo.AddComponent<Gameplay.Bosses.Cloak.States.BossStateCloakDie>(),
-				bossGo.AddComponent<Gameplay.Bosses.Cloak.States.BossStateCloakGrabPlayer>(),
-				bossGo.AddComponent<Gameplay.Bosses.Cloak.States.BossStateCloakWaiting>(),
+				bossGo.AddComponent<BossStateCloakIdle>(),
+				bossGo.AddComponent<BossStateCloakSurfaceChase>(),
+				bossGo.AddComponent<BossStateCloakBombLaunching>(),
+				bossGo.AddComponent<BossStateCloakTakeDamage>(),
+				bossGo.AddComponent<BossStateCloakDie>(),
+				bossGo.AddComponent<BossStateCloakGrabPlayer>(),
+				bossGo.AddComponent<BossStateCloakWaiting>(),
 			};
-			boss.bossArea = new Gameplay.Bosses.Cloak.BossCloak.BossArea { anchor = Add<Transform>("BossAreaAnchor", h, new Vector3(center.x, -6, center.z)), size = 20 };
-			boss.activateTrigger = Trigger<Gameplay.Bosses.BossTrigger>("ActivateTrigger", h, center + Vector3.back * 5, new Vector3(20, 6, 2));
-			boss.deactivateTrigger = Trigger<Gameplay.Bosses.BossTrigger>("DeactivateTrigger", h, center + Vector3.back * 60, new Vector3(4, 4, 4));
+			boss.bossArea = new BossCloak.BossArea { anchor = Add<Transform>("BossAreaAnchor", h, new Vector3(center.x, -6, center.z)), size = 20 };
+			boss.activateTrigger = Trigger<BossTrigger>("ActivateTrigger", h, center + Vector3.back * 5, new Vector3(20, 6, 2));
+			boss.deactivateTrigger = Trigger<BossTrigger>("DeactivateTrigger", h, center + Vector3.back * 60, new Vector3(4, 4, 4));
 			boss.bossBridgePoweredByOrbs_ref = new GuidReference("cloak_bossBridge");
 			Bridge(h, "cloak_bossBridge");
-			var arena = boss.cloakBossArenaHandler = Add<Gameplay.Bosses.Cloak.CloakBossArenaHandler>("ArenaHandler", h, center);
-			arena.phaseObjects = Many<Gameplay.Bosses.Cloak.BossWallContainer>(4, "Pillars", arena.transform);
+			var arena = boss.cloakBossArenaHandler = Add<CloakBossArenaHandler>("ArenaHandler", h, center);
+			arena.phaseObjects = Many<BossWallContainer>(4, "Pillars", arena.transform);
 			for (int i = 0; i < 4; i++) arena.phaseObjects[i].connectedBossPhase = i - 1;
-			arena.bossArenaTrigger = Trigger<Gameplay.Bosses.BossTrigger>("BossArenaTrigger", h, center, new Vector3(40, 10, 40));
-			var thruster = arena.waterThruster = Add<Gameplay.Bosses.Cloak.WaterThruster>("WaterThruster", h, thrusterAt);
+			arena.bossArenaTrigger = Trigger<BossTrigger>("BossArenaTrigger", h, center, new Vector3(40, 10, 40));
+			var thruster = arena.waterThruster = Add<WaterThruster>("WaterThruster", h, thrusterAt);
 			boss.waterThruster = thruster;
 			thruster.bossCloak = thruster.cloakBoss = boss;
 			thruster.arena = arena.transform;
@@ -561,7 +602,7 @@ namespace Game.Tests
 			thruster.pullPhysicsOrb = thrusterSocket.gameObject.AddComponent<PullPhysicsOrb>();
 			thruster.thisOrb = thruster.pullPhysicsOrb.pullOrb = WorldHelpers.NewOrb("ThrusterOrb", h, thrusterAt + Vector3.up, null, "cloak_thrusterSocket");
 			thruster.thisOrb.CustomGFX = Add<Transform>("JetPackGfx", thruster.thisOrb.transform, thrusterAt).gameObject;
-			var snap = thrusterSocket.gameObject.AddComponent<Gameplay.Bosses.Cloak.PullPhysicsOrbSnap>();
+			var snap = thrusterSocket.gameObject.AddComponent<PullPhysicsOrbSnap>();
 			snap.pullForceToBreak = 0.3f;
 			snap.pullDurationToSnap = 0.4f;
 			thruster.thrustHeight = 5;
@@ -576,26 +617,29 @@ namespace Game.Tests
 			thruster.beamTrigger = thruster.beamAim.GetComponent<SphereCollider>();
 			thruster.beamTrigger.isTrigger = true;
 			thruster.beamAim.gameObject.AddComponent<Rigidbody>().isKinematic = true;
-			var beamTrigger = Trigger<Gameplay.Bosses.BossTrigger>("WaterBeamTrigger", bossGo.transform, bossGo.transform.position, new Vector3(8, 12, 8));
+			var beamTrigger = Trigger<BossTrigger>("WaterBeamTrigger", bossGo.transform, bossGo.transform.position, new Vector3(8, 12, 8));
 			foreach (string state in new[] { "BossStateCloakIdle", "BossStateCloakBombLaunching" })
 			{
-				Component c = bossGo.GetComponent("Gameplay.Bosses.Cloak.States." + state);
+				Component c = bossGo.GetComponent("" + state);
 				Set(c, "waterBeamEnd", thruster.beamAim.gameObject);
 				Set(c, "waterBeamTrigger", beamTrigger);
 				Set(c, "waterThruster", thruster);
 			}
 			// The fight's timings as the scene sets them (seconds, units per second).
-			var chase = bossGo.GetComponent<Gameplay.Bosses.Cloak.States.BossStateCloakSurfaceChase>();
+			var chase = bossGo.GetComponent<BossStateCloakSurfaceChase>();
 			foreach (var (path, value) in new (string, float)[] {
 				("dashPrepareDuration", 1), ("dashSpeed", 12), ("dashMaxDistance", 15), ("dashMinDistance", 5), ("circleDashPrepareDuration", 1.5f),
 				("circleDashRotateSpeed", 60), ("circleDashSpeed", 6), ("circleDashDuration", 3), ("getUpDuration", 1), ("dashBreak", 0.9f),
 				("dashFeintLength", 2), ("dashFeintDuration", 0.5f), ("suckDuration", 2), ("underwaterDashDuration", 1.5f), ("underwaterDashLength", 30) })
 				Set(chase, path, value);
-			var bombing = bossGo.GetComponent<Gameplay.Bosses.Cloak.States.BossStateCloakBombLaunching>();
-			bombing.grabTrigger = Add<SphereCollider>("GrabTrigger", bossGo.transform, bossGo.transform.position).gameObject.AddComponent<Gameplay.Bosses.BossTrigger>();
+			var bombing = bossGo.GetComponent<BossStateCloakBombLaunching>();
+			bombing.grabTrigger = Add<SphereCollider>("GrabTrigger", bossGo.transform, bossGo.transform.position).gameObject.AddComponent<BossTrigger>();
 			bombing.grabTrigger.GetComponent<SphereCollider>().isTrigger = true;
-			boss.bossBombs = Many<Gameplay.Bosses.Cloak.CloakBossBombStandard>(5, "Bomb", h);
-			bombing.centerBombsNormal = Many<Gameplay.Bosses.Cloak.CloakBossBombCenter>(5, "CenterBomb", h);
+			boss.bossBombs = Many<CloakBossBombStandard>(6, "Bomb", h);
+			var pattern = new BossStateCloakBombLaunching.BulletPattern { spread = 30, delay = 0.5f, bulletStates = new[] { true, true } };
+			bombing.bulletPatternsPhase1 = new[] { pattern };
+			bombing.bulletPatternsPhase2 = new[] { pattern };
+			bombing.centerBombsNormal = Many<CloakBossBombCenter>(5, "CenterBomb", h);
 			bombing.centerBombsAlt = bombing.centerBombsNormal.Reverse().ToArray(); // the same launchers, fired from the other side
 			foreach (var centerBomb in bombing.centerBombsNormal)
 			{
@@ -607,17 +651,17 @@ namespace Game.Tests
 			bombing.centerBombShootInterval = 0.3f;
 			bombing.launchPodsDurationPerPhase = new float[] { 4, 4, 6 };
 			bombing.bombsPerPhase = new[] { 3, 3, 5 };
-			boss.cameraLogic = Add<Gameplay.Bosses.Cloak.BossCloakCameraLogic>("CameraLogic", h, center);
+			boss.cameraLogic = Add<BossCloakCameraLogic>("CameraLogic", h, center);
 			boss.cameraLogic.blendBoxPivot = BlendBox("BossBlendBox", h, center);
 			boss.cameraLogic.warpPoint_ref = new GuidReference("cloak_warpPoint");
 			WarpPoint warpPoint = WorldHelpers.NewWarpPoint("WarpPoint", h, center + Vector3.forward * 30f, "cloak_warpPoint");
-			Set(boss.GetComponent<Gameplay.Bosses.Cloak.States.BossStateCloakGrabPlayer>(), "warpPoint_ref", new GuidReference("cloak_warpPoint"));
+			Set(boss.GetComponent<BossStateCloakGrabPlayer>(), "warpPoint_ref", new GuidReference("cloak_warpPoint"));
 			boss.cloakBossAnimInterface = Add<CloakBossAnimInterface>("AnimInterface", bossGo.transform, bossGo.transform.position);
-			boss.bulletPrefabNormal = EngineLoop.NewPrefab("BulletNormal").AddComponent<Gameplay.Bosses.Cloak.CloakBossBullet>();
-			boss.bulletPrefabCenter = EngineLoop.NewPrefab("BulletCenter").AddComponent<Gameplay.Bosses.Cloak.CloakBossBullet>();
+			boss.bulletPrefabNormal = EngineLoop.NewPrefab("BulletNormal").AddComponent<CloakBossBullet>();
+			boss.bulletPrefabCenter = EngineLoop.NewPrefab("BulletCenter").AddComponent<CloakBossBullet>();
 			Wire(boss.bulletPrefabNormal, boss.bulletPrefabNormal.transform, 1);
 			Wire(boss.bulletPrefabCenter, boss.bulletPrefabCenter.transform, 1);
-			var parts = new List<Component> { boss, arena, thruster, thruster.pullPhysicsOrb, thruster.pullPhysicsOrb.GetComponent<Gameplay.Bosses.Cloak.PullPhysicsOrbSnap>(),
+			var parts = new List<Component> { boss, arena, thruster, thruster.pullPhysicsOrb, thruster.pullPhysicsOrb.GetComponent<PullPhysicsOrbSnap>(),
 				thruster.pullPhysicsOrb.GetComponent<OrbContainer>(), boss.cameraLogic, boss.cameraLogic.blendBoxPivot,
 				boss.cameraLogic.blendBoxPivot.GetComponent<CameraBlendBox>(), boss.cloakBossAnimInterface, warpPoint };
 			parts.AddRange(boss.states);
@@ -635,42 +679,205 @@ namespace Game.Tests
 		/// movement and camera, the boss with its poses and body and eye bullet targets, a fighting stage and the
 		/// stage in which the boss is beaten, the arena's bridge and orb carrier, and the player's wing glow.
 		/// </summary>
-		public static Gameplay.Bosses.Sun.SunBossArenaHandler SunArena(Vector3 center, LoadGameStateSystem.GameStates saveState)
+		static readonly SunBossAttackBase[] NoAttacks = new SunBossAttackBase[0];
+
+		public static SunBossArenaHandler SunArena(Vector3 center, LoadGameStateSystem.GameStates saveState)
 		{
 			Transform h = Holder("SunArena");
 			CameraShakes();
 			if (!Globals.player.GetComponent<PlayerFx>())
 				Globals.player.gameObject.AddComponent<PlayerFx>().wingGlow_systems = Many<ParticleSystem>(1, "WingGlow", Globals.player.transform);
-			var arena = Add<Gameplay.Bosses.Sun.SunBossArenaHandler>("SunBossArena", h, center);
+			var arena = Add<SunBossArenaHandler>("SunBossArena", h, center);
 			arena.saveCompleteState = saveState;
 			arena.arenaHolder = Add<Transform>("ArenaHolder", h, center).gameObject;
 			arena.playerStart = Add<Transform>("PlayerStart", h, center + Vector3.back * 20);
 			arena.playerLockOn = Add<Transform>("PlayerLockOn", h, center);
 			arena.playerRetry = Add<Transform>("PlayerRetry", h, center + Vector3.back * 30).gameObject;
 			arena.retryTrigger = Trigger<CollisionEvents>("RetryTrigger", arena.playerRetry.transform, arena.playerRetry.transform.position, Vector3.one * 2);
-			arena.player = Add<Gameplay.Bosses.Sun.SunBossPlayerMovement>("PlayerMovement", h, center);
-			arena.cameraHandler = Add<Gameplay.Bosses.Sun.SunBossCamera>("Camera", h, center);
-			var boss = arena.boss = Add<Gameplay.Bosses.Sun.SunBoss>("SunBoss", h, center);
+			arena.player = Add<SunBossPlayerMovement>("PlayerMovement", h, center);
+			arena.cameraHandler = Add<SunBossCamera>("Camera", h, center);
+			var boss = arena.boss = Add<SunBoss>("SunBoss", h, center);
 			boss.arenaHandler = arena;
 			boss.player = arena.player;
 			boss.bossTransform = boss.transform;
 			boss.bossDownPos = Add<Transform>("BossDownPos", h, center + Vector3.down * 10);
+			boss.eye = Add<SunBossLook>("Eye", boss.transform, center).transform;
+			arena.teleportButton = Add<SuperJumpButton>("TeleportButton", h, center + Vector3.back * 30);
+			arena.teleportButton.camTransPivot = BlendBox("TeleportBlendBox", h, center + Vector3.back * 30);
 			boss.vulnerableState.bodyCollider = Add<Gameplay.BulletAbilityBulletTarget>("Body", boss.transform, center);
 			boss.vulnerableState.bodyCollider.shouldImpact = true;
 			boss.vulnerableState.eyeCollider = Add<Gameplay.BulletAbilityBulletTarget>("Eye", boss.transform, center);
 			boss.vulnerableState.eyeLargeCollider = Add<Gameplay.BulletAbilityBulletTarget>("EyeLarge", boss.transform, center);
-			arena.stageHandler = Add<Gameplay.Bosses.Sun.SunBossStageHandler>("Stages", h, center);
+			arena.stageHandler = Add<SunBossStageHandler>("Stages", h, center);
 			arena.stageHandler.stages = new[]
 			{
-				new Gameplay.Bosses.Sun.SunBossStage { obstacleHolder = Add<Transform>("FightObstacles", h, center).gameObject },
-				new Gameplay.Bosses.Sun.SunBossStage { isBossDefeated = true, obstacleHolder = Add<Transform>("DefeatedObstacles", h, center).gameObject },
+				new SunBossStage { obstacleHolder = Add<Transform>("FightObstacles", h, center).gameObject, openingAttacks = NoAttacks, attacks = NoAttacks, attacksCustom = NoAttacks },
+				new SunBossStage { isBossDefeated = true, obstacleHolder = Add<Transform>("DefeatedObstacles", h, center).gameObject, openingAttacks = NoAttacks, attacks = NoAttacks, attacksCustom = NoAttacks },
 			};
 			arena.bossBridge_ref = new GuidReference("sun_bossBridge");
 			Bridge(h, "sun_bossBridge");
 			var parts = new List<Component> { arena, arena.player, arena.cameraHandler, boss, arena.stageHandler,
-				boss.vulnerableState.bodyCollider, boss.vulnerableState.eyeCollider, boss.vulnerableState.eyeLargeCollider };
+				boss.vulnerableState.bodyCollider, boss.vulnerableState.eyeCollider, boss.vulnerableState.eyeLargeCollider,
+				boss.eye.GetComponent<SunBossLook>(), arena.teleportButton, arena.teleportButton.camTransPivot,
+				arena.teleportButton.camTransPivot.GetComponent<CameraBlendBox>() };
 			Wire(h, parts, 2);
 			return arena;
+		}
+	
+		/// <summary>
+		/// The three-orb mega lift (job 45) around <paramref name="center"/>: the end-of-chapter machine on its
+		/// platform with the stomp plate at the centre, three orb switches (north, east, west) with their
+		/// end-chapter sockets and winged orb carriers, the lift animator whose controller runs Move, AtDoor,
+		/// MoveThroughDoor, MoveUp and IdleAtTarget, the four shells, the pull rotater with its tethered orb,
+		/// the dyson door and the camera blend box. Each switch has an orb in a socket beside it.
+		/// </summary>
+		public static EndOfChapterMachine MegaLift(Vector3 center, out Orb[] orbs, out OrbContainer[] orbSockets)
+		{
+			Transform h = Holder("MegaLift");
+			CameraShakes();
+			var machineGo = new GameObject("EndOfChapterMachine");
+			machineGo.transform.SetParent(h, false);
+			machineGo.transform.position = center;
+			machineGo.AddComponent<Rigidbody>().isKinematic = true;
+			var m = machineGo.AddComponent<EndOfChapterMachine>();
+			m.pressurePlateInteractive = WorldHelpers.NewStompPlate("Plate", h, center);
+			m.pressurePlateInteractive.startAsSealedOff = true;
+			m.warpPoint = WorldHelpers.NewWarpPoint("WarpPoint", h, center + Vector3.up * 40, "megaLift_warpPoint");
+			m.moveToTargetUp = Add<Transform>("TargetUp", h, center + Vector3.up * 40);
+			m.movingGround = machineGo.AddComponent<MovingGround>();
+			var animator = Add<Animator>("MegaLiftAnimator", h, center);
+			animator.runtimeAnimatorController = new RuntimeAnimatorController();
+			string[] steps = { "Move", "AtDoor", "MoveThroughDoor", "MoveUp", "IdleAtTarget" };
+			for (int i = 0; i + 1 < steps.Length; i++)
+				animator.runtimeAnimatorController.AddExitTransition("Base Layer.3OrbMegaLift@" + steps[i], "Base Layer.3OrbMegaLift@" + steps[i + 1]);
+			Set(m, "megaLiftAnimator", animator);
+			Transform platformParent = Add<Transform>("SwitchPlatformParent", h, center);
+			Set(m, "switchPlatformParent", platformParent);
+			Set(m, "switchPlatform", Add<Transform>("SwitchPlatform", platformParent, center));
+			var shells = new Transform[4];
+			for (int i = 0; i < 4; i++) shells[i] = Add<MeshRenderer>("Shell" + i, platformParent, center).transform;
+			Set(m, "switchPlatformShells", shells);
+			m.switchPlatformBlockingCollider = Add<CapsuleCollider>("BlockingCollider", h, center);
+			m.switchPlatformBlockingCollider.radius = 1;
+			m.insideShellWall = Add<BoxCollider>("InsideShellWall", h, center);
+			m.pullRotaterParent = Add<Transform>("PullRotaterParent", h, center);
+			m.pullRotater = Add<PullRotater>("PullRotater", m.pullRotaterParent, center + Vector3.right * 4);
+			OrbContainer pullSocket = WorldHelpers.NewContainer("PullSocket", m.pullRotaterParent, center + Vector3.right * 4, "megaLift_pullSocket");
+			m.pullRotater.pullPhysics = pullSocket.gameObject.AddComponent<PullPhysicsOrb>();
+			m.pullRotater.pullPhysics.pullOrb = WorldHelpers.NewOrb("PullOrb", m.pullRotaterParent, center + Vector3.right * 4 + Vector3.up, null, "megaLift_pullSocket");
+			m.pullRotater.rotationCenter = Add<Transform>("RotationCenter", m.pullRotaterParent, center);
+			m.pullRotater.objectToTranslate = pullSocket.transform;
+			m.bullet_3OrbMegaLiftDoor_ref = new GuidReference("megaLift_door");
+			var door = Add<Bullet_3OrbMegaLiftDoor>("DysonDoor", h, center + Vector3.forward * 20);
+			Guid(door.gameObject, "megaLift_door");
+			Type lightGroup = typeof(Bullet_3OrbMegaLiftDoor).GetNestedType("LightGroup", BindingFlags.NonPublic);
+			object lights = Activator.CreateInstance(lightGroup);
+			lightGroup.GetField("renderers").SetValue(lights, new Renderer[] { Add<MeshRenderer>("DoorLight", door.transform, door.transform.position) });
+			Array lightGroups = Array.CreateInstance(lightGroup, 1);
+			lightGroups.SetValue(lights, 0);
+			Set(door, "lightGroups", lightGroups);
+			m.cameraBlendBox_ref = new GuidReference("megaLift_blendBox");
+			Guid(BlendBox("MegaLiftBlendBox", h, center).gameObject, "megaLift_blendBox");
+			orbs = new Orb[3];
+			orbSockets = new OrbContainer[3];
+			var wingedCam = Add<CustomCam_WingedCreatureAttachCameraLogic>("WingedCam", h, center);
+			Guid(wingedCam.gameObject, "megaLift_wingedCam");
+			var parts = new List<Component> { m, m.pullRotater, m.pullRotater.pullPhysics, door, wingedCam };
+			string[] names = { "North", "East", "West" };
+			Vector3[] dirs = { Vector3.forward, Vector3.right, Vector3.left };
+			for (int i = 0; i < 3; i++)
+			{
+				Vector3 at = center + dirs[i] * 4;
+				var orbSwitch = Add<Animator>("OrbSwitch" + names[i], platformParent, at).gameObject.AddComponent<OrbSwitchForLiftAnimation>();
+				orbSwitch.orbContainer = WorldHelpers.NewContainer("SwitchContainer", orbSwitch.transform, at);
+				var socket = Add<EndChapterSocket>("EndChapterSocket" + names[i], h, at + Vector3.up * 6);
+				socket.orbContainerWithCover = Add<Animator>("CoveredSwitch", socket.transform, socket.transform.position).gameObject.AddComponent<OrbSwitchForLiftAnimation>();
+				socket.orbContainerWithCover.orbContainer = WorldHelpers.NewContainer("CoveredContainer", socket.orbContainerWithCover.transform, socket.transform.position);
+				socket.orbBotAttachPoint = Add<Transform>("AttachPoint", socket.transform, socket.transform.position);
+				var carrier = Add<OrbBotWingedCreature>("WingedCarrier" + names[i], h, at + Vector3.up * 10);
+				Guid(carrier.gameObject, "megaLift_carrier" + names[i]);
+				carrier.invisibleOrbContainer = WorldHelpers.NewContainer("InvisibleContainer", carrier.transform, carrier.transform.position);
+				carrier.customCam_Winged_ref = new GuidReference("megaLift_wingedCam");
+				orbSockets[i] = WorldHelpers.NewContainer("OrbSocket" + names[i], h, at + dirs[i] * 4, "megaLift_orbSocket" + names[i]);
+				orbs[i] = WorldHelpers.NewOrb("Orb" + names[i], h, at + dirs[i] * 4 + Vector3.up, null, "megaLift_orbSocket" + names[i]);
+				Guid(orbs[i].gameObject, "megaLift_orb" + names[i]);
+				var orbSocket = new EndOfChapterMachine.OrbSocket
+				{
+					orbRef = new GuidReference("megaLift_orb" + names[i]), orbRobotCarrierRef = new GuidReference("megaLift_carrier" + names[i]),
+					orbSwitch = orbSwitch, endChapterSocket = socket,
+				};
+				if (i == 0) m.orbSocketNorth = orbSocket; else if (i == 1) m.orbSocketEast = orbSocket; else m.orbSocketWest = orbSocket;
+				parts.AddRange(new Component[] { orbSwitch, socket, socket.orbContainerWithCover, carrier });
+			}
+			Wire(h, parts, 2);
+			m.pullRotater.orbSwitchToUnlock = null; // the machine locks and unlocks this rotater itself
+			m.pullRotater.angleRange = 90;
+			m.pullRotater.pullSpeedScale = 3;
+			m.pullRotater.pullSpeedScaleWhenPositiveDOT = 3;
+			m.pullRotater.autocompleteFraction = 0.5f;
+			m.pullRotater.autocompleteFractionUpper = 1f;
+			return m;
+		}
+	
+		/// <summary>
+		/// The bullet boss level (job 41) around <paramref name="center"/>: the level handler with its arena
+		/// trigger, four arena sections, the chasing boss with its animation rig and four legs, the dash orb and
+		/// the launcher; the dash orb waits in a socket at <paramref name="dashOrbAt"/>; the boss starts with
+		/// <paramref name="feet"/> legs (the level's debug field).
+		/// </summary>
+		public static BossBulletLevelHandler BulletArena(Vector3 center, int feet, Vector3 dashOrbAt)
+		{
+			Transform h = Holder("BulletArena");
+			CameraShakes();
+			// The boss comes first in the scene, so its Start (four legs) runs before the level's sets the debug count.
+			var boss = Add<BossBulletStateChase>("ChaseBoss", h, center + Vector3.forward * 8);
+			var level = Add<BossBulletLevelHandler>("LevelHandler", h, center);
+			boss.levelHandler = level;
+			level.chaseBoss = boss;
+			level.debug_startWithFeet = feet;
+			level.debug_startState = BossBulletLevelHandler.StartState.Active;
+			level.arenaCenterTransform = Add<Transform>("ArenaCenter", h, center);
+			level.arenaSections = new List<BossBulletArenaSection>(Many<BossBulletArenaSection>(4, "ArenaSection", h));
+			Set(level, "arenaLaunch.arenaTrigger", Trigger<CollisionEvents>("ArenaTrigger", h, center + Vector3.back * 6, new Vector3(10, 4, 2)));
+			var anim = boss.animInterface = Add<BulletBossAnim>("BossAnim", boss.transform, boss.transform.position);
+			var legs = Many<BulletBossLeg>(4, "Leg", anim.transform);
+			Set(anim, "_legs", new List<BulletBossLeg>(legs));
+			anim.bodySetups = new BulletBossAnim.BodySetup[4];
+			for (int i = 0; i < 4; i++) anim.bodySetups[i] = new BulletBossAnim.BodySetup { drillArmorsToLose = new int[0], stepLerpCurve = Ramp() };
+			foreach (BulletBossLeg leg in legs)
+			{
+				leg.legCollider = leg.gameObject.AddComponent<CapsuleCollider>();
+				leg.jointList = Many<Transform>(4, "Joint", leg.transform);
+				leg.ikEndJoint = Add<Transform>("EndJoint", leg.transform, leg.transform.position);
+				Add<Transform>("Tip", leg.ikEndJoint, leg.transform.position + Vector3.down);
+			}
+			anim._stickyIKTargets = Many<Transform>(3, "StickyIKTarget", anim.transform);
+			WorldHelpers.NewContainer("DashOrbSocket", h, dashOrbAt, "bullet_dashOrbSocket");
+			Orb dashOrbOrb = WorldHelpers.NewOrb("DashOrb", h, dashOrbAt + Vector3.up, null, "bullet_dashOrbSocket");
+			level.dashOrb = boss.bossBulletDashOrb = dashOrbOrb.gameObject.AddComponent<BossBulletDashOrb>();
+			level.dashOrb.levelHandler = level;
+			level.warpPoint = WorldHelpers.NewWarpPoint("WarpPoint", h, center + Vector3.forward * 30f, "bullet_warpPoint");
+			level.bossBridge = Bridge(h, "bullet_bossBridge");
+			level.cameraHandler = Add<BossBulletCameraHandler>("CameraHandler", h, center);
+			level.cameraHandler.warpPoint_ref = new GuidReference("bullet_warpPoint");
+			level.cameraHandler.blendBoxPivot = BlendBox("BossBlendBox", h, center);
+			var parts = new List<Component> { level, boss, anim, level.dashOrb, level.warpPoint, level.cameraHandler, level.cameraHandler.blendBoxPivot,
+				level.cameraHandler.blendBoxPivot.GetComponent<CameraBlendBox>() };
+			parts.AddRange(legs);
+			parts.AddRange(level.arenaSections);
+			level.arenaLauncher = Add<BossBulletArenaLauncher>("Launcher", h, center + Vector3.back * 10);
+			level.arenaLauncher.arenaShooterTempGunReference = new GuidReference("bullet_launcherGun");
+			Guid(Add<Animator>("LauncherGun", h, center + Vector3.back * 12).gameObject, "bullet_launcherGun");
+			Guid(level.arenaLauncher.gameObject, "bullet_launcher");
+			var pod = Add<Bullet_AmberPod>("AmberPod", h, center + Vector3.back * 14);
+			pod.bossBulletArenaLauncher_ref = new GuidReference("bullet_launcher");
+			pod.gunTargetTransform_ref = new GuidReference("bullet_launcherGun");
+			parts.Add(level.arenaLauncher);
+			parts.Add(pod);
+			Wire(h, parts, 2, typeof(BulletBossCameraHelper), typeof(BulletBossDynamicLegZoomCameraHelper), typeof(WormMesh));
+			Set(anim, "_bodySquishJointPositions", new Vector3[Get<Transform[]>(anim, "_bodySquishJoints").Length]);
+			WarpPointReveals(h, level.warpPoint);
+			return level;
 		}
 	}
 }

@@ -1,3 +1,10 @@
+using System;
+using Gameplay.Bosses;
+using Gameplay.Bosses.BossStateMachine;
+using Gameplay.Bosses.Bullet;
+using Gameplay.Bosses.Cloak;
+using Gameplay.Bosses.Cloak.States;
+using Gameplay.Bosses.Sun;
 using Gameplay.Bosses.Teleport;
 using UnityEngine;
 using Welbelor.Save;
@@ -41,14 +48,54 @@ namespace Game.Tests
 		public void Job43_CloakBoss_ThrusterBombOnTheReloadingBossKillsItAndSavesCloakAbility()
 		{
 			World w = WorldHelpers.BuildWorld();
-			Gameplay.Bosses.Cloak.BossCloak boss = BossHelpers.CloakArena(new Vector3(0, 0, 8), 2, new Vector3(0, 0, 5.5f));
+			BossCloak boss = BossHelpers.CloakArena(new Vector3(0, 0, 8), 2, new Vector3(0, 0, 5.5f));
 			BossHelpers.Activate(boss);
 			EngineLoop.Run(30);
 
 			Assert.True(BossHelpers.FlyThrusterOntoBoss(boss, w.Player, () => Saved(GameStates.cloakAbilityUnlocked), 2400));
 			AssertSavedOnDisk(GameStates.cloakAbilityUnlocked);
 			Assert.True(boss.isBossActive);
-			Assert.IsType<Gameplay.Bosses.Cloak.States.BossStateCloakDie>(boss.GetCurrentState());
+			Assert.IsType<BossStateCloakDie>(boss.GetCurrentState());
+		}
+
+		[Fact]
+		public void Job44_SunBoss_BulletOnTheBodyInTheLastStageDefeatsItAndSavesThePart()
+		{
+			Orb orb = null;
+			Gameplay.OrbAndAbilities.BulletAbility ability = null;
+			World w = WorldHelpers.BuildWorld(x =>
+			{
+				orb = PuzzleHelpers.AbilityOrb(x.Root, new Vector3(0, 0, 1.5f), "sun_bulletSocket", OrbAbility.OrbAbilityTypes.Bullet, Orb.GfxStyles.Bullet);
+				ability = PuzzleHelpers.BulletAbility(x.Root, orb);
+			});
+			PuzzleHelpers.PickUp(w, orb); // the fight is fought carrying the bullet orb
+			SunBossArenaHandler arena = BossHelpers.SunArena(Vector3.zero, GameStates.sunBossPart2Complete);
+			arena.autoStart = true; // the arena's debug start, straight into its (last) fighting stage
+			BossHelpers.Activate(arena);
+			Assert.True(EngineLoop.RunUntil(() => BossHelpers.Get<SunBossArenaHandler.State>(arena, "state") == SunBossArenaHandler.State.Fighting, 600));
+
+			Assert.True(arena.boss.vulnerableState.bodyCollider.OnImpact(ability._bullets[0])); // the player's bullet hits the body
+			Assert.True(EngineLoop.RunUntil(() => Saved(GameStates.sunBossPart2Complete), 600));
+			AssertSavedOnDisk(GameStates.sunBossPart2Complete);
+			Assert.Same(arena.boss.defeatedState, BossHelpers.Get<object>(arena.boss, "_currentMiniState"));
+		}
+
+		[Fact]
+		public void Job41_BulletBoss_LosingItsLastLegDefeatsItAndSavesBulletAbility()
+		{
+			World w = WorldHelpers.BuildWorld();
+			BossBulletLevelHandler level = BossHelpers.BulletArena(new Vector3(0, 0, 10), 1, new Vector3(0, 0, 1.5f)); // debug start: one leg left
+			BossHelpers.Activate(level);
+			EngineLoop.Run(30);
+			PuzzleHelpers.PickUp(w, level.dashOrb.GetComponent<Orb>());
+			PuzzleHelpers.WalkTo(w, new Vector3(0, 0, 4)); // through the arena trigger
+			level.ActivateArena(0); // where the launcher lands the player (the launch is not rebuilt here)
+
+			level.chaseBoss.FootDestroyed(); // the dashing orb breaks the stuck leg, as BulletBossLeg reports it
+			Assert.True(EngineLoop.RunUntil(() => Saved(GameStates.bulletAbilityUnlocked), 60));
+			AssertSavedOnDisk(GameStates.bulletAbilityUnlocked);
+			Assert.Equal("Defeated", BossHelpers.Get<object>(level.chaseBoss, "_currentMiniState").GetType().Name);
+			Assert.True(EngineLoop.RunUntil(() => w.Player.GetCarriedOrb() == null, 300), "the orb did not slam down"); // then crashes out of the player's hands
 		}
 
 		[Fact]
@@ -63,6 +110,166 @@ namespace Game.Tests
 			Assert.True(BossHelpers.DodgeAndTakeBomb(arena, w.Player, () => Saved(GameStates.teleportAbilityUnlocked), 2400));
 			AssertSavedOnDisk(GameStates.teleportAbilityUnlocked);
 			Assert.False(arena.bossTeleport.ShieldActive);
+		}
+	
+		// ---- the rules the fights rest on ----
+
+		/// <summary>A boss state that records what the machine does with it.</summary>
+		class RecordingState : BossStateBase
+		{
+			public readonly System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
+			public override void OnStateEnter() => log.Add("enter");
+			public override void OnStateExit() => log.Add("exit");
+			public override void OnStateUpdate(float t) => log.Add("update " + t.ToString("0.00"));
+		}
+
+		class OtherState : RecordingState { }
+
+		[Fact]
+		public void Bosses_StateMachine_EntersEveryStateOfTheTypeExitsTheLastAndRestartsTheClock()
+		{
+			var go = new GameObject("Boss");
+			go.SetActive(false);
+			var machine = go.AddComponent<BossStateMachineBase>();
+			var a = go.AddComponent<RecordingState>();
+			var b1 = go.AddComponent<OtherState>();
+			var b2 = go.AddComponent<OtherState>();
+			machine.states = new System.Collections.Generic.List<BossStateBase> { a, b1, b2 };
+			var changes = new System.Collections.Generic.List<object>();
+			machine.OnStateChange += s => changes.Add(s);
+			go.SetActive(true);
+
+			machine.ChangeState<OtherState>(); // a is a RecordingState too, so OfType<OtherState> picks b1 and b2 only
+			EngineLoop.Run(2);
+			machine.ChangeState<RecordingState>(); // all three are RecordingStates: a, b1, b2 in turn, b2 stays
+			EngineLoop.Run(1);
+
+			Assert.Equal(new[] { "enter", "exit" }, a.log);
+			Assert.Equal(new[] { "enter", "exit", "enter", "exit" }, b1.log);
+			Assert.Equal(new object[] { b1, b2, a, b1, b2 }, changes);
+			Assert.Same(b2, machine.GetCurrentState());
+			Assert.Equal(new[] { "enter", "update 0.00", "update 0.02", "exit", "enter", "update 0.00" }, b2.log);
+		}
+
+		[Fact]
+		public void Bosses_TriggerDropsEnterAndExitWhileInactive_WeakSpotReportsEveryCollider()
+		{
+			var go = new GameObject("Trigger");
+			var trigger = go.AddComponent<BossTrigger>();
+			var weak = go.AddComponent<BossWeakSpot>();
+			var other = new GameObject("Other").AddComponent<SphereCollider>();
+			int enters = 0, exits = 0, hits = 0;
+			trigger.onBossTriggerEnter += o => enters++;
+			trigger.onBossTriggerExit += o => exits++;
+			weak.OnTrigger += o => hits += o == other.gameObject ? 1 : 0;
+
+			EngineLoop.SendMessage(go, "OnTriggerEnter", other); // as the physics step reports an overlap
+			trigger.SetActiveState(false);
+			EngineLoop.SendMessage(go, "OnTriggerExit", other);
+			EngineLoop.SendMessage(go, "OnTriggerEnter", other);
+			trigger.SetActiveState(true);
+			EngineLoop.SendMessage(go, "OnTriggerExit", other);
+
+			Assert.Equal((1, 1, 2), (enters, exits, hits));
+		}
+
+		[Theory]
+		[InlineData(BossTransversium.MyState.sleeping, 0.85f, 0)] // a sleeping boss needs the bomb within 80% of the range
+		[InlineData(BossTransversium.MyState.sleeping, 0.75f, 1)]
+		[InlineData(BossTransversium.MyState.spin, 0.95f, 2)]      // an awake one takes it anywhere in range; the second hit counts twice
+		[InlineData(BossTransversium.MyState.spin, 1.05f, 0)]
+		public void Job40_TransversiumBoss_BombHurtsWithinItsRange(BossTransversium.MyState state, float range, int damage)
+		{
+			WorldHelpers.BuildWorld();
+			BossTransversium boss = BossHelpers.TransversiumArena(new Vector3(0, 0, 8));
+			BossHelpers.Activate(boss);
+			EngineLoop.Run(2);
+			if (state == BossTransversium.MyState.spin)
+			{
+				boss.BombExploded(boss.transform.position); // wakes it
+				Assert.True(EngineLoop.RunUntil(() => boss.GetBossState() == state, 600));
+			}
+			int before = boss.GetDamageCounter();
+
+			boss.BombExploded(boss.transform.position + Vector3.right * boss.explodeDistance * range);
+
+			Assert.Equal(damage, boss.GetDamageCounter() - before);
+			Assert.Equal(damage > 0, boss.GetBossState() == BossTransversium.MyState.damaged);
+		}
+	
+		[Fact]
+		public void Job42_TeleportBoss_ShieldTurnsTheBombAwayAndTilesWrapAroundTheRing()
+		{
+			World w = WorldHelpers.BuildWorld();
+			BossTeleportArenaHandler arena = BossHelpers.TeleportArena(Vector3.zero, BossTeleportArenaHandler.DebugStartPhases.Phase3);
+			BossHelpers.Activate(arena);
+			EngineLoop.Run(2);
+			w.Player.transform.position = new Vector3(0, 0, -6);
+			Assert.True(EngineLoop.RunUntil(() => arena.bossTeleport.ShieldActive, 600), "the hovering boss raised no shield");
+
+			arena.HandleBombOrbImpact(Vector3.forward); // a bomb orb reaches it
+			EngineLoop.Run(1);
+
+			Assert.False(arena.bossTeleport.IsInDamagedState());
+			Assert.False(Saved(GameStates.teleportAbilityUnlocked));
+			Assert.Equal(5, arena.GetArenaTileFromIndex(-1).fieldIndex);
+			Assert.Equal(1, arena.GetArenaTileFromIndex(7).fieldIndex);
+		}
+
+		[Fact]
+		public void Job44_SunBoss_ABeatenStageWithStagesLeftMovesOnWithoutSaving()
+		{
+			Orb orb = null;
+			Gameplay.OrbAndAbilities.BulletAbility ability = null;
+			World w = WorldHelpers.BuildWorld(x =>
+			{
+				orb = PuzzleHelpers.AbilityOrb(x.Root, new Vector3(0, 0, 1.5f), "sun_bulletSocket", OrbAbility.OrbAbilityTypes.Bullet, Orb.GfxStyles.Bullet);
+				ability = PuzzleHelpers.BulletAbility(x.Root, orb);
+			});
+			PuzzleHelpers.PickUp(w, orb);
+			SunBossArenaHandler arena = BossHelpers.SunArena(Vector3.zero, GameStates.sunBossPart1Complete);
+			var stages = arena.stageHandler.stages;
+			arena.stageHandler.stages = new[] { stages[0], new SunBossStage { obstacleHolder = new GameObject("SecondStage"),
+				openingAttacks = stages[0].attacks, attacks = stages[0].attacks, attacksCustom = stages[0].attacks }, stages[1] };
+			arena.autoStart = true;
+			BossHelpers.Activate(arena);
+			var state = (Func<SunBossArenaHandler.State>)(() => BossHelpers.Get<SunBossArenaHandler.State>(arena, "state"));
+			Assert.True(EngineLoop.RunUntil(() => state() == SunBossArenaHandler.State.Fighting, 600));
+
+			arena.boss.vulnerableState.bodyCollider.OnImpact(ability._bullets[0]);
+			Assert.True(EngineLoop.RunUntil(() => state() == SunBossArenaHandler.State.StageTransition, 600));
+			Assert.False(Saved(GameStates.sunBossPart1Complete));
+			Assert.True(stages[0].isComplete);
+			Assert.True(EngineLoop.RunUntil(() => state() == SunBossArenaHandler.State.Fighting, 600)); // on to the next stage
+			Assert.False(arena.boss.IsHurt());
+		}
+	
+		[Fact]
+		public void Job43_CloakBoss_AHitBeforeTheFinalPhaseOnlyHurtsIt()
+		{
+			World w = WorldHelpers.BuildWorld();
+			BossCloak boss = BossHelpers.CloakArena(new Vector3(0, 0, 8), 1, new Vector3(0, 0, 5.5f));
+			BossHelpers.Activate(boss);
+			EngineLoop.Run(30);
+
+			Assert.True(BossHelpers.FlyThrusterOntoBoss(boss, w.Player, () => boss.GetCurrentState() is BossStateCloakTakeDamage, 3000));
+			Assert.Equal(2, boss.bossPhase); // the next phase is the final one
+			Assert.False(Saved(GameStates.cloakAbilityUnlocked));
+		}
+	
+		[Fact]
+		public void Job41_BulletBoss_ALegLostWithLegsLeftOnlyStaggersIt()
+		{
+			WorldHelpers.BuildWorld();
+			BossBulletLevelHandler level = BossHelpers.BulletArena(new Vector3(0, 0, 10), 2, new Vector3(0, 0, 1.5f));
+			BossHelpers.Activate(level);
+			EngineLoop.Run(30);
+
+			level.chaseBoss.FootDestroyed();
+			EngineLoop.Run(2);
+
+			Assert.Equal("LooseFoot", BossHelpers.Get<object>(level.chaseBoss, "_currentMiniState").GetType().Name);
+			Assert.False(Saved(GameStates.bulletAbilityUnlocked));
 		}
 	}
 }

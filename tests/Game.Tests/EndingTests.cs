@@ -19,6 +19,42 @@ namespace Game.Tests
 			BossHelpers.ResetGameStatics();
 		}
 
+		static string MachineState(EndOfChapterMachine m) => BossHelpers.Get<object>(m, "myState").ToString();
+
+		[Fact]
+		public void Job45_EndOfChapter_OrbsRideTheLiftBotsDockAndThePullSavesThePuzzle()
+		{
+			World w = WorldHelpers.BuildWorld();
+			EndOfChapterMachine m = BossHelpers.MegaLift(new Vector3(0, 0, 10), out Orb[] orbs, out OrbContainer[] sockets);
+			BossHelpers.Activate(m);
+			EngineLoop.Run(30);
+			EndOfChapterMachine.OrbSocket[] switches = { m.orbSocketNorth, m.orbSocketEast, m.orbSocketWest };
+			for (int i = 0; i < 3; i++)
+			{
+				Assert.True(m.pressurePlateInteractive.GetIsSealedOff()); // sealed until every switch holds its orb
+				PuzzleHelpers.WalkTo(w, sockets[i].transform.position, 1.2f);
+				PuzzleHelpers.PickUp(w, orbs[i]);
+				PuzzleHelpers.PutDown(w, switches[i].orbSwitch.orbContainer);
+			}
+			EngineLoop.Run(5);
+			Assert.False(m.pressurePlateInteractive.GetIsSealedOff());
+
+			PuzzleHelpers.WalkTo(w, m.transform.position, 0.6f);
+			WorldHelpers.TapAction(); // the stomp starts the ride; the shells unfold around the player
+			Assert.True(EngineLoop.RunUntil(() => BossHelpers.Get<float>(m, "playerShellFrac") >= 1, 120), "the shells did not open");
+			Assert.True(EngineLoop.RunUntil(() => MachineState(m) == "idleAtTarget", 600), "the lift did not arrive");
+			Assert.False(w.Player.IsFrozen());
+			Assert.True(switches[0].orbSwitch.IsOpen());
+
+			for (int i = 0; i < 3; i++)
+				m.SetLoadFinishedOrb(i); // each winged carrier docks its orb in its end-chapter socket
+			Assert.All(switches, s => Assert.True(s.endChapterSocket.IsOrbBotAttached()));
+			Assert.True(EngineLoop.RunUntil(() => MachineState(m) == "pullOrbReady", 600), "the pull orb did not rise");
+			Assert.True(BossHelpers.TurnPullRotater(w, m.pullRotater, () => MachineState(m) == "warpPointReady", 3000));
+			UiHelpers.WaitSaved();
+			Assert.Equal(GameStates.threeOrbMegaPuzzleSolved, BootHelpers.ReadProgress().savedData.gameState);
+		}
+
 		/// <summary>Boots the game, streams in the space ending scene and lets the final warp reach it.</summary>
 		static void PlayEnding()
 		{
@@ -110,6 +146,50 @@ namespace Game.Tests
 
 			Assert.True(w.Globals.endOfDemoCanvas.activeSelf);
 			Assert.True(w.Player.IsFrozen());
+		}
+	
+		[Fact]
+		public void Job45_EndOfChapter_PullOrbRisesOnlyOnceAllThreeBotsHaveDocked()
+		{
+			WorldHelpers.BuildWorld();
+			EndOfChapterMachine m = BossHelpers.MegaLift(new Vector3(0, 0, 10), out Orb[] orbs, out _);
+			BossHelpers.Activate(m);
+			EngineLoop.Run(2);
+			m.SetLoadState(false); // as a loaded save places it: up at the target, switches open
+			for (int i = 0; i < 3; i++)
+				m.SetLoadOrbInContainer(i);
+			EngineLoop.Run(2);
+			Assert.Equal("idleAtTarget", MachineState(m));
+
+			m.SetLoadFinishedOrb(0);
+			m.SetLoadFinishedOrb(1);
+			EngineLoop.Run(120);
+			Assert.Equal("idleAtTarget", MachineState(m));
+			Assert.False(m.pullRotaterParent.gameObject.activeSelf);
+
+			m.SetLoadFinishedOrb(2);
+			Assert.True(EngineLoop.RunUntil(() => MachineState(m) == "pullOrbReady", 600));
+			Assert.True(m.pullRotaterParent.gameObject.activeSelf);
+			Assert.NotEqual(GameStates.threeOrbMegaPuzzleSolved, SaveSystem.Instance.GameProgressSave.savedData.gameState);
+		}
+
+		[Fact]
+		public void Job47_DemoEnd_OnlyThePlayerEndsTheDemo()
+		{
+			EndDemoTrigger end = null;
+			Orb orb = null;
+			World w = WorldHelpers.BuildWorld(x =>
+			{
+				end = WorldHelpers.TriggerBox("EndDemo", x.Root, new Vector3(4, 0.5f, 0), new Vector3(2, 2, 4)).gameObject.AddComponent<EndDemoTrigger>();
+				end.endOfDemoCanvas = new GameObject("EndOfDemoCanvas");
+				end.endOfDemoCanvas.SetActive(false);
+				orb = WorldHelpers.NewOrb("Orb", x.Root, new Vector3(8, 1, 0), null, null);
+			});
+			EngineLoop.SendMessage(end.gameObject, "OnTriggerEnter", orb.GetComponent<Collider>()); // an orb rolling through
+			EngineLoop.SendMessage(end.gameObject, "OnTriggerEnter", w.Player.orb_collider);
+
+			Assert.False(end.endOfDemoCanvas.activeSelf);
+			Assert.False(w.Player.IsFrozen());
 		}
 	}
 }

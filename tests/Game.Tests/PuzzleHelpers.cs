@@ -33,6 +33,13 @@ namespace Game.Tests
 
 		// ---- the player's moves ----
 
+		// A plain orb lying in a socket just in front of the player's start.
+		public static Orb OrbAtHand(World w)
+		{
+			NewContainer("Socket", w.Root, new Vector3(0f, 0f, 1.5f), "socket");
+			return NewOrb("Orb", w.Root, new Vector3(0f, 1f, 1.5f), null, "socket");
+		}
+
 		// Walks the player with the arrow keys until it is within `within` of `target` (on the ground plane), then stops.
 		public static void WalkTo(World w, Vector3 target, float within = 0.5f, int maxFrames = 600)
 		{
@@ -107,15 +114,19 @@ namespace Game.Tests
 			Transform t = lift.transform;
 			lift.target1 = Station("Station1", t, a, 0f);
 			lift.target2 = Station("Station2", t, b, 180f);
-			lift.pathBlock = Box("PathBlock", t, t.position, Vector3.one).transform;
+			lift.pathBlock = Box("PathBlock", t, t.position + Vector3.down, Vector3.one).transform; // the rail under the block
 			lift.liftBlock = Box("LiftBlock", t, a, new Vector3(1f, 0.5f, 1f)).transform;
 			lift.liftBlock.localScale = new Vector3(2f, 1f, 2f);
+			lift.liftBlock.gameObject.layer = LayerMask.NameToLayer("Mover");
 			lift.liftBlock.gameObject.AddComponent<Rigidbody>().isKinematic = true;
 			lift.movingGround = lift.liftBlock.gameObject.AddComponent<MovingGround>();
-			lift.onLiftColl1 = Box("OnLift1", lift.liftBlock, a, Vector3.one, true);
-			lift.onLiftColl2 = Box("OnLift2", lift.liftBlock, a, Vector3.one, true);
+			// Boarding triggers at the block's two ends; the extend walls (stretched along their local y, turned to
+			// lie along x) close the gap to the station being left.
+			lift.onLiftColl1 = Box("OnLift1", lift.liftBlock, a + Vector3.left, Vector3.one, true);
+			lift.onLiftColl2 = Box("OnLift2", lift.liftBlock, a + Vector3.right, Vector3.one, true);
 			lift.extendColl1 = Box("Extend1", lift.liftBlock, a, Vector3.one, true);
 			lift.extendColl2 = Box("Extend2", lift.liftBlock, a, Vector3.one, true);
+			lift.extendColl1.transform.rotation = lift.extendColl2.transform.rotation = Quaternion.Euler(0f, 0f, 90f);
 			lift.sideWall1 = Box("Side1", lift.liftBlock, a, Vector3.one).gameObject;
 			lift.sideWall2 = Box("Side2", lift.liftBlock, a, Vector3.one).gameObject;
 			return lift;
@@ -490,7 +501,7 @@ namespace Game.Tests
 			return egg;
 		}
 	
-		// The bullet ability of the orb with its aim marker and a pool of one bullet (on the Bullet layer, hitting
+		// The bullet ability of the orb with its aim marker and a pool of three bullets (on the Bullet layer, hitting
 		// Default and BulletOnly), plus the bullet fx manager with its impact and warp prefabs. The orb's own player
 		// trigger is kept out of the bullet's way (Ignore Raycast).
 		public static Gameplay.OrbAndAbilities.BulletAbility BulletAbility(Transform parent, Orb orb)
@@ -503,7 +514,7 @@ namespace Game.Tests
 			ability.aimMarker.aimRenderer = R("AimGfx", ability.aimMarker.transform);
 			ability.aimMarker.activeMaterial = Mat("Aim/Active");
 			ability.aimMarker.inActiveMaterial = Mat("Aim/Inactive");
-			ability._bullets = new[] { Bullet(ability.transform) };
+			ability._bullets = new[] { Bullet(ability.transform), Bullet(ability.transform), Bullet(ability.transform) };
 			orb.orbAbilityComponent.bulletOrbAbility = ability;
 
 			var fx = Child<BulletFxManager>("BulletFx", parent);
@@ -587,6 +598,19 @@ namespace Game.Tests
 			track.target2 = Node("Target2", track.transform, b - a);
 			track.objectToTranslate = Box("PulledBlock", parent, a, new Vector3(2f, 2f, 2f)).transform;
 			return track;
+		}
+	
+		// An orb turret at `at` (a container with cannon and fluid) that fires the bullet ability along its right axis.
+		public static OrbTurret Turret(Transform parent, Vector3 at)
+		{
+			OrbContainer c = NewContainer("OrbTurret", parent, at);
+			var turret = c.gameObject.AddComponent<OrbTurret>();
+			turret.orbContainer = c;
+			turret.canons = new[] { Node("Cannon", c.transform, Vector3.up) };
+			turret.fluidRenderers = new Renderer[] { R("Fluid", c.transform) };
+			turret.recoilDuration = 0.2f;
+			turret.recoilCurve = turret.blinkCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.3f, 1f), new Keyframe(1f, 0f));
+			return turret;
 		}
 	}
 }

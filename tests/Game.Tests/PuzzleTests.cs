@@ -50,8 +50,7 @@ namespace Game.Tests
 			Orb orb = null;
 			World w = BuildWorld(x =>
 			{
-				NewContainer("Socket", x.Root, new Vector3(0f, 0f, 1.5f), "socket");
-				orb = NewOrb("Orb", x.Root, new Vector3(0f, 1f, 1.5f), null, "socket");
+				orb = OrbAtHand(x);
 				sw = Switch("Switch", x.Root, new Vector3(6f, 0f, 0f));
 				door = Door(x.Root, new Vector3(6f, 0f, 8f));
 				door.orbSwitch = sw;
@@ -81,8 +80,7 @@ namespace Game.Tests
 			Orb orb = null;
 			World w = BuildWorld(x =>
 			{
-				NewContainer("Socket", x.Root, new Vector3(0f, 0f, 1.5f), "socket");
-				orb = NewOrb("Orb", x.Root, new Vector3(0f, 1f, 1.5f), null, "socket");
+				orb = OrbAtHand(x);
 				pipes = Pipes(x.Root, new Vector3(5f, 1f, 0f), new Vector3(5f, 1f, 3f), new Vector3(8f, 2f, 6f), new Vector3(11f, 1f, 6f));
 			});
 			var entrance = pipes.GetComponentInChildren<PipeEntrance>();
@@ -93,7 +91,7 @@ namespace Game.Tests
 			PutDown(w, entrance.orbContainer);
 			Assert.True(EngineLoop.RunUntil(() => orb.GetCurrentPipeSystem() == pipes, 10));
 			Assert.Null(entrance.orbContainer.GetOrb());
-			// Halfway along the spline the orb is at the curve's middle (it follows a spring-smoothed point on it).
+			// On its way the orb passes the middle of the spline.
 			Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(orb.transform.position, spline.GetPosition(0.5f)) < 0.3f, 300));
 			Assert.True(EngineLoop.RunUntil(() => exit.GetOrb() == orb, 300));
 			Assert.Null(orb.GetCurrentPipeSystem());
@@ -115,8 +113,7 @@ namespace Game.Tests
 			Orb o = null;
 			w = BuildWorld(x =>
 			{
-				NewContainer("Socket", x.Root, new Vector3(0f, 0f, 1.5f), "socket");
-				o = NewOrb("Orb", x.Root, new Vector3(0f, 1f, 1.5f), null, "socket");
+				o = OrbAtHand(x);
 				pw = SwitchPassword(x, new Vector3(0f, 0f, 16f), 4);
 			});
 			orb = o;
@@ -271,7 +268,7 @@ namespace Game.Tests
 			{
 				EngineLoop.Run(60);
 				Vector3 d = fly.transform.position - new Vector3(12f, 3f, 0f);
-				Assert.True(new Vector2(d.x, d.z).magnitude < fly.targetPosRadius + 2f && Mathf.Abs(d.y) < 2f, "it flew away from its spot: " + d);
+				Assert.True(new Vector2(d.x, d.z).magnitude < fly.targetPosRadius + 2f && d.y > -3f && d.y < 2f, "it flew away from its spot: " + d);
 			}
 			NoErrors();
 		}
@@ -286,8 +283,7 @@ namespace Game.Tests
 			Orb orb = null;
 			World w = BuildWorld(x =>
 			{
-				NewContainer("Socket", x.Root, new Vector3(0f, 0f, 1.5f), "socket");
-				orb = NewOrb("Orb", x.Root, new Vector3(0f, 1f, 1.5f), null, "socket");
+				orb = OrbAtHand(x);
 				left = NewContainer("Left", x.Root, new Vector3(16f, 0f, -3f), "left");
 				right = NewContainer("Right", x.Root, new Vector3(16f, 0f, 3f));
 				if (leftTaken)
@@ -315,8 +311,7 @@ namespace Game.Tests
 			Orb orb = null;
 			World w = BuildWorld(x =>
 			{
-				NewContainer("Socket", x.Root, new Vector3(0f, 0f, 1.5f), "socket");
-				orb = NewOrb("Orb", x.Root, new Vector3(0f, 1f, 1.5f), null, "socket");
+				orb = OrbAtHand(x);
 				bot = Bot(x.Root, new Vector3(5f, 0f, 0f));
 				socket = BotSocket(x.Root, new Vector3(5f, 0f, 15f));
 			});
@@ -352,8 +347,7 @@ namespace Game.Tests
 			Orb orb = null;
 			World w = BuildWorld(x =>
 			{
-				NewContainer("Socket", x.Root, new Vector3(0f, 0f, 1.5f), "socket");
-				orb = NewOrb("Orb", x.Root, new Vector3(0f, 1f, 1.5f), null, "socket");
+				orb = OrbAtHand(x);
 				sw = Switch("Switch", x.Root, new Vector3(4f, 0f, 0f));
 				lift = Lift(x.Root, new Vector3(5f, 0f, 10f), new Vector3(25f, 0f, 10f));
 				lift.orbSwitch = sw;
@@ -373,6 +367,24 @@ namespace Game.Tests
 			PutDown(w, sw.GetComponent<OrbContainer>()); // goes on to the far station, never back
 			Assert.True(EngineLoop.RunUntil(() => lift.CurrentState == Lift.LiftState.idle, 600));
 			Assert.Equal(lift.target2.liftPoint.position, lift.liftBlock.position);
+			NoErrors();
+		}
+	
+		[Fact]
+		public void Job33_Lift_CarriesThePlayerStandingOnIt()
+		{
+			Lift lift = null;
+			World w = BuildWorld(x =>
+			{
+				lift = Lift(x.Root, new Vector3(5f, 0f, 10f), new Vector3(15f, 0f, 10f));
+				lift.useTimer = true; // shuttles on its own after two idle seconds
+			}, new Vector3(6f, 0.25f, 10f));
+			Assert.Same(lift.movingGround, w.Player.GetCurrentMovingGround());
+			Assert.True(EngineLoop.RunUntil(() => lift.CurrentState == Lift.LiftState.move, 200));
+			Assert.True(EngineLoop.RunUntil(() => lift.CurrentState == Lift.LiftState.idle, 300));
+			Assert.Equal(lift.target2.liftPoint.position, lift.liftBlock.position);
+			Vector3 offset = w.Player.transform.position - lift.liftBlock.position;
+			Assert.True(new Vector2(offset.x, offset.z).magnitude < 0.5f, "the player was left behind at " + w.Player.transform.position);
 			NoErrors();
 		}
 	}

@@ -58,7 +58,7 @@ namespace UnityEngine
 		{
 			float dt = Time.fixedDeltaTime;
 			foreach (SpringJoint j in LiveComponents<SpringJoint>.Snapshot())
-				if (false) j.Apply();
+				if (Object.IsAlive(j) && j.gameObject.activeInHierarchy) j.Apply();
 			foreach (Rigidbody rb in LiveComponents<Rigidbody>.Snapshot())
 				if (Object.IsAlive(rb) && rb.gameObject.activeInHierarchy) rb.Step(dt);
 

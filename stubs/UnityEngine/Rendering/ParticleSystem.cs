@@ -13,7 +13,7 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-	//TMP[RequireComponent(typeof(ParticleSystemRenderer))]
+	[RequireComponent(typeof(ParticleSystemRenderer))]
 	public sealed partial class ParticleSystem : Component
 	{
 		// ---- stored module values (structs, so a clone of the component copies them) ----
