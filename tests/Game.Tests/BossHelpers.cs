@@ -332,16 +332,6 @@ namespace Game.Tests
 			return arena;
 		}
 	
-		/// <summary>
-		/// Clears the game's own statics that a booted game (intro, menus, credits) may have left set in an
-		/// earlier test; a new run of the program starts without them.
-		/// </summary>
-		public static void ResetGameStatics()
-		{
-			PlayerInput.inputFrozen = false;
-			PlayerInput.inputFrozenByMenu = false;
-		}
-
 		/// <summary>The reveal of the warp point a boss leaves behind, wired to that warp point.</summary>
 		static void WarpPointReveals(Transform h, WarpPoint warpPoint)
 		{

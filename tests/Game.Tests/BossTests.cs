@@ -25,11 +25,6 @@ namespace Game.Tests
 			Assert.Equal(state, BootHelpers.ReadProgress().savedData.gameState);
 		}
 
-		public BossTests()
-		{
-			BossHelpers.ResetGameStatics();
-		}
-
 		[Fact]
 		public void Job40_TransversiumBoss_FourBombHitsKillItAndSaveTransversiumAbility()
 		{

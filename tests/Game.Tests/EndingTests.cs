@@ -5,20 +5,12 @@ using Welbelor.Save;
 using Welbelor.UI;
 using static LoadGameStateSystem;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {
 	/// <summary>Jobs 45-47: the end of the chapter, the endings and the end of the demo.</summary>
 	public class EndingTests : EngineTest
 	{
-		readonly ITestOutputHelper _out;
-		public EndingTests(ITestOutputHelper o)
-		{
-			_out = o;
-			BossHelpers.ResetGameStatics();
-		}
-
 		static string MachineState(EndOfChapterMachine m) => BossHelpers.Get<object>(m, "myState").ToString();
 
 		[Fact]
@@ -119,7 +111,6 @@ namespace Game.Tests
 			WorldHelpers.Arrows(Vector2.right);
 			EngineLoop.RunUntil(() => end.endOfDemoCanvas.activeSelf, 300);
 			WorldHelpers.Arrows(Vector2.zero);
-			_out.WriteLine("pos " + w.Player.transform.position);
 
 			Assert.True(end.endOfDemoCanvas.activeSelf);
 			Assert.True(w.Player.IsFrozen());
