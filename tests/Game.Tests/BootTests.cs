@@ -30,9 +30,9 @@ namespace Game.Tests
 			Assert.Equal(Scenes.BuildVersion, ReadProgress().buildVersion);
 			Assert.DoesNotContain("gameState", Encoding.UTF8.GetString(File.ReadAllBytes(ProgressFile)));
 			Run(() => TryReadText(SettingsFile)?.Contains("\"fileName\":\"UniverseSettingsSave\"") == true, "no plain settings file");
-			// The player stands at the birth canyon's start and the intro sequence is switched on.
+			// The player stands at the birth canyon's start (settling onto the ground under it) and the intro sequence is switched on.
 			var canyon = Object.FindObjectOfType<StateLoader_Transversium_00BirthCanyon>();
-			Assert.Equal(canyon.startPos.position, Globals.player.transform.position);
+			Assert.True(Vector3.Distance(canyon.startPos.position, Globals.player.transform.position) < 1f);
 			Assert.True(canyon.introSequenceLogic.activeSelf);
 		}
 

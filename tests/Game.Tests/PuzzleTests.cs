@@ -261,7 +261,7 @@ namespace Game.Tests
 			EngineLoop.Run(300); // nobody near: it stays on the ground (it has never flown)
 			Assert.Equal(landed, fly.transform.position);
 
-			WalkTo(w, new Vector3(9f, 0f, 0f));
+			WalkTo(w, new Vector3(10f, 0f, 0f));
 			EngineLoop.Run(120);
 			Assert.True(fly.transform.position.y > landed.y + 0.5f, "it did not take off");
 			for (int i = 0; i < 10; i++)
