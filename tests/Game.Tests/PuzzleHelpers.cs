@@ -410,6 +410,48 @@ namespace Game.Tests
 			return hole;
 		}
 	
+		// The transporter at `at`, dormant, as its scene holds it: its animators (body, station mouth, two engines,
+		// tendons), station tongue, entrance and wall colliders, player and save triggers, stomp plate, dome, cave
+		// light, fog and tendon wall (its body animator's controller leaving Awaken for DockedIdle), the two start-docked bots (parked far away) and a Transporter-type bot keyhole
+		// 5 units out on either side, each with a 6 x 2 x 6 trigger that calls a passing bot.
+		public static Transporter Transporter(World w, Vector3 at)
+		{
+			var tr = At<Transporter>("Transporter", w.Root, at);
+			Transform t = tr.transform;
+			tr.animator = Child<Animator>("Model", t);
+			tr.animator.runtimeAnimatorController = new RuntimeAnimatorController();
+			tr.animator.runtimeAnimatorController.AddExitTransition("Awaken", "DockedIdle"); // the awaken clip ends docked
+			tr.stationMouthAnimator = Child<Animator>("StationMouth", t);
+			tr.stationTongueStatic = Node("TongueStatic", t, Vector3.zero).gameObject;
+			tr.stationTongueAnim = Node("TongueAnim", t, Vector3.zero).gameObject;
+			foreach (string c in new[] { "entranceCollider_North", "entranceCollider_South", "entranceColliderOpen_North", "entranceColliderOpen_South", "wallsCollider", "flightWallsCollider", "dockingPlatformWallCollider" })
+				WorldHelpers.Set(tr, c, Box(c, t, at, Vector3.one).gameObject);
+			tr.playerEnterTrigger = TriggerBox("OnTransporter", t, Vector3.up, new Vector3(4f, 2f, 4f));
+			tr.saveProgressTrigger = TriggerBox("SaveProgress", t, new Vector3(0f, 1f, 8f), new Vector3(4f, 2f, 2f));
+			tr.platformJointTransform = Node("PlatformJoint", t, Vector3.up);
+			tr.engineAnimators.Add(Child<Animator>("EngineL", t));
+			tr.engineAnimators.Add(Child<Animator>("EngineR", t));
+			tr.domeRenderer = Renderer<SkinnedMeshRenderer>("Dome", t);
+			tr.pressurePlate = NewStompPlate("PressurePlate", t, at);
+			tr.caveFlightLight = Child<Light>("CaveFlightLight", t);
+			tr.fogBehindTendons = Child<FogVolume>("Fog", t);
+			tr.tendonsBackWall = Child<Animator>("TendonsBackWall", t);
+			tr.tendonsforTransporter = Child<Animator>("Tendons", t);
+			tr.tendonsforTransporter_transporterRef = Child<Animator>("TendonsRef", t);
+			tr.tendonsRenderer = R("TendonWall", t);
+			tr.tendonWallAlphaCurve = AnimationCurve.Linear(0f, 1f, 10f, 0f);
+			tr.evtBothBotsAttached = Child<UniverseEvent>("BothBotsAttached", t);
+			tr.loadTarget = Node("LoadTarget", t, Vector3.zero);
+			WorldHelpers.Set(tr, "_startDockedBotLeft", Bot(w.Root, new Vector3(-25f, 0f, -25f)));
+			WorldHelpers.Set(tr, "_startDockedBotRight", Bot(w.Root, new Vector3(-22f, 0f, -25f)));
+			tr.orbRobotKeyHoleLeft = BotSocket(t, at + Vector3.left * 5f);
+			tr.orbRobotKeyHoleRight = BotSocket(t, at + Vector3.right * 5f);
+			tr.orbRobotKeyHoleLeft.keyHoleType = tr.orbRobotKeyHoleRight.keyHoleType = OrbRobotKeyHole.KeyHoleType.Transporter;
+			tr.orbRobotKeyHoleLeft.onlyTriggerOnce = tr.orbRobotKeyHoleRight.onlyTriggerOnce = true;
+			tr.orbRobotKeyHoleLeft.transporterLeftSide = true;
+			return tr;
+		}
+
 		// ---- abilities ----
 
 		// An ability orb of `type` lying in a socket at `at` (guid `socketGuid`), unlocked as a loaded state has it

@@ -340,6 +340,53 @@ namespace Game.Tests
 		}
 	
 		[Fact]
+		public void Job36_Transporter_BothBotsDockedWithOrbsAwakenItAndTheSecondDockingSaves()
+		{
+			UiHelpers.WriteProgress(new Welbelor.Save.SaveSystem.GameProgressData
+			{
+				gameState = LoadGameStateSystem.GameStates.orbBotAndBridges, maxGameState = LoadGameStateSystem.GameStates.orbBotAndBridges,
+			});
+			Transporter tr = null;
+			Gameplay.OrbBot right = null, left = null;
+			Orb orb = null;
+			World w = BuildWorld(x =>
+			{
+				orb = OrbAtHand(x);
+				right = Bot(x.Root, new Vector3(6f, 0f, 4f));
+				left = Bot(x.Root, new Vector3(-6f, 0f, 4f));
+				right.GetComponentInChildren<OrbContainer>().gameObject.AddComponent<GuidComponent>().SetGuid("right_bot");
+				NewOrb("TransversiumOrb", x.Root, new Vector3(6f, 1f, 4f), null, "right_bot");
+				tr = Transporter(x, new Vector3(0f, 0f, 15f));
+			});
+			Assert.Equal(global::Transporter.TransporterState.DORMANT, tr.GetState());
+
+			// The bridges bot follows the player carrying an orb to its keyhole and docks: the save moves on to the cloak part.
+			PickUp(w, orb);
+			WalkTo(w, new Vector3(5f, 0f, 20f));
+			Assert.True(EngineLoop.RunUntil(() => tr.orbRobotKeyHoleRight.GetOrbBot() == right, 400), "the right bot did not dock");
+			UiHelpers.WaitSaved();
+			Assert.Equal(LoadGameStateSystem.GameStates.orbBotAndCloak, UiHelpers.ReadProgress().savedData.gameState);
+			Assert.Equal(global::Transporter.TransporterState.DORMANT, tr.GetState());
+
+			// The second bot gets the other orb and docks on the left: the transporter awakens and the game saves.
+			PutDown(w, left.orbContainer);
+			WalkTo(w, new Vector3(-5f, 0f, 20f));
+			Assert.True(EngineLoop.RunUntil(() => tr.GetState() != global::Transporter.TransporterState.DORMANT, 400), "the transporter did not awaken");
+			Assert.Equal(global::Transporter.TransporterState.AWAKEN, tr.GetState());
+			Assert.Equal(left, tr.orbRobotKeyHoleLeft.GetOrbBot());
+			Assert.True(left.GetLidState() && right.GetLidState());
+			UiHelpers.WaitSaved();
+			var saved = UiHelpers.ReadProgress().savedData;
+			Assert.Equal(LoadGameStateSystem.GameStates.transporterAwakens, saved.gameState);
+			Assert.Equal(LoadGameStateSystem.GameStates.transporterAwakens, saved.maxGameState);
+			Assert.False(saved.IsSwitchOn(LoadGameStateSystem.GameStateSwitches.OrbBotBridgeLeftBehind));
+
+			// Once the awaken clip has played, the transporter docks and waits for the player on its plate.
+			Assert.True(EngineLoop.RunUntil(() => tr.GetState() == global::Transporter.TransporterState.WAITING_FOR_TAKEOFF, 300));
+			NoErrors();
+		}
+
+		[Fact]
 		public void Job33_Lift_OneWayOrbLiftStopsWhereItIsWhenTheOrbIsTaken()
 		{
 			Lift lift = null;
