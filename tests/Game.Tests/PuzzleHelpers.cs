@@ -41,11 +41,14 @@ namespace Game.Tests
 		}
 
 		// Walks the player with the arrow keys until it is within `within` of `target` (on the ground plane), then stops.
-		public static void WalkTo(World w, Vector3 target, float within = 0.5f, int maxFrames = 600)
+		public static void WalkTo(World w, Vector3 target, float within = 0.5f, int maxFrames = 600) => WalkTo(w, () => target, within, maxFrames);
+
+		// The same towards a moving target.
+		public static void WalkTo(World w, Func<Vector3> target, float within = 0.5f, int maxFrames = 600)
 		{
 			bool arrived = EngineLoop.RunUntil(() =>
 			{
-				Vector3 d = target - w.Player.transform.position;
+				Vector3 d = target() - w.Player.transform.position;
 				d.y = 0f;
 				if (d.magnitude < within)
 					return true;
@@ -54,7 +57,7 @@ namespace Game.Tests
 			}, maxFrames);
 			Arrows(Vector2.zero);
 			EngineLoop.Run(20);
-			Assert.True(arrived, "the player did not reach " + target);
+			Assert.True(arrived, "the player did not reach " + target());
 		}
 
 		// The player picks up the orb lying in a container within reach (a tap), and carries it.
@@ -642,6 +645,28 @@ namespace Game.Tests
 			return track;
 		}
 	
+		// The transversium arena's bomb beetle around the sleeping boss at `center` (BossHelpers' arena), laid out as the
+		// scene holds it: its arena trigger, the trigger riding on the under-sand marker, the flying part carrying the
+		// bomb body and the beetle's orb in its socket, the explosion's particles and the curves it runs on.
+		public static BombBeetle Beetle(Vector3 center)
+		{
+			BossTransversium boss = BossHelpers.TransversiumArena(center);
+			BombBeetle b = boss.bombBeetle;
+			b.bossCenter = boss.arenaCenter;
+			b.arenaEntered = TriggerBox("ArenaEntered", b.transform.parent, center, new Vector3(24f, 4f, 24f));
+			b.underSandTrigger = TriggerBox("UnderSandTrigger", b.underSandMarker, Vector3.zero, new Vector3(3f, 2f, 3f));
+			b.bombFlyTransform = Node("BombFly", b.transform, Vector3.zero);
+			b.bombTransform = b.bombRenderer.transform;
+			b.bombTransform.SetParent(b.bombFlyTransform, false);
+			b.orbContainer = NewContainer("BombSocket", b.bombFlyTransform, b.transform.position, "bombBeetle_socket");
+			b.orbContainer.disablePutDown = true; // the player never puts the bomb back
+			b.orb = NewOrb("BombOrb", b.transform.parent, b.transform.position + Vector3.up, null, "bombBeetle_socket");
+			b.explosion = PS("Explosion", b.transform).gameObject;
+			b.explosion.SetActive(false);
+			b.flashCurve = b.lunchForwardCurve = b.flyOffCurve = Ramp();
+			return b;
+		}
+
 		// An orb turret at `at` (a container with cannon and fluid) that fires the bullet ability along its right axis.
 		public static OrbTurret Turret(Transform parent, Vector3 at)
 		{

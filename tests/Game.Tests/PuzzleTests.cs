@@ -273,6 +273,39 @@ namespace Game.Tests
 			NoErrors();
 		}
 	
+		[Fact]
+		public void Job38_BombBeetle_StompedOutOfTheSandCarriedAndStompedItExplodesAtTheBoss()
+		{
+			World w = BuildWorld();
+			Vector3 center = new Vector3(0f, 0f, 8f);
+			BombBeetle beetle = Beetle(center); // the player stands in its arena: it comes up 5.5 s later
+			BossTransversium boss = beetle.bossTransversium;
+			BossHelpers.Activate(beetle);
+			Assert.True(EngineLoop.RunUntil(() => beetle.state == BombBeetle.MyState.inSand, 400));
+			WalkTo(w, () => beetle.underSandMarker.position, 1f);
+			TapAction(); // a stomp by the crawling marker pops it out
+			Assert.True(EngineLoop.RunUntil(() => beetle.state == BombBeetle.MyState.flying, 60));
+			WalkTo(w, () => beetle.orb.transform.position, 1f);
+			PickUp(w, beetle.orb);
+			Assert.True(EngineLoop.RunUntil(() => beetle.state == BombBeetle.MyState.carried, 30));
+			WalkTo(w, center, 5f);
+			TapAction();
+			Assert.True(EngineLoop.RunUntil(() => beetle.state == BombBeetle.MyState.exploded, 60));
+
+			Vector3 d = beetle.explosion.transform.position - w.Player.transform.position;
+			Assert.True(new Vector2(d.x, d.z).magnitude < 1.5f, "it went off away from the player: " + d);
+			Assert.Null(w.Player.GetCarriedOrb());
+			Assert.Equal(beetle.orb, beetle.orbContainer.GetOrb()); // the bomb's orb is back in its socket
+			Assert.False(beetle.bombTransform.gameObject.activeSelf);
+			Assert.True(beetle.explosion.activeSelf && beetle.explosion.GetComponent<ParticleSystem>().isPlaying);
+			Assert.Equal(beetle.explosionLightIntensity, beetle.explosionLight.intensity);
+			Assert.Equal((1, BossTransversium.MyState.damaged), (boss.GetDamageCounter(), boss.GetBossState())); // it woke the boss
+			EngineLoop.Run(60);
+			Assert.Equal(0f, beetle.explosionLight.intensity); // the flash has faded
+			Assert.True(EngineLoop.RunUntil(() => beetle.state == BombBeetle.MyState.hidden, 200)); // until the boss calls it up again
+			NoErrors();
+		}
+	
 		[Theory]
 		[InlineData(false)]
 		[InlineData(true)]
