@@ -108,6 +108,35 @@ namespace Game.Tests
 		}
 	
 		[Fact]
+		public void Job29_RemoteEgg_WalkingWithTheJoystickOrbRollsTheEggThatWayAndUpTheWall()
+		{
+			PullPhysicsOrb stick = null;
+			RemoteControlledOrbEggNew egg = null;
+			World w = BuildWorld(x =>
+			{
+				HologramAbility(x.Root, AbilityOrb(x.Root, new Vector3(20f, 0f, 20f), "far_socket", OrbAbility.OrbAbilityTypes.Hologram, Orb.GfxStyles.Hologram));
+				stick = PullBase(x.Root, new Vector3(-1.5f, 0f, 0f), "egg_stick");
+				egg = RemoteEgg(x.Root, new Vector3(-10f, 0f, -10f), stick);
+				Box("Wall", x.Root, new Vector3(-4f, 5f, -10f), new Vector3(2f, 10f, 6f)); // its face at x = -5
+			});
+			Vector3 start = egg.myRigidbody.position;
+
+			PickUp(w, stick.pullOrb);
+			Arrows(Vector2.right); // the tether pulls the player back left: the egg rolls right
+			EngineLoop.Run(60);
+			Vector3 moved = egg.myRigidbody.position - start;
+			Assert.True(moved.x > 1.5f && Mathf.Abs(moved.y) < 0.01f && Mathf.Abs(moved.z) < 0.01f, "the egg did not roll right: " + moved);
+			Assert.All(egg.orbEggColliders, c => Assert.Equal(c.type == RemoteControlledOrbEggCollider.ColliderType.Vertical, c.gameObject.activeSelf));
+
+			// At the wall it turns onto the face and climbs on.
+			Assert.True(EngineLoop.RunUntil(() => egg.myRigidbody.position.y > 3f, 120), "the egg did not climb the wall: " + egg.myRigidbody.position);
+			Assert.InRange(egg.myRigidbody.position.x, -5.6f, -4.9f);
+			Assert.True(Vector3.Angle(egg.visuals.up, Vector3.left) < 5f, "the egg is not upright on the wall: " + egg.visuals.up);
+			Assert.All(egg.orbEggColliders, c => Assert.Equal(c.type == RemoteControlledOrbEggCollider.ColliderType.Horizontal, c.gameObject.activeSelf));
+			NoErrors();
+		}
+	
+		[Fact]
 		public void Job30_Bullet_ShotFromThePadReflectsOffTheMirrorAndHitsTheSwitch()
 		{
 			Orb orb = null;

@@ -634,6 +634,45 @@ namespace Game.Tests
 			return pull;
 		}
 
+		// The remote-controlled egg resting on the ground at `at`, steered through the tethered orb of `stick` (its
+		// joystick): the rolling body (Rigidbody, sphere collider, the egg's orb container), its visuals (feet with their
+		// animator, spin part, the shell with its OrbEgg) and the colliders the player stands on (one for flat ground, one
+		// for walls).
+		public static RemoteControlledOrbEggNew RemoteEgg(Transform parent, Vector3 at, PullPhysicsOrb stick)
+		{
+			Transform root = Node("RemoteEgg", parent, Vector3.zero);
+			root.gameObject.SetActive(false);
+			var egg = At<RemoteControlledOrbEggNew>("Body", root, at + Vector3.up * RemoteControlledOrbEggNew.colliderRadius);
+			egg.pullPhysicsOrb = stick;
+			egg.myRigidbody = egg.gameObject.AddComponent<Rigidbody>();
+			egg.myRigidbody.useGravity = false; // the stand-in has no contacts to hold a falling body up
+			var sphere = egg.gameObject.AddComponent<SphereCollider>();
+			sphere.radius = RemoteControlledOrbEggNew.colliderRadius;
+			egg.primaryCollider = sphere;
+			egg.groundLayer = egg.surfaceLayer = GroundMask;
+			egg.visuals = Node("Visuals", root, Vector3.zero);
+			egg.visuals.position = at;
+			egg.feet = Node("Feet", egg.visuals, Vector3.zero);
+			egg.feetAnimator = egg.feet.gameObject.AddComponent<Animator>();
+			egg.spinVisuals = Node("Spin", egg.visuals, Vector3.zero);
+			egg.eggAnimTransform = Node("EggAnim", egg.visuals, Vector3.up * 0.5f);
+			egg.eggVisuals = Node("EggShell", egg.spinVisuals, Vector3.up * 0.5f);
+			egg.orbEgg = Egg(egg.eggVisuals, at);
+			egg.orbContainer = egg.orbEgg.orbContainer;
+			egg.orbContainer.transform.SetParent(egg.transform, true);
+			egg.orbEgg.optionalRemoteEggReference = egg;
+			egg.playerColliders = Node("PlayerColliders", root, at + Vector3.up * 1.3f).gameObject;
+			foreach (var type in new[] { RemoteControlledOrbEggCollider.ColliderType.Horizontal, RemoteControlledOrbEggCollider.ColliderType.Vertical })
+			{
+				var c = Box(type + "Collider", egg.playerColliders.transform, at + Vector3.up * 1.3f, new Vector3(1f, 0.2f, 1f)).gameObject.AddComponent<RemoteControlledOrbEggCollider>();
+				c.gameObject.layer = LayerMask.NameToLayer("PlayerOnly"); // out of the egg's own ground casts
+				c.orbEgg = egg;
+				c.type = type;
+			}
+			root.gameObject.SetActive(true);
+			return egg;
+		}
+
 		// A block moved by the pull along the track from a to b (starting at a).
 		public static PullTranslater PullTrack(Transform parent, PullPhysicsOrb pull, Vector3 a, Vector3 b)
 		{
