@@ -666,8 +666,9 @@ namespace Game.Tests
 	
 		/// <summary>
 		/// The sun boss arena (job 44) around <paramref name="center"/>: the arena handler with the fight's player
-		/// movement and camera, the boss with its poses and body and eye bullet targets, a fighting stage and the
-		/// stage in which the boss is beaten, the arena's bridge and orb carrier, and the player's wing glow.
+		/// movement and camera, the boss with its poses and body and eye bullet targets, a fighting stage (an unlocked
+		/// bullet activator 12 in front of the boss) and the stage in which the boss is beaten, the arena's bridge and
+		/// orb carrier, and the player's wing glow.
 		/// </summary>
 		static readonly SunBossAttackBase[] NoAttacks = new SunBossAttackBase[0];
 
@@ -677,6 +678,7 @@ namespace Game.Tests
 			CameraShakes();
 			if (!Globals.player.GetComponent<PlayerFx>())
 				Globals.player.gameObject.AddComponent<PlayerFx>().wingGlow_systems = Many<ParticleSystem>(1, "WingGlow", Globals.player.transform);
+			var stageHandler = Add<SunBossStageHandler>("Stages", h, center); // wakes (and finds its obstacles) before the arena hides them
 			var arena = Add<SunBossArenaHandler>("SunBossArena", h, center);
 			arena.saveCompleteState = saveState;
 			arena.arenaHolder = Add<Transform>("ArenaHolder", h, center).gameObject;
@@ -690,15 +692,19 @@ namespace Game.Tests
 			boss.arenaHandler = arena;
 			boss.player = arena.player;
 			boss.bossTransform = boss.transform;
-			boss.bossDownPos = Add<Transform>("BossDownPos", h, center + Vector3.down * 10);
+			boss.bossDownPos = Add<Transform>("BossDownPos", h, center); // where it fights, the shots' aim 3 above its centre
 			boss.eye = Add<SunBossLook>("Eye", boss.transform, center).transform;
 			arena.teleportButton = Add<SuperJumpButton>("TeleportButton", h, center + Vector3.back * 30);
 			arena.teleportButton.camTransPivot = BlendBox("TeleportBlendBox", h, center + Vector3.back * 30);
 			boss.vulnerableState.bodyCollider = Add<Gameplay.BulletAbilityBulletTarget>("Body", boss.transform, center);
 			boss.vulnerableState.bodyCollider.shouldImpact = true;
+			boss.vulnerableState.bodyCollider.gameObject.AddComponent<SphereCollider>().radius = 4;
+			// the fight's curves, full stick input and no aim assist once settled, charge growth and hover pull
+			arena.player.inputCurve = arena.player.dashState.aimAssistStickAdjust = Ramp();
+			arena.player.shootState.chargeAlignCurve = arena.player.shootState.alignForceCurve = Ramp();
 			boss.vulnerableState.eyeCollider = Add<Gameplay.BulletAbilityBulletTarget>("Eye", boss.transform, center);
 			boss.vulnerableState.eyeLargeCollider = Add<Gameplay.BulletAbilityBulletTarget>("EyeLarge", boss.transform, center);
-			arena.stageHandler = Add<SunBossStageHandler>("Stages", h, center);
+			arena.stageHandler = stageHandler;
 			arena.stageHandler.stages = new[]
 			{
 				new SunBossStage { obstacleHolder = Add<Transform>("FightObstacles", h, center).gameObject, openingAttacks = NoAttacks, attacks = NoAttacks, attacksCustom = NoAttacks },
@@ -706,7 +712,10 @@ namespace Game.Tests
 			};
 			arena.bossBridge_ref = new GuidReference("sun_bossBridge");
 			Bridge(h, "sun_bossBridge");
-			var parts = new List<Component> { arena, arena.player, arena.cameraHandler, boss, arena.stageHandler,
+			var pad = Add<SunBossBulletActivator>("BulletActivator", arena.stageHandler.stages[0].obstacleHolder.transform, center + Vector3.back * 12);
+			pad.startUnlocked = true;
+			pad.trigger = Trigger<CollisionEvents>("PadTrigger", pad.transform, pad.transform.position, new Vector3(6, 4, 6));
+			var parts = new List<Component> { arena, arena.player, arena.cameraHandler, boss, arena.stageHandler, pad,
 				boss.vulnerableState.bodyCollider, boss.vulnerableState.eyeCollider, boss.vulnerableState.eyeLargeCollider,
 				boss.eye.GetComponent<SunBossLook>(), arena.teleportButton, arena.teleportButton.camTransPivot,
 				arena.teleportButton.camTransPivot.GetComponent<CameraBlendBox>() };

@@ -54,14 +54,13 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job44_SunBoss_BulletOnTheBodyInTheLastStageDefeatsItAndSavesThePart()
+		public void Job44_SunBoss_ShotChargedOnTheActivatorHitsTheBodyInTheLastStageDefeatsItAndSavesThePart()
 		{
 			Orb orb = null;
-			Gameplay.OrbAndAbilities.BulletAbility ability = null;
 			World w = WorldHelpers.BuildWorld(x =>
 			{
 				orb = PuzzleHelpers.AbilityOrb(x.Root, new Vector3(0, 0, 1.5f), "sun_bulletSocket", OrbAbility.OrbAbilityTypes.Bullet, Orb.GfxStyles.Bullet);
-				ability = PuzzleHelpers.BulletAbility(x.Root, orb);
+				PuzzleHelpers.BulletAbility(x.Root, orb); // its pooled bullet is the one the fight fires
 			});
 			PuzzleHelpers.PickUp(w, orb); // the fight is fought carrying the bullet orb
 			SunBossArenaHandler arena = BossHelpers.SunArena(Vector3.zero, GameStates.sunBossPart2Complete);
@@ -69,7 +68,14 @@ namespace Game.Tests
 			BossHelpers.Activate(arena);
 			Assert.True(EngineLoop.RunUntil(() => BossHelpers.Get<SunBossArenaHandler.State>(arena, "state") == SunBossArenaHandler.State.Fighting, 600));
 
-			Assert.True(arena.boss.vulnerableState.bodyCollider.OnImpact(ability._bullets[0])); // the player's bullet hits the body
+			var pad = arena.stageHandler.stages[0].obstacleHolder.GetComponentInChildren<SunBossBulletActivator>();
+			WorldHelpers.Arrows(Vector2.up); // flies toward the boss onto the bullet activator
+			Assert.True(EngineLoop.RunUntil(() => pad.state == SunBossBulletActivator.State.Inside, 300), "the player did not reach the activator");
+			WorldHelpers.Arrows(Vector2.zero);
+			WorldHelpers.Action(true); // hold until the activator has charged the shot, then let go: it flies at the boss
+			Assert.True(EngineLoop.RunUntil(() => BossHelpers.Get<object>(arena.player.shootState, "subState").ToString() == "Aim", 600), "the shot did not charge");
+			WorldHelpers.Action(false);
+			Assert.True(EngineLoop.RunUntil(() => arena.boss.GetState() == arena.boss.vulnerableState, 120), "the bullet did not hit the body");
 			Assert.True(EngineLoop.RunUntil(() => Saved(GameStates.sunBossPart2Complete), 600));
 			AssertSavedOnDisk(GameStates.sunBossPart2Complete);
 			Assert.Same(arena.boss.defeatedState, BossHelpers.Get<object>(arena.boss, "_currentMiniState"));
