@@ -4,8 +4,10 @@ using UnityEngine;
 /// Marks a GameObject for the editor with a labelled gizmo; type says what kind of mark it is.
 /// CameraBlendBox reads it to tell trigger boundaries apart.
 /// </summary>
-public class Annotation : MonoBehaviour {
-	public enum Type {
+public class Annotation : MonoBehaviour
+{
+	public enum Type
+	{
 		Custom,
 		CameraBlendBoxTriggerBoundary,
 		Error,
@@ -14,8 +16,10 @@ public class Annotation : MonoBehaviour {
 
 	public Type type;
 
-	private void OnDrawGizmos() {
-		switch (type) {
+	private void OnDrawGizmos()
+	{
+		switch (type)
+		{
 			case Type.Error:
 				Gizmos.color = Color.red;
 				break;
@@ -30,5 +34,5 @@ public class Annotation : MonoBehaviour {
 				break;
 		}
 		Gizmos.DrawWireSphere(transform.position, 0.5f);
-	} // OnDrawGizmos()
+	}
 }

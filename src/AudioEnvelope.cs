@@ -5,7 +5,8 @@ using UnityEngine;
 /// peak over attack seconds, holds for hold seconds and falls back to 0 over release seconds.
 /// AudioSetEnvelopeParameter reads it into an event parameter.
 /// </summary>
-public class AudioEnvelope : MonoBehaviour {
+public class AudioEnvelope : MonoBehaviour
+{
 	public float peak = 1f;
 	public float attack = 0.05f;
 	public float hold = 0f;
@@ -15,54 +16,67 @@ public class AudioEnvelope : MonoBehaviour {
 	private float time = -1f;
 	private float currentValue;
 
-	private void Start() {
-		if (triggerEvent != null) {
+	private void Start()
+	{
+		if (triggerEvent != null)
+		{
 			triggerEvent.TryAddHandler((src, evtId) => Trigger());
 		}
-	} // Start()
+	}
 
-	private void OnDestroy() {
-		if (triggerEvent != null) {
+	private void OnDestroy()
+	{
+		if (triggerEvent != null)
+		{
 			triggerEvent.RemoveAllHandlersOnBehaviour(this);
 		}
-	} // OnDestroy()
+	}
 
 	/// <summary>
 	/// Starts the envelope over from 0.
 	/// </summary>
-	public void Trigger() {
+	public void Trigger()
+	{
 		time = 0f;
 		currentValue = 0f;
-	} // Trigger()
+	}
 
-	public float GetValue() {
+	public float GetValue()
+	{
 		return currentValue;
-	} // GetValue()
+	}
 
-	private void Update() {
-		if (time < 0f) {
+	private void Update()
+	{
+		if (time < 0f)
+		{
 			return;
 		}
 		time += Time.deltaTime;
 		currentValue = Evaluate(time);
-		if (time >= attack + hold + release) {
+		if (time >= attack + hold + release)
+		{
 			time = -1f;
 			currentValue = 0f;
 		}
-	} // Update()
+	}
 
-	private float Evaluate(float t) {
-		if (t < attack) {
+	private float Evaluate(float t)
+	{
+		if (t < attack)
+		{
 			return peak * (t / attack);
 		}
 		t -= attack;
-		if (t < hold) {
+		if (t < hold)
+		{
 			return peak;
 		}
 		t -= hold;
-		if (t < release) {
+		if (t < release)
+		{
 			return peak * (1f - t / release);
 		}
 		return 0f;
-	} // Evaluate()
+	}
 }

@@ -13,52 +13,63 @@ using Object = UnityEngine.Object;
 /// music ducking, and the warp and universe-bridge state the universe controllers mix by.
 /// instance is set in Awake.
 /// </summary>
-public class AudioGlobals : MonoBehaviour {
+public class AudioGlobals : MonoBehaviour
+{
 	private const string masterBusPath = "bus:/";
 
 	/// <summary>
 	/// Debug text about the registered sources and music boxes, for the audio debug pages.
 	/// </summary>
-	public class DebugInfo {
+	public class DebugInfo
+	{
 		private readonly AudioGlobals globals;
 
-		public DebugInfo(AudioGlobals globals) {
+		public DebugInfo(AudioGlobals globals)
+		{
 			this.globals = globals;
-		} // DebugInfo()
+		}
 
 		/// <summary>
 		/// Detailed text of every source registered for debugging outside a universe.
 		/// </summary>
-		public void DebugASCInfo(MutableString mstr) {
+		public void DebugASCInfo(MutableString mstr)
+		{
 			mstr.Add("Debug sources: ");
 			mstr.AddInt(globals.debugSources.Count);
-			for (int i = 0; i < globals.debugSources.Count; i++) {
+			for (int i = 0; i < globals.debugSources.Count; i++)
+			{
 				AudioSourceController asc = globals.debugSources[i];
-				if (asc == null) {
+				if (asc == null)
+				{
 					continue;
 				}
 				mstr.Add("\n");
 				// The detailed text measures distances from the player.
-				if (Globals.player != null) {
+				if (Globals.player != null)
+				{
 					asc.ToDebugStringDetailed(mstr);
-				} else {
+				}
+				else
+				{
 					mstr.Add(asc.ToDebugString());
 				}
 			}
-		} // DebugASCInfo()
+		}
 
-		public void DebugMusicBoxes(MutableString mstr) {
+		public void DebugMusicBoxes(MutableString mstr)
+		{
 			mstr.Add("\nmusic A: ");
 			mstr.AddFloat(globals.musicParamA != null ? globals.musicParamA.Get() : 0f, 1, 3);
 			mstr.Add("  music B: ");
 			mstr.AddFloat(globals.musicParamB != null ? globals.musicParamB.Get() : 0f, 1, 3);
 			AudioMusicBox[] boxes = Object.FindObjectsOfType<AudioMusicBox>();
-			for (int i = 0; i < boxes.Length; i++) {
+			for (int i = 0; i < boxes.Length; i++)
+			{
 				mstr.Add("\n");
 				mstr.Add(boxes[i].isActive ? "* " : "  ");
 				mstr.AddStringFixed(boxes[i].name, 30);
 			}
-		} // DebugMusicBoxes()
+		}
 	}
 
 	public static AudioGlobals instance;
@@ -116,83 +127,103 @@ public class AudioGlobals : MonoBehaviour {
 	private LoadGameStateSystem.GameStates lastSavePointState;
 	private bool hasSavePointState;
 
-	public static void RegisterAudioSource(AudioSourceController asc) {
-		if (asc != null && !sources.Contains(asc)) {
+	public static void RegisterAudioSource(AudioSourceController asc)
+	{
+		if (asc != null && !sources.Contains(asc))
+		{
 			sources.Add(asc);
 		}
-	} // RegisterAudioSource()
+	}
 
 	/// <summary>
 	/// The source stops (leaving Ready) and is no longer updated until it registers again.
 	/// </summary>
-	public static void UnRegisterAudioSource(AudioSourceController asc) {
-		if (sources.Remove(asc)) {
+	public static void UnRegisterAudioSource(AudioSourceController asc)
+	{
+		if (sources.Remove(asc))
+		{
 			Suspend(asc);
 		}
-	} // UnRegisterAudioSource()
+	}
 
-	private void Awake() {
+	private void Awake()
+	{
 		instance = this;
-		if (system == null) {
+		if (system == null)
+		{
 			system = GetComponent<AudioSystem>();
 		}
-		if (musicMoments == null) {
+		if (musicMoments == null)
+		{
 			musicMoments = GetComponentInChildren<AudioMusicMomentsEnvelopes>();
 		}
-		if (bridgeTransitions == null) {
+		if (bridgeTransitions == null)
+		{
 			bridgeTransitions = GetComponentInChildren<AudioUniverseBridgeTransitions>();
 		}
-		if (globalCloak == null) {
+		if (globalCloak == null)
+		{
 			globalCloak = GetComponent<AudioGlobalCloak>();
 		}
 		globalEvents = GetComponent<AudioGlobalEvents>();
 		dbg = new DebugInfo(this);
 
-		if (system != null) {
+		if (system != null)
+		{
 			musicParamA = system.GetGlobalParameter(musicParamAName);
 			musicParamB = system.GetGlobalParameter(musicParamBName);
 			paramBridgeProgress = system.GetGlobalParameter(bridgeProgressParamName);
 			paramPluginTest = system.GetGlobalParameter(pluginTestParamName);
 		}
-	} // Awake()
+	}
 
-	private void Start() {
+	private void Start()
+	{
 		SetVolume(volume);
-	} // Start()
+	}
 
-	private void OnDestroy() {
-		if (instance == this) {
+	private void OnDestroy()
+	{
+		if (instance == this)
+		{
 			instance = null;
 		}
-	} // OnDestroy()
+	}
 
 	/// <summary>
 	/// Runs after every Update, so play and stop requests made this frame are acted on this frame.
 	/// </summary>
-	private void LateUpdate() {
-		if (system == null) {
+	private void LateUpdate()
+	{
+		if (system == null)
+		{
 			return;
 		}
 		bool hasPlayer = Globals.player != null;
 		Vector3 playerPos = hasPlayer ? Globals.player.transform.position : Vector3.zero;
 
 		AudioSourceController[] current = sources.ToArray();
-		for (int i = 0; i < current.Length; i++) {
+		for (int i = 0; i < current.Length; i++)
+		{
 			AudioSourceController asc = current[i];
-			if (asc == null) {
+			if (asc == null)
+			{
 				// Destroyed without being disabled first.
 				sources.Remove(asc);
 				continue;
 			}
 			UpdateSource(asc, hasPlayer, playerPos);
 		}
-	} // LateUpdate()
+	}
 
-	private void UpdateSource(AudioSourceController asc, bool hasPlayer, Vector3 playerPos) {
+	private void UpdateSource(AudioSourceController asc, bool hasPlayer, Vector3 playerPos)
+	{
 		// Each step that succeeds goes straight on to the next, so a new source can become Ready
 		// and play in its first frame.
-		for (int step = 0; step < 8; step++) {
-			switch (asc.state) {
+		for (int step = 0; step < 8; step++)
+		{
+			switch (asc.state)
+			{
 				case AudioSourceController.State.Uninitialized:
 					asc.state = asc.Init() ? AudioSourceController.State.EventFound : AudioSourceController.State.InitFailed;
 					break;
@@ -203,11 +234,16 @@ public class AudioGlobals : MonoBehaviour {
 
 				case AudioSourceController.State.LoadingSamples:
 					LOADING_STATE loading = asc.UpdateSampleLoadingState();
-					if (loading == LOADING_STATE.LOADED) {
+					if (loading == LOADING_STATE.LOADED)
+					{
 						asc.state = AudioSourceController.State.SamplesLoaded;
-					} else if (loading == LOADING_STATE.ERROR) {
+					}
+					else if (loading == LOADING_STATE.ERROR)
+					{
 						asc.state = AudioSourceController.State.SampleLoadError;
-					} else {
+					}
+					else
+					{
 						return;
 					}
 					break;
@@ -224,7 +260,8 @@ public class AudioGlobals : MonoBehaviour {
 					break;
 
 				case AudioSourceController.State.Ready:
-					if (IsCulled(asc, hasPlayer, playerPos)) {
+					if (IsCulled(asc, hasPlayer, playerPos))
+					{
 						Suspend(asc);
 						return;
 					}
@@ -233,13 +270,15 @@ public class AudioGlobals : MonoBehaviour {
 
 				case AudioSourceController.State.DisabledWhilePlaying:
 				case AudioSourceController.State.DisabledWhileStopped:
-					if (IsCulled(asc, hasPlayer, playerPos)) {
+					if (IsCulled(asc, hasPlayer, playerPos))
+					{
 						return;
 					}
 					bool resume = asc.state == AudioSourceController.State.DisabledWhilePlaying && !asc.isOneShot;
 					asc.state = AudioSourceController.State.Ready;
 					// A looping sound stopped by culling or disabling starts again.
-					if (resume) {
+					if (resume)
+					{
 						asc.SchedulePlay();
 					}
 					break;
@@ -249,297 +288,363 @@ public class AudioGlobals : MonoBehaviour {
 					return;
 			}
 		}
-	} // UpdateSource()
+	}
 
 	/// <summary>
 	/// Takes a Ready source out of Ready, stopping it: DisabledWhilePlaying when it was playing,
 	/// else DisabledWhileStopped.
 	/// </summary>
-	private static void Suspend(AudioSourceController asc) {
+	private static void Suspend(AudioSourceController asc)
+	{
 		asc.StopIfPlaying();
-	} // Suspend()
+	}
 
-	private static bool IsCulled(AudioSourceController asc, bool hasPlayer, Vector3 playerPos) {
+	private static bool IsCulled(AudioSourceController asc, bool hasPlayer, Vector3 playerPos)
+	{
 		return hasPlayer && !asc.ignoreCulling && asc.distanceCulling && asc.IsCulledOut(playerPos);
-	} // IsCulled()
+	}
 
 	#region Universe controllers
 
-	public void Register(AudioUniverseController auc) {
+	public void Register(AudioUniverseController auc)
+	{
 		universeControllers.RemoveAll(c => c == null);
-		if (auc != null && !universeControllers.Contains(auc)) {
+		if (auc != null && !universeControllers.Contains(auc))
+		{
 			universeControllers.Add(auc);
 		}
-	} // Register()
+	}
 
-	public List<AudioUniverseController> GetAudioUniverseControllers() {
+	public List<AudioUniverseController> GetAudioUniverseControllers()
+	{
 		return universeControllers;
-	} // GetAudioUniverseControllers()
+	}
 
-	public AudioUniverseController GetAudioUniverseController(Universe universe) {
-		if (universe == null) {
+	public AudioUniverseController GetAudioUniverseController(Universe universe)
+	{
+		if (universe == null)
+		{
 			return null;
 		}
-		for (int i = 0; i < universeControllers.Count; i++) {
+		for (int i = 0; i < universeControllers.Count; i++)
+		{
 			AudioUniverseController auc = universeControllers[i];
-			if (auc != null && auc.GetUniverse() == universe) {
+			if (auc != null && auc.GetUniverse() == universe)
+			{
 				return auc;
 			}
 		}
 		return null;
-	} // GetAudioUniverseController()
+	}
 
 	/// <summary>
 	/// The controller above go, else the one of the universe go belongs to.
 	/// </summary>
-	public AudioUniverseController GetAudioUniverseController(GameObject go) {
-		if (go == null) {
+	public AudioUniverseController GetAudioUniverseController(GameObject go)
+	{
+		if (go == null)
+		{
 			return null;
 		}
 		AudioUniverseController auc = go.GetComponentInParent<AudioUniverseController>();
-		if (auc != null) {
+		if (auc != null)
+		{
 			return auc;
 		}
 		return GetAudioUniverseController(Universe.GetUniverseInParent(go));
-	} // GetAudioUniverseController()
+	}
 
 	/// <summary>
 	/// The controller of the universe the player is in.
 	/// </summary>
-	public AudioUniverseController GetCurrentAudioUniverseController() {
-		if (Globals.warpManager == null) {
+	public AudioUniverseController GetCurrentAudioUniverseController()
+	{
+		if (Globals.warpManager == null)
+		{
 			return null;
 		}
 		return GetAudioUniverseController(Globals.warpManager.GetCurrentUniverse());
-	} // GetCurrentAudioUniverseController()
+	}
 
 	#endregion
 
 	#region Warp and bridges
 
-	public bool IsWarping() {
+	public bool IsWarping()
+	{
 		return Globals.warpManager != null && Globals.warpManager.IsWarpActive();
-	} // IsWarping()
+	}
 
-	public Universe GetWarpTargetUniverse() {
+	public Universe GetWarpTargetUniverse()
+	{
 		return IsWarping() ? Globals.warpManager.GetWarpTargetUniverse() : null;
-	} // GetWarpTargetUniverse()
+	}
 
-	public float GetWarpProgress01() {
+	public float GetWarpProgress01()
+	{
 		return IsWarping() ? Mathf.Clamp01(Globals.warpManager.GetWarpFrac()) : 0f;
-	} // GetWarpProgress01()
+	}
 
 	/// <summary>
 	/// In when warping into an orb's universe, Out when warping out to the parent universe.
 	/// </summary>
-	public Globals.WarpDirection GetWarpDirection() {
-		if (Globals.warpManager == null) {
+	public Globals.WarpDirection GetWarpDirection()
+	{
+		if (Globals.warpManager == null)
+		{
 			return Globals.WarpDirection.None;
 		}
-		if (Globals.warpManager.IsWarpINActive()) {
+		if (Globals.warpManager.IsWarpINActive())
+		{
 			return Globals.WarpDirection.In;
 		}
-		if (Globals.warpManager.IsWarpOUTActive()) {
+		if (Globals.warpManager.IsWarpOUTActive())
+		{
 			return Globals.WarpDirection.Out;
 		}
 		return Globals.WarpDirection.None;
-	} // GetWarpDirection()
+	}
 
-	public void UniverseBridgeEnter(AudioUniverseBridge bridge) {
+	public void UniverseBridgeEnter(AudioUniverseBridge bridge)
+	{
 		universeBridge = bridge;
-	} // UniverseBridgeEnter()
+	}
 
 	/// <summary>
 	/// Only the bridge the player is on can leave it; a late leave from another bridge is ignored.
 	/// </summary>
-	public void UniverseBridgeLeave(AudioUniverseBridge bridge) {
-		if (universeBridge == bridge) {
+	public void UniverseBridgeLeave(AudioUniverseBridge bridge)
+	{
+		if (universeBridge == bridge)
+		{
 			universeBridge = null;
 		}
-	} // UniverseBridgeLeave()
+	}
 
-	public bool IsOnUniverseBridge() {
+	public bool IsOnUniverseBridge()
+	{
 		return universeBridge != null;
-	} // IsOnUniverseBridge()
+	}
 
-	public AudioUniverseBridgeTransitions.TransitionSettings GetTransitionSettingsFromEnum(AudioUniverseBridgeTransitions.UniverseBridgeTransition transition) {
-		if (bridgeTransitions == null || bridgeTransitions.settings == null) {
+	public AudioUniverseBridgeTransitions.TransitionSettings GetTransitionSettingsFromEnum(AudioUniverseBridgeTransitions.UniverseBridgeTransition transition)
+	{
+		if (bridgeTransitions == null || bridgeTransitions.settings == null)
+		{
 			return null;
 		}
-		for (int i = 0; i < bridgeTransitions.settings.Length; i++) {
-			if (bridgeTransitions.settings[i] != null && bridgeTransitions.settings[i].transition == transition) {
+		for (int i = 0; i < bridgeTransitions.settings.Length; i++)
+		{
+			if (bridgeTransitions.settings[i] != null && bridgeTransitions.settings[i].transition == transition)
+			{
 				return bridgeTransitions.settings[i];
 			}
 		}
 		return null;
-	} // GetTransitionSettingsFromEnum()
+	}
 
-	public AudioWindSystem GetTransversiumWindSystem() {
+	public AudioWindSystem GetTransversiumWindSystem()
+	{
 		return transversiumWindSystem;
-	} // GetTransversiumWindSystem()
+	}
 
-	public AudioWindSystem GetTeleportWindSystem() {
+	public AudioWindSystem GetTeleportWindSystem()
+	{
 		return teleportWindSystem;
-	} // GetTeleportWindSystem()
+	}
 
 	#endregion
 
 	#region Music, volume, events
 
-	public void StartMusicDuckingPuzzleSolved() {
-		if (musicMoments != null) {
+	public void StartMusicDuckingPuzzleSolved()
+	{
+		if (musicMoments != null)
+		{
 			musicMoments.StartPuzzleSolvedDuckingEnvelope();
 		}
-	} // StartMusicDuckingPuzzleSolved()
+	}
 
-	public void StartMusicDuckingKeyHive() {
-		if (musicMoments != null) {
+	public void StartMusicDuckingKeyHive()
+	{
+		if (musicMoments != null)
+		{
 			musicMoments.StartKeyhiveDuckingEnvelope();
 		}
-	} // StartMusicDuckingKeyHive()
+	}
 
 	/// <summary>
 	/// The moon ancestor moment ducks the music like a solved key hive.
 	/// </summary>
-	public void StartMusicDuckingMoonAncestor() {
-		if (musicMoments != null) {
+	public void StartMusicDuckingMoonAncestor()
+	{
+		if (musicMoments != null)
+		{
 			musicMoments.StartKeyhiveDuckingEnvelope();
 		}
-	} // StartMusicDuckingMoonAncestor()
+	}
 
-	public void MuteMusic(bool mute) {
-		if (mute != musicMuted && SetBusMute(musicBusPath, mute)) {
+	public void MuteMusic(bool mute)
+	{
+		if (mute != musicMuted && SetBusMute(musicBusPath, mute))
+		{
 			musicMuted = mute;
 		}
-	} // MuteMusic()
+	}
 
 	/// <summary>
 	/// Soloing the music mutes the game bus.
 	/// </summary>
-	public void SoloMusic(bool solo) {
-		if (solo != musicSoloed && SetBusMute(gameBusPath, solo)) {
+	public void SoloMusic(bool solo)
+	{
+		if (solo != musicSoloed && SetBusMute(gameBusPath, solo))
+		{
 			musicSoloed = solo;
 		}
-	} // SoloMusic()
+	}
 
-	public void SetPluginTestEnabled(bool enabled) {
+	public void SetPluginTestEnabled(bool enabled)
+	{
 		pluginTestEnabled = enabled;
-		if (paramPluginTest != null) {
+		if (paramPluginTest != null)
+		{
 			paramPluginTest.Set(enabled ? 1f : 0f);
 		}
-	} // SetPluginTestEnabled()
+	}
 
 	/// <summary>
 	/// Master volume, 0 to 1.
 	/// </summary>
-	public void SetVolume(float newVolume) {
+	public void SetVolume(float newVolume)
+	{
 		volume = Mathf.Clamp01(newVolume);
-		if (system == null) {
+		if (system == null)
+		{
 			return;
 		}
 		Bus master;
-		if (Audio.CheckError(system.studioSystem.getBus(masterBusPath, out master), this)) {
+		if (Audio.CheckError(system.studioSystem.getBus(masterBusPath, out master), this))
+		{
 			Audio.CheckError(master.setVolume(volume), this);
 		}
-	} // SetVolume()
+	}
 
-	public float GetVolume() {
+	public float GetVolume()
+	{
 		return volume;
-	} // GetVolume()
+	}
 
-	public AudioGlobalEvents GetGlobalEvents() {
-		if (globalEvents == null) {
+	public AudioGlobalEvents GetGlobalEvents()
+	{
+		if (globalEvents == null)
+		{
 			globalEvents = GetComponent<AudioGlobalEvents>();
 		}
 		return globalEvents;
-	} // GetGlobalEvents()
+	}
 
 	/// <summary>
 	/// The material list of the player's footsteps; empty without player audio.
 	/// </summary>
-	public AudioMaterialSelector.MaterialParameter[] GetMaterialParameters() {
-		if (playerAudio == null || playerAudio.materialSelector == null) {
+	public AudioMaterialSelector.MaterialParameter[] GetMaterialParameters()
+	{
+		if (playerAudio == null || playerAudio.materialSelector == null)
+		{
 			return new AudioMaterialSelector.MaterialParameter[0];
 		}
 		return playerAudio.materialSelector.GetMaterialParams() ?? new AudioMaterialSelector.MaterialParameter[0];
-	} // GetMaterialParameters()
+	}
 
 	#endregion
 
 	#region Game flow
 
-	public void HandleSavePointTriggered(LoadGameStateSystem.GameStates gameState) {
+	public void HandleSavePointTriggered(LoadGameStateSystem.GameStates gameState)
+	{
 		lastSavePointState = gameState;
 		hasSavePointState = true;
-	} // HandleSavePointTriggered()
+	}
 
 	/// <summary>
 	/// Before a state is loaded, every source fades out and the bridge state is dropped.
 	/// </summary>
-	public void PrepareForLoadState() {
+	public void PrepareForLoadState()
+	{
 		StopAllSources();
 		LeaveBridge();
-	} // PrepareForLoadState()
+	}
 
 	/// <summary>
 	/// On a reload the world's controllers and debug sources go with the old scene; they register
 	/// again as the new one wakes up.
 	/// </summary>
-	public void HandleReloadGameStarted(LoadGameStateSystem.GameStates state) {
+	public void HandleReloadGameStarted(LoadGameStateSystem.GameStates state)
+	{
 		StopAllSources();
 		LeaveBridge();
 		universeControllers.Clear();
 		debugSources.Clear();
 		musicEndOfChapterMachine = null;
-	} // HandleReloadGameStarted()
+	}
 
 	/// <summary>
 	/// After the mixer restarted (new DSP buffers) every event instance is gone, so each source is
 	/// set up again from its event, and the global parameters are written again.
 	/// </summary>
-	public void HandleEngineRestarted() {
-		for (int i = 0; i < sources.Count; i++) {
+	public void HandleEngineRestarted()
+	{
+		for (int i = 0; i < sources.Count; i++)
+		{
 			AudioSourceController asc = sources[i];
-			if (asc == null) {
+			if (asc == null)
+			{
 				continue;
 			}
 			asc.Stop();
 			asc.state = AudioSourceController.State.Uninitialized;
 		}
 		SetVolume(volume);
-		if (musicMuted) {
+		if (musicMuted)
+		{
 			SetBusMute(musicBusPath, true);
 		}
-		if (musicSoloed) {
+		if (musicSoloed)
+		{
 			SetBusMute(gameBusPath, true);
 		}
-		if (system != null && system.IsMuted()) {
+		if (system != null && system.IsMuted())
+		{
 			system.SetMute(true);
 		}
-	} // HandleEngineRestarted()
+	}
 
 	#endregion
 
 	#region Debug
 
-	public void RegisterDebugAudioSource(AudioSourceController asc) {
-		if (asc != null && !debugSources.Contains(asc)) {
+	public void RegisterDebugAudioSource(AudioSourceController asc)
+	{
+		if (asc != null && !debugSources.Contains(asc))
+		{
 			debugSources.Add(asc);
 		}
-	} // RegisterDebugAudioSource()
+	}
 
 	/// <summary>
 	/// Orders the registered sources by event name for the source list page.
 	/// </summary>
-	public void SortASCs() {
+	public void SortASCs()
+	{
 		sources.RemoveAll(s => s == null);
 		sources.Sort((a, b) => string.CompareOrdinal(a.GetShortEventName(), b.GetShortEventName()));
-	} // SortASCs()
+	}
 
-	public void DebugStatusLine(MutableString mstr) {
+	public void DebugStatusLine(MutableString mstr)
+	{
 		int playing = 0;
-		for (int i = 0; i < sources.Count; i++) {
-			if (sources[i] != null && sources[i].isPlaying()) {
+		for (int i = 0; i < sources.Count; i++)
+		{
+			if (sources[i] != null && sources[i].isPlaying())
+			{
 				playing++;
 			}
 		}
@@ -549,30 +654,36 @@ public class AudioGlobals : MonoBehaviour {
 		mstr.AddInt(sources.Count);
 		mstr.Add(" vol ");
 		mstr.AddFloat(volume, 1, 1);
-		if (system != null && system.IsMuted()) {
+		if (system != null && system.IsMuted())
+		{
 			mstr.Add(" MUTED");
 		}
-	} // DebugStatusLine()
+	}
 
 	/// <summary>
 	/// One line per registered source: a state mark ('>' playing, ' ' ready, '-' stopped while
 	/// disabled or culled, '.' loading, '!' failed) and the event name, width - 1 characters.
 	/// </summary>
-	public void DebugAllASCs(MutableString mstr, int width) {
-		for (int i = 0; i < sources.Count; i++) {
+	public void DebugAllASCs(MutableString mstr, int width)
+	{
+		for (int i = 0; i < sources.Count; i++)
+		{
 			AudioSourceController asc = sources[i];
-			if (asc == null) {
+			if (asc == null)
+			{
 				continue;
 			}
-			if (i > 0) {
+			if (i > 0)
+			{
 				mstr.AddChar('\n');
 			}
 			mstr.AddChar(GetStateMark(asc));
 			mstr.AddStringFixed(asc.GetShortEventName(), Mathf.Max(width - 2, 1));
 		}
-	} // DebugAllASCs()
+	}
 
-	public void OutputToDebugString(MutableString mstr) {
+	public void OutputToDebugString(MutableString mstr)
+	{
 		mstr.Add("\nSources: ");
 		mstr.AddInt(sources.Count);
 		mstr.Add("\nUniverse controllers: ");
@@ -583,25 +694,31 @@ public class AudioGlobals : MonoBehaviour {
 		mstr.Add(musicSoloed ? " SOLO" : "");
 		mstr.Add(pluginTestEnabled ? "\nPlugin test: on" : "\nPlugin test: off");
 		mstr.Add("\nWarping: ");
-		if (IsWarping()) {
+		if (IsWarping())
+		{
 			mstr.Add(GetWarpDirection().ToString());
 			mstr.Add(" ");
 			mstr.AddFloat(GetWarpProgress01(), 1, 2);
-		} else {
+		}
+		else
+		{
 			mstr.Add("no");
 		}
 		mstr.Add("\nBridge: ");
 		mstr.Add(universeBridge != null ? universeBridge.name : "none");
-		if (paramBridgeProgress != null) {
+		if (paramBridgeProgress != null)
+		{
 			mstr.Add(" ");
 			mstr.AddFloat(paramBridgeProgress.Get(), 1, 2);
 		}
 		mstr.Add("\nLast save point: ");
 		mstr.Add(hasSavePointState ? lastSavePointState.ToString() : "none");
-	} // OutputToDebugString()
+	}
 
-	private static char GetStateMark(AudioSourceController asc) {
-		switch (asc.state) {
+	private static char GetStateMark(AudioSourceController asc)
+	{
+		switch (asc.state)
+		{
 			case AudioSourceController.State.Ready:
 				return asc.isPlaying() ? '>' : ' ';
 			case AudioSourceController.State.DisabledWhilePlaying:
@@ -614,33 +731,41 @@ public class AudioGlobals : MonoBehaviour {
 			default:
 				return '.';
 		}
-	} // GetStateMark()
+	}
 
 	#endregion
 
-	private void StopAllSources() {
-		for (int i = 0; i < sources.Count; i++) {
-			if (sources[i] != null) {
+	private void StopAllSources()
+	{
+		for (int i = 0; i < sources.Count; i++)
+		{
+			if (sources[i] != null)
+			{
 				sources[i].Stop();
 			}
 		}
-	} // StopAllSources()
+	}
 
-	private void LeaveBridge() {
-		if (universeBridge != null && paramBridgeProgress != null) {
+	private void LeaveBridge()
+	{
+		if (universeBridge != null && paramBridgeProgress != null)
+		{
 			paramBridgeProgress.Unlock(universeBridge);
 		}
 		universeBridge = null;
-	} // LeaveBridge()
+	}
 
-	private bool SetBusMute(string path, bool mute) {
-		if (system == null || string.IsNullOrEmpty(path)) {
+	private bool SetBusMute(string path, bool mute)
+	{
+		if (system == null || string.IsNullOrEmpty(path))
+		{
 			return false;
 		}
 		Bus bus;
-		if (!Audio.CheckError(system.studioSystem.getBus(path, out bus), this)) {
+		if (!Audio.CheckError(system.studioSystem.getBus(path, out bus), this))
+		{
 			return false;
 		}
 		return Audio.CheckError(bus.setMute(mute), this);
-	} // SetBusMute()
+	}
 }

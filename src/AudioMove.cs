@@ -4,30 +4,35 @@ using UnityEngine;
 /// Measures how fast this object moves (units per second, from its position change each frame),
 /// for audio that follows the motion.
 /// </summary>
-public class AudioMove : MonoBehaviour {
+public class AudioMove : MonoBehaviour
+{
 	private Vector3 lastPosition;
 	private float currentSpeed;
 	private bool hasLastPosition;
 
-	private void OnEnable() {
+	private void OnEnable()
+	{
 		hasLastPosition = false;
 		currentSpeed = 0f;
-	} // OnEnable()
+	}
 
 	/// <summary>
 	/// Late, so the movement of this frame has happened.
 	/// </summary>
-	private void LateUpdate() {
+	private void LateUpdate()
+	{
 		Vector3 position = transform.position;
 		float dt = Time.deltaTime;
-		if (hasLastPosition && dt > 0f) {
+		if (hasLastPosition && dt > 0f)
+		{
 			currentSpeed = (position - lastPosition).magnitude / dt;
 		}
 		lastPosition = position;
 		hasLastPosition = true;
-	} // LateUpdate()
+	}
 
-	public float GetCurrentSpeed() {
+	public float GetCurrentSpeed()
+	{
 		return currentSpeed;
-	} // GetCurrentSpeed()
+	}
 }

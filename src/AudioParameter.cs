@@ -7,7 +7,8 @@ using UnityEngine;
 /// looked up from the event description the first time the source has one; until then writes are
 /// dropped.
 /// </summary>
-public class AudioParameter {
+public class AudioParameter
+{
 	private readonly AudioSourceController source;
 	private readonly string name;
 	private readonly MonoBehaviour owner;
@@ -18,41 +19,51 @@ public class AudioParameter {
 	public string parameterName { get { return name; } }
 	public float value { get { return lastValue; } }
 
-	public AudioParameter(AudioSourceController src, string paramName, MonoBehaviour owner) {
+	public AudioParameter(AudioSourceController src, string paramName, MonoBehaviour owner)
+	{
 		source = src;
 		name = paramName;
 		this.owner = owner;
-	} // AudioParameter()
+	}
 
-	public void Set(float value) {
+	public void Set(float value)
+	{
 		lastValue = value;
-		if (Resolve()) {
+		if (Resolve())
+		{
 			source.SetParameterInternal(id, value);
 		}
-	} // Set()
+	}
 
-	public void SetByLabel(string label) {
-		if (Resolve()) {
+	public void SetByLabel(string label)
+	{
+		if (Resolve())
+		{
 			source.SetParameterInternalByLabel(id, label);
 		}
-	} // SetByLabel()
+	}
 
-	private bool Resolve() {
-		if (resolved) {
+	private bool Resolve()
+	{
+		if (resolved)
+		{
 			return true;
 		}
-		if (source == null || string.IsNullOrEmpty(name)) {
+		if (source == null || string.IsNullOrEmpty(name))
+		{
 			return false;
 		}
 		EventDescription description = source.evtDesc;
-		if (!description.isValid()) {
+		if (!description.isValid())
+		{
 			return false;
 		}
 		PARAMETER_DESCRIPTION parameter;
-		if (Audio.CheckError(description.getParameterDescriptionByName(name, out parameter), owner)) {
+		if (Audio.CheckError(description.getParameterDescriptionByName(name, out parameter), owner))
+		{
 			id = parameter.id;
 			resolved = true;
 		}
 		return resolved;
-	} // Resolve()
+	}
 }

@@ -6,7 +6,8 @@ using UnityEngine;
 /// exclusive use: while locked, only Set calls naming that owner write it. A destroyed owner no
 /// longer holds the lock.
 /// </summary>
-public class AudioParameterGlobal {
+public class AudioParameterGlobal
+{
 	private readonly AudioSystem system;
 	private readonly string name;
 	private readonly PARAMETER_ID id;
@@ -18,63 +19,78 @@ public class AudioParameterGlobal {
 	public bool isLocked { get { return lockOwner != null; } }
 	public MonoBehaviour owner { get { return lockOwner; } }
 
-	public AudioParameterGlobal(AudioSystem system, string name, PARAMETER_ID id, bool valid) {
+	public AudioParameterGlobal(AudioSystem system, string name, PARAMETER_ID id, bool valid)
+	{
 		this.system = system;
 		this.name = name;
 		this.id = id;
 		this.valid = valid;
-	} // AudioParameterGlobal()
+	}
 
-	public void Set(float value) {
-		if (isLocked) {
+	public void Set(float value)
+	{
+		if (isLocked)
+		{
 			return;
 		}
 		Write(value);
-	} // Set()
+	}
 
-	public void Set(float value, MonoBehaviour owner) {
-		if (isLocked && lockOwner != owner) {
+	public void Set(float value, MonoBehaviour owner)
+	{
+		if (isLocked && lockOwner != owner)
+		{
 			return;
 		}
 		Write(value);
-	} // Set()
+	}
 
-	public void SetLabeled(string label) {
-		if (!valid || isLocked) {
+	public void SetLabeled(string label)
+	{
+		if (!valid || isLocked)
+		{
 			return;
 		}
 		Audio.CheckError(system.studioSystem.setParameterByIDWithLabel(id, label), system);
-	} // SetLabeled()
+	}
 
-	public float Get() {
+	public float Get()
+	{
 		float value = 0f;
-		if (valid) {
+		if (valid)
+		{
 			Audio.CheckError(system.studioSystem.getParameterByID(id, out value), system);
 		}
 		return value;
-	} // Get()
+	}
 
 	/// <summary>
 	/// Takes the lock when it is free (or its owner destroyed); a held lock is kept.
 	/// </summary>
-	public void Lock(MonoBehaviour owner) {
-		if (!isLocked) {
+	public void Lock(MonoBehaviour owner)
+	{
+		if (!isLocked)
+		{
 			lockOwner = owner;
 		}
-	} // Lock()
+	}
 
 	/// <summary>
 	/// Frees the lock when owner holds it; other callers leave it as it is.
 	/// </summary>
-	public void Unlock(MonoBehaviour owner) {
-		if (!isLocked || lockOwner == owner) {
+	public void Unlock(MonoBehaviour owner)
+	{
+		if (!isLocked || lockOwner == owner)
+		{
 			lockOwner = null;
 		}
-	} // Unlock()
+	}
 
-	private void Write(float value) {
-		if (valid) {
+	private void Write(float value)
+	{
+		if (valid)
+		{
 			Audio.CheckError(system.studioSystem.setParameterByID(id, value), system);
 		}
-	} // Write()
+	}
 }

@@ -8,13 +8,15 @@ using UnityEngine;
 /// 1 at fadeDistance inside. The box is the BoxCollider on this object, else the unit cube of the
 /// transform.
 /// </summary>
-public class AudioParameterZone : MonoBehaviour {
+public class AudioParameterZone : MonoBehaviour
+{
 	/// <summary>
 	/// The value of one mixer channel inside this zone; a subtractive value is taken off the
 	/// channel instead of raising it.
 	/// </summary>
 	[Serializable]
-	public class AudioParameterPresetSetting {
+	public class AudioParameterPresetSetting
+	{
 		public bool subtractive;
 		public float parameterValue;
 	}
@@ -32,42 +34,53 @@ public class AudioParameterZone : MonoBehaviour {
 	private AudioParameterZoneMixer mixer;
 	private bool playerInside;
 
-	private void Awake() {
+	private void Awake()
+	{
 		mixer = GetComponentInParent<AudioParameterZoneMixer>();
-	} // Awake()
+	}
 
-	private void OnDisable() {
-		if (playerInside && mixer != null) {
+	private void OnDisable()
+	{
+		if (playerInside && mixer != null)
+		{
 			mixer.RemoveZone(this);
 		}
 		playerInside = false;
-	} // OnDisable()
+	}
 
-	private void OnTriggerEnter(Collider coll) {
-		if (Globals.player == null || coll != Globals.player.collider) {
+	private void OnTriggerEnter(Collider coll)
+	{
+		if (Globals.player == null || coll != Globals.player.collider)
+		{
 			return;
 		}
 		playerInside = true;
-		if (mixer != null) {
+		if (mixer != null)
+		{
 			mixer.AddZone(this);
 		}
-	} // OnTriggerEnter()
+	}
 
-	private void OnTriggerExit(Collider coll) {
-		if (Globals.player == null || coll != Globals.player.collider) {
+	private void OnTriggerExit(Collider coll)
+	{
+		if (Globals.player == null || coll != Globals.player.collider)
+		{
 			return;
 		}
 		playerInside = false;
-		if (mixer != null) {
+		if (mixer != null)
+		{
 			mixer.RemoveZone(this);
 		}
-	} // OnTriggerExit()
+	}
 
 	/// <summary>
 	/// 0 outside the box, rising to 1 at fadeDistance (world units) from the nearest face.
 	/// </summary>
-	public float GetMixValue() {
-		if (Globals.player == null) {
+	public float GetMixValue()
+	{
+		if (Globals.player == null)
+		{
 			return 0f;
 		}
 		Vector3 center;
@@ -79,42 +92,51 @@ public class AudioParameterZone : MonoBehaviour {
 		float depthY = (size.y * 0.5f - Mathf.Abs(local.y)) * Mathf.Abs(scale.y);
 		float depthZ = (size.z * 0.5f - Mathf.Abs(local.z)) * Mathf.Abs(scale.z);
 		float depth = Mathf.Min(depthX, Mathf.Min(depthY, depthZ));
-		if (depth <= 0f) {
+		if (depth <= 0f)
+		{
 			return 0f;
 		}
 		return fadeDistance > 0f ? Mathf.Clamp01(depth / fadeDistance) : 1f;
-	} // GetMixValue()
+	}
 
 	/// <summary>
 	/// Draws the box in the current gizmo colour; subclasses set their colour first.
 	/// </summary>
-	public virtual void DrawGizmos() {
+	public virtual void DrawGizmos()
+	{
 		Vector3 center;
 		Vector3 size;
 		GetBox(out center, out size);
 		Gizmos.matrix = transform.localToWorldMatrix;
 		Gizmos.DrawWireCube(center, size);
 		Gizmos.matrix = Matrix4x4.identity;
-	} // DrawGizmos()
+	}
 
-	private void OnDrawGizmos() {
-		if (alwaysDrawGizmo) {
+	private void OnDrawGizmos()
+	{
+		if (alwaysDrawGizmo)
+		{
 			DrawGizmos();
 		}
-	} // OnDrawGizmos()
+	}
 
-	private void OnDrawGizmosSelected() {
+	private void OnDrawGizmosSelected()
+	{
 		DrawGizmos();
-	} // OnDrawGizmosSelected()
+	}
 
-	private void GetBox(out Vector3 center, out Vector3 size) {
+	private void GetBox(out Vector3 center, out Vector3 size)
+	{
 		BoxCollider box = GetComponent<BoxCollider>();
-		if (box != null) {
+		if (box != null)
+		{
 			center = box.center;
 			size = box.size;
-		} else {
+		}
+		else
+		{
 			center = Vector3.zero;
 			size = Vector3.one;
 		}
-	} // GetBox()
+	}
 }

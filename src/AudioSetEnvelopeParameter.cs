@@ -6,29 +6,35 @@ using UnityEngine;
 /// this component: Init finds the parameter in the event description, UpdateParameters sets it on
 /// an instance (called on every source update and when an instance starts).
 /// </summary>
-public class AudioSetEnvelopeParameter : MonoBehaviour {
+public class AudioSetEnvelopeParameter : MonoBehaviour
+{
 	public AudioEnvelope envelope;
 	public string parameterName;
 
 	private PARAMETER_ID parameterId;
 	private bool hasParameter;
 
-	public void Init(EventDescription description) {
+	public void Init(EventDescription description)
+	{
 		hasParameter = false;
-		if (!description.isValid() || string.IsNullOrEmpty(parameterName)) {
+		if (!description.isValid() || string.IsNullOrEmpty(parameterName))
+		{
 			return;
 		}
 		PARAMETER_DESCRIPTION parameter;
-		if (Audio.CheckError(description.getParameterDescriptionByName(parameterName, out parameter), this)) {
+		if (Audio.CheckError(description.getParameterDescriptionByName(parameterName, out parameter), this))
+		{
 			parameterId = parameter.id;
 			hasParameter = true;
 		}
-	} // Init()
+	}
 
-	public void UpdateParameters(EventInstance instance) {
-		if (!hasParameter || envelope == null || !instance.isValid()) {
+	public void UpdateParameters(EventInstance instance)
+	{
+		if (!hasParameter || envelope == null || !instance.isValid())
+		{
 			return;
 		}
 		Audio.CheckError(instance.setParameterByID(parameterId, envelope.GetValue()), this);
-	} // UpdateParameters()
+	}
 }

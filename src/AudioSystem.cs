@@ -9,7 +9,8 @@ using UnityEngine;
 /// name), event descriptions (looked up once and cached), listener slots, master mute and the DSP
 /// buffer setup. A scene component; instance is set in Awake.
 /// </summary>
-public class AudioSystem : MonoBehaviour {
+public class AudioSystem : MonoBehaviour
+{
 	/// <summary>
 	/// FMOD Studio supports up to 8 listeners.
 	/// </summary>
@@ -33,28 +34,34 @@ public class AudioSystem : MonoBehaviour {
 
 	public FMOD.Studio.System studioSystem { get { return RuntimeManager.StudioSystem; } }
 
-	private void Awake() {
+	private void Awake()
+	{
 		instance = this;
 		FMOD.System core;
-		if (studioSystem.getCoreSystem(out core) == RESULT.OK) {
+		if (studioSystem.getCoreSystem(out core) == RESULT.OK)
+		{
 			core.getDSPBufferSize(out bufferLength, out bufferCount);
 		}
-	} // Awake()
+	}
 
-	private void OnDestroy() {
-		if (instance == this) {
+	private void OnDestroy()
+	{
+		if (instance == this)
+		{
 			instance = null;
 		}
-	} // OnDestroy()
+	}
 
 	/// <summary>
 	/// The parameter named name, created on first request. An unknown or empty name gives a
 	/// parameter whose writes do nothing.
 	/// </summary>
-	public AudioParameterGlobal GetGlobalParameter(string name) {
+	public AudioParameterGlobal GetGlobalParameter(string name)
+	{
 		string key = name ?? string.Empty;
 		AudioParameterGlobal param;
-		if (globalParameters.TryGetValue(key, out param)) {
+		if (globalParameters.TryGetValue(key, out param))
+		{
 			return param;
 		}
 		PARAMETER_DESCRIPTION description = default;
@@ -62,133 +69,163 @@ public class AudioSystem : MonoBehaviour {
 		param = new AudioParameterGlobal(this, key, description.id, valid);
 		globalParameters[key] = param;
 		return param;
-	} // GetGlobalParameter()
+	}
 
-	public void SetGlobalParameter(AudioParameterGlobal param, float value) {
-		if (param != null) {
+	public void SetGlobalParameter(AudioParameterGlobal param, float value)
+	{
+		if (param != null)
+		{
 			param.Set(value);
 		}
-	} // SetGlobalParameter()
+	}
 
 	/// <summary>
 	/// Claims listener slot idx; false when idx is out of range or the slot is taken.
 	/// </summary>
-	public bool AddListener(int idx) {
-		if (idx < 0 || idx >= maxListeners || listenerUsed[idx]) {
+	public bool AddListener(int idx)
+	{
+		if (idx < 0 || idx >= maxListeners || listenerUsed[idx])
+		{
 			return false;
 		}
 		listenerUsed[idx] = true;
 		UpdateListenerCount();
 		return true;
-	} // AddListener()
+	}
 
-	public void RemoveListener(int idx) {
-		if (idx < 0 || idx >= maxListeners) {
+	public void RemoveListener(int idx)
+	{
+		if (idx < 0 || idx >= maxListeners)
+		{
 			return;
 		}
 		listenerUsed[idx] = false;
 		UpdateListenerCount();
-	} // RemoveListener()
+	}
 
 	/// <summary>
 	/// Moves listener idx to the GameObject's position and orientation.
 	/// </summary>
-	public void SetListenerLocation(int idx, GameObject go) {
-		if (idx < 0 || idx >= maxListeners || !listenerUsed[idx] || go == null) {
+	public void SetListenerLocation(int idx, GameObject go)
+	{
+		if (idx < 0 || idx >= maxListeners || !listenerUsed[idx] || go == null)
+		{
 			return;
 		}
 		Audio.CheckError(studioSystem.setListenerAttributes(idx, RuntimeUtils.To3DAttributes(go.transform)), this);
-	} // SetListenerLocation()
+	}
 
-	public bool IsMuted() {
+	public bool IsMuted()
+	{
 		return muted;
-	} // IsMuted()
+	}
 
-	public void SetMute(bool mute) {
+	public void SetMute(bool mute)
+	{
 		Bus master;
-		if (Audio.CheckError(studioSystem.getBus(masterBusPath, out master), this)) {
+		if (Audio.CheckError(studioSystem.getBus(masterBusPath, out master), this))
+		{
 			Audio.CheckError(master.setMute(mute), this);
 		}
 		muted = mute;
-	} // SetMute()
+	}
 
-	public bool TryGetEventDescription(string path, out EventDescription description) {
+	public bool TryGetEventDescription(string path, out EventDescription description)
+	{
 		description = default;
-		if (string.IsNullOrEmpty(path)) {
+		if (string.IsNullOrEmpty(path))
+		{
 			return false;
 		}
-		if (eventDescriptions.TryGetValue(path, out description) && description.isValid()) {
+		if (eventDescriptions.TryGetValue(path, out description) && description.isValid())
+		{
 			return true;
 		}
-		if (studioSystem.getEvent(path, out description) != RESULT.OK || !description.isValid()) {
+		if (studioSystem.getEvent(path, out description) != RESULT.OK || !description.isValid())
+		{
 			return false;
 		}
 		eventDescriptions[path] = description;
 		return true;
-	} // TryGetEventDescription()
+	}
 
 	/// <summary>
 	/// The description of the referenced event, found by GUID when the reference has one, else by
 	/// path; an invalid description when the event does not exist.
 	/// </summary>
-	public EventDescription GetEventDescription(EventReference evtRef, AudioSourceController asc) {
+	public EventDescription GetEventDescription(EventReference evtRef, AudioSourceController asc)
+	{
 		EventDescription description = default;
-		if (evtRef.IsNull) {
+		if (evtRef.IsNull)
+		{
 			return description;
 		}
 		string key = evtRef.Guid.IsNull ? evtRef.Path : evtRef.Guid.ToString();
-		if (key != null && eventDescriptions.TryGetValue(key, out description) && description.isValid()) {
+		if (key != null && eventDescriptions.TryGetValue(key, out description) && description.isValid())
+		{
 			return description;
 		}
 		RESULT result = evtRef.Guid.IsNull ? studioSystem.getEvent(evtRef.Path, out description) : studioSystem.getEventByID(evtRef.Guid, out description);
-		if (Audio.CheckError(result, asc) && description.isValid() && key != null) {
+		if (Audio.CheckError(result, asc) && description.isValid() && key != null)
+		{
 			eventDescriptions[key] = description;
 		}
 		return description;
-	} // GetEventDescription()
+	}
 
 	/// <summary>
 	/// Applies a new DSP buffer setup. The mixer takes it only by restarting, which invalidates the
 	/// cached event descriptions; returns true when that happened, so the sources get rebuilt.
 	/// </summary>
-	public bool SetBufferSize(uint length, int count) {
-		if (length == 0 || count <= 0 || (length == bufferLength && count == bufferCount)) {
+	public bool SetBufferSize(uint length, int count)
+	{
+		if (length == 0 || count <= 0 || (length == bufferLength && count == bufferCount))
+		{
 			return false;
 		}
 		FMOD.System core;
-		if (!Audio.CheckError(studioSystem.getCoreSystem(out core), this) || !Audio.CheckError(core.setDSPBufferSize(length, count), this)) {
+		if (!Audio.CheckError(studioSystem.getCoreSystem(out core), this) || !Audio.CheckError(core.setDSPBufferSize(length, count), this))
+		{
 			return false;
 		}
 		core.getDSPBufferSize(out bufferLength, out bufferCount);
 		eventDescriptions.Clear();
 		restartCount++;
 		return true;
-	} // SetBufferSize()
+	}
 
-	public void GlobalParametersToDebugString(MutableString mstr) {
+	public void GlobalParametersToDebugString(MutableString mstr)
+	{
 		List<string> names = new List<string>(globalParameters.Keys);
 		names.Sort(System.StringComparer.Ordinal);
-		for (int i = 0; i < names.Count; i++) {
+		for (int i = 0; i < names.Count; i++)
+		{
 			AudioParameterGlobal param = globalParameters[names[i]];
 			mstr.Add("\n");
 			mstr.AddStringFixed(names[i], 18);
-			if (param.isValid) {
+			if (param.isValid)
+			{
 				mstr.AddFloat(param.Get(), 3, 3);
-			} else {
+			}
+			else
+			{
 				mstr.Add("  n/a");
 			}
-			if (param.isLocked) {
+			if (param.isLocked)
+			{
 				mstr.AddChar('L');
 			}
 		}
-	} // GlobalParametersToDebugString()
+	}
 
-	public void ToDebugString(MutableString mstr) {
+	public void ToDebugString(MutableString mstr)
+	{
 		mstr.Add("\nStudio system: ");
 		mstr.Add(studioSystem.isValid() ? "valid" : "INVALID");
 		mstr.Add(muted ? " MUTED" : "");
 		mstr.Add("\nListeners: ");
-		for (int i = 0; i < maxListeners; i++) {
+		for (int i = 0; i < maxListeners; i++)
+		{
 			mstr.AddChar(listenerUsed[i] ? (char)('0' + i) : '-');
 		}
 		mstr.Add("\nDSP buffer: ");
@@ -201,9 +238,10 @@ public class AudioSystem : MonoBehaviour {
 		mstr.AddInt(eventDescriptions.Count);
 		mstr.Add("\nGlobal params: ");
 		mstr.AddInt(globalParameters.Count);
-	} // ToDebugString()
+	}
 
-	public void GetMeteringInfo(MutableString mstr) {
+	public void GetMeteringInfo(MutableString mstr)
+	{
 		FMOD.Studio.CPU_USAGE studioUsage;
 		FMOD.CPU_USAGE coreUsage;
 		studioSystem.getCPUUsage(out studioUsage, out coreUsage);
@@ -215,7 +253,8 @@ public class AudioSystem : MonoBehaviour {
 		mstr.AddFloat(coreUsage.update, 3, 2);
 
 		Bus master;
-		if (studioSystem.getBus(masterBusPath, out master) == RESULT.OK) {
+		if (studioSystem.getBus(masterBusPath, out master) == RESULT.OK)
+		{
 			float volume;
 			float finalVolume;
 			master.getVolume(out volume, out finalVolume);
@@ -228,17 +267,20 @@ public class AudioSystem : MonoBehaviour {
 		FMOD.System core;
 		int channels;
 		int realChannels;
-		if (studioSystem.getCoreSystem(out core) == RESULT.OK && core.getChannelsPlaying(out channels, out realChannels) == RESULT.OK) {
+		if (studioSystem.getCoreSystem(out core) == RESULT.OK && core.getChannelsPlaying(out channels, out realChannels) == RESULT.OK)
+		{
 			mstr.Add("\nChannels (real/all): ");
 			mstr.AddInt(realChannels);
 			mstr.AddChar('/');
 			mstr.AddInt(channels);
 		}
-	} // GetMeteringInfo()
+	}
 
-	public void DebugGetDriverInfo(MutableString mstr) {
+	public void DebugGetDriverInfo(MutableString mstr)
+	{
 		FMOD.System core;
-		if (studioSystem.getCoreSystem(out core) != RESULT.OK) {
+		if (studioSystem.getCoreSystem(out core) != RESULT.OK)
+		{
 			mstr.Add("\nNo core system");
 			return;
 		}
@@ -246,13 +288,15 @@ public class AudioSystem : MonoBehaviour {
 		int current;
 		core.getNumDrivers(out driverCount);
 		core.getDriver(out current);
-		for (int i = 0; i < driverCount; i++) {
+		for (int i = 0; i < driverCount; i++)
+		{
 			string driverName;
 			System.Guid guid;
 			int rate;
 			SPEAKERMODE speakerMode;
 			int speakerChannels;
-			if (core.getDriverInfo(i, out driverName, 256, out guid, out rate, out speakerMode, out speakerChannels) != RESULT.OK) {
+			if (core.getDriverInfo(i, out driverName, 256, out guid, out rate, out speakerMode, out speakerChannels) != RESULT.OK)
+			{
 				continue;
 			}
 			mstr.Add(i == current ? "\n* " : "\n  ");
@@ -265,15 +309,18 @@ public class AudioSystem : MonoBehaviour {
 			mstr.AddInt(speakerChannels);
 			mstr.Add(" ch");
 		}
-	} // DebugGetDriverInfo()
+	}
 
-	private void UpdateListenerCount() {
+	private void UpdateListenerCount()
+	{
 		int count = 1;
-		for (int i = 0; i < maxListeners; i++) {
-			if (listenerUsed[i]) {
+		for (int i = 0; i < maxListeners; i++)
+		{
+			if (listenerUsed[i])
+			{
 				count = i + 1;
 			}
 		}
 		Audio.CheckError(studioSystem.setNumListeners(count), this);
-	} // UpdateListenerCount()
+	}
 }

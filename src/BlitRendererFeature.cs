@@ -5,7 +5,8 @@ using UnityEngine;
 /// sun light fades) and the debug projections and crop rects that CompositorParams draws as
 /// gizmos.
 /// </summary>
-public static class BlitRendererFeature {
+public static class BlitRendererFeature
+{
 	public static bool isSuperWarping;
 	public static Matrix4x4 debugMatrixA = Matrix4x4.identity;
 	public static Matrix4x4 debugMatrixB = Matrix4x4.identity;

@@ -5,5 +5,6 @@ using System;
 /// runtime.
 /// </summary>
 [AttributeUsage(AttributeTargets.Method)]
-public class ButtonAttribute : Attribute {
+public class ButtonAttribute : Attribute
+{
 }

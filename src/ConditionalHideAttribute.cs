@@ -5,17 +5,20 @@ using UnityEngine;
 /// with Inverse); with hideInInspector false the field is greyed out instead of hidden. No effect
 /// at runtime.
 /// </summary>
-public class ConditionalHideAttribute : PropertyAttribute {
+public class ConditionalHideAttribute : PropertyAttribute
+{
 	public readonly bool hideInInspector = true;
 
 	public string ConditionalSourceField { get; set; }
 	public bool Inverse { get; set; }
 
-	public ConditionalHideAttribute(string conditionalSourceField) {
+	public ConditionalHideAttribute(string conditionalSourceField)
+	{
 		ConditionalSourceField = conditionalSourceField;
-	} // ConditionalHideAttribute()
+	}
 
-	public ConditionalHideAttribute(bool hideInInspector) {
+	public ConditionalHideAttribute(bool hideInInspector)
+	{
 		this.hideInInspector = hideInInspector;
-	} // ConditionalHideAttribute()
+	}
 }

@@ -6,7 +6,8 @@ using UnityEngine;
 /// replaces its value. With sortKeys the entries are listed in key order, otherwise in the order
 /// the keys first appeared.
 /// </summary>
-public class DebugMap {
+public class DebugMap
+{
 	public readonly string name;
 	private readonly bool sortKeys;
 	private readonly List<string> keys = new List<string>();
@@ -15,68 +16,84 @@ public class DebugMap {
 
 	public int count { get { return keys.Count; } }
 
-	public DebugMap(string name, bool sortKeys) {
+	public DebugMap(string name, bool sortKeys)
+	{
 		this.name = name;
 		this.sortKeys = sortKeys;
-	} // DebugMap()
+	}
 
-	public void SetValueStr(string key, string value) {
-		if (key == null) {
+	public void SetValueStr(string key, string value)
+	{
+		if (key == null)
+		{
 			return;
 		}
-		if (!values.ContainsKey(key)) {
+		if (!values.ContainsKey(key))
+		{
 			keys.Add(key);
 			keysSorted = false;
 		}
 		values[key] = value ?? "null";
-	} // SetValueStr()
+	}
 
-	public void SetValueInt(string key, int value) {
+	public void SetValueInt(string key, int value)
+	{
 		SetValueStr(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
-	} // SetValueInt()
+	}
 
-	public void SetValueFloat(string key, float value) {
+	public void SetValueFloat(string key, float value)
+	{
 		SetValueStr(key, value.ToString("0.000", System.Globalization.CultureInfo.InvariantCulture));
-	} // SetValueFloat()
+	}
 
-	public void SetValueBool(string key, bool value) {
+	public void SetValueBool(string key, bool value)
+	{
 		SetValueStr(key, value ? "true" : "false");
-	} // SetValueBool()
+	}
 
-	public void SetValueVector2(string key, Vector2 value) {
+	public void SetValueVector2(string key, Vector2 value)
+	{
 		SetValueStr(key, string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00})", value.x, value.y));
-	} // SetValueVector2()
+	}
 
-	public void SetValueVector3(string key, Vector3 value) {
+	public void SetValueVector3(string key, Vector3 value)
+	{
 		SetValueStr(key, string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00}, {2:0.00})", value.x, value.y, value.z));
-	} // SetValueVector3()
+	}
 
-	public void SetValueGameObject(string key, GameObject go) {
+	public void SetValueGameObject(string key, GameObject go)
+	{
 		SetValueStr(key, go != null ? go.name : "null");
-	} // SetValueGameObject()
+	}
 
-	public void SetValueComponent(string key, Component comp) {
+	public void SetValueComponent(string key, Component comp)
+	{
 		SetValueStr(key, comp != null ? comp.gameObject.name + ":" + comp.GetType().Name : "null");
-	} // SetValueComponent()
+	}
 
-	public string GetKey(int idx) {
+	public string GetKey(int idx)
+	{
 		SortIfNeeded();
 		return keys[idx];
-	} // GetKey()
+	}
 
-	public string GetValue(int idx) {
+	public string GetValue(int idx)
+	{
 		SortIfNeeded();
 		return values[keys[idx]];
-	} // GetValue()
+	}
 
-	public bool TryGetValue(string key, out string value) {
+	public bool TryGetValue(string key, out string value)
+	{
 		return values.TryGetValue(key, out value);
-	} // TryGetValue()
+	}
 
-	private void SortIfNeeded() {
-		if (sortKeys && !keysSorted) {
+	private void SortIfNeeded()
+	{
+		if (sortKeys && !keysSorted)
+		{
 			keys.Sort(System.StringComparer.Ordinal);
 			keysSorted = true;
 		}
-	} // SortIfNeeded()
+	}
 }

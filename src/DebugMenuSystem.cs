@@ -9,8 +9,10 @@ using UnityEngine;
 /// titles run down the first columns, the help text sits on the bottom row, and the entered page
 /// (or the default page while none is entered) draws beside them from column 10.
 /// </summary>
-public class DebugMenuSystem {
-	public enum InputEvent {
+public class DebugMenuSystem
+{
+	public enum InputEvent
+	{
 		None,
 		Close,
 		Activate,
@@ -43,102 +45,127 @@ public class DebugMenuSystem {
 	/// </summary>
 	public bool isOverlayOpen { get { return menuOpen && activeView != null && activeView.isOverlay; } }
 
-	public DebugMenuSystem(string helpText) {
+	public DebugMenuSystem(string helpText)
+	{
 		this.helpText = helpText ?? string.Empty;
-	} // DebugMenuSystem()
+	}
 
-	public void SetTerminal(Terminal terminal) {
+	public void SetTerminal(Terminal terminal)
+	{
 		this.terminal = terminal;
 		needsClear = true;
-	} // SetTerminal()
+	}
 
-	public Terminal GetTerminal() {
+	public Terminal GetTerminal()
+	{
 		return terminal;
-	} // GetTerminal()
+	}
 
-	public void Add(IDebugView view) {
-		if (view != null && !pending.Contains(view)) {
+	public void Add(IDebugView view)
+	{
+		if (view != null && !pending.Contains(view))
+		{
 			pending.Add(view);
 		}
-	} // Add()
+	}
 
 	/// <summary>
 	/// The page shown while no page is entered; it is also listed, first unless added before.
 	/// </summary>
-	public void SetDefaultView(IDebugView view) {
+	public void SetDefaultView(IDebugView view)
+	{
 		defaultView = view;
-		if (view != null && !pending.Contains(view)) {
+		if (view != null && !pending.Contains(view))
+		{
 			pending.Insert(0, view);
 		}
-	} // SetDefaultView()
+	}
 
 	/// <summary>
 	/// Fixes the list of pages added so far; the selection starts on the default page.
 	/// </summary>
-	public void FinishViews() {
+	public void FinishViews()
+	{
 		views = pending.ToArray();
 		selectedViewIdx = Mathf.Max(System.Array.IndexOf(views, defaultView), 0);
 		needsClear = true;
-	} // FinishViews()
+	}
 
-	public int GetSelectedViewIdx() {
+	public int GetSelectedViewIdx()
+	{
 		return selectedViewIdx;
-	} // GetSelectedViewIdx()
+	}
 
-	public void OpenMenuSystem() {
-		if (menuOpen) {
+	public void OpenMenuSystem()
+	{
+		if (menuOpen)
+		{
 			return;
 		}
 		menuOpen = true;
 		activeView = null;
 		Show(defaultView);
 		needsClear = true;
-	} // OpenMenuSystem()
+	}
 
-	public void CloseMenuSystem() {
-		if (!menuOpen) {
+	public void CloseMenuSystem()
+	{
+		if (!menuOpen)
+		{
 			return;
 		}
 		Show(null);
 		activeView = null;
 		menuOpen = false;
-		if (terminal != null) {
+		if (terminal != null)
+		{
 			terminal.Clear();
 		}
-	} // CloseMenuSystem()
+	}
 
 	/// <summary>
 	/// Returns false when the event closed the menu (or it was not open).
 	/// </summary>
-	public bool HandleEvent(InputEvent evt) {
-		if (!menuOpen) {
+	public bool HandleEvent(InputEvent evt)
+	{
+		if (!menuOpen)
+		{
 			return false;
 		}
-		if (evt == InputEvent.None) {
+		if (evt == InputEvent.None)
+		{
 			return true;
 		}
 
-		if (activeView != null) {
+		if (activeView != null)
+		{
 			InputEvent viewEvent = evt;
-			if (evt == InputEvent.Activate) {
+			if (evt == InputEvent.Activate)
+			{
 				viewEvent = InputEvent.Select;
-			} else if (evt == InputEvent.Close) {
+			}
+			else if (evt == InputEvent.Close)
+			{
 				viewEvent = InputEvent.Back;
 			}
-			if (!activeView.HandleEvent(viewEvent)) {
+			if (!activeView.HandleEvent(viewEvent))
+			{
 				LeaveView();
 			}
 			return true;
 		}
 
-		switch (evt) {
+		switch (evt)
+		{
 			case InputEvent.Up:
-				if (views.Length > 0) {
+				if (views.Length > 0)
+				{
 					selectedViewIdx = selectedViewIdx > 0 ? selectedViewIdx - 1 : views.Length - 1;
 				}
 				return true;
 			case InputEvent.Down:
-				if (views.Length > 0) {
+				if (views.Length > 0)
+				{
 					selectedViewIdx = selectedViewIdx < views.Length - 1 ? selectedViewIdx + 1 : 0;
 				}
 				return true;
@@ -154,87 +181,108 @@ public class DebugMenuSystem {
 				return false;
 		}
 		return true;
-	} // HandleEvent()
+	}
 
-	public void Render() {
-		if (terminal == null || !menuOpen) {
+	public void Render()
+	{
+		if (terminal == null || !menuOpen)
+		{
 			return;
 		}
-		if (needsClear) {
+		if (needsClear)
+		{
 			terminal.Clear();
 			needsClear = false;
 		}
 
-		if (isOverlayOpen) {
+		if (isOverlayOpen)
+		{
 			activeView.Render(terminal);
 			terminal.SetNormalColor();
 			return;
 		}
 
-		if (shownView != null) {
+		if (shownView != null)
+		{
 			shownView.Render(terminal);
 		}
 		RenderList();
 		terminal.SetNormalColor();
 		terminal.PrintAt(0, terminal.height - 1, helpText);
-	} // Render()
+	}
 
-	public string ToDebugString() {
+	public string ToDebugString()
+	{
 		string selected = selectedViewIdx < views.Length ? views[selectedViewIdx].title : "-";
 		return string.Format("DebugMenuSystem: open: {0} overlay: {1} views: {2} selected: {3} '{4}' entered: '{5}'",
 			menuOpen, isOverlayOpen, views.Length, selectedViewIdx, selected, activeView != null ? activeView.title : "-");
-	} // ToDebugString()
+	}
 
-	private void EnterSelectedView() {
-		if (views.Length == 0) {
+	private void EnterSelectedView()
+	{
+		if (views.Length == 0)
+		{
 			return;
 		}
 		IDebugView view = views[selectedViewIdx];
 		Show(view);
 		activeView = view;
 		needsClear = true;
-	} // EnterSelectedView()
+	}
 
-	private void LeaveView() {
+	private void LeaveView()
+	{
 		activeView = null;
 		Show(defaultView);
 		needsClear = true;
-	} // LeaveView()
+	}
 
 	/// <summary>
 	/// Switches the page drawn beside the list, calling ExitView on the old page and EnterView on
 	/// the new one.
 	/// </summary>
-	private void Show(IDebugView view) {
-		if (shownView == view) {
+	private void Show(IDebugView view)
+	{
+		if (shownView == view)
+		{
 			return;
 		}
-		if (shownView != null) {
+		if (shownView != null)
+		{
 			shownView.ExitView();
 		}
 		shownView = view;
-		if (shownView != null) {
+		if (shownView != null)
+		{
 			shownView.EnterView();
 		}
-	} // Show()
+	}
 
-	private void RenderList() {
+	private void RenderList()
+	{
 		terminal.SetNormalColor();
 		terminal.PrintAt(0, 0, "DEBUG".PadRight(listWidth));
-		for (int i = 0; i < views.Length; i++) {
+		for (int i = 0; i < views.Length; i++)
+		{
 			string title = views[i].title ?? string.Empty;
-			if (title.Length > listWidth) {
+			if (title.Length > listWidth)
+			{
 				title = title.Substring(0, listWidth);
 			}
-			if (views[i] == activeView) {
+			if (views[i] == activeView)
+			{
 				terminal.SetColor(TerminalColorID.RED, TerminalColorID.YELLOW);
-			} else if (i == selectedViewIdx && activeView == null) {
+			}
+			else if (i == selectedViewIdx && activeView == null)
+			{
 				terminal.SetColor(TerminalColorID.YELLOW, TerminalColorID.RED);
-			} else {
+			}
+			else
+			{
 				terminal.SetNormalColor();
 			}
 			terminal.PrintAt(0, listTop + i, title.PadRight(listWidth));
 		}
 		terminal.SetNormalColor();
-	} // RenderList()
+	}
 }

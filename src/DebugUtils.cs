@@ -8,7 +8,8 @@ using Debug = UnityEngine.Debug;
 /// Debug helpers: gizmo crosses drawn with Debug.DrawLine, null-safe strings for log text, the
 /// folder for log and report files, and a scoped timer.
 /// </summary>
-public static class DebugUtils {
+public static class DebugUtils
+{
 	/// <summary>
 	/// Seconds the last disposed GetTimer scope took.
 	/// </summary>
@@ -17,53 +18,61 @@ public static class DebugUtils {
 	/// <summary>
 	/// Three lines of length size through pos, along the world axes.
 	/// </summary>
-	public static void DrawCross(this Vector3 pos, Color color, float size) {
+	public static void DrawCross(this Vector3 pos, Color color, float size)
+	{
 		float half = size * 0.5f;
 		Debug.DrawLine(pos - Vector3.right * half, pos + Vector3.right * half, color);
 		Debug.DrawLine(pos - Vector3.up * half, pos + Vector3.up * half, color);
 		Debug.DrawLine(pos - Vector3.forward * half, pos + Vector3.forward * half, color);
-	} // DrawCross()
+	}
 
 	/// <summary>
 	/// Two lines of length size through pos in the plane whose normal is up.
 	/// </summary>
-	public static void DrawCross(Vector3 pos, Vector3 up, float size, Color color) {
+	public static void DrawCross(Vector3 pos, Vector3 up, float size, Color color)
+	{
 		Vector3 normal = up.sqrMagnitude > 0f ? up.normalized : Vector3.up;
 		Vector3 side = Vector3.Cross(normal, Mathf.Abs(normal.y) < 0.99f ? Vector3.up : Vector3.forward).normalized;
 		Vector3 other = Vector3.Cross(normal, side);
 		float half = size * 0.5f;
 		Debug.DrawLine(pos - side * half, pos + side * half, color);
 		Debug.DrawLine(pos - other * half, pos + other * half, color);
-	} // DrawCross()
+	}
 
-	public static string GetStringNullCheck(string str) {
+	public static string GetStringNullCheck(string str)
+	{
 		return str ?? "null";
-	} // GetStringNullCheck()
+	}
 
 	/// <summary>
 	/// A path for fileName in the folder the player log is written to (persistentDataPath).
 	/// </summary>
-	public static string GetConsoleLogPath(string fileName) {
+	public static string GetConsoleLogPath(string fileName)
+	{
 		string folder = Application.persistentDataPath;
-		if (!string.IsNullOrEmpty(folder) && !Directory.Exists(folder)) {
+		if (!string.IsNullOrEmpty(folder) && !Directory.Exists(folder))
+		{
 			Directory.CreateDirectory(folder);
 		}
 		return Path.Combine(folder ?? string.Empty, fileName);
-	} // GetConsoleLogPath()
+	}
 
 	/// <summary>
 	/// Measures the time until the returned scope is disposed (lastTimerSeconds).
 	/// </summary>
-	public static IDisposable GetTimer() {
+	public static IDisposable GetTimer()
+	{
 		return new Timer();
-	} // GetTimer()
+	}
 
-	private sealed class Timer : IDisposable {
+	private sealed class Timer : IDisposable
+	{
 		private readonly Stopwatch stopwatch = Stopwatch.StartNew();
 
-		public void Dispose() {
+		public void Dispose()
+		{
 			stopwatch.Stop();
 			lastTimerSeconds = stopwatch.Elapsed.TotalSeconds;
-		} // Dispose()
+		}
 	}
 }

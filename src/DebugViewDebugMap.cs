@@ -5,7 +5,8 @@ using static DebugMenuSystem;
 /// Debug page listing the entries of every added DebugMap as "key : value" under the map's name,
 /// in 60-wide columns.
 /// </summary>
-public class DebugViewDebugMap : IDebugView {
+public class DebugViewDebugMap : IDebugView
+{
 	private const int left = 10;
 	private const int top = 2;
 	private const int columnWidth = 60;
@@ -17,33 +18,42 @@ public class DebugViewDebugMap : IDebugView {
 	public string title => "DebugMap";
 	public bool isOverlay => false;
 
-	public void AddDebugMap(DebugMap map) {
-		if (map != null && !maps.Contains(map)) {
+	public void AddDebugMap(DebugMap map)
+	{
+		if (map != null && !maps.Contains(map))
+		{
 			maps.Add(map);
 		}
-	} // AddDebugMap()
+	}
 
-	public void EnterView() {
-	} // EnterView()
+	public void EnterView()
+	{
+	}
 
-	public void ExitView() {
-	} // ExitView()
+	public void ExitView()
+	{
+	}
 
-	public bool HandleEvent(InputEvent evt) {
+	public bool HandleEvent(InputEvent evt)
+	{
 		return evt != InputEvent.Back;
-	} // HandleEvent()
+	}
 
-	public void Render(Terminal terminal) {
+	public void Render(Terminal terminal)
+	{
 		mstr.Clear();
-		for (int m = 0; m < maps.Count; m++) {
+		for (int m = 0; m < maps.Count; m++)
+		{
 			DebugMap map = maps[m];
-			if (m > 0) {
+			if (m > 0)
+			{
 				mstr.Add("\n\n");
 			}
 			mstr.Add("[");
 			mstr.Add(map.name);
 			mstr.Add("]");
-			for (int i = 0, n = map.count; i < n; i++) {
+			for (int i = 0, n = map.count; i < n; i++)
+			{
 				mstr.Add("\n");
 				mstr.AddStringFixed(map.GetKey(i), keyWidth);
 				mstr.Add(": ");
@@ -52,5 +62,5 @@ public class DebugViewDebugMap : IDebugView {
 		}
 		terminal.SetNormalColor();
 		terminal.PrintColumns(left, top, columnWidth, terminal.height - top - 2, mstr);
-	} // Render()
+	}
 }

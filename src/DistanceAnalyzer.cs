@@ -4,28 +4,33 @@ using UnityEngine;
 /// <summary>
 /// Keeps a set of transforms and finds the two closest to a point within a distance.
 /// </summary>
-public class DistanceAnalyzer {
+public class DistanceAnalyzer
+{
 	private readonly List<Transform> transforms = new List<Transform>();
 	private int lastCount;
 	private Transform lastClosest;
 	private Transform lastSecondClosest;
 
-	public void Register(Transform t) {
-		if (t != null && !transforms.Contains(t)) {
+	public void Register(Transform t)
+	{
+		if (t != null && !transforms.Contains(t))
+		{
 			transforms.Add(t);
 		}
-	} // Register()
+	}
 
-	public void Unregister(Transform t) {
+	public void Unregister(Transform t)
+	{
 		transforms.Remove(t);
-	} // Unregister()
+	}
 
 	/// <summary>
 	/// Returns how many registered transforms lie within maxDistance of pos; closest and
 	/// secondClosest are always overwritten with the nearest two of them, null when there are
 	/// fewer.
 	/// </summary>
-	public int Analyze2Closest(Vector3 pos, float maxDistance, ref Transform closest, ref Transform secondClosest) {
+	public int Analyze2Closest(Vector3 pos, float maxDistance, ref Transform closest, ref Transform secondClosest)
+	{
 		closest = null;
 		secondClosest = null;
 		float bestSqr = float.PositiveInfinity;
@@ -33,24 +38,30 @@ public class DistanceAnalyzer {
 		float maxSqr = maxDistance * maxDistance;
 		int count = 0;
 
-		for (int i = transforms.Count - 1; i >= 0; i--) {
+		for (int i = transforms.Count - 1; i >= 0; i--)
+		{
 			Transform t = transforms[i];
-			if (t == null) {
+			if (t == null)
+			{
 				// Destroyed without unregistering.
 				transforms.RemoveAt(i);
 				continue;
 			}
 			float sqr = (t.position - pos).sqrMagnitude;
-			if (sqr > maxSqr) {
+			if (sqr > maxSqr)
+			{
 				continue;
 			}
 			count++;
-			if (sqr < bestSqr) {
+			if (sqr < bestSqr)
+			{
 				secondSqr = bestSqr;
 				secondClosest = closest;
 				bestSqr = sqr;
 				closest = t;
-			} else if (sqr < secondSqr) {
+			}
+			else if (sqr < secondSqr)
+			{
 				secondSqr = sqr;
 				secondClosest = t;
 			}
@@ -60,12 +71,13 @@ public class DistanceAnalyzer {
 		lastClosest = closest;
 		lastSecondClosest = secondClosest;
 		return count;
-	} // Analyze2Closest()
+	}
 
-	public string ToDebugString() {
+	public string ToDebugString()
+	{
 		return string.Format("DistanceAnalyzer: {0} registered\nlast: {1} within range\nclosest: {2}\nsecond: {3}",
 			transforms.Count, lastCount,
 			lastClosest != null ? lastClosest.name : "none",
 			lastSecondClosest != null ? lastSecondClosest.name : "none");
-	} // ToDebugString()
+	}
 }

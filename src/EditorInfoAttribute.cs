@@ -5,5 +5,6 @@ using System;
 /// at runtime.
 /// </summary>
 [AttributeUsage(AttributeTargets.Method)]
-public class EditorInfoAttribute : Attribute {
+public class EditorInfoAttribute : Attribute
+{
 }

@@ -5,5 +5,6 @@ using System;
 /// inspector (nothing when it is empty). No effect at runtime.
 /// </summary>
 [AttributeUsage(AttributeTargets.Method)]
-public class EditorValidateAttribute : Attribute {
+public class EditorValidateAttribute : Attribute
+{
 }

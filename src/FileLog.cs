@@ -5,20 +5,24 @@ using System.IO;
 /// Appends text lines to a log file; a relative file name is taken from the working directory (the
 /// project root in the editor).
 /// </summary>
-public class FileLog {
+public class FileLog
+{
 	private readonly string path;
 
-	public FileLog(string file) {
+	public FileLog(string file)
+	{
 		path = Path.GetFullPath(file);
 		// A new log starts empty; later lines are appended.
 		File.WriteAllText(path, string.Empty);
-	} // FileLog()
+	}
 
-	public void Log(string text) {
+	public void Log(string text)
+	{
 		File.AppendAllText(path, text + Environment.NewLine);
-	} // Log()
+	}
 
-	public static void LogToFileAppend(string file, string text) {
+	public static void LogToFileAppend(string file, string text)
+	{
 		File.AppendAllText(Path.GetFullPath(file), text + Environment.NewLine);
-	} // LogToFileAppend()
+	}
 }

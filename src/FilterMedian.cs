@@ -4,7 +4,8 @@ using System;
 /// Running median over the last samples: Process adds a sample and returns the median of the
 /// window (up to EnsureSize samples, 5 unless set). Single spikes are ignored: 60, 60, 12 gives 60.
 /// </summary>
-public class FilterMedian {
+public class FilterMedian
+{
 	private float[] samples = new float[5];
 	private float[] sorted = new float[5];
 	private int count;
@@ -13,20 +14,24 @@ public class FilterMedian {
 	/// <summary>
 	/// Sets the window size; the samples taken so far are dropped when it changes.
 	/// </summary>
-	public void EnsureSize(int size) {
+	public void EnsureSize(int size)
+	{
 		size = Math.Max(size, 1);
-		if (samples.Length != size) {
+		if (samples.Length != size)
+		{
 			samples = new float[size];
 			sorted = new float[size];
 			count = 0;
 			next = 0;
 		}
-	} // EnsureSize()
+	}
 
-	public float Process(float value) {
+	public float Process(float value)
+	{
 		samples[next] = value;
 		next = (next + 1) % samples.Length;
-		if (count < samples.Length) {
+		if (count < samples.Length)
+		{
 			count++;
 		}
 		Array.Copy(samples, sorted, samples.Length);
@@ -34,5 +39,5 @@ public class FilterMedian {
 		Array.Sort(sorted, 0, count);
 		int mid = count / 2;
 		return (count & 1) == 1 ? sorted[mid] : (sorted[mid - 1] + sorted[mid]) * 0.5f;
-	} // Process()
+	}
 }

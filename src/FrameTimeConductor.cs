@@ -6,8 +6,10 @@ using UnityEngine;
 /// kinds are refused until the next frame, unless the owner did only negligible work and released
 /// the frame with SetOperationDone. Refused work is retried by its caller on a later frame.
 /// </summary>
-public class FrameTimeConductor : MonoBehaviour {
-	public enum Operation {
+public class FrameTimeConductor : MonoBehaviour
+{
+	public enum Operation
+	{
 		Culling,
 		MemoryCard,
 		AssemblyCulling
@@ -22,26 +24,33 @@ public class FrameTimeConductor : MonoBehaviour {
 	private Operation _owner;
 	private bool _expensiveWorkDone;
 
-	private void Awake() {
+	private void Awake()
+	{
 		Instance = this;
-	} // Awake()
+	}
 
-	private void OnDestroy() {
-		if (Instance == this) {
+	private void OnDestroy()
+	{
+		if (Instance == this)
+		{
 			Instance = null;
 		}
-	} // OnDestroy()
+	}
 
 	/// <summary>
 	/// Asks to run one unit of the operation in this frame; false means wait for a later frame.
 	/// </summary>
-	public bool TryPerformOperationInFrame(Operation operation, bool negligibleCost) {
+	public bool TryPerformOperationInFrame(Operation operation, bool negligibleCost)
+	{
 		BeginFrameIfNew();
-		if (_hasOwner && _owner != operation) {
+		if (_hasOwner && _owner != operation)
+		{
 			return false;
 		}
-		if (!negligibleCost) {
-			if (_expensiveWorkDone) {
+		if (!negligibleCost)
+		{
+			if (_expensiveWorkDone)
+			{
 				return false;
 			}
 			_expensiveWorkDone = true;
@@ -49,25 +58,29 @@ public class FrameTimeConductor : MonoBehaviour {
 		_hasOwner = true;
 		_owner = operation;
 		return true;
-	} // TryPerformOperationInFrame()
+	}
 
 	/// <summary>
 	/// The operation is finished for this frame; if it did nothing expensive, the frame is free
 	/// for another operation.
 	/// </summary>
-	public void SetOperationDone(Operation operation) {
+	public void SetOperationDone(Operation operation)
+	{
 		BeginFrameIfNew();
-		if (_hasOwner && _owner == operation && !_expensiveWorkDone) {
+		if (_hasOwner && _owner == operation && !_expensiveWorkDone)
+		{
 			_hasOwner = false;
 		}
-	} // SetOperationDone()
+	}
 
-	private void BeginFrameIfNew() {
+	private void BeginFrameIfNew()
+	{
 		int frame = Time.frameCount;
-		if (frame != _frame) {
+		if (frame != _frame)
+		{
 			_frame = frame;
 			_hasOwner = false;
 			_expensiveWorkDone = false;
 		}
-	} // BeginFrameIfNew()
+	}
 }

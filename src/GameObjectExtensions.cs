@@ -7,74 +7,91 @@ using UnityEngine;
 /// unqualified through "using static GameObjectExtensions"; the extension forms
 /// (go.GetComponentNoAlloc&lt;T&gt;()) are in GameObjectExtensionMethods.
 /// </summary>
-public static class GameObjectExtensions {
-	public static T GetComponentNoAlloc<T>(GameObject gameObject) {
-		if (gameObject == null) {
+public static class GameObjectExtensions
+{
+	public static T GetComponentNoAlloc<T>(GameObject gameObject)
+	{
+		if (gameObject == null)
+		{
 			return default(T);
 		}
 
 		return gameObject.TryGetComponent(out T component) ? component : default(T);
-	} // GetComponentNoAlloc()
+	}
 
-	public static T GetComponentNoAlloc<T>(Component component) {
-		if (component == null) {
+	public static T GetComponentNoAlloc<T>(Component component)
+	{
+		if (component == null)
+		{
 			return default(T);
 		}
 
 		return GetComponentNoAlloc<T>(component.gameObject);
-	} // GetComponentNoAlloc()
+	}
 
 	/// <summary>
 	/// The first component on the object that implements the interface T, or null.
 	/// </summary>
-	public static T GetComponentWithInterface<T>(GameObject gameObject) where T : class {
-		if (gameObject == null) {
+	public static T GetComponentWithInterface<T>(GameObject gameObject) where T : class
+	{
+		if (gameObject == null)
+		{
 			return null;
 		}
 
 		Component[] components = gameObject.GetComponents<Component>();
-		for (int i = 0; i < components.Length; i++) {
-			if (components[i] is T match) {
+		for (int i = 0; i < components.Length; i++)
+		{
+			if (components[i] is T match)
+			{
 				return match;
 			}
 		}
 
 		return null;
-	} // GetComponentWithInterface()
+	}
 
 	/// <summary>
 	/// The object's path in its hierarchy, e.g. "World/Bridge/Lamp"; "null" for no object.
 	/// </summary>
-	public static string GetFullPathName(GameObject gameObject) {
-		if (gameObject == null) {
+	public static string GetFullPathName(GameObject gameObject)
+	{
+		if (gameObject == null)
+		{
 			return "null";
 		}
 
 		string path = gameObject.name;
-		for (Transform parent = gameObject.transform.parent; parent != null; parent = parent.parent) {
+		for (Transform parent = gameObject.transform.parent; parent != null; parent = parent.parent)
+		{
 			path = parent.name + "/" + path;
 		}
 		return path;
-	} // GetFullPathName()
+	}
 }
 
 /// <summary>
 /// Extension forms of the GameObjectExtensions lookups.
 /// </summary>
-public static class GameObjectExtensionMethods {
-	public static T GetComponentNoAlloc<T>(this GameObject gameObject) {
+public static class GameObjectExtensionMethods
+{
+	public static T GetComponentNoAlloc<T>(this GameObject gameObject)
+	{
 		return GameObjectExtensions.GetComponentNoAlloc<T>(gameObject);
-	} // GetComponentNoAlloc()
+	}
 
-	public static T GetComponentNoAlloc<T>(this Component component) {
+	public static T GetComponentNoAlloc<T>(this Component component)
+	{
 		return GameObjectExtensions.GetComponentNoAlloc<T>(component);
-	} // GetComponentNoAlloc()
+	}
 
-	public static T GetComponentWithInterface<T>(this GameObject gameObject) where T : class {
+	public static T GetComponentWithInterface<T>(this GameObject gameObject) where T : class
+	{
 		return GameObjectExtensions.GetComponentWithInterface<T>(gameObject);
-	} // GetComponentWithInterface()
+	}
 
-	public static string GetFullPathName(this GameObject gameObject) {
+	public static string GetFullPathName(this GameObject gameObject)
+	{
 		return GameObjectExtensions.GetFullPathName(gameObject);
-	} // GetFullPathName()
+	}
 }

@@ -8,61 +8,74 @@ using UnityEngine;
 /// SetGuid, or serializes it in the guid field.
 /// </summary>
 [DisallowMultipleComponent]
-public class GuidComponent : MonoBehaviour {
+public class GuidComponent : MonoBehaviour
+{
 	[SerializeField] private string guid;
 
 	private int _registeredGeneration = -1;
 
 	private bool IsRegistered => _registeredGeneration == GuidManager.Generation;
 
-	public string Guid {
-		get {
-			if (string.IsNullOrEmpty(guid)) {
+	public string Guid
+	{
+		get
+		{
+			if (string.IsNullOrEmpty(guid))
+			{
 				guid = NewGuid();
 			}
 			return guid;
 		}
-	} // Guid
+	}
 
-	private void Awake() {
+	private void Awake()
+	{
 		Register();
-	} // Awake()
+	}
 
-	private void OnDestroy() {
-		if (IsRegistered) {
+	private void OnDestroy()
+	{
+		if (IsRegistered)
+		{
 			GuidManager.Remove(this);
 		}
 		_registeredGeneration = -1;
-	} // OnDestroy()
+	}
 
 	/// <summary>
 	/// Gives the object another GUID; references to the old one stop resolving to it.
 	/// </summary>
-	public void SetGuid(string newGuid) {
-		if (IsRegistered) {
+	public void SetGuid(string newGuid)
+	{
+		if (IsRegistered)
+		{
 			GuidManager.Remove(this);
 		}
 		_registeredGeneration = -1;
 		guid = newGuid;
 		Register();
-	} // SetGuid()
+	}
 
 	/// <summary>
 	/// Joins the registry; called on Awake, and by the GuidManager for objects found before their
 	/// Awake ran (inactive ones).
 	/// </summary>
-	internal void Register() {
-		if (IsRegistered || this == null) {
+	internal void Register()
+	{
+		if (IsRegistered || this == null)
+		{
 			return;
 		}
-		if (!GuidManager.Add(this)) {
+		if (!GuidManager.Add(this))
+		{
 			guid = NewGuid();
 			GuidManager.Add(this);
 		}
 		_registeredGeneration = GuidManager.Generation;
-	} // Register()
+	}
 
-	private static string NewGuid() {
+	private static string NewGuid()
+	{
 		return System.Guid.NewGuid().ToString("N");
-	} // NewGuid()
+	}
 }

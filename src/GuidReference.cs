@@ -7,68 +7,83 @@ using UnityEngine;
 /// RegisterForGameObject call back as soon as it is there.
 /// </summary>
 [Serializable]
-public class GuidReference {
+public class GuidReference
+{
 	[SerializeField] private string guid;
 
 	[NonSerialized] private GameObject _cached;
 
-	public GuidReference() {
-	} // GuidReference()
+	public GuidReference()
+	{
+	}
 
-	public GuidReference(string guid) {
+	public GuidReference(string guid)
+	{
 		this.guid = guid;
-	} // GuidReference()
+	}
 
-	public GuidReference(GuidComponent target) {
+	public GuidReference(GuidComponent target)
+	{
 		guid = target.Guid;
-	} // GuidReference()
+	}
 
 	public string Guid => guid;
 
 	/// <summary>
 	/// The referenced object, or null while it is not loaded (or destroyed).
 	/// </summary>
-	public GameObject gameObject {
-		get {
-			if (_cached == null) {
+	public GameObject gameObject
+	{
+		get
+		{
+			if (_cached == null)
+			{
 				_cached = GuidManager.Resolve(guid);
 			}
 			return _cached;
 		}
-	} // gameObject
+	}
 
 	/// <summary>
 	/// Calls back once with the object: at once if it is loaded, else when it appears.
 	/// </summary>
-	public void FetchGameObject(Action<GameObject> callback) {
+	public void FetchGameObject(Action<GameObject> callback)
+	{
 		GameObject go = gameObject;
-		if (go != null) {
+		if (go != null)
+		{
 			callback(go);
-		} else {
+		}
+		else
+		{
 			GuidManager.AddListener(guid, callback, true);
 		}
-	} // FetchGameObject()
+	}
 
 	/// <summary>
 	/// Calls back with the object now if it is loaded, and again every time it (re)appears, until
 	/// DeregisterForGameObject.
 	/// </summary>
-	public void RegisterForGameObject(Action<GameObject> callback) {
+	public void RegisterForGameObject(Action<GameObject> callback)
+	{
 		GameObject go = gameObject;
 		GuidManager.AddListener(guid, callback, false);
-		if (go != null) {
+		if (go != null)
+		{
 			callback(go);
 		}
-	} // RegisterForGameObject()
+	}
 
-	public void DeregisterForGameObject(Action<GameObject> callback) {
+	public void DeregisterForGameObject(Action<GameObject> callback)
+	{
 		GuidManager.RemoveListener(guid, callback);
-	} // DeregisterForGameObject()
+	}
 
 	/// <summary>
 	/// Drops the cached object and looks it up again, e.g. after its scene was reloaded.
 	/// </summary>
-	public void RevalidateCachedReference() {
+	public void RevalidateCachedReference()
+	{
 		_cached = GuidManager.Resolve(guid);
-	} // RevalidateCachedReference()
+	}
 }

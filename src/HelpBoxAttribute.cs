@@ -1,6 +1,7 @@
 using UnityEngine;
 
-public enum HelpBoxMessageType {
+public enum HelpBoxMessageType
+{
 	None,
 	Info,
 	Warning,
@@ -10,12 +11,14 @@ public enum HelpBoxMessageType {
 /// <summary>
 /// Draws a note above the field in the inspector. No effect at runtime.
 /// </summary>
-public class HelpBoxAttribute : PropertyAttribute {
+public class HelpBoxAttribute : PropertyAttribute
+{
 	public readonly string text;
 	public readonly HelpBoxMessageType messageType;
 
-	public HelpBoxAttribute(string text, HelpBoxMessageType messageType = HelpBoxMessageType.Info) {
+	public HelpBoxAttribute(string text, HelpBoxMessageType messageType = HelpBoxMessageType.Info)
+	{
 		this.text = text;
 		this.messageType = messageType;
-	} // HelpBoxAttribute()
+	}
 }

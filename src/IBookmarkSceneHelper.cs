@@ -1,11 +1,13 @@
 using UnityEngine;
 
-namespace DebugViewBookmarks {
+namespace DebugViewBookmarks
+{
 	/// <summary>
 	/// What the bookmarks view needs from the running scene: moving the player to a bookmarked
 	/// position.
 	/// </summary>
-	public interface IBookmarkSceneHelper {
+	public interface IBookmarkSceneHelper
+	{
 		void PlacePlayer(Vector3 pos);
 	}
 }

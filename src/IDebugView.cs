@@ -6,7 +6,8 @@ using static DebugMenuSystem;
 /// page) and lets it draw on the terminal every frame. An overlay page is drawn on its own, without
 /// the menu around it.
 /// </summary>
-public interface IDebugView {
+public interface IDebugView
+{
 	bool isOverlay { get; }
 	string title { get; }
 	void EnterView();

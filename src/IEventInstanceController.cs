@@ -1,6 +1,7 @@
 /// <summary>
 /// Something that owns FMOD event instances and may be switched off (AudioSourceController).
 /// </summary>
-public interface IEventInstanceController {
+public interface IEventInstanceController
+{
 	bool isActiveAndEnabled { get; }
 }

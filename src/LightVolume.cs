@@ -9,7 +9,8 @@ using UnityEngine.Rendering;
 /// volume: the atlas and chart properties go to the shaders and the look goes to the camera's
 /// CompositorParams.
 /// </summary>
-public class LightVolume : MonoBehaviour {
+public class LightVolume : MonoBehaviour
+{
 	private static readonly List<LightVolume> volumes = new List<LightVolume>();
 
 	public Universe universe;
@@ -39,84 +40,102 @@ public class LightVolume : MonoBehaviour {
 	private CompositorParams.ShadowSettings cachedSettings;
 	private float cachedAspect = -1f;
 
-	private void OnEnable() {
-		if (!volumes.Contains(this)) {
+	private void OnEnable()
+	{
+		if (!volumes.Contains(this))
+		{
 			volumes.Add(this);
 		}
-	} // OnEnable()
+	}
 
-	private void OnDisable() {
+	private void OnDisable()
+	{
 		volumes.Remove(this);
-	} // OnDisable()
+	}
 
 	/// <summary>
 	/// The enabled volume whose box holds position; the smallest when boxes overlap, null when none
 	/// does.
 	/// </summary>
-	public static LightVolume GetVolume(Vector3 position) {
+	public static LightVolume GetVolume(Vector3 position)
+	{
 		LightVolume best = null;
 		float bestSize = float.PositiveInfinity;
-		for (int i = volumes.Count - 1; i >= 0; i--) {
+		for (int i = volumes.Count - 1; i >= 0; i--)
+		{
 			LightVolume volume = volumes[i];
-			if (volume == null) {
+			if (volume == null)
+			{
 				volumes.RemoveAt(i);
 				continue;
 			}
-			if (!volume.isActiveAndEnabled || !volume.Contains(position)) {
+			if (!volume.isActiveAndEnabled || !volume.Contains(position))
+			{
 				continue;
 			}
 			Vector3 scale = volume.transform.lossyScale;
 			float size = Mathf.Abs(scale.x * scale.y * scale.z);
-			if (size < bestSize) {
+			if (size < bestSize)
+			{
 				bestSize = size;
 				best = volume;
 			}
 		}
 		return best;
-	} // GetVolume()
+	}
 
-	public bool Contains(Vector3 position) {
+	public bool Contains(Vector3 position)
+	{
 		Vector3 local = transform.InverseTransformPoint(position);
 		return Mathf.Abs(local.x) <= 0.5f && Mathf.Abs(local.y) <= 0.5f && Mathf.Abs(local.z) <= 0.5f;
-	} // Contains()
+	}
 
-	public void BeginCameraRendering(ScriptableRenderContext context, Camera camera) {
+	public void BeginCameraRendering(ScriptableRenderContext context, Camera camera)
+	{
 		GameObject indirectObject = indirect != null ? indirect.gameObject : null;
 		IndirectAtlas atlas = indirectObject != null ? indirectObject.GetComponent<IndirectAtlas>() : null;
-		if (atlas != null) {
+		if (atlas != null)
+		{
 			atlas.SetProperties();
 		}
 
-		if (direct != null && direct.alloced && shadowSettings.enable) {
+		if (direct != null && direct.alloced && shadowSettings.enable)
+		{
 			direct.SetProperties();
-		} else {
+		}
+		else
+		{
 			Shader.SetGlobalInt("direct_Enabled", 0);
 		}
 
-		if (camera == null) {
+		if (camera == null)
+		{
 			return;
 		}
 		UpdateShadowCullingCache(camera.aspect);
 
 		CompositorParams compositor = camera.GetComponent<CompositorParams>();
-		if (compositor != null) {
+		if (compositor != null)
+		{
 			compositor.exposure = Mathf.Pow(2f, postExposure);
 			compositor.vignette = vignette;
 			compositor.gradient = gradient;
 			compositor.volumeShadowSettings = shadowSettings;
 			compositor.volumeShadowCache = shadowCullingCache;
 		}
-	} // BeginCameraRendering()
+	}
 
 	/// <summary>
 	/// The shadow camera sits maxDistance away with range depth around it: maxDistance 100 and
 	/// range 60 give near 70 and far 130.
 	/// </summary>
-	private void UpdateShadowCullingCache(float aspect) {
+	private void UpdateShadowCullingCache(float aspect)
+	{
 		if (aspect == cachedAspect
 			&& shadowSettings.fieldOfView == cachedSettings.fieldOfView
 			&& shadowSettings.maxDistance == cachedSettings.maxDistance
-			&& shadowSettings.range == cachedSettings.range) {
+			&& shadowSettings.range == cachedSettings.range)
+		{
 			return;
 		}
 		CompositorParams.ShadowCullingCache cache = new CompositorParams.ShadowCullingCache();
@@ -128,5 +147,5 @@ public class LightVolume : MonoBehaviour {
 		shadowCullingCache = cache;
 		cachedSettings = shadowSettings;
 		cachedAspect = aspect;
-	} // UpdateShadowCullingCache()
+	}
 }

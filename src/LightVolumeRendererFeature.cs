@@ -9,32 +9,41 @@ using UnityEngine.Rendering.Universal;
 /// per-camera callback; cameras rendered by hand (mirrors, bridges) call BeginCameraRendering
 /// themselves.
 /// </summary>
-public class LightVolumeRendererFeature : ScriptableRendererFeature {
-	public override void Create() {
+public class LightVolumeRendererFeature : ScriptableRendererFeature
+{
+	public override void Create()
+	{
 		// Removed first so re-creating the feature does not hook the callback twice.
 		RenderPipelineManager.beginCameraRendering -= BeginCameraRendering;
 		RenderPipelineManager.beginCameraRendering += BeginCameraRendering;
-	} // Create()
+	}
 
 	/// <summary>
 	/// The setup is done in the camera callback; no pass is needed.
 	/// </summary>
-	public override void AddRenderPasses(ScriptableRenderer renderer, ref RenderingData renderingData) {
-	} // AddRenderPasses()
+	public override void AddRenderPasses(ScriptableRenderer renderer, ref RenderingData renderingData)
+	{
+	}
 
-	private void OnDisable() {
+	private void OnDisable()
+	{
 		RenderPipelineManager.beginCameraRendering -= BeginCameraRendering;
-	} // OnDisable()
+	}
 
-	public static void BeginCameraRendering(ScriptableRenderContext context, Camera camera) {
-		if (camera == null) {
+	public static void BeginCameraRendering(ScriptableRenderContext context, Camera camera)
+	{
+		if (camera == null)
+		{
 			return;
 		}
 		LightVolume volume = LightVolume.GetVolume(camera.transform.position);
-		if (volume != null) {
+		if (volume != null)
+		{
 			volume.BeginCameraRendering(context, camera);
-		} else {
+		}
+		else
+		{
 			Shader.SetGlobalInt("direct_Enabled", 0);
 		}
-	} // BeginCameraRendering()
+	}
 }

@@ -9,14 +9,17 @@ using UnityEngine;
 /// keeps its minimum, average and maximum, up to maxWindowCount windows (the oldest are dropped).
 /// Labels mark frames with text. Everything is written to one JSON file by SaveJSON.
 /// </summary>
-public class MetricRecorderCollection {
-	public class Label {
+public class MetricRecorderCollection
+{
+	public class Label
+	{
 		public int frame;
 		public int id;
 		public string text;
 	}
 
-	public struct Window {
+	public struct Window
+	{
 		public float min;
 		public float avg;
 		public float max;
@@ -25,7 +28,8 @@ public class MetricRecorderCollection {
 	/// <summary>
 	/// One statistic: Record adds a sample to the current window.
 	/// </summary>
-	public class Recorder {
+	public class Recorder
+	{
 		public readonly string key;
 		private readonly MetricRecorderCollection owner;
 		private readonly List<Window> windows = new List<Window>();
@@ -38,14 +42,17 @@ public class MetricRecorderCollection {
 		public float lastValue { get { return last; } }
 		public int windowCount { get { return windows.Count; } }
 
-		public Recorder(MetricRecorderCollection owner, string key) {
+		public Recorder(MetricRecorderCollection owner, string key)
+		{
 			this.owner = owner;
 			this.key = key;
-		} // Recorder()
+		}
 
-		public void Record(float value) {
+		public void Record(float value)
+		{
 			last = value;
-			if (sampleCount == 0) {
+			if (sampleCount == 0)
+			{
 				min = value;
 				max = value;
 				sum = 0f;
@@ -54,18 +61,21 @@ public class MetricRecorderCollection {
 			max = Mathf.Max(max, value);
 			sum += value;
 			sampleCount++;
-			if (sampleCount >= owner.windowSize) {
+			if (sampleCount >= owner.windowSize)
+			{
 				windows.Add(new Window { min = min, avg = sum / sampleCount, max = max });
-				if (windows.Count > owner.maxWindowCount) {
+				if (windows.Count > owner.maxWindowCount)
+				{
 					windows.RemoveAt(0);
 				}
 				sampleCount = 0;
 			}
-		} // Record()
+		}
 
-		public Window GetWindow(int idx) {
+		public Window GetWindow(int idx)
+		{
 			return windows[idx];
-		} // GetWindow()
+		}
 	}
 
 	private readonly int windowSize;
@@ -75,55 +85,66 @@ public class MetricRecorderCollection {
 	private readonly List<Label> labels = new List<Label>();
 	private int lastLabelId = int.MinValue;
 
-	public MetricRecorderCollection(int windowSize, int maxWindowCount, string infoString) {
+	public MetricRecorderCollection(int windowSize, int maxWindowCount, string infoString)
+	{
 		this.windowSize = Mathf.Max(windowSize, 1);
 		this.maxWindowCount = Mathf.Max(maxWindowCount, 1);
 		this.infoString = infoString ?? string.Empty;
-	} // MetricRecorderCollection()
+	}
 
 	/// <summary>
 	/// Index of the recorder for key, created on first use.
 	/// </summary>
-	public int GetKeyIdx(string key) {
-		for (int i = 0; i < recorders.Count; i++) {
-			if (recorders[i].key == key) {
+	public int GetKeyIdx(string key)
+	{
+		for (int i = 0; i < recorders.Count; i++)
+		{
+			if (recorders[i].key == key)
+			{
 				return i;
 			}
 		}
 		recorders.Add(new Recorder(this, key));
 		return recorders.Count - 1;
-	} // GetKeyIdx()
+	}
 
-	public Recorder GetRecorder(int idx) {
+	public Recorder GetRecorder(int idx)
+	{
 		return recorders[idx];
-	} // GetRecorder()
+	}
 
-	public void AddLabel(int frame, string text) {
+	public void AddLabel(int frame, string text)
+	{
 		labels.Add(new Label { frame = frame, id = -1, text = text });
-	} // AddLabel()
+	}
 
 	/// <summary>
 	/// Adds the label only when id differs from the id of the last label added this way, so a
 	/// repeated trigger is not labelled twice.
 	/// </summary>
-	public void AddLabelIfIdChanged(int frame, int id, string text) {
-		if (id == lastLabelId) {
+	public void AddLabelIfIdChanged(int frame, int id, string text)
+	{
+		if (id == lastLabelId)
+		{
 			return;
 		}
 		lastLabelId = id;
 		labels.Add(new Label { frame = frame, id = id, text = text });
-	} // AddLabelIfIdChanged()
+	}
 
-	public List<Label> GetLabelsEditor() {
+	public List<Label> GetLabelsEditor()
+	{
 		return labels;
-	} // GetLabelsEditor()
+	}
 
-	public void ToDebugString(MutableString mstr) {
+	public void ToDebugString(MutableString mstr)
+	{
 		mstr.Add("Window size: ");
 		mstr.AddInt(windowSize);
 		mstr.Add(" frames, labels: ");
 		mstr.AddInt(labels.Count);
-		for (int i = 0; i < recorders.Count; i++) {
+		for (int i = 0; i < recorders.Count; i++)
+		{
 			Recorder r = recorders[i];
 			mstr.Add("\n ");
 			mstr.AddStringFixed(r.key, 30);
@@ -131,17 +152,19 @@ public class MetricRecorderCollection {
 			mstr.Add("  windows: ");
 			mstr.AddInt(r.windowCount);
 		}
-	} // ToDebugString()
+	}
 
 	/// <summary>
 	/// Writes { info, windowSize, stats: [{ key, min[], avg[], max[] }], labels: [{ frame, id, text }] }.
 	/// </summary>
-	public void SaveJSON(string path) {
+	public void SaveJSON(string path)
+	{
 		StringBuilder sb = new StringBuilder(4096);
 		sb.Append("{\n  \"info\": ").Append(Quote(infoString));
 		sb.Append(",\n  \"windowSize\": ").Append(windowSize);
 		sb.Append(",\n  \"stats\": [");
-		for (int i = 0; i < recorders.Count; i++) {
+		for (int i = 0; i < recorders.Count; i++)
+		{
 			Recorder r = recorders[i];
 			sb.Append(i == 0 ? "\n" : ",\n");
 			sb.Append("    { \"key\": ").Append(Quote(r.key));
@@ -151,7 +174,8 @@ public class MetricRecorderCollection {
 			sb.Append(" }");
 		}
 		sb.Append("\n  ],\n  \"labels\": [");
-		for (int i = 0; i < labels.Count; i++) {
+		for (int i = 0; i < labels.Count; i++)
+		{
 			sb.Append(i == 0 ? "\n" : ",\n");
 			sb.Append("    { \"frame\": ").Append(labels[i].frame);
 			sb.Append(", \"id\": ").Append(labels[i].id);
@@ -160,40 +184,50 @@ public class MetricRecorderCollection {
 		sb.Append("\n  ]\n}\n");
 
 		string folder = Path.GetDirectoryName(path);
-		if (!string.IsNullOrEmpty(folder)) {
+		if (!string.IsNullOrEmpty(folder))
+		{
 			Directory.CreateDirectory(folder);
 		}
 		File.WriteAllText(path, sb.ToString());
-	} // SaveJSON()
+	}
 
-	private static void AppendSeries(StringBuilder sb, string name, Recorder r, int which) {
+	private static void AppendSeries(StringBuilder sb, string name, Recorder r, int which)
+	{
 		sb.Append(", \"").Append(name).Append("\": [");
-		for (int w = 0; w < r.windowCount; w++) {
+		for (int w = 0; w < r.windowCount; w++)
+		{
 			Window window = r.GetWindow(w);
 			float value = which == 0 ? window.min : (which == 1 ? window.avg : window.max);
-			if (w > 0) {
+			if (w > 0)
+			{
 				sb.Append(',');
 			}
 			bool finite = !float.IsNaN(value) && !float.IsInfinity(value);
 			sb.Append(finite ? value.ToString("R", CultureInfo.InvariantCulture) : "null");
 		}
 		sb.Append(']');
-	} // AppendSeries()
+	}
 
-	private static string Quote(string text) {
+	private static string Quote(string text)
+	{
 		StringBuilder sb = new StringBuilder((text ?? string.Empty).Length + 2);
 		sb.Append('"');
-		foreach (char c in text ?? string.Empty) {
-			switch (c) {
+		foreach (char c in text ?? string.Empty)
+		{
+			switch (c)
+			{
 				case '"': sb.Append("\\\""); break;
 				case '\\': sb.Append("\\\\"); break;
 				case '\n': sb.Append("\\n"); break;
 				case '\r': sb.Append("\\r"); break;
 				case '\t': sb.Append("\\t"); break;
 				default:
-					if (c < ' ') {
+					if (c < ' ')
+					{
 						sb.Append("\\u").Append(((int)c).ToString("x4"));
-					} else {
+					}
+					else
+					{
 						sb.Append(c);
 					}
 					break;
@@ -201,5 +235,5 @@ public class MetricRecorderCollection {
 		}
 		sb.Append('"');
 		return sb.ToString();
-	} // Quote()
+	}
 }

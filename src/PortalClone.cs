@@ -6,7 +6,8 @@ using UnityEngine;
 /// BridgeRenderer moves each enabled clone by the bridge offset (SetBridgeOffset) and back again
 /// (before), updating the indirect light chart its renderers sample each time.
 /// </summary>
-public class PortalClone : MonoBehaviour {
+public class PortalClone : MonoBehaviour
+{
 	private static readonly List<PortalClone> enabledClones = new List<PortalClone>();
 
 	/// <summary>
@@ -34,59 +35,72 @@ public class PortalClone : MonoBehaviour {
 	/// </summary>
 	public bool WasBridgeOffsetLastFrame { get { return Time.frameCount - lastOffsetFrame <= 1; } }
 
-	private void Awake() {
+	private void Awake()
+	{
 		renderers = GetComponentsInChildren<Renderer>(true);
-	} // Awake()
+	}
 
-	private void OnEnable() {
-		if (!enabledClones.Contains(this)) {
+	private void OnEnable()
+	{
+		if (!enabledClones.Contains(this))
+		{
 			enabledClones.Add(this);
 		}
-	} // OnEnable()
+	}
 
-	private void OnDisable() {
+	private void OnDisable()
+	{
 		enabledClones.Remove(this);
-	} // OnDisable()
+	}
 
-	public void SetBridgeOffset(Vector3 position) {
+	public void SetBridgeOffset(Vector3 position)
+	{
 		LastBridgeOffset = position;
 		lastOffsetFrame = Time.frameCount;
-	} // SetBridgeOffset()
+	}
 
 	/// <summary>
 	/// Points the renderers at the smallest chart of the current indirect atlas that holds the
 	/// clone's position (the whole atlas when none does), as SetIndirectIndex does.
 	/// </summary>
-	public void UpdateIndirectIndex() {
+	public void UpdateIndirectIndex()
+	{
 		int index = -1;
 		IndirectAtlas atlas = IndirectAtlas.current;
-		if (atlas != null && atlas.charts != null) {
+		if (atlas != null && atlas.charts != null)
+		{
 			Vector3 position = transform.position;
 			float smallest = float.PositiveInfinity;
-			for (int i = 0; i < atlas.charts.Length; i++) {
+			for (int i = 0; i < atlas.charts.Length; i++)
+			{
 				IndirectChart chart = atlas.charts[i];
-				if (chart == null || !chart.gameObject.activeSelf) {
+				if (chart == null || !chart.gameObject.activeSelf)
+				{
 					continue;
 				}
 				float sqrSize = chart.boxSize.sqrMagnitude;
-				if (sqrSize < smallest && new Bounds(chart.boxOffset, chart.boxSize).Contains(chart.transform.InverseTransformPoint(position))) {
+				if (sqrSize < smallest && new Bounds(chart.boxOffset, chart.boxSize).Contains(chart.transform.InverseTransformPoint(position)))
+				{
 					index = i;
 					smallest = sqrSize;
 				}
 			}
 		}
-		if (index == indirectIndex || renderers == null) {
+		if (index == indirectIndex || renderers == null)
+		{
 			return;
 		}
 		indirectIndex = index;
 		Vector4 scaleOffset = new Vector4(1, 1, index >= 0 ? index + 1 : 0, 0);
-		for (int i = 0; i < renderers.Length; i++) {
+		for (int i = 0; i < renderers.Length; i++)
+		{
 			Renderer r = renderers[i];
-			if (r == null) {
+			if (r == null)
+			{
 				continue;
 			}
 			r.realtimeLightmapIndex = index >= 0 ? 0 : ushort.MaxValue;
 			r.realtimeLightmapScaleOffset = scaleOffset;
 		}
-	} // UpdateIndirectIndex()
+	}
 }

@@ -5,21 +5,26 @@ using UnityEngine;
 /// tell it when the player is under water, where no prints are left, and the footprint shaders
 /// read that through the global _PlayerUnderWater.
 /// </summary>
-public class PortalFootprintSystem : MonoBehaviour {
+public class PortalFootprintSystem : MonoBehaviour
+{
 	private static readonly int playerUnderWaterId = Shader.PropertyToID("_PlayerUnderWater");
 
-	private void Awake() {
+	private void Awake()
+	{
 		Globals.footPrintSystem = this;
 		SetPlayerUnderWater(false);
-	} // Awake()
+	}
 
-	private void OnDestroy() {
-		if (Globals.footPrintSystem == this) {
+	private void OnDestroy()
+	{
+		if (Globals.footPrintSystem == this)
+		{
 			Globals.footPrintSystem = null;
 		}
-	} // OnDestroy()
+	}
 
-	public void SetPlayerUnderWater(bool underWater) {
+	public void SetPlayerUnderWater(bool underWater)
+	{
 		Shader.SetGlobalFloat(playerUnderWaterId, underWater ? 1f : 0f);
-	} // SetPlayerUnderWater()
+	}
 }

@@ -6,7 +6,8 @@ using UnityEngine;
 /// loaded state), FadeOut darkens it for good. Other machines take its colour through
 /// GetCurrentColor.
 /// </summary>
-public class PressurePlateCable : MonoBehaviour {
+public class PressurePlateCable : MonoBehaviour
+{
 	private static readonly int emissionColorId = Shader.PropertyToID("_EmissionColor");
 
 	public PressurePlateInteractive pressurePlate;
@@ -22,66 +23,82 @@ public class PressurePlateCable : MonoBehaviour {
 	private bool fadedOut;
 	private MaterialPropertyBlock propertyBlock;
 
-	private void Awake() {
+	private void Awake()
+	{
 		propertyBlock = new MaterialPropertyBlock();
 		currentColor = colorOff;
 		targetColor = colorOff;
 		ApplyColor();
-	} // Awake()
+	}
 
-	private void Start() {
-		if (pressurePlate != null) {
+	private void Start()
+	{
+		if (pressurePlate != null)
+		{
 			pressurePlate.plateDown += HandlePlateDown;
 			pressurePlate.plateUp += HandlePlateUp;
 		}
-	} // Start()
+	}
 
-	private void OnDestroy() {
-		if (pressurePlate != null) {
+	private void OnDestroy()
+	{
+		if (pressurePlate != null)
+		{
 			pressurePlate.plateDown -= HandlePlateDown;
 			pressurePlate.plateUp -= HandlePlateUp;
 		}
-	} // OnDestroy()
+	}
 
-	public Color GetCurrentColor() {
+	public Color GetCurrentColor()
+	{
 		return currentColor;
-	} // GetCurrentColor()
+	}
 
-	public void CableOn() {
-		if (fadedOut) {
+	public void CableOn()
+	{
+		if (fadedOut)
+		{
 			return;
 		}
 		currentColor = colorOn;
 		targetColor = colorOn;
 		ApplyColor();
-	} // CableOn()
+	}
 
-	public void LoadCompleted() {
+	public void LoadCompleted()
+	{
 		CableOn();
-	} // LoadCompleted()
+	}
 
 	/// <summary>
 	/// Fades to colorOff; the plate no longer lights the cable afterwards.
 	/// </summary>
-	public void FadeOut() {
+	public void FadeOut()
+	{
 		fadedOut = true;
 		targetColor = colorOff;
-	} // FadeOut()
+	}
 
-	private void HandlePlateDown() {
-		if (!fadedOut) {
+	private void HandlePlateDown()
+	{
+		if (!fadedOut)
+		{
 			targetColor = colorOn;
 		}
-	} // HandlePlateDown()
+	}
 
-	private void HandlePlateUp() {
-		if (!fadedOut) {
+	private void HandlePlateUp()
+	{
+		if (!fadedOut)
+		{
 			targetColor = colorOff;
 		}
-	} // HandlePlateUp()
+	}
 
-	private void Update() {
-		if (currentColor == targetColor) {
+	private void Update()
+	{
+		if (currentColor == targetColor)
+		{
 			return;
 		}
 		// Moves the colour at a rate that covers the whole off-to-on distance in fadeTime.
@@ -91,21 +108,26 @@ public class PressurePlateCable : MonoBehaviour {
 			Mathf.MoveTowards(currentColor.g, targetColor.g, step * Mathf.Abs(colorOn.g - colorOff.g)),
 			Mathf.MoveTowards(currentColor.b, targetColor.b, step * Mathf.Abs(colorOn.b - colorOff.b)),
 			Mathf.MoveTowards(currentColor.a, targetColor.a, step * Mathf.Abs(colorOn.a - colorOff.a)));
-		if (step >= 1f) {
+		if (step >= 1f)
+		{
 			currentColor = targetColor;
 		}
 		ApplyColor();
-	} // Update()
+	}
 
-	private void ApplyColor() {
-		if (cables == null) {
+	private void ApplyColor()
+	{
+		if (cables == null)
+		{
 			return;
 		}
 		propertyBlock.SetColor(emissionColorId, currentColor);
-		for (int i = 0; i < cables.Length; i++) {
-			if (cables[i] != null) {
+		for (int i = 0; i < cables.Length; i++)
+		{
+			if (cables[i] != null)
+			{
 				cables[i].SetPropertyBlock(propertyBlock);
 			}
 		}
-	} // ApplyColor()
+	}
 }

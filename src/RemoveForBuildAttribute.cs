@@ -5,6 +5,7 @@ using System;
 /// its whole GameObject goes too. No effect at runtime.
 /// </summary>
 [AttributeUsage(AttributeTargets.Class)]
-public class RemoveForBuildAttribute : Attribute {
+public class RemoveForBuildAttribute : Attribute
+{
 	public bool DestroyGameObject { get; set; }
 }

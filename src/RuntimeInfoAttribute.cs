@@ -5,5 +5,6 @@ using System;
 /// effect at runtime.
 /// </summary>
 [AttributeUsage(AttributeTargets.Method)]
-public class RuntimeInfoAttribute : Attribute {
+public class RuntimeInfoAttribute : Attribute
+{
 }

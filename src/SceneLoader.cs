@@ -11,8 +11,10 @@ using Welbelor.DynamicLoading;
 /// DynamicSceneLoadingSetup in it has its parts instantiated. A partial unload only strips those
 /// parts; a whole unload unloads the scene. Loaders are found by scene path or name.
 /// </summary>
-public class SceneLoader : MonoBehaviour {
-	private enum State {
+public class SceneLoader : MonoBehaviour
+{
+	private enum State
+	{
 		Idle,
 		LoadingScene,
 		LoadingParts,
@@ -38,9 +40,10 @@ public class SceneLoader : MonoBehaviour {
 	/// </summary>
 	public static bool IsAutoLoadEnabled => _autoLoadEnabled;
 
-	public static void EnableAutoReload() {
+	public static void EnableAutoReload()
+	{
 		_autoLoadEnabled = true;
-	} // EnableAutoReload()
+	}
 
 	public string SceneName => GetSceneName(scenePath);
 
@@ -51,129 +54,164 @@ public class SceneLoader : MonoBehaviour {
 	/// </summary>
 	public bool HasFailed { get; private set; }
 
-	public bool IsSceneLoaded {
-		get {
+	public bool IsSceneLoaded
+	{
+		get
+		{
 			Scene scene = GetScene();
 			return scene.IsValid() && scene.isLoaded;
 		}
-	} // IsSceneLoaded
+	}
 
-	public bool IsFullyLoaded {
-		get {
-			if (_state == State.UnloadingScene || !IsSceneLoaded) {
+	public bool IsFullyLoaded
+	{
+		get
+		{
+			if (_state == State.UnloadingScene || !IsSceneLoaded)
+			{
 				return false;
 			}
-			foreach (DynamicSceneLoadingSetup setup in GetSetups()) {
-				if (!setup.ArePartsLoaded) {
+			foreach (DynamicSceneLoadingSetup setup in GetSetups())
+			{
+				if (!setup.ArePartsLoaded)
+				{
 					return false;
 				}
 			}
 			return true;
 		}
-	} // IsFullyLoaded
+	}
 
 	/// <summary>
 	/// 0..1 towards fully loaded: the scene load counts 90%, the parts the rest.
 	/// </summary>
-	public float Progress {
-		get {
-			if (IsFullyLoaded) {
+	public float Progress
+	{
+		get
+		{
+			if (IsFullyLoaded)
+			{
 				return 1f;
 			}
-			if (!IsSceneLoaded) {
+			if (!IsSceneLoaded)
+			{
 				return _state == State.LoadingScene && _operation != null ? 0.9f * Mathf.Clamp01(_operation.progress) : 0f;
 			}
 			float parts = 0f;
 			List<DynamicSceneLoadingSetup> setups = GetSetups();
-			foreach (DynamicSceneLoadingSetup setup in setups) {
+			foreach (DynamicSceneLoadingSetup setup in setups)
+			{
 				parts += setup.PartsProgress;
 			}
 			return 0.9f + 0.1f * (setups.Count > 0 ? parts / setups.Count : 1f);
 		}
-	} // Progress
+	}
 
-	public static SceneLoader Find(string pathOrName) {
+	public static SceneLoader Find(string pathOrName)
+	{
 		string key = GetSceneName(pathOrName);
-		if (key.Length == 0) {
+		if (key.Length == 0)
+		{
 			return null;
 		}
-		if (_loaders.TryGetValue(key, out SceneLoader loader)) {
-			if (loader != null) {
+		if (_loaders.TryGetValue(key, out SceneLoader loader))
+		{
+			if (loader != null)
+			{
 				return loader;
 			}
 			_loaders.Remove(key);
 		}
 		return null;
-	} // Find()
+	}
 
 	/// <summary>
 	/// The scene name of a path: "Assets/Scenes/Cave.unity" and "Cave" both give "Cave".
 	/// </summary>
-	public static string GetSceneName(string pathOrName) {
+	public static string GetSceneName(string pathOrName)
+	{
 		return string.IsNullOrEmpty(pathOrName) ? string.Empty : Path.GetFileNameWithoutExtension(pathOrName);
-	} // GetSceneName()
+	}
 
-	private void Awake() {
+	private void Awake()
+	{
 		Register();
-	} // Awake()
+	}
 
-	private void OnDestroy() {
+	private void OnDestroy()
+	{
 		string key = SceneName;
-		if (_loaders.TryGetValue(key, out SceneLoader loader) && ReferenceEquals(loader, this)) {
+		if (_loaders.TryGetValue(key, out SceneLoader loader) && ReferenceEquals(loader, this))
+		{
 			_loaders.Remove(key);
 		}
-	} // OnDestroy()
+	}
 
-	internal void Register() {
+	internal void Register()
+	{
 		string key = SceneName;
-		if (key.Length > 0) {
+		if (key.Length > 0)
+		{
 			_loaders[key] = this;
 		}
-	} // Register()
+	}
 
-	public Scene GetScene() {
+	public Scene GetScene()
+	{
 		Scene scene = SceneManager.GetSceneByPath(scenePath);
-		if (!scene.IsValid()) {
+		if (!scene.IsValid())
+		{
 			scene = SceneManager.GetSceneByName(SceneName);
 		}
 		return scene;
-	} // GetScene()
+	}
 
 	/// <summary>
 	/// Starts loading the scene (or, if only its parts were unloaded, the parts).
 	/// </summary>
-	internal void BeginLoad(bool immediate) {
+	internal void BeginLoad(bool immediate)
+	{
 		HasFailed = false;
 		_immediate = immediate;
 		StartTiming("load");
-		if (IsSceneLoaded) {
+		if (IsSceneLoaded)
+		{
 			BeginLoadingParts();
 			return;
 		}
 
 		_state = State.LoadingScene;
-		try {
-			if (immediate) {
+		try
+		{
+			if (immediate)
+			{
 				_operation = null;
 				SceneManager.LoadScene(scenePath, LoadSceneMode.Additive);
-			} else {
+			}
+			else
+			{
 				_operation = SceneManager.LoadSceneAsync(scenePath, LoadSceneMode.Additive);
 			}
-		} catch (Exception e) {
+		}
+		catch (Exception e)
+		{
 			Debug.LogError("SceneLoader: cannot load scene '" + scenePath + "': " + e.Message);
 			Fail();
 		}
-	} // BeginLoad()
+	}
 
 	/// <summary>
 	/// Starts unloading: only the streamed parts, or the whole scene when asked or when the scene
 	/// has no parts to strip.
 	/// </summary>
-	internal void BeginUnload(bool wholeScene) {
+	internal void BeginUnload(bool wholeScene)
+	{
 		StartTiming(wholeScene ? "unload scene" : "unload parts");
 		List<DynamicSceneLoadingSetup> setups = GetSetups();
-		if (!wholeScene && setups.Count > 0) {
-			foreach (DynamicSceneLoadingSetup setup in setups) {
+		if (!wholeScene && setups.Count > 0)
+		{
+			foreach (DynamicSceneLoadingSetup setup in setups)
+			{
 				setup.UnloadParts();
 			}
 			FinishOperation(0);
@@ -181,43 +219,53 @@ public class SceneLoader : MonoBehaviour {
 		}
 
 		Scene scene = GetScene();
-		if (!scene.IsValid() || !scene.isLoaded) {
+		if (!scene.IsValid() || !scene.isLoaded)
+		{
 			FinishOperation(0);
 			return;
 		}
 
 		_state = State.UnloadingScene;
 		_operation = SceneManager.UnloadSceneAsync(scene);
-		if (_operation == null) {
+		if (_operation == null)
+		{
 			FinishOperation(0);
 		}
-	} // BeginUnload()
+	}
 
 	/// <summary>
 	/// Completes a running part load in this frame.
 	/// </summary>
-	internal void ForceFinish() {
+	internal void ForceFinish()
+	{
 		_immediate = true;
-		if (_state == State.LoadingParts) {
-			foreach (DynamicSceneLoadingSetup setup in GetSetups()) {
+		if (_state == State.LoadingParts)
+		{
+			foreach (DynamicSceneLoadingSetup setup in GetSetups())
+			{
 				setup.FinishLoadingParts();
 			}
 		}
-	} // ForceFinish()
+	}
 
 	/// <summary>
 	/// Advances the running operation; returns true when it has finished.
 	/// </summary>
-	internal bool UpdateOperation() {
-		switch (_state) {
+	internal bool UpdateOperation()
+	{
+		switch (_state)
+		{
 			case State.LoadingScene:
-				if (IsSceneLoaded) {
+				if (IsSceneLoaded)
+				{
 					BeginLoadingParts();
 					return _state == State.Idle;
 				}
-				if (_operation == null || _operation.isDone) {
+				if (_operation == null || _operation.isDone)
+				{
 					// The operation ended (or a synchronous load returned) without the scene.
-					if (_operation != null || Time.frameCount - _operationStartFrame > 1) {
+					if (_operation != null || Time.frameCount - _operationStartFrame > 1)
+					{
 						Debug.LogError("SceneLoader: scene '" + scenePath + "' did not load");
 						Fail();
 						return true;
@@ -225,13 +273,15 @@ public class SceneLoader : MonoBehaviour {
 				}
 				return false;
 			case State.LoadingParts:
-				if (IsFullyLoaded) {
+				if (IsFullyLoaded)
+				{
 					FinishOperation(PartCount());
 					return true;
 				}
 				return false;
 			case State.UnloadingScene:
-				if (_operation == null || _operation.isDone || !IsSceneLoaded) {
+				if (_operation == null || _operation.isDone || !IsSceneLoaded)
+				{
 					FinishOperation(0);
 					return true;
 				}
@@ -239,60 +289,73 @@ public class SceneLoader : MonoBehaviour {
 			default:
 				return true;
 		}
-	} // UpdateOperation()
+	}
 
-	public override string ToString() {
+	public override string ToString()
+	{
 		string status = IsFullyLoaded ? "loaded" : IsSceneLoaded ? "parts unloaded" : HasFailed ? "failed" : "unloaded";
 		return SceneName + ": " + status + (IsBusy ? " (" + _state + ")" : "");
-	} // ToString()
+	}
 
-	private void BeginLoadingParts() {
+	private void BeginLoadingParts()
+	{
 		_state = State.LoadingParts;
-		foreach (DynamicSceneLoadingSetup setup in GetSetups()) {
-			if (!setup.ArePartsLoaded) {
+		foreach (DynamicSceneLoadingSetup setup in GetSetups())
+		{
+			if (!setup.ArePartsLoaded)
+			{
 				setup.LoadParts(_immediate);
 			}
 		}
-		if (IsFullyLoaded) {
+		if (IsFullyLoaded)
+		{
 			FinishOperation(PartCount());
 		}
-	} // BeginLoadingParts()
+	}
 
-	private void Fail() {
+	private void Fail()
+	{
 		HasFailed = true;
 		_state = State.Idle;
 		_operation = null;
-	} // Fail()
+	}
 
-	private void StartTiming(string operation) {
+	private void StartTiming(string operation)
+	{
 		_operationName = operation;
 		_operationStartFrame = Time.frameCount;
 		_operationStartTime = Time.realtimeSinceStartup;
-	} // StartTiming()
+	}
 
-	private void FinishOperation(int parts) {
+	private void FinishOperation(int parts)
+	{
 		_state = State.Idle;
 		_operation = null;
 		DynamicSceneLoadingSetup.AddReportEntry(SceneName, _operationName, Time.frameCount - _operationStartFrame, Time.realtimeSinceStartup - _operationStartTime, parts);
-	} // FinishOperation()
+	}
 
-	private int PartCount() {
+	private int PartCount()
+	{
 		int count = 0;
-		foreach (DynamicSceneLoadingSetup setup in GetSetups()) {
+		foreach (DynamicSceneLoadingSetup setup in GetSetups())
+		{
 			count += setup.PartCount;
 		}
 		return count;
-	} // PartCount()
+	}
 
-	private List<DynamicSceneLoadingSetup> GetSetups() {
+	private List<DynamicSceneLoadingSetup> GetSetups()
+	{
 		var setups = new List<DynamicSceneLoadingSetup>();
 		Scene scene = GetScene();
-		if (!scene.IsValid() || !scene.isLoaded) {
+		if (!scene.IsValid() || !scene.isLoaded)
+		{
 			return setups;
 		}
-		foreach (GameObject root in scene.GetRootGameObjects()) {
+		foreach (GameObject root in scene.GetRootGameObjects())
+		{
 			setups.AddRange(root.GetComponentsInChildren<DynamicSceneLoadingSetup>(true));
 		}
 		return setups;
-	} // GetSetups()
+	}
 }

@@ -8,8 +8,10 @@ using UnityEngine;
 /// The curve is sampled once, lazily, in this object's local space, so moving the path object
 /// moves the curve; after moving single points call HandleModification (SetPointPosition does).
 /// </summary>
-public class SmoothPath : MonoBehaviour {
-	public enum Modification {
+public class SmoothPath : MonoBehaviour
+{
+	public enum Modification
+	{
 		Points,
 		Directions,
 		All
@@ -40,131 +42,162 @@ public class SmoothPath : MonoBehaviour {
 	/// </summary>
 	public bool hasSampledPathEditor => _cumulativeLength != null;
 
-	public Vector3 GetPosition(float t) {
+	public Vector3 GetPosition(float t)
+	{
 		EnsureSampled();
-		if (_points.Length == 0) {
+		if (_points.Length == 0)
+		{
 			return transform.position;
 		}
 		return transform.TransformPoint(Evaluate(ParameterAt(t)));
-	} // GetPosition()
+	}
 
 	/// <summary>
 	/// Unit tangent of the curve at t, in world space.
 	/// </summary>
-	public Vector3 GetDirection(float t) {
+	public Vector3 GetDirection(float t)
+	{
 		EnsureSampled();
-		if (_points.Length < 2) {
+		if (_points.Length < 2)
+		{
 			return transform.forward;
 		}
 
 		float u = ParameterAt(t);
 		Vector3 derivative = Derivative(u);
-		if (derivative.sqrMagnitude < 1e-12f) {
+		if (derivative.sqrMagnitude < 1e-12f)
+		{
 			// Coincident points: fall back to the chord over a small step.
 			float step = 0.5f / samplesPerSegment;
 			derivative = Evaluate(Mathf.Min(u + step, _points.Length - 1)) - Evaluate(Mathf.Max(u - step, 0f));
 		}
 		return transform.TransformVector(derivative).normalized;
-	} // GetDirection()
+	}
 
 	/// <summary>
 	/// Rotation at t, blended between the rotations of the two transforms around it.
 	/// </summary>
-	public Quaternion GetRotation(float t) {
+	public Quaternion GetRotation(float t)
+	{
 		EnsureSampled();
 		int count = transforms.Count;
-		if (count == 0) {
+		if (count == 0)
+		{
 			return transform.rotation;
 		}
-		if (count == 1) {
+		if (count == 1)
+		{
 			return transforms[0].rotation;
 		}
 
 		float u = ParameterAt(t);
 		int segment = Mathf.Min((int)u, count - 2);
 		return Quaternion.Slerp(transforms[segment].rotation, transforms[segment + 1].rotation, u - segment);
-	} // GetRotation()
+	}
 
 	/// <summary>
 	/// Length of the curve in world units.
 	/// </summary>
-	public float GetLength() {
+	public float GetLength()
+	{
 		EnsureSampled();
 		return _length;
-	} // GetLength()
+	}
 
-	public int GetPointCount() {
+	public int GetPointCount()
+	{
 		CollectChildrenIfEmpty();
 		return transforms.Count;
-	} // GetPointCount()
+	}
 
-	public Vector3 GetPointPosition_w(int index) {
+	public Vector3 GetPointPosition_w(int index)
+	{
 		CollectChildrenIfEmpty();
 		return transforms[index].position;
-	} // GetPointPosition_w()
+	}
 
-	public void SetPointPosition(int index, Vector3 worldPosition) {
+	public void SetPointPosition(int index, Vector3 worldPosition)
+	{
 		CollectChildrenIfEmpty();
 		transforms[index].position = worldPosition;
 		HandleModification(Modification.Points);
-	} // SetPointPosition()
+	}
 
-	public void SetEntryDirection(Vector3 direction) {
+	public void SetEntryDirection(Vector3 direction)
+	{
 		entryDirection = direction;
 		HandleModification(Modification.Directions);
-	} // SetEntryDirection()
+	}
 
-	public void SetExitDirection(Vector3 direction) {
+	public void SetExitDirection(Vector3 direction)
+	{
 		exitDirection = direction;
 		HandleModification(Modification.Directions);
-	} // SetExitDirection()
+	}
 
 	/// <summary>
 	/// Resamples the curve after its points or end directions changed.
 	/// </summary>
-	public void HandleModification(Modification modification) {
+	public void HandleModification(Modification modification)
+	{
 		Sample();
-	} // HandleModification()
+	}
 
-	private void EnsureSampled() {
-		if (_cumulativeLength == null) {
+	private void EnsureSampled()
+	{
+		if (_cumulativeLength == null)
+		{
 			Sample();
 		}
-	} // EnsureSampled()
+	}
 
-	private void CollectChildrenIfEmpty() {
-		if (transforms == null) {
+	private void CollectChildrenIfEmpty()
+	{
+		if (transforms == null)
+		{
 			transforms = new List<Transform>();
 		}
-		if (transforms.Count == 0) {
-			for (int i = 0; i < transform.childCount; i++) {
+		if (transforms.Count == 0)
+		{
+			for (int i = 0; i < transform.childCount; i++)
+			{
 				transforms.Add(transform.GetChild(i));
 			}
 		}
-	} // CollectChildrenIfEmpty()
+	}
 
-	private void Sample() {
+	private void Sample()
+	{
 		CollectChildrenIfEmpty();
 		int count = transforms.Count;
-		if (samplesPerSegment < 1) {
+		if (samplesPerSegment < 1)
+		{
 			samplesPerSegment = 1;
 		}
 
 		_points = new Vector3[count];
-		for (int i = 0; i < count; i++) {
+		for (int i = 0; i < count; i++)
+		{
 			_points[i] = transform.InverseTransformPoint(transforms[i].position);
 		}
 
 		_tangents = new Vector3[count];
-		for (int i = 0; i < count; i++) {
-			if (count < 2) {
+		for (int i = 0; i < count; i++)
+		{
+			if (count < 2)
+			{
 				break;
 			}
-			if (i == 0) {
+			if (i == 0)
+			{
 				_tangents[i] = entryDirection != Vector3.zero ? transform.InverseTransformVector(entryDirection) : _points[1] - _points[0];
-			} else if (i == count - 1) {
+			}
+			else if (i == count - 1)
+			{
 				_tangents[i] = exitDirection != Vector3.zero ? transform.InverseTransformVector(exitDirection) : _points[i] - _points[i - 1];
-			} else {
+			}
+			else
+			{
 				_tangents[i] = (_points[i + 1] - _points[i - 1]) * 0.5f;
 			}
 		}
@@ -172,41 +205,50 @@ public class SmoothPath : MonoBehaviour {
 		int sampleCount = count < 2 ? 1 : (count - 1) * samplesPerSegment + 1;
 		_cumulativeLength = new float[sampleCount];
 		_length = 0f;
-		if (count == 0) {
+		if (count == 0)
+		{
 			return;
 		}
 
 		Vector3 previous = transform.TransformPoint(Evaluate(0f));
-		for (int k = 1; k < sampleCount; k++) {
+		for (int k = 1; k < sampleCount; k++)
+		{
 			Vector3 current = transform.TransformPoint(Evaluate((float)k / samplesPerSegment));
 			_length += Vector3.Distance(previous, current);
 			_cumulativeLength[k] = _length;
 			previous = current;
 		}
-	} // Sample()
+	}
 
 	/// <summary>
 	/// Maps t (0..1 of the length) to the curve parameter u (0..count-1, one unit per segment).
 	/// </summary>
-	private float ParameterAt(float t) {
+	private float ParameterAt(float t)
+	{
 		int lastPoint = _points.Length - 1;
-		if (lastPoint <= 0) {
+		if (lastPoint <= 0)
+		{
 			return 0f;
 		}
 
 		t = Mathf.Clamp01(t);
-		if (_length <= 0f) {
+		if (_length <= 0f)
+		{
 			return t * lastPoint;
 		}
 
 		float target = t * _length;
 		int low = 0;
 		int high = _cumulativeLength.Length - 1;
-		while (high - low > 1) {
+		while (high - low > 1)
+		{
 			int mid = (low + high) / 2;
-			if (_cumulativeLength[mid] <= target) {
+			if (_cumulativeLength[mid] <= target)
+			{
 				low = mid;
-			} else {
+			}
+			else
+			{
 				high = mid;
 			}
 		}
@@ -214,10 +256,12 @@ public class SmoothPath : MonoBehaviour {
 		float span = _cumulativeLength[high] - _cumulativeLength[low];
 		float fraction = span > 0f ? (target - _cumulativeLength[low]) / span : 0f;
 		return Mathf.Min((low + fraction) / samplesPerSegment, lastPoint);
-	} // ParameterAt()
+	}
 
-	private Vector3 Evaluate(float u) {
-		if (_points.Length == 1) {
+	private Vector3 Evaluate(float u)
+	{
+		if (_points.Length == 1)
+		{
 			return _points[0];
 		}
 
@@ -229,9 +273,10 @@ public class SmoothPath : MonoBehaviour {
 			+ (s3 - 2f * s2 + s) * _tangents[segment]
 			+ (-2f * s3 + 3f * s2) * _points[segment + 1]
 			+ (s3 - s2) * _tangents[segment + 1];
-	} // Evaluate()
+	}
 
-	private Vector3 Derivative(float u) {
+	private Vector3 Derivative(float u)
+	{
 		int segment = Mathf.Clamp((int)u, 0, _points.Length - 2);
 		float s = u - segment;
 		float s2 = s * s;
@@ -239,5 +284,5 @@ public class SmoothPath : MonoBehaviour {
 			+ (3f * s2 - 4f * s + 1f) * _tangents[segment]
 			+ (-6f * s2 + 6f * s) * _points[segment + 1]
 			+ (3f * s2 - 2f * s) * _tangents[segment + 1];
-	} // Derivative()
+	}
 }

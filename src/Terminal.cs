@@ -7,7 +7,8 @@ using UnityEngine;
 /// colours; the grid is drawn over the screen through the bitmap font material while the terminal
 /// is enabled. GetLine and ToString read the grid back as text.
 /// </summary>
-public class Terminal {
+public class Terminal
+{
 	private const uint colorMask = 15;
 	private const uint normalForeground = TerminalColorID.BLACK;
 	private const uint normalBackground = 1;
@@ -37,7 +38,8 @@ public class Terminal {
 	/// </summary>
 	public Rect screenRect { get { return new Rect(screenPosition, screenSize); } }
 
-	public Terminal(Material material, BitmapFontProperties font, int cols, int rows) {
+	public Terminal(Material material, BitmapFontProperties font, int cols, int rows)
+	{
 		this.material = material;
 		this.font = font;
 		this.cols = Mathf.Max(cols, 1);
@@ -46,192 +48,231 @@ public class Terminal {
 		foreground = new byte[chars.Length];
 		background = new byte[chars.Length];
 		Clear();
-	} // Terminal()
+	}
 
-	public void Enable() {
+	public void Enable()
+	{
 		isEnabled = true;
-	} // Enable()
+	}
 
-	public void Disable() {
+	public void Disable()
+	{
 		isEnabled = false;
-	} // Disable()
+	}
 
-	public void SetDimensions(Vector2 position, Vector2 size) {
+	public void SetDimensions(Vector2 position, Vector2 size)
+	{
 		screenPosition = position;
 		screenSize = size;
-	} // SetDimensions()
+	}
 
-	public void SetColor(uint fg, uint bg) {
+	public void SetColor(uint fg, uint bg)
+	{
 		currentForeground = fg & colorMask;
 		currentBackground = bg & colorMask;
-	} // SetColor()
+	}
 
-	public void SetNormalColor() {
+	public void SetNormalColor()
+	{
 		SetColor(normalForeground, normalBackground);
-	} // SetNormalColor()
+	}
 
-	public void SetErrorColor() {
+	public void SetErrorColor()
+	{
 		SetColor(errorForeground, errorBackground);
-	} // SetErrorColor()
+	}
 
 	/// <summary>
 	/// Blanks every cell with the given colours; the current print colours are kept.
 	/// </summary>
-	public void Clear(uint fgColor = TerminalColorID.BLACK, uint color = TerminalColorID.LIGHTGRAY) {
+	public void Clear(uint fgColor = TerminalColorID.BLACK, uint color = TerminalColorID.LIGHTGRAY)
+	{
 		Fill(0, 0, cols, rows, fgColor, color);
-	} // Clear()
+	}
 
 	/// <summary>
 	/// Blanks a rectangle with the given colours; the parts outside the grid are skipped.
 	/// </summary>
-	public void DrawBox(int x, int y, int w, int h, uint fg, uint bg) {
+	public void DrawBox(int x, int y, int w, int h, uint fg, uint bg)
+	{
 		Fill(x, y, w, h, fg, bg);
-	} // DrawBox()
+	}
 
 	/// <summary>
 	/// Column at which text of the given length is centred.
 	/// </summary>
-	public int GetCenteredOffset(int length) {
+	public int GetCenteredOffset(int length)
+	{
 		return Mathf.Max((cols - length) / 2, 0);
-	} // GetCenteredOffset()
+	}
 
 	/// <summary>
 	/// Prints from (x, y) in the current colours. A newline continues at column x of the next row;
 	/// text past the right or bottom edge is cut.
 	/// </summary>
-	public void PrintAt(int x, int y, string text) {
-		if (text == null) {
+	public void PrintAt(int x, int y, string text)
+	{
+		if (text == null)
+		{
 			return;
 		}
 		int cx = x;
-		for (int i = 0; i < text.Length; i++) {
+		for (int i = 0; i < text.Length; i++)
+		{
 			char c = text[i];
-			if (c == '\n') {
+			if (c == '\n')
+			{
 				y++;
 				cx = x;
-				if (y >= rows) {
+				if (y >= rows)
+				{
 					return;
 				}
 				continue;
 			}
 			Put(cx++, y, c);
 		}
-	} // PrintAt()
+	}
 
-	public void PrintAt(int x, int y, MutableString text) {
-		if (text == null) {
+	public void PrintAt(int x, int y, MutableString text)
+	{
+		if (text == null)
+		{
 			return;
 		}
 		int cx = x;
-		for (int i = 0, n = text.Length; i < n; i++) {
+		for (int i = 0, n = text.Length; i < n; i++)
+		{
 			char c = text[i];
-			if (c == '\n') {
+			if (c == '\n')
+			{
 				y++;
 				cx = x;
-				if (y >= rows) {
+				if (y >= rows)
+				{
 					return;
 				}
 				continue;
 			}
 			Put(cx++, y, c);
 		}
-	} // PrintAt()
+	}
 
 	/// <summary>
 	/// Lays the lines of text out in columns colWidth wide, rowCount lines per column, starting at
 	/// (x, y). Each line is cut or padded to colWidth - 1 characters, leaving one blank between
 	/// columns.
 	/// </summary>
-	public void PrintColumns(int x, int y, int colWidth, int rowCount, MutableString text) {
-		if (text == null || colWidth <= 0 || rowCount <= 0) {
+	public void PrintColumns(int x, int y, int colWidth, int rowCount, MutableString text)
+	{
+		if (text == null || colWidth <= 0 || rowCount <= 0)
+		{
 			return;
 		}
 		int lineWidth = Mathf.Max(colWidth - 1, 1);
 		int line = 0;
 		int column = 0;
-		for (int i = 0, n = text.Length; i <= n; i++) {
+		for (int i = 0, n = text.Length; i <= n; i++)
+		{
 			bool endOfLine = i == n || text[i] == '\n';
-			if (endOfLine) {
+			if (endOfLine)
+			{
 				int lineX = x + (line / rowCount) * colWidth;
 				int lineY = y + line % rowCount;
 				// The rest of the line is blanked so shorter text leaves no old characters.
-				for (int c = column; c < lineWidth; c++) {
+				for (int c = column; c < lineWidth; c++)
+				{
 					Put(lineX + c, lineY, ' ');
 				}
 				line++;
 				column = 0;
 				continue;
 			}
-			if (column < lineWidth) {
+			if (column < lineWidth)
+			{
 				Put(x + (line / rowCount) * colWidth + column, y + line % rowCount, text[i]);
 			}
 			column++;
 		}
-	} // PrintColumns()
+	}
 
 	/// <summary>
 	/// The characters of row y, cols long.
 	/// </summary>
-	public string GetLine(int y) {
-		if (y < 0 || y >= rows) {
+	public string GetLine(int y)
+	{
+		if (y < 0 || y >= rows)
+		{
 			return string.Empty;
 		}
 		return new string(chars, y * cols, cols);
-	} // GetLine()
+	}
 
-	public void GetColorAt(int x, int y, out uint fg, out uint bg) {
+	public void GetColorAt(int x, int y, out uint fg, out uint bg)
+	{
 		fg = 0;
 		bg = 0;
-		if (x < 0 || y < 0 || x >= cols || y >= rows) {
+		if (x < 0 || y < 0 || x >= cols || y >= rows)
+		{
 			return;
 		}
 		fg = foreground[y * cols + x];
 		bg = background[y * cols + x];
-	} // GetColorAt()
+	}
 
 	/// <summary>
 	/// All rows, trailing blanks removed, joined with newlines.
 	/// </summary>
-	public override string ToString() {
+	public override string ToString()
+	{
 		StringBuilder sb = new StringBuilder(chars.Length + rows);
-		for (int y = 0; y < rows; y++) {
-			if (y > 0) {
+		for (int y = 0; y < rows; y++)
+		{
+			if (y > 0)
+			{
 				sb.Append('\n');
 			}
 			sb.Append(GetLine(y).TrimEnd(' '));
 		}
 		return sb.ToString();
-	} // ToString()
+	}
 
-	private void Put(int x, int y, char c) {
-		if (x < 0 || y < 0 || x >= cols || y >= rows) {
+	private void Put(int x, int y, char c)
+	{
+		if (x < 0 || y < 0 || x >= cols || y >= rows)
+		{
 			return;
 		}
-		if (c == '\t') {
+		if (c == '\t')
+		{
 			c = ' ';
 		}
 		// Characters the font atlas has no glyph for are shown as '?'.
-		if (font != null && !font.HasGlyph(c)) {
+		if (font != null && !font.HasGlyph(c))
+		{
 			c = '?';
 		}
 		int idx = y * cols + x;
 		chars[idx] = c;
 		foreground[idx] = (byte)currentForeground;
 		background[idx] = (byte)currentBackground;
-	} // Put()
+	}
 
-	private void Fill(int x, int y, int w, int h, uint fg, uint bg) {
+	private void Fill(int x, int y, int w, int h, uint fg, uint bg)
+	{
 		int x0 = Mathf.Max(x, 0);
 		int y0 = Mathf.Max(y, 0);
 		int x1 = Mathf.Min(x + w, cols);
 		int y1 = Mathf.Min(y + h, rows);
-		for (int cy = y0; cy < y1; cy++) {
-			for (int cx = x0; cx < x1; cx++) {
+		for (int cy = y0; cy < y1; cy++)
+		{
+			for (int cx = x0; cx < x1; cx++)
+			{
 				int idx = cy * cols + cx;
 				chars[idx] = ' ';
 				foreground[idx] = (byte)(fg & colorMask);
 				background[idx] = (byte)(bg & colorMask);
 			}
 		}
-	} // Fill()
+	}
 }

@@ -9,7 +9,8 @@ using static DebugMenuSystem;
 /// has n blank rows above it (SEPARATOR gives one). A menu made with maxVisible shows at most that
 /// many options and scrolls with the highlight.
 /// </summary>
-public class TerminalMenu {
+public class TerminalMenu
+{
 	public const int NONE = 0;
 	public const int SEPARATOR = 1;
 
@@ -24,41 +25,48 @@ public class TerminalMenu {
 	public int HighlightedIdx { get { return highlightedIdx; } }
 	public int optionCount { get { return options.Count; } }
 
-	public TerminalMenu(string title) : this(title, 0) {
-	} // TerminalMenu()
+	public TerminalMenu(string title) : this(title, 0)
+	{
+	}
 
 	/// <summary>
 	/// maxVisible 0 shows every option.
 	/// </summary>
-	public TerminalMenu(string title, int maxVisible) {
+	public TerminalMenu(string title, int maxVisible)
+	{
 		this.title = title ?? string.Empty;
 		this.maxVisible = maxVisible;
-	} // TerminalMenu()
+	}
 
-	public void AddOption(string text, int space = NONE) {
+	public void AddOption(string text, int space = NONE)
+	{
 		text = text ?? string.Empty;
 		options.Add(text);
 		spaces.Add(Mathf.Max(space, 0));
 		optionWidth = Mathf.Max(optionWidth, text.Length);
-	} // AddOption()
+	}
 
-	public void Clear() {
+	public void Clear()
+	{
 		options.Clear();
 		spaces.Clear();
 		highlightedIdx = 0;
 		firstVisible = 0;
 		optionWidth = 0;
-	} // Clear()
+	}
 
 	/// <summary>
 	/// Returns the highlighted index when an option is chosen (Select or Activate), else -1.
 	/// </summary>
-	public int HandleEvent(InputEvent evt) {
+	public int HandleEvent(InputEvent evt)
+	{
 		int count = options.Count;
-		if (count == 0) {
+		if (count == 0)
+		{
 			return -1;
 		}
-		switch (evt) {
+		switch (evt)
+		{
 			case InputEvent.Up:
 				highlightedIdx = highlightedIdx > 0 ? highlightedIdx - 1 : count - 1;
 				break;
@@ -77,38 +85,46 @@ public class TerminalMenu {
 		}
 		ScrollToHighlight();
 		return -1;
-	} // HandleEvent()
+	}
 
 	/// <summary>
 	/// The range of options drawn by Render: start inclusive, end exclusive.
 	/// </summary>
-	public (int, int) GetIndexLimits() {
+	public (int, int) GetIndexLimits()
+	{
 		int end = maxVisible > 0 ? Mathf.Min(firstVisible + maxVisible, options.Count) : options.Count;
 		return (firstVisible, end);
-	} // GetIndexLimits()
+	}
 
 	/// <summary>
 	/// Blank rows Render puts above option idx, counted from the first drawn option.
 	/// </summary>
-	public int GetOptionSpace(int idx) {
+	public int GetOptionSpace(int idx)
+	{
 		int space = 0;
-		for (int i = firstVisible; i <= idx && i < spaces.Count; i++) {
+		for (int i = firstVisible; i <= idx && i < spaces.Count; i++)
+		{
 			space += spaces[i];
 		}
 		return space;
-	} // GetOptionSpace()
+	}
 
-	public void Render(int x, int y, Terminal terminal) {
+	public void Render(int x, int y, Terminal terminal)
+	{
 		terminal.SetNormalColor();
 		terminal.PrintAt(x, y, title);
 
 		var (start, end) = GetIndexLimits();
 		int row = y + 2;
-		for (int i = start; i < end; i++) {
+		for (int i = start; i < end; i++)
+		{
 			row += spaces[i];
-			if (i == highlightedIdx) {
+			if (i == highlightedIdx)
+			{
 				terminal.SetColor(TerminalColorID.YELLOW, TerminalColorID.RED);
-			} else {
+			}
+			else
+			{
 				terminal.SetNormalColor();
 			}
 			// Padding every option to the widest one keeps the highlight bar even and overwrites
@@ -117,21 +133,27 @@ public class TerminalMenu {
 			row++;
 		}
 		terminal.SetNormalColor();
-	} // Render()
+	}
 
-	private int PageSize() {
+	private int PageSize()
+	{
 		return maxVisible > 0 ? maxVisible : 10;
-	} // PageSize()
+	}
 
-	private void ScrollToHighlight() {
-		if (maxVisible <= 0) {
+	private void ScrollToHighlight()
+	{
+		if (maxVisible <= 0)
+		{
 			firstVisible = 0;
 			return;
 		}
-		if (highlightedIdx < firstVisible) {
+		if (highlightedIdx < firstVisible)
+		{
 			firstVisible = highlightedIdx;
-		} else if (highlightedIdx >= firstVisible + maxVisible) {
+		}
+		else if (highlightedIdx >= firstVisible + maxVisible)
+		{
 			firstVisible = highlightedIdx - maxVisible + 1;
 		}
-	} // ScrollToHighlight()
+	}
 }

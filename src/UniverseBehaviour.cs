@@ -5,31 +5,38 @@ using UnityEngine;
 /// this component triggers (and anything passed to LogToFile) are appended, time-stamped, to its
 /// own log file "&lt;Type&gt;-&lt;object name&gt;.log".
 /// </summary>
-public class UniverseBehaviour : MonoBehaviour {
+public class UniverseBehaviour : MonoBehaviour
+{
 	private FileLog _fileLog;
 
 	public bool IsFileLogEnabled => _fileLog != null;
 
-	protected void EnableFileLog() {
-		if (_fileLog == null) {
+	protected void EnableFileLog()
+	{
+		if (_fileLog == null)
+		{
 			_fileLog = new FileLog(GetType().Name + "-" + name + ".log");
 			LogToFile("File log enabled");
 		}
-	} // EnableFileLog()
+	}
 
-	protected void DisableFileLog() {
-		if (_fileLog != null) {
+	protected void DisableFileLog()
+	{
+		if (_fileLog != null)
+		{
 			LogToFile("File log disabled");
 			_fileLog = null;
 		}
-	} // DisableFileLog()
+	}
 
 	/// <summary>
 	/// Appends a line with the frame number and game time; does nothing while the log is off.
 	/// </summary>
-	public void LogToFile(string message) {
-		if (_fileLog != null) {
+	public void LogToFile(string message)
+	{
+		if (_fileLog != null)
+		{
 			_fileLog.Log("[" + Time.frameCount + " " + Time.time.ToString("F3") + "] " + message);
 		}
-	} // LogToFile()
+	}
 }

@@ -4,7 +4,8 @@ using UnityEngine;
 /// The shared materials and mesh of the universe renderer's cloak, death and voxelizer passes,
 /// made once from their shaders.
 /// </summary>
-public static class UniverseRendererFeatures {
+public static class UniverseRendererFeatures
+{
 	public static Material sdfVoxelizerJFA;
 	public static Material cloakTransitionA;
 	public static Material cloakTransitionB;
@@ -20,7 +21,8 @@ public static class UniverseRendererFeatures {
 	/// </summary>
 	public static Mesh cube;
 
-	static UniverseRendererFeatures() {
+	static UniverseRendererFeatures()
+	{
 		sdfVoxelizerJFA = Create("Universe/SdfVoxelizerJFA");
 		cloakTransitionA = Create("Universe/CloakTransitionA");
 		cloakTransitionB = Create("Universe/CloakTransitionB");
@@ -32,26 +34,30 @@ public static class UniverseRendererFeatures {
 		cloakCheapBoss = Create("Universe/CloakCheapBoss");
 		cloakSigningPass = Create("Universe/CloakSigningPass");
 		cube = CreateCube();
-	} // UniverseRendererFeatures()
+	}
 
 	/// <summary>
 	/// Null when the shader is not in the build, so callers that check the material skip the pass.
 	/// </summary>
-	private static Material Create(string shaderName) {
+	private static Material Create(string shaderName)
+	{
 		Shader shader = Shader.Find(shaderName);
 		return shader != null ? new Material(shader) : null;
-	} // Create()
+	}
 
-	private static Mesh CreateCube() {
+	private static Mesh CreateCube()
+	{
 		Mesh mesh = new Mesh();
 		mesh.name = "UniverseRendererFeatures.cube";
-		mesh.vertices = new Vector3[] {
+		mesh.vertices = new Vector3[]
+		{
 			new Vector3(-0.5f, -0.5f, -0.5f), new Vector3(0.5f, -0.5f, -0.5f),
 			new Vector3(0.5f, 0.5f, -0.5f), new Vector3(-0.5f, 0.5f, -0.5f),
 			new Vector3(-0.5f, -0.5f, 0.5f), new Vector3(0.5f, -0.5f, 0.5f),
 			new Vector3(0.5f, 0.5f, 0.5f), new Vector3(-0.5f, 0.5f, 0.5f),
 		};
-		mesh.triangles = new int[] {
+		mesh.triangles = new int[]
+		{
 			0, 2, 1, 0, 3, 2, // back
 			4, 5, 6, 4, 6, 7, // front
 			0, 1, 5, 0, 5, 4, // bottom
@@ -60,5 +66,5 @@ public static class UniverseRendererFeatures {
 			1, 2, 6, 1, 6, 5, // right
 		};
 		return mesh;
-	} // CreateCube()
+	}
 }

@@ -6,8 +6,10 @@ using UnityEngine;
 /// MoveBackToStation1 sends it back. The ride follows moveCurve over moveTime seconds; a Rigidbody
 /// on the lift is moved kinematically, and movingGround carries the lift's velocity to the player.
 /// </summary>
-public class WarpLift : MonoBehaviour {
-	private enum MyState {
+public class WarpLift : MonoBehaviour
+{
+	private enum MyState
+	{
 		atStation1,
 		movingToStation2,
 		atStation2,
@@ -31,28 +33,34 @@ public class WarpLift : MonoBehaviour {
 	private Rigidbody myRigidbody;
 	private Vector3 prevPos;
 
-	private void Start() {
+	private void Start()
+	{
 		myRigidbody = GetComponent<Rigidbody>();
 		MoveTo(0f);
 		prevPos = transform.position;
-	} // Start()
+	}
 
 	/// <summary>
 	/// Sends the lift back from wherever it is; it does nothing at or on the way to station 1.
 	/// </summary>
-	public void MoveBackToStation1() {
-		if (myState == MyState.atStation1 || myState == MyState.movingToStation1) {
+	public void MoveBackToStation1()
+	{
+		if (myState == MyState.atStation1 || myState == MyState.movingToStation1)
+		{
 			return;
 		}
 		myState = MyState.movingToStation1;
 		Audio.Play(audMove, this);
-	} // MoveBackToStation1()
+	}
 
-	private void FixedUpdate() {
+	private void FixedUpdate()
+	{
 		float dt = Time.deltaTime;
-		switch (myState) {
+		switch (myState)
+		{
 			case MyState.atStation1:
-				if (orbContainer != null && orbContainer.OrbFullyInPlace()) {
+				if (orbContainer != null && orbContainer.OrbFullyInPlace())
+				{
 					myState = MyState.movingToStation2;
 					Audio.Play(audMove, this);
 				}
@@ -61,7 +69,8 @@ public class WarpLift : MonoBehaviour {
 			case MyState.movingToStation2:
 				progress = moveTime > 0f ? Mathf.Clamp01(progress + dt / moveTime) : 1f;
 				MoveTo(moveCurve.Evaluate(progress));
-				if (progress >= 1f) {
+				if (progress >= 1f)
+				{
 					myState = MyState.atStation2;
 				}
 				break;
@@ -69,30 +78,37 @@ public class WarpLift : MonoBehaviour {
 			case MyState.movingToStation1:
 				progress = moveTime > 0f ? Mathf.Clamp01(progress - dt / moveTime) : 0f;
 				MoveTo(moveCurve.Evaluate(progress));
-				if (progress <= 0f) {
+				if (progress <= 0f)
+				{
 					myState = MyState.atStation1;
 				}
 				break;
 		}
 
-		if (movingGround != null) {
+		if (movingGround != null)
+		{
 			bool moving = myState == MyState.movingToStation2 || myState == MyState.movingToStation1;
 			movingGround.velocity = moving && dt > 0f ? (transform.position - prevPos) / dt : Vector3.zero;
 		}
 		prevPos = transform.position;
-	} // FixedUpdate()
+	}
 
-	private void MoveTo(float t) {
-		if (smoothPath == null) {
+	private void MoveTo(float t)
+	{
+		if (smoothPath == null)
+		{
 			return;
 		}
 		Vector3 pos = smoothPath.GetPosition(t);
 		Quaternion rot = smoothPath.GetRotation(t);
-		if (myRigidbody != null && myRigidbody.isKinematic) {
+		if (myRigidbody != null && myRigidbody.isKinematic)
+		{
 			myRigidbody.MovePosition(pos);
 			myRigidbody.MoveRotation(rot);
-		} else {
+		}
+		else
+		{
 			transform.SetPositionAndRotation(pos, rot);
 		}
-	} // MoveTo()
+	}
 }

@@ -9,7 +9,8 @@ namespace BitCode
 	/// With processNextInSameTick the next item starts in the tick the previous one completed;
 	/// otherwise it starts on the next tick.
 	/// </summary>
-	public abstract class QueueProcessor<T> : IDisposable {
+	public abstract class QueueProcessor<T> : IDisposable
+	{
 		private readonly Queue<T> _queue = new Queue<T>();
 		private readonly IServiceUpdater _updater;
 		private readonly bool _processNextInSameTick;
@@ -21,15 +22,17 @@ namespace BitCode
 		/// </summary>
 		public int Count => _queue.Count + (_hasCurrent ? 1 : 0);
 
-		protected QueueProcessor(IServiceUpdater updater, bool processNextInSameTick) {
+		protected QueueProcessor(IServiceUpdater updater, bool processNextInSameTick)
+		{
 			_updater = updater;
 			_processNextInSameTick = processNextInSameTick;
 			_updater.Register(Update);
-		} // QueueProcessor()
+		}
 
-		public void Enqueue(T item) {
+		public void Enqueue(T item)
+		{
 			_queue.Enqueue(item);
-		} // Enqueue()
+		}
 
 		protected abstract void StartProcessingItem(T item);
 
@@ -40,10 +43,14 @@ namespace BitCode
 
 		protected abstract void CompleteItem(T item);
 
-		private void Update() {
-			while (true) {
-				if (!_hasCurrent) {
-					if (_queue.Count == 0) {
+		private void Update()
+		{
+			while (true)
+			{
+				if (!_hasCurrent)
+				{
+					if (_queue.Count == 0)
+					{
 						return;
 					}
 					_current = _queue.Dequeue();
@@ -51,7 +58,8 @@ namespace BitCode
 					StartProcessingItem(_current);
 				}
 
-				if (!Tick(_current)) {
+				if (!Tick(_current))
+				{
 					return;
 				}
 
@@ -60,15 +68,17 @@ namespace BitCode
 				_hasCurrent = false;
 				CompleteItem(done);
 
-				if (!_processNextInSameTick) {
+				if (!_processNextInSameTick)
+				{
 					return;
 				}
 			}
-		} // Update()
+		}
 
-		public void Dispose() {
+		public void Dispose()
+		{
 			_updater.Unregister(Update);
 			_queue.Clear();
-		} // Dispose()
+		}
 	}
 }

@@ -4,7 +4,8 @@ namespace BitCode.Performance
 	/// Running statistics of one timing in milliseconds: the last sample and the average, minimum
 	/// and maximum over a window of recent samples.
 	/// </summary>
-	public class PerformanceCounter {
+	public class PerformanceCounter
+	{
 		private readonly float[] _window;
 		private int _next;
 		private int _filled;
@@ -16,41 +17,48 @@ namespace BitCode.Performance
 		public float Max { get; private set; }
 		public int SampleCount => _filled;
 
-		public PerformanceCounter(string name, int windowSize) {
+		public PerformanceCounter(string name, int windowSize)
+		{
 			Name = name;
 			_window = new float[windowSize < 1 ? 1 : windowSize];
-		} // PerformanceCounter()
+		}
 
-		public void AddSample(float milliseconds) {
+		public void AddSample(float milliseconds)
+		{
 			Last = milliseconds;
 			_window[_next] = milliseconds;
 			_next = (_next + 1) % _window.Length;
-			if (_filled < _window.Length) {
+			if (_filled < _window.Length)
+			{
 				_filled++;
 			}
 
 			float sum = 0f;
 			float min = float.MaxValue;
 			float max = float.MinValue;
-			for (int i = 0; i < _filled; i++) {
+			for (int i = 0; i < _filled; i++)
+			{
 				float v = _window[i];
 				sum += v;
-				if (v < min) {
+				if (v < min)
+				{
 					min = v;
 				}
-				if (v > max) {
+				if (v > max)
+				{
 					max = v;
 				}
 			}
 			Average = sum / _filled;
 			Min = min;
 			Max = max;
-		} // AddSample()
+		}
 
-		public void Reset() {
+		public void Reset()
+		{
 			_next = 0;
 			_filled = 0;
 			Last = Average = Min = Max = 0f;
-		} // Reset()
+		}
 	}
 }

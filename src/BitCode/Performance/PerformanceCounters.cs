@@ -8,7 +8,8 @@ namespace BitCode.Performance
 	/// from the unscaled frame delta on the given updater; the GPU time has no source on this
 	/// platform and only holds what a platform layer feeds it through AddSample.
 	/// </summary>
-	public class PerformanceCounters : IDisposable {
+	public class PerformanceCounters : IDisposable
+	{
 		private const int WindowSize = 60;
 
 		private IServiceUpdater _updater;
@@ -16,20 +17,24 @@ namespace BitCode.Performance
 		public PerformanceCounter FrameTimeCounter { get; } = new PerformanceCounter("Frame time", WindowSize);
 		public PerformanceCounter GpuCounter { get; } = new PerformanceCounter("GPU time", WindowSize);
 
-		public PerformanceCounters(IServiceUpdater updater) {
+		public PerformanceCounters(IServiceUpdater updater)
+		{
 			_updater = updater;
 			_updater.Register(SampleFrame);
-		} // PerformanceCounters()
+		}
 
-		private void SampleFrame() {
+		private void SampleFrame()
+		{
 			FrameTimeCounter.AddSample(Time.unscaledDeltaTime * 1000f);
-		} // SampleFrame()
+		}
 
-		public void Dispose() {
-			if (_updater != null) {
+		public void Dispose()
+		{
+			if (_updater != null)
+			{
 				_updater.Unregister(SampleFrame);
 				_updater = null;
 			}
-		} // Dispose()
+		}
 	}
 }
