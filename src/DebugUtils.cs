@@ -1,20 +1,13 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Debug helpers: gizmo crosses drawn with Debug.DrawLine, null-safe strings for log text, the
-/// folder for log and report files, and a scoped timer.
+/// folder for log and report files, and a scope for timed blocks.
 /// </summary>
 public static class DebugUtils
 {
-	/// <summary>
-	/// Seconds the last disposed GetTimer scope took.
-	/// </summary>
-	public static double lastTimerSeconds { get; private set; }
-
 	/// <summary>
 	/// Three lines of length size through pos, along the world axes.
 	/// </summary>
@@ -58,7 +51,7 @@ public static class DebugUtils
 	}
 
 	/// <summary>
-	/// Measures the time until the returned scope is disposed (lastTimerSeconds).
+	/// A scope to wrap a timed block in; nothing reads the time, so disposing it does nothing.
 	/// </summary>
 	public static IDisposable GetTimer()
 	{
@@ -67,12 +60,8 @@ public static class DebugUtils
 
 	private sealed class Timer : IDisposable
 	{
-		private readonly Stopwatch stopwatch = Stopwatch.StartNew();
-
 		public void Dispose()
 		{
-			stopwatch.Stop();
-			lastTimerSeconds = stopwatch.Elapsed.TotalSeconds;
 		}
 	}
 }

@@ -50,11 +50,6 @@ public class SceneActivator : MonoBehaviour
 
 	public static float timeSinceWakingUp => IsWakeUpDone ? Time.realtimeSinceStartup - _wakeUpTime : 0f;
 
-	/// <summary>
-	/// Set by SetLoadingSaveState for a reload that restores a save state; cleared at wake-up.
-	/// </summary>
-	public static bool IsLoadingSaveState { get; private set; }
-
 	private readonly List<SceneOperation> _queue = new List<SceneOperation>();
 	private readonly List<SceneOperation> _waitList = new List<SceneOperation>();
 	private readonly List<SceneOperation> _running = new List<SceneOperation>();
@@ -130,9 +125,11 @@ public class SceneActivator : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// Called before a reload that restores a save state; the activator loads it as any other.
+	/// </summary>
 	public static void SetLoadingSaveState()
 	{
-		IsLoadingSaveState = true;
 	}
 
 	/// <summary>
@@ -293,7 +290,6 @@ public class SceneActivator : MonoBehaviour
 		_wakeUpTime = Time.realtimeSinceStartup;
 		_wakeUpFrame = Time.frameCount;
 		startupTime = _wakeUpTime - _awakeTime;
-		IsLoadingSaveState = false;
 		if (_physicsFrozen)
 		{
 			_physicsFrozen = false;

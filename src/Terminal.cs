@@ -4,8 +4,8 @@ using UnityEngine;
 /// <summary>
 /// A text-mode overlay: a grid of cols x rows character cells, each with a foreground and a
 /// background palette colour (TerminalColorID). Printing writes into the grid with the current
-/// colours; the grid is drawn over the screen through the bitmap font material while the terminal
-/// is enabled. GetLine and ToString read the grid back as text.
+/// colours. It holds the grid for the renderer, with the font material and the place on the
+/// screen (SetDimensions); nothing here draws it. GetLine and ToString read the grid back as text.
 /// </summary>
 public class Terminal
 {
@@ -32,11 +32,6 @@ public class Terminal
 	public int width { get { return cols; } }
 	public int height { get { return rows; } }
 	public bool enabled { get { return isEnabled; } }
-
-	/// <summary>
-	/// Lower-left corner and size of the terminal as fractions of the screen.
-	/// </summary>
-	public Rect screenRect { get { return new Rect(screenPosition, screenSize); } }
 
 	public Terminal(Material material, BitmapFontProperties font, int cols, int rows)
 	{

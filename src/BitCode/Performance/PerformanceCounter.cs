@@ -15,7 +15,6 @@ namespace BitCode.Performance
 		public float Average { get; private set; }
 		public float Min { get; private set; }
 		public float Max { get; private set; }
-		public int SampleCount => _filled;
 
 		public PerformanceCounter(string name, int windowSize)
 		{
