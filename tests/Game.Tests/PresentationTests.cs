@@ -270,14 +270,18 @@ namespace Game.Tests
 			Assert.Equal(AudioSourceController.State.Ready, waterfall.state);
 			Assert.False(waterfall.isPlaying());
 
-			var intensity = new AudioParameter(waterfall, "intensity", waterfall);
-			intensity.Set(0.7f);
+			// The player stands 5 m from the waterfall: half of the parameter's 10 m range.
+			var intensity = waterfall.gameObject.AddComponent<AudioDistanceToParameter>();
+			intensity.parameter = "intensity";
+			intensity.audioSource = waterfall;
+			intensity.detection = waterfall.transform;
+			intensity.maxDistance = 10f;
 			UniverseEvent.Trigger(opened, w.Player);
 			EngineLoop.Run(1);
 			Assert.Equal(PLAYBACK_STATE.PLAYING, Playback(waterfall));
 			waterfall.evtDesc.getParameterDescriptionByName("intensity", out PARAMETER_DESCRIPTION param);
 			waterfall.GetEventInstance(0).getParameterByID(param.id, out float value);
-			Assert.Equal(0.7f, value, 3);
+			Assert.Equal(0.5f, value, 3);
 		}
 
 		[Fact]
@@ -441,7 +445,7 @@ namespace Game.Tests
 			string[] reports = Directory.GetFiles(DataPath, "culling_report_*.txt");
 			Assert.Single(reports);
 			string[] lines = File.ReadAllLines(reports[0]);
-			Assert.Equal(Welbelor.Analysis.CullingUniverseStats.GetCSVHeaders(), lines[0]);
+			Assert.Equal("Universe,Object,NestedIn,CullInMs,CullOutMs", lines[0]);
 			Assert.Contains(lines, l => l.Contains("InnerUniverse"));
 			Assert.Contains(lines, l => l.Contains("HubUniverse"));
 			Assert.True(Globals.cullingManager.enabled);

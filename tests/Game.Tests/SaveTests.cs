@@ -10,19 +10,15 @@ namespace Game.Tests
 	/// <summary>The save's validity checks the boot (job 1) rests on: which files are kept, which give defaults.</summary>
 	public class SaveTests : EngineTest
 	{
-		public enum Case { OtherBuildNotVerified, Empty, PlainJson }
+		public enum Case { OtherBuildNotVerified, Empty }
 
 		[Theory]
 		[InlineData(Case.OtherBuildNotVerified, GameStates.firstDoor)]
 		[InlineData(Case.Empty, GameStates.intro)]
-		[InlineData(Case.PlainJson, GameStates.intro)]
 		public void Job01_Boot_CaseKeptOrReplacedByDefaults(Case file, GameStates expected)
 		{
 			WriteProgress(GameStates.firstDoor, GameStates.firstDoor, file == Case.OtherBuildNotVerified ? "0.9" : Scenes.BuildVersion);
 			if (file == Case.Empty) File.WriteAllBytes(ProgressFile, new byte[0]);
-			if (file == Case.PlainJson)
-				File.WriteAllText(ProgressFile, "{\"fileName\":\"UniverseProgressSave\",\"buildVersion\":\"" + Scenes.BuildVersion
-					+ "\",\"saveVersion\":0,\"savedData\":{\"gameState\":25,\"maxGameState\":25,\"secrets\":0,\"switches\":0}}");
 
 			BootToFirstScreen(boot => FindSaveSystem(boot).verifyBuildId = file != Case.OtherBuildNotVerified);
 

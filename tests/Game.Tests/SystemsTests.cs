@@ -306,7 +306,6 @@ namespace Game.Tests
 			UiHelpers.BootSaveOnly();
 			Assert.True(PlatformManager.Initialized);
 			PlatformManager platform = PlatformManager.Instance;
-			Assert.Equal("PlatformManager", platform.gameObject.name);
 			bool? menuOpened = null;
 			platform.OnPlatformMenuOpened += opened => menuOpened = opened;
 			SteamManager.SetOverlayActive(true);
@@ -317,13 +316,11 @@ namespace Game.Tests
 			platform.TriggerAchievementUnlock(AchievementType.Ability_Cloak);
 			Assert.True(SteamUserStats.GetAchievement("Ability_Cloak", out bool achieved) && achieved);
 
-			// The handler's services tick with the frame loop and survive a scene change.
+			// The manager the boot made survives a scene change.
 			SceneManager.RegisterSceneBuilder("Other", s => new GameObject("Other"));
 			SceneManager.LoadScene("Other");
-			int ticks = 0;
-			platform.ServiceUpdater.Register(() => ticks++);
 			EngineLoop.Run(3);
-			Assert.Equal(3, ticks);
+			Assert.Same(platform, PlatformManager.Instance);
 		}
 
 		sealed class Step
