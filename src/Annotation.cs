@@ -6,33 +6,33 @@ using UnityEngine;
 /// </summary>
 public class Annotation : MonoBehaviour
 {
-	public enum Type
-	{
-		Custom,
-		CameraBlendBoxTriggerBoundary,
-		Error,
-		Yellow,
-	}
+    public enum Type
+    {
+        Custom,
+        CameraBlendBoxTriggerBoundary,
+        Error,
+        Yellow,
+    }
 
-	public Type type;
+    public Type type;
 
-	private void OnDrawGizmos()
-	{
-		switch (type)
-		{
-			case Type.Error:
-				Gizmos.color = Color.red;
-				break;
-			case Type.Yellow:
-				Gizmos.color = Color.yellow;
-				break;
-			case Type.CameraBlendBoxTriggerBoundary:
-				Gizmos.color = Color.cyan;
-				break;
-			default:
-				Gizmos.color = Color.white;
-				break;
-		}
-		Gizmos.DrawWireSphere(transform.position, 0.5f);
-	}
+    private void OnDrawGizmos()
+    {
+        switch (type)
+        {
+            case Type.Error:
+                Gizmos.color = Color.red;
+                break;
+            case Type.Yellow:
+                Gizmos.color = Color.yellow;
+                break;
+            case Type.CameraBlendBoxTriggerBoundary:
+                Gizmos.color = Color.cyan;
+                break;
+            default:
+                Gizmos.color = Color.white;
+                break;
+        }
+        Gizmos.DrawWireSphere(transform.position, 0.5f);
+    }
 }

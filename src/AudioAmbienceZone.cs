@@ -5,12 +5,12 @@ using UnityEngine;
 /// </summary>
 public class AudioAmbienceZone : AudioParameterZone
 {
-	/// <summary>
-	/// Colour is set before the base draw so the base gizmo uses green.
-	/// </summary>
-	public override void DrawGizmos()
-	{
-		Gizmos.color = Color.green;
-		base.DrawGizmos();
-	}
+    /// <summary>
+    /// Colour is set before the base draw so the base gizmo uses green.
+    /// </summary>
+    public override void DrawGizmos()
+    {
+        Gizmos.color = Color.green;
+        base.DrawGizmos();
+    }
 }

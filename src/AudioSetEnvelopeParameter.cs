@@ -8,33 +8,33 @@ using UnityEngine;
 /// </summary>
 public class AudioSetEnvelopeParameter : MonoBehaviour
 {
-	public AudioEnvelope envelope;
-	public string parameterName;
+    public AudioEnvelope envelope;
+    public string parameterName;
 
-	private PARAMETER_ID parameterId;
-	private bool hasParameter;
+    private PARAMETER_ID parameterId;
+    private bool hasParameter;
 
-	public void Init(EventDescription description)
-	{
-		hasParameter = false;
-		if (!description.isValid() || string.IsNullOrEmpty(parameterName))
-		{
-			return;
-		}
-		PARAMETER_DESCRIPTION parameter;
-		if (Audio.CheckError(description.getParameterDescriptionByName(parameterName, out parameter), this))
-		{
-			parameterId = parameter.id;
-			hasParameter = true;
-		}
-	}
+    public void Init(EventDescription description)
+    {
+        hasParameter = false;
+        if (!description.isValid() || string.IsNullOrEmpty(parameterName))
+        {
+            return;
+        }
+        PARAMETER_DESCRIPTION parameter;
+        if (Audio.CheckError(description.getParameterDescriptionByName(parameterName, out parameter), this))
+        {
+            parameterId = parameter.id;
+            hasParameter = true;
+        }
+    }
 
-	public void UpdateParameters(EventInstance instance)
-	{
-		if (!hasParameter || envelope == null || !instance.isValid())
-		{
-			return;
-		}
-		Audio.CheckError(instance.setParameterByID(parameterId, envelope.GetValue()), this);
-	}
+    public void UpdateParameters(EventInstance instance)
+    {
+        if (!hasParameter || envelope == null || !instance.isValid())
+        {
+            return;
+        }
+        Audio.CheckError(instance.setParameterByID(parameterId, envelope.GetValue()), this);
+    }
 }

@@ -7,9 +7,9 @@ using UnityEngine;
 /// </summary>
 public static class BlitRendererFeature
 {
-	public static bool isSuperWarping;
-	public static Matrix4x4 debugMatrixA = Matrix4x4.identity;
-	public static Matrix4x4 debugMatrixB = Matrix4x4.identity;
-	public static Rect debugRectA = new Rect(0f, 0f, 1f, 1f);
-	public static Rect debugRectB = new Rect(0f, 0f, 1f, 1f);
+    public static bool isSuperWarping;
+    public static Matrix4x4 debugMatrixA = Matrix4x4.identity;
+    public static Matrix4x4 debugMatrixB = Matrix4x4.identity;
+    public static Rect debugRectA = new Rect(0f, 0f, 1f, 1f);
+    public static Rect debugRectB = new Rect(0f, 0f, 1f, 1f);
 }

@@ -6,24 +6,24 @@ using UnityEngine;
 /// </summary>
 public class BuildInfo : MonoBehaviour
 {
-	public string version;
+    public string version;
 
-	/// <summary>
-	/// One "label : value" line per item, each ending in a newline.
-	/// </summary>
-	public string GetBuildInfoString()
-	{
-		string str = "Build version          : " + (string.IsNullOrEmpty(version) ? "unknown" : version) + "\n";
-		str += "Product                : " + Application.productName + " (" + Application.companyName + ")\n";
-		str += "Platform               : " + Application.platform + (Application.isEditor ? " (editor)" : "") + "\n";
-		return str;
-	}
+    /// <summary>
+    /// One "label : value" line per item, each ending in a newline.
+    /// </summary>
+    public string GetBuildInfoString()
+    {
+        string str = "Build version          : " + (string.IsNullOrEmpty(version) ? "unknown" : version) + "\n";
+        str += "Product                : " + Application.productName + " (" + Application.companyName + ")\n";
+        str += "Platform               : " + Application.platform + (Application.isEditor ? " (editor)" : "") + "\n";
+        return str;
+    }
 
-	public static string GetSystemInfoString()
-	{
-		string str = "Device name            : " + SystemInfo.deviceName + "\n";
-		str += "Graphics device        : " + SystemInfo.graphicsDeviceName + "\n";
-		str += "Graphics API           : " + SystemInfo.graphicsDeviceType + "\n";
-		return str;
-	}
+    public static string GetSystemInfoString()
+    {
+        string str = "Device name            : " + SystemInfo.deviceName + "\n";
+        str += "Graphics device        : " + SystemInfo.graphicsDeviceName + "\n";
+        str += "Graphics API           : " + SystemInfo.graphicsDeviceType + "\n";
+        return str;
+    }
 }

@@ -7,18 +7,18 @@ using UnityEngine;
 /// </summary>
 public class ConditionalHideAttribute : PropertyAttribute
 {
-	public readonly bool hideInInspector = true;
+    public readonly bool hideInInspector = true;
 
-	public string ConditionalSourceField { get; set; }
-	public bool Inverse { get; set; }
+    public string ConditionalSourceField { get; set; }
+    public bool Inverse { get; set; }
 
-	public ConditionalHideAttribute(string conditionalSourceField)
-	{
-		ConditionalSourceField = conditionalSourceField;
-	}
+    public ConditionalHideAttribute(string conditionalSourceField)
+    {
+        ConditionalSourceField = conditionalSourceField;
+    }
 
-	public ConditionalHideAttribute(bool hideInInspector)
-	{
-		this.hideInInspector = hideInInspector;
-	}
+    public ConditionalHideAttribute(bool hideInInspector)
+    {
+        this.hideInInspector = hideInInspector;
+    }
 }

@@ -7,10 +7,10 @@ using UnityEngine;
 /// </summary>
 public class EnumBitMaskAttribute : PropertyAttribute
 {
-	public readonly Type enumType;
+    public readonly Type enumType;
 
-	public EnumBitMaskAttribute(Type enumType)
-	{
-		this.enumType = enumType;
-	}
+    public EnumBitMaskAttribute(Type enumType)
+    {
+        this.enumType = enumType;
+    }
 }

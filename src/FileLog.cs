@@ -7,22 +7,22 @@ using System.IO;
 /// </summary>
 public class FileLog
 {
-	private readonly string path;
+    private readonly string path;
 
-	public FileLog(string file)
-	{
-		path = Path.GetFullPath(file);
-		// A new log starts empty; later lines are appended.
-		File.WriteAllText(path, string.Empty);
-	}
+    public FileLog(string file)
+    {
+        path = Path.GetFullPath(file);
+        // A new log starts empty; later lines are appended.
+        File.WriteAllText(path, string.Empty);
+    }
 
-	public void Log(string text)
-	{
-		File.AppendAllText(path, text + Environment.NewLine);
-	}
+    public void Log(string text)
+    {
+        File.AppendAllText(path, text + Environment.NewLine);
+    }
 
-	public static void LogToFileAppend(string file, string text)
-	{
-		File.AppendAllText(Path.GetFullPath(file), text + Environment.NewLine);
-	}
+    public static void LogToFileAppend(string file, string text)
+    {
+        File.AppendAllText(Path.GetFullPath(file), text + Environment.NewLine);
+    }
 }

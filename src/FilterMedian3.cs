@@ -4,25 +4,25 @@
 /// </summary>
 public class FilterMedian3
 {
-	private float a;
-	private float b;
-	private float c;
-	private bool primed;
+    private float a;
+    private float b;
+    private float c;
+    private bool primed;
 
-	public float Process(float value)
-	{
-		if (!primed)
-		{
-			a = value;
-			b = value;
-			primed = true;
-		}
-		else
-		{
-			a = b;
-			b = c;
-		}
-		c = value;
-		return System.Math.Max(System.Math.Min(a, b), System.Math.Min(System.Math.Max(a, b), c));
-	}
+    public float Process(float value)
+    {
+        if (!primed)
+        {
+            a = value;
+            b = value;
+            primed = true;
+        }
+        else
+        {
+            a = b;
+            b = c;
+        }
+        c = value;
+        return System.Math.Max(System.Math.Min(a, b), System.Math.Min(System.Math.Max(a, b), c));
+    }
 }

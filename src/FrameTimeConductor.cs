@@ -8,79 +8,79 @@ using UnityEngine;
 /// </summary>
 public class FrameTimeConductor : MonoBehaviour
 {
-	public enum Operation
-	{
-		Culling,
-		MemoryCard,
-		AssemblyCulling
-	}
+    public enum Operation
+    {
+        Culling,
+        MemoryCard,
+        AssemblyCulling
+    }
 
-	public static FrameTimeConductor Instance { get; private set; }
+    public static FrameTimeConductor Instance { get; private set; }
 
-	public static bool Initialized => Instance != null;
+    public static bool Initialized => Instance != null;
 
-	private int _frame = -1;
-	private bool _hasOwner;
-	private Operation _owner;
-	private bool _expensiveWorkDone;
+    private int _frame = -1;
+    private bool _hasOwner;
+    private Operation _owner;
+    private bool _expensiveWorkDone;
 
-	private void Awake()
-	{
-		Instance = this;
-	}
+    private void Awake()
+    {
+        Instance = this;
+    }
 
-	private void OnDestroy()
-	{
-		if (Instance == this)
-		{
-			Instance = null;
-		}
-	}
+    private void OnDestroy()
+    {
+        if (Instance == this)
+        {
+            Instance = null;
+        }
+    }
 
-	/// <summary>
-	/// Asks to run one unit of the operation in this frame; false means wait for a later frame.
-	/// </summary>
-	public bool TryPerformOperationInFrame(Operation operation, bool negligibleCost)
-	{
-		BeginFrameIfNew();
-		if (_hasOwner && _owner != operation)
-		{
-			return false;
-		}
-		if (!negligibleCost)
-		{
-			if (_expensiveWorkDone)
-			{
-				return false;
-			}
-			_expensiveWorkDone = true;
-		}
-		_hasOwner = true;
-		_owner = operation;
-		return true;
-	}
+    /// <summary>
+    /// Asks to run one unit of the operation in this frame; false means wait for a later frame.
+    /// </summary>
+    public bool TryPerformOperationInFrame(Operation operation, bool negligibleCost)
+    {
+        BeginFrameIfNew();
+        if (_hasOwner && _owner != operation)
+        {
+            return false;
+        }
+        if (!negligibleCost)
+        {
+            if (_expensiveWorkDone)
+            {
+                return false;
+            }
+            _expensiveWorkDone = true;
+        }
+        _hasOwner = true;
+        _owner = operation;
+        return true;
+    }
 
-	/// <summary>
-	/// The operation is finished for this frame; if it did nothing expensive, the frame is free
-	/// for another operation.
-	/// </summary>
-	public void SetOperationDone(Operation operation)
-	{
-		BeginFrameIfNew();
-		if (_hasOwner && _owner == operation && !_expensiveWorkDone)
-		{
-			_hasOwner = false;
-		}
-	}
+    /// <summary>
+    /// The operation is finished for this frame; if it did nothing expensive, the frame is free
+    /// for another operation.
+    /// </summary>
+    public void SetOperationDone(Operation operation)
+    {
+        BeginFrameIfNew();
+        if (_hasOwner && _owner == operation && !_expensiveWorkDone)
+        {
+            _hasOwner = false;
+        }
+    }
 
-	private void BeginFrameIfNew()
-	{
-		int frame = Time.frameCount;
-		if (frame != _frame)
-		{
-			_frame = frame;
-			_hasOwner = false;
-			_expensiveWorkDone = false;
-		}
-	}
+    private void BeginFrameIfNew()
+    {
+        int frame = Time.frameCount;
+        if (frame != _frame)
+        {
+            _frame = frame;
+            _hasOwner = false;
+            _expensiveWorkDone = false;
+        }
+    }
 }

@@ -3,9 +3,9 @@
 /// </summary>
 public static class GlobalEventActions
 {
-	public static class Event
-	{
-		public const int WarpPointImpact = (int)AudioGlobalEvents.GlobalEventType.warpPointLandSolid;
-		public const int WarpPointImpactWater = (int)AudioGlobalEvents.GlobalEventType.warpPointLandWet;
-	}
+    public static class Event
+    {
+        public const int WarpPointImpact = (int)AudioGlobalEvents.GlobalEventType.warpPointLandSolid;
+        public const int WarpPointImpactWater = (int)AudioGlobalEvents.GlobalEventType.warpPointLandWet;
+    }
 }

@@ -10,72 +10,72 @@ using UnityEngine;
 [DisallowMultipleComponent]
 public class GuidComponent : MonoBehaviour
 {
-	[SerializeField] private string guid;
+    [SerializeField] private string guid;
 
-	private int _registeredGeneration = -1;
+    private int _registeredGeneration = -1;
 
-	private bool IsRegistered => _registeredGeneration == GuidManager.Generation;
+    private bool IsRegistered => _registeredGeneration == GuidManager.Generation;
 
-	public string Guid
-	{
-		get
-		{
-			if (string.IsNullOrEmpty(guid))
-			{
-				guid = NewGuid();
-			}
-			return guid;
-		}
-	}
+    public string Guid
+    {
+        get
+        {
+            if (string.IsNullOrEmpty(guid))
+            {
+                guid = NewGuid();
+            }
+            return guid;
+        }
+    }
 
-	private void Awake()
-	{
-		Register();
-	}
+    private void Awake()
+    {
+        Register();
+    }
 
-	private void OnDestroy()
-	{
-		if (IsRegistered)
-		{
-			GuidManager.Remove(this);
-		}
-		_registeredGeneration = -1;
-	}
+    private void OnDestroy()
+    {
+        if (IsRegistered)
+        {
+            GuidManager.Remove(this);
+        }
+        _registeredGeneration = -1;
+    }
 
-	/// <summary>
-	/// Gives the object another GUID; references to the old one stop resolving to it.
-	/// </summary>
-	public void SetGuid(string newGuid)
-	{
-		if (IsRegistered)
-		{
-			GuidManager.Remove(this);
-		}
-		_registeredGeneration = -1;
-		guid = newGuid;
-		Register();
-	}
+    /// <summary>
+    /// Gives the object another GUID; references to the old one stop resolving to it.
+    /// </summary>
+    public void SetGuid(string newGuid)
+    {
+        if (IsRegistered)
+        {
+            GuidManager.Remove(this);
+        }
+        _registeredGeneration = -1;
+        guid = newGuid;
+        Register();
+    }
 
-	/// <summary>
-	/// Joins the registry; called on Awake, and by the GuidManager for objects found before their
-	/// Awake ran (inactive ones).
-	/// </summary>
-	internal void Register()
-	{
-		if (IsRegistered || this == null)
-		{
-			return;
-		}
-		if (!GuidManager.Add(this))
-		{
-			guid = NewGuid();
-			GuidManager.Add(this);
-		}
-		_registeredGeneration = GuidManager.Generation;
-	}
+    /// <summary>
+    /// Joins the registry; called on Awake, and by the GuidManager for objects found before their
+    /// Awake ran (inactive ones).
+    /// </summary>
+    internal void Register()
+    {
+        if (IsRegistered || this == null)
+        {
+            return;
+        }
+        if (!GuidManager.Add(this))
+        {
+            guid = NewGuid();
+            GuidManager.Add(this);
+        }
+        _registeredGeneration = GuidManager.Generation;
+    }
 
-	private static string NewGuid()
-	{
-		return System.Guid.NewGuid().ToString("N");
-	}
+    private static string NewGuid()
+    {
+        return System.Guid.NewGuid().ToString("N");
+    }
 }

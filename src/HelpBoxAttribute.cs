@@ -2,10 +2,10 @@ using UnityEngine;
 
 public enum HelpBoxMessageType
 {
-	None,
-	Info,
-	Warning,
-	Error,
+    None,
+    Info,
+    Warning,
+    Error,
 }
 
 /// <summary>
@@ -13,12 +13,12 @@ public enum HelpBoxMessageType
 /// </summary>
 public class HelpBoxAttribute : PropertyAttribute
 {
-	public readonly string text;
-	public readonly HelpBoxMessageType messageType;
+    public readonly string text;
+    public readonly HelpBoxMessageType messageType;
 
-	public HelpBoxAttribute(string text, HelpBoxMessageType messageType = HelpBoxMessageType.Info)
-	{
-		this.text = text;
-		this.messageType = messageType;
-	}
+    public HelpBoxAttribute(string text, HelpBoxMessageType messageType = HelpBoxMessageType.Info)
+    {
+        this.text = text;
+        this.messageType = messageType;
+    }
 }

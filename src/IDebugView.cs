@@ -8,10 +8,10 @@ using static DebugMenuSystem;
 /// </summary>
 public interface IDebugView
 {
-	bool isOverlay { get; }
-	string title { get; }
-	void EnterView();
-	void ExitView();
-	bool HandleEvent(InputEvent evt);
-	void Render(Terminal terminal);
+    bool isOverlay { get; }
+    string title { get; }
+    void EnterView();
+    void ExitView();
+    bool HandleEvent(InputEvent evt);
+    void Render(Terminal terminal);
 }

@@ -3,5 +3,5 @@
 /// </summary>
 public interface IEventInstanceController
 {
-	bool isActiveAndEnabled { get; }
+    bool isActiveAndEnabled { get; }
 }

@@ -4,7 +4,7 @@
 /// </summary>
 public interface IHasSceneViewMenus
 {
-	int menuItemCount { get; }
-	string GetMenuItemName(int itemIdx);
-	void ExecuteMenuItem(int itemIdx);
+    int menuItemCount { get; }
+    string GetMenuItemName(int itemIdx);
+    void ExecuteMenuItem(int itemIdx);
 }

@@ -6,6 +6,6 @@ using UnityEngine;
 /// </summary>
 public interface IUniverseEventHandler
 {
-	void Handle(Object source, Object evtId);
-	void DelegateEventsTo(IUniverseEventHandler target);
+    void Handle(Object source, Object evtId);
+    void DelegateEventsTo(IUniverseEventHandler target);
 }

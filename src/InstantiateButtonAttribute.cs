@@ -6,14 +6,14 @@ using UnityEngine;
 /// </summary>
 public class InstantiateButtonAttribute : PropertyAttribute
 {
-	public string RootProperty { get; set; }
+    public string RootProperty { get; set; }
 
-	public InstantiateButtonAttribute()
-	{
-	}
+    public InstantiateButtonAttribute()
+    {
+    }
 
-	public InstantiateButtonAttribute(string rootProperty)
-	{
-		RootProperty = rootProperty;
-	}
+    public InstantiateButtonAttribute(string rootProperty)
+    {
+        RootProperty = rootProperty;
+    }
 }

@@ -5,9 +5,9 @@ using UnityEngine;
 /// </summary>
 public class LightBarColors : ScriptableObject
 {
-	public Color TransversiumColor;
-	public Color CloakColor;
-	public Color HologramColor;
-	public Color BulletColor;
-	public Color SunColor;
+    public Color TransversiumColor;
+    public Color CloakColor;
+    public Color HologramColor;
+    public Color BulletColor;
+    public Color SunColor;
 }

@@ -11,39 +11,39 @@ using UnityEngine.Rendering.Universal;
 /// </summary>
 public class LightVolumeRendererFeature : ScriptableRendererFeature
 {
-	public override void Create()
-	{
-		// Removed first so re-creating the feature does not hook the callback twice.
-		RenderPipelineManager.beginCameraRendering -= BeginCameraRendering;
-		RenderPipelineManager.beginCameraRendering += BeginCameraRendering;
-	}
+    public override void Create()
+    {
+        // Removed first so re-creating the feature does not hook the callback twice.
+        RenderPipelineManager.beginCameraRendering -= BeginCameraRendering;
+        RenderPipelineManager.beginCameraRendering += BeginCameraRendering;
+    }
 
-	/// <summary>
-	/// The setup is done in the camera callback; no pass is needed.
-	/// </summary>
-	public override void AddRenderPasses(ScriptableRenderer renderer, ref RenderingData renderingData)
-	{
-	}
+    /// <summary>
+    /// The setup is done in the camera callback; no pass is needed.
+    /// </summary>
+    public override void AddRenderPasses(ScriptableRenderer renderer, ref RenderingData renderingData)
+    {
+    }
 
-	private void OnDisable()
-	{
-		RenderPipelineManager.beginCameraRendering -= BeginCameraRendering;
-	}
+    private void OnDisable()
+    {
+        RenderPipelineManager.beginCameraRendering -= BeginCameraRendering;
+    }
 
-	public static void BeginCameraRendering(ScriptableRenderContext context, Camera camera)
-	{
-		if (camera == null)
-		{
-			return;
-		}
-		LightVolume volume = LightVolume.GetVolume(camera.transform.position);
-		if (volume != null)
-		{
-			volume.BeginCameraRendering(context, camera);
-		}
-		else
-		{
-			Shader.SetGlobalInt("direct_Enabled", 0);
-		}
-	}
+    public static void BeginCameraRendering(ScriptableRenderContext context, Camera camera)
+    {
+        if (camera == null)
+        {
+            return;
+        }
+        LightVolume volume = LightVolume.GetVolume(camera.transform.position);
+        if (volume != null)
+        {
+            volume.BeginCameraRendering(context, camera);
+        }
+        else
+        {
+            Shader.SetGlobalInt("direct_Enabled", 0);
+        }
+    }
 }

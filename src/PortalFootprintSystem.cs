@@ -7,24 +7,24 @@ using UnityEngine;
 /// </summary>
 public class PortalFootprintSystem : MonoBehaviour
 {
-	private static readonly int playerUnderWaterId = Shader.PropertyToID("_PlayerUnderWater");
+    private static readonly int playerUnderWaterId = Shader.PropertyToID("_PlayerUnderWater");
 
-	private void Awake()
-	{
-		Globals.footPrintSystem = this;
-		SetPlayerUnderWater(false);
-	}
+    private void Awake()
+    {
+        Globals.footPrintSystem = this;
+        SetPlayerUnderWater(false);
+    }
 
-	private void OnDestroy()
-	{
-		if (Globals.footPrintSystem == this)
-		{
-			Globals.footPrintSystem = null;
-		}
-	}
+    private void OnDestroy()
+    {
+        if (Globals.footPrintSystem == this)
+        {
+            Globals.footPrintSystem = null;
+        }
+    }
 
-	public void SetPlayerUnderWater(bool underWater)
-	{
-		Shader.SetGlobalFloat(playerUnderWaterId, underWater ? 1f : 0f);
-	}
+    public void SetPlayerUnderWater(bool underWater)
+    {
+        Shader.SetGlobalFloat(playerUnderWaterId, underWater ? 1f : 0f);
+    }
 }

@@ -7,5 +7,5 @@ using System;
 [AttributeUsage(AttributeTargets.Class)]
 public class RemoveForBuildAttribute : Attribute
 {
-	public bool DestroyGameObject { get; set; }
+    public bool DestroyGameObject { get; set; }
 }

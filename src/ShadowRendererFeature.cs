@@ -6,6 +6,6 @@ using UnityEngine;
 /// </summary>
 public static class ShadowRendererFeature
 {
-	public static Matrix4x4 proj = Matrix4x4.identity;
-	public static float bias;
+    public static Matrix4x4 proj = Matrix4x4.identity;
+    public static float bias;
 }

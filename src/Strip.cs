@@ -4,7 +4,7 @@
 /// </summary>
 public static class Strip
 {
-	public const int top = 0;
-	public const int bottom = 1;
-	public const int center = 2;
+    public const int top = 0;
+    public const int bottom = 1;
+    public const int center = 2;
 }

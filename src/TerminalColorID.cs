@@ -4,8 +4,8 @@
 /// </summary>
 public static class TerminalColorID
 {
-	public const uint BLACK = 0;
-	public const uint LIGHTGRAY = 7;
-	public const uint RED = 12;
-	public const uint YELLOW = 14;
+    public const uint BLACK = 0;
+    public const uint LIGHTGRAY = 7;
+    public const uint RED = 12;
+    public const uint YELLOW = 14;
 }

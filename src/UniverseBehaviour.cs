@@ -7,36 +7,36 @@ using UnityEngine;
 /// </summary>
 public class UniverseBehaviour : MonoBehaviour
 {
-	private FileLog _fileLog;
+    private FileLog _fileLog;
 
-	public bool IsFileLogEnabled => _fileLog != null;
+    public bool IsFileLogEnabled => _fileLog != null;
 
-	protected void EnableFileLog()
-	{
-		if (_fileLog == null)
-		{
-			_fileLog = new FileLog(GetType().Name + "-" + name + ".log");
-			LogToFile("File log enabled");
-		}
-	}
+    protected void EnableFileLog()
+    {
+        if (_fileLog == null)
+        {
+            _fileLog = new FileLog(GetType().Name + "-" + name + ".log");
+            LogToFile("File log enabled");
+        }
+    }
 
-	protected void DisableFileLog()
-	{
-		if (_fileLog != null)
-		{
-			LogToFile("File log disabled");
-			_fileLog = null;
-		}
-	}
+    protected void DisableFileLog()
+    {
+        if (_fileLog != null)
+        {
+            LogToFile("File log disabled");
+            _fileLog = null;
+        }
+    }
 
-	/// <summary>
-	/// Appends a line with the frame number and game time; does nothing while the log is off.
-	/// </summary>
-	public void LogToFile(string message)
-	{
-		if (_fileLog != null)
-		{
-			_fileLog.Log("[" + Time.frameCount + " " + Time.time.ToString("F3") + "] " + message);
-		}
-	}
+    /// <summary>
+    /// Appends a line with the frame number and game time; does nothing while the log is off.
+    /// </summary>
+    public void LogToFile(string message)
+    {
+        if (_fileLog != null)
+        {
+            _fileLog.Log("[" + Time.frameCount + " " + Time.time.ToString("F3") + "] " + message);
+        }
+    }
 }

@@ -6,21 +6,21 @@ using UnityEngine;
 /// </summary>
 public class VisibleIfAttribute : PropertyAttribute
 {
-	public readonly string memberName;
-	public readonly object value;
-	public readonly bool hasValue;
+    public readonly string memberName;
+    public readonly object value;
+    public readonly bool hasValue;
 
-	public bool Reverse { get; set; }
+    public bool Reverse { get; set; }
 
-	public VisibleIfAttribute(string memberName)
-	{
-		this.memberName = memberName;
-	}
+    public VisibleIfAttribute(string memberName)
+    {
+        this.memberName = memberName;
+    }
 
-	public VisibleIfAttribute(string memberName, object value)
-	{
-		this.memberName = memberName;
-		this.value = value;
-		hasValue = true;
-	}
+    public VisibleIfAttribute(string memberName, object value)
+    {
+        this.memberName = memberName;
+        this.value = value;
+        hasValue = true;
+    }
 }

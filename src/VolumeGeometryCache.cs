@@ -5,5 +5,5 @@ using UnityEngine;
 /// </summary>
 public class VolumeGeometryCache : ScriptableObject
 {
-	public Texture3D sdf;
+    public Texture3D sdf;
 }
