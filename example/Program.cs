@@ -3,9 +3,12 @@
 // line, printing what happens: scene loads, screens shown, saves written, achievements sent.
 // Usage: Example [frames [key ...]]; the keys (UnityEngine.KeyCode names) stand for the player's keyboard: once the
 // first screen is up they are pressed one per second, in order (e.g. `Example 2500 Space` starts the intro).
+// `Key*N` holds a key for N frames. A gamepad: `Pad.Plug` and `Pad.Unplug` attach and detach it, `Pad.<control>`
+// (an InControl.InputControlType name, e.g. `Pad.Start`) presses one of its controls.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using InControl;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -21,8 +24,8 @@ public static class Program
 		int frames = args.Length > 0 && int.TryParse(args[0], out int n) ? n : 20000;
 		bool untilFirstScreen = args.Length == 0;
 		int firstScreenFrame = -1;
-		var keys = new Queue<KeyCode>();
-		for (int k = 1; k < args.Length; k++) keys.Enqueue(Enum.Parse<KeyCode>(args[k], true));
+		var keys = new Queue<Press>();
+		for (int k = 1; k < args.Length; k++) keys.Enqueue(new Press(args[k]));
 		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH")))
 			Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-example-data"));
 		Console.WriteLine("persistent data: " + Application.persistentDataPath);
@@ -42,11 +45,11 @@ public static class Program
 			if (untilFirstScreen && firstScreenFrame >= 0 && i - firstScreenFrame >= 60) break;
 			if (firstScreenFrame >= 0 && keys.Count > 0 && (i - firstScreenFrame) % 60 == 59)
 			{
-				KeyCode key = keys.Dequeue();
-				Print("key pressed: " + key);
-				Input.SetKey(key, true);
-				EngineLoop.RunFrame();
-				Input.SetKey(key, false);
+				Press press = keys.Dequeue();
+				Print("key pressed: " + press.Name);
+				press.Run();
+				if (Globals.player != null)
+					Print("key released: " + press.Name + " (player at " + Globals.player.transform.position + ", time scale " + Time.timeScale + ")");
 			}
 		}
 		Print(EngineLoop.QuitRequested ? "Application.Quit" : "stopped");
@@ -54,6 +57,48 @@ public static class Program
 	}
 
 	static void Print(string line) => Console.WriteLine("[frame " + Time.frameCount + "] " + line);
+
+	/// <summary>One key of the command line: a keyboard key or a gamepad control held for some frames, or the pad plugged in or out.</summary>
+	sealed class Press
+	{
+		static readonly InputDevice s_Pad = new InputDevice("Gamepad");
+		public readonly string Name;
+		readonly string _what;
+		readonly int _frames = 1;
+		readonly KeyCode _key;
+		readonly InputControlType _control;
+
+		public Press(string arg)
+		{
+			Name = arg;
+			string[] parts = arg.Split('*');
+			if (parts.Length > 1) _frames = int.Parse(parts[1]);
+			_what = parts[0];
+			if (_what.StartsWith("Pad.") && !Enum.TryParse(_what.Substring(4), true, out _control) && _what != "Pad.Plug" && _what != "Pad.Unplug")
+				throw new ArgumentException("unknown gamepad control: " + arg);
+			if (!_what.StartsWith("Pad.")) _key = Enum.Parse<KeyCode>(_what, true);
+		}
+
+		public void Run()
+		{
+			if (_what == "Pad.Plug" || _what == "Pad.Unplug")
+			{
+				if (_what == "Pad.Plug") InputManager.AttachDevice(s_Pad);
+				else InputManager.DetachDevice(s_Pad);
+				EngineLoop.Run(_frames);
+				return;
+			}
+			Hold(true);
+			EngineLoop.Run(_frames);
+			Hold(false);
+		}
+
+		void Hold(bool down)
+		{
+			if (_what.StartsWith("Pad.")) s_Pad.SetInput(_control, down ? 1f : 0f);
+			else Input.SetKey(_key, down);
+		}
+	}
 
 	/// <summary>Polls what the program reports: the top screen, the save files, the boot's milestones.</summary>
 	sealed class Watch
@@ -86,6 +131,8 @@ public static class Program
 			Once("wake", SceneActivator.IsWakeUpDone, () => "SceneActivator woke the main scene's sleeping components");
 			Once("config", SceneActivator.IsWakeUpDone && Globals.instance != null && !Globals.instance.config.isDirty,
 				() => "Globals applied its config (language " + I2.Loc.LocalizationManager.CurrentLanguage + ")");
+			Once("display", Scenes.TopScreen != null, () => "display: " + Screen.width + "x" + Screen.height
+				+ (Screen.fullScreen ? " fullscreen" : " windowed") + ", " + Application.targetFrameRate + " fps");
 			Once("player", Globals.player != null && Scenes.TopScreen != null, () => "player placed at " + Globals.player.transform.position);
 			bool frozen = Globals.player != null && Globals.player.IsFrozen();
 			if (_frozen && !frozen && Globals.player != null) Print("player can move");

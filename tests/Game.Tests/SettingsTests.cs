@@ -16,16 +16,14 @@ namespace Game.Tests
 	{
 		static UIScreenType Top => Scenes.TopScreen.Type;
 
-		// Engine-wide values the settings change (kept by the engine, and by Globals across scene loads).
-		readonly int _width = Screen.width, _height = Screen.height;
-		readonly bool _fullScreen = Screen.fullScreen;
+		// Engine-wide values the settings change (kept by the engine, and by Globals across scene loads); the window's
+		// size and mode are kept with PlayerPrefs in each test's own data folder.
 		readonly Resolution[] _resolutions = Screen.resolutions;
 		readonly string _language = LocalizationManager.CurrentLanguage;
 
 		public override void Dispose()
 		{
 			base.Dispose();
-			Screen.SetResolution(_width, _height, _fullScreen);
 			Screen.resolutions = _resolutions;
 			LocalizationManager.CurrentLanguage = _language;
 			typeof(Globals).GetField("_lastSavedConfig", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
@@ -81,9 +79,11 @@ namespace Game.Tests
 
 			BackToGame();
 			Assert.Equal(0.6f, UiHelpers.WaitSettingsFile(s => s.volume < 1f).volume, 3);
+			Assert.Empty(EngineLoop.LoggedExceptions);
 
 			Restart();
 			Assert.Equal(0.6f, MasterVolume, 3);
+			Assert.Empty(EngineLoop.LoggedExceptions);
 		}
 
 		[Fact]
@@ -199,11 +199,15 @@ namespace Game.Tests
 			Assert.Equal((int)GameConfig.FrameRate.VSync30FPS, PlayerPrefs.GetInt("Welbelor.Cocoon.TargetFPS"));
 
 			BackToGame();
+			Assert.Empty(EngineLoop.LoggedExceptions);
 			typeof(Globals).GetField("_lastSavedConfig", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			Restart();
-			// The next run keeps the resolution and reads the frame rate back from PlayerPrefs.
+			// The next run keeps the resolution and window mode, and reads the frame rate back from PlayerPrefs.
 			Assert.Equal(1280, Screen.width);
+			Assert.Equal(720, Screen.height);
+			Assert.False(Screen.fullScreen);
 			Assert.Equal(30, Application.targetFrameRate);
+			Assert.Empty(EngineLoop.LoggedExceptions);
 		}
 
 		[Fact]

@@ -201,16 +201,23 @@ namespace Game.Tests
 			InputManager.DetachDevice(UiHelpers.Pad);
 			BootHelpers.Press(KeyCode.RightArrow);
 			Assert.Equal(UIScreenType.ControllerDisconnected, Top);
+			Vector3 at = Globals.player.transform.position;
 
-			// Blocking: no key closes it or reaches the game while no device is there.
+			// Blocking: no key closes it or reaches the game while no device is there; the game is paused.
 			BootHelpers.Press(KeyCode.Return);
 			BootHelpers.Press(KeyCode.Escape);
+			Input.SetKey(KeyCode.RightArrow, true);
+			EngineLoop.Run(60);
+			Input.SetKey(KeyCode.RightArrow, false);
 			Assert.Equal(UIScreenType.ControllerDisconnected, Top);
+			Assert.Equal(0f, Time.timeScale);
+			Assert.Equal(at, Globals.player.transform.position);
 
 			InputManager.AttachDevice(UiHelpers.Pad);
 			EngineLoop.Run(2);
 			UiHelpers.PressPad(InputControlType.Action1);
 			Assert.Equal(UIScreenType.InGameScreen, Top);
+			Assert.True(EngineLoop.RunUntil(() => Time.timeScale == 1f, 10), "the game stayed paused");
 		}
 	}
 }

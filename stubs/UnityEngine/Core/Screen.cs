@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Screen, Resolution, FullScreenMode, Cursor, QualitySettings and SystemInfo:
-// stored values (a 1920x1080 60 Hz display by default); nothing is shown.
+// stored values (a 1920x1080 60 Hz display by default); nothing is shown. The window's size and mode are kept in
+// PlayerPrefs, so they are written with it when the application quits and come back on the next run.
 using System;
 
 namespace UnityEngine
@@ -18,13 +19,21 @@ namespace UnityEngine
 
     public static class Screen
     {
-        static int s_Width = 1920, s_Height = 1080;
+        const string WidthKey = "Screen.width", HeightKey = "Screen.height", ModeKey = "Screen.fullScreenMode";
 
-        public static int width { get => s_Width; set => s_Width = value; }
-        public static int height { get => s_Height; set => s_Height = value; }
+        public static int width => PlayerPrefs.GetInt(WidthKey, 1920);
+        public static int height => PlayerPrefs.GetInt(HeightKey, 1080);
         public static float dpi { get; set; } = 96f;
-        public static bool fullScreen { get; set; } = true;
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+        public static bool fullScreen
+        {
+            get => fullScreenMode != FullScreenMode.Windowed;
+            set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
+        }
+        public static FullScreenMode fullScreenMode
+        {
+            get => (FullScreenMode)PlayerPrefs.GetInt(ModeKey, (int)FullScreenMode.FullScreenWindow);
+            set => PlayerPrefs.SetInt(ModeKey, (int)value);
+        }
         public static Resolution currentResolution { get; set; } = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
         public static Resolution[] resolutions { get; set; } =
         {
@@ -44,10 +53,9 @@ namespace UnityEngine
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate)
         {
-            s_Width = width;
-            s_Height = height;
+            PlayerPrefs.SetInt(WidthKey, width);
+            PlayerPrefs.SetInt(HeightKey, height);
             fullScreenMode = fullscreenMode;
-            fullScreen = fullscreenMode != FullScreenMode.Windowed;
         }
     }
 
