@@ -190,7 +190,6 @@ public class WarpPedestal : MonoBehaviour, iStompable
 	private void Awake()
 	{
 		orbContainer = GetComponent<OrbContainer>();
-		lookAt = GetComponent<LookAt>();
 		if ((bool)animator)
 		{
 			animator.keepAnimatorStateOnDisable = true;

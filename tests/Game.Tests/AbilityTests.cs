@@ -58,7 +58,7 @@ namespace Game.Tests
 			World w = BuildWorld(x =>
 			{
 				orb = AbilityOrb(x.Root, new Vector3(0f, 0f, 1.5f), "socket", OrbAbility.OrbAbilityTypes.Cloak, Orb.GfxStyles.Cloak);
-				orb.gameObject.AddComponent<GuidComponent>().SetGuid("cloak_orb");
+				Scenes.Guid(orb.gameObject, "cloak_orb");
 				CloakAbility(x.Root, orb);
 				room = CloakBlock("CloakRoom", x.Root, new Vector3(6f, 1.5f, 0f), new Vector3(4f, 3f, 4f), true, "cloak_orb");
 				wall = CloakBlock("CloakWall", x.Root, new Vector3(6f, 1f, 8f), new Vector3(4f, 2f, 1f), false, "cloak_orb");
@@ -249,7 +249,7 @@ namespace Game.Tests
 			World w = BuildWorld(x =>
 			{
 				orb = AbilityOrb(x.Root, new Vector3(0f, 0f, 1.5f), "socket", OrbAbility.OrbAbilityTypes.Cloak, Orb.GfxStyles.Cloak);
-				orb.gameObject.AddComponent<GuidComponent>().SetGuid("cloak_orb");
+				Scenes.Guid(orb.gameObject, "cloak_orb");
 				cloak = CloakAbility(x.Root, orb);
 				room = CloakBlock("CloakRoom", x.Root, new Vector3(6f, 1.5f, 0f), new Vector3(4f, 3f, 4f), true, "cloak_orb");
 				wall = CloakBlock("CloakWall", x.Root, new Vector3(6f, 1f, 8f), new Vector3(4f, 2f, 1f), false, "cloak_orb");

@@ -238,7 +238,7 @@ namespace Game.Tests
 		/// <summary>A GameObject known to GuidReferences under the id.</summary>
 		public static GameObject Guid(GameObject go, string id)
 		{
-			go.AddComponent<GuidComponent>().SetGuid(id);
+			Scenes.Guid(go, id);
 			return go;
 		}
 

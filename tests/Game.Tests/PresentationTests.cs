@@ -72,7 +72,7 @@ namespace Game.Tests
 			World w = WorldWithLightVolume(x =>
 			{
 				a = BlendBox(x, "BoxA", new Vector3(10f, 1f, 0f), 2f, 0f, Vector3.zero, 0f);
-				a.gameObject.AddComponent<GuidComponent>().SetGuid("blend_box_a");
+				Scenes.Guid(a.gameObject, "blend_box_a");
 				b = BlendBox(x, "BoxB", new Vector3(20f, 1f, 0f), 4f, -20f, Vector3.zero, 0f);
 				b.defaultBlend = false;
 				b.blendFromThisBoxRef = new GuidReference("blend_box_a");

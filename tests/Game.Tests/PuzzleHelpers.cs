@@ -316,7 +316,7 @@ namespace Game.Tests
 			out KeySwitch keySwitch)
 		{
 			keySwitch = At<KeySwitch>("KeySwitch", parent, at);
-			keySwitch.gameObject.AddComponent<GuidComponent>().SetGuid(guid);
+			Scenes.Guid(keySwitch.gameObject, guid);
 			Transform s = keySwitch.transform;
 			keySwitch.keyHole = Node("KeyHole", s, Vector3.up);
 			keySwitch.keyHoleEntrance = Node("KeyHoleEntrance", s, new Vector3(0f, 1f, -1f));

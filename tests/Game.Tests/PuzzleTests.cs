@@ -387,7 +387,7 @@ namespace Game.Tests
 				orb = OrbAtHand(x);
 				right = Bot(x.Root, new Vector3(6f, 0f, 4f));
 				left = Bot(x.Root, new Vector3(-6f, 0f, 4f));
-				right.GetComponentInChildren<OrbContainer>().gameObject.AddComponent<GuidComponent>().SetGuid("right_bot");
+				Scenes.Guid(right.GetComponentInChildren<OrbContainer>().gameObject, "right_bot");
 				NewOrb("TransversiumOrb", x.Root, new Vector3(6f, 1f, 4f), null, "right_bot");
 				tr = Transporter(x, new Vector3(0f, 0f, 15f));
 			});

@@ -64,7 +64,7 @@ namespace Game.Tests
 				trigger.forceReSave = condition == "force";
 				if (condition == "orb")
 				{
-					WorldHelpers.NewOrb("RequiredOrb", w.Root, new Vector3(-10f, 1f, 10f), null, null).gameObject.AddComponent<GuidComponent>().SetGuid("required_orb");
+					Scenes.Guid(WorldHelpers.NewOrb("RequiredOrb", w.Root, new Vector3(-10f, 1f, 10f), null, null).gameObject, "required_orb");
 					trigger.requireThatPlayerCarriesThisOrb_ref = new GuidReference("required_orb");
 				}
 			});

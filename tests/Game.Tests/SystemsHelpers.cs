@@ -48,13 +48,8 @@ namespace Game.Tests
 			EngineLoop.Run(frames);
 		}
 
-		/// <summary>The audio hub as the main scene holds it: AudioSystem and AudioGlobals on one object.</summary>
-		public static AudioGlobals AddAudio()
-		{
-			var go = new GameObject("Audio");
-			go.AddComponent<AudioSystem>();
-			return go.AddComponent<AudioGlobals>();
-		}
+		/// <summary>The audio hub as the main scene holds it (the start's).</summary>
+		public static AudioGlobals AddAudio() => Scenes.BuildAudio();
 
 		/// <summary>An audio source for an FMOD event, at `at` under `parent`.</summary>
 		public static AudioSourceController Source(string eventPath, Transform parent, Vector3 at)

@@ -99,9 +99,7 @@ namespace Game.Tests
 		/// </summary>
 		public static MoonChargeDevice NewMoonDevice(World w, Vector3 at, LoadGameStateSystem.GameSecrets secret, AchievementType achievement)
 		{
-			var audio = new GameObject("Audio");
-			audio.AddComponent<AudioSystem>();
-			audio.AddComponent<AudioGlobals>();
+			Scenes.BuildAudio();
 			var go = WorldHelpers.Node("MoonChargeDevice", w.Root, at).gameObject;
 			go.SetActive(false);
 			var moon = go.AddComponent<MoonChargeDevice>();

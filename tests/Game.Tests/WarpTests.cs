@@ -31,7 +31,7 @@ namespace Game.Tests
 			{
 				o.Pedestal = WorldHelpers.NewPedestal("Pedestal", x.Root, PedestalAt, PedestalGuid);
 				o.Orb = WorldHelpers.NewOrb("Orb", x.Root, PedestalAt + Vector3.up, InnerGuid, PedestalGuid, ability, style);
-				o.Orb.gameObject.AddComponent<GuidComponent>().SetGuid(InnerOrbGuid);
+				Scenes.Guid(o.Orb.gameObject, InnerOrbGuid);
 				o.Inner = WorldHelpers.NewOrbUniverse("Inner", InnerGuid, InnerOrbGuid, InnerAt, ability, out _, out o.WarpPoint);
 				o.Inner.sunLight.color = Color.magenta;
 				extra?.Invoke(x, o);
@@ -165,7 +165,7 @@ namespace Game.Tests
 					OrbAbility.OrbAbilityTypes.Cloak, out Transform root, out _);
 				Transform planeB = WorldHelpers.Node("PlaneB", root, Vector3.zero);
 				planeB.position = new Vector3(206f, 0f, -38f);
-				planeB.gameObject.AddComponent<GuidComponent>().SetGuid("plane_b");
+				Scenes.Guid(planeB.gameObject, "plane_b");
 			});
 			gate = g;
 			bridged = b;

@@ -10,8 +10,8 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// The gameplay world a scene holds (gaps/jobs.md §A 'Main scene'): Globals with its managers, a hub Universe,
-	/// ground carrying a UniverseReference to it, the Player standing on that ground, the camera and the WarpManager,
-	/// plus the SaveSystem the boot scene leaves behind. Used by the job 19-39 tests.
+	/// ground carrying a UniverseReference to it, the Player standing on that ground, the camera and the WarpManager
+	/// (the start's, example/Scenes.cs), plus the SaveSystem the boot scene leaves behind. Used by the job 19-39 tests.
 	/// </summary>
 	public sealed class World
 	{
@@ -33,7 +33,6 @@ namespace Game.Tests
 		public const string HubOrbGuid = "orb_hub";
 		public static readonly Vector3 HubOrbAt = new Vector3(25f, 0f, 25f);
 		public const string BootSceneName = "WorldBoot";
-		public static readonly int PlayerLayer = LayerMask.NameToLayer("Player");
 		public static readonly int GroundMask = LayerMask.GetMask("Default", "Mover");
 
 		/// <summary>
@@ -65,12 +64,12 @@ namespace Game.Tests
 				// The hub's own orb lies in the hub, in a socket in a far corner (every universe has its orb).
 				NewContainer("HubOrbSocket", w.Root, HubOrbAt, "hub_orb_socket");
 				w.HubOrb = NewOrb("HubOrb", w.Root, HubOrbAt + Vector3.up, HubGuid, "hub_orb_socket");
-				w.HubOrb.gameObject.AddComponent<GuidComponent>().SetGuid(HubOrbGuid);
+				Scenes.Guid(w.HubOrb.gameObject, HubOrbGuid);
 				w.Universe.orbRef = new GuidReference(HubOrbGuid);
-				w.Camera = NewCamera();
-				w.Player = NewPlayer(playerAt ?? Vector3.zero);
+				w.Camera = Scenes.BuildCamera();
+				w.Player = Scenes.BuildPlayer(playerAt ?? Vector3.zero);
 				w.Body = w.Player.GetComponent<Rigidbody>();
-				w.Warp = NewWarpManager();
+				w.Warp = Scenes.BuildWarpManager();
 				extra?.Invoke(w);
 			});
 			SceneManager.LoadScene(BootSceneName);
@@ -117,27 +116,9 @@ namespace Game.Tests
 			return g;
 		}
 
-		/// <summary>A universe with its three lights, registered under `guid`.</summary>
-		public static Universe NewUniverse(string name, string guid, Transform parent, bool hub, OrbAbility.OrbAbilityTypes type)
-		{
-			var go = new GameObject(name);
-			go.SetActive(false);
-			go.transform.SetParent(parent, false);
-			go.AddComponent<GuidComponent>().SetGuid(guid);
-			var u = go.AddComponent<Universe>();
-			u.isHUBUniverse = hub;
-			u.type = type;
-			u.sunLight = Child<Light>("Sun", go.transform);
-			u.lightRim = Child<Light>("Rim", go.transform);
-			u.lightWarm = Child<Light>("Warm", go.transform);
-			u.postFXVignetteMaterial = new Material(Shader.Find("PostFX/Vignette"));
-			u.sceneAmbientLightColor = Color.gray;
-			u.floorMaterial = new Material(Shader.Find("Floor"));
-			u.lightVolume = Child<LightVolume>("LightVolume", go.transform);
-			u.lightVolume.universe = u;
-			go.SetActive(true);
-			return u;
-		}
+		/// <summary>A universe with its three lights, registered under `guid` (the start's universe).</summary>
+		public static Universe NewUniverse(string name, string guid, Transform parent, bool hub, OrbAbility.OrbAbilityTypes type) =>
+			Scenes.BuildUniverse(name, guid, parent, type, hub);
 
 		/// <summary>A solid ground box whose top face is centred at `top`, belonging to the universe with `universeGuid`.</summary>
 		public static BoxCollider Ground(string name, Transform parent, Vector3 top, Vector3 size, string universeGuid)
@@ -151,190 +132,14 @@ namespace Game.Tests
 			return box;
 		}
 
-		static CameraScript NewCamera()
-		{
-			var go = new GameObject("Main Camera");
-			go.tag = "MainCamera";
-			go.AddComponent<Camera>();
-			go.AddComponent<CompositorParams>();
-			return go.AddComponent<CameraScript>();
-		}
+		/// <summary>An orb container (e.g. a plain socket) registered under `guid` (the start's).</summary>
+		public static OrbContainer NewContainer(string name, Transform parent, Vector3 at, string guid = null, bool pickUpOnRelease = true) =>
+			Scenes.BuildOrbContainer(name, parent, at, guid, pickUpOnRelease);
 
-		/// <summary>
-		/// The player prefab: Rigidbody, stomp collider and orb trigger, the rotating gfx (under a pivot that turns
-		/// its z axis to world down), the animated model with its Animator, rig bones and renderers, and the
-		/// orb carry point in front.
-		/// </summary>
-		static Player NewPlayer(Vector3 at)
-		{
-			var go = new GameObject("Player");
-			go.SetActive(false);
-			go.layer = PlayerLayer;
-			go.transform.position = at;
-			var body = go.AddComponent<Rigidbody>();
-			body.useGravity = false;
-			var capsule = go.AddComponent<CapsuleCollider>();
-			capsule.center = new Vector3(0f, 0.75f, 0f);
-			capsule.radius = 0.4f;
-			capsule.height = 1.5f;
-			var orbTrigger = go.AddComponent<SphereCollider>();
-			orbTrigger.isTrigger = true;
-			orbTrigger.center = new Vector3(0f, 0.75f, 0f);
-			orbTrigger.radius = 1.2f;
-			var player = go.AddComponent<Player>();
-			player.collider = capsule;
-			player.orb_collider = orbTrigger;
-			player.groundLayerMask = GroundMask;
-			player.useRefactoredInput = true;
-			player.avoidScaleDistCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-			go.AddComponent<PlayerRunSpeedModifier>();
-			go.AddComponent<WarpOutSettings>();
-
-			Transform pivot = Node("GfxPivot", go.transform, Vector3.zero);
-			pivot.localRotation = Quaternion.Euler(90f, 0f, 0f);
-			player.gfx = Node("Gfx", pivot, Vector3.zero);
-			Transform model = Node("Model", player.gfx, Vector3.zero);
-			model.localRotation = Quaternion.Euler(-90f, 0f, 0f);
-			Transform rig = Node("Rig", model, Vector3.zero);
-			var anim = model.gameObject.AddComponent<PlayerAnimation>();
-			var animator = model.gameObject.AddComponent<Animator>();
-			Transform pelvis = Node("PlayerRig:Player_Pelvis_bone", model, new Vector3(0f, 0.6f, 0f));
-			Transform head = Node("Head", pelvis, new Vector3(0f, 0.6f, 0f));
-			anim.pelvisTransform = pelvis;
-			anim.headTransform = head;
-			anim.superJumpTrails.Add(Child<TrailRenderer>("SuperJumpTrail", model));
-			Set(anim, "_player", player);
-			Set(anim, "_animator", animator);
-			Set(anim, "_lookAtDummy", Node("LookAtDummy", go.transform, new Vector3(0f, 1.2f, 2f)).gameObject);
-			player.playerAnimation = anim;
-
-			player.bodyRenderer = Skin("Body", rig, "_BaseColor", Color.white);
-			player.eyesRenderer = Skin("Eyes", rig, "_BaseColor", Color.cyan);
-			player.clampLeftRenderer = Skin("ClampL", rig, "_FresnelRim", Color.yellow);
-			player.clampRightRenderer = Skin("ClampR", rig, "_FresnelRim", Color.yellow);
-			player.wingLeftRenderer = Skin("WingL", rig, "_BaseColor", Color.blue);
-			player.wingRightRenderer = Skin("WingR", rig, "_BaseColor", Color.blue);
-			player.orbCarryTransform = Node("OrbCarry", go.transform, new Vector3(0f, 1.4f, 0.9f));
-			go.SetActive(true);
-			return player;
-		}
-
-		static SkinnedMeshRenderer Skin(string name, Transform parent, string colorProp, Color color)
-		{
-			var r = Child<SkinnedMeshRenderer>(name, parent);
-			r.sharedMaterial = new Material(Shader.Find("Player/" + name));
-			r.sharedMaterial.SetColor(colorProp, color);
-			return r;
-		}
-
-		/// <summary>The WarpManager with its warp, render-on-top and dummy warp-in cameras, warp sphere and NewWarpTest.</summary>
-		static WarpManager NewWarpManager()
-		{
-			var go = new GameObject("WarpManager");
-			go.SetActive(false);
-			var wm = go.AddComponent<WarpManager>();
-			wm.warpCamera = Child<Camera>("WarpCamera", go.transform);
-			wm.warpCamera.gameObject.AddComponent<CompositorParams>();
-			wm.renderOnTopCamera = Child<Camera>("RenderOnTopCamera", go.transform);
-			wm.renderOnTopCamera.gameObject.AddComponent<CompositorParams>();
-			wm.dummyWarpInCamera = Child<Camera>("DummyWarpInCamera", go.transform);
-			wm.dummyWarpInCamAnimator = wm.dummyWarpInCamera.gameObject.AddComponent<Animator>();
-			wm.warpSphere = Node("WarpSphere", wm.warpCamera.transform, new Vector3(0f, 0f, 5f));
-			wm.warpAnimationsTransform = Node("WarpAnimations", go.transform, Vector3.zero);
-			wm.newWarpTest = wm.warpAnimationsTransform.gameObject.AddComponent<NewWarpTest>();
-			wm.newWarpTest.cameraAnimator = wm.dummyWarpInCamAnimator;
-			wm.globalTimeScaleCurve = One();
-			wm.globalOUTTimeScaleCurve = One();
-			wm.slowWarpOutCurve = One();
-			wm.warpOutTimeCurve = Ramp();
-			wm.warpOutTimeCurve_slowmo = Ramp();
-			wm._warpOUTScaleCurve = Ramp();
-			wm.test_easeInCameraOutCurve = Ramp();
-			wm.warpInScaleCurve = Ramp();
-			wm.playerScaleCurve = One();
-			wm.playerScaleOutCurve = One();
-			wm.keyScaleCurve = One();
-			wm.orbContainerForSelfWarp = Child<OrbContainer>("SelfWarpContainer", go.transform);
-			wm.orbContainerForSelfWarp.orbAttachPos = Node("AttachPos", wm.orbContainerForSelfWarp.transform, Vector3.up);
-			go.SetActive(true);
-			return wm;
-		}
-
-		/// <summary>
-		/// An orb container (e.g. a plain socket) at a world position, registered under `guid`, with its attach
-		/// point 1 unit up and jump curves that reach 1; by default it hands its orb over on a short button release.
-		/// </summary>
-		public static OrbContainer NewContainer(string name, Transform parent, Vector3 at, string guid = null, bool pickUpOnRelease = true)
-		{
-			var go = new GameObject(name);
-			go.transform.SetParent(parent, false);
-			go.transform.position = at;
-			if (guid != null)
-				go.AddComponent<GuidComponent>().SetGuid(guid);
-			var c = go.AddComponent<OrbContainer>();
-			c.pickUpOnButtonReleased = pickUpOnRelease;
-			c.orbAttachPos = Node("AttachPos", go.transform, Vector3.up);
-			c.jumpToPlayerAnimCurve = Ramp();
-			c.jumpToContainerAnimCurve = Ramp();
-			return c;
-		}
-
-		/// <summary>
-		/// An orb prefab: solid sphere collider, player trigger, point light, avoid collider, OrbAbility and the
-		/// graphics of its style (OrbVisuals with an OrbGraphics inside). `innerUniverseGuid` is the universe
-		/// inside it, `containerGuid` the container it starts in (or null).
-		/// </summary>
+		/// <summary>An orb of the start's (its inner universe and the container it starts in).</summary>
 		public static Orb NewOrb(string name, Transform parent, Vector3 at, string innerUniverseGuid, string containerGuid,
-			OrbAbility.OrbAbilityTypes ability = OrbAbility.OrbAbilityTypes.None, Orb.GfxStyles style = Orb.GfxStyles.Transversium)
-		{
-			var go = new GameObject(name);
-			go.SetActive(false);
-			go.layer = LayerMask.NameToLayer("Orb");
-			go.transform.SetParent(parent, false);
-			go.transform.position = at;
-			go.AddComponent<SphereCollider>().radius = 0.7f;
-			var orb = go.AddComponent<Orb>();
-			orb.orbAbility = ability;
-			orb.autoUnlockAbility = false;
-			orb.gfxStyle = style;
-			orb.orbAbilityComponent = go.AddComponent<OrbAbility>();
-			if (innerUniverseGuid != null)
-				orb.universeReference = new GuidReference(innerUniverseGuid);
-			if (containerGuid != null)
-				orb.orbContainer_ref = new GuidReference(containerGuid);
-			var trigger = Child<SphereCollider>("Trigger", go.transform);
-			trigger.isTrigger = true;
-			trigger.radius = 1.5f;
-			orb.trigger = trigger.gameObject.AddComponent<CollisionEvents>();
-			orb.pointLight = Child<Light>("PointLight", go.transform);
-			var avoid = Child<SphereCollider>("Avoid", go.transform);
-			avoid.gameObject.layer = LayerMask.NameToLayer("Avoid");
-			avoid.radius = 0.8f;
-			orb.avoidCollider = avoid;
-
-			var gfx = Child<OrbVisuals>("Gfx", go.transform);
-			gfx.cookieLightUp = Child<Light>("CookieLightUp", gfx.transform);
-			gfx.cookieLightUp.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Orb/VolumeLight"));
-			gfx.cookieLightDown = Child<Light>("CookieLightDown", gfx.transform);
-			var graphics = Child<OrbGraphics>("OrbGraphics", gfx.transform);
-			graphics.pointLight = orb.pointLight;
-			graphics.refraction = Child<MeshRenderer>("Refraction", graphics.transform);
-			graphics.diorama = Child<MeshRenderer>("Diorama", graphics.transform);
-			graphics.reflection = Child<MeshRenderer>("Reflection", graphics.transform);
-			graphics.depth = Child<MeshRenderer>("Depth", graphics.transform);
-			switch (style)
-			{
-				case Orb.GfxStyles.Transversium: orb.InvisibilityWorldGFX = gfx.gameObject; break;
-				case Orb.GfxStyles.Cloak: orb.PulseWorldGFX = gfx.gameObject; break;
-				case Orb.GfxStyles.Hologram: orb.HologramWorldGFX = gfx.gameObject; break;
-				case Orb.GfxStyles.Pull: orb.PullOrbGFX = gfx.gameObject; break;
-				case Orb.GfxStyles.Bullet: orb.BulletOrbGFX = gfx.gameObject; break;
-				case Orb.GfxStyles.Sun: orb.SunOrbGFX = gfx.gameObject; break;
-				default: orb.HUBWorldGFX = gfx.gameObject; break;
-			}
-			go.SetActive(true);
-			return orb;
-		}
+			OrbAbility.OrbAbilityTypes ability = OrbAbility.OrbAbilityTypes.None, Orb.GfxStyles style = Orb.GfxStyles.Transversium) =>
+			Scenes.BuildOrb(name, parent, at, innerUniverseGuid, containerGuid, ability, style);
 
 		/// <summary>
 		/// A stompable pressure plate: the plate trigger (2 x 1 x 2) and the larger switch-off trigger with their
@@ -404,7 +209,7 @@ namespace Game.Tests
 			go.SetActive(false);
 			go.transform.SetParent(parent, false);
 			go.transform.position = at;
-			go.AddComponent<GuidComponent>().SetGuid(guid);
+			Scenes.Guid(go, guid);
 			var wp = go.AddComponent<WarpPoint>();
 			wp.trigger = TriggerBox("Trigger", go.transform, new Vector3(0f, 0.5f, 0f), new Vector3(2f, 1f, 2f));
 			wp.warpPointAnimator = go.AddComponent<Animator>();
@@ -446,7 +251,8 @@ namespace Game.Tests
 			trigger.size = new Vector3(5f, 2f, 5f);
 			var p = go.AddComponent<WarpPedestal>();
 			p.animator = go.AddComponent<Animator>();
-			go.AddComponent<LookAt>()._transformToLookAt = c.orbAttachPos;
+			p.lookAt = go.AddComponent<LookAt>();
+			p.lookAt._transformToLookAt = c.orbAttachPos;
 			p.customCameraTarget = Node("CameraTarget", go.transform, Vector3.zero);
 			p.warpOutSettings = AddWarpOutSettings(go);
 			go.SetActive(true);
@@ -579,24 +385,10 @@ namespace Game.Tests
 		}
 
 		/// <summary>Sets a serialized (possibly private) field, as the scene file would.</summary>
-		public static void Set(object target, string field, object value)
-		{
-			Type t = target.GetType();
-			while (t != null)
-			{
-				var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-				if (f != null)
-				{
-					f.SetValue(target, value);
-					return;
-				}
-				t = t.BaseType;
-			}
-			throw new MissingFieldException(target.GetType().Name, field);
-		}
+		public static void Set(object target, string field, object value) => Scenes.Set(target, field, value);
 
-		public static AnimationCurve Ramp(float seconds = 1f) => AnimationCurve.Linear(0f, 0f, seconds, 1f);
-		public static AnimationCurve One() => AnimationCurve.Constant(0f, 1f, 1f);
+		public static AnimationCurve Ramp(float seconds = 1f) => Scenes.Ramp(seconds);
+		public static AnimationCurve One() => Scenes.One();
 
 		// ---- input ----
 
