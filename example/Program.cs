@@ -72,25 +72,20 @@ public static class Program
 		{
 			Name = arg;
 			string[] parts = arg.Split('*');
-			if (parts.Length > 1) _frames = int.Parse(parts[1]);
 			_what = parts[0];
-			if (_what.StartsWith("Pad.") && !Enum.TryParse(_what.Substring(4), true, out _control) && _what != "Pad.Plug" && _what != "Pad.Unplug")
-				throw new ArgumentException("unknown gamepad control: " + arg);
+			if (parts.Length > 1) _frames = int.Parse(parts[1]);
 			if (!_what.StartsWith("Pad.")) _key = Enum.Parse<KeyCode>(_what, true);
+			else if (_what != "Pad.Plug" && _what != "Pad.Unplug") _control = Enum.Parse<InputControlType>(_what.Substring(4), true);
 		}
 
 		public void Run()
 		{
-			if (_what == "Pad.Plug" || _what == "Pad.Unplug")
-			{
-				if (_what == "Pad.Plug") InputManager.AttachDevice(s_Pad);
-				else InputManager.DetachDevice(s_Pad);
-				EngineLoop.Run(_frames);
-				return;
-			}
-			Hold(true);
+			bool plug = _what == "Pad.Plug" || _what == "Pad.Unplug";
+			if (_what == "Pad.Plug") InputManager.AttachDevice(s_Pad);
+			else if (_what == "Pad.Unplug") InputManager.DetachDevice(s_Pad);
+			else Hold(true);
 			EngineLoop.Run(_frames);
-			Hold(false);
+			if (!plug) Hold(false);
 		}
 
 		void Hold(bool down)

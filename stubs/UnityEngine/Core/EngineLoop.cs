@@ -153,6 +153,10 @@ namespace UnityEngine
             Resources.ResetAll();
             Application.ResetAll();
             PlayerPrefs.Reload();
+            // What a new process starts without: the frame rate and vsync the game set (the window's size and mode
+            // come back from PlayerPrefs).
+            Application.targetFrameRate = -1;
+            QualitySettings.vSyncCount = 1;
         }
 
         // A GameObject that lives in no scene and gets no lifecycle calls; Instantiate makes live copies of it.
