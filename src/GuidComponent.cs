@@ -4,8 +4,8 @@ using UnityEngine;
 /// <summary>
 /// Gives its GameObject a GUID that GuidReferences resolve through the GuidManager, also across
 /// scenes. An empty GUID gets a new one on Awake; a GUID already held by another live object (as
-/// after Instantiate) is replaced by a new one so GUIDs stay unique. A scene sets a fixed GUID with
-/// SetGuid, or serializes it in the guid field.
+/// after Instantiate) is replaced by a new one so GUIDs stay unique. A scene serializes a fixed GUID
+/// in the guid field.
 /// </summary>
 [DisallowMultipleComponent]
 public class GuidComponent : MonoBehaviour
@@ -40,20 +40,6 @@ public class GuidComponent : MonoBehaviour
             GuidManager.Remove(this);
         }
         _registeredGeneration = -1;
-    }
-
-    /// <summary>
-    /// Gives the object another GUID; references to the old one stop resolving to it.
-    /// </summary>
-    public void SetGuid(string newGuid)
-    {
-        if (IsRegistered)
-        {
-            GuidManager.Remove(this);
-        }
-        _registeredGeneration = -1;
-        guid = newGuid;
-        Register();
     }
 
     /// <summary>
