@@ -27,7 +27,7 @@ namespace InControl
 
 		public bool WasReleased => !_state && _lastState;
 
-		public bool HasChanged => _value != _lastValue;
+		public bool HasChanged => !_value.Equals(_lastValue);
 
 		/// <summary>Drops the current input; an input held now then reads as released until it is let go.</summary>
 		public void ClearInputState()
@@ -86,7 +86,7 @@ namespace InControl
 
 		public bool IsPressed => _state;
 
-		public bool HasChanged => _value != _lastValue;
+		public bool HasChanged => !_value.Equals(_lastValue);
 
 		/// <summary>Degrees clockwise from up, 0..360 (0 when centred).</summary>
 		public float Angle

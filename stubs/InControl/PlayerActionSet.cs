@@ -345,7 +345,7 @@ namespace InControl
 		{
 			if (GetPlayerActionByName(action.Name) != null)
 			{
-				throw new InvalidOperationException("Action '" + action.Name + "' already exists in this set.");
+				throw new InvalidOperationException();
 			}
 			_actions.Add(action);
 		}

@@ -25,7 +25,7 @@ namespace Unity.Collections
 		T[] m_Buffer;
 
 		public NativeArray(int length, Allocator allocator, NativeArrayOptions options = NativeArrayOptions.ClearMemory) {
-			if (length < 0) throw new ArgumentOutOfRangeException(nameof(length), "Length must be >= 0");
+			if (length < 0) throw new ArgumentOutOfRangeException();
 			m_Buffer = new T[length];
 		}
 
@@ -38,7 +38,7 @@ namespace Unity.Collections
 			m_Buffer = (T[])array.Buffer.Clone();
 		}
 
-		T[] Buffer => m_Buffer ?? throw new ObjectDisposedException("The NativeArray has been deallocated or was never allocated.");
+		T[] Buffer => m_Buffer ?? throw new InvalidOperationException();
 
 		public int Length => m_Buffer?.Length ?? 0;
 		public bool IsCreated => m_Buffer != null;

@@ -10,33 +10,13 @@ namespace Unity.Mathematics
 		public float x;
 		public float y;
 
-		public static readonly float2 zero;
-
 		public float2(float x, float y) { this.x = x; this.y = y; }
 		public float2(float v) { x = v; y = v; }
 		public float2(float2 v) { x = v.x; y = v.y; }
 		public float2(int2 v) { x = (float)v.x; y = (float)v.y; }
 		public float2(uint2 v) { x = (float)v.x; y = (float)v.y; }
 
-		public float this[int index] {
-			get {
-				switch (index) {
-					case 0: return x;
-					case 1: return y;
-					default: throw new ArgumentException("index must be between[0...1]");
-				}
-			}
-			set {
-				switch (index) {
-					case 0: x = value; break;
-					case 1: y = value; break;
-					default: throw new ArgumentException("index must be between[0...1]");
-				}
-			}
-		}
-
 		public float2 xy { get => new float2(x, y); set { x = value.x; y = value.y; } }
-		public float2 yx { get => new float2(y, x); set { y = value.x; x = value.y; } }
 
 		public static float2 operator +(float2 a, float2 b) => new float2(a.x + b.x, a.y + b.y);
 		public static float2 operator +(float2 a, float b) => new float2(a.x + b, a.y + b);
@@ -50,13 +30,6 @@ namespace Unity.Mathematics
 		public static float2 operator /(float2 a, float2 b) => new float2(a.x / b.x, a.y / b.y);
 		public static float2 operator /(float2 a, float b) => new float2(a.x / b, a.y / b);
 		public static float2 operator /(float a, float2 b) => new float2(a / b.x, a / b.y);
-		public static float2 operator %(float2 a, float2 b) => new float2(a.x % b.x, a.y % b.y);
-		public static float2 operator %(float2 a, float b) => new float2(a.x % b, a.y % b);
-		public static float2 operator %(float a, float2 b) => new float2(a % b.x, a % b.y);
-		public static float2 operator -(float2 a) => new float2(-a.x, -a.y);
-		public static float2 operator +(float2 a) => a;
-		public static float2 operator ++(float2 a) => new float2(a.x + 1, a.y + 1);
-		public static float2 operator --(float2 a) => new float2(a.x - 1, a.y - 1);
 
 		public static implicit operator float2(float v) => new float2(v);
 		public static implicit operator float2(int2 v) => new float2(v);

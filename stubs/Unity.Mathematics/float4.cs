@@ -12,8 +12,6 @@ namespace Unity.Mathematics
 		public float z;
 		public float w;
 
-		public static readonly float4 zero;
-
 		public float4(float x, float3 yzw) { this.x = x; this.y = yzw.x; this.z = yzw.y; this.w = yzw.z; }
 		public float4(float2 xy, float2 zw) { this.x = xy.x; this.y = xy.y; this.z = zw.x; this.w = zw.y; }
 		public float4(float3 xyz, float w) { this.x = xyz.x; this.y = xyz.y; this.z = xyz.z; this.w = w; }
@@ -25,33 +23,8 @@ namespace Unity.Mathematics
 		public float4(float4 v) { x = v.x; y = v.y; z = v.z; w = v.w; }
 		public float4(int4 v) { x = (float)v.x; y = (float)v.y; z = (float)v.z; w = (float)v.w; }
 
-		public float this[int index] {
-			get {
-				switch (index) {
-					case 0: return x;
-					case 1: return y;
-					case 2: return z;
-					case 3: return w;
-					default: throw new ArgumentException("index must be between[0...3]");
-				}
-			}
-			set {
-				switch (index) {
-					case 0: x = value; break;
-					case 1: y = value; break;
-					case 2: z = value; break;
-					case 3: w = value; break;
-					default: throw new ArgumentException("index must be between[0...3]");
-				}
-			}
-		}
-
 		public float2 xy { get => new float2(x, y); set { x = value.x; y = value.y; } }
-		public float2 xz { get => new float2(x, z); set { x = value.x; z = value.y; } }
-		public float2 yz { get => new float2(y, z); set { y = value.x; z = value.y; } }
-		public float2 zw { get => new float2(z, w); set { z = value.x; w = value.y; } }
 		public float3 xyz { get => new float3(x, y, z); set { x = value.x; y = value.y; z = value.z; } }
-		public float3 xzy { get => new float3(x, z, y); set { x = value.x; z = value.y; y = value.z; } }
 
 		public static float4 operator +(float4 a, float4 b) => new float4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
 		public static float4 operator +(float4 a, float b) => new float4(a.x + b, a.y + b, a.z + b, a.w + b);
@@ -65,13 +38,7 @@ namespace Unity.Mathematics
 		public static float4 operator /(float4 a, float4 b) => new float4(a.x / b.x, a.y / b.y, a.z / b.z, a.w / b.w);
 		public static float4 operator /(float4 a, float b) => new float4(a.x / b, a.y / b, a.z / b, a.w / b);
 		public static float4 operator /(float a, float4 b) => new float4(a / b.x, a / b.y, a / b.z, a / b.w);
-		public static float4 operator %(float4 a, float4 b) => new float4(a.x % b.x, a.y % b.y, a.z % b.z, a.w % b.w);
-		public static float4 operator %(float4 a, float b) => new float4(a.x % b, a.y % b, a.z % b, a.w % b);
-		public static float4 operator %(float a, float4 b) => new float4(a % b.x, a % b.y, a % b.z, a % b.w);
 		public static float4 operator -(float4 a) => new float4(-a.x, -a.y, -a.z, -a.w);
-		public static float4 operator +(float4 a) => a;
-		public static float4 operator ++(float4 a) => new float4(a.x + 1, a.y + 1, a.z + 1, a.w + 1);
-		public static float4 operator --(float4 a) => new float4(a.x - 1, a.y - 1, a.z - 1, a.w - 1);
 
 		public static implicit operator float4(float v) => new float4(v);
 		public static implicit operator float4(int4 v) => new float4(v);

@@ -13,12 +13,11 @@ namespace Unity.Mathematics
 		public float4 c3;
 
 		public static readonly float4x4 identity = new float4x4(new float4(1f, 0f, 0f, 0f), new float4(0f, 1f, 0f, 0f), new float4(0f, 0f, 1f, 0f), new float4(0f, 0f, 0f, 1f));
-		public static readonly float4x4 zero;
 
-		public float4x4(float4 c0, float4 c1, float4 c2, float4 c3) { this.c0 = c0; this.c1 = c1; this.c2 = c2; this.c3 = c3; }
+		internal float4x4(float4 c0, float4 c1, float4 c2, float4 c3) { this.c0 = c0; this.c1 = c1; this.c2 = c2; this.c3 = c3; }
 
 		// Arguments in row-major order (m01 is row 0, column 1).
-		public float4x4(float m00, float m01, float m02, float m03,
+		internal float4x4(float m00, float m01, float m02, float m03,
 						float m10, float m11, float m12, float m13,
 						float m20, float m21, float m22, float m23,
 						float m30, float m31, float m32, float m33) {
@@ -28,38 +27,10 @@ namespace Unity.Mathematics
 			c3 = new float4(m03, m13, m23, m33);
 		}
 
-		public float4x4(float v) { c0 = v; c1 = v; c2 = v; c3 = v; }
-
-		public float4 this[int index] {
-			get {
-				switch (index) {
-					case 0: return c0;
-					case 1: return c1;
-					case 2: return c2;
-					case 3: return c3;
-					default: throw new ArgumentException("index must be between[0...3]");
-				}
-			}
-			set {
-				switch (index) {
-					case 0: c0 = value; break;
-					case 1: c1 = value; break;
-					case 2: c2 = value; break;
-					case 3: c3 = value; break;
-					default: throw new ArgumentException("index must be between[0...3]");
-				}
-			}
-		}
-
-		public static float4x4 operator *(float4x4 a, float4x4 b) => new float4x4(a.c0 * b.c0, a.c1 * b.c1, a.c2 * b.c2, a.c3 * b.c3);
-		public static float4x4 operator *(float4x4 a, float b) => new float4x4(a.c0 * b, a.c1 * b, a.c2 * b, a.c3 * b);
-		public static float4x4 operator *(float a, float4x4 b) => new float4x4(a * b.c0, a * b.c1, a * b.c2, a * b.c3);
-		public static float4x4 operator +(float4x4 a, float4x4 b) => new float4x4(a.c0 + b.c0, a.c1 + b.c1, a.c2 + b.c2, a.c3 + b.c3);
-		public static float4x4 operator -(float4x4 a, float4x4 b) => new float4x4(a.c0 - b.c0, a.c1 - b.c1, a.c2 - b.c2, a.c3 - b.c3);
-		public static float4x4 operator -(float4x4 a) => new float4x4(-a.c0, -a.c1, -a.c2, -a.c3);
+		internal float4x4(float v) { c0 = v; c1 = v; c2 = v; c3 = v; }
 
 		public static implicit operator float4x4(UnityEngine.Matrix4x4 m) =>
-			new float4x4(m.GetColumn(0), m.GetColumn(1), m.GetColumn(2), m.GetColumn(3));
+			new float4x4(new float4(m.m00, m.m10, m.m20, m.m30), new float4(m.m01, m.m11, m.m21, m.m31), new float4(m.m02, m.m12, m.m22, m.m32), new float4(m.m03, m.m13, m.m23, m.m33));
 		public static implicit operator UnityEngine.Matrix4x4(float4x4 m) =>
 			new UnityEngine.Matrix4x4(m.c0, m.c1, m.c2, m.c3);
 
@@ -82,6 +53,5 @@ namespace Unity.Mathematics
 		public static float4 mul(float4x4 a, float4 b) => a.c0 * b.x + a.c1 * b.y + a.c2 * b.z + a.c3 * b.w;
 		public static float4 mul(float4 a, float4x4 b) => new float4(dot(a, b.c0), dot(a, b.c1), dot(a, b.c2), dot(a, b.c3));
 		public static float4x4 inverse(float4x4 m) => ((UnityEngine.Matrix4x4)m).inverse;
-		public static float4x4 transpose(float4x4 m) => ((UnityEngine.Matrix4x4)m).transpose;
 	}
 }

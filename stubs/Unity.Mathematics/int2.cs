@@ -10,65 +10,28 @@ namespace Unity.Mathematics
 		public int x;
 		public int y;
 
-		public static readonly int2 zero;
-
 		public int2(int x, int y) { this.x = x; this.y = y; }
 		public int2(int v) { x = v; y = v; }
 		public int2(int2 v) { x = v.x; y = v.y; }
 		public int2(float2 v) { x = (int)v.x; y = (int)v.y; }
 		public int2(uint2 v) { x = (int)v.x; y = (int)v.y; }
 
-		public int this[int index] {
-			get {
-				switch (index) {
-					case 0: return x;
-					case 1: return y;
-					default: throw new ArgumentException("index must be between[0...1]");
-				}
-			}
-			set {
-				switch (index) {
-					case 0: x = value; break;
-					case 1: y = value; break;
-					default: throw new ArgumentException("index must be between[0...1]");
-				}
-			}
-		}
-
-		public int2 xy { get => new int2(x, y); set { x = value.x; y = value.y; } }
-		public int2 yx { get => new int2(y, x); set { y = value.x; x = value.y; } }
-
 		public static int2 operator +(int2 a, int2 b) => new int2(a.x + b.x, a.y + b.y);
 		public static int2 operator +(int2 a, int b) => new int2(a.x + b, a.y + b);
 		public static int2 operator +(int a, int2 b) => new int2(a + b.x, a + b.y);
-		public static int2 operator -(int2 a, int2 b) => new int2(a.x - b.x, a.y - b.y);
-		public static int2 operator -(int2 a, int b) => new int2(a.x - b, a.y - b);
-		public static int2 operator -(int a, int2 b) => new int2(a - b.x, a - b.y);
 		public static int2 operator *(int2 a, int2 b) => new int2(a.x * b.x, a.y * b.y);
 		public static int2 operator *(int2 a, int b) => new int2(a.x * b, a.y * b);
 		public static int2 operator *(int a, int2 b) => new int2(a * b.x, a * b.y);
 		public static int2 operator /(int2 a, int2 b) => new int2(a.x / b.x, a.y / b.y);
 		public static int2 operator /(int2 a, int b) => new int2(a.x / b, a.y / b);
 		public static int2 operator /(int a, int2 b) => new int2(a / b.x, a / b.y);
-		public static int2 operator %(int2 a, int2 b) => new int2(a.x % b.x, a.y % b.y);
-		public static int2 operator %(int2 a, int b) => new int2(a.x % b, a.y % b);
-		public static int2 operator %(int a, int2 b) => new int2(a % b.x, a % b.y);
 		public static int2 operator &(int2 a, int2 b) => new int2(a.x & b.x, a.y & b.y);
 		public static int2 operator &(int2 a, int b) => new int2(a.x & b, a.y & b);
 		public static int2 operator &(int a, int2 b) => new int2(a & b.x, a & b.y);
 		public static int2 operator |(int2 a, int2 b) => new int2(a.x | b.x, a.y | b.y);
 		public static int2 operator |(int2 a, int b) => new int2(a.x | b, a.y | b);
 		public static int2 operator |(int a, int2 b) => new int2(a | b.x, a | b.y);
-		public static int2 operator ^(int2 a, int2 b) => new int2(a.x ^ b.x, a.y ^ b.y);
-		public static int2 operator ^(int2 a, int b) => new int2(a.x ^ b, a.y ^ b);
-		public static int2 operator ^(int a, int2 b) => new int2(a ^ b.x, a ^ b.y);
-		public static int2 operator <<(int2 a, int n) => new int2(a.x << n, a.y << n);
-		public static int2 operator >>(int2 a, int n) => new int2(a.x >> n, a.y >> n);
 		public static int2 operator ~(int2 a) => new int2(~a.x, ~a.y);
-		public static int2 operator -(int2 a) => new int2(-a.x, -a.y);
-		public static int2 operator +(int2 a) => a;
-		public static int2 operator ++(int2 a) => new int2(a.x + 1, a.y + 1);
-		public static int2 operator --(int2 a) => new int2(a.x - 1, a.y - 1);
 
 		public static implicit operator int2(int v) => new int2(v);
 		public static explicit operator int2(float2 v) => new int2(v);

@@ -11,8 +11,6 @@ namespace Unity.Mathematics
 		public int y;
 		public int z;
 
-		public static readonly int3 zero;
-
 		public int3(int x, int2 yz) { this.x = x; this.y = yz.x; this.z = yz.y; }
 		public int3(int2 xy, int z) { this.x = xy.x; this.y = xy.y; this.z = z; }
 		public int3(int x, int y, int z) { this.x = x; this.y = y; this.z = z; }
@@ -20,35 +18,9 @@ namespace Unity.Mathematics
 		public int3(int3 v) { x = v.x; y = v.y; z = v.z; }
 		public int3(float3 v) { x = (int)v.x; y = (int)v.y; z = (int)v.z; }
 
-		public int this[int index] {
-			get {
-				switch (index) {
-					case 0: return x;
-					case 1: return y;
-					case 2: return z;
-					default: throw new ArgumentException("index must be between[0...2]");
-				}
-			}
-			set {
-				switch (index) {
-					case 0: x = value; break;
-					case 1: y = value; break;
-					case 2: z = value; break;
-					default: throw new ArgumentException("index must be between[0...2]");
-				}
-			}
-		}
-
-		public int2 xy { get => new int2(x, y); set { x = value.x; y = value.y; } }
-		public int2 xz { get => new int2(x, z); set { x = value.x; z = value.y; } }
-		public int3 xyz { get => new int3(x, y, z); set { x = value.x; y = value.y; z = value.z; } }
-
 		public static int3 operator +(int3 a, int3 b) => new int3(a.x + b.x, a.y + b.y, a.z + b.z);
 		public static int3 operator +(int3 a, int b) => new int3(a.x + b, a.y + b, a.z + b);
 		public static int3 operator +(int a, int3 b) => new int3(a + b.x, a + b.y, a + b.z);
-		public static int3 operator -(int3 a, int3 b) => new int3(a.x - b.x, a.y - b.y, a.z - b.z);
-		public static int3 operator -(int3 a, int b) => new int3(a.x - b, a.y - b, a.z - b);
-		public static int3 operator -(int a, int3 b) => new int3(a - b.x, a - b.y, a - b.z);
 		public static int3 operator *(int3 a, int3 b) => new int3(a.x * b.x, a.y * b.y, a.z * b.z);
 		public static int3 operator *(int3 a, int b) => new int3(a.x * b, a.y * b, a.z * b);
 		public static int3 operator *(int a, int3 b) => new int3(a * b.x, a * b.y, a * b.z);
@@ -58,26 +30,6 @@ namespace Unity.Mathematics
 		public static int3 operator %(int3 a, int3 b) => new int3(a.x % b.x, a.y % b.y, a.z % b.z);
 		public static int3 operator %(int3 a, int b) => new int3(a.x % b, a.y % b, a.z % b);
 		public static int3 operator %(int a, int3 b) => new int3(a % b.x, a % b.y, a % b.z);
-		public static int3 operator &(int3 a, int3 b) => new int3(a.x & b.x, a.y & b.y, a.z & b.z);
-		public static int3 operator &(int3 a, int b) => new int3(a.x & b, a.y & b, a.z & b);
-		public static int3 operator &(int a, int3 b) => new int3(a & b.x, a & b.y, a & b.z);
-		public static int3 operator |(int3 a, int3 b) => new int3(a.x | b.x, a.y | b.y, a.z | b.z);
-		public static int3 operator |(int3 a, int b) => new int3(a.x | b, a.y | b, a.z | b);
-		public static int3 operator |(int a, int3 b) => new int3(a | b.x, a | b.y, a | b.z);
-		public static int3 operator ^(int3 a, int3 b) => new int3(a.x ^ b.x, a.y ^ b.y, a.z ^ b.z);
-		public static int3 operator ^(int3 a, int b) => new int3(a.x ^ b, a.y ^ b, a.z ^ b);
-		public static int3 operator ^(int a, int3 b) => new int3(a ^ b.x, a ^ b.y, a ^ b.z);
-		public static int3 operator <<(int3 a, int n) => new int3(a.x << n, a.y << n, a.z << n);
-		public static int3 operator >>(int3 a, int n) => new int3(a.x >> n, a.y >> n, a.z >> n);
-		public static int3 operator ~(int3 a) => new int3(~a.x, ~a.y, ~a.z);
-		public static int3 operator -(int3 a) => new int3(-a.x, -a.y, -a.z);
-		public static int3 operator +(int3 a) => a;
-		public static int3 operator ++(int3 a) => new int3(a.x + 1, a.y + 1, a.z + 1);
-		public static int3 operator --(int3 a) => new int3(a.x - 1, a.y - 1, a.z - 1);
-
-		public static implicit operator int3(int v) => new int3(v);
-		public static explicit operator int3(float3 v) => new int3(v);
-		public static explicit operator int3(float v) => new int3((int)v);
 
 		public bool Equals(int3 other) => x == other.x && y == other.y && z == other.z;
 		public override bool Equals(object o) => o is int3 other && Equals(other);

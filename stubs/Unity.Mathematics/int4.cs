@@ -12,8 +12,6 @@ namespace Unity.Mathematics
 		public int z;
 		public int w;
 
-		public static readonly int4 zero;
-
 		public int4(int x, int3 yzw) { this.x = x; this.y = yzw.x; this.z = yzw.y; this.w = yzw.z; }
 		public int4(int2 xy, int2 zw) { this.x = xy.x; this.y = xy.y; this.z = zw.x; this.w = zw.y; }
 		public int4(int3 xyz, int w) { this.x = xyz.x; this.y = xyz.y; this.z = xyz.z; this.w = w; }
@@ -25,66 +23,15 @@ namespace Unity.Mathematics
 		public int4(int4 v) { x = v.x; y = v.y; z = v.z; w = v.w; }
 		public int4(float4 v) { x = (int)v.x; y = (int)v.y; z = (int)v.z; w = (int)v.w; }
 
-		public int this[int index] {
-			get {
-				switch (index) {
-					case 0: return x;
-					case 1: return y;
-					case 2: return z;
-					case 3: return w;
-					default: throw new ArgumentException("index must be between[0...3]");
-				}
-			}
-			set {
-				switch (index) {
-					case 0: x = value; break;
-					case 1: y = value; break;
-					case 2: z = value; break;
-					case 3: w = value; break;
-					default: throw new ArgumentException("index must be between[0...3]");
-				}
-			}
-		}
-
-		public int2 xy { get => new int2(x, y); set { x = value.x; y = value.y; } }
-		public int2 zw { get => new int2(z, w); set { z = value.x; w = value.y; } }
 		public int3 xyz { get => new int3(x, y, z); set { x = value.x; y = value.y; z = value.z; } }
 
-		public static int4 operator +(int4 a, int4 b) => new int4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
-		public static int4 operator +(int4 a, int b) => new int4(a.x + b, a.y + b, a.z + b, a.w + b);
-		public static int4 operator +(int a, int4 b) => new int4(a + b.x, a + b.y, a + b.z, a + b.w);
-		public static int4 operator -(int4 a, int4 b) => new int4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
-		public static int4 operator -(int4 a, int b) => new int4(a.x - b, a.y - b, a.z - b, a.w - b);
-		public static int4 operator -(int a, int4 b) => new int4(a - b.x, a - b.y, a - b.z, a - b.w);
-		public static int4 operator *(int4 a, int4 b) => new int4(a.x * b.x, a.y * b.y, a.z * b.z, a.w * b.w);
-		public static int4 operator *(int4 a, int b) => new int4(a.x * b, a.y * b, a.z * b, a.w * b);
-		public static int4 operator *(int a, int4 b) => new int4(a * b.x, a * b.y, a * b.z, a * b.w);
-		public static int4 operator /(int4 a, int4 b) => new int4(a.x / b.x, a.y / b.y, a.z / b.z, a.w / b.w);
-		public static int4 operator /(int4 a, int b) => new int4(a.x / b, a.y / b, a.z / b, a.w / b);
-		public static int4 operator /(int a, int4 b) => new int4(a / b.x, a / b.y, a / b.z, a / b.w);
-		public static int4 operator %(int4 a, int4 b) => new int4(a.x % b.x, a.y % b.y, a.z % b.z, a.w % b.w);
-		public static int4 operator %(int4 a, int b) => new int4(a.x % b, a.y % b, a.z % b, a.w % b);
-		public static int4 operator %(int a, int4 b) => new int4(a % b.x, a % b.y, a % b.z, a % b.w);
 		public static int4 operator &(int4 a, int4 b) => new int4(a.x & b.x, a.y & b.y, a.z & b.z, a.w & b.w);
 		public static int4 operator &(int4 a, int b) => new int4(a.x & b, a.y & b, a.z & b, a.w & b);
 		public static int4 operator &(int a, int4 b) => new int4(a & b.x, a & b.y, a & b.z, a & b.w);
 		public static int4 operator |(int4 a, int4 b) => new int4(a.x | b.x, a.y | b.y, a.z | b.z, a.w | b.w);
 		public static int4 operator |(int4 a, int b) => new int4(a.x | b, a.y | b, a.z | b, a.w | b);
 		public static int4 operator |(int a, int4 b) => new int4(a | b.x, a | b.y, a | b.z, a | b.w);
-		public static int4 operator ^(int4 a, int4 b) => new int4(a.x ^ b.x, a.y ^ b.y, a.z ^ b.z, a.w ^ b.w);
-		public static int4 operator ^(int4 a, int b) => new int4(a.x ^ b, a.y ^ b, a.z ^ b, a.w ^ b);
-		public static int4 operator ^(int a, int4 b) => new int4(a ^ b.x, a ^ b.y, a ^ b.z, a ^ b.w);
-		public static int4 operator <<(int4 a, int n) => new int4(a.x << n, a.y << n, a.z << n, a.w << n);
-		public static int4 operator >>(int4 a, int n) => new int4(a.x >> n, a.y >> n, a.z >> n, a.w >> n);
 		public static int4 operator ~(int4 a) => new int4(~a.x, ~a.y, ~a.z, ~a.w);
-		public static int4 operator -(int4 a) => new int4(-a.x, -a.y, -a.z, -a.w);
-		public static int4 operator +(int4 a) => a;
-		public static int4 operator ++(int4 a) => new int4(a.x + 1, a.y + 1, a.z + 1, a.w + 1);
-		public static int4 operator --(int4 a) => new int4(a.x - 1, a.y - 1, a.z - 1, a.w - 1);
-
-		public static implicit operator int4(int v) => new int4(v);
-		public static explicit operator int4(float4 v) => new int4(v);
-		public static explicit operator int4(float v) => new int4((int)v);
 
 		public bool Equals(int4 other) => x == other.x && y == other.y && z == other.z && w == other.w;
 		public override bool Equals(object o) => o is int4 other && Equals(other);

@@ -10,70 +10,21 @@ namespace Unity.Mathematics
 		public uint x;
 		public uint y;
 
-		public static readonly uint2 zero;
+		internal uint2(uint x, uint y) { this.x = x; this.y = y; }
+		internal uint2(uint v) { x = v; y = v; }
+		internal uint2(uint2 v) { x = v.x; y = v.y; }
+		internal uint2(float2 v) { x = (uint)v.x; y = (uint)v.y; }
+		internal uint2(int2 v) { x = (uint)v.x; y = (uint)v.y; }
 
-		public uint2(uint x, uint y) { this.x = x; this.y = y; }
-		public uint2(uint v) { x = v; y = v; }
-		public uint2(uint2 v) { x = v.x; y = v.y; }
-		public uint2(float2 v) { x = (uint)v.x; y = (uint)v.y; }
-		public uint2(int2 v) { x = (uint)v.x; y = (uint)v.y; }
-
-		public uint this[int index] {
-			get {
-				switch (index) {
-					case 0: return x;
-					case 1: return y;
-					default: throw new ArgumentException("index must be between[0...1]");
-				}
-			}
-			set {
-				switch (index) {
-					case 0: x = value; break;
-					case 1: y = value; break;
-					default: throw new ArgumentException("index must be between[0...1]");
-				}
-			}
-		}
-
-		public uint2 xy { get => new uint2(x, y); set { x = value.x; y = value.y; } }
 		public uint2 yx { get => new uint2(y, x); set { y = value.x; x = value.y; } }
 
-		public static uint2 operator +(uint2 a, uint2 b) => new uint2(a.x + b.x, a.y + b.y);
-		public static uint2 operator +(uint2 a, uint b) => new uint2(a.x + b, a.y + b);
-		public static uint2 operator +(uint a, uint2 b) => new uint2(a + b.x, a + b.y);
-		public static uint2 operator -(uint2 a, uint2 b) => new uint2(a.x - b.x, a.y - b.y);
-		public static uint2 operator -(uint2 a, uint b) => new uint2(a.x - b, a.y - b);
-		public static uint2 operator -(uint a, uint2 b) => new uint2(a - b.x, a - b.y);
 		public static uint2 operator *(uint2 a, uint2 b) => new uint2(a.x * b.x, a.y * b.y);
 		public static uint2 operator *(uint2 a, uint b) => new uint2(a.x * b, a.y * b);
 		public static uint2 operator *(uint a, uint2 b) => new uint2(a * b.x, a * b.y);
-		public static uint2 operator /(uint2 a, uint2 b) => new uint2(a.x / b.x, a.y / b.y);
-		public static uint2 operator /(uint2 a, uint b) => new uint2(a.x / b, a.y / b);
-		public static uint2 operator /(uint a, uint2 b) => new uint2(a / b.x, a / b.y);
-		public static uint2 operator %(uint2 a, uint2 b) => new uint2(a.x % b.x, a.y % b.y);
-		public static uint2 operator %(uint2 a, uint b) => new uint2(a.x % b, a.y % b);
-		public static uint2 operator %(uint a, uint2 b) => new uint2(a % b.x, a % b.y);
-		public static uint2 operator &(uint2 a, uint2 b) => new uint2(a.x & b.x, a.y & b.y);
-		public static uint2 operator &(uint2 a, uint b) => new uint2(a.x & b, a.y & b);
-		public static uint2 operator &(uint a, uint2 b) => new uint2(a & b.x, a & b.y);
-		public static uint2 operator |(uint2 a, uint2 b) => new uint2(a.x | b.x, a.y | b.y);
-		public static uint2 operator |(uint2 a, uint b) => new uint2(a.x | b, a.y | b);
-		public static uint2 operator |(uint a, uint2 b) => new uint2(a | b.x, a | b.y);
 		public static uint2 operator ^(uint2 a, uint2 b) => new uint2(a.x ^ b.x, a.y ^ b.y);
 		public static uint2 operator ^(uint2 a, uint b) => new uint2(a.x ^ b, a.y ^ b);
 		public static uint2 operator ^(uint a, uint2 b) => new uint2(a ^ b.x, a ^ b.y);
-		public static uint2 operator <<(uint2 a, int n) => new uint2(a.x << n, a.y << n);
 		public static uint2 operator >>(uint2 a, int n) => new uint2(a.x >> n, a.y >> n);
-		public static uint2 operator ~(uint2 a) => new uint2(~a.x, ~a.y);
-		public static uint2 operator +(uint2 a) => a;
-		public static uint2 operator ++(uint2 a) => new uint2(a.x + 1, a.y + 1);
-		public static uint2 operator --(uint2 a) => new uint2(a.x - 1, a.y - 1);
-
-		public static implicit operator uint2(uint v) => new uint2(v);
-		public static explicit operator uint2(float2 v) => new uint2(v);
-		public static explicit operator uint2(int2 v) => new uint2(v);
-		public static explicit operator uint2(int v) => new uint2((uint)v);
-		public static explicit operator uint2(float v) => new uint2((uint)v);
 
 		public bool Equals(uint2 other) => x == other.x && y == other.y;
 		public override bool Equals(object o) => o is uint2 other && Equals(other);

@@ -88,9 +88,7 @@ namespace UnityEngine.AddressableAssets
 {
 	public class InvalidKeyException : Exception
 	{
-		public object Key { get; }
-		public Type Type { get; }
-		public InvalidKeyException(object key, Type type) : base($"No Location found for Key={key}, Type={type}") { Key = key; Type = type; }
+		internal InvalidKeyException() { }
 	}
 
 	public static class Addressables
@@ -129,7 +127,7 @@ namespace UnityEngine.AddressableAssets
 		public static AsyncOperationHandle<IResourceLocator> InitializeAsync() => Start<IResourceLocator>(() => new Locator());
 
 		public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key) {
-			if (key == null) throw new InvalidKeyException(null, typeof(TObject));
+			if (key == null) throw new InvalidKeyException();
 			string k = key.ToString();
 			return Start<TObject>(() => Resolve(k, typeof(TObject)));
 		}
@@ -142,11 +140,11 @@ namespace UnityEngine.AddressableAssets
 
 		// The asset for a key: the registered one, a failure, or a blank placeholder of the type.
 		static object Resolve(string key, Type type) {
-			if (s_Failing.Contains(key)) throw new InvalidKeyException(key, type);
+			if (s_Failing.Contains(key)) throw new InvalidKeyException();
 			if (s_Registered.TryGetValue(key, out var asset)) {
 				if (asset == null || type.IsInstanceOfType(asset)) return asset;
 				if (asset is GameObject go && typeof(Component).IsAssignableFrom(type) && go.GetComponent(type) is Component c) return c;
-				throw new InvalidKeyException(key, type);
+				throw new InvalidKeyException();
 			}
 			if (s_Placeholders.TryGetValue((key, type), out var existing) && !(existing is Object o && o == null)) return existing;
 			var made = MakePlaceholder(key, type);
@@ -165,7 +163,7 @@ namespace UnityEngine.AddressableAssets
 				so.name = key;
 				return so;
 			}
-			if (type.IsAbstract || type.IsInterface) throw new InvalidKeyException(key, type);
+			if (type.IsAbstract || type.IsInterface) throw new InvalidKeyException();
 			var obj = Activator.CreateInstance(type, nonPublic: true);
 			if (obj is Object uo) uo.name = key;
 			return obj;

@@ -18,7 +18,7 @@ namespace UnityEngine
 
         internal static Object Instantiate(Object original, Transform parent, bool worldSpace, Vector3? position, Quaternion? rotation)
         {
-            if (!Object.IsAlive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
+            if (!Object.IsAlive(original)) throw new ArgumentException();
             GameObject srcRoot = original as GameObject ?? (original as Component)?.m_GameObject;
             if (srcRoot == null) return CloneAsset(original);
 

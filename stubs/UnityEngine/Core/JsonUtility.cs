@@ -32,7 +32,7 @@ namespace UnityEngine
         public static object FromJson(string json, Type type)
         {
             if (string.IsNullOrEmpty(json)) return null;
-            if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
+            if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException();
             object obj = NewInstance(type);
             using (JsonDocument doc = Parse(json)) obj = ReadInto(doc.RootElement, obj, type);
             SerializedDefaults.Fill(obj);

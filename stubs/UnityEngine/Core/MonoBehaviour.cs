@@ -16,7 +16,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            if (routine == null) throw new NullReferenceException("routine is null");
+            if (routine == null) throw new NullReferenceException();
             if (m_Destroyed || m_GameObject == null || !m_GameObject.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");

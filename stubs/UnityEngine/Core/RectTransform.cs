@@ -13,7 +13,6 @@ namespace UnityEngine
 
         public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
         public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
-        public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
         public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
 
         public Vector2 anchoredPosition
@@ -22,37 +21,9 @@ namespace UnityEngine
             set => localPosition = new Vector3(value.x, value.y, localPosition.z);
         }
 
-        public Vector3 anchoredPosition3D
-        {
-            get => localPosition;
-            set => localPosition = value;
-        }
-
-        public Vector2 offsetMin
-        {
-            get => anchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot);
-            set
-            {
-                Vector2 offset = value - offsetMin;
-                m_SizeDelta -= offset;
-                anchoredPosition += Vector2.Scale(offset, Vector2.one - m_Pivot);
-            }
-        }
-
-        public Vector2 offsetMax
-        {
-            get => anchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot);
-            set
-            {
-                Vector2 offset = value - offsetMax;
-                m_SizeDelta += offset;
-                anchoredPosition += Vector2.Scale(offset, m_Pivot);
-            }
-        }
-
         public Rect rect => new Rect(-m_Pivot.x * m_SizeDelta.x, -m_Pivot.y * m_SizeDelta.y, m_SizeDelta.x, m_SizeDelta.y);
 
-        public void GetLocalCorners(Vector3[] fourCornersArray)
+        void GetLocalCorners(Vector3[] fourCornersArray)
         {
             Rect r = rect;
             fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
@@ -67,13 +38,5 @@ namespace UnityEngine
             Matrix4x4 m = localToWorldMatrix;
             for (int i = 0; i < 4; i++) fourCornersArray[i] = m.MultiplyPoint3x4(fourCornersArray[i]);
         }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            if (axis == Axis.Horizontal) m_SizeDelta.x = size;
-            else m_SizeDelta.y = size;
-        }
-
-        public enum Axis { Horizontal = 0, Vertical = 1 }
     }
 }

@@ -42,7 +42,7 @@ namespace UnityEngine
 
 		public bool Equals(Bounds other) => m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents);
 		public override bool Equals(object other) => other is Bounds b && Equals(b);
-		public override int GetHashCode() => m_Center.GetHashCode() ^ (m_Extents.GetHashCode() << 2);
+		public override int GetHashCode() => HashCode.Combine(m_Center, m_Extents);
 		public override string ToString() => $"Center: {m_Center}, Extents: {m_Extents}";
 	}
 }

@@ -8,8 +8,8 @@ namespace UnityEngine
 		public const float PI = (float)Math.PI;
 		public const float Infinity = float.PositiveInfinity;
 		public const float NegativeInfinity = float.NegativeInfinity;
-		public const float Deg2Rad = PI * 2f / 360f;
-		public const float Rad2Deg = 1f / Deg2Rad;
+		public const float Deg2Rad = PI / 180f;
+		public const float Rad2Deg = 180f / PI;
 		public static readonly float Epsilon = float.Epsilon;
 
 		public static float Sin(float f) => (float)Math.Sin(f);
@@ -76,82 +76,93 @@ namespace UnityEngine
 
 		public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 		public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
-		public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
-
-		public static float LerpAngle(float a, float b, float t) {
-			float delta = Repeat(b - a, 360f);
-			if (delta > 180f) delta -= 360f;
-			return a + delta * Clamp01(t);
+		// The fraction of the way from a to b at which value lies, kept to [0, 1]; an empty range gives 0.
+		public static float InverseLerp(float a, float b, float value) {
+			float span = b - a;
+			return span == 0f ? 0f : Clamp01((value - a) / span);
 		}
 
+		// Turns from a by the shorter way round towards b, the fraction t of the turn.
+		public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
+
+		// One step of at most maxDelta towards target, landing on it when it is that close.
 		public static float MoveTowards(float current, float target, float maxDelta) {
-			if (Math.Abs(target - current) <= maxDelta) return target;
-			return current + Sign(target - current) * maxDelta;
+			float gap = target - current;
+			if (Math.Abs(gap) <= maxDelta) return target;
+			return gap > 0f ? current + maxDelta : current - maxDelta;
 		}
 
+		// As MoveTowards, over the shorter way round the circle.
 		public static float MoveTowardsAngle(float current, float target, float maxDelta) {
-			float delta = DeltaAngle(current, target);
-			if (-maxDelta < delta && delta < maxDelta) return target;
-			target = current + delta;
-			return MoveTowards(current, target, maxDelta);
+			float turn = DeltaAngle(current, target);
+			if (Math.Abs(turn) <= maxDelta) return target;
+			return turn > 0f ? current + maxDelta : current - maxDelta;
 		}
 
+		// Eases t in and out with the cubic 3t^2 - 2t^3 (flat at both ends) before blending.
 		public static float SmoothStep(float from, float to, float t) {
 			t = Clamp01(t);
-			t = -2f * t * t * t + 3f * t * t;
-			return to * t + from * (1f - t);
+			return LerpUnclamped(from, to, t * t * (3f - 2f * t));
 		}
 
+		// Floats keep about seven significant digits, so values closer than a millionth of their size
+		// (of 1 when they are smaller) are taken as the same value reached by different rounding.
 		public static bool Approximately(float a, float b) =>
-			Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
+			Math.Abs(a - b) <= 1e-6f * Math.Max(1f, Math.Max(Math.Abs(a), Math.Abs(b)));
 
 		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime) =>
 			SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
 		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed) =>
 			SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-		// Critically damped spring towards target (Game Programming Gems 4, ch. 1.10).
+		// The value rides a critically damped spring (x'' = -2w x' - w^2 x, x the gap to the target) with
+		// w = 2 / smoothTime, stepped by its exact solution over deltaTime:
+		//   x(t) = (x0 + (v0 + w x0) t) e^(-wt),  v(t) = (v0 - w (v0 + w x0) t) e^(-wt).
+		// The step and the speed are kept to maxSpeed, and the value stops on the target rather than pass it.
 		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime) {
-			smoothTime = Max(0.0001f, smoothTime);
-			float omega = 2f / smoothTime;
-			float x = omega * deltaTime;
-			float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
-			float change = current - target;
-			float originalTo = target;
-			float maxChange = maxSpeed * smoothTime;
-			change = Clamp(change, -maxChange, maxChange);
-			target = current - change;
-			float temp = (currentVelocity + omega * change) * deltaTime;
-			currentVelocity = (currentVelocity - omega * temp) * exp;
-			float output = target + (change + temp) * exp;
-			if (originalTo - current > 0f == output > originalTo) {
-				output = originalTo;
-				currentVelocity = (output - originalTo) / deltaTime;
+			float w = 2f / Max(smoothTime, 1e-4f);
+			float gap = current - target;
+			float push = (currentVelocity + w * gap) * deltaTime;
+			float decay = (float)Math.Exp(-w * deltaTime);
+			float step = (gap + push) * decay - gap;
+			float velocity = (currentVelocity - w * push) * decay;
+			float maxStep = maxSpeed * deltaTime;
+			if (Math.Abs(step) > maxStep) step = step > 0f ? maxStep : -maxStep;
+			currentVelocity = Clamp(velocity, -maxSpeed, maxSpeed);
+			if (gap != 0f && (gap + step) * gap <= 0f) {
+				currentVelocity = 0f;
+				return target;
 			}
-			return output;
+			return current + step;
 		}
 
+		// SmoothDamp towards the turn of target nearest to current.
 		public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime) =>
 			SmoothDampAngle(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
 		public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed) =>
 			SmoothDampAngle(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-		public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime) {
-			target = current + DeltaAngle(current, target);
-			return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, deltaTime);
+		public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime) =>
+			SmoothDamp(current, current + DeltaAngle(current, target), ref currentVelocity, smoothTime, maxSpeed, deltaTime);
+
+		// t wrapped into [0, length): the saw tooth of period length.
+		public static float Repeat(float t, float length) {
+			float r = t % length;
+			if (r < 0f) r += length;
+			return r < length ? r : 0f;
 		}
 
-		public static float Repeat(float t, float length) => Clamp(t - (float)Math.Floor(t / length) * length, 0f, length);
-
+		// The triangle wave rising from 0 to length and back over a period of 2 * length.
 		public static float PingPong(float t, float length) {
-			t = Repeat(t, length * 2f);
-			return length - Math.Abs(t - length);
+			float p = Repeat(t, 2f * length);
+			return p <= length ? p : 2f * length - p;
 		}
 
+		// The signed turn in degrees from current to target by the shorter way, in (-180, 180].
 		public static float DeltaAngle(float current, float target) {
-			float delta = Repeat(target - current, 360f);
-			if (delta > 180f) delta -= 360f;
-			return delta;
+			float turn = (target - current) % 360f;
+			if (turn > 180f) turn -= 360f;
+			else if (turn <= -180f) turn += 360f;
+			return turn;
 		}
-
 
 		// 2D gradient noise in about 0..1, smooth, repeating every 256 units.
 		public static float PerlinNoise(float x, float y) {

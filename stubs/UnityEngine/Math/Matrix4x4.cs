@@ -31,7 +31,7 @@ namespace UnityEngine
 					case 4: return m01; case 5: return m11; case 6: return m21; case 7: return m31;
 					case 8: return m02; case 9: return m12; case 10: return m22; case 11: return m32;
 					case 12: return m03; case 13: return m13; case 14: return m23; case 15: return m33;
-					default: throw new IndexOutOfRangeException("Invalid matrix index!");
+					default: throw new IndexOutOfRangeException();
 				}
 			}
 			set {
@@ -40,7 +40,7 @@ namespace UnityEngine
 					case 4: m01 = value; break; case 5: m11 = value; break; case 6: m21 = value; break; case 7: m31 = value; break;
 					case 8: m02 = value; break; case 9: m12 = value; break; case 10: m22 = value; break; case 11: m32 = value; break;
 					case 12: m03 = value; break; case 13: m13 = value; break; case 14: m23 = value; break; case 15: m33 = value; break;
-					default: throw new IndexOutOfRangeException("Invalid matrix index!");
+					default: throw new IndexOutOfRangeException();
 				}
 			}
 		}
@@ -48,11 +48,8 @@ namespace UnityEngine
 		public static Matrix4x4 zero => new Matrix4x4();
 		public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
 
-		public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
+		internal Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
 		public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-		public void SetColumn(int index, Vector4 column) {
-			this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-		}
 		public void SetRow(int index, Vector4 row) {
 			this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w;
 		}
@@ -67,18 +64,15 @@ namespace UnityEngine
 			}
 		}
 
-		public Matrix4x4 inverse => Inverse(this);
-
-		public static Matrix4x4 Inverse(Matrix4x4 m) {
-			double[] a = ToArray(m);
-			double[] inv = Cofactors(a, out double det);
-			if (Math.Abs(det) < 1e-30) return zero;
-			Matrix4x4 r = new Matrix4x4();
-			for (int i = 0; i < 16; i++) r[i] = (float)(inv[i] / det);
-			return r;
+		public Matrix4x4 inverse {
+			get {
+				double[] inv = Cofactors(ToArray(this), out double det);
+				if (Math.Abs(det) < 1e-30) return zero;
+				Matrix4x4 r = new Matrix4x4();
+				for (int i = 0; i < 16; i++) r[i] = (float)(inv[i] / det);
+				return r;
+			}
 		}
-
-		public static Matrix4x4 Transpose(Matrix4x4 m) => m.transpose;
 
 		static double[] ToArray(Matrix4x4 m) {
 			double[] a = new double[16];
@@ -121,7 +115,7 @@ namespace UnityEngine
 			return m;
 		}
 
-		public static Matrix4x4 Rotate(Quaternion q) {
+		internal static Matrix4x4 Rotate(Quaternion q) {
 			float x = q.x * 2f, y = q.y * 2f, z = q.z * 2f;
 			float xx = q.x * x, yy = q.y * y, zz = q.z * z;
 			float xy = q.x * y, xz = q.x * z, yz = q.y * z;
@@ -155,7 +149,8 @@ namespace UnityEngine
 			return m;
 		}
 
-		public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar) {
+		// OpenGL-style box projection (clip z in -1..1).
+		internal static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar) {
 			Matrix4x4 m = identity;
 			m.m00 = 2f / (right - left);
 			m.m11 = 2f / (top - bottom);
@@ -165,19 +160,6 @@ namespace UnityEngine
 			m.m23 = -(zFar + zNear) / (zFar - zNear);
 			return m;
 		}
-
-		public Vector3 lossyScale => new Vector3(GetColumn(0).magnitude, GetColumn(1).magnitude, GetColumn(2).magnitude);
-
-		public Quaternion rotation {
-			get {
-				Vector3 c0 = ((Vector3)GetColumn(0)).normalized;
-				Vector3 c1 = ((Vector3)GetColumn(1)).normalized;
-				Vector3 c2 = ((Vector3)GetColumn(2)).normalized;
-				return Quaternion.FromBasis(c0, c1, c2);
-			}
-		}
-
-		public Vector3 GetPosition() => new Vector3(m03, m13, m23);
 
 		public Vector3 MultiplyPoint(Vector3 p) {
 			float x = m00 * p.x + m01 * p.y + m02 * p.z + m03;
@@ -212,15 +194,16 @@ namespace UnityEngine
 			m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
 			m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
 
-		public static bool operator ==(Matrix4x4 a, Matrix4x4 b) {
-			for (int i = 0; i < 16; i++) if (a[i] != b[i]) return false;
+		public bool Equals(Matrix4x4 other) {
+			for (int i = 0; i < 16; i++) if (!this[i].Equals(other[i])) return false;
 			return true;
 		}
-		public static bool operator !=(Matrix4x4 a, Matrix4x4 b) => !(a == b);
-
-		public bool Equals(Matrix4x4 other) => this == other;
-		public override bool Equals(object other) => other is Matrix4x4 m && this == m;
-		public override int GetHashCode() => GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
+		public override bool Equals(object other) => other is Matrix4x4 m && Equals(m);
+		public override int GetHashCode() {
+			var hash = new HashCode();
+			for (int i = 0; i < 16; i++) hash.Add(this[i]);
+			return hash.ToHashCode();
+		}
 		public override string ToString() =>
 			$"{m00:F5}\t{m01:F5}\t{m02:F5}\t{m03:F5}\n{m10:F5}\t{m11:F5}\t{m12:F5}\t{m13:F5}\n{m20:F5}\t{m21:F5}\t{m22:F5}\t{m23:F5}\n{m30:F5}\t{m31:F5}\t{m32:F5}\t{m33:F5}\n";
 	}

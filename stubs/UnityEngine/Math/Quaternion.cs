@@ -7,8 +7,6 @@ namespace UnityEngine
 	[Serializable]
 	public struct Quaternion : IEquatable<Quaternion>
 	{
-		public const float kEpsilon = 1e-6f;
-
 		public float x;
 		public float y;
 		public float z;
@@ -16,33 +14,7 @@ namespace UnityEngine
 
 		public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
-		public float this[int index] {
-			get {
-				switch (index) {
-					case 0: return x;
-					case 1: return y;
-					case 2: return z;
-					case 3: return w;
-					default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-				}
-			}
-			set {
-				switch (index) {
-					case 0: x = value; break;
-					case 1: y = value; break;
-					case 2: z = value; break;
-					case 3: w = value; break;
-					default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-				}
-			}
-		}
-
 		public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
-
-		public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
-
-		public Quaternion normalized => Normalize(this);
-		public void Normalize() { this = Normalize(this); }
 
 		public static Quaternion Normalize(Quaternion q) {
 			float mag = (float)Math.Sqrt(Dot(q, q));
@@ -50,7 +22,7 @@ namespace UnityEngine
 			return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
 		}
 
-		public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+		internal static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
 		public static Quaternion Inverse(Quaternion q) {
 			float n = Dot(q, q);
@@ -58,9 +30,13 @@ namespace UnityEngine
 			return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
 		}
 
+		// Degrees of the turn that takes a to b: the rotation a^-1 b turns by 2 atan2(|xyz|, |w|). Turns under a
+		// thousandth of a degree are float rounding of one rotation, and count as none.
 		public static float Angle(Quaternion a, Quaternion b) {
-			float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-			return dot > 1f - kEpsilon ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
+			Quaternion r = Inverse(a) * b;
+			double axis = Math.Sqrt(r.x * r.x + r.y * r.y + r.z * r.z);
+			double degrees = 2.0 * Math.Atan2(axis, Math.Abs(r.w)) * (180.0 / Math.PI);
+			return degrees < 1e-3 ? 0f : (float)degrees;
 		}
 
 		// Axis in any length; angle in degrees.
@@ -140,9 +116,6 @@ namespace UnityEngine
 			return FromBasis(r, u, f);
 		}
 
-		public void SetLookRotation(Vector3 view) { this = LookRotation(view); }
-		public void SetLookRotation(Vector3 view, Vector3 up) { this = LookRotation(view, up); }
-
 		// Rotation whose matrix has the given orthonormal columns.
 		internal static Quaternion FromBasis(Vector3 c0, Vector3 c1, Vector3 c2) {
 			float m00 = c0.x, m10 = c0.y, m20 = c0.z;
@@ -182,7 +155,7 @@ namespace UnityEngine
 
 		public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 
-		public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t) {
+		internal static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t) {
 			if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
 			return Normalize(new Quaternion(
 				a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
@@ -227,12 +200,9 @@ namespace UnityEngine
 				v.z + w * tz + (ux * ty - uy * tx));
 		}
 
-		public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 1f - kEpsilon;
-		public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
-
 		public bool Equals(Quaternion other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
 		public override bool Equals(object other) => other is Quaternion q && Equals(q);
-		public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
+		public override int GetHashCode() => HashCode.Combine(x, y, z, w);
 		public override string ToString() => $"({x:F5}, {y:F5}, {z:F5}, {w:F5})";
 	}
 }

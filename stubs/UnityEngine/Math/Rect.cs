@@ -49,7 +49,7 @@ namespace UnityEngine
 
 		public bool Equals(Rect other) => this == other;
 		public override bool Equals(object other) => other is Rect r && this == r;
-		public override int GetHashCode() => x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1);
+		public override int GetHashCode() => HashCode.Combine(x, y, width, height);
 		public override string ToString() => $"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})";
 	}
 }

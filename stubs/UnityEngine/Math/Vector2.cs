@@ -6,30 +6,13 @@ namespace UnityEngine
 	[Serializable]
 	public struct Vector2 : IEquatable<Vector2>
 	{
-		public const float kEpsilon = 1e-5f;
-		public const float kEpsilonNormalSqrt = 1e-15f;
+		// Shorter vectors have no direction, and vectors closer than this are equal.
+		const float Tiny = 1e-5f;
 
 		public float x;
 		public float y;
 
 		public Vector2(float x, float y) { this.x = x; this.y = y; }
-
-		public float this[int index] {
-			get {
-				switch (index) {
-					case 0: return x;
-					case 1: return y;
-					default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
-				}
-			}
-			set {
-				switch (index) {
-					case 0: x = value; break;
-					case 1: y = value; break;
-					default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
-				}
-			}
-		}
 
 		public static Vector2 zero => new Vector2(0f, 0f);
 		public static Vector2 one => new Vector2(1f, 1f);
@@ -42,43 +25,20 @@ namespace UnityEngine
 		public float sqrMagnitude => x * x + y * y;
 		public Vector2 normalized { get { Vector2 v = this; v.Normalize(); return v; } }
 
-		public void Set(float newX, float newY) { x = newX; y = newY; }
 		public void Normalize() {
 			float mag = magnitude;
-			if (mag > kEpsilon) this = this / mag; else this = zero;
+			this = mag > Tiny ? this * (1f / mag) : zero;
 		}
-		public void Scale(Vector2 scale) { x *= scale.x; y *= scale.y; }
 
 		public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
-		public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
-		public static float SqrMagnitude(Vector2 a) => a.x * a.x + a.y * a.y;
-		public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
-		public static Vector2 Min(Vector2 a, Vector2 b) => new Vector2(Math.Min(a.x, b.x), Math.Min(a.y, b.y));
-		public static Vector2 Max(Vector2 a, Vector2 b) => new Vector2(Math.Max(a.x, b.x), Math.Max(a.y, b.y));
-		public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-		public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) => new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-
-		public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta) {
-			Vector2 d = target - current;
-			float sq = d.sqrMagnitude;
-			if (sq == 0f || (maxDistanceDelta >= 0f && sq <= maxDistanceDelta * maxDistanceDelta)) return target;
-			return current + d / (float)Math.Sqrt(sq) * maxDistanceDelta;
+		public static Vector2 Lerp(Vector2 a, Vector2 b, float t) {
+			t = Mathf.Clamp01(t);
+			return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
 		}
 
-		public static Vector2 ClampMagnitude(Vector2 vector, float maxLength) {
-			float sq = vector.sqrMagnitude;
-			if (sq > maxLength * maxLength) return vector / (float)Math.Sqrt(sq) * maxLength;
-			return vector;
-		}
-
-		public static Vector2 Reflect(Vector2 inDirection, Vector2 inNormal) => inDirection - 2f * Dot(inNormal, inDirection) * inNormal;
-
-		public static float Angle(Vector2 from, Vector2 to) {
-			float denom = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-			if (denom < kEpsilonNormalSqrt) return 0f;
-			float dot = Mathf.Clamp(Dot(from, to) / denom, -1f, 1f);
-			return (float)Math.Acos(dot) * Mathf.Rad2Deg;
-		}
+		// Degrees between the directions, 0 to 180, from the sine (cross) and cosine (dot) parts (0 for a zero vector).
+		public static float Angle(Vector2 from, Vector2 to) =>
+			(float)Math.Atan2(Math.Abs(from.x * to.y - from.y * to.x), Dot(from, to)) * Mathf.Rad2Deg;
 
 		public static float SignedAngle(Vector2 from, Vector2 to) {
 			float angle = Angle(from, to);
@@ -86,35 +46,15 @@ namespace UnityEngine
 			return sign < 0f ? -angle : angle;
 		}
 
-		public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime) =>
-			SmoothDamp(current, target, ref currentVelocity, smoothTime, float.PositiveInfinity, Time.deltaTime);
-		public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime, float maxSpeed) =>
-			SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-		public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime, float maxSpeed, float deltaTime) {
-			Vector3 v = currentVelocity;
-			Vector3 r = Vector3.SmoothDamp(current, target, ref v, smoothTime, maxSpeed, deltaTime);
-			currentVelocity = v;
-			return r;
-		}
-
 		public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
 		public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
 		public static Vector2 operator *(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
-		public static Vector2 operator /(Vector2 a, Vector2 b) => new Vector2(a.x / b.x, a.y / b.y);
-		public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
 		public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
 		public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
-		public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
-		public static bool operator ==(Vector2 a, Vector2 b) {
-			float dx = a.x - b.x, dy = a.y - b.y;
-			return dx * dx + dy * dy < kEpsilon * kEpsilon;
-		}
-		public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
 
 		public bool Equals(Vector2 other) => x.Equals(other.x) && y.Equals(other.y);
 		public override bool Equals(object other) => other is Vector2 v && Equals(v);
-		public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
+		public override int GetHashCode() => HashCode.Combine(x, y);
 		public override string ToString() => $"({x:F2}, {y:F2})";
-		public string ToString(string format) => $"({x.ToString(format)}, {y.ToString(format)})";
 	}
 }

@@ -6,8 +6,8 @@ namespace UnityEngine
 	[Serializable]
 	public struct Vector3 : IEquatable<Vector3>
 	{
-		public const float kEpsilon = 1e-5f;
-		public const float kEpsilonNormalSqrt = 1e-15f;
+		// Shorter vectors have no direction, and vectors closer than this are equal.
+		const float Tiny = 1e-5f;
 
 		public float x;
 		public float y;
@@ -16,22 +16,14 @@ namespace UnityEngine
 		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
 		public Vector3(float x, float y) { this.x = x; this.y = y; z = 0f; }
 
-		public float this[int index] {
-			get {
-				switch (index) {
-					case 0: return x;
-					case 1: return y;
-					case 2: return z;
-					default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-				}
-			}
+		// Component 0, 1 or 2 (the physics stand-in walks the axes by number).
+		internal float this[int index] {
+			get => index == 0 ? x : index == 1 ? y : index == 2 ? z : throw new IndexOutOfRangeException();
 			set {
-				switch (index) {
-					case 0: x = value; break;
-					case 1: y = value; break;
-					case 2: z = value; break;
-					default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-				}
+				if (index == 0) x = value;
+				else if (index == 1) y = value;
+				else if (index == 2) z = value;
+				else throw new IndexOutOfRangeException();
 			}
 		}
 
@@ -48,13 +40,12 @@ namespace UnityEngine
 		public float sqrMagnitude => x * x + y * y + z * z;
 		public Vector3 normalized => Normalize(this);
 
-		public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
 		public void Normalize() { this = Normalize(this); }
 		public void Scale(Vector3 scale) { x *= scale.x; y *= scale.y; z *= scale.z; }
 
 		public static Vector3 Normalize(Vector3 value) {
 			float mag = Magnitude(value);
-			return mag > kEpsilon ? value / mag : zero;
+			return mag > Tiny ? value / mag : zero;
 		}
 		public static float Magnitude(Vector3 v) => (float)Math.Sqrt(v.x * v.x + v.y * v.y + v.z * v.z);
 		public static float SqrMagnitude(Vector3 v) => v.x * v.x + v.y * v.y + v.z * v.z;
@@ -71,19 +62,15 @@ namespace UnityEngine
 			new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
 
 		public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta) {
-			Vector3 d = target - current;
-			float sq = d.sqrMagnitude;
-			if (sq == 0f || (maxDistanceDelta >= 0f && sq <= maxDistanceDelta * maxDistanceDelta)) return target;
-			float dist = (float)Math.Sqrt(sq);
-			return current + d / dist * maxDistanceDelta;
+			Vector3 gap = target - current;
+			float dist = gap.magnitude;
+			if (dist <= maxDistanceDelta || dist == 0f) return target;
+			return current + gap * (maxDistanceDelta / dist);
 		}
 
-		public static float Angle(Vector3 from, Vector3 to) {
-			float denom = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-			if (denom < kEpsilonNormalSqrt) return 0f;
-			float dot = Mathf.Clamp(Dot(from, to) / denom, -1f, 1f);
-			return (float)Math.Acos(dot) * Mathf.Rad2Deg;
-		}
+		// Degrees between the directions, 0 to 180: |a x b| and a . b are |a||b| sin and cos of it (0 for a zero vector).
+		public static float Angle(Vector3 from, Vector3 to) =>
+			(float)Math.Atan2(Cross(from, to).magnitude, Dot(from, to)) * Mathf.Rad2Deg;
 
 		public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis) {
 			float angle = Angle(from, to);
@@ -116,7 +103,7 @@ namespace UnityEngine
 		// Rotates the direction of current towards target by at most maxRadiansDelta, and its length by at most maxMagnitudeDelta.
 		public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta) {
 			float curMag = current.magnitude, tarMag = target.magnitude;
-			if (curMag < kEpsilon || tarMag < kEpsilon) return MoveTowards(current, target, maxMagnitudeDelta);
+			if (curMag < Tiny || tarMag < Tiny) return MoveTowards(current, target, maxMagnitudeDelta);
 			Vector3 curDir = current / curMag, tarDir = target / tarMag;
 			float angle = (float)Math.Acos(Mathf.Clamp(Dot(curDir, tarDir), -1f, 1f));
 			float newMag = Mathf.MoveTowards(curMag, tarMag, maxMagnitudeDelta);
@@ -125,11 +112,10 @@ namespace UnityEngine
 			return RotateDir(curDir, tarDir, angle, step) * newMag;
 		}
 
-		public static Vector3 Slerp(Vector3 a, Vector3 b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-
-		public static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t) {
+		public static Vector3 Slerp(Vector3 a, Vector3 b, float t) {
+			t = Mathf.Clamp01(t);
 			float aMag = a.magnitude, bMag = b.magnitude;
-			if (aMag < kEpsilon || bMag < kEpsilon) return LerpUnclamped(a, b, t);
+			if (aMag < Tiny || bMag < Tiny) return LerpUnclamped(a, b, t);
 			Vector3 aDir = a / aMag, bDir = b / bMag;
 			float angle = (float)Math.Acos(Mathf.Clamp(Dot(aDir, bDir), -1f, 1f));
 			float mag = aMag + (bMag - aMag) * t;
@@ -151,24 +137,20 @@ namespace UnityEngine
 			SmoothDamp(current, target, ref currentVelocity, smoothTime, float.PositiveInfinity, Time.deltaTime);
 		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed) =>
 			SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
+		// Mathf.SmoothDamp's spring on the gap vector.
 		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime) {
-			smoothTime = Math.Max(0.0001f, smoothTime);
-			float omega = 2f / smoothTime;
-			float x = omega * deltaTime;
-			float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
-			Vector3 change = current - target;
-			Vector3 originalTo = target;
-			float maxChange = maxSpeed * smoothTime;
-			change = ClampMagnitude(change, maxChange);
-			target = current - change;
-			Vector3 temp = (currentVelocity + omega * change) * deltaTime;
-			currentVelocity = (currentVelocity - omega * temp) * exp;
-			Vector3 output = target + (change + temp) * exp;
-			if (Dot(originalTo - current, output - originalTo) > 0f) {
-				output = originalTo;
-				currentVelocity = (output - originalTo) / deltaTime;
+			float w = 2f / Math.Max(smoothTime, 1e-4f);
+			Vector3 gap = current - target;
+			Vector3 push = (currentVelocity + w * gap) * deltaTime;
+			float decay = (float)Math.Exp(-w * deltaTime);
+			Vector3 step = (gap + push) * decay - gap;
+			currentVelocity = ClampMagnitude((currentVelocity - w * push) * decay, maxSpeed);
+			step = ClampMagnitude(step, maxSpeed * deltaTime);
+			if (gap.sqrMagnitude > 0f && Dot(gap + step, gap) <= 0f) {
+				currentVelocity = zero;
+				return target;
 			}
-			return output;
+			return current + step;
 		}
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
@@ -179,7 +161,7 @@ namespace UnityEngine
 		public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
 		public static bool operator ==(Vector3 a, Vector3 b) {
 			float dx = a.x - b.x, dy = a.y - b.y, dz = a.z - b.z;
-			return dx * dx + dy * dy + dz * dz < kEpsilon * kEpsilon;
+			return dx * dx + dy * dy + dz * dz < Tiny * Tiny;
 		}
 		public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
 
@@ -188,8 +170,7 @@ namespace UnityEngine
 
 		public bool Equals(Vector3 other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z);
 		public override bool Equals(object other) => other is Vector3 v && Equals(v);
-		public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
+		public override int GetHashCode() => HashCode.Combine(x, y, z);
 		public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
-		public string ToString(string format) => $"({x.ToString(format)}, {y.ToString(format)}, {z.ToString(format)})";
 	}
 }

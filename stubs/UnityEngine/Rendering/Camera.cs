@@ -152,8 +152,7 @@ namespace UnityEngine
 			return planes;
 		}
 		public static void CalculateFrustumPlanes(Matrix4x4 m, Plane[] planes) {
-			if (planes == null) throw new ArgumentNullException(nameof(planes));
-			if (planes.Length != 6) throw new ArgumentException("Planes array must be of length 6.", nameof(planes));
+			if (planes.Length != 6) throw new ArgumentException();
 			var r0 = m.GetRow(0); var r1 = m.GetRow(1); var r2 = m.GetRow(2); var r3 = m.GetRow(3);
 			planes[0] = Make(r3 + r0); // left
 			planes[1] = Make(r3 - r0); // right

@@ -38,7 +38,7 @@ namespace UnityEngine
 		readonly byte[] m_Data;
 
 		public ComputeBuffer(int count, int stride) {
-			if (count <= 0 || stride <= 0) throw new ArgumentException("Attempting to create a zero length compute buffer");
+			if (count <= 0 || stride <= 0) throw new ArgumentException();
 			m_Data = new byte[count * stride];
 		}
 

@@ -51,7 +51,7 @@ namespace UnityEngine
 		public int subMeshCount {
 			get => m_SubMeshes.Count;
 			set {
-				if (value < 0) throw new ArgumentException("subMeshCount");
+				if (value < 0) throw new ArgumentException();
 				while (m_SubMeshes.Count < value) m_SubMeshes.Add(new SubMesh());
 				if (m_SubMeshes.Count > value) m_SubMeshes.RemoveRange(value, m_SubMeshes.Count - value);
 			}
