@@ -467,5 +467,53 @@ namespace Game.Tests
 			Assert.True(new Vector2(offset.x, offset.z).magnitude < 0.5f, "the player was left behind at " + w.Player.transform.position);
 			NoErrors();
 		}
+
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void Job34_Slope_SteppingOffMidRiseTurnsTheClipAroundWhereItWas(bool reverseClips)
+		{
+			SlopeScaler slope = null;
+			PressurePlate plate = null;
+			World w = BuildWorld(x =>
+			{
+				plate = Plate(x.Root, new Vector3(4f, 0f, 0f));
+				plate.lockAfterUse = false;
+				slope = At<SlopeScaler>("Slope", x.Root, new Vector3(4f, 0f, 8f));
+				slope.pressurePlate = plate;
+				slope.doorCollider = Box("SlopeDoor", slope.transform, new Vector3(4f, 0.5f, 6f), Vector3.one);
+				slope.animator = slope.gameObject.AddComponent<Animator>();
+				slope.animator.speed = 0.5f; // a two-second rise
+				slope.animator.runtimeAnimatorController = new RuntimeAnimatorController();
+				foreach (string state in reverseClips ? new[] { "Activate", "Deactivate", "ActivateReverse", "DeactivateReverse" } : new[] { "Activate", "Deactivate" })
+					slope.animator.runtimeAnimatorController.AddState(state);
+			});
+			Animator anim = slope.animator;
+			WalkTo(w, plate.transform.position);
+			Assert.True(anim.GetCurrentAnimatorStateInfo(0).IsName("Activate"));
+
+			// Off the plate before the rise has played out.
+			float riseAt = 0f;
+			Arrows(Vector2.left);
+			Assert.True(EngineLoop.RunUntil(() =>
+			{
+				AnimatorStateInfo rise = anim.GetCurrentAnimatorStateInfo(0);
+				if (!rise.IsName("Activate"))
+					return true;
+				riseAt = rise.normalizedTime;
+				return false;
+			}, 120));
+			Arrows(Vector2.zero);
+			Assert.InRange(riseAt, 0.1f, 0.9f);
+
+			// The reverse clip takes up the pose where the rise left it, less its 0.2 s blend; without reverse
+			// clips the lowering clip starts at the point that retraces the rise.
+			AnimatorStateInfo back = anim.GetCurrentAnimatorStateInfo(0);
+			Assert.True(back.IsName(reverseClips ? "ActivateReverse" : "Deactivate"));
+			float from = 1f - riseAt - (reverseClips ? 0.2f : 0f);
+			Assert.InRange(back.normalizedTime, from - 0.03f, from + 0.03f);
+			Assert.True(EngineLoop.RunUntil(() => slope.moveFrac == 0f, 120));
+			NoErrors();
+		}
 	}
 }

@@ -121,6 +121,22 @@ namespace Game.Tests
 			Assert.True(loader.IsFullyLoaded);
 		}
 
+		[Fact]
+		public void Job52_SceneNotInTheBuild_FailsItsLoader_AndTheMainSceneWakesWithoutIt()
+		{
+			string cave = SystemsHelpers.StreamedScene("Cave", Vector3.zero, Vector3.zero, zone: false);
+			const string missing = "Assets/Scenes/NotInTheBuild.unity";
+			StreamingWorld(null, cave, missing);
+			SceneLoader lost = SceneLoader.Find(missing);
+
+			Assert.True(SceneActivator.IsWakeUpDone);
+			Assert.True(SceneLoader.Find(cave).IsFullyLoaded);
+			Assert.True(lost.HasFailed);
+			Assert.False(lost.IsSceneLoaded);
+			Assert.False(lost.IsBusy);
+			Assert.Equal(1f, Globals.instance.sceneActivator.LoadingProgress);
+		}
+
 		// ---- Job 53: asset preloading ----
 
 		static AssetRequest Request(string address) =>

@@ -2,8 +2,9 @@
 // AnimatorControllerParameter(+Type), RuntimeAnimatorController, AnimatorCullingMode): a parameter store, and per layer
 // the state last set by Play/CrossFade*, whose time advances by speed in the frame loop's update (while the Animator is
 // enabled and active) and in Update(dt); every state's clip lasts one second; no cross-fades (they complete at once);
-// a controller's exit-time transitions (RuntimeAnimatorController.AddExitTransition, the asset's graph) move on to the
-// next state once its time is reached; disabling resets states and parameters unless keepAnimatorStateOnDisable.
+// a controller holds the states HasState knows (RuntimeAnimatorController.AddState) and exit-time transitions
+// (AddExitTransition), both from the asset's graph, which move on to the next state once its time is reached;
+// disabling resets states and parameters unless keepAnimatorStateOnDisable.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -38,8 +39,17 @@ namespace UnityEngine
 
 	public class RuntimeAnimatorController : Object
 	{
+		// The controller asset's states by layer, as hashes of their short and full names (host API: the asset's graph).
+		internal readonly HashSet<(int layer, int state)> m_States = new HashSet<(int, int)>();
 		// The controller asset's transitions that leave a state on its exit time (host API: the asset's graph).
 		internal readonly List<(int from, string to, float exitTime)> m_ExitTransitions = new List<(int, string, float)>();
+
+		// A state of the layer, by its name or "Layer.Name" path.
+		public void AddState(string stateName, int layer = 0)
+		{
+			m_States.Add((layer, Animator.StringToHash(stateName)));
+			m_States.Add((layer, Animator.StringToHash(stateName.Substring(stateName.LastIndexOf('.') + 1))));
+		}
 
 		public void AddExitTransition(string fromState, string toState, float exitTime = 1f) =>
 			m_ExitTransitions.Add((Animator.StringToHash(fromState), toState, exitTime));
@@ -245,7 +255,7 @@ namespace UnityEngine
 		public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f, float normalizedTransitionTime = 0f) =>
 			SetState(stateHashName, layer, fixedTimeOffset);
 
-		public bool HasState(int layerIndex, int stateID) => true;
+		public bool HasState(int layerIndex, int stateID) => runtimeAnimatorController != null && runtimeAnimatorController.m_States.Contains((layerIndex, stateID));
 		public bool IsInTransition(int layerIndex) => false;
 		public void ForceStateNormalizedTime(float normalizedTime) => Layer(0).time = normalizedTime * ClipLength;
 		public void StopPlayback() { }

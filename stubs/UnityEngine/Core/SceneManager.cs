@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.SceneManagement (Scene, SceneManager, LoadSceneMode): scenes are built by builders
 // the host registers by name or path; single loads destroy all but DontDestroyOnLoad objects; LoadScene takes
-// effect at the start of the next frame, async loads/unloads complete through AsyncOperation.
+// effect at the start of the next frame, async loads/unloads complete through AsyncOperation. A scene nobody
+// registered is not loaded: the load logs an error, LoadScene leaves the scenes as they are and LoadSceneAsync
+// returns null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,18 +10,6 @@ using System.IO;
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single = 0, Additive = 1 }
-
-    public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
-
-    public enum LocalPhysicsMode { None = 0, Physics2D = 1, Physics3D = 2 }
-
-    public struct LoadSceneParameters
-    {
-        public LoadSceneMode loadSceneMode;
-        public LocalPhysicsMode localPhysicsMode;
-        public LoadSceneParameters(LoadSceneMode mode) { loadSceneMode = mode; localPhysicsMode = LocalPhysicsMode.None; }
-        public LoadSceneParameters(LoadSceneMode mode, LocalPhysicsMode physicsMode) { loadSceneMode = mode; localPhysicsMode = physicsMode; }
-    }
 
     internal sealed class SceneData
     {
@@ -30,7 +20,6 @@ namespace UnityEngine.SceneManagement
         public readonly int handle;
         public string name;
         public string path;
-        public int buildIndex = -1;
         public bool isLoaded;
         public bool building;
         public bool unloaded;
@@ -38,20 +27,19 @@ namespace UnityEngine.SceneManagement
         public readonly List<GameObject> roots = new List<GameObject>();
         public readonly List<GameObject> movedOut = new List<GameObject>(); // roots moved to a live scene while building
 
-        public SceneData(string name, string path, int buildIndex)
+        public SceneData(string name, string path)
         {
             handle = ++s_NextHandle;
             this.name = name;
             this.path = path;
-            this.buildIndex = buildIndex;
             s_ByHandle[handle] = this;
         }
 
         public bool IsLive => !isPrefab && !building && !unloaded;
 
-        public static SceneData PrefabScene => s_Prefab ??= new SceneData("", "", -1) { isPrefab = true };
+        public static SceneData PrefabScene => s_Prefab ??= new SceneData("", "") { isPrefab = true };
 
-        public static SceneData DontDestroyOnLoadScene => s_Ddol ??= new SceneData("DontDestroyOnLoad", "", -1) { isLoaded = true };
+        public static SceneData DontDestroyOnLoadScene => s_Ddol ??= new SceneData("DontDestroyOnLoad", "") { isLoaded = true };
 
         public static SceneData ForNewObject() => SceneManager.s_Building ?? SceneManager.ActiveOrDefault();
 
@@ -73,19 +61,15 @@ namespace UnityEngine.SceneManagement
 
     public struct Scene : IEquatable<Scene>
     {
-        readonly int m_Handle;
+        internal readonly int m_Handle;
 
         internal Scene(int handle) { m_Handle = handle; }
 
         SceneData Data => SceneData.Get(m_Handle);
 
-        public int handle => m_Handle;
         public string name => Data?.name;
         public string path => Data?.path;
-        public int buildIndex => Data?.buildIndex ?? -1;
         public bool isLoaded => Data != null && Data.isLoaded && !Data.unloaded;
-        public bool isDirty => false;
-        public int rootCount => Data?.roots.Count ?? 0;
         public bool IsValid() => Data != null && !Data.unloaded && !Data.isPrefab;
 
         public GameObject[] GetRootGameObjects() => Data?.roots.ToArray() ?? new GameObject[0];
@@ -96,6 +80,7 @@ namespace UnityEngine.SceneManagement
             if (Data != null) rootGameObjects.AddRange(Data.roots);
         }
 
+        // The scripts only ask !=; C# makes == come with it.
         public static bool operator ==(Scene a, Scene b) => a.m_Handle == b.m_Handle;
         public static bool operator !=(Scene a, Scene b) => a.m_Handle != b.m_Handle;
         public bool Equals(Scene other) => m_Handle == other.m_Handle;
@@ -109,7 +94,6 @@ namespace UnityEngine.SceneManagement
         sealed class Entry
         {
             public string name, path;
-            public int buildIndex;
             public Action<Scene> build;
         }
 
@@ -120,7 +104,6 @@ namespace UnityEngine.SceneManagement
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
 
         // Host API: the builder creates the scene's objects (new GameObject/AddComponent/field values);
         // their Awake/OnEnable run once the builder returns, in execution order.
@@ -130,7 +113,7 @@ namespace UnityEngine.SceneManagement
             Entry e = Find(n);
             if (e == null)
             {
-                e = new Entry { name = n, buildIndex = s_Entries.Count };
+                e = new Entry { name = n };
                 s_Entries.Add(e);
             }
             e.path = nameOrPath.EndsWith(".unity", StringComparison.OrdinalIgnoreCase) ? nameOrPath : e.path ?? nameOrPath;
@@ -154,12 +137,11 @@ namespace UnityEngine.SceneManagement
             return null;
         }
 
-        static Entry FindOrWarn(string nameOrPath)
+        // The registered scene, or null (and an error logged) for a scene that no builder was registered for.
+        static Entry FindOrRefuse(string nameOrPath)
         {
             Entry e = Find(nameOrPath);
-            if (e != null) return e;
-            Debug.LogWarning("Scene '" + nameOrPath + "' has no registered builder; it loads empty.");
-            e = new Entry { name = NameOf(nameOrPath), path = nameOrPath, buildIndex = -1 };
+            if (e == null) Debug.LogError("Scene '" + nameOrPath + "' is not registered; it is not loaded.");
             return e;
         }
 
@@ -167,7 +149,7 @@ namespace UnityEngine.SceneManagement
         {
             if (s_Active != null && !s_Active.unloaded) return s_Active;
             foreach (SceneData sd in s_Scenes) if (sd.isLoaded) { s_Active = sd; return sd; }
-            var def = new SceneData("Untitled", "", -1) { isLoaded = true };
+            var def = new SceneData("Untitled", "") { isLoaded = true };
             s_Scenes.Add(def);
             s_Active = def;
             return def;
@@ -181,32 +163,15 @@ namespace UnityEngine.SceneManagement
             s_Building = null;
             sceneLoaded = null;
             sceneUnloaded = null;
-            activeSceneChanged = null;
             SceneData.ResetSpecial();
         }
 
         // ---- queries ----
         public static int sceneCount => s_Scenes.Count;
-        public static int loadedSceneCount { get { int n = 0; foreach (SceneData s in s_Scenes) if (s.isLoaded) n++; return n; } }
-        public static int sceneCountInBuildSettings => s_Entries.Count;
 
         public static Scene GetActiveScene() => new Scene(ActiveOrDefault().handle);
 
-        public static bool SetActiveScene(Scene scene)
-        {
-            SceneData sd = SceneData.Get(scene.handle);
-            if (sd == null || !sd.isLoaded || sd.unloaded || !s_Scenes.Contains(sd)) return false;
-            SetActive(sd);
-            return true;
-        }
-
-        static void SetActive(SceneData sd)
-        {
-            SceneData old = s_Active;
-            if (old == sd) return;
-            s_Active = sd;
-            EngineLoop.Invoke(activeSceneChanged, old == null ? default : new Scene(old.handle), new Scene(sd.handle));
-        }
+        static void SetActive(SceneData sd) => s_Active = sd;
 
         public static Scene GetSceneAt(int index) => new Scene(s_Scenes[index].handle);
 
@@ -223,22 +188,9 @@ namespace UnityEngine.SceneManagement
             return GetSceneByName(scenePath);
         }
 
-        public static Scene GetSceneByBuildIndex(int buildIndex)
-        {
-            foreach (SceneData sd in s_Scenes) if (sd.buildIndex == buildIndex && buildIndex >= 0) return new Scene(sd.handle);
-            return default;
-        }
-
-        public static Scene CreateScene(string sceneName)
-        {
-            var sd = new SceneData(sceneName, "", -1) { isLoaded = true };
-            s_Scenes.Add(sd);
-            return new Scene(sd.handle);
-        }
-
         public static void MoveGameObjectToScene(GameObject go, Scene scene)
         {
-            SceneData sd = SceneData.Get(scene.handle);
+            SceneData sd = SceneData.Get(scene.m_Handle);
             if (go == null || sd == null || sd.unloaded) { Debug.LogError("MoveGameObjectToScene: invalid object or scene"); return; }
             if (go.transform.parent != null) { Debug.LogError("MoveGameObjectToScene: only root objects can be moved"); return; }
             go.MoveToScene(sd);
@@ -249,34 +201,16 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
-            Entry e = FindOrWarn(sceneName);
+            Entry e = FindOrRefuse(sceneName);
+            if (e == null) return;
             SceneData sd = NewSceneData(e);
             EngineLoop.AtNextFrame(() => DoLoad(e, sd, mode));
         }
 
-        public static Scene LoadScene(string sceneName, LoadSceneParameters parameters)
-        {
-            Entry e = FindOrWarn(sceneName);
-            SceneData sd = NewSceneData(e);
-            EngineLoop.AtNextFrame(() => DoLoad(e, sd, parameters.loadSceneMode));
-            return new Scene(sd.handle);
-        }
-
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            if (sceneBuildIndex < 0 || sceneBuildIndex >= s_Entries.Count) { Debug.LogError("Scene with build index " + sceneBuildIndex + " is not registered"); return; }
-            LoadScene(s_Entries[sceneBuildIndex].name, mode);
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneParameters parameters) => LoadSceneAsync(sceneName, parameters.loadSceneMode);
-
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
-            Entry e = FindOrWarn(sceneName);
+            Entry e = FindOrRefuse(sceneName);
+            if (e == null) return null;
             SceneData sd = NewSceneData(e);
             var op = new AsyncOperation();
             EngineLoop.AddAsync(op, o =>
@@ -290,17 +224,9 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            if (sceneBuildIndex < 0 || sceneBuildIndex >= s_Entries.Count) { Debug.LogError("Scene with build index " + sceneBuildIndex + " is not registered"); return null; }
-            return LoadSceneAsync(s_Entries[sceneBuildIndex].name, mode);
-        }
-
         static SceneData NewSceneData(Entry e)
         {
-            var sd = new SceneData(e.name, e.path ?? e.name, e.buildIndex);
+            var sd = new SceneData(e.name, e.path ?? e.name);
             s_Scenes.Add(sd);
             return sd;
         }
@@ -346,14 +272,9 @@ namespace UnityEngine.SceneManagement
             EngineLoop.Invoke(sceneUnloaded, new Scene(sd.handle));
         }
 
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByPath(sceneName));
-        public static AsyncOperation UnloadSceneAsync(string sceneName, UnloadSceneOptions options) => UnloadSceneAsync(GetSceneByPath(sceneName));
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
-        public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options) => UnloadSceneAsync(scene);
-
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
-            SceneData sd = SceneData.Get(scene.handle);
+            SceneData sd = SceneData.Get(scene.m_Handle);
             if (sd == null || sd.unloaded || !s_Scenes.Contains(sd)) return null;
             var op = new AsyncOperation();
             EngineLoop.AddAsync(op, o =>
