@@ -27,6 +27,8 @@ namespace DG.Tweening
 
 	public abstract class Tween
 	{
+		internal Tween() { }
+
 		internal Ease ease;
 		internal bool isIndependentUpdate;
 		internal TweenCallback onComplete;

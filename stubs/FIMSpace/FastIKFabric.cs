@@ -4,6 +4,8 @@ using UnityEngine;
 
 public class FastIKFabric : MonoBehaviour
 {
+	internal FastIKFabric() { } // reached by reflection (AddComponent)
+
 	public Transform Target;
 	public Transform Pole;
 	public int Iterations = 10;

@@ -30,12 +30,12 @@ namespace FMOD
 
 	public struct GUID : IEquatable<GUID>
 	{
-		public int Data1;
-		public int Data2;
-		public int Data3;
-		public int Data4;
+		internal int Data1;
+		internal int Data2;
+		internal int Data3;
+		internal int Data4;
 
-		public GUID(Guid guid)
+		internal GUID(Guid guid)
 		{
 			byte[] b = guid.ToByteArray();
 			Data1 = BitConverter.ToInt32(b, 0);
@@ -52,10 +52,6 @@ namespace FMOD
 
 		public override int GetHashCode() => HashCode.Combine(Data1, Data2, Data3, Data4);
 
-		public static bool operator ==(GUID a, GUID b) => a.Equals(b);
-
-		public static bool operator !=(GUID a, GUID b) => !a.Equals(b);
-
 		public override string ToString()
 		{
 			byte[] b = new byte[16];
@@ -70,11 +66,7 @@ namespace FMOD
 	public struct CPU_USAGE
 	{
 		public float dsp;
-		public float stream;
-		public float geometry;
 		public float update;
-		public float convolution1;
-		public float convolution2;
 	}
 
 	public enum SPEAKERMODE
@@ -90,6 +82,7 @@ namespace FMOD
 		_7POINT1POINT4,
 	}
 
+	// The scripts use its values only as constants (DSP parameter indexes), which IL holds as plain numbers.
 	public enum DSP_TRANSCEIVER
 	{
 		TRANSMIT,
@@ -104,29 +97,10 @@ namespace FMOD
 		private static uint _dspBufferLength = 1024;
 		private static int _dspNumBuffers = 4;
 
-		public IntPtr handle;
-
 		internal static void Clear()
 		{
 			_dspBufferLength = 1024;
 			_dspNumBuffers = 4;
-		}
-
-		public System(IntPtr ptr)
-		{
-			handle = ptr;
-		}
-
-		public bool hasHandle() => handle != IntPtr.Zero;
-
-		public bool isValid() => hasHandle();
-
-		public void clearHandle() => handle = IntPtr.Zero;
-
-		public RESULT getCPUUsage(out CPU_USAGE usage)
-		{
-			usage = default;
-			return RESULT.OK;
 		}
 
 		public RESULT setDSPBufferSize(uint bufferlength, int numbuffers)
@@ -173,29 +147,22 @@ namespace FMOD
 			return id == 0 ? RESULT.OK : RESULT.ERR_INVALID_PARAM;
 		}
 
-		public RESULT getMasterChannelGroup(out ChannelGroup channelgroup)
-		{
-			channelgroup = new ChannelGroup(new IntPtr(1));
-			return RESULT.OK;
-		}
 	}
 
 	public struct ChannelGroup
 	{
-		public IntPtr handle;
+		internal IntPtr handle;
 
-		public ChannelGroup(IntPtr ptr)
+		internal ChannelGroup(IntPtr ptr)
 		{
 			handle = ptr;
 		}
 
 		public bool hasHandle() => handle != IntPtr.Zero;
 
-		public void clearHandle() => handle = IntPtr.Zero;
-
 		public RESULT getDSP(int index, out DSP dsp)
 		{
-			dsp = new DSP(new IntPtr(index + 1));
+			dsp = default;
 			return RESULT.OK;
 		}
 
@@ -225,39 +192,18 @@ namespace FMOD
 		}
 	}
 
+	/// <summary>No channel plays (a group holds none), so any channel is an empty handle.</summary>
 	public struct Channel
 	{
-		public IntPtr handle;
-
-		public Channel(IntPtr ptr)
-		{
-			handle = ptr;
-		}
-
-		public bool hasHandle() => handle != IntPtr.Zero;
-
-		public void clearHandle() => handle = IntPtr.Zero;
-
 		public RESULT isVirtual(out bool isvirtual)
 		{
 			isvirtual = false;
-			return hasHandle() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+			return RESULT.ERR_INVALID_HANDLE;
 		}
 	}
 
 	public struct DSP
 	{
-		public IntPtr handle;
-
-		public DSP(IntPtr ptr)
-		{
-			handle = ptr;
-		}
-
-		public bool hasHandle() => handle != IntPtr.Zero;
-
-		public void clearHandle() => handle = IntPtr.Zero;
-
 		public RESULT getInfo(out string name, out uint version, out int channels, out int configwidth, out int configheight)
 		{
 			name = "DSP";

@@ -2,7 +2,7 @@
 // EventInstance, Bus and their enums and structs. No sound: events, instances and buses are
 // handles into StudioStore, which keeps their state. Any event path yields a description;
 // parameters are created on first use (one id per parameter name); an instance keeps its playback
-// state (start -> PLAYING, stop -> STOPPED), paused flag, volume, 3D attributes and parameter values
+// state (start -> PLAYING, stop -> STOPPED), paused flag, 3D attributes and parameter values
 // (get returns what set stored; a label sets the label's index); sample data loads at once. Other calls answer RESULT.OK with
 // default out values; calls on an invalid handle answer ERR_INVALID_HANDLE.
 using System;
@@ -46,8 +46,8 @@ namespace FMOD.Studio
 
 	public struct PARAMETER_ID : IEquatable<PARAMETER_ID>
 	{
-		public uint data1;
-		public uint data2;
+		internal uint data1;
+		internal uint data2;
 
 		public bool Equals(PARAMETER_ID other) => data1 == other.data1 && data2 == other.data2;
 
@@ -60,9 +60,6 @@ namespace FMOD.Studio
 	{
 		public string name;
 		public PARAMETER_ID id;
-		public float minimum;
-		public float maximum;
-		public float defaultvalue;
 		public PARAMETER_FLAGS flags;
 	}
 
@@ -95,14 +92,12 @@ namespace FMOD.Studio
 			public PLAYBACK_STATE state = PLAYBACK_STATE.STOPPED;
 			public bool paused;
 			public bool released;
-			public float volume = 1f;
 			public ATTRIBUTES_3D attributes;
 			public readonly Dictionary<PARAMETER_ID, float> values = new Dictionary<PARAMETER_ID, float>();
 		}
 
 		internal sealed class BusData
 		{
-			public string path;
 			public bool paused;
 			public bool mute;
 			public float volume = 1f;
@@ -171,7 +166,7 @@ namespace FMOD.Studio
 		{
 			if (!_busesByPath.TryGetValue(path, out IntPtr handle))
 			{
-				handle = Add(new BusData { path = path });
+				handle = Add(new BusData());
 				_busesByPath[path] = handle;
 			}
 			return handle;
@@ -215,8 +210,6 @@ namespace FMOD.Studio
 			{
 				name = p.name,
 				id = p.id,
-				minimum = 0f,
-				maximum = p.labels.Count > 0 ? p.labels.Count - 1 : 1f,
 				flags = flags,
 			};
 		}
@@ -233,24 +226,14 @@ namespace FMOD.Studio
 		}
 	}
 
+	/// <summary>The one Studio system, always running.</summary>
 	public struct System
 	{
-		public IntPtr handle;
-
-		public System(IntPtr ptr)
-		{
-			handle = ptr;
-		}
-
-		public bool hasHandle() => handle != IntPtr.Zero;
-
-		public bool isValid() => hasHandle();
-
-		public void clearHandle() => handle = IntPtr.Zero;
+		public bool isValid() => true;
 
 		public RESULT getCoreSystem(out FMOD.System coresystem)
 		{
-			coresystem = new FMOD.System(new IntPtr(1));
+			coresystem = default;
 			return RESULT.OK;
 		}
 
@@ -287,12 +270,6 @@ namespace FMOD.Studio
 			return RESULT.OK;
 		}
 
-		public RESULT lookupID(string path, out GUID id)
-		{
-			id = StudioStore.GuidOfPath(path ?? string.Empty);
-			return RESULT.OK;
-		}
-
 		public RESULT flushCommands() => RESULT.OK;
 
 		public RESULT getCPUUsage(out CPU_USAGE usage, out FMOD.CPU_USAGE usage_core)
@@ -312,12 +289,6 @@ namespace FMOD.Studio
 			return RESULT.OK;
 		}
 
-		public RESULT getNumListeners(out int numlisteners)
-		{
-			numlisteners = StudioStore.listeners.Length;
-			return RESULT.OK;
-		}
-
 		public RESULT setListenerAttributes(int listener, ATTRIBUTES_3D attributes)
 		{
 			if (listener < 0 || listener >= StudioStore.listeners.Length)
@@ -331,17 +302,6 @@ namespace FMOD.Studio
 		public RESULT setListenerAttributes(int listener, ATTRIBUTES_3D attributes, VECTOR attenuationposition)
 		{
 			return setListenerAttributes(listener, attributes);
-		}
-
-		public RESULT getListenerAttributes(int listener, out ATTRIBUTES_3D attributes)
-		{
-			attributes = default;
-			if (listener < 0 || listener >= StudioStore.listeners.Length)
-			{
-				return RESULT.ERR_INVALID_PARAM;
-			}
-			attributes = StudioStore.listeners[listener];
-			return RESULT.OK;
 		}
 
 		public RESULT getParameterDescriptionByName(string name, out PARAMETER_DESCRIPTION parameter)
@@ -388,20 +348,16 @@ namespace FMOD.Studio
 
 	public struct EventDescription
 	{
-		public IntPtr handle;
+		internal IntPtr handle;
 
-		public EventDescription(IntPtr ptr)
+		internal EventDescription(IntPtr ptr)
 		{
 			handle = ptr;
 		}
 
 		private StudioStore.EventData Data => StudioStore.Get<StudioStore.EventData>(handle);
 
-		public bool hasHandle() => handle != IntPtr.Zero;
-
 		public bool isValid() => Data != null;
-
-		public void clearHandle() => handle = IntPtr.Zero;
 
 		public RESULT createInstance(out EventInstance instance)
 		{
@@ -488,27 +444,18 @@ namespace FMOD.Studio
 
 	public struct EventInstance
 	{
-		public IntPtr handle;
+		internal IntPtr handle;
 
-		public EventInstance(IntPtr ptr)
+		internal EventInstance(IntPtr ptr)
 		{
 			handle = ptr;
 		}
 
 		private StudioStore.InstanceData Data => StudioStore.Get<StudioStore.InstanceData>(handle);
 
-		public bool hasHandle() => handle != IntPtr.Zero;
-
 		public bool isValid() => Data != null;
 
 		public void clearHandle() => handle = IntPtr.Zero;
-
-		public RESULT getDescription(out EventDescription description)
-		{
-			StudioStore.InstanceData data = Data;
-			description = data != null ? new EventDescription(data.description) : default;
-			return Result(data);
-		}
 
 		public RESULT start()
 		{
@@ -566,36 +513,6 @@ namespace FMOD.Studio
 			return Result(data);
 		}
 
-		public RESULT getPaused(out bool paused)
-		{
-			StudioStore.InstanceData data = Data;
-			paused = data != null && data.paused;
-			return Result(data);
-		}
-
-		public RESULT setVolume(float volume)
-		{
-			StudioStore.InstanceData data = Data;
-			if (data != null)
-			{
-				data.volume = volume;
-			}
-			return Result(data);
-		}
-
-		public RESULT getVolume(out float volume)
-		{
-			return getVolume(out volume, out _);
-		}
-
-		public RESULT getVolume(out float volume, out float finalvolume)
-		{
-			StudioStore.InstanceData data = Data;
-			volume = data != null ? data.volume : 0f;
-			finalvolume = volume;
-			return Result(data);
-		}
-
 		public RESULT set3DAttributes(ATTRIBUTES_3D attributes)
 		{
 			StudioStore.InstanceData data = Data;
@@ -639,20 +556,6 @@ namespace FMOD.Studio
 			return RESULT.OK;
 		}
 
-		public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false)
-		{
-			PARAMETER_ID id;
-			RESULT result = Lookup(name, out id);
-			return result != RESULT.OK ? result : setParameterByID(id, value, ignoreseekspeed);
-		}
-
-		public RESULT setParameterByNameWithLabel(string name, string label, bool ignoreseekspeed = false)
-		{
-			PARAMETER_ID id;
-			RESULT result = Lookup(name, out id);
-			return result != RESULT.OK ? result : setParameterByIDWithLabel(id, label, ignoreseekspeed);
-		}
-
 		public RESULT getParameterByID(PARAMETER_ID id, out float value)
 		{
 			return getParameterByID(id, out value, out _);
@@ -665,20 +568,6 @@ namespace FMOD.Studio
 			data?.values.TryGetValue(id, out value);
 			finalvalue = value;
 			return Result(data);
-		}
-
-		public RESULT getParameterByName(string name, out float value)
-		{
-			return getParameterByName(name, out value, out _);
-		}
-
-		public RESULT getParameterByName(string name, out float value, out float finalvalue)
-		{
-			value = 0f;
-			finalvalue = 0f;
-			PARAMETER_ID id;
-			RESULT result = Lookup(name, out id);
-			return result != RESULT.OK ? result : getParameterByID(id, out value, out finalvalue);
 		}
 
 		public RESULT isVirtual(out bool virtualstate)
@@ -702,48 +591,19 @@ namespace FMOD.Studio
 			return Result(Data);
 		}
 
-		private RESULT Lookup(string name, out PARAMETER_ID id)
-		{
-			id = default;
-			StudioStore.InstanceData data = Data;
-			if (data == null)
-			{
-				return RESULT.ERR_INVALID_HANDLE;
-			}
-			if (string.IsNullOrEmpty(name))
-			{
-				return RESULT.ERR_INVALID_PARAM;
-			}
-			StudioStore.EventData desc = StudioStore.Get<StudioStore.EventData>(data.description);
-			id = desc != null ? StudioStore.Param(desc.parameters, name).id : StudioStore.Param(name).id;
-			return RESULT.OK;
-		}
-
 		private static RESULT Result(StudioStore.InstanceData data) => data != null ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
 	}
 
 	public struct Bus
 	{
-		public IntPtr handle;
+		internal IntPtr handle;
 
-		public Bus(IntPtr ptr)
+		internal Bus(IntPtr ptr)
 		{
 			handle = ptr;
 		}
 
 		private StudioStore.BusData Data => StudioStore.Get<StudioStore.BusData>(handle);
-
-		public bool hasHandle() => handle != IntPtr.Zero;
-
-		public bool isValid() => Data != null;
-
-		public void clearHandle() => handle = IntPtr.Zero;
-
-		public RESULT getPath(out string path)
-		{
-			path = Data?.path;
-			return path != null ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-		}
 
 		public RESULT setPaused(bool paused)
 		{
@@ -772,13 +632,6 @@ namespace FMOD.Studio
 			return Result(data);
 		}
 
-		public RESULT getMute(out bool mute)
-		{
-			StudioStore.BusData data = Data;
-			mute = data != null && data.mute;
-			return Result(data);
-		}
-
 		public RESULT setVolume(float volume)
 		{
 			StudioStore.BusData data = Data;
@@ -801,8 +654,6 @@ namespace FMOD.Studio
 			finalvolume = data != null && !data.mute ? volume : 0f;
 			return Result(data);
 		}
-
-		public RESULT stopAllEvents(STOP_MODE stopmode) => Result(Data);
 
 		private static RESULT Result(StudioStore.BusData data) => data != null ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
 	}

@@ -18,12 +18,6 @@ namespace FMODUnity
 
 		public bool IsNull => Guid.IsNull && string.IsNullOrEmpty(Path);
 
-		public static EventReference Find(string path)
-		{
-			RuntimeManager.StudioSystem.lookupID(path, out FMOD.GUID guid);
-			return new EventReference { Guid = guid, Path = path };
-		}
-
 		public override string ToString() => string.Format("{0} {1}", Guid, Path);
 	}
 
@@ -48,8 +42,7 @@ namespace FMODUnity
 			EngineLoop.Resetting += FMOD.System.Clear;
 		}
 
-		public static FMOD.Studio.System StudioSystem => new FMOD.Studio.System(new IntPtr(1));
-
+		public static FMOD.Studio.System StudioSystem => default;
 	}
 
 	public static class RuntimeUtils

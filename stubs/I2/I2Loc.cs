@@ -17,7 +17,7 @@ namespace I2.Loc
 
 	public class TermData
 	{
-		public string Term;
+		TermData() { } // no source holds terms, so none is made
 	}
 
 	public static class LocalizationManager
@@ -76,11 +76,6 @@ namespace I2.Loc
 		}
 
 		public static T GetTranslatedObject<T>(string AssetName, Localize optionalLocComp = null) where T : UnityEngine.Object
-		{
-			return null;
-		}
-
-		public static T GetTranslatedObjectByTermName<T>(string Term, Localize optionalLocComp = null) where T : UnityEngine.Object
 		{
 			return null;
 		}
@@ -153,14 +148,7 @@ namespace I2.Loc
 	[Serializable]
 	public struct LocalizedString
 	{
-		public string mTerm;
-
-		public LocalizedString(string term)
-		{
-			mTerm = term;
-		}
-
-		public static implicit operator string(LocalizedString s) => s.ToString();
+		internal string mTerm;
 
 		public override string ToString() => LocalizationManager.GetTranslation(mTerm);
 	}
@@ -168,13 +156,9 @@ namespace I2.Loc
 	/// <summary>Component that shows the translation of its term in the text component beside it.</summary>
 	public class Localize : MonoBehaviour
 	{
-		public string mTerm = string.Empty;
+		internal Localize() { } // reached by reflection (AddComponent)
 
-		public string Term
-		{
-			get => mTerm;
-			set => SetTerm(value);
-		}
+		internal string mTerm = string.Empty;
 
 		public void SetTerm(string primary)
 		{
@@ -190,7 +174,7 @@ namespace I2.Loc
 			OnLocalize();
 		}
 
-		public void OnLocalize(bool Force = false)
+		internal void OnLocalize(bool Force = false)
 		{
 			if (!enabled || string.IsNullOrEmpty(mTerm))
 			{

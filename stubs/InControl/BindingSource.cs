@@ -10,13 +10,14 @@ namespace InControl
 {
 	public abstract class BindingSource : IEquatable<BindingSource>
 	{
+		internal BindingSource(BindingSourceType type)
+		{
+			BindingSourceType = type;
+		}
+
 		public abstract string Name { get; }
 
-		public abstract string DeviceName { get; }
-
-		public abstract BindingSourceType BindingSourceType { get; }
-
-		public abstract InputDeviceClass DeviceClass { get; }
+		public BindingSourceType BindingSourceType { get; }
 
 		public abstract float GetValue(InputDevice inputDevice);
 
@@ -39,6 +40,7 @@ namespace InControl
 			return a.Equals(b);
 		}
 
+		// The scripts only compare with ==; C# makes != come with it.
 		public static bool operator !=(BindingSource a, BindingSource b) => !(a == b);
 
 		public override string ToString() => Name;
@@ -78,20 +80,14 @@ namespace InControl
 
 	public class DeviceBindingSource : BindingSource
 	{
-		public InputControlType Control { get; }
+		internal InputControlType Control { get; }
 
-		public DeviceBindingSource(InputControlType control)
+		public DeviceBindingSource(InputControlType control) : base(BindingSourceType.DeviceBindingSource)
 		{
 			Control = control;
 		}
 
 		public override string Name => Control.ToString();
-
-		public override string DeviceName => "Controller";
-
-		public override BindingSourceType BindingSourceType => BindingSourceType.DeviceBindingSource;
-
-		public override InputDeviceClass DeviceClass => InputDeviceClass.Controller;
 
 		public override float GetValue(InputDevice inputDevice)
 		{
@@ -106,7 +102,7 @@ namespace InControl
 	}
 
 	/// <summary>A set of keys held together.</summary>
-	public struct KeyCombo : IEquatable<KeyCombo>
+	internal struct KeyCombo : IEquatable<KeyCombo>
 	{
 		private readonly Key[] _keys;
 
@@ -179,20 +175,14 @@ namespace InControl
 
 	public class KeyBindingSource : BindingSource
 	{
-		public KeyCombo Control { get; }
+		internal KeyCombo Control { get; }
 
-		public KeyBindingSource(params Key[] keys)
+		public KeyBindingSource(params Key[] keys) : base(BindingSourceType.KeyBindingSource)
 		{
 			Control = new KeyCombo(keys);
 		}
 
 		public override string Name => Control.ToString();
-
-		public override string DeviceName => "Keyboard";
-
-		public override BindingSourceType BindingSourceType => BindingSourceType.KeyBindingSource;
-
-		public override InputDeviceClass DeviceClass => InputDeviceClass.Keyboard;
 
 		public override float GetValue(InputDevice inputDevice) => Control.IsPressed ? 1f : 0f;
 

@@ -11,6 +11,8 @@ namespace InControl
 	/// <summary>One analog value with a pressed state (|value| above StateThreshold).</summary>
 	public class OneAxisInputControl
 	{
+		internal OneAxisInputControl() { }
+
 		public float StateThreshold;
 
 		private float _value;
@@ -19,7 +21,7 @@ namespace InControl
 		private bool _lastState;
 		private bool _clearing;
 
-		public float Value => _value;
+		internal float Value => _value;
 
 		public bool IsPressed => _state;
 
@@ -27,7 +29,7 @@ namespace InControl
 
 		public bool WasReleased => !_state && _lastState;
 
-		public bool HasChanged => !_value.Equals(_lastValue);
+		internal bool HasChanged => !_value.Equals(_lastValue);
 
 		/// <summary>Drops the current input; an input held now then reads as released until it is let go.</summary>
 		public void ClearInputState()
@@ -61,18 +63,13 @@ namespace InControl
 
 	public class InputControl : OneAxisInputControl
 	{
-		public InputControlType Target { get; }
-
-		internal InputControl(InputControlType target)
-		{
-			Target = target;
-		}
+		internal InputControl() { }
 	}
 
 	/// <summary>A stick: X (right positive) and Y (up positive).</summary>
 	public class TwoAxisInputControl
 	{
-		public float StateThreshold;
+		internal TwoAxisInputControl() { }
 
 		private Vector2 _value;
 		private Vector2 _lastValue;
@@ -102,7 +99,7 @@ namespace InControl
 			}
 		}
 
-		public void ClearInputState()
+		internal void ClearInputState()
 		{
 			_value = Vector2.zero;
 			_lastValue = Vector2.zero;
@@ -113,7 +110,7 @@ namespace InControl
 		{
 			_lastValue = _value;
 			_value = new Vector2(x, y);
-			_state = _value.magnitude > StateThreshold;
+			_state = _value.magnitude > 0f;
 		}
 	}
 
@@ -122,13 +119,11 @@ namespace InControl
 		private static readonly int ControlCount = Enum.GetValues(typeof(InputControlType)).Length;
 
 		/// <summary>The device reported when none is active: never attached, never any input.</summary>
-		public static readonly InputDevice Null = new InputDevice("None") { DeviceClass = InputDeviceClass.Unknown };
+		internal static readonly InputDevice Null = new InputDevice("None") { DeviceClass = InputDeviceClass.Unknown };
 
 		private readonly float[] _input = new float[ControlCount];
 		private readonly InputControl[] _controls = new InputControl[ControlCount];
 		private readonly TwoAxisInputControl _leftStick = new TwoAxisInputControl();
-
-		public string Name { get; set; }
 
 		public InputDeviceClass DeviceClass { get; set; } = InputDeviceClass.Controller;
 
@@ -141,16 +136,20 @@ namespace InControl
 
 		public float RightMotorSpeed { get; private set; }
 
+		private readonly string _name;
+
 		public InputDevice(string name)
 		{
-			Name = name;
+			_name = name;
 			for (int i = 0; i < ControlCount; i++)
 			{
-				_controls[i] = new InputControl((InputControlType)i);
+				_controls[i] = new InputControl();
 			}
 		}
 
-		public InputControl GetControl(InputControlType controlType) => _controls[(int)controlType];
+		public override string ToString() => _name;
+
+		internal InputControl GetControl(InputControlType controlType) => _controls[(int)controlType];
 
 		public InputControl Action1 => GetControl(InputControlType.Action1);
 
@@ -167,14 +166,6 @@ namespace InControl
 		public InputControl DPadLeft => GetControl(InputControlType.DPadLeft);
 
 		public InputControl DPadRight => GetControl(InputControlType.DPadRight);
-
-		public InputControl LeftBumper => GetControl(InputControlType.LeftBumper);
-
-		public InputControl RightBumper => GetControl(InputControlType.RightBumper);
-
-		public InputControl LeftTrigger => GetControl(InputControlType.LeftTrigger);
-
-		public InputControl RightTrigger => GetControl(InputControlType.RightTrigger);
 
 		/// <summary>The menu button: Start or Command.</summary>
 		public InputControl Command => GetControl(InputControlType.Command);

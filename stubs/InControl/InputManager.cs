@@ -23,9 +23,7 @@ namespace InControl
 
 		public static event Action<InputDevice> OnActiveDeviceChanged;
 
-		public static bool Enabled { get; set; } = true;
-
-		public static ulong CurrentTick { get; private set; }
+		private static ulong _tick;
 
 		public static InputDevice ActiveDevice => _activeDevice;
 
@@ -80,14 +78,10 @@ namespace InControl
 
 		private static void Update()
 		{
-			if (!Enabled)
-			{
-				return;
-			}
-			CurrentTick++;
+			_tick++;
 			foreach (InputDevice device in _devices)
 			{
-				device.Update(CurrentTick);
+				device.Update(_tick);
 			}
 			InputDevice active = _activeDevice;
 			foreach (InputDevice device in _devices)
@@ -120,8 +114,7 @@ namespace InControl
 			_devices.Clear();
 			_actionSets.Clear();
 			_activeDevice = InputDevice.Null;
-			CurrentTick = 0;
-			Enabled = true;
+			_tick = 0;
 		}
 	}
 }

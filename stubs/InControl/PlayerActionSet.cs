@@ -13,16 +13,14 @@ using UnityEngine;
 
 namespace InControl
 {
+	/// <summary>Keys and controller controls are listened for; a binding another action of the set holds is refused.</summary>
 	public class BindingListenOptions
 	{
-		public bool IncludeControllers = true;
-		public bool IncludeNonStandardControls = true;
-		public bool IncludeKeys = true;
+		internal BindingListenOptions() { }
+
 		public bool IncludeModifiersAsFirstClassKeys;
 		public bool IncludeUnknownControllers;
 		public uint MaxAllowedBindings;
-		public bool AllowDuplicateBindingsPerSet;
-		public bool UnsetDuplicateBindingsOnSet;
 
 		/// <summary>Return false to refuse the binding found (listening goes on unless the handler stops it).</summary>
 		public Func<PlayerAction, BindingSource, bool> OnBindingFound;
@@ -37,24 +35,19 @@ namespace InControl
 		private readonly HashSet<BindingSource> _heldAtListen = new HashSet<BindingSource>();
 		private BindingSource _replacing;
 
-		public string Name { get; }
+		internal string Name { get; }
 
-		public PlayerActionSet Owner { get; }
+		internal PlayerActionSet Owner { get; }
 
 		public ReadOnlyCollection<BindingSource> Bindings { get; }
-
-		/// <summary>Overrides the set's ListenOptions for this action when not null.</summary>
-		public BindingListenOptions ListenOptions;
 
 		public bool IsListeningForBinding { get; private set; }
 
 		public BindingSourceType LastInputType { get; private set; }
 
-		public InputDeviceClass LastDeviceClass { get; private set; }
-
 		public event Action OnBindingsChanged;
 
-		public PlayerAction(string name, PlayerActionSet owner)
+		internal PlayerAction(string name, PlayerActionSet owner)
 		{
 			Name = name;
 			Owner = owner;
@@ -118,22 +111,11 @@ namespace InControl
 
 		public bool HasBinding(BindingSource binding) => binding != null && _bindings.Contains(binding);
 
-		public void ClearBindings()
-		{
-			_bindings.Clear();
-			BindingsChanged();
-		}
-
-		public void ResetBindings()
+		internal void ResetBindings()
 		{
 			_bindings.Clear();
 			_bindings.AddRange(_defaultBindings);
 			BindingsChanged();
-		}
-
-		public void ListenForBinding()
-		{
-			ListenForBindingReplacing(null);
 		}
 
 		/// <summary>Listens for a new binding that takes the place of the given one.</summary>
@@ -171,7 +153,7 @@ namespace InControl
 
 		private void BindingsChanged() => OnBindingsChanged?.Invoke();
 
-		internal void Update(InputDevice device, bool enabled)
+		internal void Update(InputDevice device)
 		{
 			if (IsListeningForBinding)
 			{
@@ -181,31 +163,27 @@ namespace InControl
 			}
 			float value = 0f;
 			BindingSource source = null;
-			if (enabled)
+			foreach (BindingSource binding in _bindings)
 			{
-				foreach (BindingSource binding in _bindings)
+				float v = binding.GetValue(device);
+				if (Math.Abs(v) > Math.Abs(value))
 				{
-					float v = binding.GetValue(device);
-					if (Math.Abs(v) > Math.Abs(value))
-					{
-						value = v;
-						source = binding;
-					}
+					value = v;
+					source = binding;
 				}
 			}
 			Commit(value);
 			if (source != null && IsPressed)
 			{
 				LastInputType = source.BindingSourceType;
-				LastDeviceClass = source.BindingSourceType == BindingSourceType.KeyBindingSource ? InputDeviceClass.Keyboard : device.DeviceClass;
-				Owner?.NoteInput(LastInputType, LastDeviceClass);
+				Owner?.NoteInput(LastInputType, source.BindingSourceType == BindingSourceType.KeyBindingSource ? InputDeviceClass.Keyboard : device.DeviceClass);
 			}
 		}
 
 		private void Listen(InputDevice device)
 		{
-			BindingListenOptions options = ListenOptions ?? Owner?.ListenOptions ?? new BindingListenOptions();
-			List<BindingSource> pressed = PlayerActionSet.PressedSources(device, options);
+			BindingListenOptions options = Owner?.ListenOptions ?? new BindingListenOptions();
+			List<BindingSource> pressed = PlayerActionSet.PressedSources(device);
 			_heldAtListen.IntersectWith(pressed);
 			foreach (BindingSource binding in pressed)
 			{
@@ -232,11 +210,7 @@ namespace InControl
 					options.OnBindingRejected?.Invoke(this, binding, BindingSourceRejectionType.DuplicateBindingOnAction);
 					continue;
 				}
-				if (options.UnsetDuplicateBindingsOnSet)
-				{
-					Owner?.RemoveBindingFromAll(binding);
-				}
-				if (!options.AllowDuplicateBindingsPerSet && Owner != null && Owner.HasBinding(binding))
+				if (Owner != null && Owner.HasBinding(binding))
 				{
 					options.OnBindingRejected?.Invoke(this, binding, BindingSourceRejectionType.DuplicateBindingOnActionSet);
 					continue;
@@ -265,17 +239,14 @@ namespace InControl
 		private readonly PlayerAction _negativeY;
 		private readonly PlayerAction _positiveY;
 
-		public PlayerActionSet Owner { get; }
-
 		public BindingSourceType LastInputType { get; private set; }
 
-		internal PlayerTwoAxisAction(PlayerAction negativeX, PlayerAction positiveX, PlayerAction negativeY, PlayerAction positiveY, PlayerActionSet owner)
+		internal PlayerTwoAxisAction(PlayerAction negativeX, PlayerAction positiveX, PlayerAction negativeY, PlayerAction positiveY)
 		{
 			_negativeX = negativeX;
 			_positiveX = positiveX;
 			_negativeY = negativeY;
 			_positiveY = positiveY;
-			Owner = owner;
 		}
 
 		internal void Update()
@@ -305,24 +276,15 @@ namespace InControl
 
 		public BindingListenOptions ListenOptions = new BindingListenOptions();
 
-		/// <summary>The device this set reads; null means InputManager.ActiveDevice.</summary>
-		public InputDevice Device { get; set; }
-
-		public bool Enabled { get; set; } = true;
-
-		public ReadOnlyCollection<PlayerAction> Actions { get; }
-
 		public BindingSourceType LastInputType { get; private set; }
 
 		public InputDeviceClass LastDeviceClass { get; private set; }
 
-		public InputDevice ActiveDevice => Device ?? InputManager.ActiveDevice;
-
-		public bool IsListeningForBinding => _actions.Exists(a => a.IsListeningForBinding);
+		/// <summary>A set reads the active device.</summary>
+		public InputDevice ActiveDevice => InputManager.ActiveDevice;
 
 		protected PlayerActionSet()
 		{
-			Actions = _actions.AsReadOnly();
 			InputManager.AttachPlayerActionSet(this);
 		}
 
@@ -334,12 +296,12 @@ namespace InControl
 		public PlayerTwoAxisAction CreateTwoAxisPlayerAction(PlayerAction negativeXAction, PlayerAction positiveXAction, PlayerAction negativeYAction,
 			PlayerAction positiveYAction)
 		{
-			PlayerTwoAxisAction action = new PlayerTwoAxisAction(negativeXAction, positiveXAction, negativeYAction, positiveYAction, this);
+			PlayerTwoAxisAction action = new PlayerTwoAxisAction(negativeXAction, positiveXAction, negativeYAction, positiveYAction);
 			_twoAxisActions.Add(action);
 			return action;
 		}
 
-		public PlayerAction GetPlayerActionByName(string actionName) => _actions.Find(a => a.Name == actionName);
+		internal PlayerAction GetPlayerActionByName(string actionName) => _actions.Find(a => a.Name == actionName);
 
 		internal void AddAction(PlayerAction action)
 		{
@@ -371,15 +333,7 @@ namespace InControl
 			}
 		}
 
-		public bool HasBinding(BindingSource binding) => _actions.Exists(a => a.HasBinding(binding));
-
-		internal void RemoveBindingFromAll(BindingSource binding)
-		{
-			foreach (PlayerAction action in _actions)
-			{
-				action.RemoveBinding(binding);
-			}
-		}
+		internal bool HasBinding(BindingSource binding) => _actions.Exists(a => a.HasBinding(binding));
 
 		/// <summary>The bindings of every action as text: one line per action, its name then its bindings, tab-separated.</summary>
 		public string Save()
@@ -445,23 +399,20 @@ namespace InControl
 			LastDeviceClass = deviceClass;
 		}
 
-		internal List<BindingSource> PressedSources() => PressedSources(ActiveDevice, ListenOptions);
+		internal List<BindingSource> PressedSources() => PressedSources(ActiveDevice);
 
 		/// <summary>The keys held and the controls pushed past half way, as binding sources.</summary>
-		internal static List<BindingSource> PressedSources(InputDevice device, BindingListenOptions options)
+		internal static List<BindingSource> PressedSources(InputDevice device)
 		{
 			List<BindingSource> pressed = new List<BindingSource>();
-			if (options.IncludeKeys)
+			foreach (Key key in KeyInput.AllKeys)
 			{
-				foreach (Key key in KeyInput.AllKeys)
+				if (key != Key.None && KeyInput.IsDown(key))
 				{
-					if (key != Key.None && KeyInput.IsDown(key))
-					{
-						pressed.Add(new KeyBindingSource(key));
-					}
+					pressed.Add(new KeyBindingSource(key));
 				}
 			}
-			if (options.IncludeControllers && device != null)
+			if (device != null)
 			{
 				foreach (InputControlType control in Enum.GetValues(typeof(InputControlType)))
 				{
@@ -479,7 +430,7 @@ namespace InControl
 			InputDevice device = ActiveDevice;
 			foreach (PlayerAction action in _actions.ToArray())
 			{
-				action.Update(device, Enabled);
+				action.Update(device);
 			}
 			foreach (PlayerTwoAxisAction action in _twoAxisActions)
 			{

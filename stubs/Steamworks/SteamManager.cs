@@ -5,6 +5,8 @@ using UnityEngine;
 
 public class SteamManager : MonoBehaviour
 {
+	internal SteamManager() { } // reached by reflection (AddComponent)
+
 	public static bool Initialized => true;
 
 	/// <summary>Host API: the Steam overlay opened or closed; handlers run at once.</summary>

@@ -16,35 +16,31 @@ namespace Steamworks
 
 	public struct AppId_t
 	{
-		public uint m_AppId;
+		internal uint m_AppId;
 
-		public AppId_t(uint value)
+		internal AppId_t(uint value)
 		{
 			m_AppId = value;
 		}
-
-		public static explicit operator uint(AppId_t that) => that.m_AppId;
 
 		public override string ToString() => m_AppId.ToString();
 	}
 
 	public struct CSteamID
 	{
-		public ulong m_SteamID;
+		internal ulong m_SteamID;
 
-		public CSteamID(ulong id)
+		internal CSteamID(ulong id)
 		{
 			m_SteamID = id;
 		}
-
-		public static explicit operator ulong(CSteamID that) => that.m_SteamID;
 
 		public override string ToString() => m_SteamID.ToString();
 	}
 
 	public struct CGameID
 	{
-		public ulong m_GameID;
+		internal ulong m_GameID;
 
 		public CGameID(ulong id)
 		{
@@ -65,7 +61,6 @@ namespace Steamworks
 	{
 		public ulong m_nGameID;
 		public EResult m_eResult;
-		public CSteamID m_steamIDUser;
 	}
 
 	public struct UserAchievementStored_t
@@ -103,15 +98,13 @@ namespace Steamworks
 			return callback;
 		}
 
-		public void Unregister()
+		public void Dispose()
 		{
 			lock (_registered)
 			{
 				_registered.Remove(this);
 			}
 		}
-
-		public void Dispose() => Unregister();
 
 		internal static void Raise(T param)
 		{
@@ -251,7 +244,6 @@ namespace Steamworks
 			{
 				m_nGameID = SteamUtils.GetAppID().m_AppId,
 				m_eResult = EResult.k_EResultOK,
-				m_steamIDUser = SteamUser.GetSteamID(),
 			});
 			return true;
 		}
@@ -279,20 +271,6 @@ namespace Steamworks
 				pbAchieved = pchName != null && _achieved.Contains(pchName);
 			}
 			return !string.IsNullOrEmpty(pchName);
-		}
-
-		public static bool ClearAchievement(string pchName)
-		{
-			if (string.IsNullOrEmpty(pchName))
-			{
-				return false;
-			}
-			lock (_achieved)
-			{
-				_achieved.Remove(pchName);
-				_unstored.Remove(pchName);
-			}
-			return true;
 		}
 
 		/// <summary>Raises UserAchievementStored_t (next frame) for each achievement set since the last call.</summary>

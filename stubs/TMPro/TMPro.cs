@@ -1,4 +1,4 @@
-// Stand-in for TextMesh Pro (TMPro): text components keep their text, font, size and colour; ForceMeshUpdate
+// Stand-in for TextMesh Pro (TMPro): text components keep their text, font and colour; ForceMeshUpdate
 // fills textInfo with one entry per character (no glyph layout: positions are zero, whitespace is not
 // visible, four colour vertices per visible character); preferred sizes and bounds are zero (no font
 // metrics); vertex updates do nothing (nothing is drawn).
@@ -7,15 +7,16 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-	public class TMP_FontAsset : ScriptableObject { }
+	public class TMP_FontAsset : ScriptableObject
+	{
+		internal TMP_FontAsset() { } // reached by reflection (CreateInstance, Addressables placeholders)
+	}
 
 	[System.Flags]
 	public enum TMP_VertexDataUpdateFlags { None = 0, Vertices = 1, Uv0 = 2, Uv2 = 4, Uv4 = 8, Colors32 = 16, All = 255 }
 
 	public struct TMP_CharacterInfo
 	{
-		public char character;
-		public int index;
 		public bool isVisible;
 		public int materialReferenceIndex;
 		public int vertexIndex;
@@ -29,20 +30,22 @@ namespace TMPro
 
 	public class TMP_TextInfo
 	{
-		public int characterCount;
+		internal TMP_TextInfo() { }
+
 		public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
 		public TMP_MeshInfo[] meshInfo = new TMP_MeshInfo[0];
 	}
 
-	public abstract class TMP_Text : MaskableGraphic
+	public abstract class TMP_Text : Graphic
 	{
+		internal TMP_Text() { }
+
 		string m_Text = string.Empty;
 		bool m_Dirty = true;
 		readonly TMP_TextInfo m_TextInfo = new TMP_TextInfo();
 
 		public virtual string text { get => m_Text; set { m_Text = value ?? string.Empty; m_Dirty = true; } }
 		public TMP_FontAsset font { get; set; }
-		public float fontSize { get; set; } = 36f;
 
 		public float alpha {
 			get => color.a;
@@ -63,12 +66,11 @@ namespace TMPro
 		public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) {
 			var s = m_Text;
 			var info = m_TextInfo;
-			info.characterCount = s.Length;
 			info.characterInfo = new TMP_CharacterInfo[s.Length];
 			int visible = 0;
 			for (int i = 0; i < s.Length; i++) {
 				bool vis = !char.IsWhiteSpace(s[i]);
-				info.characterInfo[i] = new TMP_CharacterInfo { character = s[i], index = i, isVisible = vis, vertexIndex = vis ? visible * 4 : 0 };
+				info.characterInfo[i] = new TMP_CharacterInfo { isVisible = vis, vertexIndex = vis ? visible * 4 : 0 };
 				if (vis) visible++;
 			}
 			var colors = new Color32[visible * 4];
@@ -80,5 +82,8 @@ namespace TMPro
 		public void UpdateVertexData(TMP_VertexDataUpdateFlags flags) { }
 	}
 
-	public class TextMeshProUGUI : TMP_Text { }
+	public class TextMeshProUGUI : TMP_Text
+	{
+		internal TextMeshProUGUI() { } // reached by reflection (AddComponent)
+	}
 }

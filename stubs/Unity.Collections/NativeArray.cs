@@ -41,7 +41,6 @@ namespace Unity.Collections
 		T[] Buffer => m_Buffer ?? throw new InvalidOperationException();
 
 		public int Length => m_Buffer?.Length ?? 0;
-		public bool IsCreated => m_Buffer != null;
 
 		public T this[int index] {
 			get => Buffer[index];
@@ -50,14 +49,12 @@ namespace Unity.Collections
 
 		public void Dispose() { m_Buffer = null; }
 
-		public T[] ToArray() => (T[])Buffer.Clone();
-		public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)Buffer).GetEnumerator();
-		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+		internal T[] ToArray() => (T[])Buffer.Clone();
+		IEnumerator<T> IEnumerable<T>.GetEnumerator() => ((IEnumerable<T>)Buffer).GetEnumerator();
+		IEnumerator IEnumerable.GetEnumerator() => Buffer.GetEnumerator();
 
 		public bool Equals(NativeArray<T> other) => ReferenceEquals(m_Buffer, other.m_Buffer);
 		public override bool Equals(object obj) => obj is NativeArray<T> other && Equals(other);
 		public override int GetHashCode() => m_Buffer?.GetHashCode() ?? 0;
-		public static bool operator ==(NativeArray<T> left, NativeArray<T> right) => left.Equals(right);
-		public static bool operator !=(NativeArray<T> left, NativeArray<T> right) => !left.Equals(right);
 	}
 }

@@ -38,18 +38,23 @@ namespace UnityEngine.AI
 
 	public class NavMeshObstacle : Behaviour
 	{
+		internal NavMeshObstacle() { } // reached by reflection (AddComponent)
+
 		public bool carving { get; set; }
 		public Vector3 size { get; set; } = Vector3.one;
 	}
 
 	public class NavMeshAgent : Behaviour
 	{
+		const float TurnSpeed = 120f; // degrees a second
+
+		internal NavMeshAgent() { } // reached by reflection (AddComponent)
+
 		NavMeshPath m_Path = new NavMeshPath();
 		Vector3 m_NextPosition;
 		bool m_Placed;
 
 		public float speed { get; set; } = 3.5f;
-		public float angularSpeed { get; set; } = 120f;
 		public float acceleration { get; set; } = 8f;
 		public float stoppingDistance { get; set; }
 		public bool updatePosition { get; set; } = true;
@@ -146,7 +151,7 @@ namespace UnityEngine.AI
 			if (updatePosition) transform.position = m_NextPosition;
 			var flat = new Vector3(dir.x, 0f, dir.z);
 			if (updateRotation && flat.sqrMagnitude > 1e-8f)
-				transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(flat), angularSpeed * dt);
+				transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(flat), TurnSpeed * dt);
 		}
 	}
 }

@@ -4,9 +4,8 @@
 // (Addressables.RegisterFailure) fails (Status Failed, OperationException an InvalidKeyException, Result
 // default); any other key returns a blank placeholder of the asked type, made once per key and type
 // (GameObject: a prefab from EngineLoop.NewPrefab; a component type: such a prefab carrying it;
-// ScriptableObject types: CreateInstance; other assets: a new empty one), named after the key. Completed
-// handlers added after completion run at once. EngineLoop.Reset forgets registrations, placeholders and
-// pending loads.
+// ScriptableObject types: CreateInstance; other assets: a new empty one), named after the key.
+// EngineLoop.Reset forgets registrations, placeholders and pending loads.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -23,19 +22,13 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 	{
 		internal AsyncOperationStatus Status;
 		internal bool IsDone;
-		internal bool Released;
 		internal object Result;
 		internal Exception Exception;
 		internal int RequestFrame;
 		internal Func<object> Produce;
-		readonly List<Action> m_Completed = new List<Action>();
 		readonly TaskCompletionSource<object> m_Tcs = new TaskCompletionSource<object>();
 
 		internal Task<object> Task => m_Tcs.Task;
-
-		internal void OnCompleted(Action a) {
-			if (IsDone) a(); else m_Completed.Add(a);
-		}
 
 		internal void Complete() {
 			if (IsDone) return;
@@ -44,12 +37,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 			Status = Exception == null ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
 			IsDone = true;
 			m_Tcs.TrySetResult(Result);
-			var handlers = m_Completed.ToArray();
-			m_Completed.Clear();
-			foreach (var h in handlers) {
-				try { h(); }
-				catch (Exception e) { Debug.LogException(e); }
-			}
 		}
 	}
 
@@ -58,21 +45,14 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 		internal readonly AddressablesOperation m_Op;
 		internal AsyncOperationHandle(AddressablesOperation op) { m_Op = op; }
 
-		public bool IsValid() => m_Op != null && !m_Op.Released;
 		public bool IsDone => m_Op != null && m_Op.IsDone;
 		public AsyncOperationStatus Status => m_Op?.Status ?? AsyncOperationStatus.None;
 		public TObject Result => m_Op != null && m_Op.Result is TObject t ? t : default;
 		public Exception OperationException => m_Op?.Exception;
-		public float PercentComplete => IsDone ? 1f : 0f;
 
 		// Completes with the result (default on failure), as Addressables' Task does.
 		public Task<TObject> Task => m_Op == null ? System.Threading.Tasks.Task.FromResult<TObject>(default)
 			: m_Op.Task.ContinueWith(t => t.Result is TObject r ? r : default, TaskContinuationOptions.ExecuteSynchronously);
-
-		public event Action<AsyncOperationHandle<TObject>> Completed {
-			add { var self = this; var v = value; m_Op?.OnCompleted(() => v(self)); }
-			remove { }
-		}
 	}
 }
 
@@ -134,7 +114,6 @@ namespace UnityEngine.AddressableAssets
 
 		public static void Release<TObject>(AsyncOperationHandle<TObject> handle) {
 			if (handle.m_Op == null) return;
-			handle.m_Op.Released = true;
 			s_Pending.Remove(handle.m_Op);
 		}
 

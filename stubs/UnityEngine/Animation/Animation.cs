@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Animation (legacy), AnimationState and AnimationClip: the component keeps its states
-// (created on first use by name) with their stored time, weight, speed and enabled flag; Play enables the first state,
-// Sample does nothing; a clip keeps its frame rate and a length of one second.
+// (created on first use by name) with their stored time, weight, speed and enabled flag, each a second long; Play
+// enables the first state, Sample does nothing; a clip keeps its frame rate and a length of one second.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -8,33 +8,36 @@ namespace UnityEngine
 {
 	public class AnimationClip : Object
 	{
+		internal AnimationClip() { }
+
 		public float frameRate { get; set; } = 60f;
 		public float length => Animator.ClipLength;
 	}
 
 	public class AnimationState
 	{
-		public string name { get; set; }
-		public AnimationClip clip { get; set; }
+		internal AnimationState() { }
+
+		internal string name { get; set; }
 		public bool enabled { get; set; }
 		public float weight { get; set; }
 		public float speed { get; set; } = 1f;
 		public float time { get; set; }
-		public float length => clip != null ? clip.length : Animator.ClipLength;
 
 		public float normalizedTime
 		{
-			get => time / length;
-			set => time = value * length;
+			get => time / Animator.ClipLength;
+			set => time = value * Animator.ClipLength;
 		}
 	}
 
 	public class Animation : Behaviour, IEnumerable
 	{
+		internal Animation() { } // reached by reflection (AddComponent)
+
 		readonly List<AnimationState> m_States = new List<AnimationState>();
 
 		public bool playAutomatically { get; set; } = true;
-		public AnimationClip clip { get; set; }
 
 		public AnimationState this[string name]
 		{
@@ -50,7 +53,6 @@ namespace UnityEngine
 
 		public bool Play()
 		{
-			if (clip != null && m_States.Count == 0) m_States.Add(new AnimationState { name = clip.name, clip = clip });
 			if (m_States.Count == 0) return false;
 			AnimationState first = m_States[0];
 			first.enabled = true;

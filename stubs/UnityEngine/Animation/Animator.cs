@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Animator and its value types (AnimatorStateInfo, AnimatorClipInfo, AnimatorTransitionInfo,
-// AnimatorControllerParameter(+Type), RuntimeAnimatorController, AnimatorCullingMode): a parameter store, and per layer
+// AnimatorControllerParameter, RuntimeAnimatorController, AnimatorCullingMode): a parameter store, and per layer
 // the state last set by Play/CrossFade*, whose time advances by speed in the frame loop's update (while the Animator is
 // enabled and active) and in Update(dt); every state's clip lasts one second; no cross-fades (they complete at once);
 // a controller holds the states HasState knows (RuntimeAnimatorController.AddState) and exit-time transitions
@@ -19,22 +19,11 @@ namespace UnityEngine
 		CullCompletely = 2,
 	}
 
-	public enum AnimatorControllerParameterType
-	{
-		Float = 1,
-		Int = 3,
-		Bool = 4,
-		Trigger = 9,
-	}
-
 	public class AnimatorControllerParameter
 	{
-		public string name { get; set; }
-		public int nameHash => Animator.StringToHash(name);
-		public AnimatorControllerParameterType type { get; set; }
-		public float defaultFloat { get; set; }
-		public int defaultInt { get; set; }
-		public bool defaultBool { get; set; }
+		internal AnimatorControllerParameter(int hash) { nameHash = hash; }
+
+		public int nameHash { get; }
 	}
 
 	public class RuntimeAnimatorController : Object
@@ -74,10 +63,8 @@ namespace UnityEngine
 	public struct AnimatorClipInfo
 	{
 		internal AnimationClip m_Clip;
-		internal float m_Weight;
 
 		public AnimationClip clip => m_Clip;
-		public float weight => m_Weight;
 	}
 
 	public struct AnimatorTransitionInfo
@@ -87,6 +74,8 @@ namespace UnityEngine
 
 	public class Animator : Behaviour
 	{
+		internal Animator() { } // reached by reflection (AddComponent)
+
 		// Every state's clip length in seconds (the assets' clip lengths are not known).
 		internal const float ClipLength = 1f;
 
@@ -101,8 +90,6 @@ namespace UnityEngine
 
 		sealed class Param
 		{
-			public string name;
-			public AnimatorControllerParameterType type;
 			public float f;
 			public int i;
 			public bool b;
@@ -142,36 +129,35 @@ namespace UnityEngine
 		}
 
 		// ---- parameters ----
-		Param GetParam(int id, AnimatorControllerParameterType type, string name)
+		Param GetParam(int id)
 		{
 			if (!m_Params.TryGetValue(id, out Param p)) {
-				p = new Param { name = name ?? id.ToString(), type = type };
+				p = new Param();
 				m_Params[id] = p;
 				m_ParamOrder.Add(id);
 			}
-			else if (name != null && p.name != name) p.name = name;
 			return p;
 		}
 
-		public void SetFloat(string name, float value) => GetParam(StringToHash(name), AnimatorControllerParameterType.Float, name).f = value;
-		public void SetFloat(int id, float value) => GetParam(id, AnimatorControllerParameterType.Float, null).f = value;
+		public void SetFloat(string name, float value) => GetParam(StringToHash(name)).f = value;
+		public void SetFloat(int id, float value) => GetParam(id).f = value;
 		public float GetFloat(string name) => GetFloat(StringToHash(name));
 		public float GetFloat(int id) => m_Params.TryGetValue(id, out Param p) ? p.f : 0f;
 
-		public void SetBool(string name, bool value) => GetParam(StringToHash(name), AnimatorControllerParameterType.Bool, name).b = value;
-		public void SetBool(int id, bool value) => GetParam(id, AnimatorControllerParameterType.Bool, null).b = value;
+		public void SetBool(string name, bool value) => GetParam(StringToHash(name)).b = value;
+		public void SetBool(int id, bool value) => GetParam(id).b = value;
 		public bool GetBool(string name) => GetBool(StringToHash(name));
 		public bool GetBool(int id) => m_Params.TryGetValue(id, out Param p) && p.b;
 
-		public void SetInteger(string name, int value) => GetParam(StringToHash(name), AnimatorControllerParameterType.Int, name).i = value;
-		public void SetInteger(int id, int value) => GetParam(id, AnimatorControllerParameterType.Int, null).i = value;
+		public void SetInteger(string name, int value) => GetParam(StringToHash(name)).i = value;
+		public void SetInteger(int id, int value) => GetParam(id).i = value;
 		public int GetInteger(string name) => GetInteger(StringToHash(name));
 		public int GetInteger(int id) => m_Params.TryGetValue(id, out Param p) ? p.i : 0;
 
-		public void SetTrigger(string name) => GetParam(StringToHash(name), AnimatorControllerParameterType.Trigger, name).b = true;
-		public void SetTrigger(int id) => GetParam(id, AnimatorControllerParameterType.Trigger, null).b = true;
-		public void ResetTrigger(string name) => GetParam(StringToHash(name), AnimatorControllerParameterType.Trigger, name).b = false;
-		public void ResetTrigger(int id) => GetParam(id, AnimatorControllerParameterType.Trigger, null).b = false;
+		public void SetTrigger(string name) => GetParam(StringToHash(name)).b = true;
+		public void SetTrigger(int id) => GetParam(id).b = true;
+		public void ResetTrigger(string name) => GetParam(StringToHash(name)).b = false;
+		public void ResetTrigger(int id) => GetParam(id).b = false;
 
 		public int parameterCount => m_Params.Count;
 
@@ -180,10 +166,7 @@ namespace UnityEngine
 			get
 			{
 				var result = new AnimatorControllerParameter[m_ParamOrder.Count];
-				for (int k = 0; k < result.Length; k++) {
-					Param p = m_Params[m_ParamOrder[k]];
-					result[k] = new AnimatorControllerParameter { name = p.name, type = p.type, defaultFloat = p.f, defaultInt = p.i, defaultBool = p.b };
-				}
+				for (int k = 0; k < result.Length; k++) result[k] = new AnimatorControllerParameter(m_ParamOrder[k]);
 				return result;
 			}
 		}
@@ -210,7 +193,6 @@ namespace UnityEngine
 		}
 
 		public void SetLayerWeight(int layerIndex, float weight) => Layer(layerIndex).weight = weight;
-		public float GetLayerWeight(int layerIndex) => Layer(layerIndex).weight;
 
 		// ---- states ----
 		void SetState(int layer, string name, int fullPath, int shortName, float? time)
@@ -274,7 +256,7 @@ namespace UnityEngine
 		{
 			LayerState s = Layer(layerIndex);
 			if (s.clip == null) s.clip = new AnimationClip { name = s.name };
-			return new[] { new AnimatorClipInfo { m_Clip = s.clip, m_Weight = 1f } };
+			return new[] { new AnimatorClipInfo { m_Clip = s.clip } };
 		}
 
 		// Advances every layer's state time by deltaTime times speed.

@@ -1,13 +1,13 @@
 // Stand-in for UnityEngine.Playables (PlayableDirector, PlayState, DirectorUpdateMode, PlayableGraph) and
 // UnityEngine.Animations (AnimationClipPlayable, AnimationPlayableOutput): a director's time runs on game time in the
-// frame loop's update while it plays (and it is enabled and active), and it stops at its duration (default one second),
-// raising `stopped`; playOnAwake starts it when it awakes. Graphs and playables keep their values.
+// frame loop's update while it plays (and it is enabled and active), and it stops at its duration (one second),
+// raising `stopped`; it starts when it awakes (play on awake). Graphs and playables keep their values.
 using System;
 using System.Runtime.CompilerServices;
 
 namespace UnityEngine.Playables
 {
-	public enum PlayState
+	internal enum PlayState
 	{
 		Paused = 0,
 		Playing = 1,
@@ -20,42 +20,35 @@ namespace UnityEngine.Playables
 
 	public class PlayableDirector : Behaviour
 	{
+		const double Duration = 1.0;
+
+		internal PlayableDirector() { } // reached by reflection (AddComponent)
+
 		bool m_Active;
+		PlayState m_State = PlayState.Paused;
 
 		public double time { get; set; }
-		public double duration { get; set; } = 1.0;
-		public PlayState state { get; private set; } = PlayState.Paused;
-		public bool playOnAwake { get; set; } = true;
 
 		public event Action<PlayableDirector> stopped;
 
 		public void Play()
 		{
 			m_Active = true;
-			state = PlayState.Playing;
+			m_State = PlayState.Playing;
 		}
 
-		public void Pause()
-		{
-			if (state != PlayState.Playing) return;
-			state = PlayState.Paused;
-		}
-
-		public void Stop()
+		internal void Stop()
 		{
 			bool wasActive = m_Active;
 			m_Active = false;
-			state = PlayState.Paused;
+			m_State = PlayState.Paused;
 			time = 0.0;
 			if (wasActive) stopped?.Invoke(this);
 		}
 
 		public void RebuildGraph() { }
 
-		internal override void OnEngineAwake()
-		{
-			if (playOnAwake) Play();
-		}
+		internal override void OnEngineAwake() => Play();
 
 		internal override void OnEngineEnable() => LiveComponents<PlayableDirector>.Add(this);
 		internal override void OnEngineDisable() => LiveComponents<PlayableDirector>.Remove(this);
@@ -68,9 +61,9 @@ namespace UnityEngine.Playables
 			double dt = Time.deltaTime;
 			foreach (PlayableDirector d in LiveComponents<PlayableDirector>.Snapshot()) {
 				if (!Object.IsAlive(d) || !d.isActiveAndEnabled) continue;
-				if (d.state != PlayState.Playing) continue;
+				if (d.m_State != PlayState.Playing) continue;
 				d.time += dt;
-				if (d.time >= d.duration) d.Stop();
+				if (d.time >= Duration) d.Stop();
 			}
 		}
 	}

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Component and UnityEngine.Behaviour: the component side of the GameObject graph
-// (gameObject, transform, tag, GetComponent* family) and the enabled flag with OnEnable/OnDisable.
+// (gameObject, transform, GetComponent* family) and the enabled flag with OnEnable/OnDisable.
 using System;
 using System.Collections.Generic;
 
@@ -15,7 +15,7 @@ namespace UnityEngine
         internal bool m_Started;
         internal bool m_StartQueued;
 
-        public Component()
+        internal Component()
         {
             m_GameObject = s_Constructing;
             s_Constructing = null;
@@ -23,9 +23,6 @@ namespace UnityEngine
 
         public GameObject gameObject => m_GameObject;
         public Transform transform => m_GameObject?.m_Transform;
-
-        public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
-        public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
 
         // Whether the lifecycle treats the component as enabled (Behaviour overrides; other components always are).
         internal virtual bool LifecycleEnabled => true;
@@ -59,16 +56,12 @@ namespace UnityEngine
         public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
         public Component GetComponentInParent(Type t) => m_GameObject.GetComponentInParent(t, false);
         public Component GetComponentInParent(Type t, bool includeInactive) => m_GameObject.GetComponentInParent(t, includeInactive);
-        public T[] GetComponentsInParent<T>() => m_GameObject.GetComponentsInParent<T>(false);
-        public T[] GetComponentsInParent<T>(bool includeInactive) => m_GameObject.GetComponentsInParent<T>(includeInactive);
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInParent(includeInactive, results);
-
-        public void SendMessage(string methodName) => EngineLoop.SendMessage(m_GameObject, methodName, null);
-        public void SendMessage(string methodName, object value) => EngineLoop.SendMessage(m_GameObject, methodName, value);
     }
 
     public partial class Behaviour : Component
     {
+        internal Behaviour() { }
+
         internal bool m_Enabled = true;
 
         internal override bool LifecycleEnabled => m_Enabled;

@@ -4,12 +4,9 @@ using System;
 
 namespace UnityEngine
 {
-    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
-
     public static class Debug
     {
         public static bool developerConsoleVisible { get; set; }
-        public static bool isDebugBuild => false;
 
         static void Write(string prefix, object message, Object context)
         {
@@ -20,13 +17,10 @@ namespace UnityEngine
 
         public static void Log(object message) => Write("", message, null);
         public static void Log(object message, Object context) => Write("", message, context);
-        public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args), null);
         public static void LogWarning(object message) => Write("Warning: ", message, null);
         public static void LogWarning(object message, Object context) => Write("Warning: ", message, context);
-        public static void LogWarningFormat(string format, params object[] args) => Write("Warning: ", string.Format(format, args), null);
         public static void LogError(object message) => Write("Error: ", message, null);
         public static void LogError(object message, Object context) => Write("Error: ", message, context);
-        public static void LogErrorFormat(string format, params object[] args) => Write("Error: ", string.Format(format, args), null);
         public static void LogException(Exception exception) => LogException(exception, null);
 
         public static void LogException(Exception exception, Object context)
@@ -51,7 +45,6 @@ namespace UnityEngine
         }
 
         public static void ClearDeveloperConsole() { }
-        public static void Break() { }
 
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }

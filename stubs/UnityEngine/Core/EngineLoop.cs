@@ -26,15 +26,15 @@ namespace UnityEngine
         public static float FrameTime { get; set; } = 1f / 60f;
         // A frame lasts at least this long in real time, so thread-pool work and Task.Delay (file IO in the save
         // handlers, async platform init) progress beside the frames as they do in a running game.
-        public static int MinRealFrameMilliseconds { get; set; } = 1;
+        const int MinRealFrameMilliseconds = 1;
         public static bool QuitRequested { get; internal set; }
         public static readonly List<Exception> LoggedExceptions = new List<Exception>();
 
-        public static event Action EarlyUpdate;
-        public static event Action FixedStep;
-        public static event Action Update;
-        public static event Action LateUpdate;
-        public static event Action Resetting;
+        internal static event Action EarlyUpdate;
+        internal static event Action FixedStep;
+        internal static event Action Update;
+        internal static event Action LateUpdate;
+        internal static event Action Resetting;
 
         static readonly Dictionary<Type, MessageTable> s_Tables = new Dictionary<Type, MessageTable>();
         static readonly Dictionary<(Type, string, int), MethodInfo> s_Methods = new Dictionary<(Type, string, int), MethodInfo>();
@@ -106,24 +106,21 @@ namespace UnityEngine
                 Time.BeginFixedStep();
                 ForEachBehaviour(t => t.FixedUpdate);
                 Raise(FixedStep);
-                ResumeCoroutines(WaitFixed);
                 Time.EndFixedStep();
             }
 
             ForEachBehaviour(t => t.Update);
-            ResumeCoroutines(WaitFrame);
+            ResumeCoroutines();
             s_Context.RunQueued();
             Raise(Update);
             ForEachBehaviour(t => t.LateUpdate);
             Raise(LateUpdate);
-            ResumeCoroutines(WaitEndOfFrame);
             ProcessDestroys();
 
             if (QuitRequested && !s_QuitHandled)
             {
                 s_QuitHandled = true;
                 ForEachBehaviour(t => t.OnApplicationQuit, true);
-                Application.RaiseQuitting();
                 PlayerPrefs.Save();
             }
         }
@@ -616,7 +613,7 @@ namespace UnityEngine
         }
 
         // ---------------------------------------------------------------- coroutines
-        const int WaitFrame = 0, WaitSeconds = 1, WaitFixed = 2, WaitEndOfFrame = 3, WaitCoroutine = 4, WaitCustom = 5, WaitAsync = 6;
+        const int WaitFrame = 0, WaitSeconds = 1, WaitCoroutine = 2, WaitCustom = 3, WaitAsync = 4;
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
         {
@@ -674,12 +671,6 @@ namespace UnityEngine
                     co.m_WaitKind = WaitSeconds;
                     co.m_Until = Time.timeAsDouble + w.m_Seconds;
                     break;
-                case WaitForFixedUpdate _:
-                    co.m_WaitKind = WaitFixed;
-                    break;
-                case WaitForEndOfFrame _:
-                    co.m_WaitKind = WaitEndOfFrame;
-                    break;
                 case Coroutine other:
                     if (other.m_Done) co.m_WaitKind = WaitFrame;
                     else
@@ -709,7 +700,8 @@ namespace UnityEngine
             }
         }
 
-        static void ResumeCoroutines(int phase)
+        // Once a frame, after Update: each coroutine whose wait is over goes on.
+        static void ResumeCoroutines()
         {
             s_Pass++;
             if (s_Coroutines.Count == 0) return;
@@ -722,26 +714,20 @@ namespace UnityEngine
                 switch (co.m_WaitKind)
                 {
                     case WaitFrame:
-                        resume = phase == WaitFrame && frame > co.m_Frame;
+                        resume = frame > co.m_Frame;
                         break;
                     case WaitSeconds:
-                        resume = phase == WaitFrame && frame > co.m_Frame && Time.timeAsDouble >= co.m_Until - 1e-6;
-                        break;
-                    case WaitFixed:
-                        resume = phase == WaitFixed;
-                        break;
-                    case WaitEndOfFrame:
-                        resume = phase == WaitEndOfFrame;
+                        resume = frame > co.m_Frame && Time.timeAsDouble >= co.m_Until - 1e-6;
                         break;
                     case WaitCustom:
-                        if (phase == WaitFrame && frame > co.m_Frame)
+                        if (frame > co.m_Frame)
                         {
                             try { resume = !((CustomYieldInstruction)co.m_Wait).keepWaiting; }
                             catch (Exception e) { ReportException(e); StopCoroutine(co); }
                         }
                         break;
                     case WaitAsync:
-                        resume = phase == WaitFrame && ((AsyncOperation)co.m_Wait).isDone;
+                        resume = ((AsyncOperation)co.m_Wait).isDone;
                         break;
                 }
                 if (resume) Advance(co);

@@ -1,5 +1,4 @@
-// Stand-in for small UnityEngine enums used by the scripts: HideFlags, Space, RuntimePlatform, PrimitiveType,
-// SendMessageOptions.
+// Stand-in for small UnityEngine enums used by the scripts: HideFlags, Space, RuntimePlatform, PrimitiveType.
 using System;
 
 namespace UnityEngine
@@ -39,6 +38,4 @@ namespace UnityEngine
     }
 
     public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
-
-    public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
 }

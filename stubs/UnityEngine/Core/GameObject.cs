@@ -52,8 +52,6 @@ namespace UnityEngine
             set => m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value;
         }
 
-        public bool CompareTag(string tag) => m_Tag == tag;
-
         public Scene scene => m_Scene == null ? default : new Scene(m_Scene.handle);
 
         public bool activeSelf => m_ActiveSelf;
@@ -306,29 +304,6 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var list = new List<T>();
-            GetComponentsInParent(includeInactive, list);
-            return list.ToArray();
-        }
-
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                GameObject g = t.m_GameObject;
-                if (!includeInactive && !g.activeInHierarchy) continue;
-                foreach (Component c in g.m_Components) if (c is T r) results.Add(r);
-            }
-        }
-
-        public void SendMessage(string methodName) => EngineLoop.SendMessage(this, methodName, null);
-        public void SendMessage(string methodName, object value) => EngineLoop.SendMessage(this, methodName, value);
-
         // ---- Find ----
         public static GameObject Find(string name)
         {
@@ -338,23 +313,6 @@ namespace UnityEngine
                 if (t.name == name) return t.gameObject;
             }
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (Object o in EngineLoop.FindLive(typeof(Transform), false))
-                if (((Transform)o).m_GameObject.m_Tag == tag) return ((Transform)o).m_GameObject;
-            return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var list = new List<GameObject>();
-            foreach (Object o in EngineLoop.FindLive(typeof(Transform), false))
-                if (((Transform)o).m_GameObject.m_Tag == tag) list.Add(((Transform)o).m_GameObject);
-            return list.ToArray();
         }
     }
 }

@@ -1,6 +1,6 @@
-// Stand-in for UnityEngine.Input and KeyCode: reports nothing unless the host sets keys, buttons, axes or mouse
-// buttons (Input.SetKey/SetButton/SetAxis/SetMouseButton); the state is latched at the start of each frame, so
-// GetKeyDown/GetKeyUp are true only in the frame the state changed.
+// Stand-in for UnityEngine.Input and KeyCode: reports nothing unless the host sets keys or buttons
+// (Input.SetKey/SetButton); the state is latched at the start of each frame, so GetKeyDown/GetKeyUp are true only
+// in the frame the state changed. Axes and mouse buttons stay at rest.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -26,24 +26,17 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyCode> s_KeysSet = new HashSet<KeyCode>(), s_Keys = new HashSet<KeyCode>(), s_KeysPrev = new HashSet<KeyCode>();
         static readonly HashSet<string> s_ButtonsSet = new HashSet<string>(), s_Buttons = new HashSet<string>(), s_ButtonsPrev = new HashSet<string>();
-        static readonly HashSet<int> s_MouseSet = new HashSet<int>(), s_Mouse = new HashSet<int>(), s_MousePrev = new HashSet<int>();
-        static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition { get; set; }
-        public static Vector2 mouseScrollDelta { get; set; }
-        public static string inputString => "";
 
         // ---- host API ----
         public static void SetKey(KeyCode key, bool down) { if (down) s_KeysSet.Add(key); else s_KeysSet.Remove(key); }
         public static void SetButton(string name, bool down) { if (down) s_ButtonsSet.Add(name); else s_ButtonsSet.Remove(name); }
-        public static void SetAxis(string name, float value) => s_Axes[name] = value;
-        public static void SetMouseButton(int button, bool down) { if (down) s_MouseSet.Add(button); else s_MouseSet.Remove(button); }
 
         internal static void BeginFrame()
         {
             Latch(s_KeysSet, s_Keys, s_KeysPrev);
             Latch(s_ButtonsSet, s_Buttons, s_ButtonsPrev);
-            Latch(s_MouseSet, s_Mouse, s_MousePrev);
         }
 
         static void Latch<T>(HashSet<T> set, HashSet<T> now, HashSet<T> prev)
@@ -58,8 +51,6 @@ namespace UnityEngine
         {
             s_KeysSet.Clear(); s_Keys.Clear(); s_KeysPrev.Clear();
             s_ButtonsSet.Clear(); s_Buttons.Clear(); s_ButtonsPrev.Clear();
-            s_MouseSet.Clear(); s_Mouse.Clear(); s_MousePrev.Clear();
-            s_Axes.Clear();
             mousePosition = Vector3.zero;
         }
 
@@ -70,13 +61,9 @@ namespace UnityEngine
         public static bool GetButton(string buttonName) => s_Buttons.Contains(buttonName);
         public static bool GetButtonDown(string buttonName) => s_Buttons.Contains(buttonName) && !s_ButtonsPrev.Contains(buttonName);
         public static bool GetButtonUp(string buttonName) => !s_Buttons.Contains(buttonName) && s_ButtonsPrev.Contains(buttonName);
-        public static bool GetMouseButton(int button) => s_Mouse.Contains(button);
-        public static bool GetMouseButtonDown(int button) => s_Mouse.Contains(button) && !s_MousePrev.Contains(button);
-        public static bool GetMouseButtonUp(int button) => !s_Mouse.Contains(button) && s_MousePrev.Contains(button);
-        public static float GetAxis(string axisName) => s_Axes.TryGetValue(axisName, out float v) ? v : 0f;
-        public static float GetAxisRaw(string axisName) => s_Axes.TryGetValue(axisName, out float v) ? (v > 0 ? 1f : v < 0 ? -1f : 0f) : 0f;
-
-        public static bool anyKey => s_Keys.Count > 0 || s_Buttons.Count > 0 || s_Mouse.Count > 0;
+        public static bool GetMouseButton(int button) => false;
+        public static float GetAxis(string axisName) => 0f;
+        public static float GetAxisRaw(string axisName) => 0f;
 
         public static bool anyKeyDown
         {
@@ -84,7 +71,6 @@ namespace UnityEngine
             {
                 foreach (KeyCode k in s_Keys) if (!s_KeysPrev.Contains(k)) return true;
                 foreach (string b in s_Buttons) if (!s_ButtonsPrev.Contains(b)) return true;
-                foreach (int m in s_Mouse) if (!s_MousePrev.Contains(m)) return true;
                 return false;
             }
         }

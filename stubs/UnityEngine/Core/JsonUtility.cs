@@ -39,7 +39,7 @@ namespace UnityEngine
             return obj;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
+        internal static void FromJsonOverwrite(string json, object objectToOverwrite)
         {
             if (string.IsNullOrEmpty(json) || objectToOverwrite == null) return;
             using (JsonDocument doc = Parse(json)) ReadInto(doc.RootElement, objectToOverwrite, objectToOverwrite.GetType());

@@ -19,7 +19,7 @@ namespace UnityEngine
         static readonly List<WeakReference<Object>> s_Assets = new List<WeakReference<Object>>();
         static int s_AssetsCompactAt = 1024;
 
-        public Object()
+        internal Object()
         {
             m_InstanceID = ++s_NextInstanceId;
             if (this is Component || this is GameObject) return;

@@ -8,12 +8,6 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public class ResourceRequest : AsyncOperation
-    {
-        internal Object m_Asset;
-        public Object asset => m_Asset;
-    }
-
     public static class Resources
     {
         static readonly Dictionary<string, Object> s_Loaded = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
@@ -39,15 +33,6 @@ namespace UnityEngine
             EngineLoop.ScriptableObjectCreated(so);
             s_Loaded[key] = so;
             return so;
-        }
-
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var req = new ResourceRequest();
-            EngineLoop.AddAsync(req, op => { req.m_Asset = Load(path, type); return true; });
-            return req;
         }
 
         public static void UnloadAsset(Object assetToUnload) { }

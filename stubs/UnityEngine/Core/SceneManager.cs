@@ -216,8 +216,6 @@ namespace UnityEngine.SceneManagement
             EngineLoop.AddAsync(op, o =>
             {
                 if (sd.unloaded) return true;
-                o.progress = 0.9f;
-                if (!o.allowSceneActivation) return false;
                 DoLoad(e, sd, mode);
                 return true;
             });

@@ -7,28 +7,18 @@ namespace UnityEngine
         static double s_Time, s_Unscaled, s_Fixed, s_LevelLoad, s_SavedTime;
         static float s_DeltaTime, s_UnscaledDelta, s_SavedDelta;
         static float s_TimeScale = 1f;
-        static bool s_InFixed;
 
         public static float deltaTime => s_DeltaTime;
         public static float time => (float)s_Time;
-        public static double timeAsDouble => s_Time;
+        internal static double timeAsDouble => s_Time;
         public static float unscaledDeltaTime => s_UnscaledDelta;
         public static float unscaledTime => (float)s_Unscaled;
         public static double unscaledTimeAsDouble => s_Unscaled;
         public static float realtimeSinceStartup => (float)s_Unscaled;
-        public static double realtimeSinceStartupAsDouble => s_Unscaled;
         public static float timeSinceLevelLoad => (float)(s_Time - s_LevelLoad);
-        public static double timeSinceLevelLoadAsDouble => s_Time - s_LevelLoad;
-        public static float fixedTime => (float)s_Fixed;
-        public static double fixedTimeAsDouble => s_Fixed;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float smoothDeltaTime => s_DeltaTime;
-        public static bool inFixedTimeStep => s_InFixed;
         public static int frameCount { get; private set; }
         public static int renderedFrameCount => frameCount;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
-        public static float captureDeltaTime { get; set; }
 
         public static float timeScale
         {
@@ -47,7 +37,6 @@ namespace UnityEngine
 
         internal static void BeginFixedStep()
         {
-            s_InFixed = true;
             s_SavedDelta = s_DeltaTime;
             s_SavedTime = s_Time;
             s_Fixed += fixedDeltaTime;
@@ -57,7 +46,6 @@ namespace UnityEngine
 
         internal static void EndFixedStep()
         {
-            s_InFixed = false;
             s_DeltaTime = s_SavedDelta;
             s_Time = s_SavedTime;
         }
@@ -71,7 +59,6 @@ namespace UnityEngine
             s_TimeScale = 1f;
             fixedDeltaTime = 0.02f;
             frameCount = 0;
-            s_InFixed = false;
         }
     }
 }

@@ -140,13 +140,6 @@ namespace UnityEngine
             Changed();
         }
 
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation)
-        {
-            m_LocalPosition = localPosition;
-            this.localRotation = localRotation;
-            Changed();
-        }
-
         // ---- conversions ----
         public Vector3 TransformPoint(Vector3 position) => localToWorldMatrix.MultiplyPoint3x4(position);
         public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
@@ -221,7 +214,9 @@ namespace UnityEngine
         // ---- hierarchy ----
         public Transform parent { get => m_Parent; set => SetParent(value, true); }
 
-        public Transform root
+        public int childCount => m_Children.Count;
+
+        internal Transform root
         {
             get
             {
@@ -230,8 +225,6 @@ namespace UnityEngine
                 return t;
             }
         }
-
-        public int childCount => m_Children.Count;
 
         public Transform GetChild(int index) => m_Children[index];
 
@@ -305,18 +298,10 @@ namespace UnityEngine
             list.Insert(index, item);
         }
 
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
         public bool IsChildOf(Transform parent)
         {
             for (Transform t = this; t != null; t = t.m_Parent) if (t == parent) return true;
             return false;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform c in m_Children.ToArray()) c.SetParent(null, true);
         }
 
         public Transform Find(string n)

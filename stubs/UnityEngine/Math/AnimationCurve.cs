@@ -20,8 +20,8 @@ namespace UnityEngine
 
 		public float time { get => m_Time; set => m_Time = value; }
 		public float value { get => m_Value; set => m_Value = value; }
-		public float inTangent { get => m_InTangent; set => m_InTangent = value; }
-		public float outTangent { get => m_OutTangent; set => m_OutTangent = value; }
+		internal float inTangent => m_InTangent;
+		internal float outTangent => m_OutTangent;
 	}
 
 	[Serializable]
@@ -43,17 +43,6 @@ namespace UnityEngine
 		public int length => m_Curve.Count;
 
 		public Keyframe this[int index] => m_Curve[index];
-
-		public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-
-		// Returns the index of the new key, or -1 when a key already sits at that time.
-		public int AddKey(Keyframe key) {
-			int i = 0;
-			while (i < m_Curve.Count && m_Curve[i].time < key.time) i++;
-			if (i < m_Curve.Count && m_Curve[i].time == key.time) return -1;
-			m_Curve.Insert(i, key);
-			return i;
-		}
 
 		public float Evaluate(float time) {
 			int n = m_Curve.Count;

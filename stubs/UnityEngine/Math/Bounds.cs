@@ -17,7 +17,7 @@ namespace UnityEngine
 		public Vector3 min { get => m_Center - m_Extents; set => SetMinMax(value, max); }
 		public Vector3 max { get => m_Center + m_Extents; set => SetMinMax(min, value); }
 
-		public void SetMinMax(Vector3 min, Vector3 max) {
+		internal void SetMinMax(Vector3 min, Vector3 max) {
 			m_Extents = (max - min) * 0.5f;
 			m_Center = min + m_Extents;
 		}
@@ -34,11 +34,6 @@ namespace UnityEngine
 		}
 
 		public float SqrDistance(Vector3 point) => (Vector3.Min(Vector3.Max(point, min), max) - point).sqrMagnitude;
-
-		// Slab test; distance is 0 when the origin is inside.
-
-		public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.extents == b.extents;
-		public static bool operator !=(Bounds a, Bounds b) => !(a == b);
 
 		public bool Equals(Bounds other) => m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents);
 		public override bool Equals(object other) => other is Bounds b && Equals(b);

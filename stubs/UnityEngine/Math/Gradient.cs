@@ -1,10 +1,11 @@
-// Stand-in for UnityEngine.Gradient (+ GradientColorKey, GradientAlphaKey): colour and alpha keys blended linearly by time.
+// Stand-in for UnityEngine.Gradient: serialized colour and alpha keys (white until an asset gives others) blended
+// linearly by time.
 using System;
 
 namespace UnityEngine
 {
 	[Serializable]
-	public struct GradientColorKey
+	internal struct GradientColorKey
 	{
 		public Color color;
 		public float time;
@@ -13,7 +14,7 @@ namespace UnityEngine
 	}
 
 	[Serializable]
-	public struct GradientAlphaKey
+	internal struct GradientAlphaKey
 	{
 		public float alpha;
 		public float time;
@@ -27,20 +28,7 @@ namespace UnityEngine
 		[SerializeField] GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
 		[SerializeField] GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
-		public GradientColorKey[] colorKeys {
-			get => (GradientColorKey[])m_ColorKeys.Clone();
-			set { m_ColorKeys = (GradientColorKey[])value.Clone(); Array.Sort(m_ColorKeys, (a, b) => a.time.CompareTo(b.time)); }
-		}
-
-		public GradientAlphaKey[] alphaKeys {
-			get => (GradientAlphaKey[])m_AlphaKeys.Clone();
-			set { m_AlphaKeys = (GradientAlphaKey[])value.Clone(); Array.Sort(m_AlphaKeys, (a, b) => a.time.CompareTo(b.time)); }
-		}
-
-		public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) {
-			this.colorKeys = colorKeys;
-			this.alphaKeys = alphaKeys;
-		}
+		internal Gradient() { } // reached by reflection (a serialized field's default)
 
 		public Color Evaluate(float time) {
 			Color c = EvaluateColor(time);

@@ -19,11 +19,8 @@ namespace UnityEngine
 			m_Distance = -Vector3.Dot(m_Normal, a);
 		}
 
-		public Vector3 normal { get => m_Normal; set => m_Normal = value; }
-		public float distance { get => m_Distance; set => m_Distance = value; }
-
-		public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
-		public bool GetSide(Vector3 point) => GetDistanceToPoint(point) > 0f;
+		internal Vector3 normal => m_Normal;
+		internal float distance => m_Distance;
 
 		// enter: distance along the ray to the plane; false when parallel or behind (enter then negative, or 0 if parallel).
 		public bool Raycast(Ray ray, out float enter) {

@@ -16,7 +16,7 @@ namespace UnityEngine
 
 		public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
-		public static Quaternion Normalize(Quaternion q) {
+		internal static Quaternion Normalize(Quaternion q) {
 			float mag = (float)Math.Sqrt(Dot(q, q));
 			if (mag < Mathf.Epsilon) return identity;
 			return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);

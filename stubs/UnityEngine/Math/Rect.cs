@@ -15,23 +15,13 @@ namespace UnityEngine
 		public Rect(Vector2 position, Vector2 size) { m_XMin = position.x; m_YMin = position.y; m_Width = size.x; m_Height = size.y; }
 		public Rect(Rect source) { this = source; }
 
-		public static Rect zero => new Rect(0f, 0f, 0f, 0f);
-
 		public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
-
-		public void Set(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
 
 		public float x { get => m_XMin; set => m_XMin = value; }
 		public float y { get => m_YMin; set => m_YMin = value; }
 		public float width { get => m_Width; set => m_Width = value; }
 		public float height { get => m_Height; set => m_Height = value; }
 
-		public Vector2 position { get => new Vector2(m_XMin, m_YMin); set { m_XMin = value.x; m_YMin = value.y; } }
-		public Vector2 size { get => new Vector2(m_Width, m_Height); set { m_Width = value.x; m_Height = value.y; } }
-		public Vector2 center {
-			get => new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f);
-			set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
-		}
 		public Vector2 min { get => new Vector2(xMin, yMin); set { xMin = value.x; yMin = value.y; } }
 		public Vector2 max { get => new Vector2(xMax, yMax); set { xMax = value.x; yMax = value.y; } }
 
@@ -41,14 +31,10 @@ namespace UnityEngine
 		public float xMax { get => Math.Max(m_XMin, m_XMin + m_Width); set => m_Width = value - m_XMin; }
 		public float yMax { get => Math.Max(m_YMin, m_YMin + m_Height); set => m_Height = value - m_YMin; }
 
-		public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-		public bool Contains(Vector3 point) => Contains((Vector2)point);
+		internal bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
 
-		public static bool operator ==(Rect a, Rect b) => a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height;
-		public static bool operator !=(Rect a, Rect b) => !(a == b);
-
-		public bool Equals(Rect other) => this == other;
-		public override bool Equals(object other) => other is Rect r && this == r;
+		public bool Equals(Rect other) => x == other.x && y == other.y && width == other.width && height == other.height;
+		public override bool Equals(object other) => other is Rect r && Equals(r);
 		public override int GetHashCode() => HashCode.Combine(x, y, width, height);
 		public override string ToString() => $"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})";
 	}

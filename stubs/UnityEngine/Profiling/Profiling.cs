@@ -16,8 +16,8 @@ namespace UnityEngine.Profiling
 
 	public sealed class CustomSampler
 	{
-		public string name { get; private set; }
-		public static CustomSampler Create(string name, bool collectGpuData = false) => new CustomSampler { name = name };
+		CustomSampler() { }
+		public static CustomSampler Create(string name, bool collectGpuData = false) => new CustomSampler();
 	}
 }
 
@@ -25,10 +25,10 @@ namespace Unity.Profiling
 {
 	public readonly struct ProfilerCategory
 	{
-		ProfilerCategory(string name) { Name = name; }
-		public string Name { get; }
+		readonly string m_Name;
+		ProfilerCategory(string name) { m_Name = name; }
 		public static ProfilerCategory Render => new ProfilerCategory("Render");
-		public override string ToString() => Name;
+		public override string ToString() => m_Name;
 	}
 
 	[Flags]

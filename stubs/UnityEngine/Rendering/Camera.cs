@@ -12,6 +12,8 @@ namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
+		internal Camera() { } // reached by reflection (AddComponent)
+
 		public delegate void CameraCallback(Camera cam);
 		public static CameraCallback onPreCull;
 		public static CameraCallback onPreRender;
@@ -119,7 +121,7 @@ namespace UnityEngine
 		public static Camera main {
 			get {
 				foreach (var c in s_Enabled)
-					if (c != null && c.CompareTag("MainCamera")) return c;
+					if (c != null && c.gameObject.tag == "MainCamera") return c;
 				return null;
 			}
 		}
@@ -165,8 +167,7 @@ namespace UnityEngine
 			var n = new Vector3(v.x, v.y, v.z);
 			float len = n.magnitude;
 			if (len <= 0f) return new Plane(Vector3.up, 0f);
-			var p = new Plane(); p.normal = n / len; p.distance = v.w / len;
-			return p;
+			return new Plane(n / len, v.w / len);
 		}
 
 		// True if the box is inside or crosses every plane.

@@ -2,7 +2,7 @@
 // RenderBuffer, ScriptableRenderContext, culling results, RenderPipelineManager and AsyncGPUReadback: command
 // buffers record nothing and nothing executes them; the render pipeline events are kept but never raised;
 // culling succeeds with empty results (no lights or shadow casters, so shadow queries report false); GPU
-// readbacks finish at once with an error and leave their output as it was.
+// readbacks finish at once and leave their output as it was.
 using System;
 using System.Collections.Generic;
 using Unity.Collections;
@@ -34,9 +34,9 @@ namespace UnityEngine.Rendering
 		readonly int m_NameID;
 		readonly Texture m_Texture;
 
-		public RenderTargetIdentifier(BuiltinRenderTextureType type) { m_Type = type; m_NameID = -1; m_Texture = null; }
-		public RenderTargetIdentifier(int nameID) { m_Type = BuiltinRenderTextureType.None; m_NameID = nameID; m_Texture = null; }
-		public RenderTargetIdentifier(Texture tex) { m_Type = BuiltinRenderTextureType.None; m_NameID = -1; m_Texture = tex; }
+		internal RenderTargetIdentifier(BuiltinRenderTextureType type) { m_Type = type; m_NameID = -1; m_Texture = null; }
+		internal RenderTargetIdentifier(int nameID) { m_Type = BuiltinRenderTextureType.None; m_NameID = nameID; m_Texture = null; }
+		internal RenderTargetIdentifier(Texture tex) { m_Type = BuiltinRenderTextureType.None; m_NameID = -1; m_Texture = tex; }
 
 		public static implicit operator RenderTargetIdentifier(BuiltinRenderTextureType type) => new RenderTargetIdentifier(type);
 		public static implicit operator RenderTargetIdentifier(int nameID) => new RenderTargetIdentifier(nameID);
@@ -45,26 +45,15 @@ namespace UnityEngine.Rendering
 		public override string ToString() => $"Type {m_Type} NameID {m_NameID} Texture {m_Texture}";
 	}
 
+	// Nothing renders, so a binding keeps none of its targets.
 	public struct RenderTargetBinding
 	{
-		public RenderTargetIdentifier[] colorRenderTargets { get; set; }
-		public RenderTargetIdentifier depthRenderTarget { get; set; }
-		public RenderBufferLoadAction[] colorLoadActions { get; set; }
-		public RenderBufferStoreAction[] colorStoreActions { get; set; }
-		public RenderBufferLoadAction depthLoadAction { get; set; }
-		public RenderBufferStoreAction depthStoreAction { get; set; }
-
 		public RenderTargetBinding(RenderTargetIdentifier[] colorRenderTargets, RenderBufferLoadAction[] colorLoadActions, RenderBufferStoreAction[] colorStoreActions,
-			RenderTargetIdentifier depthRenderTarget, RenderBufferLoadAction depthLoadAction, RenderBufferStoreAction depthStoreAction) {
-			this.colorRenderTargets = colorRenderTargets; this.colorLoadActions = colorLoadActions; this.colorStoreActions = colorStoreActions;
-			this.depthRenderTarget = depthRenderTarget; this.depthLoadAction = depthLoadAction; this.depthStoreAction = depthStoreAction;
-		}
+			RenderTargetIdentifier depthRenderTarget, RenderBufferLoadAction depthLoadAction, RenderBufferStoreAction depthStoreAction) { }
 	}
 
 	public class CommandBuffer
 	{
-		public string name { get; set; } = string.Empty;
-
 		public void Clear() { }
 
 		public void SetRenderTarget(RenderTargetIdentifier rt) { }
@@ -103,7 +92,7 @@ namespace UnityEngine.Rendering
 	public static class CommandBufferPool
 	{
 		static readonly Stack<CommandBuffer> s_Pool = new Stack<CommandBuffer>();
-		public static CommandBuffer Get(string name) { var cb = s_Pool.Count > 0 ? s_Pool.Pop() : new CommandBuffer(); cb.name = name; return cb; }
+		public static CommandBuffer Get(string name) => s_Pool.Count > 0 ? s_Pool.Pop() : new CommandBuffer();
 		public static void Release(CommandBuffer buffer) { if (buffer == null) return; buffer.Clear(); s_Pool.Push(buffer); }
 	}
 
@@ -128,25 +117,21 @@ namespace UnityEngine.Rendering
 	{
 		public CullingResults Cull(ref ScriptableCullingParameters parameters) => default;
 		public void ExecuteCommandBuffer(CommandBuffer commandBuffer) { }
-		public void Submit() { }
 	}
 
 	// Render pipeline events: kept for the code that subscribes, never raised (nothing renders).
 	public static class RenderPipelineManager
 	{
 		public static event Action<ScriptableRenderContext, Camera[]> beginFrameRendering;
-		public static event Action<ScriptableRenderContext, Camera[]> endFrameRendering;
 		public static event Action<ScriptableRenderContext, Camera> beginCameraRendering;
-		public static event Action<ScriptableRenderContext, Camera> endCameraRendering;
 	}
 
-	public abstract class RenderPipelineAsset : ScriptableObject { }
-
-	public struct AsyncGPUReadbackRequest
+	public abstract class RenderPipelineAsset : ScriptableObject
 	{
-		public bool done => true;
-		public bool hasError => true;
+		internal RenderPipelineAsset() { }
 	}
+
+	public struct AsyncGPUReadbackRequest { }
 
 	public static class AsyncGPUReadback
 	{

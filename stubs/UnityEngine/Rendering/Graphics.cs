@@ -53,7 +53,7 @@ namespace UnityEngine
 
 	public sealed class ShaderVariantCollection : Object
 	{
-		public ShaderVariantCollection() { }
+		internal ShaderVariantCollection() { } // reached by reflection (CreateInstance, Addressables placeholders)
 		public void WarmUp() { }
 	}
 }

@@ -5,13 +5,12 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-	public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
-
 	public class Light : Behaviour
 	{
+		internal Light() { } // reached by reflection (AddComponent)
+
 		Dictionary<LightEvent, List<CommandBuffer>> m_CommandBuffers;
 
-		public LightType type { get; set; } = LightType.Point;
 		public float intensity { get; set; } = 1f;
 		public Color color { get; set; } = Color.white;
 		public float range { get; set; } = 10f;
@@ -31,6 +30,8 @@ namespace UnityEngine
 
 	public class Skybox : Behaviour
 	{
+		internal Skybox() { } // reached by reflection (AddComponent)
+
 		public Material material { get; set; }
 	}
 

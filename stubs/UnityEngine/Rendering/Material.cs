@@ -58,8 +58,6 @@ namespace UnityEngine
 		public static void SetGlobalInt(int nameID, int value) => s_Globals.Set(nameID, (float)value);
 		public static void SetGlobalVector(string name, Vector4 value) => s_Globals.Set(PropertyToID(name), value);
 		public static void SetGlobalVector(int nameID, Vector4 value) => s_Globals.Set(nameID, value);
-		public static void SetGlobalColor(string name, Color value) => s_Globals.Set(PropertyToID(name), (Vector4)value);
-		public static void SetGlobalColor(int nameID, Color value) => s_Globals.Set(nameID, (Vector4)value);
 		public static void SetGlobalMatrix(string name, Matrix4x4 value) => s_Globals.Set(PropertyToID(name), value);
 		public static void SetGlobalMatrix(int nameID, Matrix4x4 value) => s_Globals.Set(nameID, value);
 		public static void SetGlobalTexture(string name, Texture value) => s_Globals.Set(PropertyToID(name), value);
@@ -73,16 +71,8 @@ namespace UnityEngine
 		public static void SetGlobalMatrixArray(string name, List<Matrix4x4> values) => s_Globals.SetArray(PropertyToID(name), values);
 		public static void SetGlobalMatrixArray(int nameID, List<Matrix4x4> values) => s_Globals.SetArray(nameID, values);
 
-		public static float GetGlobalFloat(string name) => s_Globals.Get<float>(PropertyToID(name));
-		public static float GetGlobalFloat(int nameID) => s_Globals.Get<float>(nameID);
 		public static Vector4 GetGlobalVector(string name) => s_Globals.Get<Vector4>(PropertyToID(name));
 		public static Vector4 GetGlobalVector(int nameID) => s_Globals.Get<Vector4>(nameID);
-		public static Color GetGlobalColor(string name) => (Color)GetGlobalVector(name);
-		public static Color GetGlobalColor(int nameID) => (Color)GetGlobalVector(nameID);
-		public static Matrix4x4 GetGlobalMatrix(string name) => s_Globals.Get<Matrix4x4>(PropertyToID(name));
-		public static Matrix4x4 GetGlobalMatrix(int nameID) => s_Globals.Get<Matrix4x4>(nameID);
-		public static Texture GetGlobalTexture(string name) => s_Globals.Get<Texture>(PropertyToID(name));
-		public static Texture GetGlobalTexture(int nameID) => s_Globals.Get<Texture>(nameID);
 
 		// EngineLoop.Reset clears the globals and keywords (the id map stays: src keeps ids in static fields).
 		internal static void ResetGlobals() { s_Globals.Clear(); s_GlobalKeywords.Clear(); }
@@ -204,15 +194,7 @@ namespace UnityEngine
 		public void SetMatrixArray(string name, List<Matrix4x4> values) => store.SetArray(Shader.PropertyToID(name), values);
 		public void SetMatrixArray(int nameID, List<Matrix4x4> values) => store.SetArray(nameID, values);
 
-		public float GetFloat(string name) => store.Get<float>(Shader.PropertyToID(name));
-		public float GetFloat(int nameID) => store.Get<float>(nameID);
 		public Color GetColor(string name) => (Color)store.Get<Vector4>(Shader.PropertyToID(name));
 		public Color GetColor(int nameID) => (Color)store.Get<Vector4>(nameID);
-		public Vector4 GetVector(string name) => store.Get<Vector4>(Shader.PropertyToID(name));
-		public Vector4 GetVector(int nameID) => store.Get<Vector4>(nameID);
-		public Matrix4x4 GetMatrix(string name) => store.Get<Matrix4x4>(Shader.PropertyToID(name));
-		public Matrix4x4 GetMatrix(int nameID) => store.Get<Matrix4x4>(nameID);
-		public Texture GetTexture(string name) => store.Get<Texture>(Shader.PropertyToID(name));
-		public Texture GetTexture(int nameID) => store.Get<Texture>(nameID);
 	}
 }

@@ -94,15 +94,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void Clear() => Clear(true);
-		public void Clear(bool keepVertexLayout) {
-			m_Vertices = new Vector3[0]; m_Normals = new Vector3[0]; m_Tangents = new Vector4[0]; m_Colors = new Color[0];
-			m_UVs = new Vector4[4][];
-			m_SubMeshes = new List<SubMesh> { new SubMesh() };
-			m_BoneWeights = new BoneWeight[0];
-			m_Bounds = default;
-		}
-
 		public void SetVertices(Vector3[] inVertices) => vertices = inVertices;
 		public void SetVertices(List<Vector3> inVertices) => vertices = inVertices?.ToArray();
 		public void GetVertices(List<Vector3> outVertices) { outVertices.Clear(); outVertices.AddRange(m_Vertices); }
@@ -168,7 +159,7 @@ namespace UnityEngine
 			m_BlendShapes = list;
 		}
 
-		public void RecalculateBounds() {
+		internal void RecalculateBounds() {
 			if (m_Vertices.Length == 0) { m_Bounds = default; return; }
 			Vector3 min = m_Vertices[0], max = m_Vertices[0];
 			foreach (var v in m_Vertices) { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
@@ -196,6 +187,8 @@ namespace UnityEngine
 
 	public sealed class MeshFilter : Component
 	{
+		internal MeshFilter() { } // reached by reflection (AddComponent)
+
 		Mesh m_SharedMesh;
 		bool m_Instanced;
 

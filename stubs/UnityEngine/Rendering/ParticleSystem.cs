@@ -1,11 +1,11 @@
 // Stand-in for UnityEngine.ParticleSystem: the modules are write-through views of their system's stored
-// values; Play/Stop/Pause/Clear/Simulate/Emit drive a play state that the frame loop advances (EngineLoop.Update):
+// values; Play/Stop/Clear drive a play state that the frame loop advances (EngineLoop.Update):
 // time runs by simulationSpeed over scaled time, a non-looping system stops emitting after its duration, and
 // after emission stops the system stays alive for its start lifetime (the particles it would still show)
 // before it stops. A play-on-awake system starts when it becomes enabled on a live object (and again each
 // time its GameObject comes back active); deactivation stops and clears it. Particles exist only as a stored
-// list: Emit and SetParticles fill it, they move by their velocity and die when their remaining lifetime
-// runs out; GetParticles/trigger/collision queries read the stored lists (empty unless set). Nothing is drawn.
+// list: SetParticles fills it, and they die when their remaining lifetime runs out; GetParticles/trigger/collision
+// queries read the stored lists (empty unless set). Nothing is drawn.
 // As in Unity, a ParticleSystem comes with its ParticleSystemRenderer.
 using System;
 using System.Collections.Generic;
@@ -32,7 +32,6 @@ namespace UnityEngine
 			public ParticleSystemCollisionType type; public LayerMask collidesWith; public bool enableDynamicColliders;
 			public int maxCollisionShapes; public float radiusScale; public Transform[] planes;
 		}
-		internal struct SubEmitterEntry { public ParticleSystem system; public ParticleSystemSubEmitterType type; public ParticleSystemSubEmitterProperties properties; }
 
 		internal MainData m_Main = new MainData {
 			duration = 5f, loop = true, startLifetime = 5f, startSize = 1f, startColor = Color.white, simulationSpeed = 1f,
@@ -45,19 +44,20 @@ namespace UnityEngine
 		internal float m_LimitVelocityDampen = 1f;
 		internal CollisionData m_Collision = new CollisionData { collidesWith = -1, enableDynamicColliders = true, maxCollisionShapes = 256, radiusScale = 1f, planes = new Transform[0] };
 		internal float m_ExternalForcesMultiplier = 1f;
-		internal SubEmitterEntry[] m_SubEmitters = new SubEmitterEntry[0];
+		internal ParticleSystem[] m_SubEmitters = new ParticleSystem[0];
 		internal Component[] m_TriggerColliders = new Component[0];
 
+		internal ParticleSystem() { } // reached by reflection (AddComponent)
+
 		// ---- play state ----
-		bool m_Playing, m_Emitting, m_Paused;
+		bool m_Playing, m_Emitting;
 		float m_Time, m_Linger;
 		Particle[] m_Particles = new Particle[0];
 		Particle[] m_Enter = new Particle[0], m_Exit = new Particle[0], m_Inside = new Particle[0], m_Outside = new Particle[0];
 		static readonly List<ParticleSystem> s_Live = new List<ParticleSystem>();
 
-		public bool isPlaying => m_Playing && !m_Paused;
-		public bool isEmitting => m_Playing && !m_Paused && m_Emitting;
-		public bool isStopped => !m_Playing && !m_Paused;
+		public bool isPlaying => m_Playing;
+		public bool isEmitting => m_Playing && m_Emitting;
 		public float time { get => m_Time; set => m_Time = Mathf.Max(0f, value); }
 
 		public MainModule main => new MainModule(this);
@@ -81,7 +81,6 @@ namespace UnityEngine
 
 		public void Play(bool withChildren = true) => ForEach(withChildren, ps => ps.PlaySelf());
 		void PlaySelf() {
-			if (m_Paused) { m_Paused = false; return; }
 			if (!m_Playing) m_Time = 0f;
 			m_Playing = true; m_Emitting = true; m_Linger = 0f;
 		}
@@ -91,38 +90,17 @@ namespace UnityEngine
 		void StopSelf(ParticleSystemStopBehavior stopBehavior) {
 			bool wasEmitting = m_Playing && m_Emitting;
 			m_Emitting = false;
-			m_Paused = false;
 			if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) { m_Particles = new Particle[0]; m_Linger = 0f; }
 			else if (wasEmitting) m_Linger = MaxLifetime();
 			if (m_Linger <= 0f && m_Particles.Length == 0) ResetState();
 		}
 
-		public void Pause(bool withChildren = true) => ForEach(withChildren, ps => { if (ps.m_Playing) ps.m_Paused = true; });
 		public void Clear(bool withChildren = true) => ForEach(withChildren, ps => { ps.m_Particles = new Particle[0]; ps.m_Linger = 0f; });
 
 		public bool IsAlive(bool withChildren = true) {
 			bool alive = false;
 			ForEach(withChildren, ps => alive |= (ps.m_Playing && (ps.m_Emitting || ps.m_Linger > 0f)) || ps.m_Particles.Length > 0);
 			return alive;
-		}
-
-		// Advances the system by t seconds and leaves it paused there (as Unity's Simulate does).
-		public void Simulate(float t, bool withChildren = true, bool restart = true) => ForEach(withChildren, ps => {
-			if (restart || !ps.m_Playing) { ps.ResetState(); ps.m_Playing = true; ps.m_Emitting = true; }
-			ps.m_Paused = false;
-			ps.Advance(t);
-			if (ps.m_Playing) ps.m_Paused = true;
-		});
-
-		// Adds particles at the emitter, living for the start lifetime.
-		public void Emit(int count) {
-			var list = new List<Particle>(m_Particles);
-			var pos = transform.position;
-			for (int i = 0; i < count && list.Count < m_Main.maxParticles; i++) {
-				float life = m_Main.startLifetime.constantMax;
-				list.Add(new Particle { position = pos, startLifetime = life, remainingLifetime = life, randomSeed = (uint)list.Count });
-			}
-			m_Particles = list.ToArray();
 		}
 
 		public int GetParticles(Particle[] particles) {
@@ -157,7 +135,7 @@ namespace UnityEngine
 			? Mathf.Max(m_Main.startLifetime.constantMin, m_Main.startLifetime.constantMax) : m_Main.startLifetime.constant;
 
 		void ResetState() {
-			m_Particles = new Particle[0]; m_Playing = false; m_Emitting = false; m_Paused = false; m_Linger = 0f; m_Time = 0f;
+			m_Particles = new Particle[0]; m_Playing = false; m_Emitting = false; m_Linger = 0f; m_Time = 0f;
 		}
 
 		void Advance(float dt) {
@@ -168,12 +146,11 @@ namespace UnityEngine
 					var p = p0;
 					p.remainingLifetime -= dt;
 					if (p.remainingLifetime <= 0f) continue;
-					p.position += p.velocity * dt;
 					list.Add(p);
 				}
 				m_Particles = list.ToArray();
 			}
-			if (!m_Playing || m_Paused) return;
+			if (!m_Playing) return;
 			if (m_Emitting) {
 				m_Time += dt;
 				float duration = Mathf.Max(0.0001f, m_Main.duration);
@@ -243,16 +220,13 @@ namespace UnityEngine
 
 		public struct Burst
 		{
-			public float time { get; set; }
 			public MinMaxCurve count { get; set; }
 		}
 
 		public struct Particle
 		{
-			public Vector3 position { get; set; }
 			public Vector3 velocity { get; set; }
 			public float remainingLifetime { get; set; }
-			public float startLifetime { get; set; }
 			public uint randomSeed { get; set; }
 		}
 	}
@@ -263,6 +237,8 @@ namespace UnityEngine
 
 	public class ParticleSystemForceField : Behaviour
 	{
+		internal ParticleSystemForceField() { } // reached by reflection (AddComponent)
+
 		public ParticleSystem.MinMaxCurve gravity { get; set; }
 		public ParticleSystem.MinMaxCurve rotationAttraction { get; set; }
 	}

@@ -13,7 +13,6 @@ namespace UnityEngine
 			internal MainModule(ParticleSystem s) { m_System = s; }
 			ref MainData D => ref m_System.m_Main;
 
-			public float duration { get => D.duration; set => D.duration = value; }
 			public bool loop { get => D.loop; set => D.loop = value; }
 			public MinMaxCurve startLifetime { get => D.startLifetime; set => D.startLifetime = value; }
 			public float startLifetimeMultiplier { get => D.startLifetime.constant; set => D.startLifetime = D.startLifetime.WithMultiplier(value); }
@@ -99,12 +98,6 @@ namespace UnityEngine
 			public int maxCollisionShapes { get => D.maxCollisionShapes; set => D.maxCollisionShapes = value; }
 			public float radiusScale { get => D.radiusScale; set => D.radiusScale = value; }
 			public Transform GetPlane(int index) => index >= 0 && index < D.planes.Length ? D.planes[index] : null;
-			public void SetPlane(int index, Transform transform) {
-				var p = new Transform[Math.Max(D.planes.Length, index + 1)];
-				Array.Copy(D.planes, p, D.planes.Length);
-				p[index] = transform;
-				D.planes = p;
-			}
 		}
 
 		public struct ExternalForcesModule
@@ -121,11 +114,7 @@ namespace UnityEngine
 			internal SubEmittersModule(ParticleSystem s) { m_System = s; }
 
 			public int subEmittersCount => m_System.m_SubEmitters.Length;
-			public ParticleSystem GetSubEmitterSystem(int index) => m_System.m_SubEmitters[index].system;
-			public void AddSubEmitter(ParticleSystem subEmitter, ParticleSystemSubEmitterType type, ParticleSystemSubEmitterProperties properties) {
-				var l = new List<SubEmitterEntry>(m_System.m_SubEmitters) { new SubEmitterEntry { system = subEmitter, type = type, properties = properties } };
-				m_System.m_SubEmitters = l.ToArray();
-			}
+			public ParticleSystem GetSubEmitterSystem(int index) => m_System.m_SubEmitters[index];
 		}
 
 		public struct TriggerModule

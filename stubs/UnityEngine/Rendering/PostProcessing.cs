@@ -2,10 +2,14 @@
 // UnityEngine.Rendering.PostProcessing (v2); assets with nothing in them that src/ reads; no effects run.
 namespace UnityEngine.PostProcessing
 {
-	public class PostProcessingProfile : ScriptableObject { }
+	public class PostProcessingProfile : ScriptableObject
+	{
+		internal PostProcessingProfile() { } // reached by reflection (CreateInstance, Addressables placeholders)
+	}
 }
 
 namespace UnityEngine.Rendering.PostProcessing
 {
-	public sealed class PostProcessProfile : ScriptableObject { }
+	// The scripts name only the namespace (a using); it holds nothing they use.
+	internal sealed class PostProcessProfile : ScriptableObject { }
 }

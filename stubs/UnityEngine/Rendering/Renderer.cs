@@ -10,6 +10,8 @@ namespace UnityEngine
 {
 	public class Renderer : Component
 	{
+		internal Renderer() { }
+
 		Material[] m_Materials = new Material[0];
 		bool[] m_Instanced = new bool[0];
 		MaterialPropertyBlock m_Block;
@@ -125,17 +127,19 @@ namespace UnityEngine
 
 	public class MeshRenderer : Renderer
 	{
+		internal MeshRenderer() { } // reached by reflection (AddComponent)
+
 		public Mesh additionalVertexStreams { get; set; }
 	}
 
 	public class SkinnedMeshRenderer : Renderer
 	{
-		Transform[] m_Bones = new Transform[0];
+		internal SkinnedMeshRenderer() { } // reached by reflection (AddComponent)
+
 		float[] m_BlendShapeWeights = new float[0];
 
 		public Mesh sharedMesh { get; set; }
 		public Transform rootBone { get; set; }
-		public Transform[] bones { get => (Transform[])m_Bones.Clone(); set => m_Bones = value == null ? new Transform[0] : (Transform[])value.Clone(); }
 
 		// Local bounds are the mesh's, relative to the root bone when there is one.
 		internal override Bounds DefaultLocalBounds() => sharedMesh != null ? sharedMesh.bounds : default;
@@ -150,6 +154,8 @@ namespace UnityEngine
 
 	public class LineRenderer : Renderer
 	{
+		internal LineRenderer() { } // reached by reflection (AddComponent)
+
 		Vector3[] m_Positions = new Vector3[0];
 
 		public int positionCount { get => m_Positions.Length; set => Array.Resize(ref m_Positions, Math.Max(0, value)); }
@@ -161,15 +167,19 @@ namespace UnityEngine
 			m_Positions[index] = position;
 		}
 		public void SetPositions(Vector3[] positions) => Array.Copy(positions, m_Positions, Math.Min(m_Positions.Length, positions.Length));
-		public Vector3 GetPosition(int index) => m_Positions[index];
 	}
 
 	public class TrailRenderer : Renderer
 	{
+		internal TrailRenderer() { } // reached by reflection (AddComponent)
+
 		public float time { get; set; } = 5f;
 		public bool emitting { get; set; } = true;
 		public void Clear() { }
 	}
 
-	public class ParticleSystemRenderer : Renderer { }
+	public class ParticleSystemRenderer : Renderer
+	{
+		internal ParticleSystemRenderer() { } // reached by reflection (AddComponent)
+	}
 }

@@ -16,8 +16,6 @@ namespace UnityEngine
 	public enum ParticleSystemTriggerEventType { Inside = 0, Outside = 1, Enter = 2, Exit = 3 }
 	public enum ParticleSystemCullingMode { Automatic = 0, PauseAndCatchup = 1, Pause = 2, AlwaysSimulate = 3 }
 	public enum ParticleSystemCollisionType { Planes = 0, World = 1 }
-	public enum ParticleSystemSubEmitterType { Birth = 0, Collision = 1, Death = 2, Trigger = 3, Manual = 4 }
-	[Flags] public enum ParticleSystemSubEmitterProperties { InheritNothing = 0, InheritColor = 1, InheritSize = 2, InheritRotation = 4, InheritLifetime = 8, InheritDuration = 16, InheritEverything = 31 }
 }
 
 namespace UnityEngine.Rendering
@@ -33,7 +31,6 @@ namespace UnityEngine.Rendering
 	public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3 }
 	public enum BuiltinRenderTextureType { None = 0, CurrentActive = 1, CameraTarget = 2 }
 	public enum CameraEvent { BeforeForwardAlpha = 16, AfterForwardAlpha = 17 }
-	[Flags] public enum ClearFlag { None = 0, Color = 1, Depth = 2, Stencil = 4, DepthStencil = 6, All = 7 }
 }
 
 namespace UnityEngine.Experimental.Rendering

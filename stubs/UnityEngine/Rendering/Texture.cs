@@ -11,6 +11,8 @@ namespace UnityEngine
 {
 	public class Texture : Object
 	{
+		internal Texture() { }
+
 		internal int m_Width, m_Height;
 		public virtual int width { get => m_Width; set => m_Width = value; }
 		public virtual int height { get => m_Height; set => m_Height = value; }
@@ -109,15 +111,14 @@ namespace UnityEngine
 	public class RenderTexture : Texture
 	{
 		RenderTextureDescriptor m_Desc;
-		bool m_Created;
 
 		public RenderTexture(RenderTextureDescriptor desc) { m_Desc = desc; m_Width = desc.width; m_Height = desc.height; }
 
 		public int volumeDepth { get => m_Desc.volumeDepth; set => m_Desc.volumeDepth = value; }
 
-		public bool IsCreated() => m_Created;
-		public bool Create() { m_Created = true; return true; }
-		public void Release() { m_Created = false; }
+		// Nothing renders, so no texture is ever made on a GPU.
+		public bool IsCreated() => false;
+		public void Release() { }
 
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) =>
 			new RenderTexture(new RenderTextureDescriptor(width, height, depthBuffer) { colorFormat = format }) { name = "TempBuffer" };
@@ -132,5 +133,8 @@ namespace UnityEngine
 		internal Rect rect { get; set; }
 	}
 
-	public sealed class Font : Object { }
+	public sealed class Font : Object
+	{
+		internal Font() { } // reached by reflection (CreateInstance, Addressables placeholders)
+	}
 }

@@ -1,7 +1,7 @@
-// Stand-in for the Universal Render Pipeline (UnityEngine.Rendering.Universal): passes keep their event and
-// configured targets, and Configure/Execute/OnCameraSetup/OnCameraCleanup are virtual for src to override,
-// but nothing calls them (nothing renders); renderer features and data keep their lists; camera data and the
-// pipeline asset are stored values; RenderSingleCamera is a no-op.
+// Stand-in for the Universal Render Pipeline (UnityEngine.Rendering.Universal): passes keep their event, and
+// Configure/Execute/OnCameraCleanup are virtual for src to override, but nothing calls them (nothing renders);
+// renderer features and data keep their lists; camera data and the pipeline asset are stored values;
+// RenderSingleCamera is a no-op.
 using System.Collections.Generic;
 
 namespace UnityEngine.Rendering.Universal
@@ -19,22 +19,12 @@ namespace UnityEngine.Rendering.Universal
 	public abstract class ScriptableRenderPass
 	{
 		public RenderPassEvent renderPassEvent { get; set; }
-		public RenderTargetIdentifier[] colorAttachments { get; private set; } = { BuiltinRenderTextureType.CameraTarget };
-		public RenderTargetIdentifier depthAttachment { get; private set; } = BuiltinRenderTextureType.CameraTarget;
-		public ClearFlag clearFlag { get; private set; }
-		public Color clearColor { get; private set; }
-		public RenderBufferStoreAction depthStoreAction { get; private set; }
 
-		public void ConfigureTarget(RenderTargetIdentifier colorAttachment, RenderTargetIdentifier depthAttachment) {
-			colorAttachments = new[] { colorAttachment }; this.depthAttachment = depthAttachment;
-		}
-		public void ConfigureTarget(RenderTargetIdentifier[] colorAttachments, RenderTargetIdentifier depthAttachment) {
-			this.colorAttachments = (RenderTargetIdentifier[])colorAttachments.Clone(); this.depthAttachment = depthAttachment;
-		}
-		public void ConfigureClear(ClearFlag clearFlag, Color clearColor) { this.clearFlag = clearFlag; this.clearColor = clearColor; }
-		public void ConfigureDepthStoreAction(RenderBufferStoreAction storeAction) { depthStoreAction = storeAction; }
+		// Nothing renders, so the targets a pass asks for are not kept.
+		public void ConfigureTarget(RenderTargetIdentifier colorAttachment, RenderTargetIdentifier depthAttachment) { }
+		public void ConfigureTarget(RenderTargetIdentifier[] colorAttachments, RenderTargetIdentifier depthAttachment) { }
+		public void ConfigureDepthStoreAction(RenderBufferStoreAction storeAction) { }
 
-		public virtual void OnCameraSetup(CommandBuffer cmd, ref RenderingData renderingData) { }
 		public virtual void Configure(CommandBuffer cmd, RenderTextureDescriptor cameraTextureDescriptor) { }
 		public abstract void Execute(ScriptableRenderContext context, ref RenderingData renderingData);
 		public virtual void OnCameraCleanup(CommandBuffer cmd) { }
@@ -42,8 +32,7 @@ namespace UnityEngine.Rendering.Universal
 
 	public abstract class ScriptableRenderer
 	{
-		readonly List<ScriptableRenderPass> m_Queue = new List<ScriptableRenderPass>();
-		public void EnqueuePass(ScriptableRenderPass pass) { m_Queue.Add(pass); }
+		internal ScriptableRenderer() { }
 	}
 
 	public abstract class ScriptableRendererFeature : ScriptableObject
@@ -56,6 +45,8 @@ namespace UnityEngine.Rendering.Universal
 
 	public abstract class ScriptableRendererData : ScriptableObject
 	{
+		internal ScriptableRendererData() { }
+
 		public List<ScriptableRendererFeature> rendererFeatures { get; } = new List<ScriptableRendererFeature>();
 	}
 
@@ -71,6 +62,8 @@ namespace UnityEngine.Rendering.Universal
 
 	public class UniversalAdditionalCameraData : MonoBehaviour
 	{
+		internal UniversalAdditionalCameraData() { } // reached by reflection (AddComponent)
+
 		public bool renderShadows { get; set; } = true;
 		public CameraOverrideOption requiresDepthOption { get; set; } = CameraOverrideOption.UsePipelineSettings;
 		public CameraOverrideOption requiresColorOption { get; set; } = CameraOverrideOption.UsePipelineSettings;
@@ -80,6 +73,8 @@ namespace UnityEngine.Rendering.Universal
 	{
 		// As in URP: the renderer data list is private (code reads it by reflection).
 		ScriptableRendererData[] m_RendererDataList = new ScriptableRendererData[0];
+
+		internal UniversalRenderPipelineAsset() { } // reached by reflection (CreateInstance, Addressables placeholders)
 
 		public int mainLightShadowmapResolution { get; set; } = 2048;
 	}

@@ -6,15 +6,17 @@ namespace UnityEngine
 	[RequireComponent(typeof(RectTransform))]
 	public sealed class Canvas : Behaviour
 	{
+		internal Canvas() { } // reached by reflection (AddComponent)
+
 		public static void ForceUpdateCanvases() { }
 	}
 
 	public sealed class CanvasGroup : Behaviour
 	{
+		internal CanvasGroup() { } // reached by reflection (AddComponent)
+
 		float m_Alpha = 1f;
 		public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
-		public bool interactable { get; set; } = true;
-		public bool blocksRaycasts { get; set; } = true;
 	}
 
 	public static class RectTransformUtility
