@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.RectTransform: anchors, pivot, anchoredPosition (the local x/y position) and
-// sizeDelta stored; rect and world corners computed from size and pivot (no layout from parent rects).
+// Stand-in for UnityEngine.RectTransform: anchors, anchoredPosition (the local x/y position) and sizeDelta
+// stored; rect and world corners computed from the size around the centre pivot (no layout from parent rects).
 namespace UnityEngine
 {
     public partial class RectTransform : Transform
