@@ -25,7 +25,7 @@ namespace Unity.Collections
 		T[] m_Buffer;
 
 		public NativeArray(int length, Allocator allocator, NativeArrayOptions options = NativeArrayOptions.ClearMemory) {
-			if (length < 0) throw new ArgumentOutOfRangeException(nameof(length), "Length must be >= 0");
+			if (length < 0) throw new ArgumentOutOfRangeException();
 			m_Buffer = new T[length];
 		}
 
@@ -38,10 +38,9 @@ namespace Unity.Collections
 			m_Buffer = (T[])array.Buffer.Clone();
 		}
 
-		T[] Buffer => m_Buffer ?? throw new ObjectDisposedException("The NativeArray has been deallocated or was never allocated.");
+		T[] Buffer => m_Buffer ?? throw new InvalidOperationException();
 
 		public int Length => m_Buffer?.Length ?? 0;
-		public bool IsCreated => m_Buffer != null;
 
 		public T this[int index] {
 			get => Buffer[index];
@@ -50,14 +49,12 @@ namespace Unity.Collections
 
 		public void Dispose() { m_Buffer = null; }
 
-		public T[] ToArray() => (T[])Buffer.Clone();
-		public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)Buffer).GetEnumerator();
-		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+		internal T[] ToArray() => (T[])Buffer.Clone();
+		IEnumerator<T> IEnumerable<T>.GetEnumerator() => ((IEnumerable<T>)Buffer).GetEnumerator();
+		IEnumerator IEnumerable.GetEnumerator() => Buffer.GetEnumerator();
 
 		public bool Equals(NativeArray<T> other) => ReferenceEquals(m_Buffer, other.m_Buffer);
 		public override bool Equals(object obj) => obj is NativeArray<T> other && Equals(other);
 		public override int GetHashCode() => m_Buffer?.GetHashCode() ?? 0;
-		public static bool operator ==(NativeArray<T> left, NativeArray<T> right) => left.Equals(right);
-		public static bool operator !=(NativeArray<T> left, NativeArray<T> right) => !left.Equals(right);
 	}
 }

@@ -12,11 +12,9 @@ namespace UnityEngine
         internal MessageTable m_Table;
         internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
 
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            if (routine == null) throw new NullReferenceException("routine is null");
+            if (routine == null) throw new NullReferenceException();
             if (m_Destroyed || m_GameObject == null || !m_GameObject.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");

@@ -12,6 +12,8 @@ namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
+		internal Camera() { } // reached by reflection (AddComponent)
+
 		public delegate void CameraCallback(Camera cam);
 		public static CameraCallback onPreCull;
 		public static CameraCallback onPreRender;
@@ -119,7 +121,7 @@ namespace UnityEngine
 		public static Camera main {
 			get {
 				foreach (var c in s_Enabled)
-					if (c != null && c.CompareTag("MainCamera")) return c;
+					if (c != null && c.gameObject.tag == "MainCamera") return c;
 				return null;
 			}
 		}
@@ -152,8 +154,7 @@ namespace UnityEngine
 			return planes;
 		}
 		public static void CalculateFrustumPlanes(Matrix4x4 m, Plane[] planes) {
-			if (planes == null) throw new ArgumentNullException(nameof(planes));
-			if (planes.Length != 6) throw new ArgumentException("Planes array must be of length 6.", nameof(planes));
+			if (planes.Length != 6) throw new ArgumentException();
 			var r0 = m.GetRow(0); var r1 = m.GetRow(1); var r2 = m.GetRow(2); var r3 = m.GetRow(3);
 			planes[0] = Make(r3 + r0); // left
 			planes[1] = Make(r3 - r0); // right
@@ -166,8 +167,7 @@ namespace UnityEngine
 			var n = new Vector3(v.x, v.y, v.z);
 			float len = n.magnitude;
 			if (len <= 0f) return new Plane(Vector3.up, 0f);
-			var p = new Plane(); p.normal = n / len; p.distance = v.w / len;
-			return p;
+			return new Plane(n / len, v.w / len);
 		}
 
 		// True if the box is inside or crosses every plane.

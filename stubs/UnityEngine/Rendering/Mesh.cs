@@ -51,7 +51,7 @@ namespace UnityEngine
 		public int subMeshCount {
 			get => m_SubMeshes.Count;
 			set {
-				if (value < 0) throw new ArgumentException("subMeshCount");
+				if (value < 0) throw new ArgumentException();
 				while (m_SubMeshes.Count < value) m_SubMeshes.Add(new SubMesh());
 				if (m_SubMeshes.Count > value) m_SubMeshes.RemoveRange(value, m_SubMeshes.Count - value);
 			}
@@ -92,15 +92,6 @@ namespace UnityEngine
 				m_SubMeshes[0] = new SubMesh { indices = Copy(value) };
 				RecalculateBounds();
 			}
-		}
-
-		public void Clear() => Clear(true);
-		public void Clear(bool keepVertexLayout) {
-			m_Vertices = new Vector3[0]; m_Normals = new Vector3[0]; m_Tangents = new Vector4[0]; m_Colors = new Color[0];
-			m_UVs = new Vector4[4][];
-			m_SubMeshes = new List<SubMesh> { new SubMesh() };
-			m_BoneWeights = new BoneWeight[0];
-			m_Bounds = default;
 		}
 
 		public void SetVertices(Vector3[] inVertices) => vertices = inVertices;
@@ -168,7 +159,7 @@ namespace UnityEngine
 			m_BlendShapes = list;
 		}
 
-		public void RecalculateBounds() {
+		internal void RecalculateBounds() {
 			if (m_Vertices.Length == 0) { m_Bounds = default; return; }
 			Vector3 min = m_Vertices[0], max = m_Vertices[0];
 			foreach (var v in m_Vertices) { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
@@ -196,6 +187,8 @@ namespace UnityEngine
 
 	public sealed class MeshFilter : Component
 	{
+		internal MeshFilter() { } // reached by reflection (AddComponent)
+
 		Mesh m_SharedMesh;
 		bool m_Instanced;
 
