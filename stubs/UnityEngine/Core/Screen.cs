@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Screen, Resolution, FullScreenMode, Cursor, QualitySettings and SystemInfo:
-// stored values (a 1920x1080 60 Hz display by default); nothing is shown. The window's size and mode are kept in
-// PlayerPrefs, so they are written with it when the application quits and come back on the next run.
+// stored values (a 1920x1080 60 Hz display by default); nothing is shown, so a quality level changes nothing. The
+// window's size and mode are kept in PlayerPrefs, so they are written with it when the application quits and come
+// back on the next run.
 using System;
 
 namespace UnityEngine
@@ -15,15 +16,12 @@ namespace UnityEngine
 
     public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
 
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
-
     public static class Screen
     {
         const string WidthKey = "Screen.width", HeightKey = "Screen.height", ModeKey = "Screen.fullScreenMode";
 
         public static int width => PlayerPrefs.GetInt(WidthKey, 1920);
         public static int height => PlayerPrefs.GetInt(HeightKey, 1080);
-        public static float dpi { get; set; } = 96f;
         public static bool fullScreen
         {
             get => fullScreenMode != FullScreenMode.Windowed;
@@ -40,8 +38,6 @@ namespace UnityEngine
             new Resolution { width = 1280, height = 720, refreshRate = 60 },
             new Resolution { width = 1920, height = 1080, refreshRate = 60 },
         };
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static int sleepTimeout { get; set; }
 
         public static void SetResolution(int width, int height, bool fullscreen) =>
             SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed, 0);
@@ -59,36 +55,23 @@ namespace UnityEngine
         }
     }
 
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
-
     public static class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
     }
 
     public static class QualitySettings
     {
-        static int s_Level;
         public static int vSyncCount { get; set; } = 1;
         public static int maxQueuedFrames { get; set; } = 2;
-        public static int antiAliasing { get; set; }
-        public static string[] names { get; set; } = { "Low", "Medium", "High" };
-        public static int GetQualityLevel() => s_Level;
-        public static void SetQualityLevel(int index) => s_Level = index;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => s_Level = index;
+        public static void SetQualityLevel(int index) { }
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { }
     }
 
     public static partial class SystemInfo
     {
         public static string deviceName { get; set; } = Environment.MachineName;
-        public static string deviceModel { get; set; } = "PC";
-        public static string deviceUniqueIdentifier { get; set; } = "0";
         public static string graphicsDeviceName { get; set; } = "Stand-in GPU";
         public static bool graphicsUVStartsAtTop { get; set; } = true;
-        public static int systemMemorySize { get; set; } = 16384;
-        public static int graphicsMemorySize { get; set; } = 4096;
-        public static int processorCount => Environment.ProcessorCount;
-        public static string operatingSystem => Environment.OSVersion.ToString();
     }
 }
