@@ -10,6 +10,7 @@ using Gameplay.Bosses.Cloak.States;
 using Gameplay.Bosses.Sun;
 using Gameplay.Bosses.Teleport;
 using UnityEngine;
+using Xunit;
 using Object = UnityEngine.Object;
 using static LoadGameStateSystem;
 
@@ -819,10 +820,11 @@ namespace Game.Tests
 		}
 	
 		/// <summary>
-		/// The bullet boss level (job 41) around <paramref name="center"/>: the level handler with its arena
-		/// trigger, four arena sections, the chasing boss with its animation rig and four legs, the dash orb and
-		/// the launcher; the dash orb waits in a socket at <paramref name="dashOrbAt"/>; the boss starts with
-		/// <paramref name="feet"/> legs (the level's debug field).
+		/// The bullet boss level (job 41) around <paramref name="center"/>: the level handler (its start state the
+		/// tutorial arena, from which the boss is woken) with its arena trigger and four arena sections of dash fields,
+		/// the chasing boss with its animation rig, four legs and its pools of waves, the dash orb in a socket at
+		/// <paramref name="dashOrbAt"/> and the launcher; the boss starts with <paramref name="feet"/> legs (the
+		/// level's debug field).
 		/// </summary>
 		public static BossBulletLevelHandler BulletArena(Vector3 center, int feet, Vector3 dashOrbAt)
 		{
@@ -834,38 +836,77 @@ namespace Game.Tests
 			boss.levelHandler = level;
 			level.chaseBoss = boss;
 			level.debug_startWithFeet = feet;
-			level.debug_startState = BossBulletLevelHandler.StartState.Active;
+			level.debug_startState = BossBulletLevelHandler.StartState.Tutorial;
+			level.legPhaseDelayForSticky = new[] { 1, 1, 1, 1 }; // a field destroyed after the first brings the next sticky one
+			level.middleZoneRadius = 30; // the worms outside it grab the player
 			level.arenaCenterTransform = Add<Transform>("ArenaCenter", h, center);
-			level.arenaSections = new List<BossBulletArenaSection>(Many<BossBulletArenaSection>(4, "ArenaSection", h));
+			level.arenaSections = new List<BossBulletArenaSection>(Many<BossBulletArenaSection>(4, "ArenaSection", level.transform));
+			var fields = new List<BossBulletDashOrbField>();
+			foreach (BossBulletArenaSection section in level.arenaSections)
+				for (int x = -1; x <= 1; x++)
+					for (int z = -1; z <= 1; z++)
+						section.fields.Add(DashField(section.transform, center + new Vector3(x * 7, 0, z * 7), x < 0 && z < 0));
+			fields.AddRange(level.arenaSections.SelectMany(s => s.fields));
 			Set(level, "arenaLaunch.arenaTrigger", Trigger<CollisionEvents>("ArenaTrigger", h, center + Vector3.back * 6, new Vector3(10, 4, 2)));
-			var anim = boss.animInterface = Add<BulletBossAnim>("BossAnim", boss.transform, boss.transform.position);
-			var legs = Many<BulletBossLeg>(4, "Leg", anim.transform);
+			// The rig follows the boss from the arena (LateUpdate), its body carrying the leg ring and the animated legs.
+			var anim = boss.animInterface = Add<BulletBossAnim>("BossAnim", h, boss.transform.position);
+			anim._bodyParent = Add<Transform>("Body", anim.transform);
+			Set(anim, "_bodyAnimTransform", anim._bodyParent);
+			Transform ring = Add<Transform>("Legs", anim.transform);
+			Set(anim, "_legsParent", ring);
+			var legs = Many<BulletBossLeg>(4, "Leg", ring);
 			Set(anim, "_legs", new List<BulletBossLeg>(legs));
 			anim.bodySetups = new BulletBossAnim.BodySetup[4];
 			for (int i = 0; i < 4; i++) anim.bodySetups[i] = new BulletBossAnim.BodySetup { drillArmorsToLose = new int[0], stepLerpCurve = Ramp() };
-			foreach (BulletBossLeg leg in legs)
-			{
-				leg.legCollider = leg.gameObject.AddComponent<CapsuleCollider>();
-				leg.jointList = Many<Transform>(4, "Joint", leg.transform);
-				leg.ikEndJoint = Add<Transform>("EndJoint", leg.transform, leg.transform.position);
-				Add<Transform>("Tip", leg.ikEndJoint, leg.transform.position + Vector3.down);
-			}
-			anim._stickyIKTargets = Many<Transform>(3, "StickyIKTarget", anim.transform);
-			WorldHelpers.NewContainer("DashOrbSocket", h, dashOrbAt, "bullet_dashOrbSocket");
+			foreach (BulletBossLeg leg in legs) Leg(leg, anim.transform);
+			anim.animatedLegJoints = LegChain("AnimatedLeg", Add<Transform>("AnimatedLegRoot", anim._bodyParent), true);
+			anim.animatedLastLegJoints = LegChain("AnimatedLastLeg", Add<Transform>("AnimatedLastLegRoot", anim._bodyParent), true);
+			// The sticky targets hang from the one put on the field: the heel above it, the knee above and back.
+			anim._stickyIKTargets = new[] { Add<Transform>("StickyIKTarget0", anim.transform), null, null };
+			anim._stickyIKTargets[1] = Add<Transform>("StickyIKTarget1", anim._stickyIKTargets[0], boss.transform.position + new Vector3(0, 2, -0.5f));
+			anim._stickyIKTargets[2] = Add<Transform>("StickyIKTarget2", anim._stickyIKTargets[0], boss.transform.position + new Vector3(0, 5, -3.5f));
+			boss.blastWaves = new List<BossBulletBlastWave>(Many<BossBulletBlastWave>(4, "BlastWave", h));
+			boss.stickyWaves = new List<BossBulletStickyWave>(Many<BossBulletStickyWave>(4, "StickyWave", h));
+			boss.wormMesh = Add<WormMesh>("WormMesh", h, center);
+			boss.wormMesh.cheap = true;
+			boss.wormMesh.arenaCenter = level.arenaCenterTransform;
+			// The worms outside the arena sit in patches around it (none of them reaches into this fight).
+			level.outOfArenaWorms = Add<BossBulletOutOfArenaWorms>("OutOfArenaWorms", h, center);
+			level.outOfArenaWorms.wormPatches = Many<BossBulletWormPatch>(5, "WormPatch", level.outOfArenaWorms.transform);
+			for (int i = 0; i < 5; i++)
+				level.outOfArenaWorms.wormPatches[i].transform.position = center + Quaternion.Euler(0, i * 72, 0) * Vector3.forward * 35;
+			Chase(boss);
+			OrbContainer socket = WorldHelpers.NewContainer("DashOrbSocket", h, dashOrbAt, "bullet_dashOrbSocket");
 			Orb dashOrbOrb = WorldHelpers.NewOrb("DashOrb", h, dashOrbAt + Vector3.up, null, "bullet_dashOrbSocket");
 			level.dashOrb = boss.bossBulletDashOrb = dashOrbOrb.gameObject.AddComponent<BossBulletDashOrb>();
 			level.dashOrb.levelHandler = level;
+			level.dashOrb.initialOrbContainer = socket;
+			BossBulletDashOrb.Dash dash = level.dashOrb.dash;
+			dash.dashSpeed = 25;
+			dash.dashDuration = 1;
+			dash.dashEndDuration = 0.3f;
+			dash.dashChargeDuration = 0.4f;
+			dash.dashHeight = 2;
+			dash.dashStartCurve = dash.dashSpeedCurve = WorldHelpers.One();
+			dash.dashEndCurve = AnimationCurve.Linear(0, 1, 0.3f, 0);
 			level.warpPoint = WorldHelpers.NewWarpPoint("WarpPoint", h, center + Vector3.forward * 30f, "bullet_warpPoint");
 			level.bossBridge = Bridge(h, "bullet_bossBridge");
 			level.cameraHandler = Add<BossBulletCameraHandler>("CameraHandler", h, center);
 			level.cameraHandler.warpPoint_ref = new GuidReference("bullet_warpPoint");
 			level.cameraHandler.blendBoxPivot = BlendBox("BossBlendBox", h, center);
 			var parts = new List<Component> { level, boss, anim, level.dashOrb, level.warpPoint, level.cameraHandler, level.cameraHandler.blendBoxPivot,
-				level.cameraHandler.blendBoxPivot.GetComponent<CameraBlendBox>() };
+				level.cameraHandler.blendBoxPivot.GetComponent<CameraBlendBox>(), boss.wormMesh, level.outOfArenaWorms };
 			parts.AddRange(legs);
 			parts.AddRange(level.arenaSections);
+			parts.AddRange(fields);
+			parts.AddRange(boss.blastWaves);
+			parts.AddRange(boss.stickyWaves);
 			level.arenaLauncher = Add<BossBulletArenaLauncher>("Launcher", h, center + Vector3.back * 10);
 			level.arenaLauncher.arenaShooterTempGunReference = new GuidReference("bullet_launcherGun");
+			// The dash orb waits in the launcher's socket; the launch lands the player south-west of the fields.
+			level.arenaLauncher.orbContainer = socket;
+			level.arenaLauncher.launchPath = Add<SmoothPath>("LaunchPath", h, dashOrbAt);
+			level.arenaLauncher.playerPosDummy = Add<Transform>("LaunchLanding", h, center + new Vector3(-7, 0, -14));
 			Guid(Add<Animator>("LauncherGun", h, center + Vector3.back * 12).gameObject, "bullet_launcherGun");
 			Guid(level.arenaLauncher.gameObject, "bullet_launcher");
 			var pod = Add<Bullet_AmberPod>("AmberPod", h, center + Vector3.back * 14);
@@ -873,10 +914,231 @@ namespace Game.Tests
 			pod.gunTargetTransform_ref = new GuidReference("bullet_launcherGun");
 			parts.Add(level.arenaLauncher);
 			parts.Add(pod);
-			Wire(h, parts, 2, typeof(BulletBossCameraHelper), typeof(BulletBossDynamicLegZoomCameraHelper), typeof(WormMesh));
+			Wire(h, parts, 2, typeof(BulletBossDynamicLegZoomCameraHelper));
 			Set(anim, "_bodySquishJointPositions", new Vector3[Get<Transform[]>(anim, "_bodySquishJoints").Length]);
+			// A wave's particles are a short burst, so the wave is free again once they are gone.
+			foreach (ParticleSystem burst in boss.blastWaves.Select(b => b.particles).Concat(boss.stickyWaves.Select(b => b.particles)))
+			{
+				ParticleSystem.MainModule main = burst.main;
+				main.loop = false;
+				main.duration = 0.3f;
+				main.startLifetime = 0.3f;
+			}
 			WarpPointReveals(h, level.warpPoint);
 			return level;
+		}
+
+		/// <summary>The legs still on the bullet boss.</summary>
+		public static List<BulletBossLeg> BulletLegs(BossBulletLevelHandler level) => Get<List<BulletBossLeg>>(level.chaseBoss.animInterface, "_legs");
+
+		/// <summary>The name of the state the bullet boss is in.</summary>
+		public static string BulletBossState(BossBulletLevelHandler level) => Get<object>(level.chaseBoss, "_currentMiniState").GetType().Name;
+
+		/// <summary>
+		/// The player's way into the arena: through the arena trigger, then picks the dash orb up from the launcher's
+		/// socket, which charges the launcher and shoots the player in; runs until the launch is over.
+		/// </summary>
+		public static void LaunchIntoBulletArena(World w, BossBulletLevelHandler level)
+		{
+			PuzzleHelpers.WalkTo(w, level.arenaCenterTransform.position + Vector3.back * 6);
+			PuzzleHelpers.WalkTo(w, level.dashOrb.initialOrbContainer.transform.position + Vector3.back * 1.5f);
+			PuzzleHelpers.PickUp(w, level.dashOrb.GetComponent<Orb>());
+			Assert.True(EngineLoop.RunUntil(() => level.arenaLauncher.GetState() == BossBulletArenaLauncher.State.Finished, 900), "the launcher did not land the player");
+		}
+
+		/// <summary>
+		/// Lets the boss drive a leg into the sticky field: waits where the launch landed (off the fields) until the
+		/// level's sticky field is sticky, steps into it and runs until the leg attacking it is stuck there and vulnerable.
+		/// </summary>
+		public static BulletBossLeg LureStickyAttack(World w, BossBulletLevelHandler level, out BossBulletDashOrbField sticky)
+		{
+			Assert.True(EngineLoop.RunUntil(() => level.CurrentStickyField != null && level.CurrentStickyField.isSticky, 1200), "no field became sticky");
+			sticky = level.CurrentStickyField;
+			PuzzleHelpers.WalkTo(w, sticky.transform.position + Vector3.back * 3);
+			Assert.True(EngineLoop.RunUntil(() => BulletLegs(level).Any(l => l.isVulnerable), 600), "no leg got stuck in the sticky field");
+			return BulletLegs(level).Single(l => l.isVulnerable);
+		}
+
+		/// <summary>
+		/// Dashes the player at <paramref name="target"/> with the keyboard: walks to a point of a dash field in line
+		/// with it along x or z, then holds the action key and that arrow until done or the dash is spent.
+		/// </summary>
+		public static bool DashAt(World w, BossBulletLevelHandler level, Vector3 target, Func<bool> done)
+		{
+			var starts = new List<Vector3>();
+			foreach (BossBulletDashOrbField field in level.arenaSections[level.CurrentArenaIndex].fields.Where(f => !f.IsDestroyed))
+			{
+				Vector3 f = field.transform.position;
+				if (Mathf.Abs(target.z - f.z) < 2.5f) starts.Add(new Vector3(f.x, 0, target.z));
+				if (Mathf.Abs(target.x - f.x) < 2.5f) starts.Add(new Vector3(target.x, 0, f.z));
+			}
+			Vector3 start = starts.Where(p => Flat(target - p).magnitude > 4).OrderBy(p => Flat(target - p).magnitude).First();
+			PuzzleHelpers.WalkTo(w, start, 0.3f);
+			Assert.True(EngineLoop.RunUntil(() => level.dashOrb.IsDashDashReady, 60), "the dash orb is not ready in the field");
+			Vector3 way = Flat(target - start).normalized;
+			bool dashed = false;
+			for (int i = 0; i < 180 && !done(); i++)
+			{
+				WorldHelpers.Action(true);
+				WorldHelpers.Arrows(new Vector2(Mathf.Round(way.x), Mathf.Round(way.z)));
+				EngineLoop.RunFrame();
+				dashed |= level.dashOrb.IsDashing;
+				if (dashed && (!level.dashOrb.IsDashing || Vector3.Dot(Flat(target - w.Player.transform.position), way) < -3)) break;
+			}
+			WorldHelpers.Action(false);
+			WorldHelpers.Arrows(Vector2.zero);
+			EngineLoop.Run(1);
+			return done();
+		}
+
+		/// <summary>
+		/// Plays the one-legged boss until done: keeps in a dash field, dashes out of one the boss jumps at (into the
+		/// field the level is about to make sticky when it has picked one) and steps into the sticky field once it is.
+		/// </summary>
+		public static bool DodgeStiltSlams(World w, BossBulletLevelHandler level, Func<bool> done, int maxFrames)
+		{
+			BossBulletDashOrb orb = level.dashOrb;
+			BossBulletDashOrbField dashTo = null;
+			for (int i = 0; i < maxFrames && !done(); i++)
+			{
+				List<BossBulletDashOrbField> fields = level.arenaSections[level.CurrentArenaIndex].fields;
+				BossBulletDashOrbField sticky = level.CurrentStickyField, jumpedAt = null;
+				Vector3 p = Flat(w.Player.transform.position), to = p;
+				bool jumping = BulletBossState(level) == "StiltSlam" && Get<object>(level.chaseBoss, "stiltSlam._currentSlamState").ToString() == "Jump";
+				if (jumping) jumpedAt = Get<BossBulletDashOrbField>(level.chaseBoss, "stiltSlam._targetField");
+				bool threatened = jumping && Flat(Get<Vector3>(level.chaseBoss, "stiltSlam._targetPosition") - p).magnitude < 6;
+				if (dashTo == null && threatened && orb.IsDashDashReady && !(sticky != null && sticky.isSticky && jumpedAt == sticky))
+				{
+					// Out of the way: a field away from the boss, the one it is about to make sticky if it is.
+					Vector3 boss = Flat(level.chaseBoss.transform.position - p).normalized;
+					dashTo = fields.Where(f => !f.IsDestroyed && f != jumpedAt && Flat(f.transform.position - p).magnitude > 5)
+						.OrderBy(f => Vector3.Dot(Flat(f.transform.position - p).normalized, boss) > 0.5f ? 1 : 0).ThenBy(f => f == sticky ? 0 : 1)
+						.ThenBy(f => Flat(f.transform.position - p).magnitude).First();
+				}
+				if (dashTo != null)
+				{
+					to = dashTo.transform.position;
+					bool over = orb.IsDashing ? Flat(to - p).magnitude < 3.5f : !orb.IsChargingDash && !orb.IsDashDashReady;
+					WorldHelpers.Action(!over);
+					if (over && !orb.IsDashing) dashTo = null;
+				}
+				else if (sticky != null && sticky.isSticky) to = sticky.transform.position;
+				else if (!orb.IsInDashFieldTrigger)
+					to = fields.Where(f => !f.IsDestroyed && f != sticky && f != jumpedAt).OrderBy(f => Flat(f.transform.position - p).magnitude).First().transform.position;
+				Vector3 d = Flat(to - p);
+				WorldHelpers.Arrows(d.magnitude < 1.5f ? Vector2.zero
+					: new Vector2(Mathf.Abs(d.x) > d.magnitude * 0.38f ? Mathf.Sign(d.x) : 0, Mathf.Abs(d.z) > d.magnitude * 0.38f ? Mathf.Sign(d.z) : 0));
+				EngineLoop.RunFrame();
+			}
+			WorldHelpers.Action(false);
+			WorldHelpers.Arrows(Vector2.zero);
+			return done();
+		}
+
+		static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z);
+
+		/// <summary>
+		/// The boss's timings and speeds as its scene sets them: chase speeds and distances, the leg attack's wind-up and
+		/// how long a foot stays stuck in a sticky field, the stilt's jumps and slams and the lost foot's retreat.
+		/// </summary>
+		static void Chase(BossBulletStateChase boss)
+		{
+			Set(boss, "chaseState.chaseMaxSpeed", 8f);
+			Set(boss, "chaseState.chaseMinSpeed", 3f);
+			Set(boss, "chaseState.avoidFieldSpeed", 6f);
+			Set(boss, "chaseState.minDistance", 10f);
+			Set(boss, "chaseState.maxDistance", 30f);
+			Set(boss, "destroyField.anticipationDuration", 0.5f);
+			Set(boss, "destroyField.footCaughtDuration", 8f);
+			Set(boss, "looseFoot.moveAwaySpeed", 4f);
+			Set(boss, "looseFoot.moveAwaySpeedCurve", Ramp());
+			Set(boss, "stiltChase._jumpMoveCurve", Ramp());
+			Set(boss, "stiltChase._jumpBodyRotCurve", Ramp());
+			Set(boss, "stiltChase._jumpLegRotCurve", Ramp());
+			Set(boss, "stiltSlam.slamDuration", 1f);
+			Set(boss, "stiltSlam.slamStunDuration", 1f);
+			Set(boss, "stiltSlam.bodyMoveCurve", Ramp());
+			Set(boss, "stiltSlam._jumpBodyRotCurve", Ramp());
+			Set(boss, "stiltSlam._jumpLegRotCurve", Ramp());
+		}
+
+		/// <summary>
+		/// A dash field in an arena section: its trigger sphere on a child of the field's kinematic body (the field
+		/// moves and scales), its worm-hole cutter (the field's size), floor circuits and its stamps (each with the
+		/// glow under it that the worm holes light too).
+		/// </summary>
+		static BossBulletDashOrbField DashField(Transform section, Vector3 at, bool canBecomeSticky)
+		{
+			var field = Add<BossBulletDashOrbField>("DashField", section, at);
+			field.canBecomeSticky = canBecomeSticky;
+			field.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+			field.triggerEvents = Add<CollisionEvents>("Trigger", field.transform);
+			field.sphereCollider = field.triggerEvents.gameObject.AddComponent<SphereCollider>();
+			field.sphereCollider.isTrigger = true;
+			field.wormHoleCutterTransform = Add<Transform>("WormHoleCutter", field.transform);
+			field.floorCircuitsParent = Add<Transform>("FloorCircuits", field.transform);
+			field.bigCircuit = Stamp("BigCircuit", field.transform);
+			field.circuitRenderers = new[] { Stamp("Circuit", field.transform) };
+			return field;
+		}
+
+		/// <summary>A field's circuit stamp with the glow under it.</summary>
+		static MeshRenderer Stamp(string name, Transform field)
+		{
+			var stamp = Add<MeshRenderer>(name, field);
+			stamp.gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+			Add<MeshRenderer>("Glow", stamp.transform).sharedMaterial = stamp.sharedMaterial = Mat();
+			return stamp;
+		}
+
+		/// <summary>
+		/// A leg as the rig holds it: a chain of four joints and the foot tip (each joint's -x along its bone, as
+		/// the leg's hinge rotations take it) reaching from the hip out to the ground, the trigger capsule on the
+		/// lowest bone, the IK targets and poles, the pivot it steps around and the ground point.
+		/// </summary>
+		static void Leg(BulletBossLeg leg, Transform rig)
+		{
+			leg.jointList = LegChain("Joint", leg.transform, false);
+			Transform heel = leg.ikEndJoint = leg.jointList[3];
+			leg.lastJointTransform = heel.GetChild(0);
+			leg.legCollider = heel.gameObject.AddComponent<CapsuleCollider>();
+			leg.legCollider.isTrigger = true;
+			leg.legCollider.direction = 0;
+			leg.legCollider.center = new Vector3(-1f, 0, 0);
+			leg.legCollider.height = 3.5f;
+			leg.collisionEvents = new[] { heel.gameObject.AddComponent<CollisionEvents>() };
+			leg.defaultPosTransform = Add<Transform>("DefaultPos", leg.transform, leg.jointList[0].position);
+			leg.defaultPosTransform.rotation = leg.jointList[0].rotation;
+			leg.ikTarget = Add<Transform>("IKTarget", leg.transform);
+			leg.ikPoleVector = Add<Transform>("IKPole", leg.transform);
+			leg.ikStickyPoleVector = Add<Transform>("IKStickyPole", leg.transform, leg.transform.TransformPoint(new Vector3(0, 16, 5)));
+			leg.pivotParent = Add<Transform>("PivotParent", rig);
+			leg.ikPivotTransform = Add<Transform>("IKPivot", leg.transform, leg.lastJointTransform.position - leg.lastJointTransform.position.y * Vector3.up);
+			leg.groundTransform = Add<Transform>("Ground", leg.transform, leg.ikPivotTransform.position);
+			leg.stepYCurve = AnimationCurve.Constant(0, 1, 0);
+		}
+
+		/// <summary>
+		/// Four joints and the foot tip under <paramref name="parent"/>: a leg sprawling out from the hip to the ground,
+		/// or (<paramref name="stilt"/>, the animated leg's pose) the same bones folded under the raised body.
+		/// </summary>
+		static Transform[] LegChain(string name, Transform parent, bool stilt)
+		{
+			Vector3[] bones = { new Vector3(0, 2, 4), new Vector3(0, -1, 5), new Vector3(0, -3, 3), new Vector3(0, -2, 0.5f) };
+			Vector3[] folded = { new Vector3(0, -0.6f, 0.8f), new Vector3(0, -0.9f, -0.44f), Vector3.down, new Vector3(0, -1, 0.2f) };
+			if (stilt)
+				for (int i = 0; i < bones.Length; i++) bones[i] = folded[i].normalized * bones[i].magnitude;
+			Vector3 at = parent.TransformPoint(stilt ? new Vector3(0, -bones.Sum(b => b.y), 0) : new Vector3(0, 4, 1));
+			var joints = new Transform[5];
+			for (int i = 0; i < joints.Length; i++)
+			{
+				joints[i] = new GameObject(name + i).transform;
+				joints[i].SetParent(i == 0 ? parent : joints[i - 1], false);
+				joints[i].position = at;
+				joints[i].rotation = Quaternion.FromToRotation(Vector3.left, parent.TransformDirection(bones[Math.Min(i, bones.Length - 1)]));
+				if (i < bones.Length) at += parent.TransformDirection(bones[i]);
+			}
+			return joints.Take(4).ToArray();
 		}
 	}
 }

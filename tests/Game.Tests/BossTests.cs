@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Gameplay.Bosses;
 using Gameplay.Bosses.BossStateMachine;
 using Gameplay.Bosses.Bullet;
@@ -82,21 +83,29 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job41_BulletBoss_LosingItsLastLegDefeatsItAndSavesBulletAbility()
+		public void Job41_BulletBoss_DashesBreakTheLegsItSticksInStickyFieldsAndTheLastOnesLossSavesBulletAbility()
 		{
 			World w = WorldHelpers.BuildWorld();
-			BossBulletLevelHandler level = BossHelpers.BulletArena(new Vector3(0, 0, 10), 1, new Vector3(0, 0, 1.5f)); // debug start: one leg left
+			BossBulletLevelHandler level = BossHelpers.BulletArena(new Vector3(0, 0, 10), 2, new Vector3(0, 0, 1.5f)); // debug start: two legs left
 			BossHelpers.Activate(level);
 			EngineLoop.Run(30);
-			PuzzleHelpers.PickUp(w, level.dashOrb.GetComponent<Orb>());
-			PuzzleHelpers.WalkTo(w, new Vector3(0, 0, 4)); // through the arena trigger
-			level.ActivateArena(0); // where the launcher lands the player (the launch is not rebuilt here)
+			BossHelpers.LaunchIntoBulletArena(w, level);
+			BossHelpers.Get<BossBulletWakeUpTarget>(level, "tutorialArena.wakeUpTarget").OnDestroyTarget(); // the cocoon breaks: the arena wakes the boss
 
-			level.chaseBoss.FootDestroyed(); // the dashing orb breaks the stuck leg, as BulletBossLeg reports it
-			Assert.True(EngineLoop.RunUntil(() => Saved(GameStates.bulletAbilityUnlocked), 60));
+			BulletBossLeg stuck = BossHelpers.LureStickyAttack(w, level, out BossBulletDashOrbField sticky);
+			Assert.True(Vector3.Distance(stuck.lastJointTransform.position, sticky.transform.position) < 0.1f, "the foot is not in the sticky field");
+			Assert.True(BossHelpers.DashAt(w, level, stuck.ikEndJoint.position, () => BossHelpers.BulletLegs(level).Count == 1), "the dash did not break the stuck leg");
+			Assert.Equal("LooseFoot", BossHelpers.BulletBossState(level));
+			Assert.False(Saved(GameStates.bulletAbilityUnlocked));
+
+			// One leg left: the boss jumps at the player's fields until it lands on the sticky one and sticks there.
+			Assert.True(BossHelpers.DodgeStiltSlams(w, level, () => BossHelpers.BulletLegs(level)[0].isVulnerable, 3000), "the last leg did not get stuck");
+			Assert.True(BossHelpers.DashAt(w, level, BossHelpers.BulletLegs(level)[0].ikEndJoint.position, () => BossHelpers.BulletLegs(level).Count == 0),
+				"the dash did not break the last leg");
 			AssertSavedOnDisk(GameStates.bulletAbilityUnlocked);
-			Assert.Equal("Defeated", BossHelpers.Get<object>(level.chaseBoss, "_currentMiniState").GetType().Name);
+			Assert.Equal("Defeated", BossHelpers.BulletBossState(level));
 			Assert.True(EngineLoop.RunUntil(() => w.Player.GetCarriedOrb() == null, 300), "the orb did not slam down"); // then crashes out of the player's hands
+			Assert.Empty(EngineLoop.LoggedExceptions);
 		}
 
 		[Fact]
@@ -259,18 +268,21 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job41_BulletBoss_ALegLostWithLegsLeftOnlyStaggersIt()
+		public void Job41_BulletBoss_ADashIntoALegThatIsNotVulnerableBreaksNothingTheLegCatchesThePlayer()
 		{
-			WorldHelpers.BuildWorld();
+			World w = WorldHelpers.BuildWorld();
 			BossBulletLevelHandler level = BossHelpers.BulletArena(new Vector3(0, 0, 10), 2, new Vector3(0, 0, 1.5f));
 			BossHelpers.Activate(level);
 			EngineLoop.Run(30);
+			BossHelpers.LaunchIntoBulletArena(w, level);
+			BossHelpers.Get<BossBulletWakeUpTarget>(level, "tutorialArena.wakeUpTarget").OnDestroyTarget();
+			BulletBossLeg stuck = BossHelpers.LureStickyAttack(w, level, out _);
+			BulletBossLeg other = BossHelpers.BulletLegs(level).Single(l => l != stuck);
 
-			level.chaseBoss.FootDestroyed();
-			EngineLoop.Run(2);
-
-			Assert.Equal("LooseFoot", BossHelpers.Get<object>(level.chaseBoss, "_currentMiniState").GetType().Name);
-			Assert.False(Saved(GameStates.bulletAbilityUnlocked));
+			Assert.True(BossHelpers.DashAt(w, level, other.ikEndJoint.position, () => level.chaseBoss.LegCaughtPlayer != null), "the leg did not catch the dash");
+			Assert.Same(other, level.chaseBoss.LegCaughtPlayer);
+			Assert.Equal(2, BossHelpers.BulletLegs(level).Count);
+			Assert.True(stuck.isVulnerable);
 		}
 	}
 }
