@@ -992,8 +992,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Plays the one-legged boss until done: keeps in a dash field, dashes out of one the boss jumps at (into the
-		/// field the level is about to make sticky when it has picked one) and steps into the sticky field once it is.
+		/// Plays the one-legged boss until done: keeps in a dash field, dashes out of one the boss jumps at (where its
+		/// slam is headed) into a field away from it (the one the level is about to make sticky when it has picked one)
+		/// and steps into the sticky field once it is, for the boss to jump at.
 		/// </summary>
 		public static bool DodgeStiltSlams(World w, BossBulletLevelHandler level, Func<bool> done, int maxFrames)
 		{
