@@ -13,6 +13,7 @@ namespace UnityEngine
 			internal MainModule(ParticleSystem s) { m_System = s; }
 			ref MainData D => ref m_System.m_Main;
 
+			public float duration { get => D.duration; set => D.duration = value; }
 			public bool loop { get => D.loop; set => D.loop = value; }
 			public MinMaxCurve startLifetime { get => D.startLifetime; set => D.startLifetime = value; }
 			public float startLifetimeMultiplier { get => D.startLifetime.constant; set => D.startLifetime = D.startLifetime.WithMultiplier(value); }
