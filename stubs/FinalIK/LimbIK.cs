@@ -8,11 +8,15 @@ namespace RootMotion.FinalIK
 {
 	public class LimbIK : MonoBehaviour
 	{
+		internal LimbIK() { } // reached by reflection (AddComponent)
+
 		public IKSolverLimb solver = new IKSolverLimb();
 	}
 
 	public class IKSolverLimb
 	{
+		internal IKSolverLimb() { }
+
 		public enum BendModifier
 		{
 			TARGET,
@@ -21,6 +25,8 @@ namespace RootMotion.FinalIK
 
 		public class Bone
 		{
+			internal Bone() { }
+
 			public Transform transform;
 		}
 
@@ -28,16 +34,15 @@ namespace RootMotion.FinalIK
 		public Transform bendGoal;
 		public BendModifier bendModifier;
 		public float IKPositionWeight = 1f;
-		public float IKRotationWeight = 1f;
-		public Bone bone1 = new Bone(), bone2 = new Bone(), bone3 = new Bone();
-		public Transform root;
+		internal float IKRotationWeight = 1f;
+		public Bone bone1 = new Bone(), bone3 = new Bone();
+		internal Bone bone2 = new Bone();
 
 		public bool SetChain(Transform bone1, Transform bone2, Transform bone3, Transform root)
 		{
 			this.bone1.transform = bone1;
 			this.bone2.transform = bone2;
 			this.bone3.transform = bone3;
-			this.root = root;
 			return true;
 		}
 

@@ -6,6 +6,8 @@ namespace UnityEngine
 {
 	public class Collider : Component
 	{
+		internal Collider() { } // only the shapes below derive from it
+
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
 
@@ -101,6 +103,8 @@ namespace UnityEngine
 
 	public class BoxCollider : Collider
 	{
+		internal BoxCollider() { } // reached by reflection (AddComponent)
+
 		Vector3 m_Center;
 		public Vector3 center { get => m_Center; set { m_Center = value; m_ShapeDirty = true; } }
 		Vector3 m_Size = Vector3.one;
@@ -117,6 +121,8 @@ namespace UnityEngine
 
 	public class SphereCollider : Collider
 	{
+		internal SphereCollider() { } // reached by reflection (AddComponent)
+
 		Vector3 m_Center;
 		public Vector3 center { get => m_Center; set { m_Center = value; m_ShapeDirty = true; } }
 		float m_Radius = 0.5f;
@@ -132,6 +138,8 @@ namespace UnityEngine
 
 	public class CapsuleCollider : Collider
 	{
+		internal CapsuleCollider() { } // reached by reflection (AddComponent)
+
 		Vector3 m_Center;
 		public Vector3 center { get => m_Center; set { m_Center = value; m_ShapeDirty = true; } }
 		float m_Radius = 0.5f;

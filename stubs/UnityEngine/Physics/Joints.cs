@@ -4,6 +4,8 @@ namespace UnityEngine
 {
 	public class Joint : Component
 	{
+		internal Joint() { } // only the joints below derive from it
+
 		public Rigidbody connectedBody { get; set; }
 		public Vector3 connectedAnchor { get; set; }
 		public bool autoConfigureConnectedAnchor { get; set; } = true;
@@ -11,6 +13,8 @@ namespace UnityEngine
 
 	public class SpringJoint : Joint
 	{
+		internal SpringJoint() { } // reached by reflection (AddComponent)
+
 		public float spring { get; set; } = 10f;
 		public float damper { get; set; } = 0.2f;
 
@@ -39,5 +43,6 @@ namespace UnityEngine
 
 	public class HingeJoint : Joint
 	{
+		internal HingeJoint() { } // reached by reflection (AddComponent)
 	}
 }

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Physics, RaycastHit and QueryTriggerInteraction: ray casts, sphere casts and overlap tests
 // against the Box/Sphere/Capsule colliders of live, active, enabled objects, filtered by layer mask and trigger rule;
-// gravity, IgnoreCollision (used by the contact step) and queriesHitTriggers as settings.
+// gravity and IgnoreCollision (used by the contact step) as settings.
 using System;
 using System.Collections.Generic;
 
@@ -22,7 +22,6 @@ namespace UnityEngine
 		public float distance { get; set; }
 		public Collider collider => m_Collider;
 		public Transform transform => m_Collider != null ? m_Collider.transform : null;
-		public Rigidbody rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
 	}
 
 	public static class Physics
@@ -34,7 +33,6 @@ namespace UnityEngine
 		internal static readonly Vector3 DefaultGravity = new Vector3(0f, -9.81f, 0f);
 
 		public static Vector3 gravity { get; set; } = DefaultGravity;
-		public static bool queriesHitTriggers { get; set; } = true;
 
 		// ---- Raycast ----
 		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
@@ -109,15 +107,11 @@ namespace UnityEngine
 		public static void SyncTransforms() { }
 
 		// ---- the queries ----
-		// A live collider on a layer of the mask, a trigger only when the rule lets triggers be hit.
+		// A live collider on a layer of the mask, a trigger unless the rule ignores triggers (by default they are hit).
 		internal static bool Accepts(Collider c, int layerMask, QueryTriggerInteraction q)
 		{
 			if (!c.IsLive || (layerMask & (1 << c.gameObject.layer)) == 0) return false;
-			if (c.isTrigger) {
-				if (q == QueryTriggerInteraction.Ignore) return false;
-				if (q == QueryTriggerInteraction.UseGlobal && !queriesHitTriggers) return false;
-			}
-			return true;
+			return !c.isTrigger || q != QueryTriggerInteraction.Ignore;
 		}
 
 		static bool CastFirst(Vector3 origin, Vector3 direction, float radius, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction q)

@@ -28,7 +28,6 @@ namespace UnityEngine
 				s_Contacts.Clear();
 				s_Spare.Clear();
 				Physics.gravity = Physics.DefaultGravity;
-				Physics.queriesHitTriggers = true;
 			};
 		}
 

@@ -34,9 +34,9 @@ namespace UnityEngine
 		Quaternion? m_MoveRotation;
 		bool m_Sleeping;
 
-		public float mass { get; set; } = 1f;
+		internal float mass { get; set; } = 1f;
 		public float drag { get; set; }
-		public float angularDrag { get; set; } = 0.05f;
+		internal float angularDrag { get; set; } = 0.05f;
 		public bool useGravity { get; set; } = true;
 		public bool isKinematic { get; set; }
 		public RigidbodyInterpolation interpolation { get; set; }
@@ -104,7 +104,7 @@ namespace UnityEngine
 		// Bumped whenever a body comes or goes, so colliders look up attachedRigidbody again.
 		internal static int s_Epoch;
 
-		public Rigidbody() { s_Epoch++; }
+		internal Rigidbody() { s_Epoch++; } // reached by reflection (AddComponent)
 
 		internal override void OnEngineAwake() => s_Epoch++;
 		internal override void OnEngineEnable() { s_Epoch++; LiveComponents<Rigidbody>.Add(this); }
@@ -112,8 +112,7 @@ namespace UnityEngine
 		internal override void OnEngineDestroy() { s_Epoch++; LiveComponents<Rigidbody>.Remove(this); }
 
 		public bool IsSleeping() => m_Sleeping;
-		public void Sleep() { m_Sleeping = true; m_Velocity = m_AngularVelocity = Vector3.zero; }
-		public void WakeUp() => m_Sleeping = false;
+		internal void Sleep() { m_Sleeping = true; m_Velocity = m_AngularVelocity = Vector3.zero; }
 
 		// One fixed step: pending moves, then (non-kinematic) integration of forces, gravity and drag.
 		internal void Step(float dt)
@@ -152,8 +151,6 @@ namespace UnityEngine
 
 		public Collider collider { get; }
 		public Vector3 relativeVelocity { get; }
-		public Rigidbody rigidbody => Object.IsAlive(collider) ? collider.attachedRigidbody : null;
 		public GameObject gameObject => Object.IsAlive(collider) ? collider.gameObject : null;
-		public Transform transform => Object.IsAlive(collider) ? collider.transform : null;
 	}
 }
