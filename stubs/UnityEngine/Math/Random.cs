@@ -1,39 +1,22 @@
-// Stand-in for UnityEngine.Random: a seedable xorshift128 generator with Unity's ranges
-// (int max exclusive, float max inclusive) and random directions and rotations.
+// Stand-in for UnityEngine.Random: one seedable generator (System.Random, seeded by the clock until InitState)
+// with Unity's ranges (int max exclusive, float max inclusive) and random directions and rotations.
 using System;
 
 namespace UnityEngine
 {
 	public static class Random
 	{
-		static uint s0, s1, s2, s3;
+		static System.Random s_Generator = new System.Random();
 
-		static Random() { InitState(Environment.TickCount); }
-
-		public static void InitState(int seed) {
-			s0 = (uint)seed;
-			s1 = s0 * 1812433253u + 1u;
-			s2 = s1 * 1812433253u + 1u;
-			s3 = s2 * 1812433253u + 1u;
-		}
-
-		static uint Next() {
-			uint t = s0 ^ (s0 << 11);
-			s0 = s1; s1 = s2; s2 = s3;
-			s3 = s3 ^ (s3 >> 19) ^ t ^ (t >> 8);
-			return s3;
-		}
+		public static void InitState(int seed) => s_Generator = new System.Random(seed);
 
 		// Uniform in [0, 1], both ends included.
-		public static float value => (Next() & 0x7FFFFFu) / (float)0x7FFFFFu;
+		public static float value => s_Generator.Next(0x1000001) / (float)0x1000000;
 
 		public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
 
-		public static int Range(int minInclusive, int maxExclusive) {
-			if (minInclusive == maxExclusive) return minInclusive;
-			if (minInclusive < maxExclusive) return (int)(minInclusive + Next() % (uint)((long)maxExclusive - minInclusive));
-			return (int)(minInclusive - Next() % (uint)((long)minInclusive - maxExclusive));
-		}
+		public static int Range(int minInclusive, int maxExclusive) =>
+			minInclusive <= maxExclusive ? s_Generator.Next(minInclusive, maxExclusive) : minInclusive - s_Generator.Next(minInclusive - maxExclusive);
 
 		public static Vector3 onUnitSphere {
 			get {
