@@ -114,18 +114,10 @@ public class Terminal
         int cx = x;
         for (int i = 0; i < text.Length; i++)
         {
-            char c = text[i];
-            if (c == '\n')
+            if (!PrintChar(x, ref cx, ref y, text[i]))
             {
-                y++;
-                cx = x;
-                if (y >= rows)
-                {
-                    return;
-                }
-                continue;
+                return;
             }
-            Put(cx++, y, c);
         }
     }
 
@@ -138,18 +130,10 @@ public class Terminal
         int cx = x;
         for (int i = 0, n = text.Length; i < n; i++)
         {
-            char c = text[i];
-            if (c == '\n')
+            if (!PrintChar(x, ref cx, ref y, text[i]))
             {
-                y++;
-                cx = x;
-                if (y >= rows)
-                {
-                    return;
-                }
-                continue;
+                return;
             }
-            Put(cx++, y, c);
         }
     }
 
@@ -230,6 +214,22 @@ public class Terminal
             sb.Append(GetLine(y).TrimEnd(' '));
         }
         return sb.ToString();
+    }
+
+    /// <summary>
+    /// Puts c at (cx, y) and moves on; a newline continues at column x of the next row. False once
+    /// that row is past the bottom.
+    /// </summary>
+    private bool PrintChar(int x, ref int cx, ref int y, char c)
+    {
+        if (c == '\n')
+        {
+            y++;
+            cx = x;
+            return y < rows;
+        }
+        Put(cx++, y, c);
+        return true;
     }
 
     private void Put(int x, int y, char c)
