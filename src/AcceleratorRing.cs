@@ -145,6 +145,8 @@ public class AcceleratorRing : MonoBehaviour
 
 	private float activeTime;
 
+	private bool _boostFired;
+
 	private float _appearedTime;
 
 	[Header("----- Audio -----")]
@@ -291,11 +293,11 @@ public class AcceleratorRing : MonoBehaviour
 		if (_activated)
 		{
 			activeTime += Time.deltaTime;
-			// Fires on exactly one frame, the frame activeTime crosses the delay. A delay of 0
-			// fires on the first frame, because activeTime minus deltaTime is then 0, which is
-			// below... only when deltaTime is positive.
-			if (activeTime - Time.deltaTime < playerSpeedBoostDelay && activeTime >= playerSpeedBoostDelay)
+			// Fires on exactly one frame, the first frame activeTime reaches the delay. A delay of 0
+			// fires on the first frame.
+			if (!_boostFired && activeTime >= playerSpeedBoostDelay)
 			{
+				_boostFired = true;
 				if (superJumpButton != null)
 				{
 					superJumpButton.AcceleratorRingActivated(playerSpeedBoost);

@@ -190,6 +190,27 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void Job21_AcceleratorRing_PassingThroughWithNoBoostDelayBoostsThePlayer()
+		{
+			World w = WorldHelpers.BuildWorld(x =>
+			{
+				var ring = WorldHelpers.Node("AcceleratorRing", x.Root, new Vector3(3f, 0.5f, 0f)).gameObject.AddComponent<AcceleratorRing>();
+				ring.renderers = new Renderer[0];
+				WorldHelpers.Set(ring, "particles", new ParticleSystem[0]);
+				WorldHelpers.Set(ring, "animator", ring.gameObject.AddComponent<Animator>());
+				// The ring faces +x: it is passed through walking right.
+				Transform pivot = WorldHelpers.Node("ActivatePivot", ring.transform, Vector3.zero);
+				pivot.rotation = Quaternion.Euler(0f, 0f, -90f);
+				WorldHelpers.Set(ring, "activatePivot", pivot);
+			});
+			WorldHelpers.Arrows(Vector2.right);
+			Assert.True(EngineLoop.RunUntil(() => PlayerAnimator(w).GetCurrentAnimatorStateInfo(0).IsName("SuperJumpBoost"), 120),
+				"the ring did not boost the player");
+			WorldHelpers.Arrows(Vector2.zero);
+			Assert.Empty(EngineLoop.LoggedExceptions);
+		}
+
+		[Fact]
 		public void Job22_Orb_PickUpCarryAndPutDown()
 		{
 			OrbContainer a = null, b = null;
