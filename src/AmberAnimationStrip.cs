@@ -39,6 +39,8 @@ public class AmberAnimationStrip : MonoBehaviour, IReadableMeshDependency
         if (_materialHasTexture)
         {
             amberMaterialInstance = new Material(myRenderer.sharedMaterial);
+            amberOnTopMaterialInstance = new Material(myRenderer.sharedMaterial);
+            amberOnTop2MaterialInstance = new Material(myRenderer.sharedMaterial);
             myRenderer.sharedMaterial = amberMaterialInstance;
         }
         // Stays hidden until PlayAnimation.
