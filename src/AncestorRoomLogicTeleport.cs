@@ -212,6 +212,7 @@ public class AncestorRoomLogicTeleport : MonoBehaviour
 		bridgeStatic.SetActive(true);
 
 		enterTrigger.gameObject.SetActive(false);
+		_myState = MyState.allFinished;
 
 		ancestorAnimator.gameObject.SetActive(false);
 
