@@ -34,12 +34,14 @@ public class AnimationScrub : MonoBehaviour {
         }
 
         // Seeding with the instance id gives each cloak the same random exponent every frame.
+        var savedRandomState = Random.state;
         Random.InitState(this.GetInstanceID());
         foreach (var cloak in cloaks) {
             // Each cloak gets its own exponent exp((r - 0.5) * mul + add), so they reach full
             // cloak at different rates; at time 10 all reach 1.
             cloak.cloakify = Mathf.Pow(time / 10, Mathf.Exp((Random.value - 0.5f) * mul + add));
         }
+        Random.state = savedRandomState;
 
         if (skinnedMeshRenderer) {
             // blendshape

@@ -1,22 +1,43 @@
-// Stand-in for UnityEngine.Random: one seedable generator (System.Random, seeded by the clock until InitState)
-// with Unity's ranges (int max exclusive, float max inclusive) and random directions and rotations.
+// Stand-in for UnityEngine.Random: one seedable generator (SplitMix64, seeded by the clock until InitState) whose
+// state can be read and put back, with Unity's ranges (int max exclusive, float max inclusive) and random
+// directions and rotations.
 using System;
 
 namespace UnityEngine
 {
 	public static class Random
 	{
-		static System.Random s_Generator = new System.Random();
+		[Serializable]
+		public struct State
+		{
+			internal ulong s;
+		}
 
-		public static void InitState(int seed) => s_Generator = new System.Random(seed);
+		static State s_State = new State { s = (ulong)DateTime.Now.Ticks };
+
+		public static State state { get => s_State; set => s_State = value; }
+
+		public static void InitState(int seed) => s_State.s = (ulong)(long)seed;
+
+		// SplitMix64 step.
+		static ulong Next()
+		{
+			ulong z = s_State.s += 0x9E3779B97F4A7C15UL;
+			z = (z ^ (z >> 30)) * 0xBF58476D1CE4E5B9UL;
+			z = (z ^ (z >> 27)) * 0x94D049BB133111EBUL;
+			return z ^ (z >> 31);
+		}
+
+		// Uniform in [0, n).
+		static long Below(long n) => n <= 0 ? 0 : (long)(Next() % (ulong)n);
 
 		// Uniform in [0, 1], both ends included.
-		public static float value => s_Generator.Next(0x1000001) / (float)0x1000000;
+		public static float value => Below(0x1000001) / (float)0x1000000;
 
 		public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
 
 		public static int Range(int minInclusive, int maxExclusive) =>
-			minInclusive <= maxExclusive ? s_Generator.Next(minInclusive, maxExclusive) : minInclusive - s_Generator.Next(minInclusive - maxExclusive);
+			minInclusive <= maxExclusive ? (int)(minInclusive + Below((long)maxExclusive - minInclusive)) : (int)(minInclusive - Below((long)minInclusive - maxExclusive));
 
 		public static Vector3 onUnitSphere {
 			get {
