@@ -100,7 +100,10 @@ public class AudioBossCloak : UniverseBehaviour
                 float speed = velocity.magnitude * (1f / 60f) / dT;
                 float intensity = Mathf.Clamp01(speed * intensitySpeedScale);
 
-                paramIntensity.Set(intensity, this);
+                if (dT > 0f)
+                {
+                    paramIntensity.Set(intensity, this);
+                }
                 bossPos = pos;
 
                 // Only the change of cloak state fires an event, so evtCloak and evtDecloak never
