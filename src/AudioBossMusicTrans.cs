@@ -61,8 +61,13 @@ public class AudioBossMusicTrans : UniverseBehaviour
 
     void Update()
     {
-        // audioBoss is only assigned when refAudioBoss resolves in Start; Update reads it without
-        // a check.
+        // audioBoss is only assigned when refAudioBoss resolves in Start; Update returns early
+        // without it.
+        if (!audioBoss)
+        {
+            return;
+        }
+
         BossTransversium boss = audioBoss.GetBoss();
 
         if (!boss)
