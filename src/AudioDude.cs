@@ -49,6 +49,9 @@ public class AudioDude : MonoBehaviour {
         SetupASC(stomp);
         SetupASC(footstep);
 
+        SetupASC(wingFlutter);
+        SetupASC(stompSwoosh);
+
         // add event handlers
         player.audioClampsGrab.TryAddHandler ((src, evtId) => { Audio.Play(clampsGrab, this); });
         player.audioClampsGrab_small.TryAddHandler ((src, evtId) => { Audio.Play(clampsGrab_small, this); });
