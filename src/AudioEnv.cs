@@ -84,13 +84,11 @@ public class AudioEnv {
                 if (attack > 0.0f) {
                     timeCount += Time.deltaTime;
                     timePercent = timeCount / attack;
+                    // Ramps from the initial value toward value: attack 2, initial 0 and value 1 gives 0.25 after 0.5 s.
                     calcValue = Mathf.Lerp(initialValue, value, timePercent);
-                    // Ramps from 0 toward value: attack 2 and value 1 gives 0.25 after 0.5 s.
-                    calcValue = value * timePercent;
 
-                    // Leaving attack needs calcValue to exceed value, so a value of 0 or below
-                    // stays in attack.
-                    if (calcValue > value) {
+                    // Leaving attack needs the attack time to have passed.
+                    if (timePercent > 1.0f) {
                         calcValue = value;
                         currentEnvState = EnvState.sustain;
                         ResetCount();
