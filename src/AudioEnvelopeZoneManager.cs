@@ -90,10 +90,10 @@ public class AudioEnvelopeZoneManager : MonoBehaviour
 
     private void Update()
     {
-        if (!_initialized)
+        if (!_initialized || highestValues.Length != envelopedParameters.Count)
         {
-            // The array is sized once, on the first Update, so parameters added after that frame
-            // have no slot and would index out of range.
+            // The array is sized on the first Update and again whenever the parameter count
+            // changes, so parameters added after that frame still get a slot.
             highestValues = new float[envelopedParameters.Count];
 
             _initialized = true;
