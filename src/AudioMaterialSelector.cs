@@ -63,6 +63,8 @@ public class AudioMaterialSelector : MonoBehaviour
     // call until the parameters exist.
     if(!isInitialized)
       LazyInit(asc);
+    if (!isInitialized)
+      return;
 
     float waterDepth;
     // Water from the ripple effect takes precedence over whatever the detector finds, so the
