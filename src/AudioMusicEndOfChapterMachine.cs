@@ -91,7 +91,8 @@ public class AudioMusicEndOfChapterMachine : UniverseBehaviour
   /// </summary>
   void OnDestroy()
   {
-    Shutdown();
+    if (!failedToInitialize)
+      Shutdown();
 
     paramOrbCount.Unlock(this);
     paramGateOpen.Unlock(this);
