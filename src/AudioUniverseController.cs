@@ -186,9 +186,11 @@ public class AudioUniverseController : UniverseBehaviour
         {
             Globals.WarpDirection warpDirection = globals.GetWarpDirection();
 
-            Universe            currentParent       = universe.GetOrb().GetParentUniverse();
+            var                 currentOrb          = universe.GetOrb();
+            Universe            currentParent       = (currentOrb != null) ? currentOrb.GetParentUniverse() : null;
             Universe            warpTargetUniverse  = globals.GetWarpTargetUniverse();
-            Universe            warpTargetParent    = globals.GetWarpTargetUniverse().GetOrb().GetParentUniverse();
+            var                 warpTargetOrb       = warpTargetUniverse.GetOrb();
+            Universe            warpTargetParent    = (warpTargetOrb != null) ? warpTargetOrb.GetParentUniverse() : null;
       
             bool hasCurrentParent = (currentParent != null);
             bool haswarpTargetParent = (warpTargetParent != null);
