@@ -48,6 +48,22 @@ public class AudioUniverseMicrophone : MonoBehaviour
         SetListenerLocation(listenerPosObject);
     }
 
+    void OnEnable()
+    {
+        // Only re-register after Start has set up the listener object.
+        if(AudioSystem.instance == null || listenerPosObject == null)
+        {
+            return;
+        }
+        if(!AudioSystem.instance.AddListener(ListenerNumber))
+        {
+            ListenerNumber = -1;
+            this.enabled = false;
+            return;
+        }
+        mainCam = Camera.main;
+    }
+
     void OnDisable()
     {
         if(AudioSystem.instance != null)
@@ -111,10 +127,10 @@ public class AudioUniverseMicrophone : MonoBehaviour
             _overrideFrac = _currentCount / _currentLerpTime;
         }
 
-        if (_overrideFrac > 0f)
+        if (_overrideFrac > 0f && _overrideTransform != null)
         {
-            // Requires _overrideTransform to have been set by SetListenerPositionOverTime before
-            // any nonzero fraction.
+            // The override target is set by SetListenerPositionOverTime; without one the listener
+            // stays at the normal position.
             UpdateListenerPos(Vector3.Lerp(_normalPos, _overrideTransform.position, _overrideFrac));
         }
         else
