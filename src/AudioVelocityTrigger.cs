@@ -101,8 +101,8 @@ public class AudioVelocityTrigger : MonoBehaviour
         if(_audioPlayed)
         {
             float playerVelocity = Globals.player.GetVelocity().sqrMagnitude;
-            // Once the player has dropped below minSpeed, each frame above it plays the event
-            // again with the parameter scaled to 40%, and the idle flag is not cleared here.
+            // Once the player has dropped below minSpeed, the first frame above it plays the event
+            // again with the parameter scaled to 40%, and the idle flag is cleared here.
             if(_playerIdleInZone)
             {
                 if (playerVelocity > minSpeed)
@@ -111,6 +111,7 @@ public class AudioVelocityTrigger : MonoBehaviour
 
                     float normVelocity = NormalizedVelocity(Globals.player.GetVelocity().sqrMagnitude);
                     audGlobals.SetGlobalEventParameter(_globalParameterIndex, parameterName, normVelocity * 0.4f);
+                    _playerIdleInZone = false;
                 }
             }
             else
