@@ -168,7 +168,7 @@ public class AudioWindDetector : MonoBehaviour
                 {
                     // Fires only once after a start, when the value falls to stopThreshold or
                     // below.
-                    Audio.Stop(stopAud, this);
+                    Audio.Play(stopAud, this);
                     hasAudioStarted = false;
                 }
             }
