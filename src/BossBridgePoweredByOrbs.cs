@@ -304,9 +304,8 @@ public class BossBridgePoweredByOrbs : MonoBehaviour
                 int num = 0;
                 for (int j = 0; j < orbRobotKeyHoles.Length; j++)
                 {
-                    // This check does not guard against a missing OrbBot, unlike the deactivation
-                    // check below.
-                    if (orbRobotKeyHoles[j].GetOrbBot().orbContainer.OrbFullyInPlace())
+                    // Like the deactivation check below, a missing OrbBot does not count.
+                    if (orbRobotKeyHoles[j].GetOrbBot() != null && orbRobotKeyHoles[j].GetOrbBot().orbContainer.OrbFullyInPlace())
                     {
                         num++;
                     }
