@@ -150,19 +150,19 @@ public class BridgeRenderer : MonoBehaviour, IReadableMeshDependency
         CompositorParams cp = CameraCache.Instance.GetParams(camera);
         if(cp && Application.isPlaying) {
             LightVolume volume = LightVolume.GetVolume(bridgeCamera.camera.transform.position);
-            // volume can be null here, but the shadow-cache branch below still reads
-            // volume.shadowSettings whenever useVolumeShadowCache is on.
+            // volume can be null here, so the shadow-cache branch below only runs when a volume
+            // was found.
             if(cp.useVolumeShadowCache && volume != null && Application.isPlaying) {
                 volume.BeginCameraRendering(context, bridgeCamera.camera);
             }
-            if(cp.useVolumeShadowCache && Application.isPlaying) {
+            if(cp.useVolumeShadowCache && volume != null && Application.isPlaying) {
                 // Applying the inverse translation to the main view gives the view from the
                 // shifted position: world points are moved back by offset before the original view
                 // applies.
                 bridgeCamera.view = (cp.view * Matrix4x4.Translate(offset).inverse);
                 bridgeCamera.projection = cp.projection;
                 bridgeCamera.shadowSettings = volume.shadowSettings;
-                Vector3 point = cp.shadowSettings.shadowTarget.position;
+                Vector3 point = cp.shadowSettings.shadowTarget ? cp.shadowSettings.shadowTarget.position : Vector3.zero;
                 float cameraZ = 0;
                 if(cp.staticShadowGroundPlaneFix) {
                     Plane plane = new Plane(Vector3.up, point);
