@@ -350,6 +350,10 @@ public class BulletAbilityActivator : MonoBehaviour, iStompable
 
 	public void TurnOn(bool withParticles = true)
 	{
+		if (state == State.TurnedOff)
+		{
+			currentColor = unlockedMaterialInstance.GetColor(baseColorId);
+		}
 		SetBulletAbilityActiveState();
 		if (!(particlesUnlocked != null))
 		{
