@@ -252,6 +252,7 @@ public class BulletLiftPlateau : MonoBehaviour {
         var zeroVector = new Vector3(scale, scale, scale);
         foreach (var arc in arcs) {
             arc.transform.localScale = zeroVector;
+            arc.transform.localRotation = Quaternion.Euler(arc.finalRotation);
         }
 
         debris.localScale = zeroVector;
