@@ -60,7 +60,7 @@ public class BulletMirrorRotator : MonoBehaviour {
         _startRotation = transform.rotation;
         // Only the yaw is driven; _currentYRotation accumulates across rotations so repeated
         // triggers keep adding rotateAngles.
-        _targetRotation = Quaternion.Euler(_startRotation.x, _currentYRotation, _startRotation.z);
+        _targetRotation = Quaternion.Euler(_startRotation.eulerAngles.x, _currentYRotation, _startRotation.eulerAngles.z);
         _doRotate = true;
         // Negative start delays the turn by rotateDelay while the curve input is below zero.
         _timer = rotateDelay * -1;
