@@ -110,7 +110,8 @@ public class Bullet_AmberPod : MonoBehaviour
                 // A negative timer delays the dispenser opening by delay seconds, because the
                 // opening case waits until the timer reaches zero.
                 stateTimer = -delay;
-                lookAt.gameObject.SetActive(true);
+                if (lookAt != null)
+                    lookAt.gameObject.SetActive(true);
                 Audio.Play(audAmberPod, this);
                 _amberPodMoving = true;
             }
@@ -197,7 +198,7 @@ public class Bullet_AmberPod : MonoBehaviour
 
         if (flyFrac > 0.5f)
         {
-            if (lookAt.isActive == true)
+            if (lookAt != null && lookAt.isActive == true)
             {
                 lookAt.DeactivateLookAt();
             }
