@@ -21,7 +21,7 @@ public class Bullet_BackgroundOrbBotMoveLogic : MonoBehaviour
 
     void OnTriggerEnter(Collider other)
     {
-        if (other == Globals.player.collider)
+        if (other == Globals.player.collider && !walkIsActive)
             started = true;
     }
 
@@ -34,6 +34,7 @@ public class Bullet_BackgroundOrbBotMoveLogic : MonoBehaviour
             if (walkTimer > initialDelay)
             {
                 walkIsActive = true;
+                walkId = 0;
                 followTransform.position = targets[0].position;
                 walkTimer = 0;
                 started = false;

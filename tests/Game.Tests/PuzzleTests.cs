@@ -274,6 +274,29 @@ namespace Game.Tests
 		}
 	
 		[Fact]
+		public void Job38_BackgroundOrbBot_WalksItsTargetsAgainWhenThePlayerComesBack()
+		{
+			Bullet_BackgroundOrbBotMoveLogic walk = null;
+			World w = BuildWorld(x =>
+			{
+				walk = Box("BotTrigger", x.Root, new Vector3(6f, 0.5f, 0f), new Vector3(2f, 1f, 2f), true)
+					.gameObject.AddComponent<Bullet_BackgroundOrbBotMoveLogic>();
+				walk.followTransform = Node("Bot", x.Root, new Vector3(0f, 0f, 20f));
+				walk.targets = new[] { Node("Target0", x.Root, new Vector3(-5f, 0f, 20f)), Node("Target1", x.Root, new Vector3(5f, 0f, 20f)) };
+				walk.timeTowardTarget = new[] { 0.5f, 0.5f };
+				walk.initialDelay = 0.5f;
+			});
+			for (int pass = 0; pass < 2; pass++)
+			{
+				WalkTo(w, new Vector3(6f, 0f, 0f));
+				Assert.True(EngineLoop.RunUntil(() => walk.followTransform.position == walk.targets[0].position, 60), "the walk did not start");
+				Assert.True(EngineLoop.RunUntil(() => walk.followTransform.position == walk.targets[1].position, 60), "the walk did not go on");
+				WalkTo(w, Vector3.zero);
+			}
+			NoErrors();
+		}
+
+		[Fact]
 		public void Job38_BombBeetle_StompedOutOfTheSandCarriedAndStompedItExplodesAtTheBoss()
 		{
 			World w = BuildWorld();
