@@ -88,6 +88,7 @@ public class Butterfly : MonoBehaviour
 			wing2.GetComponent<MeshFilter>().mesh = alt_wingMesh2;
 		}
 		hasFlied = true;
+		maybeLandTimer = Random.Range(-5f, -3f);
 		// A butterfly that starts landed has never flown, so it uses firstScareDistance and cannot
 		// take off at random until the player first scares it.
 		if (startLanded)
@@ -150,6 +151,16 @@ public class Butterfly : MonoBehaviour
 			targetPos = startPos + new Vector3(Random.Range(0f - targetPosRadius, targetPosRadius), Random.Range(-0.5f, 0.5f), Random.Range(0f - targetPosRadius, targetPosRadius));
 		}
 		timeInMoveAround += Time.deltaTime;
+		maybeLandTimer += Time.deltaTime;
+		if (!neverLand && maybeLandTimer > 0f)
+		{
+			myState = MyState.land;
+			targetPos = startPos - Vector3.up * 2.825f;
+			forwardDirWhenLandStart = base.transform.forward.Flattened();
+			timeInLand = 0f;
+			timeOnGround = 0f;
+			timeToConsiderFly = 0f;
+		}
 	}
 
 	private void UpdateLand()
