@@ -23,14 +23,42 @@ public class CalculateCameraStuff : MonoBehaviour
 
     private void OnEnable()
     {
-        // Only the Vector4 lists are recreated here; the float lists keep their old entries and
-        // grow on each enable unless cleared in the inspector.
+        // The Vector4 and float lists are all recreated here, so no entries carry over between
+        // enables.
         game = new List<Vector4>();
         transversium = new List<Vector4>();
         bullet = new List<Vector4>();
         cloak = new List<Vector4>();
         teleport = new List<Vector4>();
         sun = new List<Vector4>();
+
+        gameNear = new List<float>();
+        transversiumNear = new List<float>();
+        bulletNear = new List<float>();
+        cloakNear = new List<float>();
+        teleportNear = new List<float>();
+        sunNear = new List<float>();
+
+        gameDist = new List<float>();
+        transversiumDist = new List<float>();
+        bulletDist = new List<float>();
+        cloakDist = new List<float>();
+        teleportDist = new List<float>();
+        sunDist = new List<float>();
+
+        gameMid = new List<float>();
+        transversiumMid = new List<float>();
+        bulletMid = new List<float>();
+        cloakMid = new List<float>();
+        teleportMid = new List<float>();
+        sunMid = new List<float>();
+
+        gameFar = new List<float>();
+        transversiumFar = new List<float>();
+        bulletFar = new List<float>();
+        cloakFar = new List<float>();
+        teleportFar = new List<float>();
+        sunFar = new List<float>();
 
         // A box goes into the list for its scene's name prefix and always into game; the float
         // lists are sorted afterwards, so their indices no longer match the Vector4 lists.
