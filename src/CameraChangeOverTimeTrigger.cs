@@ -95,9 +95,8 @@ public class CameraChangeOverTimeTrigger : MonoBehaviour
 		}
 		if (targetExternalAngleValues.Length != 0)
 		{
-			// This loop runs over the angle array's length, so an array longer than the handler
-			// list throws.
-			for (int j = 0; j < targetExternalAngleValues.Length; j++)
+			// This loop runs over the handler list, so extra angle entries are ignored.
+			for (int j = 0; j < cameraZonesPivotHandlers.Length; j++)
 			{
 				externalCameraBlendBoxModifiers[j].externalAngle = frac * targetExternalAngleValues[j];
 			}
@@ -123,8 +122,8 @@ public class CameraChangeOverTimeTrigger : MonoBehaviour
 		if (!isFinished && blendIsActive)
 		{
 			blendTimer += Time.deltaTime;
-			// A blendTime of zero makes InverseLerp return 0, so the blend never finishes.
-			float frac = Mathf.InverseLerp(0f, blendTime, blendTimer);
+			// A blendTime of zero applies the targets at once.
+			float frac = (blendTime > 0f) ? Mathf.InverseLerp(0f, blendTime, blendTimer) : 1f;
 			// SmoothStep eases in and out; 1 is still reached exactly, which ends the blend.
 			frac = Mathf.SmoothStep(0f, 1f, frac);
 			SetCameraValues(frac);

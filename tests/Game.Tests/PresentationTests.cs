@@ -104,6 +104,28 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void Job48_CameraChangeTrigger_WithNoBlendTimeAppliesItsTargetsAtOnce()
+		{
+			CameraBlendBox box = null;
+			World w = WorldWithLightVolume(x =>
+			{
+				box = BlendBox(x, "BlendBox", new Vector3(10f, 1f, 0f), 0f, 0f, Vector3.zero, 0f);
+				box.blendCurve = AnimationCurve.Constant(0f, 1f, 1f); // full weight across the box
+				var pivot = box.gameObject.AddComponent<CameraBlendBoxTranslateFromPivot>();
+				var change = PuzzleHelpers.Box("ChangeTrigger", x.Root, new Vector3(10f, 1f, 0f), new Vector3(2f, 2f, 2f), true).gameObject.AddComponent<CameraChangeOverTimeTrigger>();
+				change.cameraZonesPivotHandlers = new[] { pivot };
+				change.targetExternalZoomValues = new[] { 2f };
+				change.targetExternalAngleValues = new float[0];
+				change.targetExternalOffsetValues = new Vector3[0];
+				change.targetPostExposureValues = new float[0];
+			});
+			// blendTime is left at 0, an instant change: walking into the trigger applies the zoom at once.
+			MovePlayer(w, new Vector3(10f, 0f, 0f), 10);
+			Assert.True(box.IsPlayerInside());
+			Assert.Equal(2f, w.Camera.GetTargetZoomOffset(), 3);
+		}
+
+		[Fact]
 		public void Job48_InitializeBox_SnapsCameraOnce()
 		{
 			CameraInitializeBox init = null;
