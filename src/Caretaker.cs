@@ -79,8 +79,8 @@ public class Caretaker : MonoBehaviour
     Vector3 _currentChamberControlPoint;
     Vector3 _nextChamberControlPoint;
 
-    Quaternion _caretakerForwardRotation;
-    Quaternion _caretakerTiltRotation;
+    Quaternion _caretakerForwardRotation = Quaternion.identity;
+    Quaternion _caretakerTiltRotation = Quaternion.identity;
     Quaternion _caretakerBuoyRotation;
 
     Material _caretakerMaterial;
