@@ -9,8 +9,8 @@ public class Ch1AntennaPasswordAnimator : MonoBehaviour
     Vector3 euler;
     void Start()
     {
-        // Only the antenna whose index is sequence[0] starts visible; later switches just step
-        // through the antenna array and do not read sequence.
+        // Only the antenna whose index is sequence[0] starts visible; later switches step
+        // through sequence to pick the next antenna.
         for (int i = 0; i < antennas.Length; i++)
         {
             if(sequence[0] == i)
@@ -42,13 +42,13 @@ public class Ch1AntennaPasswordAnimator : MonoBehaviour
 
         if (frac0 < 0.5f && frac >= 0.5f)
         {
-            antennas[sequenceCounter].gameObject.SetActive(false);
+            antennas[sequence[sequenceCounter]].gameObject.SetActive(false);
             sequenceCounter++;
 
-            if (sequenceCounter == antennas.Length)
+            if (sequenceCounter == sequence.Length)
                 sequenceCounter = 0;
 
-            antennas[sequenceCounter].gameObject.SetActive(true);
+            antennas[sequence[sequenceCounter]].gameObject.SetActive(true);
         }
 
         if (frac >= 1)
