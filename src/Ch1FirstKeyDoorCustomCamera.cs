@@ -93,6 +93,10 @@ public class Ch1FirstKeyDoorCustomCamera : MonoBehaviour
 
 	private void SetFogVolumeAlphaScale(float s)
 	{
+		if (!fogVolumeAtDoor)
+		{
+			return;
+		}
 		Color color = fogVolumeStartColor;
 		color.a *= s;
 		fogVolumeAtDoor.color = color;
