@@ -620,7 +620,10 @@ public class Ch1HUBMainPedestalAnimationLogic : MonoBehaviour
     {
         timer += Time.deltaTime;
 
-        orbCable1.DisableCable();
+        if (orbCable1)
+        {
+            orbCable1.DisableCable();
+        }
         if (orbCable2)
         {
             orbCable2.DisableCable();
@@ -657,7 +660,10 @@ public class Ch1HUBMainPedestalAnimationLogic : MonoBehaviour
 
             myState = MyState.finished;
 
-            orbCable1.DisableCable();
+            if (orbCable1)
+            {
+                orbCable1.DisableCable();
+            }
             if (orbCable2)
             {
                 orbCable2.DisableCable();
