@@ -20,7 +20,7 @@ public class Ch1KeyKillerWakeUp : MonoBehaviour
 	public float wakeUpDelay;
 
 	MyState myState;
-	readonly int _moveDown = Animator.StringToHash("MoveDown");
+	readonly int _moveDown = Animator.StringToHash("_MoveDown");
 
 	Vector3 sleepPodStartPos;
 	bool isAwake;
@@ -177,7 +177,7 @@ public class Ch1KeyKillerWakeUp : MonoBehaviour
 				baseAnimationPlayed = true;
 				if (baseAnimator)
 				{
-					baseAnimator.SetTrigger("_MoveDown");
+					baseAnimator.SetTrigger(_moveDown);
 				}
 			}
 		}
