@@ -41,7 +41,7 @@ public class CheatSystem : UniverseBehaviour
                 if (behaviour)
                 {
                     var type = behaviour.GetType();
-                    this.cheatObjectName = this.reference.gameObject.name + ":" + type.Name;
+                    this.cheatObjectName = behaviour.gameObject.name + ":" + type.Name;
                 }
                 else
                 {
@@ -106,7 +106,7 @@ public class CheatSystem : UniverseBehaviour
     void Awake()
     {
         mstr = new MutableString(4096);
-        Array.Sort(cheats, (a, b) => { return a.isGlobal ? -1 : 1; });
+        Array.Sort(cheats, (a, b) => { return a.isGlobal == b.isGlobal ? 0 : (a.isGlobal ? -1 : 1); });
         if (metricsRecorder == null)
         {
             metricsRecorder = new CocoonMetricsRecorder(Globals.instance.buildInfo, Globals.instance.GetInfoStringShort());
