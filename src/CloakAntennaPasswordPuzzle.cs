@@ -61,6 +61,7 @@ public class CloakAntennaPasswordPuzzle : MonoBehaviour
             if (isActive && _isCloaked)
             {
                 _activateTimer = 0.0f;
+                _deactivateTimer = -1.0f;
                 for (int i = 0; i < _cloakers.Length; i++)
                 {
                     _renderers[i].enabled = true;
