@@ -25,8 +25,8 @@ public class CloakStamp : MonoBehaviour
     public Color hoverColor;
 
     /// <summary>
-    /// Shared across all stamps so each new reaction starts 0.05 s after the previous one; it is
-    /// never reset.
+    /// Shared across all stamps so each new reaction starts 0.05 s after the previous one;
+    /// CloakToggleObject resets it when the player enters a block's area.
     /// </summary>
     public static int randomIndex;
 
@@ -51,6 +51,7 @@ public class CloakStamp : MonoBehaviour
     float _heightFrac;
     float _cloakFracLastFrame;
     float hoverColorFrac;
+    float _hoverColorFracLastFrame;
 
     // forces the stamp into its hover state, e.g. while a mover carrying it is travelling
     bool forceHoverState;
@@ -173,9 +174,9 @@ public class CloakStamp : MonoBehaviour
         if(overridedStartEmissionColorSet)
             emissionStartColor = overridedStartEmissionColor;
         
-        // Colours are rewritten only when the cloak fraction changed, or every frame once an
+        // Colours are rewritten only when the cloak or hover fraction changed, or every frame once an
         // emission override is set.
-        if (cloakFrac != _cloakFracLastFrame || overridedStartEmissionColorSet)
+        if (cloakFrac != _cloakFracLastFrame || hoverColorFrac != _hoverColorFracLastFrame || overridedStartEmissionColorSet)
         {
             materialInstance.SetColor(BaseColor, Color.Lerp(matStartColor, color, cloakFrac));
             materialInstance.SetColor(EmissionColor, Color.Lerp(emissionStartColor, color, cloakObject.GetCloakedFrac()));
@@ -240,5 +241,6 @@ public class CloakStamp : MonoBehaviour
         }
 
         _cloakFracLastFrame = cloakObject.GetCloakedFrac();
+        _hoverColorFracLastFrame = hoverColorFrac;
     }
 }
