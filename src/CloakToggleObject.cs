@@ -174,6 +174,7 @@ public class CloakToggleObject : MonoBehaviour, iStompable
 		{
 			SetCloakifyValue(-1);
 			_isCloaked = true;
+			_cloakFrac = 1;
 			if (myCollider != null)
 			{
 				myCollider.enabled = false;

@@ -82,6 +82,27 @@ namespace Game.Tests
 		}
 	
 		[Fact]
+		public void Job28_Cloak_ABlockPlacedCloakedShowsCloakedFromItsFirstFrame()
+		{
+			CloakToggleObject block = null;
+			BuildWorld(x =>
+			{
+				Orb orb = AbilityOrb(x.Root, new Vector3(0f, 0f, 1.5f), "socket", OrbAbility.OrbAbilityTypes.Cloak, Orb.GfxStyles.Cloak);
+				Scenes.Guid(orb.gameObject, "cloak_orb");
+				CloakAbility(x.Root, orb);
+				block = CloakBlock("CloakRoom", x.Root, new Vector3(6f, 1.5f, 0f), new Vector3(4f, 3f, 4f), true, "cloak_orb");
+				block.gameObject.SetActive(false);
+			});
+			// Placed later, as a streamed part is: once awake, its first frame already shows it fully cloaked.
+			block.gameObject.SetActive(true);
+			Assert.True(EngineLoop.RunUntil(() => block.enabled, 10), "the block did not wake");
+			EngineLoop.Run(1);
+			Assert.Equal(1f, block.GetCloakedFrac());
+			Assert.Equal(-1f, block.cloakifyNew[0].cloakify);
+			NoErrors();
+		}
+	
+		[Fact]
 		public void Job29_Hologram_OrbFarAwayTeleportsIntoTheEggAndToThePlayer()
 		{
 			Orb orb = null;
