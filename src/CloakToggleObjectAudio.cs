@@ -49,13 +49,16 @@ public class CloakToggleObjectAudio : MonoBehaviour
 
 		_playerInside = state;
 
-		if (_playerInside)
+		if (globalCloak != null)
 		{
-			globalCloak.SetPlayerCloakBlock(cloakToggleObject);
-		}
-		else
-		{
-			globalCloak.RemovePlayerCloakBlock(cloakToggleObject);
+			if (_playerInside)
+			{
+				globalCloak.SetPlayerCloakBlock(cloakToggleObject);
+			}
+			else
+			{
+				globalCloak.RemovePlayerCloakBlock(cloakToggleObject);
+			}
 		}
 
 		if (state)
