@@ -11,6 +11,8 @@ public class CloakblockVSOrbbotInteractionHandler : MonoBehaviour
 
 	private OrbBot orbBot;
 
+	private int botColliderCount;
+
 	private bool botInside;
 
 	private bool playerInside;
@@ -28,7 +30,11 @@ public class CloakblockVSOrbbotInteractionHandler : MonoBehaviour
 		OrbBot componentInParent = other.GetComponentInParent<OrbBot>();
 		// Trigger colliders on the bot are ignored so only its physical body counts as inside.
 		if (!(componentInParent == null) && !other.isTrigger) {
+			if (componentInParent != orbBot) {
+				botColliderCount = 0;
+			}
 			orbBot = componentInParent;
+			botColliderCount++;
 			botInside = true;
 		}
 	}
@@ -43,7 +49,8 @@ public class CloakblockVSOrbbotInteractionHandler : MonoBehaviour
 				orbBot.orbContainer.disablePutDown = false;
 			}
 		} else {
-			if (!(other.GetComponentInParent<OrbBot>() == null) && !other.isTrigger) {
+			OrbBot componentInParent = other.GetComponentInParent<OrbBot>();
+			if (!(componentInParent == null) && !other.isTrigger && componentInParent == orbBot && --botColliderCount <= 0) {
 				if (!orbBot.GetLidState()) {
 					orbBot.orbContainer.disablePickUp = false;
 					orbBot.orbContainer.disablePutDown = false;
