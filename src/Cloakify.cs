@@ -58,6 +58,8 @@ public class Cloakify : MonoBehaviour, IReadableMeshDependency
 
     Welbelor.AssetManagement.AddressablesAssetGroupLoader<Mesh> _meshLoader;
 
+    private readonly List<Mesh> _bakedMeshes = new List<Mesh>();
+
     private void OnEnable()
     {
         Setup();
@@ -104,6 +106,10 @@ public class Cloakify : MonoBehaviour, IReadableMeshDependency
                         // A supplied baked mesh skips the runtime bake; otherwise a new copy is
                         // built on every enable.
                         var final = c.baked ? c.baked : BakeMesh(baked, skinned);
+                        if (!c.baked)
+                        {
+                            _bakedMeshes.Add(final);
+                        }
 
                         if (skinned)
                         {
@@ -625,6 +631,19 @@ public class Cloakify : MonoBehaviour, IReadableMeshDependency
                 }
             }
         }
+
+        foreach (var m in _bakedMeshes)
+        {
+            if (Application.isPlaying)
+            {
+                Destroy(m);
+            }
+            else
+            {
+                DestroyImmediate(m);
+            }
+        }
+        _bakedMeshes.Clear();
 
         _meshLoader?.Clear();
     }
