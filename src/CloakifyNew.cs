@@ -60,8 +60,8 @@ public class CloakifyNew : MonoBehaviour
 
     void OnDestroy()
     {
-        // The voxel texture is destroyed together with this component.
-        if (compressedVoxels != null) Destroy(compressedVoxels);
+        // A voxel texture created at runtime is destroyed together with this component. Assigned assets are left alone.
+        if (compressedVoxels != null && Application.isPlaying && compressedVoxels.GetInstanceID() < 0) Destroy(compressedVoxels);
     }
 
     void Setup()
