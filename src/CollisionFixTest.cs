@@ -18,6 +18,7 @@ public class CollisionFixTest : MonoBehaviour
 
     private void FixedUpdate()
     {
+        currentPos = rb.position;
         if (Vector3.Distance(currentPos, this.previousPos) > 0)
         {
             float sphereRadius = 0.264f;
