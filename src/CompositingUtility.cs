@@ -154,7 +154,7 @@ public static class CompositingUtility
 	}
 
 	/// <summary>
-	/// Sized for 65536 vertices; posis is a fixed array, so a mesh with more vertices overflows it.
+	/// Sized for 65536 vertices; posis grows when a mesh has more vertices.
 	/// </summary>
 	static List<Vector3> verts = new List<Vector3>(256*256);
 	static float4[] posis = new float4[256*256];
@@ -197,6 +197,8 @@ public static class CompositingUtility
 
 		m.GetVertices(verts);
 
+		if (posis.Length < verts.Count) posis = new float4[verts.Count];
+
 		for (var i = 0; i < verts.Count; i++)
 		{
 			posis[i] = math.mul(mvp, math.float4(verts[i], 1.0f));
@@ -225,6 +227,8 @@ public static class CompositingUtility
 		float4 NDC = math.float4(1.0f, 1.0f, -1.0f, -1.0f);
 
 		m.GetVertices(verts);
+
+		if (posis.Length < verts.Count) posis = new float4[verts.Count];
 
 		for (var i = 0; i < verts.Count; i++)
 		{
@@ -480,6 +484,10 @@ public static class CompositingUtility
 		}
 
 		var mainParams = mainCam.GetComponent<CompositorParams>();
+		if (mainParams == false)
+		{
+			return false;
+		}
 
 		Matrix4x4 projection = settings.projection;
 		projection.SetRow(2, math.float4(0, 0, -1, -2));
@@ -499,8 +507,8 @@ public static class CompositingUtility
 		projection = crop.projection;
 		projection.SetRow(2, math.float4(0, 0, -1, -2));
 
-		// Warp intensity is the difference in param.x between the two cameras. This assumes
-		// mainCam has CompositorParams, or it throws.
+		// Warp intensity is the difference in param.x between the two cameras. mainCam has
+		// CompositorParams here, as checked above.
 		crop.rect = Min(Flip(ClipMeshFastWarped(math.mul(math.mul(projection, crop.view), crop.model), crop.mesh, (float)mainCam.pixelWidth/mainCam.pixelHeight, subCam.param.x - mainParams.param.x)), settings.rect);
 
 		if (crop.rect.width <= 0 || crop.rect.height <= 0)
