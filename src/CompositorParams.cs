@@ -348,9 +348,11 @@ public class CompositorParams : MonoBehaviour, ICropRectProvider
 			camera.farClipPlane = shadowCache.farClipPlane;
 		}
 
-		// resolutionPerMeter is still zero from the new struct when read here.
+		// The diameter of the shadow culling sphere is spread across the shadowmap resolution.
+		var sphereRadius = tryGetShadowSplitData(context, camera, out var shadowSplitData)
+			? shadowSplitData.cullingSphere.w : 0f;
 		shadowCache.resolutionPerMeter = UniversalRenderPipeline.asset.mainLightShadowmapResolution /
-			(shadowCache.resolutionPerMeter * 2f);
+			(sphereRadius * 2f);
 		return shadowCache;
 	}
 	#endregion // Render Functions
