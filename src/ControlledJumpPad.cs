@@ -436,6 +436,7 @@ public class ControlledJumpPad : MonoBehaviour, iStompable
             {
                 _chargeFrac = 0f;
                 _hoverColorFrac = 0.0f;
+                _isReady = true;
             }
         }
     }
