@@ -114,6 +114,8 @@ public class CrystalSlope : MonoBehaviour
 		blockingCollider.SetActive(false);
 		UpdateLight(1);
 		state = State.Open;
+		_active = true;
+		Audio.Stop(audIdle, this);
 	}
 
 	/// BUNCH OF ANIMATOR CONTROL STUFF
