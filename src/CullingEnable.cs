@@ -110,4 +110,10 @@ public class CullingEnable : MonoBehaviour {
 			rigidbodies[i].isKinematic = !culledIn;
 		}
 	}
+
+	void OnDestroy() {
+		if (cullingObject != null) {
+			cullingObject.OnCullingChange -= OnCullingChange;
+		}
+	}
 }

@@ -19,6 +19,15 @@ public class CullingToggleMulti : MonoBehaviour
 		}
 	}
 	
+	void OnDestroy()
+	{
+		int cullN = cullingObjects.Length;
+		for (int i = 0; i < cullN; i++)
+		{
+			cullingObjects[i].OnCullingChange -= OnCullingChange;
+		}
+	}
+	
 	void OnCullingChange(bool culledIn)
 	{
 		// The target stays active while any one of its culling objects is culled in, whichever
