@@ -90,7 +90,7 @@ public class CustomCam_TransporterCamLogic : MonoBehaviour
 			this.camTransPivot.translateOffset3 = Vector3.MoveTowards(this.camTransPivot.translateOffset3, Vector3.zero, Time.deltaTime);
 			this.camTransPivot.zoomOffset3 = Mathf.MoveTowards(this.camTransPivot.zoomOffset3, 0.0f, Time.deltaTime*0.5f);
 			
-			this.externalCameraBlendBoxModifier.externalOffset = Vector3.MoveTowards(this.camTransPivot.externalOffset, -this.startOffset, Time.deltaTime);
+			this.externalCameraBlendBoxModifier.externalOffset = Vector3.MoveTowards(this.externalCameraBlendBoxModifier.externalOffset, -this.startOffset, Time.deltaTime);
 			
 			// Example: with a start zoom of 2.7 the extra zoom reaches 2.0, giving 4.7 in total
 			// after one second of flight.
