@@ -26,7 +26,7 @@ public class DebugViewAudio : IDebugView
     {
         // GetDriverInfo is slow so do it just once during EnterView
         mstrDriverInfo.Set("AudioGlobals.DebugGetDriverInfo (cached)");
-        AudioGlobals.instance.system.DebugGetDriverInfo(mstrDriverInfo);
+        AudioGlobals.instance?.system.DebugGetDriverInfo(mstrDriverInfo);
     }
 
     public void ExitView()

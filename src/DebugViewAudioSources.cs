@@ -21,7 +21,7 @@ public class DebugViewAudioSources : IDebugView
     {
         // Sorting happens once on entry; emitters added later are not re-sorted until the view is
         // re-entered.
-        AudioGlobals.instance.SortASCs();
+        AudioGlobals.instance?.SortASCs();
     }
 
     public void ExitView()
