@@ -31,6 +31,22 @@ public class Ch1TeleportWorldIntroLiftDrone : MonoBehaviour
 		this.rightArea_podRotateTrigger_ref.gameObject.GetComponentNoAlloc<CollisionEvents>().OnTriggerEnterEvent += this.OnRightAreaTrigger;
 	}
 
+	private void OnDestroy()
+	{
+		if (this.playerCloseToTransporterTrigger_ref.gameObject)
+		{
+			this.playerCloseToTransporterTrigger_ref.gameObject.GetComponentNoAlloc<CollisionEvents>().OnTriggerEnterEvent -= this.OnOtherTriggerEnter;
+		}
+		if (this.leftArea_podRotateTrigger_ref.gameObject)
+		{
+			this.leftArea_podRotateTrigger_ref.gameObject.GetComponentNoAlloc<CollisionEvents>().OnTriggerEnterEvent -= this.OnLeftAreaTrigger;
+		}
+		if (this.rightArea_podRotateTrigger_ref.gameObject)
+		{
+			this.rightArea_podRotateTrigger_ref.gameObject.GetComponentNoAlloc<CollisionEvents>().OnTriggerEnterEvent -= this.OnRightAreaTrigger;
+		}
+	}
+
 	private void OnLeftAreaTrigger(Collider coll)
 	{
 		// Rotation into the drop pose is only allowed once the player enters this area while the

@@ -163,6 +163,18 @@ public class ContainerCarrier : MonoBehaviour
         SetIdleState();
     }
 
+    private void OnDestroy()
+    {
+        if ((bool)activateTrigger_ref.gameObject)
+        {
+            activateTrigger_ref.gameObject.GetComponent<CollisionEvents>().OnTriggerEnterEvent -= WakeTriggerEnter;
+        }
+        if ((bool)prepareTrigger_ref.gameObject)
+        {
+            prepareTrigger_ref.gameObject.GetComponent<CollisionEvents>().OnTriggerEnterEvent -= PrepareTriggerEnter;
+        }
+    }
+
     /// <summary>
     /// Puts the container straight into its finished, landed state when restoring a load.
     /// </summary>

@@ -9,6 +9,7 @@ public class DisableGameObjectsTriggerInOtherScene : MonoBehaviour
 	public bool onlyToggleOnce;
 
 	bool hasToggledOnce;
+	CollisionEvents subscribedEvents;
 
 	void Awake()
 	{
@@ -23,7 +24,8 @@ public class DisableGameObjectsTriggerInOtherScene : MonoBehaviour
 		if (triggerInOtherScene_ref.gameObject)
 		{
 			// The referenced object must have a CollisionEvents component for this subscription.
-			triggerInOtherScene_ref.gameObject.GetComponentNoAlloc<CollisionEvents>().OnTriggerEnterEvent +=
+			subscribedEvents = triggerInOtherScene_ref.gameObject.GetComponentNoAlloc<CollisionEvents>();
+			subscribedEvents.OnTriggerEnterEvent +=
 				DisableGameObjectsTriggerInOtherScene_OnTriggerEnterEvent;
 		}
 	}
@@ -35,6 +37,14 @@ public class DisableGameObjectsTriggerInOtherScene : MonoBehaviour
 		if (coll == Globals.player.collider)
 		{
 			DoTheToggle();
+		}
+	}
+
+	void OnDestroy()
+	{
+		if (subscribedEvents != null)
+		{
+			subscribedEvents.OnTriggerEnterEvent -= DisableGameObjectsTriggerInOtherScene_OnTriggerEnterEvent;
 		}
 	}
 

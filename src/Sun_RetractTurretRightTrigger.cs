@@ -21,6 +21,14 @@ public class Sun_RetractTurretRightTrigger : MonoBehaviour
         trigger_ref.gameObject.GetComponent<CollisionEvents>().OnTriggerEnterEvent += Sun_RetractTurretRightTrigger_OnTriggerEnterEvent;
     }
 
+    void OnDestroy()
+    {
+        if (trigger_ref.gameObject)
+        {
+            trigger_ref.gameObject.GetComponent<CollisionEvents>().OnTriggerEnterEvent -= Sun_RetractTurretRightTrigger_OnTriggerEnterEvent;
+        }
+    }
+
     void Sun_RetractTurretRightTrigger_OnTriggerEnterEvent(Collider coll)
     {
         if (retractCannonWhenPossible) return;
