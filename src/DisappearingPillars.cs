@@ -635,7 +635,7 @@ public class DisappearingPillars : MonoBehaviour
 			}
 			else
 			{
-				timeToNext = delay;
+				timeToNext = Mathf.Max(delay, Mathf.Epsilon);
 				nextScale = pillar.scaleMin;
 				nextState = State.Open;
 			}
@@ -654,7 +654,7 @@ public class DisappearingPillars : MonoBehaviour
 			}
 			else
 			{
-				timeToNext = delay;
+				timeToNext = Mathf.Max(delay, Mathf.Epsilon);
 				nextScale = 1;
 				nextState = State.Close;
 			}
