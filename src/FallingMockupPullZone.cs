@@ -41,7 +41,12 @@ public class FallingMockupPullZone : MovingGround
     {
         _timer += Time.deltaTime;
         if (_timer > activeDuration)
+        {
+            if (_hasPlayer)
+                RemovePlayer();
             Destroy(gameObject);
+            return;
+        }
 
         // This is plain horizontal distance, not squared, and it is compared directly against
         // size.
