@@ -407,7 +407,7 @@ public class FinalChargeDeviceStructure : MonoBehaviour
 	/// </summary>
 	private void SetWaitingForPlayer(Collider coll)
 	{
-		if (coll == Globals.player.collider)
+		if (coll == Globals.player.collider && _state == State.Hidden)
 		{
 			lookAtTrigger.gameObject.SetActive(true);
 			stateLoader.LoadSceneState(StateLoader_Transversium_00BirthCanyon.MyState.slopesCompleted);
@@ -509,7 +509,7 @@ public class FinalChargeDeviceStructure : MonoBehaviour
 
 		// Keeps the piston's offset from the platform, so both rise together by the platform's
 		// full travel.
-		var pistonOffset = pistonBeginning.position - outerRingPlatform.position;
+		var pistonOffset = _pistonStartPosition - _platformEndPosition;
 		var pistonStart = _platformStartPosition + pistonOffset;
 		var pistonEnd = pistonStart + (_platformEndPosition - _platformStartPosition);
 
