@@ -222,7 +222,8 @@ public class GameConfig
 	public void GetResolution(out int width, out int height)
 	{
 		width = height = -1;
-		switch (GetValue(Options.Resolution))
+		var item = GetItem(Options.Resolution);
+		switch (item != null ? item.value : -1)
 		{
 			case 0:
 				width = 1920;
