@@ -242,10 +242,12 @@ namespace Gameplay.Bosses.Bullet
 			BossBulletDashOrbField best = null;
 			List<BossBulletDashOrbField> closestFields = new();
 			// The 20-iteration cap bounds the loop. Once GetClosestField runs out it returns null
-			// and null is added repeatedly, so the list can hold null entries.
+			// and gathering stops, so the list holds no null entries.
 			for (var i = 0; closestFields.Count < 4 && i < 20; i++)
 			{
 				var field = GetClosestField(position, closestFields, includeInactive);
+				if (field == null)
+					break;
 				closestFields.Add(field);
 			}
 
@@ -403,16 +405,6 @@ namespace Gameplay.Bosses.Bullet
 			_currentStickyActivation = null;
 			_currentStickyField = null;
 
-			// Arenas 3 and 4 request their first sticky field before the section swap below. It is
-			// chosen from the previous section's fields, then cleared by the reset on line 385.
-			if (arenaIndex == 4)
-			{
-				CreateNewStickyField(8);
-			}
-			if (arenaIndex == 3)
-			{
-				CreateNewStickyField(4);
-			}
 			if (_currentArenaSection != null)
 			{
 				_currentArenaSection.gameObject.SetActive(false);
@@ -437,9 +429,17 @@ namespace Gameplay.Bosses.Bullet
 				field.SetIsSticky(false);
 				field.SetIsDestroyed(false);
 			}
-			// Any sticky choice made earlier in this call is discarded, so the new section starts
-			// with no sticky field.
+			// The sticky state is cleared, then arenas 3 and 4 request their first sticky field
+			// from the new section's fields.
 			_currentStickyField = null;
+			if (arenaIndex == 4)
+			{
+				CreateNewStickyField(8);
+			}
+			if (arenaIndex == 3)
+			{
+				CreateNewStickyField(4);
+			}
 		}
 
 		public void ActivateTutorialArena()
