@@ -972,7 +972,7 @@ namespace Game.Tests
 				if (Mathf.Abs(target.z - f.z) < 2.5f) starts.Add(new Vector3(f.x, 0, target.z));
 				if (Mathf.Abs(target.x - f.x) < 2.5f) starts.Add(new Vector3(target.x, 0, f.z));
 			}
-			Vector3 start = starts.Where(p => Flat(target - p).magnitude > 4).OrderBy(p => Flat(target - p).magnitude).First();
+			Vector3 start = starts.Where(p => Flat(target - p).magnitude > 4).OrderBy(p => Mathf.Round(Flat(target - p).magnitude)).First();
 			PuzzleHelpers.WalkTo(w, start, 0.3f);
 			Assert.True(EngineLoop.RunUntil(() => level.dashOrb.IsDashDashReady, 60), "the dash orb is not ready in the field");
 			Vector3 way = Flat(target - start).normalized;

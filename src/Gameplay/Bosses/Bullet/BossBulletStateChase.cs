@@ -674,7 +674,6 @@ namespace Gameplay.Bosses.Bullet
         public BossBulletStickyWave GetFreeStickyWave()
         {
             // This returns the first pooled wave marked ready, or null when all are in use.
-            // Callers in StiltSlam and TakeDamage do not check for null.
             return stickyWaves.FirstOrDefault(bossBulletStickyWave => bossBulletStickyWave.isReady);
         }
 
@@ -1195,10 +1194,10 @@ namespace Gameplay.Bosses.Bullet
                 Audio.Play(stateMachine.audStiltAnticipation, stateMachine);
 
 
-                // _targetIsSticky is only refreshed when a field was given. After a field-less
-                // slam it keeps the value from the previous slam.
+                // Without a field the slam is never treated as sticky.
                 if (_targetField == null)
                 {
+                    _targetIsSticky = false;
                     var playerDirection = stateMachine.GetPlayerDirection();
                     _targetPosition = stateMachine.levelHandler.GetPositionOnGround(transform.position + playerDirection.normalized *
                         Mathf.Min(playerDirection.magnitude, 25));
@@ -1298,12 +1297,15 @@ namespace Gameplay.Bosses.Bullet
 
                             // Both the blast wave and the sticky wave come from pools. A sticky
                             // wave started here gets a random extra argument between 5 and 8.
-                            stateMachine.GetFreeBlastWave().Init(stateMachine.bossBulletDashOrb, stateMachine,
+                            stateMachine.GetFreeBlastWave()?.Init(stateMachine.bossBulletDashOrb, stateMachine,
                                 stateMachine.levelHandler.GetPositionOnGround(transform.position));
 
                             var sticky = stateMachine.GetFreeStickyWave();
-                            sticky.Init(4f, stateMachine, stateMachine.levelHandler.GetPositionOnGround(transform.position), Random.Range(5, 8f));
-                            stateMachine.AddWave(sticky);
+                            if (sticky != null)
+                            {
+                                sticky.Init(4f, stateMachine, stateMachine.levelHandler.GetPositionOnGround(transform.position), Random.Range(5, 8f));
+                                stateMachine.AddWave(sticky);
+                            }
                         }
                         break;
                     case SlamState.SlamStun:
@@ -2065,7 +2067,7 @@ namespace Gameplay.Bosses.Bullet
 
             public override void OnEnter()
             {
-                stateMachine.GetFreeBlastWave().Init(stateMachine.bossBulletDashOrb, stateMachine,
+                stateMachine.GetFreeBlastWave()?.Init(stateMachine.bossBulletDashOrb, stateMachine,
                     stateMachine.levelHandler.GetPositionOnGround(transform.position));
 
                 _resetTimer = -1;
@@ -2279,7 +2281,7 @@ namespace Gameplay.Bosses.Bullet
 
                 if (_isAnticipating)
                 {
-                    if (AnticipatedStateTime(stateTime) > anticipateDuration)
+                    if (AnticipatedStateTime(stateTime) > _currentAnticipationDuration)
                     {
                         _isAnticipating = false;
                     }
@@ -2407,10 +2409,10 @@ namespace Gameplay.Bosses.Bullet
                 if (stateTime > moveUpDuration)
                 {
                     // The callback runs before switching to Chase. Chase's wake-up leniency is set
-                    // first, because Chase.OnEnter clears it.
+                    // after the switch, because Chase.OnEnter clears it.
                     _onDidWakeUp?.Invoke();
-                    stateMachine.chaseState.SetJustWokeUp();
                     stateMachine.ChangeState<Chase>();
+                    stateMachine.chaseState.SetJustWokeUp();
                 }
             }
         }
