@@ -136,8 +136,8 @@ namespace Gameplay.Bosses.Bullet
         {
             _isGrounded = false;
 
-            // For a duration of 2 the multiplier is 1; halving the duration doubles both the step
-            // distance and the value used as its duration.
+            // For a duration of 2 the multiplier is 1; halving the duration doubles the step
+            // distance.
             float speedMultiplier = 1.0f / (duration / 2);
             _stepToPosition = Vector3.forward * moveVelocity.magnitude / Time.deltaTime * speedMultiplier;
 
@@ -146,7 +146,7 @@ namespace Gameplay.Bosses.Bullet
             // Step and drag positions are boss-local, so the foot follows the boss while moving.
             _stepStartPosition = bossBulletStateChase.transform.InverseTransformPoint(transform.position);
 
-            _currentStepDuration = speedMultiplier;
+            _currentStepDuration = duration;
 
             SetFootColor(_initialColor);
             _currentState = State.Step;
