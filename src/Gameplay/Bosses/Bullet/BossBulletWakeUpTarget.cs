@@ -268,6 +268,8 @@ namespace Gameplay.Bosses.Bullet
                 return;
 
             var bossBulletDashOrb = Globals.player.GetCarriedOrb().GetComponentInParent<BossBulletDashOrb>();
+            if (bossBulletDashOrb == null)
+                return;
 
             Vector3 position = transform.position;
             var crashPosition = crashPositionTransform.position - position;
