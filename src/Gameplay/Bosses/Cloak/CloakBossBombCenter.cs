@@ -168,10 +168,10 @@ namespace Gameplay.Bosses.Cloak {
                     return;
                 }
 
-                // Vector3.Angle is unsigned (0 to 180), so the ring is centred on a mirrored angle
-                // when the player is on the negative x side. The spacing uses integer division: 16
+                // Vector3.SignedAngle about the up axis gives the heading to the player on either
+                // side of the bomb. The spacing uses integer division: 16
                 // bullets gives 22 degrees, slot i at base + 22*i - 22.
-                float angle = Vector3.Angle(Vector3.forward, (Globals.player.transform.position - transform.position).Flattened().normalized) +
+                float angle = Vector3.SignedAngle(Vector3.forward, (Globals.player.transform.position - transform.position).Flattened().normalized, Vector3.up) +
                               360 / bulletCount * i - 360 / bulletCount;
                 Vector3 direction = new Vector3(Mathf.Sin(Mathf.Deg2Rad * angle), 0f, Mathf.Cos(Mathf.Deg2Rad * angle));
                 // The cloak flag is always false here because skipped slots never reach this line.
