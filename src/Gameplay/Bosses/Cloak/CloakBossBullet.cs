@@ -38,6 +38,7 @@ namespace Gameplay.Bosses.Cloak {
         private float _dieStartTime = -1f;
         private Vector3 _bulletGFXInitialScale;
         private bool _enableParticlesNextFrame;
+        private float _addedLifeTime;
 
         public void Init(BossCloak bossCloak) {
             _bossCloak = bossCloak;
@@ -102,12 +103,14 @@ namespace Gameplay.Bosses.Cloak {
             _rotateRandom = UnityEngine.Random.Range(0, 10);
             _dieStartTime = -1f;
             bulletGfxHolder.transform.localScale = _bulletGFXInitialScale;
+            lifeTime -= _addedLifeTime;
+            _addedLifeTime = 0f;
             if (_startCloaked) {
                 SetCloaked(true, true);
 
-                // lifeTime is increased on every hidden shot and never reset, so a reused bullet
-                // lives longer each time it starts hidden.
+                // lifeTime is extended for a hidden shot; the extension is removed on the next shot.
                 lifeTime += stayCloakedDuration;
+                _addedLifeTime = stayCloakedDuration;
             } else {
                 SetCloaked(false, false);
             }
@@ -224,8 +227,11 @@ namespace Gameplay.Bosses.Cloak {
                 return;
             }
 
-            // Assumes the player carries an orb; GetCarriedOrb is used without a null check.
-            Globals.player.GetCarriedOrb().GetComponentInChildren<WaterThruster>().TakeHit(_moveDelta.normalized, transform.position);
+            // The carried orb takes the hit only when the player carries one.
+            var carriedOrb = Globals.player.GetCarriedOrb();
+            if (carriedOrb != null) {
+                carriedOrb.GetComponentInChildren<WaterThruster>().TakeHit(_moveDelta.normalized, transform.position);
+            }
             _timer = 0f;
             _attached = true;
             // After a hit the bullet is hidden and parented to the boss; Update then returns early

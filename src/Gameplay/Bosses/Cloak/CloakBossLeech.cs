@@ -46,8 +46,11 @@ namespace Gameplay.Bosses.Cloak {
             }
 
             if (other.collider == Globals.player.collider || other.collider == Globals.player.orb_collider) {
-                // Requires a carried orb; GetCarriedOrb is not null-checked.
-                Globals.player.GetCarriedOrb().GetComponentInChildren<WaterThruster>().TakeHit(_moveDelta.normalized, transform.position);
+                // The carried orb takes the hit only when the player carries one.
+                var carriedOrb = Globals.player.GetCarriedOrb();
+                if (carriedOrb != null) {
+                    carriedOrb.GetComponentInChildren<WaterThruster>().TakeHit(_moveDelta.normalized, transform.position);
+                }
                 transform.SetParent(Globals.player.transform);
                 _timer = 0f;
                 _attached = true;
