@@ -323,6 +323,7 @@ namespace Gameplay.Bosses.Cloak
 
         public void DeActivate(bool instant = false)
         {
+            var wasActive = _isActive;
             if (instant)
             {
                 _isActive = false;
@@ -340,7 +341,7 @@ namespace Gameplay.Bosses.Cloak
                     }
                 }
             }
-            if (!_isActive) return;
+            if (!wasActive) return;
             if (debug) Debug.Log("DeACTIVATE DASH WALL");
             _isActive = false;
             _isBroken = true;
