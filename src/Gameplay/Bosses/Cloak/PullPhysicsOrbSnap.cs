@@ -114,9 +114,8 @@ namespace Gameplay.Bosses.Cloak
                 _pullTimer = 0f;
             }
             
-            // Timer is clamped to 0..1, so a pullDurationToSnap of 1 or more can never be exceeded
-            // and the orb never snaps.
-            _pullTimer = Mathf.Clamp01(_pullTimer);
+            // Timer is kept from going below zero.
+            _pullTimer = Mathf.Max(0f, _pullTimer);
             
             if (_playerHasPuller)
             {
