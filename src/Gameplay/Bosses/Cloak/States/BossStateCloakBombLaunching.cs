@@ -200,9 +200,9 @@ namespace Gameplay.Bosses.Cloak.States
                 bomb.DeActivate();
             }
 
-            // Only the list chosen last is deactivated; MoveToCenter may have swapped it from
-            // centerBombsNormal to centerBombsAlt.
-            foreach (var launcher in _currentCenterBombList)
+            // The normal list activated on entry and the list chosen last are both deactivated;
+            // MoveToCenter may have swapped it from centerBombsNormal to centerBombsAlt.
+            foreach (var launcher in centerBombsNormal.Union(_currentCenterBombList))
             {
                 launcher.DeActivate();
             }
