@@ -46,6 +46,8 @@ namespace Gameplay.Bosses.Cloak.States
             _bossCloak.cloakBossArenaHandler.ActivateOrbStart();
             initialCollider.enabled = true;
             _pillarsActivated = true;
+            _gotHit = false;
+            _timer = 0f;
             
             // Subscribed on every entry and never removed in OnStateExit, so each re-entry adds
             // another pair of handlers.
@@ -106,7 +108,7 @@ namespace Gameplay.Bosses.Cloak.States
         {
             if (_gotHit)
             {
-                // The timer is never reset, so the delay counts from the first hit and later hits
+                // The timer is not reset by a hit, so the delay counts from the first hit and later hits
                 // do not extend it.
                 _timer += Time.deltaTime;
 
