@@ -901,8 +901,9 @@ namespace Gameplay.Bosses.Cloak
             SetWaterThrusterIsHidden(true);
             _movementDelta = Vector3.zero;
             pullPhysicsOrb.SetLineRendererIsActive(false);
+            bool wasDestroyed = _thrusterState == ThrusterStates.Destroyed;
             ChangeThrusterState(ThrusterStates.InActive);
-            if (_thrusterState == ThrusterStates.Destroyed)
+            if (wasDestroyed)
             {
                 Globals.player.playerAnimation.SetJetPackDetached();
             }
