@@ -298,6 +298,8 @@ namespace Gameplay.Bosses.Sun
             beamScale = setting.beamScaleCurve.Evaluate(0);
             beamColor = Color.red;
             beamColor.a = 0.95f;
+            beam.gameObject.SetActive(true);
+            beamCharge.gameObject.SetActive(false);
 
             subStateTimer = 0f;
             // Counted when the attack starts, so an attack cut short by cancelling still uses up
