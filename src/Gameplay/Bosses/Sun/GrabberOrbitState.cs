@@ -75,9 +75,10 @@ namespace Gameplay.Bosses.Sun
 	        Vector3 bossPos = stateMachine.GetBossPosition();
 	        Vector3 playerPos = stateMachine.arenaHandler.player.GetPlayerPosition() + Vector3.up;
 
-	        // The circle starts on the boss-to-player bearing, aimed one unit above the player's
-	        // position.
-	        orbitDirection = (playerPos - bossPos).normalized;
+	        // The circle starts on the horizontal boss-to-player bearing.
+	        Vector3 toPlayer = playerPos - bossPos;
+	        toPlayer.y = 0f;
+	        orbitDirection = toPlayer.normalized;
 
 	        // Even odds of the high track (slower, wider container) or the low track.
 	        orbitHigh = Random.value > 0.5f;
