@@ -229,8 +229,7 @@ namespace Gameplay.Bosses.Sun
 
         private void TriggerEnter(Collider coll)
         {
-            // A shrinking pad can no longer be entered, but leaving it still resets it to idle
-            // through TriggerExit.
+            // A shrinking pad can no longer be entered, and leaving it keeps it shrinking.
             if (coll != Globals.player.collider || state == State.Shrink) return;
 
             SunBossArenaHandler.Instance.player.currentJumpTrigger = this;
@@ -239,7 +238,7 @@ namespace Gameplay.Bosses.Sun
 
         private void TriggerExit(Collider coll)
         {
-            if (coll != Globals.player.collider) return;
+            if (coll != Globals.player.collider || state == State.Shrink) return;
 
             SetIdleState();
         }
