@@ -227,6 +227,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void Job42_TeleportBoss_APushUnderWayWhenTheBossIsBeatenStillLandsThePlayer()
+		{
+			World w = WorldHelpers.BuildWorld();
+			BossTeleportArenaHandler arena = BossHelpers.TeleportArena(Vector3.zero, BossTeleportArenaHandler.DebugStartPhases.Phase3);
+			BossHelpers.Activate(arena);
+			EngineLoop.Run(2);
+			w.Player.transform.position = new Vector3(0, 0, -6);
+			EngineLoop.Run(2);
+
+			arena.bossTeleport.AddPlayerPush(Vector3.back, 3f, 0.4f, 0.25f, 0.15f); // a tile's push, then the boss is beaten
+			arena.bossTeleport.SetBossDefeated();
+
+			Assert.True(EngineLoop.RunUntil(() => !w.Player.IsPhysicsFrozen(), 120), "the player stays frozen");
+		}
+
+		[Fact]
 		public void Job44_SunBoss_ABeatenStageWithStagesLeftMovesOnWithoutSaving()
 		{
 			Orb orb = null;

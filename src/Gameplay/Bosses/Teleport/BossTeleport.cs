@@ -381,7 +381,11 @@ namespace Gameplay.Bosses.Teleport
 				}
 			}
 
-			if (_bossDefeated) return;
+			if (_bossDefeated)
+			{
+				enabled = _playerPush != null;
+				return;
+			}
 
 			base.Update();
 			// FirstFrame runs after base.Update so that the shield is turned off once, after the
@@ -404,7 +408,7 @@ namespace Gameplay.Bosses.Teleport
 		{
 			_bossDefeated = true;
 			teleportBossAnim.gameObject.SetActive(false);
-			enabled = false;
+			enabled = _playerPush != null;
 		}
 
 		private PlayerPush _playerPush;
