@@ -71,6 +71,7 @@ namespace Gameplay.Bosses.Teleport
             // Guarantees the initial transforms exist even if DoReset is called before Unity has
             // run Start.
             Start();
+            _destroyTime = -1f;
             
             for (var i = 0; i < plateBodies.Length; i++)
             {
