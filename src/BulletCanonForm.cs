@@ -634,6 +634,8 @@ public class BulletCanonForm : MonoBehaviour
         // player, 1 means away.
         if (previouslyMovingTowardsPlayer != currentlyMovingTowardsPlayer && AudioSystem.instance != null)
         {
+            if (globalParamLaserDir == null)
+                globalParamLaserDir = AudioSystem.instance.GetGlobalParameter(paramLaserDirection);
             if (currentlyMovingTowardsPlayer)
             {
                 globalParamLaserDir.Set(0);

@@ -246,6 +246,7 @@ public class SunLiftBullet : MonoBehaviour {
         // z, near 1 as it closes in. Example: span 20 and z gap 5 give 0.75.
         bulletProgress = 1f - (zDistance / Vector3.Distance(_playerTarget.position, sunBossTarget.position));
         if(AudioSystem.instance != null) {
+            if(globalParamBulletProgress == null) globalParamBulletProgress = AudioSystem.instance.GetGlobalParameter(paramBulletProgress);
             globalParamBulletProgress.Set(bulletProgress);
         }
 

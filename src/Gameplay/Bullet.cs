@@ -1019,6 +1019,8 @@ namespace Gameplay
             // Without an audio system paramBulletShoot was never fetched, so there is nothing to
             // update.
             if (AudioSystem.instance == null) return;
+            if (paramBulletShoot == null)
+                paramBulletShoot = AudioSystem.instance.GetGlobalParameter(paramBulletShootName);
             // Each shot raises the shared global parameter by paramShootIncrementValue, held
             // within 0 to 1; with 0.25 it saturates after four shots.
             float newValue = paramBulletShoot.Get() + paramShootIncrementValue;
