@@ -60,7 +60,9 @@ namespace Gameplay
             bulletAbilityBulletTarget.OnBulletImpact += OnBulletHit;
             // A crystal lerps from its material's own colour instead of the inspector value.
             if (crystal)
-                balloonInitialColor = _materialPropertyBlock.GetColor("_BaseColor");
+                balloonInitialColor = _materialPropertyBlock.HasColor("_BaseColor")
+                    ? _materialPropertyBlock.GetColor("_BaseColor")
+                    : balloonRenderer.sharedMaterial.GetColor("_BaseColor");
         }
 
         public void OnBulletHit(Bullet bullet)

@@ -196,5 +196,6 @@ namespace UnityEngine
 
 		public Color GetColor(string name) => (Color)store.Get<Vector4>(Shader.PropertyToID(name));
 		public Color GetColor(int nameID) => (Color)store.Get<Vector4>(nameID);
+		public bool HasColor(string name) => store.Get<object>(Shader.PropertyToID(name)) is Vector4;
 	}
 }
