@@ -76,12 +76,13 @@ namespace Gameplay
         }
 
         /// <summary>
-        /// Assumes pressurePlateInteractive is set, although Start treats it as optional.
+        /// Unlocks pressurePlateInteractive when it is set, as Start treats it as optional.
         /// </summary>
         void MoveDone()
         {
             Audio.Stop(audMove, this);
-            pressurePlateInteractive.Unlock(true);
+            if (pressurePlateInteractive)
+                pressurePlateInteractive.Unlock(true);
             moveIsActive = false;
 
             // At the end target the mirror becomes an aim target of setAimTargetPosition1; back at
