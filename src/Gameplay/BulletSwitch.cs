@@ -417,6 +417,7 @@ namespace Gameplay
 			for (int i = 0; i < _tailGhost.Length; i++)
 			{
 				_tailGhost[i].localOffset = blackMassTailJoints[i].localPosition;
+				_tailGhost[i].position = blackMassTailJoints[i].position;
 				if (i > 0)
 					_tailGhost[i].distance = Vector3.Distance(_tailGhost[i].position, _tailGhost[i - 1].position);
 			}
