@@ -699,12 +699,13 @@ namespace Gameplay
         private void OnMoverCheck()
         {
             // Movers are searched up to 4 units below with a radius-1 sphere. When nothing is hit,
-            // the early return keeps the last _movingGround, so PlatformMoving can go on reading
-            // it.
+            // the mover reference is cleared.
             var hitCount = Physics.SphereCastNonAlloc(new Ray(transform.position + Vector3.up, Vector3.down), 1f,
                 _rayHits, 4f, moverLayer);
             if (hitCount == 0)
             {
+                _onMover = false;
+                _movingGround = null;
                 return;
             }
 
@@ -825,14 +826,18 @@ namespace Gameplay
                 stateMachine._navMeshAgent.enabled = false;
                 _startPosition                     = transform.position;
 
-                // With no ground hit within 10 units, _endPosition and _fallDuration keep their
-                // earlier values, which are zero on the first fall. The duration ends up zero and
-                // the division below gives Infinity or NaN.
+                // With no ground hit within 10 units, the bot falls the full ray length below its
+                // start.
                 if (Physics.Raycast(transform.position, Vector3.down, out RaycastHit hit, 10f, groundLayer))
                 {
                     _endPosition   = hit.point + Vector3.up * 0.5f;
                     // The fall takes 0.1 s per unit. Example: a 12-unit drop lasts 1.2 s.
                     _fallDuration = Vector3.Distance(_startPosition, _endPosition) * 0.1f;
+                }
+                else
+                {
+                    _endPosition  = _startPosition + Vector3.down * 10f;
+                    _fallDuration = 10f * 0.1f;
                 }
 
                 stateMachine.animator.CrossFadeInFixedTime(stateMachine.orbContainer.GetOrb() == null ? "FallInactive" : "Fall", 0.05f);
@@ -1332,8 +1337,13 @@ namespace Gameplay
 
             public override void OnUpdate(float stateTime)
             {
-                // The bot is carried by the platform's velocity each frame. _movingGround must
-                // stay non-null here, which the mover check's early return keeps true.
+                // The bot is carried by the platform's velocity each frame. Once no mover is
+                // found below, the ride ends.
+                if (stateMachine._movingGround == null)
+                {
+                    stateMachine.ChangeState<Idle>();
+                    return;
+                }
                 transform.position += stateMachine._movingGround.velocity * Time.deltaTime;
                 stateMachine._rigidBody.velocity =  Vector3.zero;
                 stateMachine._rigidBody.MovePosition(transform.position);
@@ -1666,6 +1676,7 @@ namespace Gameplay
                 if (stateMachine._forcedIdle)
                 {
                     stateMachine.ChangeState<Idle>();
+                    return;
                 }
 
                 Vector3 targetPos = stateMachine.customFollowTransform != null ? stateMachine.customFollowTransform.position : Globals.player.transform.position;
