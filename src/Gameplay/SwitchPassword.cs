@@ -332,6 +332,16 @@ namespace Gameplay
             {
                 currentRotateSpeed = Mathf.Lerp(currentRotateSpeed, rotateSpeed, 2 * Time.deltaTime);
                 switchesHolder.Rotate(0, currentRotateSpeed * Time.deltaTime, 0);
+
+                for (int i = 0, length = allSwitches.Length; i < length; i++)
+                {
+                    if (allSwitches[i].IsSwitchOn() && !switchesOn[i])
+                    {
+                        SwitchHit(i);
+                        Audio.Play(audSwitchSounds[i], this);
+                        Audio.Play(audRotateLast, this);
+                    }
+                }
             }
             else
             {

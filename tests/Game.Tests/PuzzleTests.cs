@@ -107,14 +107,14 @@ namespace Game.Tests
 			EngineLoop.Run(45);
 		}
 
-		static Gameplay.SwitchPassword PasswordWorld(out World w, out Orb orb)
+		static Gameplay.SwitchPassword PasswordWorld(out World w, out Orb orb, int count = 4)
 		{
 			Gameplay.SwitchPassword pw = null;
 			Orb o = null;
 			w = BuildWorld(x =>
 			{
 				o = OrbAtHand(x);
-				pw = SwitchPassword(x, new Vector3(0f, 0f, 16f), 4);
+				pw = SwitchPassword(x, new Vector3(0f, 0f, 16f), count);
 			});
 			orb = o;
 			return pw;
@@ -136,6 +136,21 @@ namespace Game.Tests
 			Assert.True(EngineLoop.RunUntil(() => !pw.bridgeDoor.enabled, 900), "the gate did not open");
 			Assert.True(pw.extendingBridge.isExtended);
 			Assert.Equal(down, pw.switchesHolder.position);
+			NoErrors();
+		}
+	
+		[Fact]
+		public void Job39_SwitchPassword_FiveSwitchRing_HitsOnTheSpinningRingStillCount()
+		{
+			Gameplay.SwitchPassword pw = PasswordWorld(out World w, out Orb orb, 5);
+			PickUp(w, orb);
+			WalkTo(w, new Vector3(0f, 0f, 11f));
+			Assert.True(EngineLoop.RunUntil(() => pw.switchesHolder.position == pw.switchesUp.position, 300), "the ring did not rise");
+			EngineLoop.Run(10);
+			// After the fourth hit the ring spins freely; the fifth hit is taken on the spinning ring.
+			foreach (Gameplay.BulletSwitch sw in pw.allSwitches)
+				Hit(sw);
+			Assert.True(EngineLoop.RunUntil(() => !pw.bridgeDoor.enabled, 900), "the gate did not open");
 			NoErrors();
 		}
 	
