@@ -201,8 +201,7 @@ public class GraphicFeaturesManager : MonoBehaviour
     [ContextMenu("Toggle Noise Particles")]
     public void ToggleNoiseParticles()
     {
-        // Applies the flipped state before storing it; the list must have been scanned first or
-        // this throws on a null list.
+        // Applies the flipped state before storing it; the list is scanned on first use if needed.
         SetNoiseParticlesEnabled(!_isNoiseEnabled);
         _isNoiseEnabled = !_isNoiseEnabled;
     }
@@ -213,6 +212,11 @@ public class GraphicFeaturesManager : MonoBehaviour
     /// <param name="enabled"> Should the noise be toggled? </param>
     public void SetNoiseParticlesEnabled(bool enabled)
     {
+        if (_allParticleSystems == null)
+        {
+            RescanParticles();
+        }
+
         // Iterates backwards so RemoveAt does not skip the next element.
         for (int i = _allParticleSystems.Count - 1; i >= 0; i--)
         {
