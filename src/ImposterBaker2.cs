@@ -175,9 +175,14 @@ public class ImposterBaker2 : MonoBehaviour
 
     private void OnDisable()
     {
-        // Only the handler is removed here; the textures and material made in OnEnable are not
-        // freed.
+        // The handler is removed, then the textures and material made in OnEnable are freed.
         RenderPipelineManager.beginFrameRendering -= Render;
+        cmnd.Release();
+        sorc.Release();
+        blit.Release();
+        dest.Release();
+        if (Application.isPlaying) { Destroy(sorc); Destroy(blit); Destroy(dest); Destroy(mate); }
+        else { DestroyImmediate(sorc); DestroyImmediate(blit); DestroyImmediate(dest); DestroyImmediate(mate); }
     }
     void Render(ScriptableRenderContext context, Camera[] cameras)
     {

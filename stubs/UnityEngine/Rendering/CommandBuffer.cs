@@ -55,6 +55,7 @@ namespace UnityEngine.Rendering
 	public class CommandBuffer
 	{
 		public void Clear() { }
+		public void Release() { }
 
 		public void SetRenderTarget(RenderTargetIdentifier rt) { }
 		public void SetRenderTarget(RenderTargetIdentifier color, RenderTargetIdentifier depth) { }
