@@ -371,8 +371,9 @@ public class IntroSequence : MonoBehaviour
                     if (t <= 0f)
                     {
                         _introScreen.ShowContent(false);
-                        // Runs on every frame after the fade ends while _introScreen stays set.
+                        // Runs once after the fade ends; clearing _introScreen stops it repeating.
                         Globals.uiManager.GoBack(null);
+                        _introScreen = null;
                     }
                 }
 
