@@ -49,6 +49,7 @@ public class IntroSequenceDrones : MonoBehaviour {
 
     void OnEnable()
     {
+        dronMidPos = _droneMidPosTransform.position;
         if (resampleOnEnable)
         {
             // GetComponentsInChildren also returns _droneParent itself at index 0, so slot 0 gets
@@ -101,7 +102,6 @@ public class IntroSequenceDrones : MonoBehaviour {
         }
 
         if (_materialBlock == null) _materialBlock = new MaterialPropertyBlock();
-        dronMidPos = _droneMidPosTransform.position;
     }
 
     void OnDisable()
