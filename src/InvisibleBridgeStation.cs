@@ -176,7 +176,7 @@ public class InvisibleBridgeStation : MonoBehaviour
             if (collisionDoorIsOpen == true)
             {
                 // Closes as soon as any condition for opening is lost.
-                if ((Globals.player.GetCarriedOrb() == null) == true || Globals.player.GetCarriedOrb().orbAbility != OrbAbility.OrbAbilityTypes.Transversium || Globals.player.GetCarriedOrb().IsAbilityUnlocked() == false)
+                if ((Globals.player.GetCarriedOrb() == null) == true || Globals.player.GetCarriedOrb().orbAbility != OrbAbility.OrbAbilityTypes.Transversium || Globals.player.GetCarriedOrb().IsAbilityUnlocked() == false || (optionalOrbSwitch != null && !orbOnSwitch))
                 {
                     CloseDoor();
                 }
