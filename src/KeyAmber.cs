@@ -87,6 +87,8 @@ public class KeyAmber : MonoBehaviour
         // Private material copies so color and alpha changes on this amber don't leak into other
         // objects sharing the asset; each is destroyed in OnDestroy.
         amberMaterialInstance = new Material(amberRenderer.sharedMaterial);
+        amberRenderer.sharedMaterial = amberMaterialInstance;
+        amberStartColor2 = amberMaterialInstance.GetColor("_Color2");
         var fakeKeyRends = fakeKeyInAmber.GetComponentsInChildren<Renderer>();
         // Only the first child renderer's material is cloned; every fake key renderer is then
         // pointed at this one copy. Throws if the fake key has no renderer.
