@@ -169,7 +169,10 @@ public class KeyDoorBehavior : UniverseBehaviour
     {
         if (coll == Globals.player.collider && !loadedOpen)
         {
-            doorAnimator.SetTrigger("_loadedOpen");
+            for (int i = 0; i < anims.Length; i++)
+            {
+                anims[i].SetTrigger("_loadedOpen");
+            }
             loadedOpen = true;
         }
     }
