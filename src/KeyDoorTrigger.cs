@@ -60,9 +60,8 @@ public class KeyDoorTrigger : MonoBehaviour
             return;   
         }
 
-        // This keeps running every frame until finished, so the path fade and doorTriggered repeat
-        // during the 0.33 s delay.
-        if (pathFinished && playerInsideTrigger)
+        // This runs once, when the player first stands in the trigger after the path is finished.
+        if (pathFinished && playerInsideTrigger && !triggered)
         {
             triggered = true;
             pathToDoor.FadePathBackToNormal();
