@@ -113,7 +113,7 @@ public class KeyHiveSuperSecret : MonoBehaviour
             signals[i].flagPole = keyHiveWithAmber.flagPoles[f];
             signals[i].flagPoleRotation = poleAngles[f] + p * (Mathf.PI * 2f / 3f) + Mathf.PI / 3f;
             f = (f + 1) % keyHiveWithAmber.flagPoles.Count;
-            p = (p + 1) % 3;
+            if (f == 0) p = (p + 1) % 3;
         }
 
         _passwordInput = new KeyHiveFlagPole[keyHiveWithAmber.flagPoles.Count];
