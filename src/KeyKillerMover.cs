@@ -296,13 +296,13 @@ public class KeyKillerMoverStation : MonoBehaviour
     {
         animator.SetTrigger(_activate);
 
-        if (orbSwitch)
+        if (orbSwitch && eyeMaterialInstance != null)
         {
             // With an orbSwitch the eye takes the switch's orb color; the covered switch is used
             // only when orbSwitch is unset.
             eyeMaterialInstance.color = orbSwitch.GetOrbInSwitch().color;
         }
-        else if (orbSwitchWithCover)
+        else if (orbSwitchWithCover && eyeMaterialInstance != null)
         {
             eyeMaterialInstance.color = orbSwitchWithCover.orbContainer.GetOrb().color;
         }
@@ -315,7 +315,7 @@ public class KeyKillerMoverStation : MonoBehaviour
         animator.SetTrigger(_deactivate);
         isActive = false;
 
-        colorWhenDetach = eyeMaterialInstance.color;
+        colorWhenDetach = eyeMaterialInstance != null ? eyeMaterialInstance.color : eyeStartColor;
         timer = 0;
     }
 
