@@ -210,8 +210,8 @@ public class KeyKillerStalk : MonoBehaviour
 
 	private void Update()
 	{
-		// Once the colour fade is done, fly-off and react logic also stop updating.
-		if (blinkFinished)
+		// Once the colour fade is done, react logic stops updating unless fly-off is active.
+		if (blinkFinished && !flyOffACtive)
 		{
 			return;
 		}
