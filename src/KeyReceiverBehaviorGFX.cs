@@ -235,6 +235,9 @@ public class KeyReceiverBehaviorGFX : UniverseBehaviour
     /// </summary>
     public void LoadFinished()
     {
+        if(!_initialized)
+            Init();
+        
         anim.SetTrigger("_LoadFinished");
 
         eyeLightMatInstance
