@@ -60,11 +60,12 @@ public class KeyTargetManager : MonoBehaviour {
         // The timer restarts only when the destination changes, so repeated calls with the same
         // target do not restart a blend already under way.
         if (useBlendTimer && tempTransform != toTarget) {
-            // With the key inactive, the blend collapses onto the destination at once. This line
-            // reads to.position, so it needs a non-null to.
+            // With the key inactive, the blend collapses onto the destination at once. A null to
+            // collapses onto the key's main target end position.
             if (key.gameObject.activeSelf == false) {
-                customTarget.position = to.position;
-                fromTargetPos = to.position;
+                Vector3 destPos = to != null ? to.position : key.GetCurrentMainTargetEndPos();
+                customTarget.position = destPos;
+                fromTargetPos = destPos;
             } else if (customTargetSet) {
                 fromTargetPos = customTarget.position;
             } else {
