@@ -348,7 +348,11 @@ public class Lift : MonoBehaviour {
             
         }
         easeTimer = 0;
-        pathMoveTimer = 0;
+        if (myState == LiftState.idle) {
+            pathMoveTimer = 0;
+        } else if (currentTarget != target1.liftPoint) {
+            pathMoveTimer = Mathf.Max(0f, pathTime - pathMoveTimer);
+        }
         currentTarget = target1.liftPoint;
         timer = 0f;
         myState = LiftState.move;
@@ -368,7 +372,11 @@ public class Lift : MonoBehaviour {
             timeBoostActive = true;
         }
         easeTimer = 0;
-        pathMoveTimer = 0;
+        if (myState == LiftState.idle) {
+            pathMoveTimer = 0;
+        } else if (currentTarget != target2.liftPoint) {
+            pathMoveTimer = Mathf.Max(0f, pathTime - pathMoveTimer);
+        }
         currentTarget = target2.liftPoint;
         timer = 0f;
         myState = LiftState.move;

@@ -489,6 +489,42 @@ namespace Game.Tests
 		}
 	
 		[Fact]
+		public void Job33_Lift_PathLiftGoesOnFromWhereItStoppedWhenTheOrbIsPutBack()
+		{
+			Lift lift = null;
+			OrbSwitch sw = null;
+			Orb orb = null;
+			World w = BuildWorld(x =>
+			{
+				orb = OrbAtHand(x);
+				sw = Switch("Switch", x.Root, new Vector3(4f, 0f, 0f));
+				Vector3 a = new Vector3(5f, 0f, 10f), b = new Vector3(25f, 0f, 10f);
+				lift = Lift(x.Root, a, b);
+				lift.orbSwitch = sw;
+				lift.onlyMoveOneWay = true;
+				lift.smoothPath = At<SmoothPath>("Path", lift.transform, a);
+				lift.smoothPath.transforms.Add(Node("P0", lift.smoothPath.transform, Vector3.zero));
+				lift.smoothPath.transforms.Add(Node("P1", lift.smoothPath.transform, b - a));
+				lift.pathTime = 4f;
+				lift.pathCurve = Ramp();
+			});
+			PickUp(w, orb);
+			PutDown(w, sw.GetComponent<OrbContainer>());
+			Assert.True(EngineLoop.RunUntil(() => lift.CurrentState == Lift.LiftState.move, 5));
+			EngineLoop.Run(60);
+			PickUp(w, orb);
+			Assert.Equal(Lift.LiftState.paused, lift.CurrentState);
+			Vector3 stopped = lift.liftBlock.position;
+			Assert.True(stopped.x > lift.target1.liftPoint.position.x + 1f && stopped.x < lift.target2.liftPoint.position.x - 1f);
+
+			PutDown(w, sw.GetComponent<OrbContainer>());
+			EngineLoop.Run(2);
+			Assert.True(Vector3.Distance(stopped, lift.liftBlock.position) < 0.5f, "the lift jumped from " + stopped + " to " + lift.liftBlock.position);
+			Assert.True(EngineLoop.RunUntil(() => lift.CurrentState == Lift.LiftState.idle, 600));
+			NoErrors();
+		}
+	
+		[Fact]
 		public void Job33_Lift_CarriesThePlayerStandingOnIt()
 		{
 			Lift lift = null;
