@@ -14,14 +14,15 @@ public class LinearRegTest : MonoBehaviour
     public Matrix4x4 inv;
     public Matrix4x4 invXt;
     public Matrix4x4 mResult;
+    private Mesh mesh;
     private void Start()
     {
 
     }
     private void Update()
     {
-        // A new mesh is built every frame and never destroyed.
-        Mesh mesh = new Mesh();
+        // One mesh is built once, reused every frame and released when the component is disabled.
+        if (mesh == null) mesh = new Mesh();
         // The plane is drawn from the last coefficients: z = coef.z + coef.x·x + coef.y·y over x
         // and y in -1..1.
         mesh.vertices = new Vector3[]
@@ -176,6 +177,12 @@ public class LinearRegTest : MonoBehaviour
         // 多変数の線形回帰
         coef = new Vector3(mResult.m13, mResult.m23, mResult.m03);
         coef = new Vector3(mResult.m03, mResult.m13, mResult.m23);
+    }
+    private void OnDisable()
+    {
+        if (mesh == null) return;
+        if (Application.isPlaying) Destroy(mesh); else DestroyImmediate(mesh);
+        mesh = null;
     }
     /// <summary>
     /// Triple product row0 · (row1 × row2) over the upper 3x3 only.
