@@ -64,6 +64,7 @@ public class MeshBlendAnimation : UniverseBehaviour {
                 // Subtracting the length rather than zeroing keeps the overshoot, so frame rate
                 // does not drift the loop.
                 timer -= keyFrames[keyFrames.Length - 1];
+                t = animSpeedCurve.keys.Length > 0 ? animSpeedCurve.Evaluate(timer / keyFrames[keyFrames.Length - 1]) * keyFrames[keyFrames.Length - 1] : timer;
             }
             else {
                 animationPlaying = false;
@@ -102,5 +103,7 @@ public class MeshBlendAnimation : UniverseBehaviour {
         }
 
         dynamicMeshInstance.vertices = dynamicMeshInstance_vertices;
+        if(recalculateNormals)
+            dynamicMeshInstance.RecalculateNormals();
     }
 }
