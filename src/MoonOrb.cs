@@ -142,7 +142,7 @@ public class MoonOrb : MonoBehaviour, IReadableMeshDependency
             pointLight.color = _pointColor;
         }
         // An inactive or disabled light contributes black instead of its colour.
-        Color pointLightColor = pointLight.isActiveAndEnabled? pointLight.color * pointLight.intensity : Color.clear;
+        Color pointLightColor = (bool)pointLight && pointLight.isActiveAndEnabled? pointLight.color * pointLight.intensity : Color.clear;
 
         // Half scale maps the shader's orb space to the object's units: a unit-scale object gives
         // an orb space reaching from -2 to 2 along each axis.
