@@ -85,34 +85,34 @@ public class MoonStalk : MonoBehaviour
                 transversiumDisc.gameObject.SetActive(true);
                 // Starting at a random normalized time desyncs the idle loop of each stalk.
                 animator.Play(Anims.Transversium, 0, UnityEngine.Random.Range(0f, 1f));
-                // The disc's authored rotation seeds the accumulated spin. Move multiplies it onto
-                // localRotation every frame, so this value must be set before the first
-                // LateUpdate.
-                _discRot = transversiumDisc.transform.localRotation;
+                // The accumulated spin starts at identity, so the disc's authored rotation stays as
+                // the base. Move multiplies it onto localRotation every frame, so this value must
+                // be set before the first LateUpdate.
+                _discRot = Quaternion.identity;
                 _worldRot = transversiumWorld.localRotation;
                 break;
             case MyUniverseType.Cloak:
                 cloakDisc.gameObject.SetActive(true);
                 animator.Play(Anims.Cloak, 0, UnityEngine.Random.Range(0f, 1f));
-                _discRot = cloakDisc.transform.localRotation;
+                _discRot = Quaternion.identity;
                 _worldRot = cloakWorld.localRotation;
                 break;
             case MyUniverseType.Bullet:
                 bulletDisc.gameObject.SetActive(true);
                 animator.Play(Anims.Bullet, 0, UnityEngine.Random.Range(0f, 1f));
-                _discRot = bulletDisc.transform.localRotation;
+                _discRot = Quaternion.identity;
                 _worldRot = bulletWorld.localRotation;
                 break;
             case MyUniverseType.Teleport:
                 teleportDisc.gameObject.SetActive(true);
                 animator.Play(Anims.Teleport, 0, UnityEngine.Random.Range(0f, 1f));
-                _discRot = teleportDisc.transform.localRotation;
+                _discRot = Quaternion.identity;
                 _worldRot = teleportWorld.localRotation;
                 break;
             case MyUniverseType.Sun:
                 sunDisc.gameObject.SetActive(true);
                 animator.Play(Anims.Sun, 0, UnityEngine.Random.Range(0f, 1f));
-                _discRot = sunDisc.transform.localRotation;
+                _discRot = Quaternion.identity;
                 _worldRot = sunWorld.localRotation;
                 break;
         }
