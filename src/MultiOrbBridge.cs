@@ -267,6 +267,12 @@ public class MultiOrbBridge : MonoBehaviour
                 bridgeAnimator.Play(Anims.OpenFull);
                 if(particlesOnOpenFull != null) particlesOnOpenFull.Play(true);
             }
+        } else if(state.shortNameHash == Anims.Close || state.shortNameHash == Anims.OpenHalfReverse) {
+            bridgeAnimator.Play(Anims.OpenHalf, 0, 1 - Mathf.Clamp01(state.normalizedTime));
+            if(particlesOnOpen != null) particlesOnOpen.Play(true);
+        } else if(state.shortNameHash != Anims.OpenFull) {
+            bridgeAnimator.Play(Anims.OpenHalf);
+            if(particlesOnOpen != null) particlesOnOpen.Play(true);
         }
 
         // Switches are closed so orbs can't be removed while the bridge folds out.

@@ -74,6 +74,35 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void Job34_MultiOrbBridge_TheOnlySwitchFilledFoldsTheBridgeOutAndOpensItsDoor()
+		{
+			MultiOrbBridge bridge = null;
+			OrbSwitchForLiftAnimation sw = null;
+			Orb orb = null;
+			World w = BuildWorld(x =>
+			{
+				orb = OrbAtHand(x);
+				sw = At<Animator>("OrbSwitch", x.Root, new Vector3(6f, 0f, 0f)).gameObject.AddComponent<OrbSwitchForLiftAnimation>();
+				sw.centerPartToTranslate = Node("CenterPart", sw.transform, Vector3.zero);
+				sw.capsuleCoverTransform = Node("Cover", sw.transform, Vector3.up);
+				sw.orbContainer = NewContainer("Slot", sw.centerPartToTranslate, sw.transform.position, "bridge_slot");
+				Set(sw, "lightA", Renderer<MeshRenderer>("LightA", sw.transform));
+				Set(sw, "lightB", Renderer<MeshRenderer>("LightB", sw.transform));
+				bridge = At<MultiOrbBridge>("MultiOrbBridge", x.Root, new Vector3(6f, 0f, 8f));
+				bridge.orbSwitchesForLift = new[] { sw };
+				bridge.bridgeAnimator = bridge.gameObject.AddComponent<Animator>();
+				bridge.door = Box("BridgeDoor", bridge.transform, new Vector3(6f, 0.5f, 8f), Vector3.one);
+				bridge.pillarTransform = Node("Pillar", bridge.transform, Vector3.zero);
+				bridge.earlyOpenSwitchesTrigger = TriggerBox("EarlyOpen", bridge.transform, new Vector3(0f, 0.5f, 4f), Vector3.one);
+			});
+			PickUp(w, orb);
+			PutDown(w, sw.orbContainer);
+			Assert.True(EngineLoop.RunUntil(() => !bridge.enabled, 300), "the bridge never finished folding out");
+			Assert.True(bridge.door.isTrigger);
+			NoErrors();
+		}
+
+		[Fact]
 		public void Job35_Pipe_OrbPutIntoTheEntranceTravelsTheSplineAndExits()
 		{
 			PipeSystem pipes = null;
