@@ -95,7 +95,7 @@ public class NoiseTexture : MonoBehaviour {
 
     /// <summary>
     /// Only the three-dimensional case builds a texture; for the other settings the local texture
-    /// stays null when the shared settings below are applied.
+    /// stays null and the shared settings below are skipped.
     /// </summary>
     void ConstructTexture() {
 
@@ -182,6 +182,9 @@ public class NoiseTexture : MonoBehaviour {
             }
 
         }
+
+        if (!texture)
+            return;
 
         // Repeat wrapping is what lets the modulo-wrapped lattice tile across texture edges.
         texture.wrapMode = TextureWrapMode.Repeat;
