@@ -38,8 +38,8 @@ public class OrbBotReactToJumpTrigger : MonoBehaviour
 			{
 				this.reactActive = false;
 				this.orbBot.forceHasOrbBoolToTrue = false;
-				// Only reset when the container holds an orb.
-				if (this.orbBot.orbContainer.GetOrb() != null)
+				// Only reset when the container holds no orb.
+				if (this.orbBot.orbContainer.GetOrb() == null)
 				{
 					this.orbBot.animator.SetBool("HasOrb", false);
 				}
