@@ -141,9 +141,9 @@ public class OrbCloakAbility : MonoBehaviour
 
     public void AddInsideCollider(CloakToggleObject cloakToggleObj)
     {
-        // A second overlapping collider restarts insideCounter, so it reflects slots filled since
-        // then.
-        if (insideCollCounter > 0)
+        // With no collider inside, insideCounter restarts at zero, so it reflects slots filled
+        // from then on.
+        if (insideCollCounter <= 0)
         {
             insideCounter = 0;
         }
