@@ -130,7 +130,10 @@ public class OrbContainer : MonoBehaviour, IHasSceneViewMenus
 			// animation.
 			AttachOrb(startOrb);
 			startOrb.transform.position = orbAttachPos.position;
-			startOrb.SetParentUniverse(universe);
+			if (universe != null)
+			{
+				startOrb.SetParentUniverse(universe);
+			}
 		}
 	}
 
