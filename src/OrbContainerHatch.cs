@@ -123,8 +123,8 @@ public class OrbContainerHatch : MonoBehaviour
 
 	private void TriggerExit(Collider coll)
 	{
-		// Closing begins only once the player leaves the trigger after taking the orb back out.
-		if (coll == Globals.player.collider && state == State.HoldingOrb && orbContainer.GetOrb() == null)
+		// Closing begins only once the player leaves the trigger with the orb still in the container.
+		if (coll == Globals.player.collider && state == State.HoldingOrb && orbContainer.GetOrb() != null)
 		{
 			SetClosingState();
 		}

@@ -440,6 +440,30 @@ namespace Game.Tests
 		}
 	
 		[Fact]
+		public void Job36_ContainerHatch_OrbLeftInItsContainerIsLoweredAndShutInWhenThePlayerWalksOff()
+		{
+			OrbContainerHatch hatch = null;
+			Orb orb = null;
+			World w = BuildWorld(x =>
+			{
+				orb = OrbAtHand(x);
+				hatch = At<SkinnedMeshRenderer>("Hatch", x.Root, new Vector3(6f, 0f, 0f)).gameObject.AddComponent<OrbContainerHatch>();
+				hatch.orbContainer = NewContainer("HatchContainer", hatch.transform, hatch.transform.position);
+				hatch.trigger = TriggerBox("HatchTrigger", hatch.transform, Vector3.up, new Vector3(5f, 2f, 5f));
+				hatch.containerCurve = hatch.hatchCurve = Ramp();
+			});
+			Vector3 up = hatch.orbContainer.transform.localPosition;
+			PickUp(w, orb);
+			PutDown(w, hatch.orbContainer);
+			WalkTo(w, new Vector3(0f, 0f, -4f));
+			EngineLoop.Run(120);
+			Assert.True(hatch.orbContainer.disablePutDown);
+			Assert.Equal(up + Vector3.down * hatch.orbLowerDistance, hatch.orbContainer.transform.localPosition);
+			Assert.Equal(orb, hatch.orbContainer.GetOrb());
+			NoErrors();
+		}
+	
+		[Fact]
 		public void Job36_Transporter_BothBotsDockedWithOrbsAwakenItAndTheSecondDockingSaves()
 		{
 			UiHelpers.WriteProgress(new Welbelor.Save.SaveSystem.GameProgressData
