@@ -56,8 +56,8 @@ public class OrbControlBot : MonoBehaviour
         {
             legsLocStartPos[i] = legs[i].localPosition;
         }
-        // Fixed room for five distinct lifts; UpdateLiftsList writes past the last free slot with
-        // no bounds check, so a sixth distinct lift throws.
+        // Room for five distinct lifts to start with; UpdateLiftsList grows the array when it
+        // fills.
         liftsInArea = new Lift[5];
     }
 
@@ -188,10 +188,11 @@ public class OrbControlBot : MonoBehaviour
         int i = 0;
         // Scans until the first empty slot; finding the lift earlier returns without subscribing
         // again, so each lift is hooked once.
-        for (; liftsInArea[i] != null; ++i)
+        for (; i < liftsInArea.Length && liftsInArea[i] != null; ++i)
         {
             if (liftsInArea[i] == lift) return;
         }
+        if (i == liftsInArea.Length) System.Array.Resize(ref liftsInArea, liftsInArea.Length * 2);
         liftsInArea[i] = lift;
         lift.startedMoving += OnLiftStartedMoving;
     }
@@ -312,13 +313,14 @@ public class OrbControlBot : MonoBehaviour
         float tSpeedScale = Mathf.Lerp(3f, 1f, Mathf.InverseLerp(0f, 1f, walkOffDistance));
         tSpeedScale *= 0.75f;
         stateTimer += Time.deltaTime * tSpeedScale;
-        // A walk ends when the scaled timer reaches 0.5, then the bot returns to idle.
+        // A walk ends when the scaled timer reaches 0.5, then the bot returns to idle, or to
+        // controlled if it is awake.
         float tEval = Mathf.InverseLerp(0f, 0.5f, stateTimer);
         walkOffFrac = tEval;
         transform.position = walkOffStartPos + walkOffDir * walkOffDistance * tEval;
         if (tEval >= 1f)
         {
-            myState = MyState.idle;
+            myState = myRigidBody.isKinematic ? MyState.idle : MyState.controlled;
         }
     }
 
@@ -334,7 +336,7 @@ public class OrbControlBot : MonoBehaviour
         onLiftTransform.localPosition = walkOffStartPos + walkOffDir * walkOffDistance * tEval;
         if (tEval >= 1f)
         {
-            myState = MyState.idle;
+            myState = myRigidBody.isKinematic ? MyState.idle : MyState.controlled;
         }
     }
 
@@ -404,9 +406,9 @@ public class OrbControlBot : MonoBehaviour
         }
         if (myState == MyState.idle || myState == MyState.walkOntoLift)
         {
-            // The parent is compared with the component itself, never with a transform, so this
-            // check is always true and idle bots always snap to the follower.
-            if (onLiftTransform.parent != this)
+            // Idle bots snap to the follower only while it is parented to something other than
+            // the body.
+            if (onLiftTransform.parent != transform)
             {
                 transform.position = onLiftTransform.position;
             }
