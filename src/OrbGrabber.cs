@@ -356,7 +356,7 @@ public class OrbGrabber : MonoBehaviour
             distOrb.y = 0;
 
             // grab the orb from whoever is closest to the grabber
-            if(diffPlayer.sqrMagnitude < distOrb.sqrMagnitude)
+            if(diffPlayer.sqrMagnitude < distOrb.sqrMagnitude && Globals.player.GetCarriedOrb() != null)
             {
                 GrabOrbFromPlayer();
             }
