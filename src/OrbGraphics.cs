@@ -208,7 +208,7 @@ public class OrbGraphics : MonoBehaviour, IReadableMeshDependency
 			transform.localScale = Vector3.one * Mathf.Exp(currentBlinkFrac * blinkScale);
 		}
 
-		Color intensity = pointLight.isActiveAndEnabled ? pointLight.color * pointLight.intensity : Color.clear;
+		Color intensity = pointLight && pointLight.isActiveAndEnabled ? pointLight.color * pointLight.intensity : Color.clear;
 
 		// Scaling by one half maps the unit orb space onto a sphere whose mesh diameter is 1, so
 		// orb space radius 1 is the mesh surface.
@@ -293,7 +293,7 @@ public class OrbGraphics : MonoBehaviour, IReadableMeshDependency
 			return;
 		}
 
-		Color intensity = pointLight.isActiveAndEnabled ? pointLight.color * pointLight.intensity : Color.clear;
+		Color intensity = pointLight && pointLight.isActiveAndEnabled ? pointLight.color * pointLight.intensity : Color.clear;
 
 		for (int i = 0, count = indicatorsInOtherOrbs.Count; i < count; ++i)
 		{
