@@ -534,6 +534,7 @@ public class OrbPullBot : MonoBehaviour
 
 
         UpdateBodyPart();
+        UpdateLightRings();
         switch (this.myState)
         {
             case MyState.idle:
