@@ -131,12 +131,13 @@ public class OrbTurretTranslater : MonoBehaviour
     }
 
     /// <summary>
-    /// Snaps the assembly to the open pose without animation. The pedestal is not moved here.
+    /// Snaps the assembly to the open pose without animation. The pedestal is raised as well.
     /// </summary>
     public void LoadComplete(bool nextReadyToClose = false)
     {
         orbTurretBody.localPosition = _orbTurretStartPosition;
         orbTurretBody.localRotation = _orbTurretStartRotation;
+        orbPedestal.localPosition = _orbPedestalStartPosition;
         stand.localPosition = _standStartPosition;
 
         readyToClose = nextReadyToClose;
