@@ -21,9 +21,6 @@ public class OrbVisuals : MonoBehaviour
 	private void Awake()
 	{
 		allRenderers = GetComponentsInChildren<Renderer>();
-	}
-	private void Start()
-	{
 		if (cookieLightUp != null)
 		{
 			volumeLightRenderer = cookieLightUp.GetComponentNoAlloc<Renderer>();
