@@ -112,7 +112,7 @@ public class PipeRotater : MonoBehaviour
             orbWasInPipeWhenRotate = true;
         }
         wantRotate = true;
-        lightRenderer.sharedMaterial = isOnMat;
+        if (lightRenderer != null) lightRenderer.sharedMaterial = isOnMat;
 
         UniverseEvent.Trigger(evtPlateDown, this, "evtPlateDown");
     }
@@ -120,7 +120,7 @@ public class PipeRotater : MonoBehaviour
     void OnPlateUp()
     {
         wantRotate = false;
-        lightRenderer.sharedMaterial = lightStartMaterial;
+        if (lightRenderer != null) lightRenderer.sharedMaterial = lightStartMaterial;
 
         UniverseEvent.Trigger(evtPlateUp, this, "evtPlateUp");
     }
@@ -140,7 +140,7 @@ public class PipeRotater : MonoBehaviour
             orbWasInPipeWhenRotate = true;
         }
         wantRotate = true;
-        lightRenderer.sharedMaterial = isOnMat;
+        if (lightRenderer != null) lightRenderer.sharedMaterial = isOnMat;
 
     }
 
