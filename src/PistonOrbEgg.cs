@@ -235,7 +235,9 @@ public class PistonOrbEgg : MonoBehaviour {
 
     void FixedUpdate() {
         // Force the orb egg rider when it is set directly and stands on this piston
-        orbEggInside = null;
+        if (orbEggInside == remoteControlledOrbEggNew_setDirectly) {
+            orbEggInside = null;
+        }
         if (remoteControlledOrbEggNew_setDirectly != null && remoteControlledOrbEggNew_setDirectly.movingGround == pistonRigidBody) {
             orbEggInside = remoteControlledOrbEggNew_setDirectly;
         }

@@ -158,6 +158,29 @@ namespace Game.Tests
 		}
 	
 		[Fact]
+		public void Job29_PistonOrbEgg_StompingThePlateLaunchesTheEggStandingOnThePiston()
+		{
+			PistonOrbEgg piston = null;
+			RemoteControlledOrbEggNew egg = null;
+			World w = BuildWorld(x =>
+			{
+				HologramAbility(x.Root, AbilityOrb(x.Root, new Vector3(20f, 0f, 20f), "far_socket", OrbAbility.OrbAbilityTypes.Hologram, Orb.GfxStyles.Hologram));
+				egg = RemoteEgg(x.Root, new Vector3(-6f, 0f, 6f), PullBase(x.Root, new Vector3(-1.5f, 0f, 0f), "egg_stick"));
+				piston = At<PistonOrbEgg>("Piston", x.Root, new Vector3(-6f, 0f, 6f));
+				piston.pistonRigidBody = piston.gameObject.AddComponent<Rigidbody>();
+				piston.pistonRigidBody.isKinematic = true;
+				piston.trigger = TriggerBox("PistonTrigger", piston.transform, Vector3.up, new Vector3(2f, 2f, 2f));
+				piston.wallColliders = Node("Walls", piston.transform, Vector3.zero).gameObject;
+				piston.extendCurve = Ramp();
+				piston.pressurePlateInteractive = NewStompPlate("Plate", x.Root, new Vector3(3f, 0f, 0f));
+			});
+			WalkTo(w, new Vector3(3f, 0f, 0f));
+			TapAction();
+			Assert.True(EngineLoop.RunUntil(() => egg.myRigidbody.position.y > 3f, 120), "the egg was not launched: " + egg.myRigidbody.position);
+			NoErrors();
+		}
+	
+		[Fact]
 		public void Job30_Bullet_ShotFromThePadReflectsOffTheMirrorAndHitsTheSwitch()
 		{
 			Orb orb = null;
