@@ -1150,7 +1150,7 @@ public class Player : MonoBehaviour {
         finalVelocity *= current_stickSpeedScale;
 
         if (!this.isOnGround) {
-            finalVelocity = new Vector3(initVel.x * 0.9f, inputVec.y * final_moveSpeed + initVel.y, inputVec.z * 0.9f);
+            finalVelocity = new Vector3(initVel.x * 0.9f, inputVec.y * final_moveSpeed + initVel.y, initVel.z * 0.9f);
         }
 
         var angleRaw = Vector3.Angle(Vector3.up, currentGroundNormal);
@@ -1365,7 +1365,7 @@ public class Player : MonoBehaviour {
         finalVelocity *= current_stickSpeedScale;
 
         if (!this.isOnGround) {
-            finalVelocity = new Vector3(initVel.x * 0.9f, inputVec.y * final_moveSpeed + initVel.y, inputVec.z * 0.9f);
+            finalVelocity = new Vector3(initVel.x * 0.9f, inputVec.y * final_moveSpeed + initVel.y, initVel.z * 0.9f);
         }
 
         var angleRaw = Vector3.Angle(Vector3.up, currentGroundNormal);
