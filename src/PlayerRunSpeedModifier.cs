@@ -146,9 +146,9 @@ public class PlayerRunSpeedModifier : MonoBehaviour
         // The fraction moves only 0.2 per second, so a full swing from 0 to 1 takes five seconds
         // and avoids animation popping.
         currentRunSpeedFrac = Mathf.MoveTowards(currentRunSpeedFrac, target_zoomOffset, Time.deltaTime * 0.2f);
-        // The sign of the target picks the curve: positive blends toward max plus trigger extra,
+        // The sign of the current fraction picks the curve: positive blends toward max plus trigger extra,
         // negative toward the close-up speed.
-        if (target_zoomOffset >= 0)
+        if (currentRunSpeedFrac >= 0)
         {
             player.moveSpeed = Mathf.Lerp(baseRunSpeed, maxRunSpeed + currentExtraMaxRunSpeed, currentRunSpeedFrac);
         }
