@@ -173,10 +173,12 @@ public class PlaygroundPrimitive : MonoBehaviour {
                     float width = Mathf.Abs(nWallLocSpacePointLeft - (locMedium));
 
                     playerOnlyWall = CreateNewWallObject(PlagroundWallTypes.playerOnly, wall.transform.localRotation.eulerAngles.y);
+                    playerOnlyWall.transform.parent = wall.transform.parent;
+                    playerOnlyWall.transform.localRotation = wall.transform.localRotation;
                     playerOnlyWall.transform.position = wall.transform.localToWorldMatrix.MultiplyPoint(new Vector3(locMedium, 0, 0));
                     // Width is scaled by the wall's local x scale since the new piece is sized
                     // independently of the original.
-                    playerOnlyWall.transform.localScale = new Vector3(width * 2 * wall.transform.localScale.x, playerOnlyWall.transform.localScale.y, playerOnlyWall.transform.localScale.z);
+                    playerOnlyWall.transform.localScale = new Vector3(width * 2 * wall.transform.localScale.x, wall.transform.localScale.y, wall.transform.localScale.z);
                 }
 
                 GameObject playerOnlyWall2 = null;
@@ -195,8 +197,10 @@ public class PlaygroundPrimitive : MonoBehaviour {
                     float width = Mathf.Abs(nWallLocSpacePointRight - (locMedium));
 
                     playerOnlyWall2 = CreateNewWallObject(PlagroundWallTypes.playerOnly, wall.transform.localRotation.eulerAngles.y);
+                    playerOnlyWall2.transform.parent = wall.transform.parent;
+                    playerOnlyWall2.transform.localRotation = wall.transform.localRotation;
                     playerOnlyWall2.transform.position = wall.transform.localToWorldMatrix.MultiplyPoint(new Vector3(locMedium, 0, 0));
-                    playerOnlyWall2.transform.localScale = new Vector3(width * 2 * wall.transform.localScale.x, playerOnlyWall2.transform.localScale.y, playerOnlyWall2.transform.localScale.z);
+                    playerOnlyWall2.transform.localScale = new Vector3(width * 2 * wall.transform.localScale.x, wall.transform.localScale.y, wall.transform.localScale.z);
                 }
 
                 // check if wall remover is bigger than wall
