@@ -37,9 +37,14 @@ public class PressureplateInteractiveVsOrbbotInteractionHandler : MonoBehaviour
         if (other == Globals.player.collider)
         {
             this.playerInside = false;
+            if (this.orbBot != null)
+            {
+                this.orbBot.orbContainer.disablePickUp = false;
+                this.orbBot.orbContainer.disablePutDown = false;
+            }
             return;
         }
-        if (other.GetComponentInParent<OrbBot>() == null)
+        if (this.orbBot == null || other.GetComponentInParent<OrbBot>() != this.orbBot)
         {
             return;
         }
