@@ -326,6 +326,9 @@ public class PullCrane : MonoBehaviour
 		float rotFrac = 1f;
 		rotFrac = craneRotCurve.Evaluate(rotFrac);
 		
+		if(myState == MyState.idleDown || myState == MyState.orbGrabbed)
+			craneBodyStartEuler = craneBody.localRotation.eulerAngles;
+		
 		Vector3 craneEuler = craneBodyStartEuler;
 		craneEuler.y += rotFrac * craneRotAngle;
 		
