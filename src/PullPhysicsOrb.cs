@@ -384,6 +384,8 @@ public class PullPhysicsOrb : MovingGround
 		if(Globals.player.GetCarriedOrb() == pullOrb)
 		{
 			myState = MyState.PickedUp;
+			pullOrb.transform.localScale = bombOrbStartScale;
+			baseGfx.gameObject.SetActive(true);
 			playerOnMover = true;
 			
 			SetLineRendererIsActive(true);
