@@ -331,6 +331,7 @@ public class PullRotater : MonoBehaviour {
 			}
 			else if (liftSoundIsPlaying) {
 				// end move sound
+				Audio.Stop(audLiftMove, this);
 				Audio.Play(audLiftImpact, this);
 				liftSoundIsPlaying = false;
 			}
@@ -410,10 +411,10 @@ public class PullRotater : MonoBehaviour {
 
         Vector3 dif = new Vector3(Mathf.Cos(r), 0, Mathf.Sin(r)) * radius;
         if (useParentSpace) {
-            dif = transform.parent.TransformDirection(dif);
+            dif = transform.parent.TransformVector(dif);
         }
 
-        Vector3 pos = centerPos + dif;
+        Vector3 pos = (useParentSpace ? transform.parent.TransformPoint(centerPos) : centerPos) + dif;
         if (moveInLocalSpace) {
             pos = transform.TransformPoint(dif);
         }
