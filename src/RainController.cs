@@ -114,7 +114,7 @@ public class RainController : MonoBehaviour
         Audio.Play(thunderAudio, this);
         // Picks 1 to Count-1 flashes; with a single curve this gives 0 and the last flash in the
         // chain is the full one.
-        lightningCount = UnityEngine.Random.Range(1, shuffledIndices.Count);
+        lightningCount = Mathf.Min(UnityEngine.Random.Range(1, shuffledIndices.Count), shuffledIndices.Count - 1);
         // Fisher-Yates shuffle; flashes before lightningCount end at a random point in their
         // curve, the one at lightningCount plays to its last key.
         for (int i = 0; i < shuffledIndices.Count; ++i)
