@@ -529,7 +529,7 @@ public class RemoteControlledOrbEggNew: MonoBehaviour
 			}
 		}
 		
-		float fractionalMoveSpeed = edgeFraction < 1f ? 0.8f : 1f;
+		float fractionalMoveSpeed = (edge && edgeFraction < 1f) ? 0.8f : 1f;
 		// A velocity change of target minus current sets the velocity directly each step, without
 		// inertia. Speed is reduced to 80% while on an edge curve.
 		Vector3 force = (forceDirection * moveSpeed * fractionalMoveSpeed) - currentVelocity;
