@@ -38,6 +38,8 @@ public class RevealObjectTrigger : MonoBehaviour {
 			} else {
 				insideHIDETriggerCounter--;
 			}
+			playerInsideTrigger = false;
+			orbInTrigger = null;
 		}
 	}
 

@@ -285,6 +285,40 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void Job27_Reveal_AHideAreaSwitchedOffTwiceWithThePlayerInsideOnceStillHidesTheAura()
+		{
+			Orb orb = null;
+			OrbRevealAbility reveal = null;
+			GameObject hideArea = null;
+			World w = BuildWorld(x =>
+			{
+				orb = AbilityOrb(x.Root, new Vector3(0f, 0f, 1.5f), "socket", OrbAbility.OrbAbilityTypes.Transversium, Orb.GfxStyles.Transversium);
+				reveal = RevealAbility(x.Root, orb, 4f);
+				Box("RevealArea", x.Root, new Vector3(10f, 0f, 0f), new Vector3(10f, 2f, 10f), true).gameObject.AddComponent<RevealObjectTrigger>();
+				hideArea = Box("HideArea", x.Root, new Vector3(13f, 0f, 0f), new Vector3(4f, 2f, 4f), true).gameObject;
+				hideArea.AddComponent<RevealObjectTrigger>().hideAura = true;
+			});
+			PickUp(w, orb);
+			WalkTo(w, new Vector3(13f, 0f, 0f));
+			Assert.False(reveal.GetShowingAura());
+
+			// The hide area is switched off with the player inside, the player walks out, and it is switched on
+			// and off again.
+			hideArea.SetActive(false);
+			WalkTo(w, new Vector3(8f, 0f, 0f));
+			Assert.True(reveal.GetShowingAura());
+			hideArea.SetActive(true);
+			EngineLoop.Run(2);
+			hideArea.SetActive(false);
+			EngineLoop.Run(2);
+			hideArea.SetActive(true);
+
+			WalkTo(w, new Vector3(13f, 0f, 0f));
+			Assert.False(reveal.GetShowingAura());
+			NoErrors();
+		}
+
+		[Fact]
 		public void Job28_Cloak_NoToggleWithoutTheOrbAndALoadedToggleAppliesAtOnce()
 		{
 			Orb orb = null;
