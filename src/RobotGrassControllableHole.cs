@@ -92,15 +92,18 @@ public class RobotGrassControllableHole : MonoBehaviour
 
 	private void OnTriggerExit(Collider other)
 	{
-		if (other.GetComponentInParent<OrbBot>() == null)
+		OrbBot componentInParent = other.GetComponentInParent<OrbBot>();
+		if (componentInParent == null)
 		{
 			return;
 		}
-		// Restores whatever bot last entered, not necessarily the one leaving; with none entered
-		// yet _currentBot is null.
-		_currentBot.customFollowTransform = _previousFollowTransform;
-		_currentBot.SetFollowSpeed(3f, 8f);
-		_currentBot.trackMinimumThreshold = 3f;
-		_currentBot = null;
+		// Restores the bot that is leaving.
+		componentInParent.customFollowTransform = _previousFollowTransform;
+		componentInParent.SetFollowSpeed(3f, 8f);
+		componentInParent.trackMinimumThreshold = 3f;
+		if (_currentBot == componentInParent)
+		{
+			_currentBot = null;
+		}
 	}
 }
