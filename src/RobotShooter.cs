@@ -31,6 +31,7 @@ public class RobotShooter : MonoBehaviour, IRobotReceiver
 
 	private void Start()
 	{
+		startRotEuler = transform.localEulerAngles;
 		collisionEvents.OnTriggerEnterEvent += TriggerForRobotOnOnTriggerForRobotEnterEvent;
 		pressurePlateInteractive.plateDown += PressurePlateInteractiveOnPlateDown;
 		pressurePlateInteractive.SetIsSealedOff(true);
@@ -75,8 +76,7 @@ public class RobotShooter : MonoBehaviour, IRobotReceiver
 		}
 		if (pullRotator != null)
 		{
-			// startRotEuler is never assigned here, so the aim yaw is aimRange times the pull
-			// fraction from zero.
+			// The aim yaw is the placed rotation plus aimRange times the pull fraction.
 			transform.localRotation = Quaternion.Euler(new Vector3(startRotEuler.x, startRotEuler.y + aimRange * pullRotator.GetPullFracValue(), startRotEuler.z));
 		}
 	}
