@@ -121,8 +121,9 @@ public class ScrollingPillarsDoor : MonoBehaviour
 
 		// Divides maxOffset by the largest delay, so the spread is rescaled until the latest
 		// pillar starts exactly maxOffset late. Example: delays 0, 0.3, 0.6 with maxOffset 1
-		// become 0, 0.5, 1. If every delay came out 0, the divisor is 0 and the results are NaN.
-		var max = maxOffset / _moveDelays.Aggregate(0.0f, (current, t) => Mathf.Max(t, current));
+		// become 0, 0.5, 1. If every delay came out 0, they all stay 0.
+		var largestDelay = _moveDelays.Aggregate(0.0f, (current, t) => Mathf.Max(t, current));
+		var max = largestDelay > 0 ? maxOffset / largestDelay : 0;
 		for (int i = 0; i < _moveDelays.Length; i++)
 		{
 			_moveDelays[i] *= max;
