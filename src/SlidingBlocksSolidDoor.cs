@@ -100,7 +100,7 @@ public class SlidingBlocksSolidDoor : MonoBehaviour
             float minSlidingFrac = 1;
             // The index starts at -1 so block 0 moves alone in the first wave. After that, blocks
             // move in pairs (1,2), (3,4)…, each wave timeBetweenBlocks later. With an even block
-            // count, the last pair reads past the array.
+            // count, the last wave moves a single block.
             for (int blockIdx = -1; blockIdx < blocks.Length; blockIdx += 2)
             {
                 int realIdx = blockIdx;
@@ -127,7 +127,7 @@ public class SlidingBlocksSolidDoor : MonoBehaviour
 
                 blocks[realIdx].position = blocksStartPositions[realIdx] + Vector3.down * slidingFrac * moveDownDistance;
 
-                if(blockIdx > 0)
+                if(blockIdx > 0 && blockIdx + 1 < blocks.Length)
                 {
                     int realIdx2 = blockIdx + 1;
                     float slidingFrac2 = Mathf.InverseLerp(0, timeSliding, openTimer - i * timeBetweenBlocks);

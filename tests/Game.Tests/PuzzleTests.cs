@@ -642,5 +642,29 @@ namespace Game.Tests
 			Assert.True(EngineLoop.RunUntil(() => slope.moveFrac == 0f, 120));
 			NoErrors();
 		}
+
+		[Fact]
+		public void Job34_SlidingBlocksDoor_AStompOnItsPlateLowersAnEvenNumberOfBlocks()
+		{
+			SlidingBlocksSolidDoor door = null;
+			World w = BuildWorld(x =>
+			{
+				door = At<SlidingBlocksSolidDoor>("SlidingBlocksDoor", x.Root, new Vector3(4f, 0f, 10f));
+				door.pressurePlateInteractive = NewStompPlate("Plate", x.Root, new Vector3(3f, 0f, 0f));
+				door.blocks = new Transform[4];
+				for (int i = 0; i < 4; i++)
+					door.blocks[i] = Box("Block" + i, door.transform, new Vector3(2.5f + i, 1f, 10f), Vector3.one).transform;
+				door.blocksCurve = door.closeBlocksCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+				door.moveDownDistance = 2f;
+			});
+			WalkTo(w, new Vector3(3f, 0f, 0f));
+			TapAction();
+
+			// Three waves (block 0, blocks 1 and 2, block 3), each half a second after the last, slide for 2.5 s.
+			Assert.True(EngineLoop.RunUntil(() => door.blocks[3].position.y < 1f - 1.99f, 400), "the last block did not come down");
+			for (int i = 0; i < 4; i++)
+				Assert.Equal(-1f, door.blocks[i].position.y, 3);
+			NoErrors();
+		}
 	}
 }
