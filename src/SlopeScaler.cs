@@ -233,7 +233,8 @@ public class SlopeScaler : MonoBehaviour
     public void LoadCompleted()
     {
         moveUp = true;
-        animator.Play(Anims.Activate, 0, 1.0f);
+        if (animator != null)
+            animator.Play(Anims.Activate, 0, 1.0f);
 
         for (int i = 0, l = collidersWhenUp.Length; i < l; i++)
         {

@@ -666,5 +666,29 @@ namespace Game.Tests
 				Assert.Equal(-1f, door.blocks[i].position.y, 3);
 			NoErrors();
 		}
+
+		[Fact]
+		public void Job34_Slope_ALoadedCompletedSlopeWithoutAnAnimatorStandsUp()
+		{
+			SlopeScaler slope = null;
+			BoxCollider walkway = null;
+			BuildWorld(x =>
+			{
+				slope = At<SlopeScaler>("Slope", x.Root, new Vector3(4f, 0f, 8f));
+				slope.pressurePlate = Plate(x.Root, new Vector3(4f, 0f, 0f));
+				slope.doorCollider = Box("SlopeDoor", slope.transform, new Vector3(4f, 0.5f, 6f), Vector3.one);
+				walkway = Box("Walkway", slope.transform, new Vector3(4f, 0.5f, 8f), Vector3.one);
+				slope.collidersWhenUp = new Collider[] { walkway };
+			});
+			Assert.False(walkway.enabled); // it starts down
+
+			slope.LoadCompleted();
+			EngineLoop.Run(2);
+			Assert.Equal(1f, slope.moveFrac);
+			Assert.Equal(Vector3.one, slope.transform.localScale);
+			Assert.True(walkway.enabled);
+			Assert.False(slope.doorCollider.enabled);
+			NoErrors();
+		}
 	}
 }
