@@ -74,7 +74,7 @@ public class StartupSequence : MonoBehaviour {
 		}
 
 		// Wait until shaders are loaded.
-		if (_loader != null && _loader.Status == AssetRequestStatus.Loading) {
+		while (_loader != null && _loader.Status == AssetRequestStatus.Loading) {
 			yield return null;
 		}
 
