@@ -576,6 +576,7 @@ public class SunBossJumpButton : MonoBehaviour, iStompable
         stateTimer = 0.0f;
 
         cameraStartPos = Globals.cameraScript.transform.position;
+        previousPosition = Globals.player.transform.position;
 
         acceleratorRing.Activate();
 
@@ -728,19 +729,19 @@ public class SunBossJumpButton : MonoBehaviour, iStompable
                     SetReleaseState();
                 }
             }
-
-            if (Time.deltaTime > 0.0f)
-            {
-                float currentSpeed = (Vector3.Distance(previousPosition, Globals.player.transform.position) / Time.deltaTime);
-
-                currentFlySpeedNorm = Mathf.InverseLerp(minAudioFlySpeed, maxAudioFlySpeed, currentSpeed);
-
-                paramFlySpeed.Set(Mathf.InverseLerp(minAudioFlySpeed, maxAudioFlySpeed, currentSpeed));
-                
-            }
-
-            previousPosition = Globals.player.transform.position;
         }
+
+        if (Time.deltaTime > 0.0f)
+        {
+            float currentSpeed = (Vector3.Distance(previousPosition, Globals.player.transform.position) / Time.deltaTime);
+
+            currentFlySpeedNorm = Mathf.InverseLerp(minAudioFlySpeed, maxAudioFlySpeed, currentSpeed);
+
+            paramFlySpeed.Set(Mathf.InverseLerp(minAudioFlySpeed, maxAudioFlySpeed, currentSpeed));
+                
+        }
+
+        previousPosition = Globals.player.transform.position;
     }
 
     Vector3 lingeringCameraVelocity;
