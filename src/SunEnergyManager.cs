@@ -65,6 +65,7 @@ public class SunEnergyManager : MonoBehaviour
 		// Slots past counter keep old data; shaders must stop reading at the count.
 		Shader.SetGlobalMatrixArray(sunEnergy_PrimitiveTransforms, primitiveTransforms);
 		Shader.SetGlobalVectorArray(sunEnergy_PrimitiveBounds, primitiveBounds);
+		Shader.SetGlobalVectorArray(sunEnergy_PrimitiveRadii, primitiveRadii);
 		Shader.SetGlobalInt(sunEnergy_PrimitiveCount, counter);
 	}
 }
