@@ -2538,7 +2538,7 @@ public class SunLift : MonoBehaviour
 
 			// Orbs are pulled in over frameToAbsorbOrbs frames at 30 per second, which is 16 / 30,
 			// about 0.53 seconds after carrierDelay.
-			if (_timer < _sunLift.carrierDelay + frameToAbsorbOrbs / 30f)
+			if (_timer >= _sunLift.carrierDelay && _timer < _sunLift.carrierDelay + frameToAbsorbOrbs / 30f)
 			{
 				AbsorbOrbs((_timer - _sunLift.carrierDelay) * 30f);
 			}
@@ -2968,16 +2968,16 @@ public class SunLift : MonoBehaviour
 					RumbleManager.Rumble(_sunLift.playerLandLightRumble, Globals.player.gameObject);
 				}
 				Audio.Play(_sunLift.audPlayerLandTop, _sunLift);  // PART OF THE MINIGAME
-				
-				// Completion needs the landing, the clip finished, and every tube released for
-				// more than releaseDuration seconds. It is checked only on the landing frame.
-				if (animationTime >= 1f)
+			}
+
+			// Completion needs the landing, the clip finished, and every tube released for
+			// more than releaseDuration seconds. It is checked every frame after the landing.
+			if (_playerHasLanded && animationTime >= 1f)
+			{
+				var finished = _sunLift._orbTubes.All(x => x.timeSinceRelease > releaseDuration);
+				if (finished)
 				{
-					var finished = _sunLift._orbTubes.All(x => x.timeSinceRelease > releaseDuration);
-					if (finished)
-					{
-						_sunLift.SetState(_sunLift.completeState);
-					}
+					_sunLift.SetState(_sunLift.completeState);
 				}
 			}
 
