@@ -552,7 +552,7 @@ public class SunLiftOrbCarrier : MonoBehaviour
             case State.finished:           
                 // Hands the camera back only if this carrier still owns it, once the framing
                 // offset has faded to zero.
-                if(Globals.cameraScript.target == customCameraTransform) {
+                if(customCameraTransform != null && Globals.cameraScript.target == customCameraTransform) {
                     customCamFrac = Mathf.MoveTowards(customCamFrac, 0, Time.deltaTime * 0.33f);
                     if(customCamFrac <= 0) {
                         Globals.cameraScript.SetCameraTarget(null);
@@ -593,7 +593,7 @@ public class SunLiftOrbCarrier : MonoBehaviour
     private void LateUpdate() {
         
         // Set Custom Cam position
-        if(Globals.cameraScript.target == customCameraTransform) {
+        if(customCameraTransform != null && Globals.cameraScript.target == customCameraTransform) {
             if (nearbyWarpPedestal) {
                 nearbyWarpPedestal.SetCustomCameraLogicEnabled(false);
             }
