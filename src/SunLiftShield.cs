@@ -63,8 +63,8 @@ public class SunLiftShield : MonoBehaviour
         switchesHitCounter++;
 
         if (switchesHitCounter == bulletSwitches.Length) {
-            myState = MyState.playerFellDown;
-            // When every switch has been hit, the shield retracts through the same path as a fall.
+            myState = MyState.playedWon;
+            // When every switch has been hit, the shield retracts and stays hidden.
             stateTimer = 0;
         }
     }
