@@ -742,9 +742,8 @@ public class SunLiftSphere : MonoBehaviour
 
     private void LateUpdate()
     {
-        // Scale is forced only once it reaches 1 or more, and only while the appear override is
-        // active.
-        if (overrideOrb && orbScale >= 1f)
+        // Scale is forced only while the appear override is active.
+        if (overrideOrb)
         {
             orb.transform.localScale = Vector3.one * orbScale;
         }
