@@ -155,7 +155,10 @@ public class SunWorldLift : MonoBehaviour
             // Starting high also closes the south world door until the slam-down finishes.
             base.transform.position = this.startPos + Vector3.up * 50f;
             this.myState = MyState.startHighUp;
-            this.world_southDoor.enabled = true;
+            if ((bool)this.world_southDoor)
+            {
+                this.world_southDoor.enabled = true;
+            }
         }
         if ((bool)this.chargeDevice)
         {
@@ -405,7 +408,10 @@ public class SunWorldLift : MonoBehaviour
                         this.moveTimer = 0f;
                         this.myState = MyState.idle;
                         CameraShake.CameraShakeManager.Shake(this.slamDownCameraShake);
-                        this.world_southDoor.enabled = false;
+                        if ((bool)this.world_southDoor)
+                        {
+                            this.world_southDoor.enabled = false;
+                        }
                     }
                     break;
                 }
