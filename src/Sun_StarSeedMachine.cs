@@ -635,7 +635,8 @@ public class Sun_StarSeedMachine : MonoBehaviour
         // The light behind the gate ramps from 0 to its stored scene intensity between 2.25 s and
         // 4.5 s.
         float behindGateLightT = Mathf.InverseLerp(2.25f, 4.5f, _stateTimer);
-        behindGateLight.intensity = Mathf.Lerp(0, _behindGateLightIntensity, behindGateLightT);
+        if (behindGateLight)
+            behindGateLight.intensity = Mathf.Lerp(0, _behindGateLightIntensity, behindGateLightT);
 
         if (!_reactivatedOrbVolumeLight)
         {
