@@ -593,7 +593,9 @@ public class Sun_StarSeed_Indicator : MonoBehaviour
             }
         }
 
-        _correctBlinkFrac = Mathf.MoveTowards(_correctBlinkFrac, 1f, Time.deltaTime / codeCompleteBlinkTransition);
+        float blinkTarget = _correctBlinkTimer >= 0f && _correctBlinkTimer <= codeCompleteBlinkDuration
+            && Mathf.Repeat(_correctBlinkTimer * codeCompleteBlinkFrequency, 1f) < 0.5f ? 0f : 1f;
+        _correctBlinkFrac = Mathf.MoveTowards(_correctBlinkFrac, blinkTarget, Time.deltaTime / codeCompleteBlinkTransition);
 
         float frac = EaseInOutCubic(_correctBlinkFrac);
         // Eased blink 0..1 is mapped to 1 - dimming .. 1; with dimming 0.5 the emission and flare
