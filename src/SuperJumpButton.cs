@@ -444,7 +444,8 @@ public class SuperJumpButton : MonoBehaviour, iStompable
         Globals.player.playerAnimation.PlaySuperJumpBoost(1);
 
 
-        Audio.Play(audFlyLoop, this);
+        if (useFlyAndRings)
+            Audio.Play(audFlyLoop, this);
 
         UniverseEvent.Trigger(evtStartFlying, this, "evtStartFlying");
 
@@ -453,12 +454,12 @@ public class SuperJumpButton : MonoBehaviour, iStompable
             paramLandMat.SetByLabel(cachedMaterialName);
         }
 
-        isPLayingAudFlyLoop = true;
+        isPLayingAudFlyLoop = useFlyAndRings;
         paramWingFlutter.Set(GetWingFlapAmount());
 
         // Without rings, a full charge still plays the fly start sound and then drops straight
-        // into cancel with no extra vertical speed. This means isPLayingAudFlyLoop stays true and
-        // the fly loop is never stopped by the release state.
+        // into cancel with no extra vertical speed. The fly loop and the cancel sound are not
+        // played in that case.
         if (useFlyAndRings)
         {
             acceleratorRing.Activate();
@@ -467,6 +468,7 @@ public class SuperJumpButton : MonoBehaviour, iStompable
         }
         else
         {
+            chargeTimer = 0;
             SetCancelChargeState(0);
             activated?.Invoke();
         }
