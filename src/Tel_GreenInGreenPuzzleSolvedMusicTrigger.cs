@@ -33,9 +33,8 @@ public class Tel_GreenInGreenPuzzleSolvedMusicTrigger : MonoBehaviour
 
 	private void OnTriggerEnter(Collider other)
 	{
-		// Any collider entering counts; the carried orb is dereferenced, so this relies on the
-		// player carrying one.
-		if (universeBridgeOpened && !puzzleSolvedPart1 && cloakOrb.GetParentUniverse() == Globals.player.GetCarriedOrb().GetUniverse())
+		// Any collider entering counts; nothing happens while the player carries no orb.
+		if (universeBridgeOpened && !puzzleSolvedPart1 && Globals.player.GetCarriedOrb() != null && cloakOrb.GetParentUniverse() == Globals.player.GetCarriedOrb().GetUniverse())
 		{
 			Audio.Play(audMusicCue, this);
 			AudioGlobals.instance.StartMusicDuckingPuzzleSolved();

@@ -25,7 +25,7 @@ public class Tel_GreenOrbSuitcasedPlayPuzzleSolvedLogic : MonoBehaviour
 
 	private void OnTriggerEnter(Collider other)
 	{
-		if (!musicEventPlayed && !(other != Globals.player.collider) && cloakOrb.GetParentUniverse() == Globals.player.GetCarriedOrb().GetUniverse())
+		if (!musicEventPlayed && !(other != Globals.player.collider) && Globals.player.GetCarriedOrb() != null && cloakOrb.GetParentUniverse() == Globals.player.GetCarriedOrb().GetUniverse())
 		{
 			// The flag is set before playing so the cue never repeats.
 			musicEventPlayed = true;
