@@ -129,7 +129,7 @@ public class Tel_SplittingLift : MonoBehaviour
     }
 
     /// <summary>
-    /// Jumps straight to the end pose: at the socket, turned 180 + 150 degrees, aperture at its
+    /// Jumps straight to the end pose: at the socket, turned 180 + 150 + 120 degrees, aperture at its
     /// last frame.
     /// </summary>
     public void LoadFinished()
@@ -137,7 +137,7 @@ public class Tel_SplittingLift : MonoBehaviour
         transform.position = targetSocket.position;
 
         Vector3 tR = startRot;
-        tR.y += 180 + 150;
+        tR.y += 180 + 150 + 120;
         transform.rotation = Quaternion.Euler(tR);
 
         transform.rotation = Quaternion.Euler(tR);
@@ -156,6 +156,9 @@ public class Tel_SplittingLift : MonoBehaviour
     /// </summary>
     private void PressurePlateInteractive_plateDown()
     {
+        if (myState != MyState.inPlace)
+            return;
+
         stateTimer = 0;
         myState = MyState.flyToTarget;
 
@@ -397,14 +400,14 @@ public class Tel_SplittingLift : MonoBehaviour
         prevTentaclesBlendFrac = tentaclesBlendFrac;
     }
     /// <summary>
-    /// Open fires above 0.2, close below 0.8; this gap keeps a half-open eye from retriggering the
+    /// Open fires above 0.8, close below 0.2; this gap keeps a half-open eye from retriggering the
     /// sound each frame.
     /// </summary>
     void UpdateEyeAudio()
     {
         if (!eye1Open)
         {
-            if (eye1Frac > 0.2f)
+            if (eye1Frac > 0.8f)
             {
                 Audio.PlayAtTransform(audEyeOpen, eye1, this);
                 eye1Open = true;
@@ -412,7 +415,7 @@ public class Tel_SplittingLift : MonoBehaviour
         }
         else
         {
-            if (eye1Frac < 0.8f)
+            if (eye1Frac < 0.2f)
             {
                 Audio.PlayAtTransform(audEyeClose, eye1, this);
                 eye1Open = false;
@@ -421,7 +424,7 @@ public class Tel_SplittingLift : MonoBehaviour
 
         if (!eye2Open)
         {
-            if (eye2Frac > 0.2f)
+            if (eye2Frac > 0.8f)
             {
                 Audio.PlayAtTransform(audEyeOpen, eye2, this);
                 eye2Open = true;
@@ -429,7 +432,7 @@ public class Tel_SplittingLift : MonoBehaviour
         }
         else
         {
-            if (eye2Frac < 0.8f)
+            if (eye2Frac < 0.2f)
             {
                 Audio.PlayAtTransform(audEyeClose, eye2, this);
                 eye2Open = false;
@@ -438,7 +441,7 @@ public class Tel_SplittingLift : MonoBehaviour
 
         if (!eye3Open)
         {
-            if (eye3Frac > 0.2f)
+            if (eye3Frac > 0.8f)
             {
                 Audio.PlayAtTransform(audEyeOpen, eye3, this);
                 eye3Open = true;
@@ -446,7 +449,7 @@ public class Tel_SplittingLift : MonoBehaviour
         }
         else
         {
-            if (eye3Frac < 0.8f)
+            if (eye3Frac < 0.2f)
             {
                 Audio.PlayAtTransform(audEyeClose, eye3, this);
                 eye3Open = false;

@@ -91,6 +91,9 @@ public class Tel_SplittingLift_segment : MonoBehaviour
 
     private void PressurePlateInteractive_plateDown()
     {
+        if (myState != MyState.idle)
+            return;
+
         StartFly();
     }
 
