@@ -813,9 +813,11 @@ public class TeleportBossAnim : MonoBehaviour
 		obj.bossOrb.transform.parent = obj.tentacleEyeJoint;
 		obj.bossOrb.transform.localPosition = Vector3.zero;
 		obj.bossOrb.transform.localEulerAngles = new Vector3(0f, -90f, 0f);
-		// Enables the corpse renderer at the body's own index, so each body holds a
-		// renderersCorpse list at least index+1 long.
-		obj.renderersCorpse[index].enabled = true;
+		// Enables every corpse renderer of the body.
+		for (int j = 0; j < obj.renderersCorpse.Length; j++)
+		{
+			obj.renderersCorpse[j].enabled = true;
+		}
 		for (int i = 0; i < obj.renderersAlive.Length; i++)
 		{
 			obj.renderersAlive[i].enabled = false;
