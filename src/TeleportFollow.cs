@@ -34,6 +34,7 @@ public class TeleportFollow : MonoBehaviour
             teleportTransform = new GameObject();
             teleportTransform.transform.parent = target;
             teleportTransform.transform.position = transform.position;
+            teleportTransform.transform.rotation = transform.rotation;
         }
     }
 
@@ -41,6 +42,9 @@ public class TeleportFollow : MonoBehaviour
     {
         if (teleportRelativeToStartDifference)
         {
+            if (!teleportTransform)
+                return;
+
             transform.position = teleportTransform.transform.position;
             if (alsoUseRotation)
             {
@@ -51,7 +55,7 @@ public class TeleportFollow : MonoBehaviour
         else
         {
 
-            // Only the direct-follow mode checks for a missing target.
+            // This mode checks for a missing target.
             if (!target)
                 return;
 
