@@ -249,7 +249,8 @@ public class Transporter : MonoBehaviour
             entranceColliderOpen_South.SetActive(true);
             entranceCollider_North.SetActive(true);
             entranceCollider_South.SetActive(false);
-            _tendonsRenderer.enabled = false;
+            if (_tendonsRenderer)
+                _tendonsRenderer.enabled = false;
             pressurePlate.transform.localPosition = new Vector3(0f,0.75f,0f);
             
         }

@@ -511,6 +511,31 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void Job36_Transporter_StartsDockedWithItsTendonWallFetchedLater()
+		{
+			Transporter tr = null;
+			World w = BuildWorld(x =>
+			{
+				tr = Transporter(x, new Vector3(0f, 0f, 15f));
+				tr.startDocked = true;
+				foreach (string side in new[] { "_orbBotLeft", "_orbBotRight" })
+				{
+					Gameplay.OrbBot bot = Bot(x.Root, new Vector3(0f, 0f, 15f));
+					bot.gameObject.SetActive(false); // the transporter wakes its docked bots
+					Set(tr, side, bot);
+				}
+				tr.tendonsRenderer = null; // the wall lies in a part of the level that appears later
+				tr.tendonsRendererRef = new GuidReference("tendon_wall");
+			});
+			Assert.True(EngineLoop.RunUntil(() => tr.GetState() == global::Transporter.TransporterState.WAITING_FOR_TAKEOFF, 30));
+			MeshRenderer wall = Renderer<MeshRenderer>("TendonWall", w.Root);
+			Scenes.Guid(wall.gameObject, "tendon_wall");
+			EngineLoop.Run(5);
+			Assert.False(wall.enabled);
+			NoErrors();
+		}
+
+		[Fact]
 		public void Job33_Lift_OneWayOrbLiftStopsWhereItIsWhenTheOrbIsTaken()
 		{
 			Lift lift = null;
