@@ -183,13 +183,13 @@ public class TransporterLeg : MonoBehaviour
     {
         Vector3 origin = groundTransform.position + Vector3.up * 50f;
         RaycastHit hitInfo;
-        if (Physics.Raycast(origin, Vector3.down, out hitInfo, 100f, LayerMask.NameToLayer("Water")))
+        if (Physics.Raycast(origin, Vector3.down, out hitInfo, 100f, LayerMask.GetMask("Water")))
         {
             groundYAbsolute = hitInfo.point.y;
             groundYRelative = hitInfo.point.y - _yGroundStart - 0.1635f;
+            groundTransform.position = hitInfo.point;
         }
         _groundY = Mathf.Lerp(_groundY, groundYAbsolute, _moveTimeFrac);
-        groundTransform.position = hitInfo.point;
         // The target lies 40 percent of the way from the pivot to the ground point, shifted by the
         // rest offset taken in Init.
         Vector3 position = Vector3.Lerp(ikPivotTransform.position, groundTransform.position, 0.4f) - _xzOffsetFromPivot;
@@ -213,7 +213,7 @@ public class TransporterLeg : MonoBehaviour
         _stateTimer += Time.deltaTime;
         Vector3 origin = groundTransform.position + Vector3.up * 50f;
         RaycastHit hitInfo;
-        if (Physics.Raycast(origin, Vector3.down, out hitInfo, 100f, LayerMask.NameToLayer("Water")))
+        if (Physics.Raycast(origin, Vector3.down, out hitInfo, 100f, LayerMask.GetMask("Water")))
         {
             groundYAbsolute = hitInfo.point.y;
             groundYRelative = hitInfo.point.y - _yGroundStart - 0.1635f;
