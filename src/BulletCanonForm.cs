@@ -491,8 +491,8 @@ public class BulletCanonForm : MonoBehaviour
         seed ^= seed << 21;
         seed ^= seed >> 17;
         seed ^= seed << 4;
-        // The C# remainder keeps the sign of a negative seed, so the result can fall below min.
-        return min + ((seed * 0.9876543f) % 1f) * (max - min);
+        // The low 23 bits give a fraction in 0..1, so the result stays within [min, max).
+        return min + ((seed & 0x7FFFFF) / 8388608f * (max - min));
     }
 
     public void StartCharge(float duration)

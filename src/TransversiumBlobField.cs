@@ -578,7 +578,7 @@ public class TransversiumBlobField : MonoBehaviour
         seed ^= seed >> 17;
         seed ^= seed << 4;
         // The scaled fraction lies in 0..1, so the result falls within min..max.
-        return min + (Mathf.Abs(seed * 0.9876543f % 1f) * (max - min));
+        return min + ((seed & 0x7FFFFF) / 8388608f * (max - min));
     }
 
     private void OnDrawGizmos()
