@@ -220,6 +220,7 @@ public class UniverseBridgeGate : MonoBehaviour
     public void SetLoad_Opened()
     {
         myState = MyState.openIdle;
+        openFrac = 1.0f;
         // Width 0.1 is the open width, the same value UpdateOpening reaches when its fader hits 1
         // (1 - 0.9).
         scaler1.localScale = new Vector3(0.1f, 1.0f, 1.0f);
@@ -260,7 +261,7 @@ public class UniverseBridgeGate : MonoBehaviour
             if (Globals.player.GetKeyFollowingPlayer() || startSeedKeyDeliveted)
             {
                 // Both orbs must already be resolved; this throws if either reference was empty.
-                if (transversiumOrb.GetParentUniverse() != cloakOrb.GetUniverse() && cloakOrb.GetParentUniverse() != cloakOrb.GetUniverse())
+                if (transversiumOrb.GetParentUniverse() != cloakOrb.GetUniverse() && cloakOrb.GetParentUniverse() != transversiumOrb.GetUniverse())
                 {
                     universeBridgeAnim.PlayClose();
 
@@ -443,6 +444,7 @@ public class UniverseBridgeGate : MonoBehaviour
 		fader = Mathf.InverseLerp(openCollidersStart, openCollidersEnd, stateTimer);
         Vector3 scale = Vector3.one;
         scale.x = 1.0f - fader * 0.9f;
+        openFrac = fader;
         scaler1.localScale = scale;
         scaler2.localScale = scale;
         
