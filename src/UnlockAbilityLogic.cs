@@ -314,7 +314,7 @@ public class UnlockAbilityLogic : MonoBehaviour
             float lightTrans = Mathf.InverseLerp(0.65f, 2.15f, stateTimer);
             // Frame-rate dependent easing toward the charged intensity.
             orb.pointLight.intensity = Mathf.Lerp(orb.pointLight.intensity, orbLightChargedIntensity, Time.deltaTime * 5.0f);
-            orb.GetOrbVisuals().cookieLightDown.intensity = Mathf.Lerp(0.0f, orbStartLightIntensity, lightTrans);
+            orb.GetOrbVisuals().cookieLightDown.intensity = Mathf.Lerp(0.0f, orbStartLightIntensity_cookieLightDown, lightTrans);
             universe.sunLight.intensity = Mathf.Lerp(0.0f, sunlightStartIntensity, lightTrans);
         }
         else

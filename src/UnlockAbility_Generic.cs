@@ -431,7 +431,7 @@ public class UnlockAbility_Generic : MonoBehaviour
 
 
 		float ffff = Mathf.InverseLerp(2.0f, 3.5f, stateTimer);
-		orb.GetOrbVisuals().cookieLightDown.intensity = Mathf.Lerp(0, orbStartLightIntensity, ffff);
+		orb.GetOrbVisuals().cookieLightDown.intensity = Mathf.Lerp(0, orbStartLightIntensity_cookieLightDown, ffff);
 
 		if(isTeleportUnlock)
 		{

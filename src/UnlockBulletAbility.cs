@@ -232,7 +232,7 @@ public class UnlockBulletAbility : MonoBehaviour
 				color = 0.3f * Color.white * value3;
 				bulletOrb.GetOrbVisuals().SetVolumeLightUnlockAbilityColorLerpValue(Mathf.Lerp(0.8f, 0.25f, value2), color);
 				float value4 = Mathf.InverseLerp(2f, 3.5f, stateTimer);
-				bulletOrb.GetOrbVisuals().cookieLightDown.intensity = Mathf.Lerp(0f, orbStartLightIntensity, value4);
+				bulletOrb.GetOrbVisuals().cookieLightDown.intensity = Mathf.Lerp(0f, orbStartLightIntensity_cookieLightDown, value4);
 				universe.sceneAmbientLightColor = Color.Lerp(ambientLightStartColor * 0.5f, ambientLightStartColor, value4);
 				fadeOutMasterCloakParticles = true;
 			}
