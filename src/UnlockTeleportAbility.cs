@@ -235,7 +235,7 @@ public class UnlockTeleportAbility : MonoBehaviour
                 }
                 teleportOrb.GetOrbVisuals().SetVolumeLightUnlockAbilityColorLerpValue(0f, Color.black);
                 float t = Mathf.InverseLerp(2f, 3.5f, stateTimer);
-                teleportOrb.GetOrbVisuals().cookieLightDown.intensity = Mathf.Lerp(0f, orbStartLightIntensity, t);
+                teleportOrb.GetOrbVisuals().cookieLightDown.intensity = Mathf.Lerp(0f, orbStartLightIntensity_cookieLightDown, t);
                 universe.sceneAmbientLightColor = Color.Lerp(ambientLightStartColor * 0.5f, ambientLightStartColor, t);
                 fadeOutMasterCloakParticles = true;
             }
