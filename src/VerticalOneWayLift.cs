@@ -31,6 +31,7 @@ public class VerticalOneWayLift : MonoBehaviour
     private bool moving;
     private float prevPosFracCurved;
     private Vector3 prevPos;
+    private bool loadSnapPending;
 
     private bool moveBackTimerActive;
     private float moveBackTimer;
@@ -125,6 +126,7 @@ public class VerticalOneWayLift : MonoBehaviour
         moveToTarget = true;
         moving = true;
         posFrac = 1;
+        loadSnapPending = true;
     }
 
 
@@ -384,17 +386,19 @@ public class VerticalOneWayLift : MonoBehaviour
         // velocity at zero while it is parked.
         if (!Mathf.Approximately(evaluated, prevPosFracCurved))
         {
-            myRigidBody.MovePosition(Vector3.Lerp(startPos, targetTransform.position, evaluated));
+            Vector3 newPos = Vector3.Lerp(startPos, targetTransform.position, evaluated);
+            myRigidBody.MovePosition(newPos);
             // The velocity is derived from the actual displacement per step so riders are carried
             // along with the lift.
-            movingGround.velocity = (myRigidBody.transform.position - prevPos) / Time.deltaTime;
-            prevPos = myRigidBody.transform.position;
+            movingGround.velocity = loadSnapPending ? Vector3.zero : (newPos - prevPos) / Time.deltaTime;
+            prevPos = newPos;
             prevPosFracCurved = evaluated;
         }
         else
         {
             movingGround.velocity = Vector3.zero;
         }
+        loadSnapPending = false;
     }
 
     public bool resetPipeSwitch = true;
