@@ -759,13 +759,13 @@ public class WarpPedestal : MonoBehaviour, iStompable
 		{
 			// The attach and remove sounds are gated on the animator's step bools, and the flag
 			// keeps each one to a single play per change.
-			if (!orbAttatchedHasPlayed && !animator.GetBool(_StepOn))
+			if (!orbAttatchedHasPlayed && (!animator || !animator.GetBool(_StepOn)))
 			{
 				Audio.Play(orbAttatchedAud, this);
 				orbAttatchedHasPlayed = true;
 			}
 		}
-		else if (orbAttatchedHasPlayed && !animator.GetBool(_StepOff))
+		else if (orbAttatchedHasPlayed && (!animator || !animator.GetBool(_StepOff)))
 		{
 			Audio.Play(orbRemovedAud, this);
 			orbAttatchedHasPlayed = false;
