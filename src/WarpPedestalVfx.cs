@@ -49,8 +49,8 @@ public class WarpPedestalVfx : MonoBehaviour
         }
 
         // Charge is mirrored only while an orb is tracked. Removal resets the timer to zero, which
-        // fails the > 0 test, so chargeFrac and isCharging keep their last values.
-        if (orbOnPedestal != null || timeOrbOnPedestal > 0)
+        // fails the > 0 test, so after removal charge is mirrored only until charging stops.
+        if (orbOnPedestal != null || timeOrbOnPedestal > 0 || isCharging)
         {
             if (warpPedestal.IsCharging())
             {
