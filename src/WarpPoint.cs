@@ -921,7 +921,10 @@ public class WarpPoint : MonoBehaviour, iStompable
 		{
 			// This only runs for boss points that are active. It hands activation back to the
 			// point that was current before, then unsubscribes, so it happens once.
-			previousWarpPoint.ActivateWarpPoint(initialWarpPointActivation: true);
+			if (previousWarpPoint != null)
+			{
+				previousWarpPoint.ActivateWarpPoint(initialWarpPointActivation: true);
+			}
 			Globals.warpManager.warpedOut -= OnWarpedOut;
 		}
 	}

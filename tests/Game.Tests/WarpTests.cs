@@ -129,6 +129,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void Job24_WarpOut_FromABossWarpPointWithNoEarlierPoint()
+		{
+			OrbWorld o = BuildOrbWorld(InnerAt + Vector3.back * 3f, extra: (x, ow) => ow.WarpPoint.isBossWarpPoint = true);
+			World w = o.W;
+			WalkOntoWarpPoint(w);
+			WorldHelpers.TapAction();
+			Assert.True(EngineLoop.RunUntil(() => w.Warp.IsWarpOUTActive(), 60), "the stomp never started the warp out");
+			Assert.True(EngineLoop.RunUntil(() => !w.Warp.IsWarpOUTActive(), 200), "the warp out never finished");
+			Assert.Same(w.Universe, w.Warp.GetCurrentUniverse());
+			EngineLoop.Run(60);
+			Assert.False(w.Player.IsFrozen());
+			Assert.Empty(EngineLoop.LoggedExceptions);
+		}
+
+		[Fact]
 		public void Job24_WarpOut_NotFromADisabledWarpPoint()
 		{
 			OrbWorld o = BuildOrbWorld(InnerAt + Vector3.back * 3f);
