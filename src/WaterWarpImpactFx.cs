@@ -39,7 +39,7 @@ public class WaterWarpImpactFx : MonoBehaviour
 		}
 		// Warp target position and arrival time go to shaders only while warping in; _ShoreImpact
 		// keeps the last start time for a pulse that ages with Time.time.
-		if (Globals.warpManager.IsWarpINActive())
+		if (Globals.warpManager != null && Globals.warpManager.IsWarpINActive())
 		{
 			Shader.SetGlobalVector("_LastWarp", new Vector4(Globals.warpManager.GetWarpTargetUniverse().GetCurrentWarpPoint().transform.position.x, Globals.warpManager.GetWarpTargetUniverse().GetCurrentWarpPoint().transform.position.y, Globals.warpManager.GetWarpTargetUniverse().GetCurrentWarpPoint().transform.position.z, startTime));
 		}
