@@ -30,16 +30,11 @@ public class AudioUniverseMicrophone : MonoBehaviour
         {
             return;
         }
-        // If the listener slot cannot be added, the number is cleared to -1 and this component
-        // stays disabled.
-        if(!AudioSystem.instance.AddListener(ListenerNumber))
+        if(!AddListenerOrDisable())
         {
-            ListenerNumber = -1;
-            this.enabled = false;
             return;
         }
         
-        mainCam = Camera.main;
         listenerPosObject = new GameObject("AudioListenerPosition");
         // The parent is taken as the player, so this must sit directly under the player transform.
         playerPos = transform.parent;
@@ -55,13 +50,21 @@ public class AudioUniverseMicrophone : MonoBehaviour
         {
             return;
         }
+        AddListenerOrDisable();
+    }
+
+    bool AddListenerOrDisable()
+    {
+        // If the listener slot cannot be added, the number is cleared to -1 and this component
+        // stays disabled.
         if(!AudioSystem.instance.AddListener(ListenerNumber))
         {
             ListenerNumber = -1;
             this.enabled = false;
-            return;
+            return false;
         }
         mainCam = Camera.main;
+        return true;
     }
 
     void OnDisable()
