@@ -14,6 +14,7 @@ namespace Welbelor.Fx
         private DirectChart _chart;
         private TextureLoadRoutine _textureLoadRoutine;
         private DictionaryNoAlloc<byte[]> _shadowTextureCache;
+        private Coroutine _loadCoroutine;
 
         public BakedShadowMap(DirectChart chart)
         {
@@ -23,13 +24,13 @@ namespace Welbelor.Fx
         }
 
         /// <summary>
-        /// _chart is cleared before UnloadTexture, so the running coroutine is not stopped on the
-        /// chart here; only the loader is released.
+        /// UnloadTexture runs before _chart is cleared, so the running coroutine is stopped on the
+        /// chart and the loader is released.
         /// </summary>
         public void Dispose()
         {
-            _chart = null;
             UnloadTexture();
+            _chart = null;
         }
 
         public void SetSettings(PlatformShadowResolutionSettings settings)
@@ -38,8 +39,12 @@ namespace Welbelor.Fx
 
         public void LoadTextureFromFile()
         {
+            if (_loadCoroutine != null)
+            {
+                _chart.StopCoroutine(_loadCoroutine);
+            }
             // The coroutine runs on the chart, so it stops if the chart is disabled or destroyed.
-            _chart.StartCoroutine(LoadTextureFromFileRoutine());
+            _loadCoroutine = _chart.StartCoroutine(LoadTextureFromFileRoutine());
         }
 
         public void UnloadTexture()
@@ -52,11 +57,12 @@ namespace Welbelor.Fx
 
             if (_textureLoadRoutine != null)
             {
-                if (_chart != null)
+                if (_chart != null && _loadCoroutine != null)
                 {
-                    // Stopping only succeeds for the enumerator passed to StartCoroutine.
-                    _chart.StopCoroutine(_textureLoadRoutine);
+                    // Stopping uses the handle returned by StartCoroutine.
+                    _chart.StopCoroutine(_loadCoroutine);
                 }
+                _loadCoroutine = null;
                 _textureLoadRoutine.Clear();
             }
         }
