@@ -259,7 +259,16 @@ namespace Welbelor.Save
                     // afterwards would overwrite SaveDone and leave the state stuck at Saving.
                     _currentState = State.Saving;
 
-                    _saveHandler.TriggerSave(_gameProgressSave, HandleGameSaved, false);
+                    try
+                    {
+                        _saveHandler.TriggerSave(_gameProgressSave, HandleGameSaved, false);
+                    }
+                    catch (Exception e)
+                    {
+                        _lastSaveError = e.Message;
+                        _currentState = State.SaveDone;
+                        throw;
+                    }
                 }
             }
 
@@ -514,6 +523,12 @@ namespace Welbelor.Save
                 GetPopupHandlerIfAvailable()?.Popup("SAVING");
 
                 _saveHandler.TriggerSave(GameProgressSave, HandleGameSaved, false);
+            }
+            catch (Exception e)
+            {
+                _lastSaveError = e.Message;
+                _currentState = State.SaveDone;
+                throw;
             }
             finally
             {
