@@ -31,8 +31,13 @@ namespace Welbelor.UI
             _parentLayout = GetComponentInParent<LayoutGroup>();
             _rectTransform = GetComponent<RectTransform>();
 
-            // The start value is always read from preferredWidth, even in AdjustHeight mode.
-            _targetOriginalValue = _element.preferredWidth;
+            // The start value is read from the dimension that the mode adjusts.
+            _targetOriginalValue = _mode == Mode.AdjustWidth ? _element.preferredWidth : _element.preferredHeight;
+            UpdateSize();
+        }
+
+        void Update()
+        {
             UpdateSize();
         }
 
