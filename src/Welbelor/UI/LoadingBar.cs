@@ -61,12 +61,13 @@ namespace Welbelor.UI
 
                 if (_piecesRoot)
                 {
-                    // The piece index is not reset here, so pieces hidden by this branch are not
+                    // The piece index is reset here, so pieces hidden by this branch are
                     // revealed again on a later load.
                     for (int i = 0; i < _piecesRoot.childCount; i++)
                     {
                         _piecesRoot.GetChild(i).gameObject.SetActive(false);
                     }
+                    _nextPieceIndex = 0;
                 }
             }
         }
