@@ -128,9 +128,8 @@ namespace Welbelor.UI
             //from start to to begin alpha fall off
             for (int i = 0; i < _scrollEdgeSize; i++)
             {
-                // With _scrollEdgeSize 1 this divides zero by zero, giving NaN for the curve
-                // input.
-                float interp = (float)i / (_scrollEdgeSize - 1);
+                // With _scrollEdgeSize 1 the single edge row uses the curve's start value.
+                float interp = _scrollEdgeSize > 1 ? (float)i / (_scrollEdgeSize - 1) : 0f;
                 // Edge rows get darker the more hidden rows lie beyond them, capped at
                 // _alphaLevels; with offset 0.04 and two rows above, alpha drops by 0.08.
                 int rowOffset = Mathf.Min(_alphaLevels, startIndex);
@@ -147,7 +146,7 @@ namespace Welbelor.UI
             // end to bottom alpha fall off
             for (int i = 0; i < _scrollEdgeSize; i++)
             {
-                float interp = (float)i / (_scrollEdgeSize - 1);
+                float interp = _scrollEdgeSize > 1 ? (float)i / (_scrollEdgeSize - 1) : 0f;
                 int rowOffset = Mathf.Min(_alphaLevels, bottomOffsetRows);
                 float a = _alphaFallOff.Evaluate(interp) - (rowOffset * _alphaOffset);
                 // Counts back from the last visible row, so i 0 is the bottom row and gets the
@@ -161,9 +160,9 @@ namespace Welbelor.UI
             float offset = RowHeight * rows;
             if (_scrollParams.Active && !instant)
             {
-                _scrollTween?.Kill();
-                // Tween targets are relative to the current position, so killing a half-finished
-                // tween loses the rest of its offset.
+                _scrollTween?.Kill(true);
+                // Tween targets are relative to the current position, so a half-finished tween
+                // is completed before it is killed.
                 _scrollTween = MovingTransform.DOAnchorPosY(MovingTransform.anchoredPosition.y + offset, _scrollParams.Duration).SetEase(_scrollParams.Ease).SetUpdate(true); // Move up or down X rows
             }
             else
