@@ -50,9 +50,9 @@ namespace Welbelor.UI
                     continue;
                 }
 
-                // An instance counts as free only when inactive in the hierarchy, so an active but
-                // hidden parent also blocks reuse.
-                if (!instance.activeInHierarchy)
+                // An instance counts as free only when it is itself inactive, so an active instance
+                // under a hidden parent is not reused.
+                if (!instance.activeSelf)
                 {
                     foundRecycledInstance = instance;
                     break;
