@@ -24,6 +24,7 @@ namespace Welbelor.UI
 			_itemModel = item as UIKeyMappingItem;
 
 			RefreshText();
+			_needsRefresh = false;
 			// Removing first keeps one subscription when the same item is set again.
 			_itemModel.Mapping.OnBindingsChanged -= RefreshText;
 			_itemModel.Mapping.OnBindingsChanged += RefreshText;
