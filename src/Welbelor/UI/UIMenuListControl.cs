@@ -129,6 +129,8 @@ namespace Welbelor.UI
 			}
 
 			_options.Clear();
+			// The controls were rebuilt, so the indicator must be placed again on the next refresh.
+			_lastHighlightedIndex = -1;
 			foreach (var item in menu.Items)
 			{
 				if(item.Space > 0)
