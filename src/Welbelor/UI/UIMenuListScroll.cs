@@ -43,7 +43,7 @@ namespace Welbelor.UI
 
 			_scrollRect.onValueChanged.AddListener(HandleValueChanged);
 
-            _needCanvasRefresh = true;
+            _needCanvasRefresh = _doFade;
         }
 
         public void Update()
@@ -80,7 +80,7 @@ namespace Welbelor.UI
 
 				if (_scrollParams.Active)
 				{
-					_scrollTween?.Kill();
+					_scrollTween?.Kill(true);
 					_scrollTween = _scrollRect.DOVerticalNormalizedPos(_scrollRect.verticalNormalizedPosition + ofs, _scrollParams.Duration)
 												.SetEase(_scrollParams.Ease).SetUpdate(true);
 				}
@@ -123,9 +123,9 @@ namespace Welbelor.UI
 
 				_distancesCache[i] = GetDistanceToFocusArea(optionCanvas.transform as RectTransform);
 
-				if(_distancesCache[i] > highestDist)
+				if(Mathf.Abs(_distancesCache[i]) > highestDist)
 				{
-					highestDist = _distancesCache[i];
+					highestDist = Mathf.Abs(_distancesCache[i]);
 				}
 			}
 
