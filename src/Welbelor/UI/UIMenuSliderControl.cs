@@ -79,8 +79,8 @@ namespace Welbelor.UI
         {
             base.OnDisable();
             // Hiding is immediate, so the control reappears without a running fade.
+            _selectTween?.Kill(true);
             SetSelected(false, true);
-            _selectTween?.Kill();
         }
 
         protected override void HandleItemSelected()
@@ -108,7 +108,7 @@ namespace Welbelor.UI
             }
             
             // Killing first stops an older fade from fighting the new one.
-            _selectTween?.Kill();
+            _selectTween?.Kill(true);
 
             if (selected)
             {
