@@ -97,7 +97,7 @@ namespace Welbelor.UI
                 Audio?.HandleExitSubmenu();
             }
             
-            _selectTween?.Kill();
+            _selectTween?.Kill(true);
 
             if (selected)
             {
