@@ -93,7 +93,7 @@ namespace Welbelor.UI
         protected override string UpdateCurrentValueText(float value)
         {
             // Maps a 0..1 value back to an index. Example: 0.5 with 3 values gives index 1.
-            var index = Mathf.RoundToInt(value * (_enumItem.Values.Count - 1));
+            var index = Mathf.Clamp(Mathf.RoundToInt(value * (_enumItem.Values.Count - 1)), 0, _enumItem.Labels.Count - 1);
             return _enumItem.Labels[index];
         }
 
