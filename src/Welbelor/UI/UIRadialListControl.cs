@@ -112,15 +112,18 @@ namespace Welbelor.UI
         /// <param name="menu"></param>
         public void SetMenu(UIMenuModel menu)
         {
+            bool firstMenu = _menu == null;
+
             if (_menu != null)
                 _menu.OnTryChangingHighlightedItem -= HandleTryChangingHighlightedItem;
 
             _menu = menu;
             _menu.OnTryChangingHighlightedItem += HandleTryChangingHighlightedItem;
 
-            // The cursor's current size is taken as its resting size, so it must not be mid-pulse
-            // when the menu is set.
-            _defaultCursorSize = _cursorRoot.sizeDelta;
+            // The cursor's size at the first menu setup is taken as its resting size; later menus
+            // keep it, so a running pulse is never stored as the resting size.
+            if (firstMenu)
+                _defaultCursorSize = _cursorRoot.sizeDelta;
 
             // Walks backwards because returning children to the pool can reparent them and shift
             // sibling indices.
