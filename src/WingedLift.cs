@@ -32,7 +32,7 @@ public class WingedLift : MonoBehaviour
 		// When no apertures are assigned in the inspector, they come from an
 		// AnimatorGroupController found through the GUID reference, which may call back later, so
 		// InitApertures runs from the callback.
-		if (apertures[0] == null)
+		if (apertures.Count == 0 || apertures[0] == null)
 		{
 			this.aperturesRef.FetchGameObject(delegate(GameObject obj)
 			{
