@@ -474,5 +474,28 @@ namespace Game.Tests
 			EngineLoop.Run(3);
 			Assert.True(Shown(c.HubNear));
 		}
+
+		[Fact]
+		public void Job51_DirectChart_CulledOutWhileBakedShadowLoads_LoadStoppedCleanly()
+		{
+			var go = new GameObject("DirectChart");
+			go.SetActive(false);
+			var chart = go.AddComponent<DirectChart>();
+			chart.camera = new GameObject("ShadowCamera").AddComponent<Camera>();
+			chart.sun = new GameObject("Sun").AddComponent<Light>();
+			chart.sun.transform.rotation = Quaternion.Euler(60f, 0f, 0f);
+			chart.boxMaxiumum = Unity.Mathematics.math.float3(10f, 10f, 10f);
+			chart.useBakedShadowMap = true;
+			go.SetActive(true);
+			chart.Alloc(false);
+
+			// Culled in and out again (and in twice) before the texture arrives.
+			chart.SetCulling(true);
+			chart.SetCulling(true);
+			chart.SetCulling(false);
+			EngineLoop.Run(5);
+
+			Assert.Empty(EngineLoop.LoggedExceptions);
+		}
 	}
 }
