@@ -53,5 +53,35 @@ namespace Game.Tests
 			Assert.True(Globals.cameraScript.cameraComponent.enabled);
 			Assert.Empty(EngineLoop.LoggedExceptions);
 		}
+
+		[Fact]
+		public void Job02_LoadingBar_RevealsItsPieceWhileEachReloadRuns()
+		{
+			BootToFirstScreen();
+			// A loading bar with one piece under the persistent UI; it hides the piece while nothing loads.
+			var bar = new GameObject("LoadingBar").AddComponent<LoadingBar>();
+			bar.transform.SetParent(Scenes.UI.transform, false);
+			var pieces = new GameObject("Pieces").transform;
+			pieces.SetParent(bar.transform, false);
+			GameObject piece = new GameObject("Piece");
+			piece.transform.SetParent(pieces, false);
+			Scenes.Set(bar, "_piecesRoot", pieces);
+			EngineLoop.Run(2);
+
+			for (int load = 0; load < 2; load++)
+			{
+				LoadUtils.ReloadGame(GameStates.introFinished);
+				bool shownWhileLoading = false;
+				Run(() =>
+				{
+					SceneActivator activator = Globals.instance == null ? null : Globals.instance.sceneActivator;
+					shownWhileLoading |= activator != null && !activator.IsRunning && piece.activeSelf;
+					return Scenes.TopScreen is InGameScreen && activator != null && activator.IsRunning && SaveSystem.Instance.IsReady;
+				}, "the reload did not finish");
+				Assert.True(shownWhileLoading, "piece not shown during load " + load);
+				EngineLoop.Run(2);
+				Assert.False(piece.activeSelf);
+			}
+		}
 	}
 }
