@@ -20,11 +20,13 @@ namespace Game.Tests
 		// size and mode are kept with PlayerPrefs in each test's own data folder.
 		readonly Resolution[] _resolutions = Screen.resolutions;
 		readonly string _language = LocalizationManager.CurrentLanguage;
+		readonly Resolution _display = Screen.currentResolution;
 
 		public override void Dispose()
 		{
 			base.Dispose();
 			Screen.resolutions = _resolutions;
+			Screen.currentResolution = _display;
 			LocalizationManager.CurrentLanguage = _language;
 			typeof(Globals).GetField("_lastSavedConfig", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		}
@@ -110,6 +112,22 @@ namespace Game.Tests
 			BackToGame();
 			EngineLoop.Run(30);
 			Assert.False(System.IO.File.Exists(BootHelpers.SettingsFile));
+		}
+
+		[Fact]
+		public void Job09_Volume_EditingLeftMidSlideLeavesTheContentInPlace()
+		{
+			OpenSettings();
+			UIMenuListControl menu = UiHelpers.TopMenu;
+			var volume = System.Array.Find(menu.GetComponentsInChildren<UIMenuProgressBarControl>(), c => c.ItemModel.Id == "volume");
+			var content = (RectTransform)volume.transform.Find("Content");
+			float rest = content.anchoredPosition.x;
+
+			UiHelpers.Choose("volume"); // editing: the content slides in over 0.2 s
+			BootHelpers.Press(KeyCode.Return); // left again mid-slide
+			UiHelpers.Choose("volume");
+			EngineLoop.Run(30);
+			Assert.Equal(rest, content.anchoredPosition.x);
 		}
 
 		[Fact]
@@ -207,6 +225,21 @@ namespace Game.Tests
 			Assert.Equal(720, Screen.height);
 			Assert.False(Screen.fullScreen);
 			Assert.Equal(30, Application.targetFrameRate);
+			Assert.Empty(EngineLoop.LoggedExceptions);
+		}
+
+		[Fact]
+		public void Job12_Fps_On30HzDisplayTheUnlistedDefaultCapShowsWithoutError()
+		{
+			// 60 FPS vsync, the default cap, is not offered on a 30 Hz display, yet it stays the current value.
+			Screen.currentResolution = new Resolution { width = 1920, height = 1080, refreshRate = 30 };
+			OpenSettings();
+			// The game's options slider shows its value on a label by the knob, without a fill bar.
+			var field = typeof(UIMenuListControl).GetField("_enumItemPrefab", BindingFlags.NonPublic | BindingFlags.Instance);
+			typeof(UIMenuSliderControl).GetField("_filledImage", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(field.GetValue(UiHelpers.TopMenu), null);
+
+			UiHelpers.Choose("graphics");
+			UiHelpers.Choose("fps");
 			Assert.Empty(EngineLoop.LoggedExceptions);
 		}
 
