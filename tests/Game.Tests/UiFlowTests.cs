@@ -111,6 +111,32 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void Job08_PauseMenu_BackToParentAtSameIndex_IndicatorOnRebuiltControl()
+		{
+			UiHelpers.BootToGame();
+			UiHelpers.PressPad(InputControlType.Start);
+			UIMenuListControl list = UiHelpers.TopMenu;
+			// The highlight indicator the menu list carries in the game: a child of its item root with its own image.
+			var go = new GameObject("Indicator");
+			go.SetActive(false);
+			go.transform.SetParent(BossHelpers.Get<RectTransform>(list, "_itemRoot"), false);
+			var indicator = go.AddComponent<UIMenuHighlightIndicator>();
+			var image = new GameObject("Image").AddComponent<UnityEngine.UI.Image>();
+			image.transform.SetParent(go.transform, false);
+			Scenes.Set(indicator, "_highlightIndicator", image);
+			go.SetActive(true);
+			Scenes.Set(list, "_highlightIndicator", indicator);
+
+			UiHelpers.Choose("settings"); // index 2 of the pause menu
+			BootHelpers.Press(KeyCode.DownArrow);
+			BootHelpers.Press(KeyCode.DownArrow); // keyboard, index 2 of settings
+			BootHelpers.Press(KeyCode.Escape); // the pause menu rebuilt, settings highlighted
+
+			Assert.Equal("settings", list.CurrentMenuModel.HighlightedItem.Id);
+			Assert.Same(list.GetHighlightedControl().Anchor, image.transform.parent);
+		}
+
+		[Fact]
 		public void Job15_Credits_FromSettingsScrollToTheEndAndReturn()
 		{
 			UiHelpers.BootToGame();
