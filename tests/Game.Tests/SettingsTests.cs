@@ -145,6 +145,78 @@ namespace Game.Tests
 			Assert.Equal("German", UiHelpers.WaitSettingsFile(s => s.language == "German").language);
 		}
 
+		/// <summary>Opens the language list (English highlighted) and gives each of its entries a CanvasGroup, as its scroll needs.</summary>
+		static UIMenuListControl OpenLanguageList()
+		{
+			LocalizationManager.CurrentLanguage = "English";
+			OpenSettings();
+			UiHelpers.Choose("language");
+			UIMenuListControl list = UiHelpers.TopMenu;
+			foreach (UIMenuItem item in list.CurrentMenuModel.Items)
+			{
+				list.GetControl(item).gameObject.AddComponent<CanvasGroup>();
+			}
+			return list;
+		}
+
+		[Fact]
+		public void Job10_LanguageList_ScrollWithEdgeOfOneRow_EdgeRowLitAndQuickMovesEndAligned()
+		{
+			UIMenuListControl list = OpenLanguageList();
+			var rows = BossHelpers.Get<RectTransform>(list, "_itemRoot");
+			var go = new GameObject("Scroll");
+			go.SetActive(false);
+			var scroll = go.AddComponent<MenuListScroll>();
+			Scenes.Set(scroll, "_menuControl", list);
+			Scenes.Set(scroll, "_scrollEdgeSize", 1);
+			Scenes.Set(scroll, "_scrollParams", new TweenParams { Active = true, Duration = 0.5f, Ease = DG.Tweening.Ease.Linear });
+			Scenes.Set(scroll, "_alphaFallOff", AnimationCurve.Linear(0f, 0.5f, 1f, 1f));
+			scroll.VisibleRows = 4;
+			scroll.RowHeight = 10f;
+			scroll.MovingTransform = rows;
+			go.SetActive(true);
+			EngineLoop.RunFrame();
+			Assert.Equal(0.5f, list.GetHighlightedControl().GetComponent<CanvasGroup>().alpha);
+
+			for (int i = 0; i < 5; i++)
+			{
+				BootHelpers.Press(KeyCode.DownArrow); // each scroll starts before the last one has ended
+			}
+			EngineLoop.Run(60);
+			// Rows 3 to 6 are visible: three rows scrolled.
+			Assert.Equal(30f, rows.anchoredPosition.y, 3);
+		}
+
+		[Theory]
+		[InlineData(true, 0f)]
+		[InlineData(false, 1f)]
+		public void Job10_LanguageList_FocusScroll_FarthestEntryBelowFadedOnlyWithFadeOn(bool fade, float farthestAlpha)
+		{
+			UIMenuListControl list = OpenLanguageList();
+			// Entries 110 apart downwards (the stand-in has no layout), the focus area on the first, highlighted one.
+			for (int i = 0; i < list.CurrentMenuModel.Items.Count; i++)
+			{
+				list.GetControl(list.CurrentMenuModel.Items[i]).rectTransform.anchoredPosition = new Vector2(0f, -110f * i);
+			}
+			var go = new GameObject("Scroll");
+			go.SetActive(false);
+			go.transform.SetParent(list.transform, false);
+			var scroll = go.AddComponent<UIMenuListScroll>();
+			var scrollRect = go.AddComponent<UnityEngine.UI.ScrollRect>();
+			scrollRect.viewport = go.AddComponent<RectTransform>();
+			Scenes.Set(scroll, "_scrollRect", scrollRect);
+			Scenes.Set(scroll, "_noScrollArea", new GameObject("Focus").AddComponent<RectTransform>());
+			Scenes.Set(scroll, "_menuControl", list);
+			Scenes.Set(scroll, "_doFade", fade);
+			Scenes.Set(scroll, "_alphaFallOff", AnimationCurve.Linear(0f, 0.8f, 1f, 0f));
+			go.SetActive(true);
+			EngineLoop.Run(3);
+
+			var items = list.CurrentMenuModel.Items;
+			Assert.Equal(1f, list.GetControl(items[0]).GetComponent<CanvasGroup>().alpha);
+			Assert.Equal(farthestAlpha, list.GetControl(items[items.Count - 1]).GetComponent<CanvasGroup>().alpha, 3);
+		}
+
 		[Theory]
 		[InlineData(null, "English")]
 		[InlineData("Korean", "Korean")]
