@@ -307,8 +307,7 @@ namespace Game.Tests
 			Screen.currentResolution = new Resolution { width = 1920, height = 1080, refreshRate = 30 };
 			OpenSettings();
 			// The game's options slider shows its value on a label by the knob, without a fill bar.
-			var field = typeof(UIMenuListControl).GetField("_enumItemPrefab", BindingFlags.NonPublic | BindingFlags.Instance);
-			typeof(UIMenuSliderControl).GetField("_filledImage", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(field.GetValue(UiHelpers.TopMenu), null);
+			Scenes.Set(BossHelpers.Get<UIOptionsSliderControl>(UiHelpers.TopMenu, "_enumItemPrefab"), "_filledImage", null);
 
 			UiHelpers.Choose("graphics");
 			UiHelpers.Choose("fps");
