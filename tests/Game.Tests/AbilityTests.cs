@@ -5,7 +5,7 @@ using static Game.Tests.WorldHelpers;
 
 namespace Game.Tests
 {
-	/// <summary>Jobs 27-31: the orb abilities (reveal, cloak, teleport, bullet) and the pull mechanic.</summary>
+	/// <summary>The orb abilities (reveal, cloak, teleport, bullet) and the pull mechanic.</summary>
 	public class AbilityTests : EngineTest
 	{
 		static void NoErrors()
@@ -14,7 +14,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job27_Reveal_CarriedOrbRevealsTheHiddenBridgeAndWall()
+		public void Reveal_CarriedOrbRevealsTheHiddenBridgeAndWall()
 		{
 			Orb orb = null;
 			OrbRevealAbility reveal = null;
@@ -51,7 +51,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job28_Cloak_StompInsideACloakedBlockTogglesEveryBlock()
+		public void Cloak_StompInsideACloakedBlockTogglesEveryBlock()
 		{
 			Orb orb = null;
 			CloakToggleObject room = null, wall = null;
@@ -82,7 +82,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job28_Cloak_ABlockPlacedCloakedShowsCloakedFromItsFirstFrame()
+		public void Cloak_ABlockPlacedCloakedShowsCloakedFromItsFirstFrame()
 		{
 			CloakToggleObject block = null;
 			BuildWorld(x =>
@@ -103,7 +103,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job29_Hologram_OrbFarAwayTeleportsIntoTheEggAndToThePlayer()
+		public void Hologram_OrbFarAwayTeleportsIntoTheEggAndToThePlayer()
 		{
 			Orb orb = null;
 			OrbEgg egg = null;
@@ -129,7 +129,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job29_RemoteEgg_WalkingWithTheJoystickOrbRollsTheEggThatWayAndUpTheWall()
+		public void RemoteEgg_WalkingWithTheJoystickOrbRollsTheEggThatWayAndUpTheWall()
 		{
 			PullPhysicsOrb stick = null;
 			RemoteControlledOrbEggNew egg = null;
@@ -158,7 +158,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job29_PistonOrbEgg_StompingThePlateLaunchesTheEggStandingOnThePiston()
+		public void PistonOrbEgg_StompingThePlateLaunchesTheEggStandingOnThePiston()
 		{
 			PistonOrbEgg piston = null;
 			RemoteControlledOrbEggNew egg = null;
@@ -181,7 +181,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job30_Bullet_ShotFromThePadReflectsOffTheMirrorAndHitsTheSwitch()
+		public void Bullet_ShotFromThePadReflectsOffTheMirrorAndHitsTheSwitch()
 		{
 			Orb orb = null;
 			Gameplay.OrbAndAbilities.BulletAbility ability = null;
@@ -223,7 +223,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job31_Pull_WalkingAwayWithTheTetheredOrbDragsTheBlockAlongItsTrack()
+		public void Pull_WalkingAwayWithTheTetheredOrbDragsTheBlockAlongItsTrack()
 		{
 			PullPhysicsOrb pull = null;
 			PullTranslater track = null;
@@ -252,7 +252,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job27_Reveal_HideAreaHidesTheAuraAndTheWallOpensWhenTheOrbIsPutDown()
+		public void Reveal_HideAreaHidesTheAuraAndTheWallOpensWhenTheOrbIsPutDown()
 		{
 			Orb orb = null;
 			OrbRevealAbility reveal = null;
@@ -285,7 +285,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job27_Reveal_AHideAreaSwitchedOffTwiceWithThePlayerInsideOnceStillHidesTheAura()
+		public void Reveal_AHideAreaSwitchedOffTwiceWithThePlayerInsideOnceStillHidesTheAura()
 		{
 			Orb orb = null;
 			OrbRevealAbility reveal = null;
@@ -319,7 +319,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job28_Cloak_NoToggleWithoutTheOrbAndALoadedToggleAppliesAtOnce()
+		public void Cloak_NoToggleWithoutTheOrbAndALoadedToggleAppliesAtOnce()
 		{
 			Orb orb = null;
 			OrbCloakAbility cloak = null;
@@ -349,7 +349,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job30_Turret_FiresTheBulletOrbAgainAndAgainUntilTheOrbIsTaken()
+		public void Turret_FiresTheBulletOrbAgainAndAgainUntilTheOrbIsTaken()
 		{
 			Orb orb = null;
 			OrbTurret turret = null;

@@ -11,7 +11,7 @@ using static LoadGameStateSystem;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Shared driving for the boot and menu tests (jobs 1-5): boots the start's scenes (example/Scenes.cs), writes
+	/// Shared driving for the boot and menu tests: boots the start's scenes (example/Scenes.cs), writes
 	/// and reads the save files, presses the stand-in keys.
 	/// </summary>
 	public static class BootHelpers

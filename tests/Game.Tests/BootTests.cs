@@ -12,11 +12,11 @@ using static LoadGameStateSystem;
 
 namespace Game.Tests
 {
-	/// <summary>Jobs 1-2: the boot sequence and restoring a game state, through the start's scenes.</summary>
+	/// <summary>The boot sequence and restoring a game state, through the start's scenes.</summary>
 	public class BootTests : EngineTest
 	{
 		[Fact]
-		public void Job01_Boot_FreshInstall_WritesSavesLoadsMainSceneAndShowsIntro()
+		public void Boot_FreshInstall_WritesSavesLoadsMainSceneAndShowsIntro()
 		{
 			UIScreen first = BootToFirstScreen();
 
@@ -37,7 +37,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job02_GameStateRestore_ReloadAtIntroFinished_PlayerAtSpawnInGameScreenUp()
+		public void GameStateRestore_ReloadAtIntroFinished_PlayerAtSpawnInGameScreenUp()
 		{
 			BootToFirstScreen();
 
@@ -55,7 +55,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job02_LoadingBar_RevealsItsPieceWhileEachReloadRuns()
+		public void LoadingBar_RevealsItsPieceWhileEachReloadRuns()
 		{
 			BootToFirstScreen();
 			// A loading bar with one piece under the persistent UI; it hides the piece while nothing loads.

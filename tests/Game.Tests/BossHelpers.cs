@@ -17,7 +17,7 @@ using static LoadGameStateSystem;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Boss and ending scene building for the job 40-47 tests: components wired as a scene holds them.
+	/// Boss and ending scene building for the boss and ending tests: components wired as a scene holds them.
 	/// </summary>
 	public static class BossHelpers
 	{
@@ -257,7 +257,7 @@ namespace Game.Tests
 		static Material Mat() => new Material(Shader.Find("Standard"));
 
 		/// <summary>
-		/// The teleport boss arena (job 42) around <paramref name="center"/>: the arena handler with its
+		/// The teleport boss arena around <paramref name="center"/>: the arena handler with its
 		/// states, eight ring tiles, the boss with its three bodies, the bomb orb and the player's teleport orb.
 		/// </summary>
 		public static BossTeleportArenaHandler TeleportArena(Vector3 center,
@@ -452,7 +452,7 @@ namespace Game.Tests
 		}
 	
 		/// <summary>
-		/// The space ending scene (job 46) under its name: the SpaceEndingWrapper with the SpaceEnding timeline
+		/// The space ending scene under its name: the SpaceEndingWrapper with the SpaceEnding timeline
 		/// (its PlayableDirector, the six secret moons, the planet particles) and the sun of the super warp.
 		/// </summary>
 		public static void RegisterSpaceEnding(string sceneName, string superSecretScene)
@@ -493,7 +493,7 @@ namespace Game.Tests
 		}
 	
 		/// <summary>
-		/// The transversium boss arena (job 40) around <paramref name="center"/>: the boss with its animator rig
+		/// The transversium boss arena around <paramref name="center"/>: the boss with its animator rig
 		/// (wing bones and drone references), twenty drones, the trail blobs, the bomb beetle, the arena triggers
 		/// and the arena floor and warp point revealed when it dies.
 		/// </summary>
@@ -551,7 +551,7 @@ namespace Game.Tests
 		}
 	
 		/// <summary>
-		/// The cloak boss arena (job 43) around <paramref name="center"/> on its water: the boss with its seven
+		/// The cloak boss arena around <paramref name="center"/> on its water: the boss with its seven
 		/// state components, the arena handler with a pillar container per phase, the player's water thruster
 		/// (its orb in a pull container at <paramref name="thrusterAt"/>), the activation trigger across the way in
 		/// 5 units before the centre, and the camera logic. The boss starts at
@@ -666,7 +666,7 @@ namespace Game.Tests
 		}
 	
 		/// <summary>
-		/// The sun boss arena (job 44) around <paramref name="center"/>: the arena handler with the fight's player
+		/// The sun boss arena around <paramref name="center"/>: the arena handler with the fight's player
 		/// movement and camera, the boss with its poses and body and eye bullet targets, a fighting stage (an unlocked
 		/// bullet activator 12 in front of the boss) and the stage in which the boss is beaten, the arena's bridge and
 		/// orb carrier, and the player's wing glow.
@@ -725,7 +725,7 @@ namespace Game.Tests
 		}
 	
 		/// <summary>
-		/// The three-orb mega lift (job 45) around <paramref name="center"/>: the end-of-chapter machine on its
+		/// The three-orb mega lift around <paramref name="center"/>: the end-of-chapter machine on its
 		/// platform with the stomp plate at the centre, three orb switches (north, east, west) with their
 		/// end-chapter sockets and winged orb carriers, the lift animator whose controller runs Move, AtDoor,
 		/// MoveThroughDoor, MoveUp and IdleAtTarget, the four shells, the pull rotater with its tethered orb,
@@ -820,7 +820,7 @@ namespace Game.Tests
 		}
 	
 		/// <summary>
-		/// The bullet boss level (job 41) around <paramref name="center"/>: the level handler (its start state the
+		/// The bullet boss level around <paramref name="center"/>: the level handler (its start state the
 		/// tutorial arena, from which the boss is woken) with its arena trigger and four arena sections of dash fields,
 		/// the chasing boss with its animation rig, four legs and its pools of waves, the dash orb in a socket at
 		/// <paramref name="dashOrbAt"/> and the launcher; the boss starts with <paramref name="feet"/> legs (the

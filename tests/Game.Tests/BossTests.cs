@@ -14,7 +14,7 @@ using static LoadGameStateSystem;
 
 namespace Game.Tests
 {
-	/// <summary>Jobs 40-44: the bosses, from their entry points to the save point their defeat writes.</summary>
+	/// <summary>The bosses, from their entry points to the save point their defeat writes.</summary>
 	public class BossTests : EngineTest
 	{
 		static bool Saved(GameStates state) => SaveSystem.Instance.GameProgressSave.savedData.gameState == state;
@@ -27,7 +27,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job40_TransversiumBoss_FourBombHitsKillItAndSaveTransversiumAbility()
+		public void TransversiumBoss_FourBombHitsKillItAndSaveTransversiumAbility()
 		{
 			World w = WorldHelpers.BuildWorld();
 			BossTransversium boss = BossHelpers.TransversiumArena(new Vector3(0, 0, 8)); // the player stands in its area trigger
@@ -41,7 +41,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job43_CloakBoss_ThrusterBombOnTheReloadingBossKillsItAndSavesCloakAbility()
+		public void CloakBoss_ThrusterBombOnTheReloadingBossKillsItAndSavesCloakAbility()
 		{
 			World w = WorldHelpers.BuildWorld();
 			BossCloak boss = BossHelpers.CloakArena(new Vector3(0, 0, 8), 2, new Vector3(0, 0, 5.5f));
@@ -55,7 +55,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job44_SunBoss_ShotChargedOnTheActivatorHitsTheBodyInTheLastStageDefeatsItAndSavesThePart()
+		public void SunBoss_ShotChargedOnTheActivatorHitsTheBodyInTheLastStageDefeatsItAndSavesThePart()
 		{
 			Orb orb = null;
 			World w = WorldHelpers.BuildWorld(x =>
@@ -83,7 +83,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job41_BulletBoss_DashesBreakTheLegsItSticksInStickyFieldsAndTheLastOnesLossSavesBulletAbility()
+		public void BulletBoss_DashesBreakTheLegsItSticksInStickyFieldsAndTheLastOnesLossSavesBulletAbility()
 		{
 			World w = WorldHelpers.BuildWorld();
 			BossBulletLevelHandler level = BossHelpers.BulletArena(new Vector3(0, 0, 10), 2, new Vector3(0, 0, 1.5f)); // debug start: two legs left
@@ -109,7 +109,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job42_TeleportBoss_BombOrbHitInFinalPhaseSavesTeleportAbility()
+		public void TeleportBoss_BombOrbHitInFinalPhaseSavesTeleportAbility()
 		{
 			World w = WorldHelpers.BuildWorld();
 			BossTeleportArenaHandler arena = BossHelpers.TeleportArena(Vector3.zero, BossTeleportArenaHandler.DebugStartPhases.Phase3);
@@ -188,7 +188,7 @@ namespace Game.Tests
 		[InlineData(BossTransversium.MyState.sleeping, 0.75f, 1)]
 		[InlineData(BossTransversium.MyState.spin, 0.95f, 2)]      // an awake one takes it anywhere in range; the second hit counts twice
 		[InlineData(BossTransversium.MyState.spin, 1.05f, 0)]
-		public void Job40_TransversiumBoss_BombHurtsWithinItsRange(BossTransversium.MyState state, float range, int damage)
+		public void TransversiumBoss_BombHurtsWithinItsRange(BossTransversium.MyState state, float range, int damage)
 		{
 			WorldHelpers.BuildWorld();
 			BossTransversium boss = BossHelpers.TransversiumArena(new Vector3(0, 0, 8));
@@ -208,7 +208,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job42_TeleportBoss_ShieldTurnsTheBombAwayAndTilesWrapAroundTheRing()
+		public void TeleportBoss_ShieldTurnsTheBombAwayAndTilesWrapAroundTheRing()
 		{
 			World w = WorldHelpers.BuildWorld();
 			BossTeleportArenaHandler arena = BossHelpers.TeleportArena(Vector3.zero, BossTeleportArenaHandler.DebugStartPhases.Phase3);
@@ -227,7 +227,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job42_TeleportBoss_APushUnderWayWhenTheBossIsBeatenStillLandsThePlayer()
+		public void TeleportBoss_APushUnderWayWhenTheBossIsBeatenStillLandsThePlayer()
 		{
 			World w = WorldHelpers.BuildWorld();
 			BossTeleportArenaHandler arena = BossHelpers.TeleportArena(Vector3.zero, BossTeleportArenaHandler.DebugStartPhases.Phase3);
@@ -243,7 +243,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job44_SunBoss_ABeatenStageWithStagesLeftMovesOnWithoutSaving()
+		public void SunBoss_ABeatenStageWithStagesLeftMovesOnWithoutSaving()
 		{
 			Orb orb = null;
 			Gameplay.OrbAndAbilities.BulletAbility ability = null;
@@ -271,7 +271,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job43_CloakBoss_AHitBeforeTheFinalPhaseOnlyHurtsIt()
+		public void CloakBoss_AHitBeforeTheFinalPhaseOnlyHurtsIt()
 		{
 			World w = WorldHelpers.BuildWorld();
 			BossCloak boss = BossHelpers.CloakArena(new Vector3(0, 0, 8), 1, new Vector3(0, 0, 5.5f));
@@ -284,7 +284,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job41_BulletBoss_ADashIntoALegThatIsNotVulnerableBreaksNothingTheLegCatchesThePlayer()
+		public void BulletBoss_ADashIntoALegThatIsNotVulnerableBreaksNothingTheLegCatchesThePlayer()
 		{
 			World w = WorldHelpers.BuildWorld();
 			BossBulletLevelHandler level = BossHelpers.BulletArena(new Vector3(0, 0, 10), 2, new Vector3(0, 0, 1.5f));

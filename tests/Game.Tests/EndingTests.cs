@@ -8,13 +8,13 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Jobs 45-47: the end of the chapter, the endings and the end of the demo.</summary>
+	/// <summary>The end of the chapter, the endings and the end of the demo.</summary>
 	public class EndingTests : EngineTest
 	{
 		static string MachineState(EndOfChapterMachine m) => BossHelpers.Get<object>(m, "myState").ToString();
 
 		[Fact]
-		public void Job45_EndOfChapter_OrbsRideTheLiftBotsDockAndThePullSavesThePuzzle()
+		public void EndOfChapter_OrbsRideTheLiftBotsDockAndThePullSavesThePuzzle()
 		{
 			World w = WorldHelpers.BuildWorld();
 			EndOfChapterMachine m = BossHelpers.MegaLift(new Vector3(0, 0, 10), out Orb[] orbs, out OrbContainer[] sockets);
@@ -63,7 +63,7 @@ namespace Game.Tests
 		static bool SceneLoaded(string name) => SceneManager.GetSceneByName(name).isLoaded;
 
 		[Fact]
-		public void Job46_Ending_TimelineStopUnlocksGameCompletedRollsCreditsAndRestartsAtIntro()
+		public void Ending_TimelineStopUnlocksGameCompletedRollsCreditsAndRestartsAtIntro()
 		{
 			BootHelpers.BootToFirstScreen();
 			Globals before = Globals.instance;
@@ -79,7 +79,7 @@ namespace Game.Tests
 		[Theory]
 		[InlineData(5, false)]
 		[InlineData(6, true)]
-		public void Job46_Ending_SuperSecretSceneNeedsAllSixPasswords(int passwords, bool superSecret)
+		public void Ending_SuperSecretSceneNeedsAllSixPasswords(int passwords, bool superSecret)
 		{
 			BootHelpers.BootToFirstScreen();
 			var all = new[] { GameSecrets.Password_Transversium, GameSecrets.Password_Cloak, GameSecrets.Password_Teleport,
@@ -93,7 +93,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job47_DemoEnd_TriggerShowsCanvasAndFreezesPlayer()
+		public void DemoEnd_TriggerShowsCanvasAndFreezesPlayer()
 		{
 			EndDemoTrigger end = null;
 			GameObject hidden = null;
@@ -118,7 +118,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job47_DemoEnd_CoreLiftPlateStompShowsGlobalCanvas()
+		public void DemoEnd_CoreLiftPlateStompShowsGlobalCanvas()
 		{
 			PressurePlateInteractive plate = null;
 			World w = WorldHelpers.BuildWorld(x =>
@@ -140,7 +140,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job45_EndOfChapter_PullOrbRisesOnlyOnceAllThreeBotsHaveDocked()
+		public void EndOfChapter_PullOrbRisesOnlyOnceAllThreeBotsHaveDocked()
 		{
 			WorldHelpers.BuildWorld();
 			EndOfChapterMachine m = BossHelpers.MegaLift(new Vector3(0, 0, 10), out Orb[] orbs, out _);
@@ -165,7 +165,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job47_DemoEnd_OnlyThePlayerEndsTheDemo()
+		public void DemoEnd_OnlyThePlayerEndsTheDemo()
 		{
 			EndDemoTrigger end = null;
 			Orb orb = null;

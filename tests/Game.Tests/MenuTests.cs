@@ -9,11 +9,11 @@ using static LoadGameStateSystem;
 
 namespace Game.Tests
 {
-	/// <summary>Jobs 3-5: the title menu, the new game intro and loading a save point, through the start's scenes.</summary>
+	/// <summary>The title menu, the new game intro and loading a save point, through the start's scenes.</summary>
 	public class MenuTests : EngineTest
 	{
 		[Fact]
-		public void Job03_TitleMenu_LaterSave_ShowsMenu_ContinueSwapsCamerasAndUnloadsSplash()
+		public void TitleMenu_LaterSave_ShowsMenu_ContinueSwapsCamerasAndUnloadsSplash()
 		{
 			WriteProgress(GameStates.introFinished, GameStates.introFinished);
 			var menu = Assert.IsType<SplashScreen>(BootToFirstScreen());
@@ -33,7 +33,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job04_NewGame_IntroWaitsForSubmit_ThenPlaysToPlayerCanMove_SavesIntroFinished()
+		public void NewGame_IntroWaitsForSubmit_ThenPlaysToPlayerCanMove_SavesIntroFinished()
 		{
 			BootToFirstScreen();
 			EngineLoop.Run(120); // nothing starts without a press
@@ -53,7 +53,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job05_LoadSavePoint_PickEarlierStateAndConfirm_RewritesSaveAndReloadsMainScene()
+		public void LoadSavePoint_PickEarlierStateAndConfirm_RewritesSaveAndReloadsMainScene()
 		{
 			WriteProgress(GameStates.firstDoor, GameStates.twoLifts);
 			UIRadialListControl radial = OpenLoadWheel(); // title menu: continue -> load
@@ -77,7 +77,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job03_TitleMenu_Navigation_WrapsRepeatsWhenHeldAndKeepsSelectionOnReturn()
+		public void TitleMenu_Navigation_WrapsRepeatsWhenHeldAndKeepsSelectionOnReturn()
 		{
 			WriteProgress(GameStates.introFinished, GameStates.introFinished);
 			var menu = (SplashScreen)BootToFirstScreen();
@@ -111,7 +111,7 @@ namespace Game.Tests
 		[Theory]
 		[InlineData(GameStates.starSeedPuzzleSolved, true)]
 		[InlineData(GameStates.twoLifts, false)]
-		public void Job05_LoadWheel_StepsPastFurthestStateOnlyWhenAllReached(GameStates furthest, bool wrapsToIntro)
+		public void LoadWheel_StepsPastFurthestStateOnlyWhenAllReached(GameStates furthest, bool wrapsToIntro)
 		{
 			WriteProgress(furthest, furthest);
 			UIRadialListControl wheel = OpenLoadWheel();
@@ -122,7 +122,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job05_LoadConfirmation_No_BackToWheel_NothingReloaded()
+		public void LoadConfirmation_No_BackToWheel_NothingReloaded()
 		{
 			WriteProgress(GameStates.firstDoor, GameStates.twoLifts);
 			OpenLoadWheel();

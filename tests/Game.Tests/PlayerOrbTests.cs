@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Jobs 19-22: player movement, stomping plates, jump pads, carrying orbs - in the world of WorldHelpers.
+	/// Player movement, stomping plates, jump pads, carrying orbs - in the world of WorldHelpers.
 	/// </summary>
 	public class PlayerOrbTests : EngineTest
 	{
@@ -23,7 +23,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job19_PlayerMovement_ArrowsMoveThePlayerAndDriveTheRunAnimation()
+		public void PlayerMovement_ArrowsMoveThePlayerAndDriveTheRunAnimation()
 		{
 			World w = WorldHelpers.BuildWorld();
 			WorldHelpers.Arrows(Vector2.right);
@@ -44,7 +44,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job19_PlayerMovement_StickSnapsToTheAxisAndFrozenInputHoldsThePlayer()
+		public void PlayerMovement_StickSnapsToTheAxisAndFrozenInputHoldsThePlayer()
 		{
 			World w = WorldHelpers.BuildWorld();
 			var pad = new InputDevice("Pad");
@@ -66,7 +66,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job19_PlayerMovement_RunningOffTheGroundFalls()
+		public void PlayerMovement_RunningOffTheGroundFalls()
 		{
 			World w = WorldHelpers.BuildWorld(playerAt: new Vector3(28f, 0f, 0f));
 			WorldHelpers.Arrows(Vector2.right);
@@ -77,7 +77,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job20_Stomp_PressesThePlateUnderThePlayer()
+		public void Stomp_PressesThePlateUnderThePlayer()
 		{
 			PressurePlateInteractive plate = null;
 			World w = WorldHelpers.BuildWorld(x => plate = WorldHelpers.NewStompPlate("Plate", x.Root, new Vector3(3f, 0f, 0f)));
@@ -95,7 +95,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job20_Stomp_OnlyOnAPlateThatTakesIt()
+		public void Stomp_OnlyOnAPlateThatTakesIt()
 		{
 			PressurePlateInteractive plate = null;
 			World w = WorldHelpers.BuildWorld(x => plate = WorldHelpers.NewStompPlate("Plate", x.Root, new Vector3(3f, 0f, 0f)));
@@ -146,7 +146,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job21_JumpPad_HoldingTheButtonLaunchesThePlayerAlongAnArc()
+		public void JumpPad_HoldingTheButtonLaunchesThePlayerAlongAnArc()
 		{
 			ChargeJumpButton pad = null;
 			World w = WorldHelpers.BuildWorld(x => pad = JumpPad(x.Root, Vector3.zero, new Vector3(0f, 12f, 6f)));
@@ -174,7 +174,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job21_JumpPad_ReleasingEarlyCancelsTheCharge()
+		public void JumpPad_ReleasingEarlyCancelsTheCharge()
 		{
 			ChargeJumpButton pad = null;
 			World w = WorldHelpers.BuildWorld(x => pad = JumpPad(x.Root, Vector3.zero, new Vector3(0f, 12f, 6f)));
@@ -190,7 +190,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job21_AcceleratorRing_PassingThroughWithNoBoostDelayBoostsThePlayer()
+		public void AcceleratorRing_PassingThroughWithNoBoostDelayBoostsThePlayer()
 		{
 			World w = WorldHelpers.BuildWorld(x =>
 			{
@@ -211,7 +211,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job22_Orb_PickUpCarryAndPutDown()
+		public void Orb_PickUpCarryAndPutDown()
 		{
 			OrbContainer a = null, b = null;
 			Orb orb = null;
@@ -251,7 +251,7 @@ namespace Game.Tests
 		[InlineData(0f, 1.5f, 0f, 60)]   // the button held, not a short release
 		[InlineData(0f, 3.5f, 0f, 2)]    // out of reach (radius 2.5, z offsets shortened to 80%)
 		[InlineData(0f, 1.5f, 2.5f, 2)]  // on another level (height gap over minimumYDist 2)
-		public void Job22_Orb_NoPickUpWithoutAShortReleaseInReach(float x, float z, float y, int holdFrames)
+		public void Orb_NoPickUpWithoutAShortReleaseInReach(float x, float z, float y, int holdFrames)
 		{
 			OrbContainer socket = null;
 			World w = WorldHelpers.BuildWorld(s =>

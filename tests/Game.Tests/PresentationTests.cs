@@ -11,7 +11,7 @@ using static Game.Tests.SystemsHelpers;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Jobs 48-51: camera system, camera shake / rumble / light bar, audio, rendering and culling.
+	/// The camera system, camera shake / rumble / light bar, audio, rendering and culling.
 	/// </summary>
 	public class PresentationTests : EngineTest
 	{
@@ -39,10 +39,10 @@ namespace Game.Tests
 			return box;
 		}
 
-		// ---- Job 48: camera system ----
+		// ---- camera system ----
 
 		[Fact]
-		public void Job48_CameraSystem_PlayerInBlendBox_CameraBlendsZoomAngleOffsetAndExposure()
+		public void CameraSystem_PlayerInBlendBox_CameraBlendsZoomAngleOffsetAndExposure()
 		{
 			CameraBlendBox box = null;
 			World w = WorldWithLightVolume(x => box = BlendBox(x, "BlendBox", new Vector3(10f, 1f, 0f), 2f, -10f, new Vector3(0f, 0f, 4f), 1f));
@@ -66,7 +66,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job48_BlendBoxes_NextBoxTakesOverBlendingFromItsSourceBox_LeavingFreezesTargets()
+		public void BlendBoxes_NextBoxTakesOverBlendingFromItsSourceBox_LeavingFreezesTargets()
 		{
 			CameraBlendBox a = null, b = null;
 			World w = WorldWithLightVolume(x =>
@@ -104,7 +104,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job48_CameraChangeTrigger_WithNoBlendTimeAppliesItsTargetsAtOnce()
+		public void CameraChangeTrigger_WithNoBlendTimeAppliesItsTargetsAtOnce()
 		{
 			CameraBlendBox box = null;
 			World w = WorldWithLightVolume(x =>
@@ -126,7 +126,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job48_InitializeBox_SnapsCameraOnce()
+		public void InitializeBox_SnapsCameraOnce()
 		{
 			CameraInitializeBox init = null;
 			World w = WorldWithLightVolume(x =>
@@ -149,7 +149,7 @@ namespace Game.Tests
 			Assert.NotEqual(-2f, cam.GetZoomOffset(), 1);
 		}
 
-		// ---- Job 49: camera shake, rumble, light bar ----
+		// ---- camera shake, rumble, light bar ----
 
 		static RumbleSettings Rumble(float heavy, float light, float duration)
 		{
@@ -173,7 +173,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job49_Rumble_PadVibratesWithStrongestRumblePerChannel_ThenStops()
+		public void Rumble_PadVibratesWithStrongestRumblePerChannel_ThenStops()
 		{
 			World w = WorldHelpers.BuildWorld();
 			InputDevice pad = UsedPad();
@@ -193,7 +193,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job49_Rumble_FallsOffWithDistance_StopsOnRequest_SilentWhenOffOrOnKeyboard()
+		public void Rumble_FallsOffWithDistance_StopsOnRequest_SilentWhenOffOrOnKeyboard()
 		{
 			World w = WorldHelpers.BuildWorld();
 			InputDevice pad = UsedPad();
@@ -227,7 +227,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job49_CameraShake_ShakesPitchAndFieldOfView_ThenRestoresCamera()
+		public void CameraShake_ShakesPitchAndFieldOfView_ThenRestoresCamera()
 		{
 			CameraShakeManager manager = null;
 			World w = WorldHelpers.BuildWorld(x => manager = x.Camera.gameObject.AddComponent<CameraShakeManager>());
@@ -257,7 +257,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job49_LightBar_FadesToTheAbilityColourOverOneSecond()
+		public void LightBar_FadesToTheAbilityColourOverOneSecond()
 		{
 			var platform = new LightBarPlatform();
 			var bar = new LightBarManager(platform);
@@ -275,10 +275,10 @@ namespace Game.Tests
 			Assert.InRange(Mathf.Max(half.r, Mathf.Max(half.g, half.b)), 120, 135);
 		}
 
-		// ---- Job 50: audio ----
+		// ---- audio ----
 
 		[Fact]
-		public void Job50_Audio_UniverseEventPlaysSource_ParameterReachesItsEventInstance()
+		public void Audio_UniverseEventPlaysSource_ParameterReachesItsEventInstance()
 		{
 			AudioSourceController waterfall = null;
 			UniverseEvent opened = null;
@@ -307,7 +307,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job50_Audio_ZoneTriggerPlaysOnce_MusicBoxFollowsPlayer()
+		public void Audio_ZoneTriggerPlaysOnce_MusicBoxFollowsPlayer()
 		{
 			AudioSourceController sting = null;
 			AudioTriggerEvent zone = null;
@@ -340,7 +340,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job50_Audio_CulledLoopStopsAndResumes_PlayAndStopTogetherCancel_SlotsTakeTurns()
+		public void Audio_CulledLoopStopsAndResumes_PlayAndStopTogetherCancel_SlotsTakeTurns()
 		{
 			AudioSourceController loop = null, shots = null;
 			World w = WorldHelpers.BuildWorld(x =>
@@ -379,7 +379,7 @@ namespace Game.Tests
 			Assert.Equal(PLAYBACK_STATE.PLAYING, Playback(shots, 1));
 		}
 
-		// ---- Job 51: rendering, lighting and culling ----
+		// ---- rendering, lighting and culling ----
 
 		/// <summary>The hub with rocks near the spawn and far off, and a second universe with its own rocks.</summary>
 		sealed class CullScene
@@ -410,7 +410,7 @@ namespace Game.Tests
 		static bool Shown(CullingObject c) => c.transform.Find("Rocks").gameObject.activeSelf;
 
 		[Fact]
-		public void Job51_Culling_OtherUniversesOut_CurrentFollowsPlayer_WarpedUniverseCullsIn()
+		public void Culling_OtherUniversesOut_CurrentFollowsPlayer_WarpedUniverseCullsIn()
 		{
 			CullScene c = BuildCullScene();
 			Assert.True(c.W.Universe.GetCulledIn());
@@ -432,7 +432,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job51_CullingObject_ToleranceBand_AndOneCostlyChangePerFrame()
+		public void CullingObject_ToleranceBand_AndOneCostlyChangePerFrame()
 		{
 			CullScene c = BuildCullScene();
 			// In until 3 units past the edge (10 + 3), back in only 3 units inside it (10 - 3).
@@ -458,7 +458,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job51_CullingReport_WritesAHeaderAndOneRowPerUniverse_ThenResumes()
+		public void CullingReport_WritesAHeaderAndOneRowPerUniverse_ThenResumes()
 		{
 			CullScene c = BuildCullScene();
 			Globals.cullingManager.GenerateCullingReport();
@@ -476,7 +476,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job51_DirectChart_CulledOutWhileBakedShadowLoads_LoadStoppedCleanly()
+		public void DirectChart_CulledOutWhileBakedShadowLoads_LoadStoppedCleanly()
 		{
 			var go = new GameObject("DirectChart");
 			go.SetActive(false);

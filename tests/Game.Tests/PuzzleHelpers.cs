@@ -5,7 +5,7 @@ using static Game.Tests.WorldHelpers;
 
 namespace Game.Tests
 {
-	// Puzzle and ability scene parts for the job 27-39 tests (AbilityTests, PuzzleTests), built as the scenes hold
+	// Puzzle and ability scene parts for the ability and puzzle tests (AbilityTests, PuzzleTests), built as the scenes hold
 	// them (the project's components with their references set), on top of WorldHelpers' world, orbs and
 	// containers; and the player's moves they are driven by.
 	public static class PuzzleHelpers

@@ -5,7 +5,7 @@ using static Game.Tests.WorldHelpers;
 
 namespace Game.Tests
 {
-	/// <summary>Jobs 32-39: keys, lifts, doors, pipes, robots, orb thieves, hazards and password puzzles.</summary>
+	/// <summary>Keys, lifts, doors, pipes, robots, orb thieves, hazards and password puzzles.</summary>
 	public class PuzzleTests : EngineTest
 	{
 		static void NoErrors()
@@ -14,7 +14,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job33_Lift_PlateSendsTheBlockToTheOtherStationAndBack()
+		public void Lift_PlateSendsTheBlockToTheOtherStationAndBack()
 		{
 			Lift lift = null;
 			World w = BuildWorld(x =>
@@ -43,7 +43,7 @@ namespace Game.Tests
 		[Theory]
 		[InlineData(false)]
 		[InlineData(true)]
-		public void Job34_Door_OrbInTheSwitchOpensTheDoorAndTakingItOutClosesIt(bool startOpen)
+		public void Door_OrbInTheSwitchOpensTheDoorAndTakingItOutClosesIt(bool startOpen)
 		{
 			OrbSwitch sw = null;
 			Door door = null;
@@ -74,7 +74,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job34_MultiOrbBridge_TheOnlySwitchFilledFoldsTheBridgeOutAndOpensItsDoor()
+		public void MultiOrbBridge_TheOnlySwitchFilledFoldsTheBridgeOutAndOpensItsDoor()
 		{
 			MultiOrbBridge bridge = null;
 			OrbSwitchForLiftAnimation sw = null;
@@ -103,7 +103,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job35_Pipe_OrbPutIntoTheEntranceTravelsTheSplineAndExits()
+		public void Pipe_OrbPutIntoTheEntranceTravelsTheSplineAndExits()
 		{
 			PipeSystem pipes = null;
 			Orb orb = null;
@@ -150,7 +150,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job39_SwitchPassword_SwitchesHitInOrderOpenTheBridgeGate()
+		public void SwitchPassword_SwitchesHitInOrderOpenTheBridgeGate()
 		{
 			Gameplay.SwitchPassword pw = PasswordWorld(out World w, out Orb orb);
 			Vector3 down = pw.switchesDown.position;
@@ -169,7 +169,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job39_SwitchPassword_FiveSwitchRing_HitsOnTheSpinningRingStillCount()
+		public void SwitchPassword_FiveSwitchRing_HitsOnTheSpinningRingStillCount()
 		{
 			Gameplay.SwitchPassword pw = PasswordWorld(out World w, out Orb orb, 5);
 			PickUp(w, orb);
@@ -184,7 +184,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job39_SwitchPassword_WrongOrderResetsTheRingAndNeedsAnOrbToAppear()
+		public void SwitchPassword_WrongOrderResetsTheRingAndNeedsAnOrbToAppear()
 		{
 			Gameplay.SwitchPassword pw = PasswordWorld(out World w, out Orb orb);
 			// Arriving without an orb leaves the ring under water.
@@ -212,7 +212,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job32_Key_LeavesTheHiveFollowsThePlayerIntoTheSwitchAndTheDoorOpensAndSaves()
+		public void Key_LeavesTheHiveFollowsThePlayerIntoTheSwitchAndTheDoorOpensAndSaves()
 		{
 			Key key = null;
 			KeySwitch keySwitch = null;
@@ -266,7 +266,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job38_DeepWater_SlowsThePlayerWhileInsideAndOverlappingZonesKeepIt()
+		public void DeepWater_SlowsThePlayerWhileInsideAndOverlappingZonesKeepIt()
 		{
 			World w = BuildWorld(x =>
 			{
@@ -289,7 +289,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job38_Butterfly_LandedStaysUntilTheRunningPlayerComesNearThenFliesAroundItsSpot()
+		public void Butterfly_LandedStaysUntilTheRunningPlayerComesNearThenFliesAroundItsSpot()
 		{
 			Butterfly fly = null;
 			World w = BuildWorld(x =>
@@ -318,7 +318,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job38_BackgroundOrbBot_WalksItsTargetsAgainWhenThePlayerComesBack()
+		public void BackgroundOrbBot_WalksItsTargetsAgainWhenThePlayerComesBack()
 		{
 			Bullet_BackgroundOrbBotMoveLogic walk = null;
 			World w = BuildWorld(x =>
@@ -341,7 +341,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job38_BombBeetle_StompedOutOfTheSandCarriedAndStompedItExplodesAtTheBoss()
+		public void BombBeetle_StompedOutOfTheSandCarriedAndStompedItExplodesAtTheBoss()
 		{
 			World w = BuildWorld();
 			Vector3 center = new Vector3(0f, 0f, 8f);
@@ -376,7 +376,7 @@ namespace Game.Tests
 		[Theory]
 		[InlineData(false)]
 		[InlineData(true)]
-		public void Job37_OrbThief_TakesTheCarriedOrbAndDropsItIntoAFreeContainer(bool leftTaken)
+		public void OrbThief_TakesTheCarriedOrbAndDropsItIntoAFreeContainer(bool leftTaken)
 		{
 			OrbGrabber thief = null;
 			OrbContainer left = null, right = null;
@@ -404,7 +404,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job36_OrbBot_WithAnOrbFollowsThePlayerAndDocksInTheSocketItPasses()
+		public void OrbBot_WithAnOrbFollowsThePlayerAndDocksInTheSocketItPasses()
 		{
 			Gameplay.OrbBot bot = null;
 			OrbRobotKeyHole socket = null;
@@ -440,7 +440,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job36_ContainerHatch_OrbLeftInItsContainerIsLoweredAndShutInWhenThePlayerWalksOff()
+		public void ContainerHatch_OrbLeftInItsContainerIsLoweredAndShutInWhenThePlayerWalksOff()
 		{
 			OrbContainerHatch hatch = null;
 			Orb orb = null;
@@ -464,7 +464,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job36_Transporter_BothBotsDockedWithOrbsAwakenItAndTheSecondDockingSaves()
+		public void Transporter_BothBotsDockedWithOrbsAwakenItAndTheSecondDockingSaves()
 		{
 			UiHelpers.WriteProgress(new Welbelor.Save.SaveSystem.GameProgressData
 			{
@@ -511,7 +511,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job36_Transporter_StartsDockedWithItsTendonWallFetchedLater()
+		public void Transporter_StartsDockedWithItsTendonWallFetchedLater()
 		{
 			Transporter tr = null;
 			World w = BuildWorld(x =>
@@ -536,7 +536,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job33_Lift_OneWayOrbLiftStopsWhereItIsWhenTheOrbIsTaken()
+		public void Lift_OneWayOrbLiftStopsWhereItIsWhenTheOrbIsTaken()
 		{
 			Lift lift = null;
 			OrbSwitch sw = null;
@@ -567,7 +567,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job33_Lift_PathLiftGoesOnFromWhereItStoppedWhenTheOrbIsPutBack()
+		public void Lift_PathLiftGoesOnFromWhereItStoppedWhenTheOrbIsPutBack()
 		{
 			Lift lift = null;
 			OrbSwitch sw = null;
@@ -603,7 +603,7 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void Job33_Lift_CarriesThePlayerStandingOnIt()
+		public void Lift_CarriesThePlayerStandingOnIt()
 		{
 			Lift lift = null;
 			World w = BuildWorld(x =>
@@ -623,7 +623,7 @@ namespace Game.Tests
 		[Theory]
 		[InlineData(true)]
 		[InlineData(false)]
-		public void Job34_Slope_SteppingOffMidRiseTurnsTheClipAroundWhereItWas(bool reverseClips)
+		public void Slope_SteppingOffMidRiseTurnsTheClipAroundWhereItWas(bool reverseClips)
 		{
 			SlopeScaler slope = null;
 			PressurePlate plate = null;
@@ -669,7 +669,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job34_SlidingBlocksDoor_AStompOnItsPlateLowersAnEvenNumberOfBlocks()
+		public void SlidingBlocksDoor_AStompOnItsPlateLowersAnEvenNumberOfBlocks()
 		{
 			SlidingBlocksSolidDoor door = null;
 			World w = BuildWorld(x =>
@@ -693,7 +693,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job34_Slope_ALoadedCompletedSlopeWithoutAnAnimatorStandsUp()
+		public void Slope_ALoadedCompletedSlopeWithoutAnAnimatorStandsUp()
 		{
 			SlopeScaler slope = null;
 			BoxCollider walkway = null;

@@ -11,7 +11,7 @@ using static LoadGameStateSystem;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Jobs 6 (save points), 7 (secrets and switches) and 18 (achievements).
+	/// Save points, secrets and switches, and achievements.
 	/// </summary>
 	public class SaveProgressTests : EngineTest
 	{
@@ -37,7 +37,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job06_SaveProgressTrigger_PlayerWalksIn_ProgressFileRaised()
+		public void SaveProgressTrigger_PlayerWalksIn_ProgressFileRaised()
 		{
 			WorldHelpers.BuildWorld(w => NewSaveTrigger(w, GameStates.firstWarp));
 			Assert.Equal(GameStates.intro, Saved.gameState);
@@ -55,7 +55,7 @@ namespace Game.Tests
 		[InlineData("orb", GameStates.firstWarp, false)]
 		[InlineData("", GameStates.test, false)]
 		[InlineData("force", GameStates.test, true)]
-		public void Job06_SaveProgressTrigger_NeedsKeyOrOrbWhenAsked_OlderStateOnlyWhenForced(string condition, GameStates state, bool saves)
+		public void SaveProgressTrigger_NeedsKeyOrOrbWhenAsked_OlderStateOnlyWhenForced(string condition, GameStates state, bool saves)
 		{
 			World world = WorldHelpers.BuildWorld(w =>
 			{
@@ -77,7 +77,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job06_SavePoints_MoveForwardOnly_ForcedStepBackKeepsMax_AndSurviveReboot()
+		public void SavePoints_MoveForwardOnly_ForcedStepBackKeepsMax_AndSurviveReboot()
 		{
 			SaveSystem save = UiHelpers.BootSaveOnly();
 			Assert.Equal(GameStates.intro, Saved.gameState);
@@ -107,7 +107,7 @@ namespace Game.Tests
 		[InlineData(UiHelpers.Version, false, GameStates.cloakBoss)]
 		[InlineData("older-build", false, GameStates.intro)]
 		[InlineData(UiHelpers.Version, true, GameStates.intro)]
-		public void Job06_Boot_KeepsSaveOfThisBuild_ResetsOtherBuildOrUnreadableFile(string version, bool corrupt, GameStates expected)
+		public void Boot_KeepsSaveOfThisBuild_ResetsOtherBuildOrUnreadableFile(string version, bool corrupt, GameStates expected)
 		{
 			UiHelpers.WriteProgress(new SaveSystem.GameProgressData { gameState = GameStates.cloakBoss, maxGameState = GameStates.cloakBoss }, version);
 			if (corrupt)
@@ -124,7 +124,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job07_MoonChargeDevice_HoldAction_SecretSavedAndAchievementUnlocked()
+		public void MoonChargeDevice_HoldAction_SecretSavedAndAchievementUnlocked()
 		{
 			MoonChargeDevice moon = null;
 			WorldHelpers.BuildWorld(w => moon = UiHelpers.NewMoonDevice(w, new Vector3(3f, 0f, 0f), GameSecrets.Moon_Cloak1, AchievementType.Moon_Cloak1));
@@ -141,7 +141,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job07_MoonChargeDevice_ReleasedEarlyNoSecret_FoundSecretLoadsFinished()
+		public void MoonChargeDevice_ReleasedEarlyNoSecret_FoundSecretLoadsFinished()
 		{
 			MoonChargeDevice moon = null;
 			WorldHelpers.BuildWorld(w => moon = UiHelpers.NewMoonDevice(w, new Vector3(3f, 0f, 0f), GameSecrets.Moon_Teleport1, AchievementType.Moon_Teleport1));
@@ -167,7 +167,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job07_SecretsAndSwitches_SetOneBitEach_SaveOnce_ReloadClearsOnlySwitches()
+		public void SecretsAndSwitches_SetOneBitEach_SaveOnce_ReloadClearsOnlySwitches()
 		{
 			SaveSystem save = UiHelpers.BootSaveOnly();
 
@@ -196,7 +196,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job18_Achievements_UnlockReachesSteamAndIsStored()
+		public void Achievements_UnlockReachesSteamAndIsStored()
 		{
 			UiHelpers.BootSaveOnly();
 			var stored = new List<string>();
@@ -211,7 +211,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job18_Achievements_DelayedUnlockWaitsGameTime_NoneAndEarlyUnlocksDropped()
+		public void Achievements_DelayedUnlockWaitsGameTime_NoneAndEarlyUnlocksDropped()
 		{
 			var achievements = new GameObject("Achievements").AddComponent<AchievementsManager>();
 			// Before the platform is up the unlock is dropped.
@@ -231,7 +231,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job18_Achievements_ResyncedAtBootFromMaxStateAndSecrets()
+		public void Achievements_ResyncedAtBootFromMaxStateAndSecrets()
 		{
 			var progress = new SaveSystem.GameProgressData { gameState = GameStates.intro, maxGameState = GameStates.cloakAbilityUnlocked };
 			progress.SetSecretFound(GameSecrets.Moon_Teleport2, true);

@@ -7,7 +7,7 @@ using static LoadGameStateSystem;
 
 namespace Game.Tests
 {
-	/// <summary>The save's validity checks the boot (job 1) rests on: which files are kept, which give defaults.</summary>
+	/// <summary>The save's validity checks the boot rests on: which files are kept, which give defaults.</summary>
 	public class SaveTests : EngineTest
 	{
 		public enum Case { OtherBuildNotVerified, Empty }
@@ -15,7 +15,7 @@ namespace Game.Tests
 		[Theory]
 		[InlineData(Case.OtherBuildNotVerified, GameStates.firstDoor)]
 		[InlineData(Case.Empty, GameStates.intro)]
-		public void Job01_Boot_CaseKeptOrReplacedByDefaults(Case file, GameStates expected)
+		public void Boot_CaseKeptOrReplacedByDefaults(Case file, GameStates expected)
 		{
 			WriteProgress(GameStates.firstDoor, GameStates.firstDoor, file == Case.OtherBuildNotVerified ? "0.9" : Scenes.BuildVersion);
 			if (file == Case.Empty) File.WriteAllBytes(ProgressFile, new byte[0]);
@@ -27,7 +27,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job01_Boot_SettingsFile_PlainAndNotBuildChecked_KeptAsWritten()
+		public void Boot_SettingsFile_PlainAndNotBuildChecked_KeptAsWritten()
 		{
 			Directory.CreateDirectory(SaveFolder);
 			string settings = "{\"fileName\":\"UniverseSettingsSave\",\"buildVersion\":\"0.9\",\"saveVersion\":0,\"savedData\":"

@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Jobs 9-14: the settings reached from the pause menu, applied at once and written to the settings
+	/// The settings reached from the pause menu, applied at once and written to the settings
 	/// file when their screen hides, and read back on the next boot.
 	/// </summary>
 	public class SettingsTests : EngineTest
@@ -67,7 +67,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job09_Volume_StepsDownAppliedToMasterBusAndSavedOnHide()
+		public void Volume_StepsDownAppliedToMasterBusAndSavedOnHide()
 		{
 			OpenSettings();
 			UiHelpers.Choose("volume");
@@ -89,7 +89,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job09_Volume_ClampedTo0And1_UnchangedSettingsNotRewritten()
+		public void Volume_ClampedTo0And1_UnchangedSettingsNotRewritten()
 		{
 			OpenSettings();
 			UiHelpers.Choose("volume");
@@ -115,7 +115,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job09_Volume_EditingLeftMidSlideLeavesTheContentInPlace()
+		public void Volume_EditingLeftMidSlideLeavesTheContentInPlace()
 		{
 			OpenSettings();
 			UIMenuListControl menu = UiHelpers.TopMenu;
@@ -131,7 +131,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job10_Language_ChosenInListAppliedAndSaved()
+		public void Language_ChosenInListAppliedAndSaved()
 		{
 			LocalizationManager.CurrentLanguage = "English";
 			OpenSettings();
@@ -160,7 +160,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job10_LanguageList_ScrollWithEdgeOfOneRow_EdgeRowLitAndQuickMovesEndAligned()
+		public void LanguageList_ScrollWithEdgeOfOneRow_EdgeRowLitAndQuickMovesEndAligned()
 		{
 			UIMenuListControl list = OpenLanguageList();
 			var rows = BossHelpers.Get<RectTransform>(list, "_itemRoot");
@@ -190,7 +190,7 @@ namespace Game.Tests
 		[Theory]
 		[InlineData(true, 0f)]
 		[InlineData(false, 1f)]
-		public void Job10_LanguageList_FocusScroll_FarthestEntryBelowFadedOnlyWithFadeOn(bool fade, float farthestAlpha)
+		public void LanguageList_FocusScroll_FarthestEntryBelowFadedOnlyWithFadeOn(bool fade, float farthestAlpha)
 		{
 			UIMenuListControl list = OpenLanguageList();
 			// Entries 110 apart downwards (the stand-in has no layout), the focus area on the first, highlighted one.
@@ -220,7 +220,7 @@ namespace Game.Tests
 		[Theory]
 		[InlineData(null, "English")]
 		[InlineData("Korean", "Korean")]
-		public void Job10_Language_AtBootSavedLanguageWins_ElseSteamLanguage(string saved, string expected)
+		public void Language_AtBootSavedLanguageWins_ElseSteamLanguage(string saved, string expected)
 		{
 			LocalizationManager.CurrentLanguage = "French";
 			if (saved != null)
@@ -232,7 +232,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job11_Brightness_AdjustedOnItsScreenAndSaved()
+		public void Brightness_AdjustedOnItsScreenAndSaved()
 		{
 			OpenSettings();
 			UiHelpers.Choose("graphics");
@@ -250,7 +250,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job12_ResolutionFullscreenAndFps_AppliedToTheEngine()
+		public void ResolutionFullscreenAndFps_AppliedToTheEngine()
 		{
 			Screen.resolutions = new[]
 			{
@@ -301,7 +301,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job12_Fps_On30HzDisplayTheUnlistedDefaultCapShowsWithoutError()
+		public void Fps_On30HzDisplayTheUnlistedDefaultCapShowsWithoutError()
 		{
 			// 60 FPS vsync, the default cap, is not offered on a 30 Hz display, yet it stays the current value.
 			Screen.currentResolution = new Resolution { width = 1920, height = 1080, refreshRate = 30 };
@@ -315,7 +315,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job13_KeyboardRemap_ActionRebound_SavedAndLoadedOnNextBoot()
+		public void KeyboardRemap_ActionRebound_SavedAndLoadedOnNextBoot()
 		{
 			OpenSettings();
 			UiHelpers.Choose("keyboard");
@@ -339,7 +339,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job13_KeyboardRemap_EscapeCancelsARebind_ResetDialogRestoresDefaults()
+		public void KeyboardRemap_EscapeCancelsARebind_ResetDialogRestoresDefaults()
 		{
 			OpenSettings();
 			UiHelpers.Choose("keyboard");
@@ -362,7 +362,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job14_ControllerSettings_RumbleOffAndAccessibilitySavedAndRestored()
+		public void ControllerSettings_RumbleOffAndAccessibilitySavedAndRestored()
 		{
 			OpenSettings();
 			UiHelpers.Choose("controller");

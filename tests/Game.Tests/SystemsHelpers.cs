@@ -7,7 +7,7 @@ using Welbelor.DynamicLoading;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Scene building and input driving for the job 48-57 tests (presentation and systems).
+	/// Scene building and input driving for the presentation and systems tests.
 	/// </summary>
 	public static class SystemsHelpers
 	{

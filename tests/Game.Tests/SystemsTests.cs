@@ -22,12 +22,12 @@ using static LoadGameStateSystem;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Jobs 52-57: dynamic loading, asset preloading, debug menu, platform layer, memory-release
+	/// Dynamic loading, asset preloading, debug menu, platform layer, memory-release
 	/// scene, trailer and screenshot tools.
 	/// </summary>
 	public class SystemsTests : EngineTest
 	{
-		// ---- Job 52: dynamic loading ----
+		// ---- dynamic loading ----
 
 		/// <summary>
 		/// The world with the loaders of the given streamed scenes in its main scene, reached as every
@@ -47,7 +47,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job52_DynamicLoading_StreamsASceneOutAndBackInByPlayerPosition()
+		public void DynamicLoading_StreamsASceneOutAndBackInByPlayerPosition()
 		{
 			string cave = SystemsHelpers.StreamedScene("Cave", new Vector3(20f, 0f, 0f), new Vector3(10f, 10f, 10f));
 			World w = StreamingWorld(null, cave);
@@ -67,7 +67,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job52_SafeZoneScene_WaitsForASafeZone_ForceBoxFinishesPendingLoadAtOnce()
+		public void SafeZoneScene_WaitsForASafeZone_ForceBoxFinishesPendingLoadAtOnce()
 		{
 			string cave = SystemsHelpers.StreamedScene("Cave", new Vector3(20f, 0f, 0f), new Vector3(10f, 10f, 10f), true, new Vector3(4f, 4f, 4f));
 			World w = StreamingWorld(x =>
@@ -96,7 +96,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job52_TriggerUnloadsWholeSceneOnce_CrossUniverseZoneLoadsItBackAndKeepsIt()
+		public void TriggerUnloadsWholeSceneOnce_CrossUniverseZoneLoadsItBackAndKeepsIt()
 		{
 			string cave = SystemsHelpers.StreamedScene("Cave", Vector3.zero, Vector3.zero, zone: false);
 			World w = StreamingWorld(x =>
@@ -122,7 +122,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job52_SceneNotInTheBuild_FailsItsLoader_AndTheMainSceneWakesWithoutIt()
+		public void SceneNotInTheBuild_FailsItsLoader_AndTheMainSceneWakesWithoutIt()
 		{
 			string cave = SystemsHelpers.StreamedScene("Cave", Vector3.zero, Vector3.zero, zone: false);
 			const string missing = "Assets/Scenes/NotInTheBuild.unity";
@@ -137,7 +137,7 @@ namespace Game.Tests
 			Assert.Equal(1f, Globals.instance.sceneActivator.LoadingProgress);
 		}
 
-		// ---- Job 53: asset preloading ----
+		// ---- asset preloading ----
 
 		static AssetRequest Request(string address) =>
 			AssetManager.Instance.GetAllRequests().TryGetValue(address, out AssetRequest r) ? r : null;
@@ -150,7 +150,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job53_PreloadZone_LoadsItsAssetsWhilePlayerInside_ReleasesThemOnExit()
+		public void PreloadZone_LoadsItsAssetsWhilePlayerInside_ReleasesThemOnExit()
 		{
 			var atlas = new Texture3D(4, 4, 4, TextureFormat.ARGB32, false);
 			Addressables.RegisterAsset("indirect/cave_0", atlas);
@@ -168,7 +168,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job53_PreloadZones_ShareARequestPerAddress_ReportMissingKeys_ReleaseWhenDestroyed()
+		public void PreloadZones_ShareARequestPerAddress_ReportMissingKeys_ReleaseWhenDestroyed()
 		{
 			Texture3DPreloadZone a = null, b = null;
 			Addressables.RegisterFailure("indirect/missing");
@@ -195,7 +195,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job53_SavePointPreviews_AroundTheSavedState_RestWhileInMenu()
+		public void SavePointPreviews_AroundTheSavedState_RestWhileInMenu()
 		{
 			World w = WorldHelpers.BuildWorld();
 			var preloader = new GameObject("AssetPreloader").AddComponent<UIAssetPreloader>();
@@ -233,10 +233,10 @@ namespace Game.Tests
 			return n;
 		}
 
-		// ---- Job 54: debug menu and cheats ----
+		// ---- debug menu and cheats ----
 
 		[Fact]
-		public void Job54_DebugMenu_ClosedInThisBuild_OpenedThroughCheatSystemItRendersOnTheTerminal()
+		public void DebugMenu_ClosedInThisBuild_OpenedThroughCheatSystemItRendersOnTheTerminal()
 		{
 			WorldHelpers.BuildWorld();
 			CheatSystem cheats = Globals.instance.cheatSystem;
@@ -262,7 +262,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job54_DebugMenu_SelectsEntersAndLeavesPages_CloseEndsTheMenu()
+		public void DebugMenu_SelectsEntersAndLeavesPages_CloseEndsTheMenu()
 		{
 			WorldHelpers.BuildWorld();
 			DebugMenuSystem menu = Globals.instance.cheatSystem.GetMenuSystem();
@@ -291,7 +291,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job54_WatermarkOption_ShowsTerminalWithTheWatermark_OffHidesIt()
+		public void WatermarkOption_ShowsTerminalWithTheWatermark_OffHidesIt()
 		{
 			WorldHelpers.BuildWorld();
 			GameConfig config = Globals.instance.config;
@@ -313,10 +313,10 @@ namespace Game.Tests
 			Assert.False(terminal.enabled);
 		}
 
-		// ---- Job 55: platform layer ----
+		// ---- platform layer ----
 
 		[Fact]
-		public void Job55_PlatformLayer_BootInitsSteamHandler_ThenRoutesOverlayAndAchievements()
+		public void PlatformLayer_BootInitsSteamHandler_ThenRoutesOverlayAndAchievements()
 		{
 			// The boot (StartupSequence.Start) runs PlatformManager.Init and goes on once it is done.
 			UiHelpers.BootSaveOnly();
@@ -346,7 +346,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job55_TaskQueue_StartsEachTaskWhenItsTurnComes_AndMovesOnNextTickAfterItEnds()
+		public void TaskQueue_StartsEachTaskWhenItsTurnComes_AndMovesOnNextTickAfterItEnds()
 		{
 			var updater = new BitCode.ServiceUpdater();
 			var queue = new TaskQueueProcessor(updater);
@@ -386,7 +386,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job55_Activities_CampaignLaunchResumesFurthestState_OnlyOnceTheSaveIsReady()
+		public void Activities_CampaignLaunchResumesFurthestState_OnlyOnceTheSaveIsReady()
 		{
 			SaveSystem save = UiHelpers.BootSaveOnly();
 			save.TriggerSavePoint(GameStates.cloakBoss);
@@ -406,10 +406,10 @@ namespace Game.Tests
 			Assert.False(new LaunchIntent(null).Execute());
 		}
 
-		// ---- Job 56: memory-release scene ----
+		// ---- memory-release scene ----
 
 		[Fact]
-		public void Job56_EmptyScene_FreesMemory_ThenDoubleSubmitReloadsTheSavedState()
+		public void EmptyScene_FreesMemory_ThenDoubleSubmitReloadsTheSavedState()
 		{
 			SaveSystem save = UiHelpers.BootSaveOnly();
 			save.TriggerSavePoint(GameStates.firstWarp);
@@ -434,7 +434,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job56_EmptyScene_IgnoresPressesWhileSettling_DoubleCancelFreesAgain()
+		public void EmptyScene_IgnoresPressesWhileSettling_DoubleCancelFreesAgain()
 		{
 			UiHelpers.BootSaveOnly();
 			SystemsHelpers.RegisterEmptyScene(0.3f, 0.5f);
@@ -458,10 +458,10 @@ namespace Game.Tests
 			Assert.Equal(SceneLoaderUtils.EmptySceneName, SceneManager.GetActiveScene().name);
 		}
 
-		// ---- Job 57: trailer and screenshot tools ----
+		// ---- trailer and screenshot tools ----
 
 		[Fact]
-		public void Job57_CameraRecorder_RecordsTheCameraWhileRecordingIsOn()
+		public void CameraRecorder_RecordsTheCameraWhileRecordingIsOn()
 		{
 			CameraRecorder recorder = null;
 			World w = WorldHelpers.BuildWorld(x => recorder = new GameObject("CameraRecorder").AddComponent<CameraRecorder>());
@@ -487,7 +487,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job57_ScreenshotAssist_PausesStepsAndFramesTheGameCamera()
+		public void ScreenshotAssist_PausesStepsAndFramesTheGameCamera()
 		{
 			ScreenshotAssist assist = null;
 			World w = WorldHelpers.BuildWorld(x =>

@@ -9,7 +9,7 @@ using static LoadGameStateSystem;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Jobs 8 (pause), 15 (credits), 16 (dialogs and quit) and 17 (controller-disconnected popup), driven
+	/// The pause menu, the credits, the dialogs and quit, and the controller-disconnected popup, driven
 	/// through the program's boot, main scene and UI screens.
 	/// </summary>
 	public class UiFlowTests : EngineTest
@@ -33,7 +33,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job08_PauseMenu_StartPausesTimeAndAudio_ResumeUndoesIt()
+		public void PauseMenu_StartPausesTimeAndAudio_ResumeUndoesIt()
 		{
 			UiHelpers.BootToGame();
 
@@ -54,7 +54,7 @@ namespace Game.Tests
 		[InlineData("pad B")]
 		[InlineData("steam overlay")]
 		[InlineData("escape")]
-		public void Job08_PauseOpensOnPadCancelOrOverlay_NotOnKeyboardEscape_PauseCompletesAFrameLater(string entry)
+		public void PauseOpensOnPadCancelOrOverlay_NotOnKeyboardEscape_PauseCompletesAFrameLater(string entry)
 		{
 			UiHelpers.BootToGame();
 			if (entry == "escape")
@@ -81,7 +81,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job08_PauseMenu_CancelLeavesSubmenuThenResumes()
+		public void PauseMenu_CancelLeavesSubmenuThenResumes()
 		{
 			UiHelpers.BootToGame();
 			UiHelpers.PressPad(InputControlType.Start);
@@ -111,7 +111,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job08_PauseMenu_BackToParentAtSameIndex_IndicatorOnRebuiltControl()
+		public void PauseMenu_BackToParentAtSameIndex_IndicatorOnRebuiltControl()
 		{
 			UiHelpers.BootToGame();
 			UiHelpers.PressPad(InputControlType.Start);
@@ -137,7 +137,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job15_Credits_FromSettingsScrollToTheEndAndReturn()
+		public void Credits_FromSettingsScrollToTheEndAndReturn()
 		{
 			UiHelpers.BootToGame();
 			UiHelpers.PressPad(InputControlType.Start);
@@ -155,7 +155,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job15_Credits_AtEndOfGameClearSwitchesAndRestartAtIntro()
+		public void Credits_AtEndOfGameClearSwitchesAndRestartAtIntro()
 		{
 			UiHelpers.BootToGame();
 			SaveSystem.Instance.TriggerSavePoint(GameStateSwitches.SecondIslandReached);
@@ -179,7 +179,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job16_Quit_ConfirmedInDialogEndsTheLoop()
+		public void Quit_ConfirmedInDialogEndsTheLoop()
 		{
 			UiHelpers.BootToGame();
 			UiHelpers.PressPad(InputControlType.Start);
@@ -196,7 +196,7 @@ namespace Game.Tests
 		[Theory]
 		[InlineData("no")]
 		[InlineData("cancel")]
-		public void Job16_Quit_DeclinedOrCancelledReturnsToMenu(string how)
+		public void Quit_DeclinedOrCancelledReturnsToMenu(string how)
 		{
 			UiHelpers.BootToTitle();
 			UiHelpers.Choose("quit");
@@ -216,7 +216,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job17_ControllerDisconnected_BlocksUntilADeviceIsBack()
+		public void ControllerDisconnected_BlocksUntilADeviceIsBack()
 		{
 			UiHelpers.BootToGame();
 			// Play with the pad, then it is unplugged and the player reaches for the keyboard.

@@ -11,7 +11,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Shared scene building and driving for the save, settings and UI-flow tests (jobs 6-18).
+	/// Shared scene building and driving for the save, settings and UI-flow tests.
 	/// </summary>
 	public static class UiHelpers
 	{
@@ -94,7 +94,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// A moon charge device (job 7) at `at` under the world root: its trigger, rings, one moon and the
+		/// A moon charge device at `at` under the world root: its trigger, rings, one moon and the
 		/// moon ancestor statue, for `secret` and its achievement; plus the audio globals the unlock uses.
 		/// </summary>
 		public static MoonChargeDevice NewMoonDevice(World w, Vector3 at, LoadGameStateSystem.GameSecrets secret, AchievementType achievement)

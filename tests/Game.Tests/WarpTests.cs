@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Jobs 23-26: warping into and out of orb worlds, universe bridges, ability unlocks - in the world of
+	/// Warping into and out of orb worlds, universe bridges, ability unlocks - in the world of
 	/// WorldHelpers with an orb world ("Inner", far off at x = 500) whose orb sits on a pedestal in the hub.
 	/// </summary>
 	public class WarpTests : EngineTest
@@ -49,7 +49,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job23_WarpIn_ChargingOnThePedestalEntersTheOrbWorld()
+		public void WarpIn_ChargingOnThePedestalEntersTheOrbWorld()
 		{
 			OrbWorld o = BuildOrbWorld(Vector3.zero);
 			World w = o.W;
@@ -77,7 +77,7 @@ namespace Game.Tests
 		[Theory]
 		[InlineData(false)] // a tap: the charge runs out and is cancelled
 		[InlineData(true)]  // held, but the orb on the pedestal leads to the dummy universe
-		public void Job23_WarpIn_NoWarpWithoutAFullChargeToARealUniverse(bool dummyOrb)
+		public void WarpIn_NoWarpWithoutAFullChargeToARealUniverse(bool dummyOrb)
 		{
 			OrbWorld o = BuildOrbWorld(Vector3.zero);
 			World w = o.W;
@@ -101,7 +101,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job24_WarpOut_StompingOnTheWarpPointReturnsToTheParentAtThePedestal()
+		public void WarpOut_StompingOnTheWarpPointReturnsToTheParentAtThePedestal()
 		{
 			OrbWorld o = BuildOrbWorld(InnerAt + Vector3.back * 3f);
 			World w = o.W;
@@ -129,7 +129,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job24_WarpOut_FromABossWarpPointWithNoEarlierPoint()
+		public void WarpOut_FromABossWarpPointWithNoEarlierPoint()
 		{
 			OrbWorld o = BuildOrbWorld(InnerAt + Vector3.back * 3f, extra: (x, ow) => ow.WarpPoint.isBossWarpPoint = true);
 			World w = o.W;
@@ -144,7 +144,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job24_WarpOut_NotFromADisabledWarpPoint()
+		public void WarpOut_NotFromADisabledWarpPoint()
 		{
 			OrbWorld o = BuildOrbWorld(InnerAt + Vector3.back * 3f);
 			World w = o.W;
@@ -201,7 +201,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job25_Bridge_FilledGateOpensAndSavesAndCrossingMovesThePlayerToTheOtherUniverse()
+		public void Bridge_FilledGateOpensAndSavesAndCrossingMovesThePlayerToTheOtherUniverse()
 		{
 			World w = BuildBridgeWorld(out UniverseBridgeGate gate, out Universe bridged);
 			FillFirstSlot(w);
@@ -227,7 +227,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job25_Bridge_GateWaitsForEverySlot()
+		public void Bridge_GateWaitsForEverySlot()
 		{
 			World w = BuildBridgeWorld(out UniverseBridgeGate gate, out _, slots: 2);
 			FillFirstSlot(w);
@@ -266,7 +266,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job26_AbilityUnlock_WarpingOutAfterTheBossUnlocksTheOrbAndTheAchievement()
+		public void AbilityUnlock_WarpingOutAfterTheBossUnlocksTheOrbAndTheAchievement()
 		{
 			OrbWorld o = BuildUnlockWorld(true, out UnlockAbility_Generic unlock, out OrbCloakAbility cloak);
 			World w = o.W;
@@ -292,7 +292,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job26_AbilityUnlock_WaitsForTheOrbOnThePedestal()
+		public void AbilityUnlock_WaitsForTheOrbOnThePedestal()
 		{
 			OrbWorld o = BuildUnlockWorld(false, out UnlockAbility_Generic unlock, out OrbCloakAbility cloak);
 			World w = o.W;

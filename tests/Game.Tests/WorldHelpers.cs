@@ -9,9 +9,9 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The gameplay world a scene holds (gaps/jobs.md §A 'Main scene'): Globals with its managers, a hub Universe,
+	/// The gameplay world the main scene holds: Globals with its managers, a hub Universe,
 	/// ground carrying a UniverseReference to it, the Player standing on that ground, the camera and the WarpManager
-	/// (the start's, example/Scenes.cs), plus the SaveSystem the boot scene leaves behind. Used by the job 19-39 tests.
+	/// (the start's, example/Scenes.cs), plus the SaveSystem the boot scene leaves behind. Used by the player, orb, warp, ability and puzzle tests.
 	/// </summary>
 	public sealed class World
 	{
