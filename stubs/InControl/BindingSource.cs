@@ -211,7 +211,7 @@ namespace InControl
 					{
 						name = "Alpha" + name[3];
 					}
-					code = Enum.TryParse(name, out KeyCode parsed) ? parsed : (KeyCode?)null;
+					code = Enum.TryParse(name, out KeyCode parsed) ? parsed : null;
 					_codes[key] = code;
 				}
 			}

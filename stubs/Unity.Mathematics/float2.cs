@@ -13,8 +13,8 @@ namespace Unity.Mathematics
 		public float2(float x, float y) { this.x = x; this.y = y; }
 		public float2(float v) { x = v; y = v; }
 		public float2(float2 v) { x = v.x; y = v.y; }
-		public float2(int2 v) { x = (float)v.x; y = (float)v.y; }
-		public float2(uint2 v) { x = (float)v.x; y = (float)v.y; }
+		public float2(int2 v) { x = v.x; y = v.y; }
+		public float2(uint2 v) { x = v.x; y = v.y; }
 
 		public float2 xy { get => new float2(x, y); set { x = value.x; y = value.y; } }
 

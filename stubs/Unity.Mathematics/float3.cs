@@ -16,7 +16,7 @@ namespace Unity.Mathematics
 		internal float3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
 		internal float3(float v) { x = v; y = v; z = v; }
 		internal float3(float3 v) { x = v.x; y = v.y; z = v.z; }
-		internal float3(int3 v) { x = (float)v.x; y = (float)v.y; z = (float)v.z; }
+		internal float3(int3 v) { x = v.x; y = v.y; z = v.z; }
 
 		public float2 xy { get => new float2(x, y); set { x = value.x; y = value.y; } }
 		public float2 xz { get => new float2(x, z); set { x = value.x; z = value.y; } }

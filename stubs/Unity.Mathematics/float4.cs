@@ -21,7 +21,7 @@ namespace Unity.Mathematics
 		public float4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 		public float4(float v) { x = v; y = v; z = v; w = v; }
 		public float4(float4 v) { x = v.x; y = v.y; z = v.z; w = v.w; }
-		public float4(int4 v) { x = (float)v.x; y = (float)v.y; z = (float)v.z; w = (float)v.w; }
+		public float4(int4 v) { x = v.x; y = v.y; z = v.z; w = v.w; }
 
 		public float2 xy { get => new float2(x, y); set { x = value.x; y = value.y; } }
 		public float3 xyz { get => new float3(x, y, z); set { x = value.x; y = value.y; z = value.z; } }

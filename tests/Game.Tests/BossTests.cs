@@ -259,7 +259,7 @@ namespace Game.Tests
 				openingAttacks = stages[0].attacks, attacks = stages[0].attacks, attacksCustom = stages[0].attacks }, stages[1] };
 			arena.autoStart = true;
 			BossHelpers.Activate(arena);
-			var state = (Func<SunBossArenaHandler.State>)(() => BossHelpers.Get<SunBossArenaHandler.State>(arena, "state"));
+			var state = () => BossHelpers.Get<SunBossArenaHandler.State>(arena, "state");
 			Assert.True(EngineLoop.RunUntil(() => state() == SunBossArenaHandler.State.Fighting, 600));
 
 			arena.boss.vulnerableState.bodyCollider.OnImpact(ability._bullets[0]);

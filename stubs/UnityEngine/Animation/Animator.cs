@@ -219,13 +219,13 @@ namespace UnityEngine
 
 		void SetState(int stateNameHash, int layer, float? time) => SetState(layer, null, stateNameHash, stateNameHash, time);
 
-		static float? Normalized(float normalizedTime) => float.IsNegativeInfinity(normalizedTime) ? (float?)null : normalizedTime * ClipLength;
+		static float? Normalized(float normalizedTime) => float.IsNegativeInfinity(normalizedTime) ? null : normalizedTime * ClipLength;
 
 		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => SetState(stateName, layer, Normalized(normalizedTime));
 		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) => SetState(stateNameHash, layer, Normalized(normalizedTime));
 
-		public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity) => SetState(stateName, layer, float.IsNegativeInfinity(fixedTime) ? (float?)null : fixedTime);
-		public void PlayInFixedTime(int stateNameHash, int layer = -1, float fixedTime = float.NegativeInfinity) => SetState(stateNameHash, layer, float.IsNegativeInfinity(fixedTime) ? (float?)null : fixedTime);
+		public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity) => SetState(stateName, layer, float.IsNegativeInfinity(fixedTime) ? null : fixedTime);
+		public void PlayInFixedTime(int stateNameHash, int layer = -1, float fixedTime = float.NegativeInfinity) => SetState(stateNameHash, layer, float.IsNegativeInfinity(fixedTime) ? null : fixedTime);
 
 		public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity, float normalizedTransitionTime = 0f) =>
 			SetState(stateName, layer, Normalized(normalizedTimeOffset));

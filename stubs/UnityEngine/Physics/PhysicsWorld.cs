@@ -119,7 +119,7 @@ namespace UnityEngine
 			if (!Object.IsAlive(self)) return;
 			GameObject go = self.gameObject;
 			if (!Object.IsAlive(go) || !go.activeInHierarchy) return;
-			object arg = trigger ? (object)other : new Collision(self, other);
+			object arg = trigger ? other : new Collision(self, other);
 			EngineLoop.SendMessage(go, message, arg);
 			Rigidbody rb = self.attachedRigidbody;
 			if (rb != null && rb.gameObject != go && rb.gameObject.activeInHierarchy) EngineLoop.SendMessage(rb.gameObject, message, arg);
