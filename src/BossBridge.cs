@@ -56,12 +56,12 @@ public class BossBridge : MonoBehaviour
             // trigger point 2 in local z, the last part is forced on without its event.
             if (!colliders[3].enabled)
             {
-                Transform transform2 = triggerPoints[2];
-                Vector3 vector2 = this.transform.worldToLocalMatrix.MultiplyPoint(transform2.position);
+                Transform triggerPoint = triggerPoints[2];
+                Vector3 localTriggerPoint = this.transform.worldToLocalMatrix.MultiplyPoint(triggerPoint.position);
                 // Comparison is done in this object's local space, so "passed" means a lower local
                 // z than the trigger point regardless of world orientation.
-                float value2 = this.transform.worldToLocalMatrix.MultiplyPoint(Globals.player.transform.position).z;
-                if (value2 < vector2.z)
+                float playerLocalZ = this.transform.worldToLocalMatrix.MultiplyPoint(Globals.player.transform.position).z;
+                if (playerLocalZ < localTriggerPoint.z)
                 {
                     colliders[3].enabled = true;
                     animator.SetTrigger(_part4);
@@ -97,10 +97,10 @@ public class BossBridge : MonoBehaviour
         // colliders.
         if (playerInside && triggerCounter < colliders.Length)
         {
-            Transform transform2 = triggerPoints[triggerCounter];
-            Vector3 vector2 = this.transform.worldToLocalMatrix.MultiplyPoint(transform2.position);
-            float value2 = this.transform.worldToLocalMatrix.MultiplyPoint(Globals.player.transform.position).z;
-            if (value2 < vector2.z)
+            Transform triggerPoint = triggerPoints[triggerCounter];
+            Vector3 localTriggerPoint = this.transform.worldToLocalMatrix.MultiplyPoint(triggerPoint.position);
+            float playerLocalZ = this.transform.worldToLocalMatrix.MultiplyPoint(Globals.player.transform.position).z;
+            if (playerLocalZ < localTriggerPoint.z)
             {
                 colliders[triggerCounter].enabled = true;
                 if (triggerCounter == 0)
