@@ -105,9 +105,9 @@ public class BossBridgePoweredByOrbs : MonoBehaviour
 
         if (orbRobotKeyHoles.Length != 0)
         {
-            for (int num = 0; num < orbRobotKeyHoles.Length; num++)
+            for (int i = 0; i < orbRobotKeyHoles.Length; i++)
             {
-                orbRobotKeyHoles[num].transformToOrbContainerFinishedEvent += OrbBotHoleReady;
+                orbRobotKeyHoles[i].transformToOrbContainerFinishedEvent += OrbBotHoleReady;
             }
 
             // With robot keyholes, activation waits until every keyhole reports its transform
@@ -156,9 +156,9 @@ public class BossBridgePoweredByOrbs : MonoBehaviour
         // Retraction while walking only happens on an active bridge, with triggers enabled and the
         // player inside the trigger.
         bool allowBridgeRetract = bridgeActive && !bridgeTriggersDisabled && playerInside;
-        for (int num = 0, length = parts.Length; num < length; num++)
+        for (int i = 0, length = parts.Length; i < length; i++)
         {
-            parts[num].UpdatePart(allowBridgeRetract);
+            parts[i].UpdatePart(allowBridgeRetract);
         }
         
         if (useInteractiveAudio)
@@ -301,17 +301,17 @@ public class BossBridgePoweredByOrbs : MonoBehaviour
         {
             if (!waitForBotHolesReady || allBotHolesReady)
             {
-                int num = 0;
+                int filledKeyHoleCount = 0;
                 for (int j = 0; j < orbRobotKeyHoles.Length; j++)
                 {
                     // Like the deactivation check below, a missing OrbBot does not count.
                     if (orbRobotKeyHoles[j].GetOrbBot() != null && orbRobotKeyHoles[j].GetOrbBot().orbContainer.OrbFullyInPlace())
                     {
-                        num++;
+                        filledKeyHoleCount++;
                     }
                 }
 
-                if (num == orbRobotKeyHoles.Length)
+                if (filledKeyHoleCount == orbRobotKeyHoles.Length)
                 {
                     SetBridgeActive(true);
                     openOrbOrbSwitchCovers = true;
@@ -322,17 +322,17 @@ public class BossBridgePoweredByOrbs : MonoBehaviour
         // A debug activation keeps the bridge up even when keyholes are empty.
         if (bridgeActive && !_debugActivated)
         {
-            int num2 = 0;
+            int filledKeyHoleCount = 0;
             for (int k = 0; k < orbRobotKeyHoles.Length; k++)
             {
-                OrbBot orbBot2 = orbRobotKeyHoles[k].GetOrbBot();
-                if (orbBot2 != null && orbBot2.orbContainer.OrbFullyInPlace())
+                OrbBot orbBot = orbRobotKeyHoles[k].GetOrbBot();
+                if (orbBot != null && orbBot.orbContainer.OrbFullyInPlace())
                 {
-                    num2++;
+                    filledKeyHoleCount++;
                 }
             }
 
-            if (num2 < orbRobotKeyHoles.Length)
+            if (filledKeyHoleCount < orbRobotKeyHoles.Length)
             {
                 SetBridgeActive(false);
             }
