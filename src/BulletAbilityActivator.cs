@@ -90,11 +90,11 @@ public class BulletAbilityActivator : MonoBehaviour, iStompable
 		// several colliders; null entries are skipped.
 		for (int i = 0; i < triggers.Length; i++)
 		{
-			CollisionEvents obj = triggers[i];
-			if ((bool)obj)
+			CollisionEvents trigger = triggers[i];
+			if ((bool)trigger)
 			{
-				obj.OnTriggerEnterEvent += TriggerEnter;
-				obj.OnTriggerExitEvent += TriggerExit;
+				trigger.OnTriggerEnterEvent += TriggerEnter;
+				trigger.OnTriggerExitEvent += TriggerExit;
 			}
 		}
 		_lerpWeight_charge = new AnimUtils.LerpWeight(0f);
@@ -162,7 +162,7 @@ public class BulletAbilityActivator : MonoBehaviour, iStompable
 
 	private void Update()
 	{
-		bool flag = particlesUnlocked != null;
+		bool hasParticles = particlesUnlocked != null;
 		switch (state)
 		{
 		case State.AbilityLocked:
@@ -186,9 +186,9 @@ public class BulletAbilityActivator : MonoBehaviour, iStompable
 			turnedOffTimer += Time.deltaTime;
 			// InverseLerp over 0..1 fades to black in one second and clamps there afterwards.
 			float t = Mathf.InverseLerp(0f, 1f, turnedOffTimer);
-			Color value = Color.Lerp(currentColor, Color.black, t);
-			unlockedMaterialInstance.SetColor(emissionColorId, value);
-			unlockedMaterialInstance.SetColor(baseColorId, value);
+			Color fadedColor = Color.Lerp(currentColor, Color.black, t);
+			unlockedMaterialInstance.SetColor(emissionColorId, fadedColor);
+			unlockedMaterialInstance.SetColor(baseColorId, fadedColor);
 			break;
 		}
 		}
@@ -199,7 +199,7 @@ public class BulletAbilityActivator : MonoBehaviour, iStompable
 			if (state == State.Inside && Globals.bulletAbility.IsAiming)
 			{
 				_lerpWeight_charge.Start(1f, 1f);
-				if (!dontPlayParticles && flag)
+				if (!dontPlayParticles && hasParticles)
 				{
 					ParticleSystem.MainModule main = particlesUnlocked.main;
 					main.playOnAwake = true;
@@ -217,27 +217,27 @@ public class BulletAbilityActivator : MonoBehaviour, iStompable
 		{
 			_lerpWeight_fire.SetCurrentValue(1f);
 			_lerpWeight_fire.Start(0f, 3f);
-			if (flag)
+			if (hasParticles)
 			{
-				int num = particlesUnlocked.GetParticles(_currentParticles);
-				for (int i = 0; i < num; i++)
+				int particleCount = particlesUnlocked.GetParticles(_currentParticles);
+				for (int i = 0; i < particleCount; i++)
 				{
-					ref ParticleSystem.Particle reference = ref _currentParticles[i];
+					ref ParticleSystem.Particle particle = ref _currentParticles[i];
 					// The first 41 particles (indices 0..40) linger 0.5 to 1 second; all others
 					// are culled at once.
-					reference.remainingLifetime = ((i <= 40) ? Random.Range(0.5f, 1f) : 0f);
+					particle.remainingLifetime = ((i <= 40) ? Random.Range(0.5f, 1f) : 0f);
 				}
-				particlesUnlocked.SetParticles(_currentParticles, num);
+				particlesUnlocked.SetParticles(_currentParticles, particleCount);
 			}
 		}
-		if (flag)
+		if (hasParticles)
 		{
 			ParticleSystem.EmissionModule emission = particlesUnlocked.emission;
 			emission.rateOverTime = Mathf.Lerp(15f, 30f, _lerpWeight_inside.value);
 			ParticleSystem.VelocityOverLifetimeModule velocityOverLifetime = particlesUnlocked.velocityOverLifetime;
 			velocityOverLifetime.orbitalY = Mathf.Lerp(1f, 4f * orbitalSpeedFactor, _lerpWeight_inside.value);
-			ParticleSystem.MainModule main2 = particlesUnlocked.main;
-			main2.startLifetimeMultiplier = Mathf.Lerp(1f, 0.1f, _lerpWeight_fire.value);
+			ParticleSystem.MainModule main = particlesUnlocked.main;
+			main.startLifetimeMultiplier = Mathf.Lerp(1f, 0.1f, _lerpWeight_fire.value);
 			ParticleSystem.NoiseModule noise = particlesUnlocked.noise;
 			noise.strength = Mathf.Lerp(0.2f, 3f, _lerpWeight_fire.value);
 			ParticleSystem.LimitVelocityOverLifetimeModule limitVelocityOverLifetime = particlesUnlocked.limitVelocityOverLifetime;
@@ -570,8 +570,8 @@ public class BulletAbilityActivator : MonoBehaviour, iStompable
 			{
 				// Gizmo shows the flattened direction to each assisting target, drawn 8 units
 				// long.
-				Vector3 normalized = Vector3Extensions.Flattened(aimTarget.transform.position - position).normalized;
-				Gizmos.DrawLine(position, position + normalized * 8f);
+				Vector3 directionToTarget = Vector3Extensions.Flattened(aimTarget.transform.position - position).normalized;
+				Gizmos.DrawLine(position, position + directionToTarget * 8f);
 			}
 		}
 	}
