@@ -91,12 +91,12 @@ public class Ch1TransversiumPullContainer : MonoBehaviour
 			return;
 		}
 		Vector3 groundVelocity = -this.pullPhysicsOrb.GetGroundVelocity();
-		float num = Vector3.Dot(groundVelocity.normalized, this.pullCenter.forward);
+		float pullAlignment = Vector3.Dot(groundVelocity.normalized, this.pullCenter.forward);
 		Mathf.InverseLerp(2f, 3f, groundVelocity.magnitude);
-		Mathf.InverseLerp(0.86f, 0.95f, num);
+		Mathf.InverseLerp(0.86f, 0.95f, pullAlignment);
 		// Pull-back force grows as the pull direction turns away from the cart's forward: an
 		// alignment of 0.95 or more adds nothing, and 0.5 or less adds the full 1.2.
-		this.pullPhysicsOrb._pullBackScale = this.pullOrbStartPullForce + 1.2f * Mathf.InverseLerp(0.95f, 0.5f, num);
+		this.pullPhysicsOrb._pullBackScale = this.pullOrbStartPullForce + 1.2f * Mathf.InverseLerp(0.95f, 0.5f, pullAlignment);
 		this.stateTimer += Time.deltaTime;
 		if (!this.awakeAnimPlayed && this.stateTimer >= 0f)
 		{
@@ -119,23 +119,23 @@ public class Ch1TransversiumPullContainer : MonoBehaviour
 		}
 		this.stateTimer += Time.deltaTime;
 		Vector3 groundVelocity = -this.pullPhysicsOrb.GetGroundVelocity();
-		float num = Vector3.Dot(groundVelocity.normalized, this.pullCenter.forward);
+		float pullAlignment = Vector3.Dot(groundVelocity.normalized, this.pullCenter.forward);
 		// Target speed is 0 below 1.8 units per second and full at 2.5, scaled by alignment from
 		// 0.7 to 0.95, so a sideways pull barely moves the cart.
-		float num2 = Mathf.InverseLerp(1.8f, 2.5f, groundVelocity.magnitude);
-		num2 *= Mathf.InverseLerp(0.7f, 0.95f, num);
-		this.pullPhysicsOrb._pullBackScale = this.pullOrbStartPullForce + 1.2f * Mathf.InverseLerp(0.95f, 0.5f, num);
+		float targetMoveSpeed = Mathf.InverseLerp(1.8f, 2.5f, groundVelocity.magnitude);
+		targetMoveSpeed *= Mathf.InverseLerp(0.7f, 0.95f, pullAlignment);
+		this.pullPhysicsOrb._pullBackScale = this.pullOrbStartPullForce + 1.2f * Mathf.InverseLerp(0.95f, 0.5f, pullAlignment);
 		if (this.stateTimer > 0f)
 		{
 			// Slows at 2 units per second but speeds up at only 0.5, so the cart stops quickly and
 			// starts gently.
-			if (num2 < this.currentMoveSpeed)
+			if (targetMoveSpeed < this.currentMoveSpeed)
 			{
-				this.currentMoveSpeed = Mathf.MoveTowards(this.currentMoveSpeed, num2, Time.deltaTime * 2f);
+				this.currentMoveSpeed = Mathf.MoveTowards(this.currentMoveSpeed, targetMoveSpeed, Time.deltaTime * 2f);
 			}
 			else
 			{
-				this.currentMoveSpeed = Mathf.MoveTowards(this.currentMoveSpeed, num2, Time.deltaTime * 0.5f);
+				this.currentMoveSpeed = Mathf.MoveTowards(this.currentMoveSpeed, targetMoveSpeed, Time.deltaTime * 0.5f);
 			}
 		}
 		// The extra collider stays until the cart is more than 6.1 units away on the flat plane.
@@ -181,10 +181,10 @@ public class Ch1TransversiumPullContainer : MonoBehaviour
 		if (!Mathf.Approximately(this.currentMoveSpeed, this.previousMoveSpeed))
 		{
 			// Rumble toggles only when speed crosses 0.05, so it is not restarted every frame.
-			bool flag = this.currentMoveSpeed >= 0.05f;
-			if (flag != this.isRumbleActive)
+			bool shouldRumble = this.currentMoveSpeed >= 0.05f;
+			if (shouldRumble != this.isRumbleActive)
 			{
-				this.isRumbleActive = flag;
+				this.isRumbleActive = shouldRumble;
 				if (this.isRumbleActive)
 				{
 					RumbleManager.Rumble(this.rumbleMoving, base.gameObject, false);
