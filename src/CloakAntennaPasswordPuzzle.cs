@@ -109,7 +109,7 @@ public class CloakAntennaPasswordPuzzle : MonoBehaviour
 
             for (int i = 0; i < _cloakers.Length; i++)
             {
-                _cloakers[i].cloakify = Mathf.MoveTowards(_cloakers[i].cloakify, (float)(_isCloaked ? 1 : 0), Time.deltaTime*1.4f);
+                _cloakers[i].cloakify = Mathf.MoveTowards(_cloakers[i].cloakify, (_isCloaked ? 1 : 0), Time.deltaTime*1.4f);
                 // An inactive symbol starts shrinking once it is fully cloaked. Its renderers are
                 // hidden when the shrink finishes.
                 if (!isActive && _cloakers[i].cloakify == 1.0f && _deactivateTimer < 0.0f)
