@@ -22,9 +22,9 @@ public class CloakWorldRetractingBridge : MonoBehaviour
 	{
 		this.retractFinished = true;
 		this.door.enabled = true;
-		float num = 1f;
+		float retractProgress = 1f;
 		// Same end scale as a finished retract: x at half, 1 - 0.5 * 1 = 0.5.
-		base.transform.localScale = new Vector3(1f - 0.5f * num, 1f, 1f);
+		base.transform.localScale = new Vector3(1f - 0.5f * retractProgress, 1f, 1f);
 	}
 
 	private void Update()
