@@ -89,8 +89,8 @@ public class CustomCam_BotAndCloakPuzzle : MonoBehaviour
         {
             // The bot's side offset grows from 0 to 2 as it moves 0 to 20 units along the local x
             // of customOverride_locX.
-            float num = Mathf.InverseLerp(0f, 20f, x);
-            customBotCameraLogic.offsetX = num * 2f;
+            float botSideFrac = Mathf.InverseLerp(0f, 20f, x);
+            customBotCameraLogic.offsetX = botSideFrac * 2f;
         }
         else
         {
@@ -138,13 +138,13 @@ public class CustomCam_BotAndCloakPuzzle : MonoBehaviour
         if (lookLeftActive)
         {
             camActiveTimer += Time.deltaTime;
-            float num = Mathf.InverseLerp(0f, camTranslateTime, camActiveTimer);
+            float camTranslateFrac = Mathf.InverseLerp(0f, camTranslateTime, camActiveTimer);
             float x = base.transform.worldToLocalMatrix.MultiplyPoint(Globals.player.transform.position).x;
             // The look-left offset fades as the player moves from fadeOutDist to 0 along the local
             // x of this object; at 0 it ends for good.
-            float num2 = Mathf.InverseLerp(fadeOutDist, 0f, x);
-            cameraTransPivot.externalOffset2 = Vector3.left * 2f * num * num2;
-            if (num2 <= 0f)
+            float lookLeftFade = Mathf.InverseLerp(fadeOutDist, 0f, x);
+            cameraTransPivot.externalOffset2 = Vector3.left * 2f * camTranslateFrac * lookLeftFade;
+            if (lookLeftFade <= 0f)
             {
                 lookLeftTerminated = true;
             }
