@@ -51,10 +51,10 @@ public class CustomCam_BulTel05_EggExtraPivot : MonoBehaviour
             frac = Mathf.MoveTowards(frac, 0f, Time.deltaTime * 0.33f);
         }
         // Lift height fraction: 0 at the pivot, 1 at liftDist above it in the pivot's local y.
-        float num = Mathf.InverseLerp(0f, liftDist, lookMoreUpWhenBotUpOnLiftTransform.worldToLocalMatrix.MultiplyPoint(eggTransform.position).y);
+        float liftHeightFrac = Mathf.InverseLerp(0f, liftDist, lookMoreUpWhenBotUpOnLiftTransform.worldToLocalMatrix.MultiplyPoint(eggTransform.position).y);
         // The extra lift look-up only applies while frac is above 0, so it fades out together with
         // the egg-up state.
-        camPivot.translateOffset3 = Vector3.forward * lookUpAmount * Mathf.SmoothStep(0f, 1f, frac) + Vector3.forward * lookUpAmountLift * num * frac;
-        camPivot.zoomOffset3 = 0.2f * num * frac;
+        camPivot.translateOffset3 = Vector3.forward * lookUpAmount * Mathf.SmoothStep(0f, 1f, frac) + Vector3.forward * lookUpAmountLift * liftHeightFrac * frac;
+        camPivot.zoomOffset3 = 0.2f * liftHeightFrac * frac;
     }
 }
