@@ -91,8 +91,8 @@ public class EdgeTrigger : MonoBehaviour
         // Dividing by the cosine lengthens the offset along edgeUp so its component along the
         // normal equals normalLength. At 60 degrees, 0.5 becomes 1.0. At 90 degrees the cosine is
         // 0.
-        float num = normalLength / Mathf.Cos(angle * ((float)Math.PI / 180f));
-        return GetEdgePosition() + edgeUp * num;
+        float edgeOffsetLength = normalLength / Mathf.Cos(angle * ((float)Math.PI / 180f));
+        return GetEdgePosition() + edgeUp * edgeOffsetLength;
     }
 
     public Vector3 GetEdgeUp()
@@ -117,11 +117,11 @@ public class EdgeTrigger : MonoBehaviour
     public float GetEdgeFraction(Vector3 posOnSurface, Vector3 surfaceUp, float colliderRadius)
     {
         Vector3 edgePositionNormalOffset = GetEdgePositionNormalOffset(surfaceUp, colliderRadius);
-        Vector3 vector = posOnSurface - edgePositionNormalOffset;
+        Vector3 edgeToPos = posOnSurface - edgePositionNormalOffset;
         Vector3 edgeRight = GetEdgeRight();
-        Vector3 vector2 = edgePositionNormalOffset + Vector3.Project(vector, edgeRight);
-        Debug.DrawLine(vector2, posOnSurface, Color.black);
-        return Mathf.Clamp01(Vector3.Distance(vector2, posOnSurface) / fractionDistance);
+        Vector3 pointOnEdgeLine = edgePositionNormalOffset + Vector3.Project(edgeToPos, edgeRight);
+        Debug.DrawLine(pointOnEdgeLine, posOnSurface, Color.black);
+        return Mathf.Clamp01(Vector3.Distance(pointOnEdgeLine, posOnSurface) / fractionDistance);
     }
 
     public float GetSide(Vector3 pos)
@@ -203,12 +203,12 @@ public class EdgeTrigger : MonoBehaviour
     private void CalculateEdge()
     {
         Vector3 surfacePos = GetSurfacePos(1f);
-        Vector3 surfacePos2 = GetSurfacePos(-1f);
+        Vector3 otherSurfacePos = GetSurfacePos(-1f);
         Vector3 surfaceUp = GetSurfaceUp(1f);
-        Vector3 surfaceUp2 = GetSurfaceUp(-1f);
+        Vector3 otherSurfaceUp = GetSurfaceUp(-1f);
         // Bisector of the two normals. Surfaces at 90 degrees give 45 degrees from each. Opposite
         // normals sum to zero.
-        edgeUp = ((surfaceUp + surfaceUp2) * 0.5f).normalized;
+        edgeUp = ((surfaceUp + otherSurfaceUp) * 0.5f).normalized;
         // When edgeUp is horizontal, edgeRight is set to world down instead of using the cross
         // product.
         if (Mathf.Abs(Vector3.Dot(edgeUp, Vector3.up)) < 0.001f)
@@ -223,25 +223,25 @@ public class EdgeTrigger : MonoBehaviour
         // Perpendicular to surface A's normal, so this direction lies in surface A's plane, across
         // the edge.
         Vector3 planeB = Vector3.Cross(edgeRight, surfaceUp).normalized;
-        MathUtils.LinePlaneIntersection(ref edgePos, surfacePos, planeB, surfaceUp2, surfacePos2);
+        MathUtils.LinePlaneIntersection(ref edgePos, surfacePos, planeB, otherSurfaceUp, otherSurfacePos);
         Vector3 lineDirection = (edgePos - surfacePos).normalized;
         // The point curveDistance back from the edge toward surface A, where the arc meets that
         // surface.
-        Vector3 vector = edgePos - lineDirection * curveDistance;
+        Vector3 arcStartPos = edgePos - lineDirection * curveDistance;
         float angle = Vector3.Angle(surfaceUp, edgeUp);
         float offsetLength = 0.5f;
         // The same cosine lift as GetEdgePositionNormalOffset. With surfaces at 90 degrees the
         // angle is 45, so 0.5 becomes about 0.707.
         float edgeOffsetLength = offsetLength / Mathf.Cos(angle * ((float)Math.PI / 180f));
         Vector3 edgeOffsetPos = edgePos + edgeUp * edgeOffsetLength;
-        Vector3 surfaceOffsetPos = vector + surfaceUp * offsetLength;
+        Vector3 surfaceOffsetPos = arcStartPos + surfaceUp * offsetLength;
         // The span that GetEdgeFraction maps onto 0..1.
         fractionDistance = Vector3.Distance(surfaceOffsetPos, edgeOffsetPos);
-        MathUtils.LinePlaneIntersection(ref edgePivot, vector, surfaceUp, edgeForward, edgePos);
-        float num = Vector3.Dot(edgeUp, (edgePos - edgePivot).normalized);
+        MathUtils.LinePlaneIntersection(ref edgePivot, arcStartPos, surfaceUp, edgeForward, edgePos);
+        float pivotToEdgeDot = Vector3.Dot(edgeUp, (edgePos - edgePivot).normalized);
         // The sign is positive when the edge lies above the pivot along edgeUp and negative when
         // below. The gizmo draws these red and yellow.
-        curveRadius = Vector3.Distance(edgePivot, vector) * Mathf.Sign(num);
+        curveRadius = Vector3.Distance(edgePivot, arcStartPos) * Mathf.Sign(pivotToEdgeDot);
     }
 
     private void FindSurfaces()
@@ -269,21 +269,21 @@ public class EdgeTrigger : MonoBehaviour
         }
         // Surface B mirrors A: cast from local (0.5, 0, 0) along -up, then from (0.5, -0.5, 0)
         // along -right.
-        if (!Physics.Raycast(hitInfo: out var hitInfo2, origin: base.transform.TransformPoint(Vector3.right * 0.5f),
+        if (!Physics.Raycast(hitInfo: out var hitInfoB, origin: base.transform.TransformPoint(Vector3.right * 0.5f),
                 direction: -base.transform.up, maxDistance: maxDistance, layerMask: mask,
                 queryTriggerInteraction: QueryTriggerInteraction.Ignore))
         {
-            Physics.Raycast(hitInfo: out hitInfo2,
+            Physics.Raycast(hitInfo: out hitInfoB,
                 origin: base.transform.TransformPoint(Vector3.right * 0.5f + Vector3.down * 0.5f),
                 direction: -base.transform.right, maxDistance: maxDistance, layerMask: mask,
                 queryTriggerInteraction: QueryTriggerInteraction.Ignore);
         }
-        if ((bool)hitInfo2.collider)
+        if ((bool)hitInfoB.collider)
         {
-            surfacePosB = hitInfo2.point;
-            surfaceUpB = hitInfo2.normal;
+            surfacePosB = hitInfoB.point;
+            surfaceUpB = hitInfoB.normal;
         }
-        if ((bool)hitInfo.collider && (bool)hitInfo2.collider)
+        if ((bool)hitInfo.collider && (bool)hitInfoB.collider)
         {
             surfacesValid = true;
         }
@@ -320,28 +320,28 @@ public class EdgeTrigger : MonoBehaviour
                 Gizmos.color = Color.green;
                 Gizmos.DrawLine(edgePos, edgePos + edgeUp * 2f);
                 Gizmos.color = Color.magenta;
-                Vector3 normalized = (edgePos - surfacePosA).normalized;
-                Vector3 vector3 = edgePos - normalized * curveDistance;
-                Debug.DrawLine(vector3, vector3 + surfaceUpA, Color.magenta);
-                Vector3 vector4 = edgePos + (surfacePosB - edgePos).normalized * curveDistance;
-                Debug.DrawLine(vector4, vector4 + surfaceUpB, Color.magenta);
+                Vector3 fromSurfaceA = (edgePos - surfacePosA).normalized;
+                Vector3 arcStartA = edgePos - fromSurfaceA * curveDistance;
+                Debug.DrawLine(arcStartA, arcStartA + surfaceUpA, Color.magenta);
+                Vector3 arcStartB = edgePos + (surfacePosB - edgePos).normalized * curveDistance;
+                Debug.DrawLine(arcStartB, arcStartB + surfaceUpB, Color.magenta);
                 Color color = ((Vector3.Dot(edgeUp, (edgePos - edgePivot).normalized) > 0f)
                     ? Color.red
                     : Color.yellow);
-                Debug.DrawLine(edgePivot, vector3, Color.magenta);
-                Debug.DrawLine(edgePivot, vector4, Color.magenta);
-                Vector3 vector5 = vector3 - edgePivot;
-                float num = 5f;
+                Debug.DrawLine(edgePivot, arcStartA, Color.magenta);
+                Debug.DrawLine(edgePivot, arcStartB, Color.magenta);
+                Vector3 pivotToArcStart = arcStartA - edgePivot;
+                float stepDegrees = 5f;
                 // Steps of 5 degrees give 72 segments, drawing the full circle through the arc's
                 // start point.
-                int num2 = Mathf.CeilToInt(360f / num);
-                Vector3 lineStart = edgePivot + vector5;
-                for (int num3 = num2; num3 >= 0; num3--)
+                int stepCount = Mathf.CeilToInt(360f / stepDegrees);
+                Vector3 lineStart = edgePivot + pivotToArcStart;
+                for (int i = stepCount; i >= 0; i--)
                 {
-                    Vector3 rotatedOffset = Quaternion.AngleAxis((float)num3 * num, edgeRight) * vector5;
-                    Vector3 vector6 = edgePivot + rotatedOffset;
-                    Debug.DrawLine(lineStart, vector6, color);
-                    lineStart = vector6;
+                    Vector3 rotatedOffset = Quaternion.AngleAxis(i * stepDegrees, edgeRight) * pivotToArcStart;
+                    Vector3 lineEnd = edgePivot + rotatedOffset;
+                    Debug.DrawLine(lineStart, lineEnd, color);
+                    lineStart = lineEnd;
                 }
             }
         }
