@@ -30,10 +30,10 @@ public class EndingCliffViewCulling : MonoBehaviour
 		{
 			twoLiftsLoaded = false;
 		}
-		bool flag = !twoLiftsLoaded;
-		if (flag != target.activeSelf)
+		bool showTarget = !twoLiftsLoaded;
+		if (showTarget != target.activeSelf)
 		{
-			target.SetActive(flag);
+			target.SetActive(showTarget);
 		}
 	}
 }
