@@ -120,8 +120,8 @@ public class KeyKillerStalk : MonoBehaviour
 			keyKillerStalkGroup.matInstance.SetColor(FogColor, pedestalOffColor);
 		}
 		myAnimators = GetComponentsInChildren<Animator>(includeInactive: true);
-		float value = Random.Range(0f, 1f);
-		int num = Animator.StringToHash("CycleOffset");
+		float cycleOffset = Random.Range(0f, 1f);
+		int cycleOffsetHash = Animator.StringToHash("CycleOffset");
 		for (int i = 0; i < myAnimators.Length; i++)
 		{
 			// Animators are set to keep state even when inactive, but only active ones get the
@@ -133,15 +133,15 @@ public class KeyKillerStalk : MonoBehaviour
 			}
 			for (int j = 0; j < myAnimators[i].parameterCount; j++)
 			{
-				if (myAnimators[i].parameters[j].nameHash == num)
+				if (myAnimators[i].parameters[j].nameHash == cycleOffsetHash)
 				{
-					myAnimators[i].SetFloat(num, value);
+					myAnimators[i].SetFloat(cycleOffsetHash, cycleOffset);
 					break;
 				}
 			}
 		}
 		// A separate random value from CycleOffset feeds the _random parameter.
-		float value2 = Random.Range(0f, 1f);
+		float randomValue = Random.Range(0f, 1f);
 		for (int k = 0; k < myAnimators.Length; k++)
 		{
 			Animator animator = myAnimators[k];
@@ -154,7 +154,7 @@ public class KeyKillerStalk : MonoBehaviour
 			{
 				if (myAnimators[k].parameters[l].nameHash == _random)
 				{
-					myAnimators[k].SetFloat(_random, value2);
+					myAnimators[k].SetFloat(_random, randomValue);
 					break;
 				}
 			}
@@ -202,9 +202,9 @@ public class KeyKillerStalk : MonoBehaviour
 			translateTimer += Time.deltaTime;
 			// The extra slide waits six seconds and then eases along world forward over seven
 			// more.
-			float value = Mathf.InverseLerp(6f, 13f, translateTimer);
-			value = Mathf.SmoothStep(0f, 1f, value);
-			extraTranslateTransform.position = startPos + Vector3.forward * (flyOffExtraTranslate * value);
+			float translateFrac = Mathf.InverseLerp(6f, 13f, translateTimer);
+			translateFrac = Mathf.SmoothStep(0f, 1f, translateFrac);
+			extraTranslateTransform.position = startPos + Vector3.forward * (flyOffExtraTranslate * translateFrac);
 		}
 	}
 
@@ -271,10 +271,10 @@ public class KeyKillerStalk : MonoBehaviour
 		{
 			blinkTimer += Time.deltaTime;
 			// The fade waits one second after the amber goes and then runs for 1.75 seconds.
-			float value = Mathf.InverseLerp(1f, 2.75f, blinkTimer);
-			keyKillerStalkGroup.matInstance.SetColor(BaseColor, Color.Lerp(startColor1, Color.black, value));
-			keyKillerStalkGroup.matInstance.SetColor(FogColor, Color.Lerp(startColor2, pedestalOffColor, value));
-			if (value >= 1f)
+			float fadeFrac = Mathf.InverseLerp(1f, 2.75f, blinkTimer);
+			keyKillerStalkGroup.matInstance.SetColor(BaseColor, Color.Lerp(startColor1, Color.black, fadeFrac));
+			keyKillerStalkGroup.matInstance.SetColor(FogColor, Color.Lerp(startColor2, pedestalOffColor, fadeFrac));
+			if (fadeFrac >= 1f)
 			{
 				blinkFinished = true;
 			}
