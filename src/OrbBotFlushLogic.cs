@@ -14,19 +14,19 @@ public class OrbBotFlushLogic : MonoBehaviour
 		this._ringAnimators = this.ringParentTransform.GetComponentsInChildren<Animator>();
 		this._ringPositions = new Vector3[this._ringAnimators.Length];
 		this._ringsStarted = new bool[this._ringAnimators.Length];
-		int num = Animator.StringToHash("offset");
+		int offsetHash = Animator.StringToHash("offset");
 		for (int i = 0; i < this._ringAnimators.Length; i++)
 		{
 			this._ringPositions[i] = this._ringAnimators[i].transform.position;
 			// Staggers the ring animations by index; with 4 rings, ring 1 gets offset Repeat(1.5,
 			// 1) = 0.5 and ring 2 gets Repeat(1.0, 1) = 0.
-			float num2 = (float)i / (float)this._ringAnimators.Length;
-			this._ringAnimators[i].SetFloat(num, Mathf.Repeat((1f - num2) * 2f, 1f));
+			float ringFraction = (float)i / this._ringAnimators.Length;
+			this._ringAnimators[i].SetFloat(offsetHash, Mathf.Repeat((1f - ringFraction) * 2f, 1f));
 		}
 		// Keeps the pipe pose when the object is disabled and animates it while off screen, so the
 		// timed sequence stays in step.
-		bool flag = true;
-		this.pipeAnimator.keepAnimatorStateOnDisable = flag;
+		bool keepStateOnDisable = true;
+		this.pipeAnimator.keepAnimatorStateOnDisable = keepStateOnDisable;
 		this.pipeAnimator.cullingMode = AnimatorCullingMode.AlwaysAnimate;
 		this.pipeAnimator.Play("RobotFlushPipe_Dormant");
 		this.pipeAnimator.Play("RobotFlushPipe_AdditiveIdle", 1, 0f);
@@ -86,10 +86,10 @@ public class OrbBotFlushLogic : MonoBehaviour
 				{
 					if (!this._ringsStarted[i])
 					{
-						Vector3 vector = this.followTransform.position - this._ringPositions[i];
+						Vector3 ringToFollow = this.followTransform.position - this._ringPositions[i];
 						// A ring plays Pass once, when the follow point comes within 2 units of it
 						// (squared distance 4).
-						if (vector.sqrMagnitude <= 4f)
+						if (ringToFollow.sqrMagnitude <= 4f)
 						{
 							this._ringAnimators[i].CrossFadeInFixedTime(this._animID_Pass, 0.2f);
 							this._ringsStarted[i] = true;
