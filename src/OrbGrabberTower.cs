@@ -134,8 +134,7 @@ public class OrbGrabberTower : MonoBehaviour
 		{
 			animators = GetComponentsInChildren<Animator>();
 		}
-		Animator[] array = animators;
-		foreach (Animator animator in array)
+		foreach (Animator animator in animators)
 		{
 			animator.keepAnimatorStateOnDisable = true;
 		}
@@ -157,7 +156,7 @@ public class OrbGrabberTower : MonoBehaviour
 			animators[j].Play(Anims.GetTowerIdle(j - _animIndexOffset));
 			// Each member's offset lags its lower neighbour by 0.125 of a cycle, wrapped into
 			// 0..1, so the stack sways as a wave.
-			animators[j].SetFloat(Anims.Offset, Mathf.Repeat(_animTowerOffset - (float)j * 0.125f, 1f));
+			animators[j].SetFloat(Anims.Offset, Mathf.Repeat(_animTowerOffset - j * 0.125f, 1f));
 		}
 		if ((bool)keySpawnPoint)
 		{
@@ -229,12 +228,12 @@ public class OrbGrabberTower : MonoBehaviour
 		{
 			return;
 		}
-		bool flag = false;
+		bool isPlayerWithoutOrb = false;
 		if (coll == Globals.player.collider)
 		{
-			flag = Globals.player.GetCarriedOrb() == null;
+			isPlayerWithoutOrb = Globals.player.GetCarriedOrb() == null;
 		}
-		if (flag)
+		if (isPlayerWithoutOrb)
 		{
 			ChangeState(State.WaitForLaunch);
 		}
@@ -254,7 +253,7 @@ public class OrbGrabberTower : MonoBehaviour
 			for (int l = 0; l < animators.Length; l++)
 			{
 				// Member l reacts once after l*0.12 s, e.g. the fourth member at 0.36 s.
-				if (!_hasReacted[l] && !(_stateTimer < (float)l * 0.12f))
+				if (!_hasReacted[l] && !(_stateTimer < l * 0.12f))
 				{
 					animators[l].CrossFadeInFixedTime(Anims.GetTowerReact(l - _animIndexOffset), 0.05f);
 					_hasReacted[l] = true;
@@ -294,18 +293,18 @@ public class OrbGrabberTower : MonoBehaviour
 					animators[k].CrossFadeInFixedTime(Anims.GetTowerIdle(k + 1 - _animIndexOffset), 1.5f);
 				}
 			}
-			float value = Mathf.InverseLerp(0f, flyTime, _stateTimer);
-			value = flyCurve.Evaluate(value);
+			float flyProgress = Mathf.InverseLerp(0f, flyTime, _stateTimer);
+			flyProgress = flyCurve.Evaluate(flyProgress);
 			// Blend weight reaches 1 after 4 s, easing from the launch position onto the path
 			// instead of snapping to it.
-			_orbGrabberFlyerTransform.position = Vector3.Lerp(_flyStartPos, flyPath.GetPosition(value), _stateTimer * 0.25f);
+			_orbGrabberFlyerTransform.position = Vector3.Lerp(_flyStartPos, flyPath.GetPosition(flyProgress), _stateTimer * 0.25f);
 			float t = Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0f, 5f, _stateTimer));
 			float t2 = Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0f, 25f, _stateTimer));
 			// Two full spins on x and y: one over the first 5 s and one spread over 25 s.
 			_orbGrabberFlyerTransform.localRotation = Quaternion.Euler(_startEuler.x + t * 360f + t2 * 360f, _startEuler.y + t * 360f + t2 * 360f, _startEuler.z);
 			// Finish depends on the curve output reaching 1, so flyCurve must end at 1 or the
 			// flight never ends.
-			if (!(value < 1f))
+			if (!(flyProgress < 1f))
 			{
 				Audio.Stop(audFlight, this);
 				ChangeState(State.Finished);
@@ -323,12 +322,12 @@ public class OrbGrabberTower : MonoBehaviour
 			{
 				continue;
 			}
-			int num = i - 1;
-			Transform obj = orbGrabberTransforms[i];
-			Transform obj2 = orbGrabberStackTransforms[num];
-			Vector3 up = orbGrabberStackTransforms[num].up;
-			obj.position = obj2.position + up * 1.3f;
-			orbGrabberTransforms[i].rotation = orbGrabberStackTransforms[num].rotation;
+			int belowIndex = i - 1;
+			Transform grabberTransform = orbGrabberTransforms[i];
+			Transform belowStackTransform = orbGrabberStackTransforms[belowIndex];
+			Vector3 up = orbGrabberStackTransforms[belowIndex].up;
+			grabberTransform.position = belowStackTransform.position + up * 1.3f;
+			orbGrabberTransforms[i].rotation = orbGrabberStackTransforms[belowIndex].rotation;
 		}
 	}
 }
