@@ -24,18 +24,18 @@ public class OrbGrabberTowerForSwitch : MonoBehaviour
 
 	private void Start()
 	{
-		_timeOffset = Random.Range(0f, 8f);
+		_timeOffset = Random.Range(0f, cycleDuration);
 	}
 
 	private void Update()
 	{
 		// One full sway every 8 s; the random offset desynchronises several towers.
-		float num = (Time.time + _timeOffset) * 3.1415927f * 2f / 8f;
+		float swayPhase = (Time.time + _timeOffset) * Mathf.PI * 2f / cycleDuration;
 		for (int i = 0; i < pivots.Length; i++)
 		{
 			// Each pivot lags by 0.125 rad, and pivots after the first are pinned to the previous
 			// top so the stack stays joined.
-			float z = Mathf.Sin(num - (float)i * 0.125f) * _swayAmount[i];
+			float z = Mathf.Sin(swayPhase - i * 0.125f) * _swayAmount[i];
 			pivots[i].localRotation = Quaternion.Euler(0f, 0f, z);
 			if (i > 0)
 			{
