@@ -91,8 +91,8 @@ public class OrbPoweredBridge : MonoBehaviour
 				UniverseEvent.Trigger(evtDeactivate, this, "evtDeactivate");
 			}
 		}
-		float num = scaleAnimCurve.Evaluate(scaleFrac);
-		animator.SetFloat(_normalizedTime, num);
+		float normalizedTime = scaleAnimCurve.Evaluate(scaleFrac);
+		animator.SetFloat(_normalizedTime, normalizedTime);
 		// Half-extended is the threshold: above it the doors become triggers and the nav obstacle
 		// is dropped so the bridge is walkable; below it both block. doors must hold at least one
 		// collider.
