@@ -80,7 +80,7 @@ public class OrbRobotCocoonHandler : MonoBehaviour
         {
             // Scrolls the emissive texture offset at 0.2 per second. Slot i lags by i/7, for
             // example slot 1 is offset by 6/7.
-            _materials[i].SetVector(EmissiveTexture_ST, new Vector4(1f, 0.25f, 0f, Mathf.Repeat(frac + (1f - (float)i / (float)_materials.Length), 1f)));
+            _materials[i].SetVector(EmissiveTexture_ST, new Vector4(1f, 0.25f, 0f, Mathf.Repeat(frac + (1f - (float)i / _materials.Length), 1f)));
         }
         for (int i = 0; i < times.Length; i++)
         {
