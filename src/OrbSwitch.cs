@@ -136,13 +136,13 @@ public class OrbSwitch : MonoBehaviour
 		{
 			// Slots are nulled after destroying so a second pass never touches a destroyed
 			// material.
-			for (int num = cableBaseMaterialInstances.Length - 1; num >= 0; num--)
+			for (int i = cableBaseMaterialInstances.Length - 1; i >= 0; i--)
 			{
-				Material material = cableBaseMaterialInstances[num];
+				Material material = cableBaseMaterialInstances[i];
 				if (material != null)
 				{
 					Object.Destroy(material);
-					cableBaseMaterialInstances[num] = null;
+					cableBaseMaterialInstances[i] = null;
 				}
 			}
 		}
@@ -203,25 +203,25 @@ public class OrbSwitch : MonoBehaviour
 		{
 			// Target is the orb colour pushed 20% toward white, blended from the authored ring
 			// colour by alpha.
-			Color b = Color.Lerp(lastColorInSwitch, Color.white, 0.2f);
-			Color color = Color.Lerp(ringStartColor, b, currentRingAlpha);
+			Color targetColor = Color.Lerp(lastColorInSwitch, Color.white, 0.2f);
+			Color color = Color.Lerp(ringStartColor, targetColor, currentRingAlpha);
 			color.a = currentRingAlpha * ringAlphaScale;
 			ringMaterialInstance.color = color;
 			if (lampMatInstance != null)
 			{
 				lampMatInstance.color = Color.Lerp(Color.black, lastColorInSwitch * 1.25f, currentRingAlpha);
-				Color color2 = Color.Lerp(Color.black, lastColorInSwitch * 1.25f, currentRingAlpha);
-				color2.a = 0.55f * currentRingAlpha;
-				lampQuadMatInstance.color = color2;
+				Color lampQuadColor = Color.Lerp(Color.black, lastColorInSwitch * 1.25f, currentRingAlpha);
+				lampQuadColor.a = 0.55f * currentRingAlpha;
+				lampQuadMatInstance.color = lampQuadColor;
 			}
 			previousRingAlpha = currentRingAlpha;
 		}
 		if (Mathf.Abs(currentCableAlpha - previousCableAlpha) > Mathf.Epsilon)
 		{
-			Color b2 = Color.Lerp(lastColorInSwitch, Color.white, 0.2f);
-			Color color3 = Color.Lerp(ringStartColor, b2, currentCableAlpha);
-			color3.a = currentCableAlpha * ringAlphaScale;
-			cableMaterialInstance.color = color3;
+			Color targetColor = Color.Lerp(lastColorInSwitch, Color.white, 0.2f);
+			Color cableColor = Color.Lerp(ringStartColor, targetColor, currentCableAlpha);
+			cableColor.a = currentCableAlpha * ringAlphaScale;
+			cableMaterialInstance.color = cableColor;
 			previousCableAlpha = currentCableAlpha;
 		}
 		// Scrolling freezes while empty; the ramp restarts from zero on the next orb.
