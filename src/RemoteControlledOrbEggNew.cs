@@ -1068,7 +1068,7 @@ public class RemoteControlledOrbEggNew: MonoBehaviour
 		{
 			Audio.Play(springAud, this);
 			springAudioCooldownActive = true;
-			currentCooldownCount = springAudioCooldownTimeMS + Random.Range(0f, (float)maxRandomCooldownAddMS);
+			currentCooldownCount = springAudioCooldownTimeMS + Random.Range(0f, maxRandomCooldownAddMS);
 		}
 		
 		Vector3 newRot = springEulerAngles;
