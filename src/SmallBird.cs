@@ -126,12 +126,12 @@ public class SmallBird : MonoBehaviour
 		{
 			turnAngle *= Mathf.Sign(Random.Range(1f, -1f));
 		}
-		float value = Random.Range(0f, 1f);
-		if (value > 0.7f)
+		float idleBlendRoll = Random.Range(0f, 1f);
+		if (idleBlendRoll > 0.7f)
 		{
 			animator.SetFloat(_idleBlend, 1f);
 		}
-		else if (value < 0.15f)
+		else if (idleBlendRoll < 0.15f)
 		{
 			animator.SetFloat(_idleBlend, 2f);
 		}
@@ -166,23 +166,23 @@ public class SmallBird : MonoBehaviour
 		flyDir = Vector3.RotateTowards(flyDir, (base.transform.position - Globals.player.transform.position).normalized, Random.Range(0.4f, 0.65f) * 3f, 0.0001f);
 		flyDir.y = 0.5f;
 		flyDir.Normalize();
-		Vector3 vector = new Vector3(Mathf.Sign(Random.Range(-1f, 1f)) * Random.Range(0.25f, 0.75f), 0f, Mathf.Sign(Random.Range(-1f, 1f)) * Random.Range(0.25f, 0.75f));
+		Vector3 sidewaysOffset = new Vector3(Mathf.Sign(Random.Range(-1f, 1f)) * Random.Range(0.25f, 0.75f), 0f, Mathf.Sign(Random.Range(-1f, 1f)) * Random.Range(0.25f, 0.75f));
 		if ((bool)avoidPoint)
 		{
 			Vector3 to = new Vector3(flyDir.x, 0f, flyDir.z);
-			Vector3 normalized = avoidPoint.position - base.transform.position;
-			normalized.y = 0f;
-			normalized.Normalize();
+			Vector3 toAvoidPoint = avoidPoint.position - base.transform.position;
+			toAvoidPoint.y = 0f;
+			toAvoidPoint.Normalize();
 			// A heading within 55 degrees of the avoid point is swung away from it.
-			if (Mathf.Abs(Vector3.SignedAngle(to, normalized, Vector3.up)) < 55f)
+			if (Mathf.Abs(Vector3.SignedAngle(to, toAvoidPoint, Vector3.up)) < 55f)
 			{
-				to = Vector3.RotateTowards(to, -normalized, 0.85f, 1f);
+				to = Vector3.RotateTowards(to, -toAvoidPoint, 0.85f, 1f);
 			}
 			flyDir.x = to.x;
 			flyDir.z = to.z;
 		}
 		// The random sideways offset gives the direction the flight slowly curves toward.
-		flyDirRotateTo = flyDir + vector;
+		flyDirRotateTo = flyDir + sidewaysOffset;
 		flyDirRotateTo.y = 0f;
 		flyDirRotateTo.Normalize();
 		flyDirRotateTo.y = flyDir.y;
@@ -198,17 +198,17 @@ public class SmallBird : MonoBehaviour
 	{
 		timer += Time.deltaTime;
 		// Speed rises from 15 to 25 over 1.25 seconds.
-		float num = Mathf.Lerp(15f, 25f, timer * 0.8f);
-		base.transform.position += flyDir * num * Time.deltaTime;
+		float flySpeed = Mathf.Lerp(15f, 25f, timer * 0.8f);
+		base.transform.position += flyDir * flySpeed * Time.deltaTime;
 		// Climbs for the first second up to y 0.6, then sinks to no lower than 0.1.
 		if (timer < 1f)
 		{
-			flyDir.y += 0.01f * Time.deltaTime * num;
+			flyDir.y += 0.01f * Time.deltaTime * flySpeed;
 			flyDir.y = Mathf.Min(0.6f, flyDir.y);
 		}
 		else
 		{
-			flyDir.y -= 0.01f * Time.deltaTime * num;
+			flyDir.y -= 0.01f * Time.deltaTime * flySpeed;
 			flyDir.y = Mathf.Max(0.1f, flyDir.y);
 		}
 		flyDirRotateTo.y = flyDir.y;
