@@ -78,24 +78,24 @@ public class SmallFish : MonoBehaviour
 
 	private void Update()
 	{
-		Vector3 normalized = Vector3.Normalize(target - base.transform.position);
+		Vector3 toTarget = Vector3.Normalize(target - base.transform.position);
 		// Converts the direction to target into a yaw in degrees, with 90 added so zero yaw
 		// matches the model's forward.
-		float num = Mathf.Atan2(0f - normalized.z, normalized.x) * 57.29578f + 90f;
-		num += Mathf.Sin(Time.time * instanceSpeedScale + instanceSpeedScale * 20f) * 5f;
+		float targetYaw = Mathf.Atan2(0f - toTarget.z, toTarget.x) * 57.29578f + 90f;
+		targetYaw += Mathf.Sin(Time.time * instanceSpeedScale + instanceSpeedScale * 20f) * 5f;
 		// Turning is up to four times faster just after a scare, and the leader turns at half
 		// rate.
-		float num2 = 1f + 3f * Mathf.InverseLerp(1f, 0f, timeSinceScare);
-		float num3 = 1f;
+		float scareTurnBoost = 1f + 3f * Mathf.InverseLerp(1f, 0f, timeSinceScare);
+		float leaderTurnScale = 1f;
 		if (this == swarm.fishLeader)
 		{
-			num3 = 0.5f;
+			leaderTurnScale = 0.5f;
 		}
-		Quaternion quaternion = base.transform.localRotation;
-		float y = Mathf.LerpAngle(quaternion.eulerAngles.y, num, Time.deltaTime * num2 * num3);
-		quaternion = Quaternion.Euler(0f, y, 0f);
-		base.transform.localRotation = quaternion;
-		float y2 = quaternion.eulerAngles.y;
+		Quaternion rotation = base.transform.localRotation;
+		float y = Mathf.LerpAngle(rotation.eulerAngles.y, targetYaw, Time.deltaTime * scareTurnBoost * leaderTurnScale);
+		rotation = Quaternion.Euler(0f, y, 0f);
+		base.transform.localRotation = rotation;
+		float y2 = rotation.eulerAngles.y;
 		tailAddRotation_prev = tailAddRotation;
 		// The tail bend follows the frame's change in yaw, smoothed, and LateUpdate applies it
 		// scaled by ten.
@@ -103,53 +103,53 @@ public class SmallFish : MonoBehaviour
 		tailAddRotation = Quaternion.Slerp(tailAddRotation_prev, tailAddRotation, Time.deltaTime * 15f);
 		rotationY_prev = y2;
 		rotToApply = tailAddRotation.eulerAngles.y;
-		float num4 = 1f;
+		float pauseSpeedScale = 1f;
 		if (pause)
 		{
 			isPausedTimer += Time.deltaTime;
-			num4 = 0.8f + 0.2f * Mathf.InverseLerp(2f, 0f, isPausedTimer);
+			pauseSpeedScale = 0.8f + 0.2f * Mathf.InverseLerp(2f, 0f, isPausedTimer);
 		}
 		timeSinceScare += Time.deltaTime;
 		// Swim speed is tripled right after a scare and eases back over 1.5 seconds.
-		float num5 = 1f + 2f * Mathf.InverseLerp(1.5f, 0f, timeSinceScare);
-		// normalized is unit length, so this term stays at 1 unless the target sits on the fish.
-		float num6 = 1f + 1f * Mathf.InverseLerp(4f, 16f, normalized.sqrMagnitude);
+		float scareSpeedBoost = 1f + 2f * Mathf.InverseLerp(1.5f, 0f, timeSinceScare);
+		// toTarget is unit length, so this term stays at 1 unless the target sits on the fish.
+		float distanceSpeedBoost = 1f + 1f * Mathf.InverseLerp(4f, 16f, toTarget.sqrMagnitude);
 		if (this == swarm.fishLeader)
 		{
-			num6 = 1f;
+			distanceSpeedBoost = 1f;
 		}
-		float num7 = num4 * num5 * num6;
-		animator.SetFloat(_SwimFastFrac, num7);
-		float num8 = (y - 90f) * ((float)System.Math.PI / 180f);
-		Vector3 vector = new Vector3(Mathf.Cos(num8), 0f, 0f - Mathf.Sin(num8));
+		float swimSpeed = pauseSpeedScale * scareSpeedBoost * distanceSpeedBoost;
+		animator.SetFloat(_SwimFastFrac, swimSpeed);
+		float headingRad = (y - 90f) * ((float)System.Math.PI / 180f);
+		Vector3 heading = new Vector3(Mathf.Cos(headingRad), 0f, 0f - Mathf.Sin(headingRad));
 		Vector3 position = base.transform.position;
-		position = Vector3.Lerp(position, position + vector, Time.deltaTime * num7);
+		position = Vector3.Lerp(position, position + heading, Time.deltaTime * swimSpeed);
 		base.transform.position = position;
 		timeSinceNewTarget += Time.deltaTime;
 		if (canBeScared && ((Globals.player.GetVelocity().sqrMagnitude > 0f) || scareNextFrame))
 		{
-			Vector3 vector2 = Globals.player.transform.position - base.transform.position;
-			float num9 = 1.75f;
+			Vector3 toPlayer = Globals.player.transform.position - base.transform.position;
+			float scareDistance = 1.75f;
 			if (timeSinceScare < 0.5f)
 			{
-				num9 = 2.2f;
+				scareDistance = 2.2f;
 			}
 			// A recent scare widens the range to 2.2 and a 0.65 second cooldown holds between
 			// proximity scares; ForceScare skips both checks.
-			if ((vector2.sqrMagnitude < num9 * num9 && timeSinceScare > 0.65f) || scareNextFrame)
+			if ((toPlayer.sqrMagnitude < scareDistance * scareDistance && timeSinceScare > 0.65f) || scareNextFrame)
 			{
 				scareNextFrame = false;
 				// A negative time since scare stretches the fast-swim boost past its usual length.
 				timeSinceScare = Random.Range(-1f, 0.3f);
 				pause = false;
 				timeSinceNewTarget = Random.Range(-1.2f, -0.6f);
-				target = base.transform.position - vector2.normalized * Random.Range(2f, 3.25f) + new Vector3(Random.Range(-1f, 1f), 0f, Random.Range(-1f, 1f)) * 1.75f;
+				target = base.transform.position - toPlayer.normalized * Random.Range(2f, 3.25f) + new Vector3(Random.Range(-1f, 1f), 0f, Random.Range(-1f, 1f)) * 1.75f;
 				target = AdjustTargetTowardsCollision(target);
 			}
 		}
 		// A new target is picked only after 0.75 seconds on the current one and then only while
 		// paused or pointing almost straight at it.
-		if (!(timeSinceNewTarget > 0.75f) || !(normalized.sqrMagnitude < 1f || pause))
+		if (!(timeSinceNewTarget > 0.75f) || !(toTarget.sqrMagnitude < 1f || pause))
 		{
 			return;
 		}
@@ -181,19 +181,19 @@ public class SmallFish : MonoBehaviour
 		if (swarm.colliderParent != null)
 		{
 			Vector3 position = base.transform.position;
-			Vector3 vector = targetPoint - position;
+			Vector3 toTargetPoint = targetPoint - position;
 			Ray ray = default(Ray);
 			ray.origin = position;
-			ray.direction = vector;
-			float magnitude = vector.magnitude;
+			ray.direction = toTargetPoint;
+			float magnitude = toTargetPoint.magnitude;
 			for (int i = 0; i < swarm.colliders.Length; i++)
 			{
 				if (swarm.colliders[i].Raycast(ray, out _ray_hit, magnitude))
 				{
-					Vector3 vector2 = Vector3.Reflect(ray.direction, _ray_hit.normal);
+					Vector3 bounceDir = Vector3.Reflect(ray.direction, _ray_hit.normal);
 					// The target is moved three units out along the bounce off the first collider
 					// hit.
-					targetPoint = _ray_hit.point + vector2 * 3f;
+					targetPoint = _ray_hit.point + bounceDir * 3f;
 					return targetPoint;
 				}
 			}
@@ -203,8 +203,8 @@ public class SmallFish : MonoBehaviour
 
 	private void LateUpdate()
 	{
-		float num = rotToApply * tailAddMultiplier;
-		tailJoint.localEulerAngles += new Vector3(0f, num, 0f);
-		headJoint.localEulerAngles -= new Vector3(0f, num, 0f);
+		float tailYaw = rotToApply * tailAddMultiplier;
+		tailJoint.localEulerAngles += new Vector3(0f, tailYaw, 0f);
+		headJoint.localEulerAngles -= new Vector3(0f, tailYaw, 0f);
 	}
 }
