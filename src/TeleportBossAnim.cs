@@ -434,36 +434,36 @@ public class TeleportBossAnim : MonoBehaviour
 		{
 			_awakeTimer += Time.deltaTime;
 		}
-		Quaternion quaternion = Quaternion.identity;
+		Quaternion impactTilt = Quaternion.identity;
 		// The impact tilt eases over the curve's duration. The tilt axis is perpendicular to the
 		// hit direction in XZ, so the body leans away from it.
 		if (_impactTimer < _impactDuration)
 		{
 			_impactTimer += Time.deltaTime;
-			float num = _impactRotateCurve.Evaluate(_impactTimer) * _impactStrength;
-			quaternion = Quaternion.Euler((0f - _impactDirection.z) * num, 0f, _impactDirection.x * num);
+			float impactTiltAngle = _impactRotateCurve.Evaluate(_impactTimer) * _impactStrength;
+			impactTilt = Quaternion.Euler((0f - _impactDirection.z) * impactTiltAngle, 0f, _impactDirection.x * impactTiltAngle);
 		}
 		_springPos.ManualUpdate();
 		// A follow stiffness of 1 sticks to targetPos, and 0 trails the spring-driven dyn target.
 		// The y offset weight lifts the body up to 5 units.
 		base.transform.position = Vector3.Lerp(_dynPositionTargetTransform.position, targetPos, _lerpWeight_dynFollowStiffness.value) + Vector3.up * _lerpWeight_yOffset.value * 5f;
 		_springRot.ManualUpdate();
-		Vector3 vector = base.transform.position - _dynRotateTargetTransform.position;
+		Vector3 springLag = base.transform.position - _dynRotateTargetTransform.position;
 		// Lag between the body and the rotation spring target tilts it 3 degrees per unit of
 		// offset, which looks like inertia.
-		Quaternion quaternion2 = Quaternion.Euler(vector.z * 3f, 0f, (0f - vector.x) * 3f);
+		Quaternion lagTilt = Quaternion.Euler(springLag.z * 3f, 0f, (0f - springLag.x) * 3f);
 		// Idle spin is 20 degrees per awake second at full weight, plus any dash rotation. After
 		// 10 s that gives 200 degrees.
 		_bodyYRot = _awakeTimer * (20f * _lerpWeight_bodyYRot.value) + dashYRot;
-		float num2 = Mathf.Lerp(_bodyYRot, _bodyYRotOverride, _lerpWeight_bodyYRotOverride.value);
-		Quaternion quaternion3 = Quaternion.Euler(_playerThrowRotCurve.Evaluate(_grabbedTimer), 0f, 0f);
+		float blendedBodyYRot = Mathf.Lerp(_bodyYRot, _bodyYRotOverride, _lerpWeight_bodyYRotOverride.value);
+		Quaternion throwPitch = Quaternion.Euler(_playerThrowRotCurve.Evaluate(_grabbedTimer), 0f, 0f);
 		// The throw pitch applies only while the player is held.
-		quaternion3 = (_playerIsGrabbed ? quaternion3 : Quaternion.identity);
-		base.transform.localRotation = quaternion3 * quaternion2 * quaternion * Quaternion.Euler(0f, num2, 0f);
+		throwPitch = (_playerIsGrabbed ? throwPitch : Quaternion.identity);
+		base.transform.localRotation = throwPitch * lagTilt * impactTilt * Quaternion.Euler(0f, blendedBodyYRot, 0f);
 		_stateEventManager.Update(Time.deltaTime);
-		for (int num3 = 0; num3 < _lerpWeights.Count; num3++)
+		for (int i = 0; i < _lerpWeights.Count; i++)
 		{
-			_lerpWeights[num3].Update();
+			_lerpWeights[i].Update();
 		}
 		// During an impact the ring speed follows a curve instead of winding. After the boss dies
 		// it is keyed on death time, so the last hit's spin-down continues through the dissolve.
@@ -483,40 +483,40 @@ public class TeleportBossAnim : MonoBehaviour
 			// Winding is twice as fast while a player is held.
 			_ringSpeed = Mathf.MoveTowards(_ringSpeed, _ringTargetSpeed, Time.deltaTime * _armRingWindupSpeed * (_playerIsGrabbed ? 2f : 1f));
 		}
-		// Ring wobble is stronger in later phases. Frequency t and amplitude b scale with
+		// Ring wobble is stronger in later phases. Frequency t and amplitude wobbleAmplitude scale with
 		// normalised ring speed, so at 250 of 500 in phase 2 the amplitude is 11 degrees. Phase 0
 		// has no wobble.
-		float num4 = _ringSpeed / _armRingMaxSpeed;
+		float ringSpeedRatio = _ringSpeed / _armRingMaxSpeed;
 		float t = 0f;
-		float b = 0f;
+		float wobbleAmplitude = 0f;
 		switch (_bossPhase)
 		{
 		case 1:
 			t = 6f;
-			b = 11f * num4;
+			wobbleAmplitude = 11f * ringSpeedRatio;
 			break;
 		case 2:
 			t = 12f;
-			b = 22f * num4;
+			wobbleAmplitude = 22f * ringSpeedRatio;
 			break;
 		}
-		float num5 = 0f;
+		float grabTurnFrac = 0f;
 		if (_playerIsGrabbed)
 		{
 			t = 12f;
-			b = 22f * num4;
+			wobbleAmplitude = 22f * ringSpeedRatio;
 			// Target angle that places the grabbing arm at its throw heading, compensating for the
 			// body's own yaw.
-			float num6 = _armRingPlayerGrabRot[_playerGrabArmIndex] - num2;
+			float grabTargetYRot = _armRingPlayerGrabRot[_playerGrabArmIndex] - blendedBodyYRot;
 			// Adds full turns until the target lies at least 360 degrees past the start, so the
 			// ring always spins forward at least one full revolution before releasing.
-			for (; num6 - _armGrabStartYRot < 360f; num6 += 360f)
+			for (; grabTargetYRot - _armGrabStartYRot < 360f; grabTargetYRot += 360f)
 			{
 			}
 			_grabbedTimer += Time.deltaTime;
-			num5 = _armRingGrabPlayerRotCurve.Evaluate(_grabbedTimer);
+			grabTurnFrac = _armRingGrabPlayerRotCurve.Evaluate(_grabbedTimer);
 			// LerpUnclamped lets the curve overshoot past the target for a snap.
-			_armRingYRotTransform.localEulerAngles = new Vector3(0f, Mathf.LerpUnclamped(_armGrabStartYRot, num6, num5), 0f);
+			_armRingYRotTransform.localEulerAngles = new Vector3(0f, Mathf.LerpUnclamped(_armGrabStartYRot, grabTargetYRot, grabTurnFrac), 0f);
 		}
 		else
 		{
@@ -524,24 +524,24 @@ public class TeleportBossAnim : MonoBehaviour
 		}
 		// The wobble fades out as the grab curve goes toward 1, so the arm settles on its throw
 		// heading.
-		b *= 1f - num5;
-		_armRingAxisTransform.localRotation = Quaternion.Euler(Mathf.Sin(Time.time * t) * b, 0f, Mathf.Cos(Time.time * t) * b);
+		wobbleAmplitude *= 1f - grabTurnFrac;
+		_armRingAxisTransform.localRotation = Quaternion.Euler(Mathf.Sin(Time.time * t) * wobbleAmplitude, 0f, Mathf.Cos(Time.time * t) * wobbleAmplitude);
 		for (int i = 0; i < _armRingAnimators.Length; i++)
 		{
 			_armRingAnimators[i].SetLayerWeight(1, _armRingIdleWeights[i].value);
 		}
 		UpdateShieldRenderers();
-		float num7 = _shieldImpactCurve.Evaluate(_lerpWeight_shieldImpact.value);
+		float shieldImpactFrac = _shieldImpactCurve.Evaluate(_lerpWeight_shieldImpact.value);
 		// The impact ripple texture scrolls from -1.5 to 1 offset while it fades. Colour doubles
 		// at the start for a bright flash, then goes to zero.
-		_shieldImpactMaterialBlock.SetVector("_BaseMap_ST", new Vector4(1f, 2f, 0f, Mathf.Lerp(-1.5f, 1f, num7)));
-		Color color = _shieldImpactColor * (2f * (1f - num7));
-		color.a = Mathf.Max(0f, 1f - num7);
+		_shieldImpactMaterialBlock.SetVector("_BaseMap_ST", new Vector4(1f, 2f, 0f, Mathf.Lerp(-1.5f, 1f, shieldImpactFrac)));
+		Color color = _shieldImpactColor * (2f * (1f - shieldImpactFrac));
+		color.a = Mathf.Max(0f, 1f - shieldImpactFrac);
 		_shieldImpactMaterialBlock.SetColor("_BaseColor", color);
 		_shieldImpactRenderer.SetPropertyBlock(_shieldImpactMaterialBlock);
 		// The blurred ring shows only above half max speed. At 375 of 500 it is half opaque.
-		float num8 = Mathf.InverseLerp(_armRingMaxSpeed / 2f, _armRingMaxSpeed, _ringSpeed);
-		_armRingBlurredMaterialBlock.SetColor("_BaseColor", _ringBlurredColor * new Color(1f, 1f, 1f, num8));
+		float blurredRingAlpha = Mathf.InverseLerp(_armRingMaxSpeed / 2f, _armRingMaxSpeed, _ringSpeed);
+		_armRingBlurredMaterialBlock.SetColor("_BaseColor", _ringBlurredColor * new Color(1f, 1f, 1f, blurredRingAlpha));
 		for (int j = 0; j < _armRingBlurredRenderers.Length; j++)
 		{
 			_armRingBlurredRenderers[j].SetPropertyBlock(_armRingBlurredMaterialBlock);
@@ -552,11 +552,11 @@ public class TeleportBossAnim : MonoBehaviour
 		}
 		// Movement and rotation per frame are scaled by 100 × deltaTime for the FMOD parameters.
 		// Rotation uses per-axis wrapped angle deltas so crossing 0/360 does not spike.
-		float num9 = 100f;
-		float num10 = Vector3.Distance(base.transform.position, _positionLastFrame) * num9 * Time.deltaTime;
-		audioParamMoveSpeed.Set(num10);
-		float num11 = Vector3.Magnitude(new Vector3(Mathf.Abs(Mathf.DeltaAngle(_rotationLastFrame.x, base.transform.eulerAngles.x)), Mathf.Abs(Mathf.DeltaAngle(_rotationLastFrame.y, base.transform.eulerAngles.y)), Mathf.Abs(Mathf.DeltaAngle(_rotationLastFrame.z, base.transform.eulerAngles.z)))) * num9 * Time.deltaTime;
-		audioParamRotSpeed.Set(num11);
+		float audioSpeedScale = 100f;
+		float moveSpeed = Vector3.Distance(base.transform.position, _positionLastFrame) * audioSpeedScale * Time.deltaTime;
+		audioParamMoveSpeed.Set(moveSpeed);
+		float rotSpeed = Vector3.Magnitude(new Vector3(Mathf.Abs(Mathf.DeltaAngle(_rotationLastFrame.x, base.transform.eulerAngles.x)), Mathf.Abs(Mathf.DeltaAngle(_rotationLastFrame.y, base.transform.eulerAngles.y)), Mathf.Abs(Mathf.DeltaAngle(_rotationLastFrame.z, base.transform.eulerAngles.z)))) * audioSpeedScale * Time.deltaTime;
+		audioParamRotSpeed.Set(rotSpeed);
 		_positionLastFrame = base.transform.position;
 		_rotationLastFrame = base.transform.eulerAngles;
 		// The bob attenuation global is driven only while its envelope runs.
@@ -608,15 +608,15 @@ public class TeleportBossAnim : MonoBehaviour
 			{
 				// Waits for every orb's particles to finish before acting on the first orb's
 				// object.
-				bool flag = true;
+				bool noLivingParticles = true;
 				for (int j = 0; j < _thirds.Length; j++)
 				{
 					if (_thirds[j].bossOrb.HasLivingParticles())
 					{
-						flag = false;
+						noLivingParticles = false;
 					}
 				}
-				if (!flag)
+				if (!noLivingParticles)
 				{
 					_thirds[0].bossOrb.gameObject.SetActive(false);
 				}
@@ -673,13 +673,13 @@ public class TeleportBossAnim : MonoBehaviour
 	private int GetIndexOfClosestLivingBody(Vector3 impactDirection)
 	{
 		int result = 0;
-		float num = float.MaxValue;
+		float lowestDot = float.MaxValue;
 		for (int i = 0; i < _thirds.Length; i++)
 		{
-			if (Vector3.Dot(_thirds[i].transform.forward, impactDirection) < num && _thirds[i].isAlive)
+			if (Vector3.Dot(_thirds[i].transform.forward, impactDirection) < lowestDot && _thirds[i].isAlive)
 			{
 				result = i;
-				num = Vector3.Dot(_thirds[i].transform.forward, impactDirection);
+				lowestDot = Vector3.Dot(_thirds[i].transform.forward, impactDirection);
 			}
 		}
 		return result;
@@ -808,26 +808,26 @@ public class TeleportBossAnim : MonoBehaviour
 	private void BodyDeath(int index)
 	{
 		_lastDeadBodyIndex = index;
-		TeleportBossThirdAnim obj = _thirds[index];
-		obj.canopyMeshFilter.mesh = _deathCloakify.claokRenderers[10 + index].baked;
-		obj.bossOrb.transform.parent = obj.tentacleEyeJoint;
-		obj.bossOrb.transform.localPosition = Vector3.zero;
-		obj.bossOrb.transform.localEulerAngles = new Vector3(0f, -90f, 0f);
+		TeleportBossThirdAnim body = _thirds[index];
+		body.canopyMeshFilter.mesh = _deathCloakify.claokRenderers[10 + index].baked;
+		body.bossOrb.transform.parent = body.tentacleEyeJoint;
+		body.bossOrb.transform.localPosition = Vector3.zero;
+		body.bossOrb.transform.localEulerAngles = new Vector3(0f, -90f, 0f);
 		// Enables every corpse renderer of the body.
-		for (int j = 0; j < obj.renderersCorpse.Length; j++)
+		for (int j = 0; j < body.renderersCorpse.Length; j++)
 		{
-			obj.renderersCorpse[j].enabled = true;
+			body.renderersCorpse[j].enabled = true;
 		}
-		for (int i = 0; i < obj.renderersAlive.Length; i++)
+		for (int i = 0; i < body.renderersAlive.Length; i++)
 		{
-			obj.renderersAlive[i].enabled = false;
+			body.renderersAlive[i].enabled = false;
 		}
-		obj.lookAtWeight.Start(0f, 0f);
-		obj.isAlive = false;
-		obj.bossOrb.flareIsBillboard = true;
-		obj.canopyShatterParticles.Play();
+		body.lookAtWeight.Start(0f, 0f);
+		body.isAlive = false;
+		body.bossOrb.flareIsBillboard = true;
+		body.canopyShatterParticles.Play();
 		// The body rotation later turns to this corpse's target yaw.
-		_bodyYRotOverride = obj.targetYRot;
+		_bodyYRotOverride = body.targetYRot;
 		Audio.Stop(audGrabAndThrowPlayer, this);
 	}
 
@@ -1075,7 +1075,7 @@ public class TeleportBossAnim : MonoBehaviour
 			_armRingAnimators[i].Play("Contract");
 			// Idle layers start at staggered normalised times, i over the arm count, so the arms
 			// do not move in sync.
-			_armRingAnimators[i].Play("Idle", 1, (float)i / (float)_armRingAnimators.Length);
+			_armRingAnimators[i].Play("Idle", 1, (float)i / _armRingAnimators.Length);
 		}
 		for (int j = 0; j < _thirds.Length; j++)
 		{
@@ -1129,20 +1129,20 @@ public class TeleportBossAnim : MonoBehaviour
 			UniverseEvent.Trigger(evtEmerge, this, "evtEmerge");
 			// Awaken timeline in frames from 80: rise at 200, bodies wake at 290, 340 and 390 in
 			// the order 0, 2, 1, arms at 320, spin and loosening at 420, armour at 460.
-			int num = 80;
-			_stateEventManager.Add(new StateEventPlayAnimation(num, _mainAnimator, "Awaken"));
-			_stateEventManager.Add(new StateEventLerpWeight(num + 120, 2f, 1f, _lerpWeight_yOffset));
-			_stateEventManager.Add(new StateEventCallFunction(num + 120 + 90, _thirds[0].Awaken));
-			_stateEventManager.Add(new StateEventCallFunction(num + 120 + 140, _thirds[2].Awaken));
-			_stateEventManager.Add(new StateEventCallFunction(num + 120 + 190, _thirds[1].Awaken));
+			int awakenStartFrame = 80;
+			_stateEventManager.Add(new StateEventPlayAnimation(awakenStartFrame, _mainAnimator, "Awaken"));
+			_stateEventManager.Add(new StateEventLerpWeight(awakenStartFrame + 120, 2f, 1f, _lerpWeight_yOffset));
+			_stateEventManager.Add(new StateEventCallFunction(awakenStartFrame + 120 + 90, _thirds[0].Awaken));
+			_stateEventManager.Add(new StateEventCallFunction(awakenStartFrame + 120 + 140, _thirds[2].Awaken));
+			_stateEventManager.Add(new StateEventCallFunction(awakenStartFrame + 120 + 190, _thirds[1].Awaken));
 			for (int i = 0; i < _thirds.Length; i++)
 			{
-				_stateEventManager.Add(new StateEventPlayAnimation(num + 380, _thirds[i].armorAnimatorBot, "Appear"));
-				_stateEventManager.Add(new StateEventPlayAnimation(num + 380, _thirds[i].armorAnimatorTop, "Appear"));
+				_stateEventManager.Add(new StateEventPlayAnimation(awakenStartFrame + 380, _thirds[i].armorAnimatorBot, "Appear"));
+				_stateEventManager.Add(new StateEventPlayAnimation(awakenStartFrame + 380, _thirds[i].armorAnimatorTop, "Appear"));
 			}
-			_stateEventManager.Add(new StateEventCallFunction(num + 240, ArmsAwaken));
-			_stateEventManager.Add(new StateEventLerpWeight(num + 340, 2f, 1f, _lerpWeight_bodyYRot));
-			_stateEventManager.Add(new StateEventLerpWeight(num + 340, 1f, 0f, _lerpWeight_dynFollowStiffness));
+			_stateEventManager.Add(new StateEventCallFunction(awakenStartFrame + 240, ArmsAwaken));
+			_stateEventManager.Add(new StateEventLerpWeight(awakenStartFrame + 340, 2f, 1f, _lerpWeight_bodyYRot));
+			_stateEventManager.Add(new StateEventLerpWeight(awakenStartFrame + 340, 1f, 0f, _lerpWeight_dynFollowStiffness));
 			return;
 		}
 		// Repeat awakening uses a shorter timeline and re-shows the armour hidden by
@@ -1187,15 +1187,15 @@ public class TeleportBossAnim : MonoBehaviour
 	/// </summary>
 	private int GetIndexOfClosestArm()
 	{
-		Vector3 normalized = (base.transform.position - Globals.player.transform.position).normalized;
+		Vector3 fromPlayer = (base.transform.position - Globals.player.transform.position).normalized;
 		int result = 0;
-		float num = float.MaxValue;
+		float lowestDot = float.MaxValue;
 		for (int i = 0; i < _armRingAnimators.Length; i++)
 		{
-			if (Vector3.Dot(_armRingForwardTransforms[i].transform.right * (0f - _armRingAnimators[i].transform.localScale.x), normalized) < num)
+			if (Vector3.Dot(_armRingForwardTransforms[i].transform.right * (0f - _armRingAnimators[i].transform.localScale.x), fromPlayer) < lowestDot)
 			{
 				result = i;
-				num = Vector3.Dot(_armRingForwardTransforms[i].transform.right * (0f - _armRingAnimators[i].transform.localScale.x), normalized);
+				lowestDot = Vector3.Dot(_armRingForwardTransforms[i].transform.right * (0f - _armRingAnimators[i].transform.localScale.x), fromPlayer);
 			}
 		}
 		return result;
