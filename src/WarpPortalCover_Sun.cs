@@ -37,16 +37,16 @@ public class WarpPortalCover_Sun : MonoBehaviour
 		{
 			// Delays grow with sort index. For example, with index 10, offset 0.01 and variation
 			// 0.3, the delay lies between about 0.077 and 0.13 seconds.
-			this._plates[j].waveDelay = (float)j * this.firstWaveOffset * UnityEngine.Random.Range(1f / (1f + this.animationVariation), 1f + this.animationVariation);
-			this._plates[j].scaleDelay = (float)j * this.animationOffset * UnityEngine.Random.Range(1f / (1f + this.animationVariation), 1f + this.animationVariation);
+			this._plates[j].waveDelay = j * this.firstWaveOffset * UnityEngine.Random.Range(1f / (1f + this.animationVariation), 1f + this.animationVariation);
+			this._plates[j].scaleDelay = j * this.animationOffset * UnityEngine.Random.Range(1f / (1f + this.animationVariation), 1f + this.animationVariation);
 		}
 		foreach (Renderer renderer in this.lightStrips2)
 		{
 			renderer.gameObject.SetActive(this.warpPedestalGfx.strip2Enabled);
 		}
-		foreach (Renderer renderer2 in this.lightStrips3)
+		foreach (Renderer renderer in this.lightStrips3)
 		{
-			renderer2.gameObject.SetActive(this.warpPedestalGfx.strip3Enabled);
+			renderer.gameObject.SetActive(this.warpPedestalGfx.strip3Enabled);
 		}
 	}
 
@@ -107,55 +107,55 @@ public class WarpPortalCover_Sun : MonoBehaviour
 	private bool AnimatePlates()
 	{
 		bool result = true;
-		float num = this.openDelay;
-		float num2 = num + this.openDuration;
+		float openStart = this.openDelay;
+		float openEnd = openStart + this.openDuration;
 		// A plate is finished only after both the wave and the open phase have ended.
-		float b = Mathf.Max(this.firstWaveDelay + this.firstWaveDuration, this.openDelay + this.openDuration);
+		float plateEndTime = Mathf.Max(this.firstWaveDelay + this.firstWaveDuration, this.openDelay + this.openDuration);
 		foreach (WarpPortalCover_Sun.Plate plate in this._plates)
 		{
 			if (!plate.animationComplete)
 			{
-				float animationTime = plate.animationTime;
+				float previousAnimationTime = plate.animationTime;
 				plate.animationTime += Time.deltaTime;
 				// The previous time is checked against the window end, so the frame that crosses
 				// the end still applies the final curve value.
-				if (plate.animationTime - plate.waveDelay >= this.firstWaveDelay && animationTime - plate.waveDelay < this.firstWaveDelay + this.firstWaveDuration)
+				if (plate.animationTime - plate.waveDelay >= this.firstWaveDelay && previousAnimationTime - plate.waveDelay < this.firstWaveDelay + this.firstWaveDuration)
 				{
 					float t = Mathf.InverseLerp(this.firstWaveDelay, this.firstWaveDelay + this.firstWaveDuration, plate.animationTime - plate.waveDelay);
-					float num3 = this.firstWaveCurve.Evaluate(t);
+					float waveAmount = this.firstWaveCurve.Evaluate(t);
 					// This sets the rotation absolutely. When the open phase overlaps, the spin
 					// applied below accumulates on top of it.
-					plate.transform.localRotation = plate.startRotation * Quaternion.Euler(num3 * this.firstWaveRotation, 0f, 0f);
+					plate.transform.localRotation = plate.startRotation * Quaternion.Euler(waveAmount * this.firstWaveRotation, 0f, 0f);
 				}
-				if (plate.animationTime - plate.scaleDelay >= num)
+				if (plate.animationTime - plate.scaleDelay >= openStart)
 				{
-					float num4 = Mathf.InverseLerp(num, num2, plate.animationTime - plate.scaleDelay);
-					Vector3 b2 = plate.direction * (this.positionCurve.Evaluate(num4) * this.positionOffset);
-					plate.transform.localPosition = plate.startPosition + b2;
+					float openFrac = Mathf.InverseLerp(openStart, openEnd, plate.animationTime - plate.scaleDelay);
+					Vector3 flyOffset = plate.direction * (this.positionCurve.Evaluate(openFrac) * this.positionOffset);
+					plate.transform.localPosition = plate.startPosition + flyOffset;
 					// scaleCurve at 1 gives 0.001 scale. X uses double the fraction, so it shrinks
 					// twice as fast as Y and Z.
-					float num5 = Mathf.LerpUnclamped(1f, 0.001f, this.scaleCurve.Evaluate(num4));
-					float num6 = Mathf.LerpUnclamped(1f, 0.001f, this.scaleCurve.Evaluate(num4 * 2f));
-					plate.transform.localScale = new Vector3(num6, num5, num5);
-					float t2 = Mathf.InverseLerp(num, num + this.blinkDuration, plate.animationTime - plate.scaleDelay);
+					float scaleYZ = Mathf.LerpUnclamped(1f, 0.001f, this.scaleCurve.Evaluate(openFrac));
+					float scaleX = Mathf.LerpUnclamped(1f, 0.001f, this.scaleCurve.Evaluate(openFrac * 2f));
+					plate.transform.localScale = new Vector3(scaleX, scaleYZ, scaleYZ);
+					float t2 = Mathf.InverseLerp(openStart, openStart + this.blinkDuration, plate.animationTime - plate.scaleDelay);
 					t2 = this.blinkCurve.Evaluate(t2);
 					plate.material.SetFloat(WarpPortalCover_Sun.Emission, t2);
 				}
-				if (plate.animationTime - plate.scaleDelay >= num)
+				if (plate.animationTime - plate.scaleDelay >= openStart)
 				{
-					if (plate.animationTime - plate.scaleDelay <= num + this.rotationKickDuration)
+					if (plate.animationTime - plate.scaleDelay <= openStart + this.rotationKickDuration)
 					{
-						float num7 = Mathf.Lerp(this.rotationKickSpeed, this.rotationSpeed, Mathf.Clamp01((plate.animationTime - plate.scaleDelay) / (num + this.rotationKickDuration)));
+						float spinSpeed = Mathf.Lerp(this.rotationKickSpeed, this.rotationSpeed, Mathf.Clamp01((plate.animationTime - plate.scaleDelay) / (openStart + this.rotationKickDuration)));
 						// Spin is applied incrementally per frame, so the angle travelled depends
 						// on frame time summed over the phase.
-						plate.transform.localRotation = Quaternion.Euler(plate.randomRotation * (Time.deltaTime * num7)) * plate.transform.localRotation;
+						plate.transform.localRotation = Quaternion.Euler(plate.randomRotation * (Time.deltaTime * spinSpeed)) * plate.transform.localRotation;
 					}
 					else
 					{
 						plate.transform.localRotation = Quaternion.Euler(plate.randomRotation * (Time.deltaTime * this.rotationSpeed)) * plate.transform.localRotation;
 					}
 				}
-				if (plate.animationTime - plate.scaleDelay > b)
+				if (plate.animationTime - plate.scaleDelay > plateEndTime)
 				{
 					plate.animationComplete = true;
 					plate.renderer.enabled = false;
