@@ -56,9 +56,9 @@ public class WaterSplashFromBridge : MonoBehaviour
         // particle system.
         if (this.botWaterSplash && !this.orbBot.IsFallFromTransversiumBridgeState())
         {
-            Vector3 position2 = this.orbBot.transform.position;
-            position2.y = this.playerSplashStartY;
-            this.playerSplash.transform.position = position2;
+            Vector3 botSplashPosition = this.orbBot.transform.position;
+            botSplashPosition.y = this.playerSplashStartY;
+            this.playerSplash.transform.position = botSplashPosition;
             this.playerSplash.Play();
             this.botWaterSplash = false;
         }
