@@ -16,22 +16,22 @@ namespace Welbelor.UI
 			base.Show(data);
 			// New bindings captured here are limited to keyboard keys.
 			PlayerInput.Actions.ExpectedBindingType = BindingSourceType.KeyBindingSource;
-			UIMenuModel uIMenuModel = new UIMenuModel();
-			UIMenuItem uIMenuItem = new UIMenuItem("back", "menu.back", OnBackSelected);
-			uIMenuModel.Add(uIMenuItem);
-			uIMenuModel.Add(new UIKeyMappingItem("up", "actions.up", PlayerInput.Actions.Up));
-			uIMenuModel.Add(new UIKeyMappingItem("down", "actions.down", PlayerInput.Actions.Down));
-			uIMenuModel.Add(new UIKeyMappingItem("left", "actions.left", PlayerInput.Actions.Left));
-			uIMenuModel.Add(new UIKeyMappingItem("right", "actions.right", PlayerInput.Actions.Right));
-			uIMenuModel.Add(new UIKeyMappingItem("action", "actions.action", PlayerInput.Actions.Action));
-			uIMenuModel.Add(new UIMenuItem("reset", "menu.reset_to_defaults", OnResetToDefaultsSelected)
+			UIMenuModel menuModel = new UIMenuModel();
+			UIMenuItem backItem = new UIMenuItem("back", "menu.back", OnBackSelected);
+			menuModel.Add(backItem);
+			menuModel.Add(new UIKeyMappingItem("up", "actions.up", PlayerInput.Actions.Up));
+			menuModel.Add(new UIKeyMappingItem("down", "actions.down", PlayerInput.Actions.Down));
+			menuModel.Add(new UIKeyMappingItem("left", "actions.left", PlayerInput.Actions.Left));
+			menuModel.Add(new UIKeyMappingItem("right", "actions.right", PlayerInput.Actions.Right));
+			menuModel.Add(new UIKeyMappingItem("action", "actions.action", PlayerInput.Actions.Action));
+			menuModel.Add(new UIMenuItem("reset", "menu.reset_to_defaults", OnResetToDefaultsSelected)
 			{
 				Space = 2f,
 				IgnoreContentSize = true
 			});
-			_menuControl.SetMenu(uIMenuModel);
+			_menuControl.SetMenu(menuModel);
 			_menuControl.SetHighlightedItem(0);
-			_menuControl.GetControl(uIMenuItem)?.ShowBackGraphics(true);
+			_menuControl.GetControl(backItem)?.ShowBackGraphics(true);
 		}
 
 		public override void UpdateScreen()
@@ -68,10 +68,10 @@ namespace Welbelor.UI
 					{
 						// Reset clears the accessibility all-buttons mode, so it is read
 						// beforehand and reapplied afterwards.
-						bool flag = PlayerInput.Actions.JoystickActionBindingMode ==
+						bool wasAllButtonsMode = PlayerInput.Actions.JoystickActionBindingMode ==
 						            PlayerInputActions.JoystickActionMode.AllButtons;
 						PlayerInput.Actions.Reset();
-						if (flag)
+						if (wasAllButtonsMode)
 						{
 							PlayerInput.SetAccessibilityBindings(true);
 						}
