@@ -23,8 +23,7 @@ public class WingedLift : MonoBehaviour
 		// The plate starts sealed; Update unseals it each frame only while both orbs are fully in
 		// place.
 		this.pressurePlate.SetIsSealedOff(true);
-		PressurePlateInteractive pressurePlateInteractive = this.pressurePlate;
-		pressurePlateInteractive.plateDown += new PressurePlateInteractive.PressurePlateEvents(this.OnPressurePlateDown);
+		this.pressurePlate.plateDown += new PressurePlateInteractive.PressurePlateEvents(this.OnPressurePlateDown);
 		this._rigidBody = base.GetComponent<Rigidbody>();
 		this._movingGround = base.GetComponent<MovingGround>();
 		this._movingGround.SetRigidBody(this._rigidBody);
@@ -36,8 +35,8 @@ public class WingedLift : MonoBehaviour
 		{
 			this.aperturesRef.FetchGameObject(delegate(GameObject obj)
 			{
-				AnimatorGroupController component = obj.GetComponent<AnimatorGroupController>();
-				this.apertures = component.Animators;
+				AnimatorGroupController groupController = obj.GetComponent<AnimatorGroupController>();
+				this.apertures = groupController.Animators;
 				this.InitApertures(this.apertures);
 			});
 		}
@@ -199,16 +198,16 @@ public class WingedLift : MonoBehaviour
 		this._stateTimer += Time.deltaTime;
 		// The enable and disable sounds play only on the frame the orb condition changes against
 		// the plate's current sealed flag.
-		bool flag = this.orbEnclosureLeft.orbContainer.OrbFullyInPlace() && this.orbEnclosureRight.orbContainer.OrbFullyInPlace();
-		if (flag && this.pressurePlate.GetIsSealedOff())
+		bool bothOrbsInPlace = this.orbEnclosureLeft.orbContainer.OrbFullyInPlace() && this.orbEnclosureRight.orbContainer.OrbFullyInPlace();
+		if (bothOrbsInPlace && this.pressurePlate.GetIsSealedOff())
 		{
 			Audio.Play(this.audEnableButton, this);
 		}
-		else if (!flag && !this.pressurePlate.GetIsSealedOff())
+		else if (!bothOrbsInPlace && !this.pressurePlate.GetIsSealedOff())
 		{
 			Audio.Play(this.audDisableButton, this);
 		}
-		this.pressurePlate.SetIsSealedOff(!flag);
+		this.pressurePlate.SetIsSealedOff(!bothOrbsInPlace);
 		WingedLift.State state = this._state;
 		if (state != WingedLift.State.Dormant)
 		{
@@ -264,10 +263,10 @@ public class WingedLift : MonoBehaviour
 					float t = Mathf.InverseLerp(13f, 17f, this._stateTimer);
 					t = this.fadeInCameraCurve.Evaluate(t);
 					Globals.cameraScript.transform.position = Vector3.Lerp(position, Globals.cameraScript.GetCurrentCameraLogicWorldPos(), t);
-					Vector3 normalized = (this.pressurePlate.transform.position - Globals.cameraScript.transform.position).normalized;
+					Vector3 toPlate = (this.pressurePlate.transform.position - Globals.cameraScript.transform.position).normalized;
 					// Speed 20 times deltaTime gives a frame-rate-dependent ease toward looking at
 					// the plate.
-					this._cutSceneCameraRotation = Quaternion.Slerp(this._cutSceneCameraRotation, Quaternion.LookRotation(normalized, Vector3.up), Time.deltaTime * 20f);
+					this._cutSceneCameraRotation = Quaternion.Slerp(this._cutSceneCameraRotation, Quaternion.LookRotation(toPlate, Vector3.up), Time.deltaTime * 20f);
 					Globals.cameraScript.transform.rotation = Quaternion.Slerp(this._cutSceneCameraRotation, Quaternion.Euler(Globals.cameraScript.GetCurrentAngle(), 0f, 0f), t);
 					this._materialPropertyBlock.SetColor("_EmissionColor", this.flightGradient.Evaluate(Mathf.Repeat(this._stateTimer, 1f)));
 					// The tendril texture scrolls its V offset from 0 to -1 every 7 s, eased by
@@ -280,7 +279,7 @@ public class WingedLift : MonoBehaviour
 					for (int i = 0; i < this.apertures.Count; i++)
 					{
 						// Apertures open one by one, 0.03 s apart; aperture 10 opens at 0.3 s.
-						if (!this._apertureActivated[i] && this._stateTimer >= (float)i * 0.03f)
+						if (!this._apertureActivated[i] && this._stateTimer >= i * 0.03f)
 						{
 							this._apertureActivated[i] = true;
 							this.apertures[i].CrossFadeInFixedTime(this._animID_open, 0.2f);
@@ -304,8 +303,8 @@ public class WingedLift : MonoBehaviour
 					this.orbEnclosureRight.wingPair2.animator.Play(this._animID_close);
 					this._orbEnclosuresClosed = true;
 				}
-				Vector3 position2 = this.smoothPath_Camera.GetPosition(this.pathMoveCurve_Camera.Evaluate(0f));
-				float num = Mathf.InverseLerp(0f, 3f, this._stateTimer);
+				Vector3 cameraPathStartPos = this.smoothPath_Camera.GetPosition(this.pathMoveCurve_Camera.Evaluate(0f));
+				float cameraBlend = Mathf.InverseLerp(0f, 3f, this._stateTimer);
 				
 				if(this.sunLightComponent)
 				{
@@ -314,10 +313,10 @@ public class WingedLift : MonoBehaviour
 					this.sunLightComponent.intensity = sunLightStartIntensity * (1f - Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0, 3f, _stateTimer)));
 				}
 				
-				num = this.fadeInCameraCurve.Evaluate(num);
-				Globals.cameraScript.transform.position = Vector3.Lerp(this._camPosAtActivation, position2, num);
-				Vector3 normalized2 = (this.pressurePlate.transform.position - Globals.cameraScript.transform.position).normalized;
-				Globals.cameraScript.transform.rotation = Quaternion.Slerp(this._camRotAtActivation, Quaternion.LookRotation(normalized2, Vector3.up), num);
+				cameraBlend = this.fadeInCameraCurve.Evaluate(cameraBlend);
+				Globals.cameraScript.transform.position = Vector3.Lerp(this._camPosAtActivation, cameraPathStartPos, cameraBlend);
+				Vector3 toPlate = (this.pressurePlate.transform.position - Globals.cameraScript.transform.position).normalized;
+				Globals.cameraScript.transform.rotation = Quaternion.Slerp(this._camRotAtActivation, Quaternion.LookRotation(toPlate, Vector3.up), cameraBlend);
 				this._materialPropertyBlock.SetColor("_EmissionColor", this.activationGradient.Evaluate(this._stateTimer / 3f));
 				this._materialPropertyBlock.SetVector("_BaseMap_ST", new Vector4(1f, 0.5f, 0f, this.activationScrollCurve.Evaluate(this._stateTimer)));
 				for (int i = 0; i < this.tendrilRenderers.Length; i++)
@@ -333,7 +332,7 @@ public class WingedLift : MonoBehaviour
 				}
 			}
 		}
-		else if (!this.saveTriggered & flag)
+		else if (!this.saveTriggered & bothOrbsInPlace)
 		{
 			// While Dormant, the save point fires once, as soon as both orbs are in place.
 			Welbelor.Save.SaveSystem.Instance.TriggerSavePoint(LoadGameStateSystem.GameStates.teleportLandingAreaFinished, false);
@@ -353,13 +352,13 @@ public class WingedLift : MonoBehaviour
 			{
 				// The lift path is driven by physics time, while the camera path follows frame
 				// time in Update.
-				float num = this.pathMoveCurve.Evaluate(this._stateTimerFixed);
-				this._rigidBody.MovePosition(this.smoothPath.GetPosition(num));
+				float pathProgress = this.pathMoveCurve.Evaluate(this._stateTimerFixed);
+				this._rigidBody.MovePosition(this.smoothPath.GetPosition(pathProgress));
 				// Velocity from the change of position since the last step lets the moving ground
 				// carry the player along.
 				this._movingGround.velocity = (this._rigidBody.transform.position - this._prevPos) / Time.deltaTime;
 				// Separating starts once the path curve reaches 1, the end of smoothPath.
-				if (num >= 1f)
+				if (pathProgress >= 1f)
 				{
 					this.SetState(WingedLift.State.Separating);
 				}
