@@ -225,11 +225,11 @@ public class AncestorLights : MonoBehaviour
                 // w = 0 the window is [0,0.1]; for w = 1 it is [0.9,1]. Dividing by scale keeps
                 // larger volumes from looking brighter.
                 propertyBlock.SetColor("_Color", 0.33f * volumeColor * smootherstep(Mathf.InverseLerp(Mathf.Lerp(0, 0.9f, perlin2.w), Mathf.Lerp(0.1f, 1, perlin2.w), fade)) / lightArrays[j].scale);
-                (light as Renderer).SetPropertyBlock(propertyBlock);
+                light.SetPropertyBlock(propertyBlock);
 
                 propertyBlock2.SetColor("_EmissiveColor", 1 * bulbColor * smootherstep(Mathf.InverseLerp(Mathf.Lerp(0, 0.9f, perlin2.w), Mathf.Lerp(0.1f, 1, perlin2.w), fade)));
                 propertyBlock2.SetFloat("_Emission", 1);
-                (bulb as Renderer).SetPropertyBlock(propertyBlock2);
+                bulb.SetPropertyBlock(propertyBlock2);
             }
         }
 
