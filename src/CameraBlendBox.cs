@@ -97,21 +97,21 @@ public class CameraBlendBox : MonoBehaviour
 		}
 		// The player position in box-local space runs -0.5..0.5 across a unit box, so the centre
 		// gives weight 0.5.
-		Vector3 vector = base.transform.worldToLocalMatrix.MultiplyPoint(Globals.player.transform.position);
-		float num = 0f;
+		Vector3 localPlayerPos = base.transform.worldToLocalMatrix.MultiplyPoint(Globals.player.transform.position);
+		float weight = 0f;
 		if (blendAxis == BlendAxis.localX)
 		{
-			num = Mathf.InverseLerp(-0.5f, 0.5f, vector.x);
+			weight = Mathf.InverseLerp(-0.5f, 0.5f, localPlayerPos.x);
 		}
 		else if (blendAxis == BlendAxis.localY)
 		{
-			num = Mathf.InverseLerp(-0.5f, 0.5f, vector.y);
+			weight = Mathf.InverseLerp(-0.5f, 0.5f, localPlayerPos.y);
 		}
 		else if (blendAxis == BlendAxis.localZ)
 		{
-			num = Mathf.InverseLerp(-0.5f, 0.5f, vector.z);
+			weight = Mathf.InverseLerp(-0.5f, 0.5f, localPlayerPos.z);
 		}
-		return num;
+		return weight;
 	}
 
 	public float GetExposure(float _frac)
@@ -245,8 +245,8 @@ public class CameraBlendBox : MonoBehaviour
 		{
 			return;
 		}
-		Annotation component = GetComponent<Annotation>();
-		bool flag = (bool)component && component.type == Annotation.Type.CameraBlendBoxTriggerBoundary;
+		Annotation annotation = GetComponent<Annotation>();
+		bool isTriggerBoundary = (bool)annotation && annotation.type == Annotation.Type.CameraBlendBoxTriggerBoundary;
 		if (!blendFromThisBoxRef.gameObject)
 		{
 			_ = "#CameraSystem# " + base.gameObject.scene.name + " : " + base.gameObject.name + " blendFromThisBoxRef (GuidReference) is null, default blend until object is fetched.";
