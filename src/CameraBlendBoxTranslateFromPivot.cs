@@ -116,71 +116,71 @@ public class CameraBlendBoxTranslateFromPivot : MonoBehaviour
 		blendBox.targetZoomOffset = zoomStartOffset;
 		blendBox.targetAngleOffset = angleStartOffset;
 		blendBox.targetPostExposure = startPostExposure;
-		float num = 0f;
-		Vector3 vector = Vector3.zero;
+		float pivotBlend = 0f;
+		Vector3 localPlayerPos = Vector3.zero;
 		if ((bool)pivot)
 		{
 			// The player position in the pivot's local space, so the blend follows the pivot's
 			// rotation and scale.
-			vector = pivot.worldToLocalMatrix.MultiplyPoint(playerPos);
+			localPlayerPos = pivot.worldToLocalMatrix.MultiplyPoint(playerPos);
 			switch (blendAxis)
 			{
 			case BlendAxis.localX:
 				// Clamped 0..1: zero at or behind the pivot, full at distance. With distance 4 and
-				// local x 1, num is 0.25 and a translateOffset of (0,0,8) adds (0,0,2).
-				num = Mathf.InverseLerp(0f, distance, vector.x);
+				// local x 1, pivotBlend is 0.25 and a translateOffset of (0,0,8) adds (0,0,2).
+				pivotBlend = Mathf.InverseLerp(0f, distance, localPlayerPos.x);
 				break;
 			case BlendAxis.localY:
-				num = Mathf.InverseLerp(0f, distance, vector.y);
+				pivotBlend = Mathf.InverseLerp(0f, distance, localPlayerPos.y);
 				break;
 			case BlendAxis.localZ:
-				num = Mathf.InverseLerp(0f, distance, vector.z);
+				pivotBlend = Mathf.InverseLerp(0f, distance, localPlayerPos.z);
 				break;
 			}
 			// The pivot blends never touch post exposure; only external modifiers change it.
-			blendBox.targetOffset += translateOffset * num;
-			blendBox.targetAngleOffset += angleOffset * num;
-			blendBox.targetZoomOffset += zoomOffset * num;
+			blendBox.targetOffset += translateOffset * pivotBlend;
+			blendBox.targetAngleOffset += angleOffset * pivotBlend;
+			blendBox.targetZoomOffset += zoomOffset * pivotBlend;
 		}
 		if ((bool)pivot2)
 		{
-			num = 0f;
-			vector = pivot2.worldToLocalMatrix.MultiplyPoint(playerPos);
+			pivotBlend = 0f;
+			localPlayerPos = pivot2.worldToLocalMatrix.MultiplyPoint(playerPos);
 			switch (blendAxis2)
 			{
 			case BlendAxis.localX:
-				num = Mathf.InverseLerp(0f, distance2, vector.x);
+				pivotBlend = Mathf.InverseLerp(0f, distance2, localPlayerPos.x);
 				break;
 			case BlendAxis.localY:
-				num = Mathf.InverseLerp(0f, distance2, vector.y);
+				pivotBlend = Mathf.InverseLerp(0f, distance2, localPlayerPos.y);
 				break;
 			case BlendAxis.localZ:
-				num = Mathf.InverseLerp(0f, distance2, vector.z);
+				pivotBlend = Mathf.InverseLerp(0f, distance2, localPlayerPos.z);
 				break;
 			}
-			blendBox.targetOffset += translateOffset2 * num;
-			blendBox.targetAngleOffset += angleOffset2 * num;
-			blendBox.targetZoomOffset += zoomOffset2 * num;
+			blendBox.targetOffset += translateOffset2 * pivotBlend;
+			blendBox.targetAngleOffset += angleOffset2 * pivotBlend;
+			blendBox.targetZoomOffset += zoomOffset2 * pivotBlend;
 		}
 		if ((bool)pivot3)
 		{
-			num = 0f;
-			vector = pivot3.worldToLocalMatrix.MultiplyPoint(playerPos);
+			pivotBlend = 0f;
+			localPlayerPos = pivot3.worldToLocalMatrix.MultiplyPoint(playerPos);
 			switch (blendAxis3)
 			{
 			case BlendAxis.localX:
-				num = Mathf.InverseLerp(0f, distance3, vector.x);
+				pivotBlend = Mathf.InverseLerp(0f, distance3, localPlayerPos.x);
 				break;
 			case BlendAxis.localY:
-				num = Mathf.InverseLerp(0f, distance3, vector.y);
+				pivotBlend = Mathf.InverseLerp(0f, distance3, localPlayerPos.y);
 				break;
 			case BlendAxis.localZ:
-				num = Mathf.InverseLerp(0f, distance3, vector.z);
+				pivotBlend = Mathf.InverseLerp(0f, distance3, localPlayerPos.z);
 				break;
 			}
-			blendBox.targetOffset += translateOffset3 * num;
-			blendBox.targetAngleOffset += angleOffset3 * num;
-			blendBox.targetZoomOffset += zoomOffset3 * num;
+			blendBox.targetOffset += translateOffset3 * pivotBlend;
+			blendBox.targetAngleOffset += angleOffset3 * pivotBlend;
+			blendBox.targetZoomOffset += zoomOffset3 * pivotBlend;
 		}
 		// Modifiers are plain additive deltas, so their order does not matter.
 		for (int i = 0; i < modifiersCounter; i++)
