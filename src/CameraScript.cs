@@ -195,11 +195,11 @@ public class CameraScript : UniverseBehaviour
 	public void SetCameraWorldPosAndLerpPos(Vector3 pos)
 	{
 		base.transform.position = pos;
-		float num = defaultAngle + currentCamAngleOffset;
-		Vector3 vector = new Vector3(0f, Mathf.Sin(num * ((float)Math.PI / 180f)), 0f - Mathf.Cos(num * ((float)Math.PI / 180f)));
+		float camAngle = defaultAngle + currentCamAngleOffset;
+		Vector3 camDir = new Vector3(0f, Mathf.Sin(camAngle * ((float)Math.PI / 180f)), 0f - Mathf.Cos(camAngle * ((float)Math.PI / 180f)));
 		// Inverse of the placement in UpdateCameraPos, but it uses camDistance, already multiplied
 		// by fov_zoomScale in Start. Zoom 1 lengthens the distance by 20%.
-		currentLerpPos = base.transform.position - vector * camDistance * (1f + zoomOffset * 0.2f);
+		currentLerpPos = base.transform.position - camDir * camDistance * (1f + zoomOffset * 0.2f);
 	}
 
 	private Vector3 GetCurrentCameraTranformLerpToTarget()
@@ -319,38 +319,38 @@ public class CameraScript : UniverseBehaviour
 		// InverseLerp.
 		slowDownTimer += Time.deltaTime * 2.5f;
 		chargeFrac = Mathf.MoveTowards(chargeFrac, 0f, Time.deltaTime);
-		float num = Mathf.InverseLerp(0f, 1f, slowDownTimer);
+		float slowDownScale = Mathf.InverseLerp(0f, 1f, slowDownTimer);
 		// A full charge speeds up following by 20%, decaying to zero over one second.
-		float num2 = 1f + chargeFrac * 0.2f;
+		float chargeSpeedScale = 1f + chargeFrac * 0.2f;
 		Vector3 currentCameraTranformLerpToTarget = GetCurrentCameraTranformLerpToTarget();
 		if (hideMovement)
 		{
 			// While hidden, only hiddenPos follows; currentLerpPos stays put.
-			hiddenPos = Vector3.Lerp(hiddenPos, currentCameraTranformLerpToTarget, Time.deltaTime * 5f * num * num2);
+			hiddenPos = Vector3.Lerp(hiddenPos, currentCameraTranformLerpToTarget, Time.deltaTime * 5f * slowDownScale * chargeSpeedScale);
 		}
 		else if (!doNotLerp)
 		{
-			currentLerpPos = Vector3.Lerp(currentLerpPos, currentCameraTranformLerpToTarget, Time.deltaTime * 5f * num * num2);
+			currentLerpPos = Vector3.Lerp(currentLerpPos, currentCameraTranformLerpToTarget, Time.deltaTime * 5f * slowDownScale * chargeSpeedScale);
 		}
 		else
 		{
 			currentLerpPos = currentCameraTranformLerpToTarget;
 		}
-		float num3 = defaultAngle + currentCamAngleOffset;
-		Vector3 vector = new Vector3(0f, Mathf.Sin(num3 * ((float)Math.PI / 180f)), 0f - Mathf.Cos(num3 * ((float)Math.PI / 180f)));
+		float camAngle = defaultAngle + currentCamAngleOffset;
+		Vector3 camDir = new Vector3(0f, Mathf.Sin(camAngle * ((float)Math.PI / 180f)), 0f - Mathf.Cos(camAngle * ((float)Math.PI / 180f)));
 		if (!cameraPaused)
 		{
 			// Zoom 0 means the base distance; each zoom unit adds 20%, so -5 collapses onto the
 			// target.
-			base.transform.position = currentLerpPos + vector * (preFOVScaledCamDistance * fov_zoomScale) * (1f + zoomOffset * 0.2f);
+			base.transform.position = currentLerpPos + camDir * (preFOVScaledCamDistance * fov_zoomScale) * (1f + zoomOffset * 0.2f);
 		}
 	}
 
 	public Vector3 GetCurrentCameraLogicWorldPos()
 	{
-		float num = defaultAngle + currentCamAngleOffset;
-		Vector3 vector = new Vector3(0f, Mathf.Sin(num * ((float)Math.PI / 180f)), 0f - Mathf.Cos(num * ((float)Math.PI / 180f)));
-		return currentLerpPos + vector * (preFOVScaledCamDistance * fov_zoomScale) * (1f + zoomOffset * 0.2f);
+		float camAngle = defaultAngle + currentCamAngleOffset;
+		Vector3 camDir = new Vector3(0f, Mathf.Sin(camAngle * ((float)Math.PI / 180f)), 0f - Mathf.Cos(camAngle * ((float)Math.PI / 180f)));
+		return currentLerpPos + camDir * (preFOVScaledCamDistance * fov_zoomScale) * (1f + zoomOffset * 0.2f);
 	}
 
 	public float GetCurrentAngle()
@@ -381,11 +381,11 @@ public class CameraScript : UniverseBehaviour
 			projectionMatrix.m21 += tilt.y * Mathf.Abs(projectionMatrix.m22);
 			projectionMatrix.m30 += tilt.x;
 			projectionMatrix.m31 += tilt.y;
-			Vector3 vector = GetCurrentCameraTranformLerpToTarget() - prevPos;
+			Vector3 targetDelta = GetCurrentCameraTranformLerpToTarget() - prevPos;
 			// Per-axis look-ahead in -1..1; the gain shrinks as it nears the edge in the direction
 			// of movement, so it saturates smoothly.
-			lookAhead.x = Mathf.Clamp(lookAhead.x + vector.x / lookAheadTime * ((vector.x > 0f) ? (0.5f - lookAhead.x * 0.5f) : (0.5f + lookAhead.x * 0.5f)), -1f, 1f);
-			lookAhead.y = Mathf.Clamp(lookAhead.y + vector.z / lookAheadTime * ((vector.z > 0f) ? (0.5f - lookAhead.y * 0.5f) : (0.5f + lookAhead.y * 0.5f)), -1f, 1f);
+			lookAhead.x = Mathf.Clamp(lookAhead.x + targetDelta.x / lookAheadTime * ((targetDelta.x > 0f) ? (0.5f - lookAhead.x * 0.5f) : (0.5f + lookAhead.x * 0.5f)), -1f, 1f);
+			lookAhead.y = Mathf.Clamp(lookAhead.y + targetDelta.z / lookAheadTime * ((targetDelta.z > 0f) ? (0.5f - lookAhead.y * 0.5f) : (0.5f + lookAhead.y * 0.5f)), -1f, 1f);
 			projectionMatrix.m02 += lookAhead.x * lookAheadShift + lookAhead.x * lookAheadPan;
 			projectionMatrix.m12 += lookAhead.y * lookAheadShift;
 			projectionMatrix.m03 += lookAhead.x * camDistance * lookAheadPan;
