@@ -48,11 +48,11 @@ public class Ch1FirstHUBRotatingDoor : MonoBehaviour
 
     private void StartCamShake()
     {
-        var vector = Globals.player.transform.position - transform.position;
-        vector.y = 0f;
+        var toPlayer = Globals.player.transform.position - transform.position;
+        toPlayer.y = 0f;
         // Only shakes the camera when the player is within 30 units horizontally, since 900 is 30
         // squared.
-        if (vector.sqrMagnitude < 900f)
+        if (toPlayer.sqrMagnitude < 900f)
             cameraShake.StartShake();
     }
 
@@ -60,19 +60,19 @@ public class Ch1FirstHUBRotatingDoor : MonoBehaviour
     {
         startUpTimer += Time.deltaTime;
         timeSinceOrbAttached += Time.deltaTime;
-        var num = 0f;
+        var targetSpeed = 0f;
         if (targetFrac == 0f && frac > 0f)
-            num = -1f;
+            targetSpeed = -1f;
         else if (targetFrac == 1f && frac < 1f)
-            num = 1f * openSpeedScale;
+            targetSpeed = 1f * openSpeedScale;
         // With no orb attached the target speed is zero, so the door coasts to a stop under accel
         // instead of halting.
         if (!orbIsAttached)
-            num = 0f;
+            targetSpeed = 0f;
         // startUpTimer is reset on each bounce, so acceleration ramps from zero back to full over
         // one second; it starts at 100 so the first move is not ramped.
         var t = Mathf.InverseLerp(0f, 1f, startUpTimer);
-        currentSpeed = Mathf.MoveTowards(currentSpeed, num * hitTheEndSpeedScale, Time.deltaTime * accel * t * hitTheEndSpeedScale);
+        currentSpeed = Mathf.MoveTowards(currentSpeed, targetSpeed * hitTheEndSpeedScale, Time.deltaTime * accel * t * hitTheEndSpeedScale);
         frac += currentSpeed * Time.deltaTime / time;
         if (!stoppedMoving)
         {
