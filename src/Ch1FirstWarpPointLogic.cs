@@ -56,10 +56,10 @@ public class Ch1FirstWarpPointLogic : MonoBehaviour
             warpPoint.firstWarpIsSlowWarp = true;
             animator.SetTrigger(_activateTrigger);
             isActivated = true;
-            var component = warpPoint.trigger.GetComponent<AudioMaterial>();
-            if (component != null)
+            var audioMaterial = warpPoint.trigger.GetComponent<AudioMaterial>();
+            if (audioMaterial != null)
             {
-                component.material = AudioMaterial.Material.Transversium;
+                audioMaterial.material = AudioMaterial.Material.Transversium;
             }
 
             RumbleManager.Rumble(rumbleEmerge, gameObject);
@@ -114,9 +114,9 @@ public class Ch1FirstWarpPointLogic : MonoBehaviour
     {
         // Within 0.4 units above the slide transform's local zero, the warp point drops by up to
         // 0.33; at 0.2 it drops by 0.165.
-        var num = 1f - Mathf.InverseLerp(0f, 0.4f,
+        var dropFrac = 1f - Mathf.InverseLerp(0f, 0.4f,
             localYExtraSlideTransform.worldToLocalMatrix.MultiplyPoint(followRef.transform.position).y);
-        warpPoint.transform.position = followRef.transform.position + Vector3.down * num * 0.33f;
+        warpPoint.transform.position = followRef.transform.position + Vector3.down * dropFrac * 0.33f;
     }
 
     public Animator animator;
