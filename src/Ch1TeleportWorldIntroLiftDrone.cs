@@ -18,10 +18,10 @@ public class Ch1TeleportWorldIntroLiftDrone : MonoBehaviour
 	{
 		this.startLocalPos = base.transform.localPosition;
 		this.startLocalScale = base.transform.localScale;
-		Vector3 vector = this.startLocalScale;
+		Vector3 flatScale = this.startLocalScale;
 		// Starts flattened to 5% height; UpdateGrow scales y back up to the full stored scale.
-		vector.y = 0.05f;
-		base.transform.localScale = vector;
+		flatScale.y = 0.05f;
+		base.transform.localScale = flatScale;
 		this.playerCloseToTransporterTrigger_ref.gameObject.GetComponentNoAlloc<CollisionEvents>().OnTriggerEnterEvent += this.OnOtherTriggerEnter;
 		this.rightArea_podLeftLeaveSmoothPath = this.rightArea_podLeftLeaveSmoothPath_ref.gameObject.GetComponentNoAlloc<SmoothPath>();
 		this.rightArea_podRightLeaveSmoothPath = this.rightArea_podRightLeaveSmoothPath_ref.gameObject.GetComponentNoAlloc<SmoothPath>();
@@ -102,11 +102,11 @@ public class Ch1TeleportWorldIntroLiftDrone : MonoBehaviour
 	{
 		// Eases y scale from 0.05 to 1.0 of the start scale over growTime; with growTime 2 and a
 		// linear curve, one second gives 0.05 + 0.95 * 0.5 = 0.525.
-		float num = Mathf.InverseLerp(0f, this.growTime, this.stateTimer);
-		num = this.growCurve.Evaluate(num);
-		Vector3 vector = this.startLocalScale;
-		vector.y = 0.05f + 0.95f * num;
-		base.transform.localScale = vector;
+		float growProgress = Mathf.InverseLerp(0f, this.growTime, this.stateTimer);
+		growProgress = this.growCurve.Evaluate(growProgress);
+		Vector3 scale = this.startLocalScale;
+		scale.y = 0.05f + 0.95f * growProgress;
+		base.transform.localScale = scale;
 		if (this.stateTimer > this.growTime)
 		{
 			this.stateTimer = 0f;
@@ -190,8 +190,8 @@ public class Ch1TeleportWorldIntroLiftDrone : MonoBehaviour
 		t = this.flyCurve.Evaluate(t);
 		// Hovers 6 units above the target receptacle's attach point.
 		base.transform.position = Vector3.Lerp(this.startFlyToOrbContainerPos, this.targetOrbContainer.orbAttachPos.position + Vector3.up * 6f, t);
-		Vector3 vector = base.transform.position - Globals.player.transform.position;
-		vector.y = 0f;
+		Vector3 playerToDrone = base.transform.position - Globals.player.transform.position;
+		playerToDrone.y = 0f;
 		if (t >= 1f && this.allowRotation)
 		{
 			this.stateTimer = 0f;
@@ -203,14 +203,14 @@ public class Ch1TeleportWorldIntroLiftDrone : MonoBehaviour
 	{
 		float t = Mathf.InverseLerp(0f, 1f, this.stateTimer);
 		t = this.rotateCurve.Evaluate(t);
-		Vector3 zero = Vector3.zero;
-		zero.z = 90f * t;
-		base.transform.localRotation = Quaternion.Euler(zero);
-		Vector3 vector = base.transform.position - Globals.player.transform.position;
-		vector.y = 0f;
+		Vector3 rollEuler = Vector3.zero;
+		rollEuler.z = 90f * t;
+		base.transform.localRotation = Quaternion.Euler(rollEuler);
+		Vector3 playerToDrone = base.transform.position - Globals.player.transform.position;
+		playerToDrone.y = 0f;
 		// Opens only once the player is within 8.5 units horizontally (8.5 squared is 72.25) after
 		// the 90 degree roll finishes.
-		if (t >= 1f && vector.sqrMagnitude < 72.25f)
+		if (t >= 1f && playerToDrone.sqrMagnitude < 72.25f)
 		{
 			this.stateTimer = 0f;
 			this.myState = Ch1TeleportWorldIntroLiftDrone.MyState.open;
@@ -224,13 +224,13 @@ public class Ch1TeleportWorldIntroLiftDrone : MonoBehaviour
 	{
 		float t = Mathf.InverseLerp(0f, 1.15f, this.stateTimer);
 		t = this.splitCurve.Evaluate(t);
-		Vector3 zero = Vector3.zero;
-		zero.z = -90f * t;
-		Vector3 zero2 = Vector3.zero;
-		zero2.x = 180f;
-		zero2.z = -90f * t;
-		this.podTop.localRotation = Quaternion.Euler(zero);
-		this.podBottom.localRotation = Quaternion.Euler(zero2);
+		Vector3 topPodEuler = Vector3.zero;
+		topPodEuler.z = -90f * t;
+		Vector3 bottomPodEuler = Vector3.zero;
+		bottomPodEuler.x = 180f;
+		bottomPodEuler.z = -90f * t;
+		this.podTop.localRotation = Quaternion.Euler(topPodEuler);
+		this.podBottom.localRotation = Quaternion.Euler(bottomPodEuler);
 		// The two pod halves split apart toward the starts of their leave paths, so UpdateFlyOff
 		// picks them up without a jump.
 		this.podTop.position = Vector3.Lerp(this.topPodStartPos, this.atOrbContainerFlyCurveLeft.GetPosition(0f), t);
