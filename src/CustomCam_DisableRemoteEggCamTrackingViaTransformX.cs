@@ -23,10 +23,10 @@ public class CustomCam_DisableRemoteEggCamTrackingViaTransformX : MonoBehaviour
     private void Update()
     {
         float x = fadeOutTrackingTransformX.worldToLocalMatrix.MultiplyPoint(Globals.player.transform.position).x;
-        float num = 1f - Mathf.InverseLerp(0f, fadeOutDistance, x);
+        float trackFrac = 1f - Mathf.InverseLerp(0f, fadeOutDistance, x);
         // Tracking falls to half its start value as the player moves 0 to fadeOutDistance along
         // the pivot's local x.
-        remoteControlledOrbEgg.cameraTrackScale = startTrackScale * (0.5f + 0.5f * num);
-        remoteControlledOrbEgg.cameraTrackExtraScaleZ = startTrackScale_zscale * (0.5f + 0.5f * num);
+        remoteControlledOrbEgg.cameraTrackScale = startTrackScale * (0.5f + 0.5f * trackFrac);
+        remoteControlledOrbEgg.cameraTrackExtraScaleZ = startTrackScale_zscale * (0.5f + 0.5f * trackFrac);
     }
 }
