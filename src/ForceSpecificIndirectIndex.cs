@@ -18,7 +18,7 @@ public class ForceSpecificIndirectIndex : MonoBehaviour
 	void LateUpdate()
 	{
 		// Scale stays 1; z carries index + 1, so index 0 sends 1.
-		Vector4 scaleOffset = new Vector4(1f, 1f, (float)(index + 1), 0f);
+		Vector4 scaleOffset = new Vector4(1f, 1f, index + 1, 0f);
 		for (int i = 0, count = renderers.Length; i < count; i++)
 		{
 			Renderer renderer = renderers[i];
