@@ -57,15 +57,15 @@ public class FinalChargeDeviceMockup : MonoBehaviour
 
 	private void FlagsActiveState()
 	{
-		float num = this.stateTimer;
+		float prevStateTimer = this.stateTimer;
 		this.stateTimer += Time.deltaTime;
 		for (int i = 0; i < this.flagPoles.Length; i++)
 		{
-			float num2 = this.flagPoleDelays[i];
+			float flagDelay = this.flagPoleDelays[i];
 			// Comparing the timer before and after this step fires each flag pole's trigger
 			// exactly once, on the frame its delay is crossed. flagPoleDelays needs at least as
 			// many entries as flagPoles.
-			if (this.stateTimer > num2 && num <= num2)
+			if (this.stateTimer > flagDelay && prevStateTimer <= flagDelay)
 			{
 				this.flagPoles[i].FlagPoleGFX.anim.SetTrigger("_extendFlagpole");
 			}
@@ -91,15 +91,15 @@ public class FinalChargeDeviceMockup : MonoBehaviour
 		this.boxModifier.externalZoom = 0.5f * Mathf.InverseLerp(0f, 2f, this.stateTimer);
 		float t = this.stateTimer / this.platformRaiseDuration;
 		float t2 = this.platformRaiseCurve.Evaluate(t);
-		Vector3 position = Vector3.Lerp(this.platformLoweredPos.position, this.platformRaisedPos.position, t2);
-		this.platform.MovePosition(position);
+		Vector3 platformPos = Vector3.Lerp(this.platformLoweredPos.position, this.platformRaisedPos.position, t2);
+		this.platform.MovePosition(platformPos);
 		// Stairs start later than the platform: with the defaults (delay 5, duration 5) t3 is
 		// negative until second 5 and reaches 1 at second 10, so the stairs curve must handle
 		// inputs outside 0..1.
 		float t3 = (this.stateTimer - this.stairsRaiseDelay) / this.stairsRaiseDuration;
 		float t4 = this.stairsRaiseCurve.Evaluate(t3);
-		Vector3 position2 = Vector3.Lerp(this.stairsLoweredPos.position, this.stairsRaisedPos.position, t4);
-		this.stairs.MovePosition(position2);
+		Vector3 stairsPos = Vector3.Lerp(this.stairsLoweredPos.position, this.stairsRaisedPos.position, t4);
+		this.stairs.MovePosition(stairsPos);
 		this.piston.MovePosition(this.pistonLoweredPos.position);
 		// The state waits for whichever move ends last; with the defaults that is the stairs at 10
 		// seconds, so the platform holds its raised end for the last 5.
@@ -165,21 +165,21 @@ public class FinalChargeDeviceMockup : MonoBehaviour
 		if (this.customCamActive)
 		{
 			this.customCamFrac = Mathf.MoveTowards(this.customCamFrac, 1f, Time.deltaTime * 0.33f);
-			Vector3 vector = this.finalChargeDevice.transform.position;
-			Vector3 vector2 = this.finalChargeDevice.transform.position - Globals.player.transform.position;
+			Vector3 lookPoint = this.finalChargeDevice.transform.position;
+			Vector3 playerToDevice = this.finalChargeDevice.transform.position - Globals.player.transform.position;
 			// The look point is clamped to 40 units from the player and at most 15 units ahead of
 			// the player on z, keeping the player in frame.
-			if (vector2.magnitude > 40f)
+			if (playerToDevice.magnitude > 40f)
 			{
-				vector = Globals.player.transform.position + vector2.normalized * 40f;
+				lookPoint = Globals.player.transform.position + playerToDevice.normalized * 40f;
 			}
-			if (vector.z - Globals.player.transform.position.z > 15f)
+			if (lookPoint.z - Globals.player.transform.position.z > 15f)
 			{
-				vector.z = Globals.player.transform.position.z + 15f;
+				lookPoint.z = Globals.player.transform.position.z + 15f;
 			}
 			// The pivot moves at most 40% of the way toward the look point, reached after about 3
 			// seconds as customCamFrac climbs at 0.33 per second.
-			this.customCamPivot.transform.position = Vector3.Lerp(Globals.player.transform.position, vector, 0.4f * this.customCamFrac);
+			this.customCamPivot.transform.position = Vector3.Lerp(Globals.player.transform.position, lookPoint, 0.4f * this.customCamFrac);
 		}
 	}
 
