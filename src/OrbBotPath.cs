@@ -73,27 +73,27 @@ public class OrbBotPath : MonoBehaviour
 			this.iWantToSleep = true;
 			return;
 		}
-		Vector3 vector = Globals.player.transform.position;
+		Vector3 playerPos = Globals.player.transform.position;
 		if (this.playerPosMinimum)
 		{
 			// The player's z is clamped up to the marker, so a player behind it counts as standing
 			// at it.
-			vector.z = Mathf.Max(vector.z, this.playerPosMinimum.position.z);
+			playerPos.z = Mathf.Max(playerPos.z, this.playerPosMinimum.position.z);
 		}
-		Vector3 vector2 = vector - this.orbBot.transform.position;
+		Vector3 botToPlayer = playerPos - this.orbBot.transform.position;
 		// Hysteresis: sleep starts when the player is more than 25 units behind in z and ends
 		// within 20, or within 10 just after a forced sleep.
-		float num = 20f;
+		float wakeDistance = 20f;
 		if (this.recentlyForcedSleepActive)
 		{
-			num = 10f;
+			wakeDistance = 10f;
 		}
-		if (!this.iWantToSleep && vector2.z < -25f)
+		if (!this.iWantToSleep && botToPlayer.z < -25f)
 		{
 			this.iWantToSleep = true;
 			return;
 		}
-		if (this.iWantToSleep && vector2.z > -num)
+		if (this.iWantToSleep && botToPlayer.z > -wakeDistance)
 		{
 			this.iWantToSleep = false;
 			this.recentlyForcedSleepActive = false;
@@ -142,24 +142,24 @@ public class OrbBotPath : MonoBehaviour
 		if (this.isActive && this.orbBot.customFollowTransform == this.wayPoint)
 		{
 			Vector3 position = this.path.GetPosition(this.curveProgress);
-			Vector3 vector = this.orbBot.transform.position - position;
-			vector.y = 0f;
+			Vector3 pathToBot = this.orbBot.transform.position - position;
+			pathToBot.y = 0f;
 			// The waypoint advances at full rate when the bot is within 5 units of it and stops
 			// beyond 8, so it never runs far ahead.
-			float num = Mathf.InverseLerp(8f, 5f, vector.magnitude);
-			this.curveProgress += Time.deltaTime * num;
+			float progressRate = Mathf.InverseLerp(8f, 5f, pathToBot.magnitude);
+			this.curveProgress += Time.deltaTime * progressRate;
 			this.SetWayPointPosition();
 			if (this.applySpeedUpWhenBehindLogic)
 			{
-				Vector3 vector2 = this.path.GetPosition(1f) - this.orbBot.transform.position;
-				vector2.y = 0f;
-				Vector3 vector3 = this.path.GetPosition(1f) - Globals.player.transform.position;
-				vector3.y = 0f;
+				Vector3 botToPathEnd = this.path.GetPosition(1f) - this.orbBot.transform.position;
+				botToPathEnd.y = 0f;
+				Vector3 playerToPathEnd = this.path.GetPosition(1f) - Globals.player.transform.position;
+				playerToPathEnd.y = 0f;
 				// Each unit the bot is further from the path end than the player raises the top
 				// speed toward 8, at full effect 10 units behind.
-				float num2 = vector2.magnitude - vector3.magnitude;
-				float num3 = Mathf.InverseLerp(0f, 10f, num2);
-				this.orbBot.SetFollowSpeed(this.orbBotMinSpeed, Mathf.Lerp(this.orbBotMaxSpeed, 8f, num3));
+				float botBehindDistance = botToPathEnd.magnitude - playerToPathEnd.magnitude;
+				float speedUpFrac = Mathf.InverseLerp(0f, 10f, botBehindDistance);
+				this.orbBot.SetFollowSpeed(this.orbBotMinSpeed, Mathf.Lerp(this.orbBotMaxSpeed, 8f, speedUpFrac));
 			}
 		}
 	}
