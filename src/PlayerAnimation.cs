@@ -1330,7 +1330,7 @@ public class PlayerAnimation : MonoBehaviour
                                Globals.warpManager.GetTimeSinceWarpedOut() < 1.0f ||
                                _player.IsStomping();
 
-        Vector3 characterForward = ((Vector3) _animator.transform.forward).Flattened();
+        Vector3 characterForward = _animator.transform.forward.Flattened();
 
         float animConformBlendTime;
 
@@ -1502,7 +1502,7 @@ public class PlayerAnimation : MonoBehaviour
         bool hasInitializedLookAt = false;
 
         Vector3 characterEyePosition = _player.transform.position + Vector3.up * 1.2f;
-        Vector3 characterForward = ((Vector3)_animator.transform.forward).Flattened();
+        Vector3 characterForward = _animator.transform.forward.Flattened();
 
         // Remove null lookAts from the list
         for (int i = _lookAts.Count - 1; i >= 0; i--)
