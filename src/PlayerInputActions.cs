@@ -173,16 +173,16 @@ public class PlayerInputActions : PlayerActionSet
 	/// </summary>
 	private bool OnBindingFound(PlayerAction action, BindingSource binding)
 	{
-		bool flag = false;
+		bool isAccepted = false;
 		if (ExpectedBindingType == binding.BindingSourceType && !(binding == new KeyBindingSource(InControl.Key.Escape)) && !(binding == new KeyBindingSource(InControl.Key.LeftCommand)))
 		{
-			flag = true;
+			isAccepted = true;
 		}
-		if (!flag)
+		if (!isAccepted)
 		{
 			action.StopListeningForBinding();
 		}
-		return flag;
+		return isAccepted;
 	}
 
 	private void OnBindingAdded(PlayerAction action, BindingSource binding)
