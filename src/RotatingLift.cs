@@ -232,31 +232,31 @@ public class RotatingLift : MonoBehaviour
 
 	private void UpdateMoving()
 	{
-		float num = 0f;
+		float targetSpeed = 0f;
 		// Exact compares are sound because targetFrac is only ever set to 0 or 1.
 		if (targetFrac == 0f)
 		{
 			if (posFrac > 0f)
 			{
-				num = -1f;
+				targetSpeed = -1f;
 			}
 		}
 		else if (targetFrac == 1f && posFrac < 1f)
 		{
-			num = 1f;
+			targetSpeed = 1f;
 		}
-		float num2 = accel;
+		float currentAccel = accel;
 		// Acceleration rises up to 5x near each end: at posFrac 0 it is 5*accel, from 0.3 to 0.7
 		// it is plain accel.
 		if (posFrac < 0.5f)
 		{
-			num2 = accel * (1f + 4f * Mathf.InverseLerp(0.3f, 0f, posFrac));
+			currentAccel = accel * (1f + 4f * Mathf.InverseLerp(0.3f, 0f, posFrac));
 		}
 		if (posFrac > 0.5f)
 		{
-			num2 = accel * (1f + 4f * Mathf.InverseLerp(0.7f, 1f, posFrac));
+			currentAccel = accel * (1f + 4f * Mathf.InverseLerp(0.7f, 1f, posFrac));
 		}
-		currentSpeed = Mathf.MoveTowards(currentSpeed, num, Time.deltaTime * num2);
+		currentSpeed = Mathf.MoveTowards(currentSpeed, targetSpeed, Time.deltaTime * currentAccel);
 		// At full speed 1 the trip takes movementTime seconds.
 		posFrac += currentSpeed * Time.deltaTime / movementTime;
 		if (Mathf.Abs(currentSpeed) > 0.9f)
@@ -276,9 +276,9 @@ public class RotatingLift : MonoBehaviour
 		float frac = moveCurve.Evaluate(posFrac);
 		myRigidBody.MovePosition(Vector3.Lerp(targetDown.position, targetUp.position, frac));
 		myRigidBody.MoveRotation(Quaternion.Lerp(targetDown.rotation, targetUp.rotation, frac));
-		// Arrival fires once: num is nonzero only when travel was still wanted, and the station
+		// Arrival fires once: targetSpeed is nonzero only when travel was still wanted, and the station
 		// door check blocks repeats.
-		if (posFrac <= 0f && !liftStationDown.IsDoorOpen() && num < 0f)
+		if (posFrac <= 0f && !liftStationDown.IsDoorOpen() && targetSpeed < 0f)
 		{
 			liftStationDown.OpenDoor();
 			doorDown.enabled = false;
@@ -297,7 +297,7 @@ public class RotatingLift : MonoBehaviour
 				}
 			}
 		}
-		if (posFrac >= 1f && !liftStationUp.IsDoorOpen() && num > 0f)
+		if (posFrac >= 1f && !liftStationUp.IsDoorOpen() && targetSpeed > 0f)
 		{
 			liftStationUp.OpenDoor();
 			doorUp.enabled = false;
@@ -395,11 +395,11 @@ public class RotatingLift : MonoBehaviour
 		// Emission runs from 25% of the start colour when unlit to 100% when an orb is in the
 		// switch or the plate is locked.
 		glowPodsRenderer.sharedMaterial.SetColor("_EmissionColor", 0.25f * glowPodsStartEmissionColor + 0.75f * glowPodsStartEmissionColor * currentGlowPodsFrac);
-		bool flag = IsMoving();
+		bool isMoving = IsMoving();
 		// Start and stop events fire only when the moving state changes.
-		if (isMovingOld != flag)
+		if (isMovingOld != isMoving)
 		{
-			if (flag)
+			if (isMoving)
 			{
 				UniverseEvent.Trigger(evtStart, this, "evtStart");
 			}
@@ -407,7 +407,7 @@ public class RotatingLift : MonoBehaviour
 			{
 				UniverseEvent.Trigger(evtStop, this, "evtStop");
 			}
-			isMovingOld = flag;
+			isMovingOld = isMoving;
 		}
 	}
 }
