@@ -740,7 +740,7 @@ public class SunLiftBoss : MonoBehaviour
     /// </summary>
     public void DeflectBullet(int hitCount, int hitGoal)
     {
-        paramDeflectCount.Set((float)hitCount);
+        paramDeflectCount.Set(hitCount);
 
         _beamImpactParticles.Stop(true, ParticleSystemStopBehavior.StopEmitting);
         bool isFinalHit = hitCount == hitGoal - 1;
