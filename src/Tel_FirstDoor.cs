@@ -108,12 +108,12 @@ public class Tel_FirstDoor : MonoBehaviour
 		// meshes so both halves change together.
 		doorLightsMaterialInstances = doorMeshLeft.materials;
 		int i = 0;
-		for (int num = doorLightMaterialIndexOrder.Length; i < num; i++)
+		for (int count = doorLightMaterialIndexOrder.Length; i < count; i++)
 		{
-			int num2 = doorLightMaterialIndexOrder[i];
-			doorLightsMaterialInstances[num2] = new Material(doorLightsMaterial);
-			doorLightsMaterialInstances[num2].SetColor(EmissionColor, initialColor);
-			doorLightsMaterialInstances[num2].SetColor(BaseColor, baseOffColor);
+			int materialIndex = doorLightMaterialIndexOrder[i];
+			doorLightsMaterialInstances[materialIndex] = new Material(doorLightsMaterial);
+			doorLightsMaterialInstances[materialIndex].SetColor(EmissionColor, initialColor);
+			doorLightsMaterialInstances[materialIndex].SetColor(BaseColor, baseOffColor);
 		}
 		doorMeshLeft.materials = doorLightsMaterialInstances;
 		doorMeshRight.materials = doorLightsMaterialInstances;
@@ -139,18 +139,18 @@ public class Tel_FirstDoor : MonoBehaviour
 		}
 		lightFadeTimer -= Time.deltaTime;
 		int j = 0;
-		for (int num = doorLightMaterialIndexOrder.Length; j < num; j++)
+		for (int count = doorLightMaterialIndexOrder.Length; j < count; j++)
 		{
-			int num2 = doorLightMaterialIndexOrder[j];
-			doorLightsMaterialInstances[num2].SetColor(BaseColor, baseOffColor);
-			doorLightsMaterialInstances[num2].SetColor(EmissionColor, emissionOffColor);
+			int materialIndex = doorLightMaterialIndexOrder[j];
+			doorLightsMaterialInstances[materialIndex].SetColor(BaseColor, baseOffColor);
+			doorLightsMaterialInstances[materialIndex].SetColor(EmissionColor, emissionOffColor);
 		}
 		// colliderScaleComplete is used as the lerp factor here; Mathf.Lerp clamps it to 1, so the
 		// result is colliderScaleMin.
-		float num3 = Mathf.Lerp(1f, colliderScaleMin, colliderScaleComplete);
-		Vector3 vector = new Vector3(num3, 1f, 1f);
-		leftDoorColliderScaler.localScale = vector;
-		rightDoorColliderScaler.localScale = vector;
+		float colliderScaleX = Mathf.Lerp(1f, colliderScaleMin, colliderScaleComplete);
+		Vector3 colliderScale = new Vector3(colliderScaleX, 1f, 1f);
+		leftDoorColliderScaler.localScale = colliderScale;
+		rightDoorColliderScaler.localScale = colliderScale;
 		botKeyHole.LoadCompleted();
 		orbCable.DisableCable();
 	}
@@ -180,14 +180,14 @@ public class Tel_FirstDoor : MonoBehaviour
 			}
 			lightFadeTimer -= Time.deltaTime;
 			float t = lightFadeTimer / lightFadeDuration;
-			Color color = Color.Lerp(emissionOffColor, emissionColorTarget, t);
-			Color color2 = Color.Lerp(baseOffColor, baseColorTarget, t);
+			Color emissionFadeColor = Color.Lerp(emissionOffColor, emissionColorTarget, t);
+			Color baseFadeColor = Color.Lerp(baseOffColor, baseColorTarget, t);
 			int i = 0;
-			for (int num = doorLightMaterialIndexOrder.Length; i < num; i++)
+			for (int count = doorLightMaterialIndexOrder.Length; i < count; i++)
 			{
-				int num2 = doorLightMaterialIndexOrder[i];
-				doorLightsMaterialInstances[num2].SetColor(BaseColor, color2);
-				doorLightsMaterialInstances[num2].SetColor(EmissionColor, color);
+				int materialIndex = doorLightMaterialIndexOrder[i];
+				doorLightsMaterialInstances[materialIndex].SetColor(BaseColor, baseFadeColor);
+				doorLightsMaterialInstances[materialIndex].SetColor(EmissionColor, emissionFadeColor);
 			}
 		}
 		else
@@ -197,19 +197,19 @@ public class Tel_FirstDoor : MonoBehaviour
 				return;
 			}
 			timer += Time.deltaTime;
-			float num3 = timer / lightDuration;
+			float lightProgress = timer / lightDuration;
 			int j = 0;
-			for (int num4 = doorLightMaterialIndexOrder.Length; j < num4; j++)
+			for (int count = doorLightMaterialIndexOrder.Length; j < count; j++)
 			{
-				int num5 = doorLightMaterialIndexOrder[j];
+				int materialIndex = doorLightMaterialIndexOrder[j];
 				// Each light starts lightDuration/5 after the one below; with lightBlendSpeed 0.25
 				// a light blends in over 0.05 of lightDuration.
-				float num6 = (float)j / 5f;
-				float t2 = (num3 - num6) / (lightBlendSpeed * 0.2f);
-				Color color3 = Color.Lerp(initialColor, emissionColorTarget, t2);
-				Color color4 = Color.Lerp(baseOffColor, baseColorTarget, t2);
-				doorLightsMaterialInstances[num5].SetColor(BaseColor, color4);
-				doorLightsMaterialInstances[num5].SetColor(EmissionColor, color3);
+				float lightStartOffset = j / 5f;
+				float t2 = (lightProgress - lightStartOffset) / (lightBlendSpeed * 0.2f);
+				Color emissionBlendColor = Color.Lerp(initialColor, emissionColorTarget, t2);
+				Color baseBlendColor = Color.Lerp(baseOffColor, baseColorTarget, t2);
+				doorLightsMaterialInstances[materialIndex].SetColor(BaseColor, baseBlendColor);
+				doorLightsMaterialInstances[materialIndex].SetColor(EmissionColor, emissionBlendColor);
 			}
 			if (!doorAnimHasPlayed && timer >= gateOpenDelay)
 			{
@@ -221,11 +221,11 @@ public class Tel_FirstDoor : MonoBehaviour
 			}
 			// Colliders narrow from scale 1 to colliderScaleMin between 1.75 and 5 seconds with
 			// the defaults, opening a gap as the doors part.
-			float num7 = Mathf.InverseLerp(colliderScaleDelay, colliderScaleComplete, timer);
-			float num8 = Mathf.Lerp(1f, colliderScaleMin, num7);
-			Vector3 vector = new Vector3(num8, 1f, 1f);
-			leftDoorColliderScaler.localScale = vector;
-			rightDoorColliderScaler.localScale = vector;
+			float colliderScaleFrac = Mathf.InverseLerp(colliderScaleDelay, colliderScaleComplete, timer);
+			float colliderScaleX = Mathf.Lerp(1f, colliderScaleMin, colliderScaleFrac);
+			Vector3 colliderScale = new Vector3(colliderScaleX, 1f, 1f);
+			leftDoorColliderScaler.localScale = colliderScale;
+			rightDoorColliderScaler.localScale = colliderScale;
 			// After openTime the robot's lid opens and the cable is turned off; finished stops
 			// this branch for good.
 			if (timer > openTime)
