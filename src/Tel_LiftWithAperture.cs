@@ -73,16 +73,16 @@ public class Tel_LiftWithAperture : MonoBehaviour
 			openFrac = Mathf.MoveTowards(openFrac, 0f, Time.deltaTime * 2.75f);
 			// Floor restored at openFrac 0.2 or below, before it is fully shut, and only once per
 			// descent.
-			if ((double)openFrac <= 0.2 && !apertureFloorColl.enabled)
+			if (openFrac <= 0.2 && !apertureFloorColl.enabled)
 			{
 				apertureFloorColl.enabled = true;
 				liftCylinderColl.enabled = false;
 				pressurePlateInteractive.Unlock(true);
 			}
 		}
-		float num = openAnimCurve.Evaluate(openFrac);
+		float openAmount = openAnimCurve.Evaluate(openFrac);
 		// The aperture's width scales from 0.1 to 13 with the curve; the other axes are fixed.
-		apertureScaleBone.transform.localScale = new Vector3(Mathf.Lerp(0.1f, 13f, num), 1f, 11.25f);
+		apertureScaleBone.transform.localScale = new Vector3(Mathf.Lerp(0.1f, 13f, openAmount), 1f, 11.25f);
 	}
 
 	private void FixedUpdate()
@@ -92,8 +92,8 @@ public class Tel_LiftWithAperture : MonoBehaviour
 		{
 		case MyState.idleUp:
 		{
-			Vector3 vector = base.transform.position - Globals.player.transform.position;
-			vector.y = 0f;
+			Vector3 playerToLift = base.transform.position - Globals.player.transform.position;
+			playerToLift.y = 0f;
 			// Return trip starts after a fixed 1.5 seconds at the top.
 			if (stateTimer > 1.5f)
 			{
@@ -105,12 +105,12 @@ public class Tel_LiftWithAperture : MonoBehaviour
 		}
 		case MyState.movingDown:
 		{
-			float num2 = Mathf.InverseLerp(0f, moveTime, stateTimer);
-			num2 = moveAnimCurve.Evaluate(num2);
-			myRigidBody.MovePosition(Vector3.Lerp(targetTransform.position, startPos, num2));
+			float moveFrac = Mathf.InverseLerp(0f, moveTime, stateTimer);
+			moveFrac = moveAnimCurve.Evaluate(moveFrac);
+			myRigidBody.MovePosition(Vector3.Lerp(targetTransform.position, startPos, moveFrac));
 			// Arrival requires the curve to reach 1 at its end; a curve that ends below 1 would
 			// never leave the moving state.
-			if (num2 >= 1f)
+			if (moveFrac >= 1f)
 			{
 				myState = MyState.idleDown;
 				stateTimer = 0f;
@@ -119,10 +119,10 @@ public class Tel_LiftWithAperture : MonoBehaviour
 		}
 		case MyState.movingUp:
 		{
-			float num = Mathf.InverseLerp(0f, moveTime, stateTimer);
-			num = moveAnimCurve.Evaluate(num);
-			myRigidBody.MovePosition(Vector3.Lerp(startPos, targetTransform.position, num));
-			if (num >= 1f)
+			float moveFrac = Mathf.InverseLerp(0f, moveTime, stateTimer);
+			moveFrac = moveAnimCurve.Evaluate(moveFrac);
+			myRigidBody.MovePosition(Vector3.Lerp(startPos, targetTransform.position, moveFrac));
+			if (moveFrac >= 1f)
 			{
 				myState = MyState.idleUp;
 				stateTimer = 0f;
