@@ -36,9 +36,9 @@ public class UnlockAbility_TransversiumExternal : MonoBehaviour
 	private void Start()
 	{
 		myState = MyState.idle;
-		int num = invisibleBridgesToDisableDuringUnlockRef.Length;
-		invisibleBridgesToDisableDuringUnlock = new InvisibleBridge[num];
-		for (int i = 0; i < num; i++)
+		int bridgeCount = invisibleBridgesToDisableDuringUnlockRef.Length;
+		invisibleBridgesToDisableDuringUnlock = new InvisibleBridge[bridgeCount];
+		for (int i = 0; i < bridgeCount; i++)
 		{
 			// Each reference must resolve to an object carrying an InvisibleBridge, or the unlock
 			// and pickup loops will fail on it.
@@ -60,15 +60,15 @@ public class UnlockAbility_TransversiumExternal : MonoBehaviour
 	{
 		// The timer is offset by 1.85 so the curves start part way in rather than at their first
 		// key.
-		float num = unlockCurve.Evaluate(stateTimer + 1.85f);
+		float radiusScale = unlockCurve.Evaluate(stateTimer + 1.85f);
 		// Multiplying by the first keys of the pickup and leave curves makes the radius line up
 		// with the value the later states start from, so there is no jump on the state change.
-		num *= pickupCurve.Evaluate(0f);
+		radiusScale *= pickupCurve.Evaluate(0f);
 		if ((bool)custom_revealSphereRaduisBackToNormalXAxis)
 		{
-			num *= leaveCurve.Evaluate(0f);
+			radiusScale *= leaveCurve.Evaluate(0f);
 		}
-		UpdateDynamicRadiusScale(num);
+		UpdateDynamicRadiusScale(radiusScale);
 		Orbit.chaos = unlockChaosCurve.Evaluate(stateTimer + 1.85f);
 		// Both the radius curve and the chaos curve must pass their last key before the claw-down
 		// state is entered, so the longer of the two sets the duration.
@@ -114,12 +114,12 @@ public class UnlockAbility_TransversiumExternal : MonoBehaviour
 			break;
 		case MyState.clawMovingDown:
 		{
-			float num2 = pickupCurve.Evaluate(0f);
+			float radiusScale = pickupCurve.Evaluate(0f);
 			if ((bool)custom_revealSphereRaduisBackToNormalXAxis)
 			{
-				num2 *= leaveCurve.Evaluate(0f);
+				radiusScale *= leaveCurve.Evaluate(0f);
 			}
-			UpdateDynamicRadiusScale(num2);
+			UpdateDynamicRadiusScale(radiusScale);
 			if (unlockAbility.GetState() == UnlockAbility_Generic.MyState.clawDown)
 			{
 				stateTimer = 0f;
@@ -129,15 +129,15 @@ public class UnlockAbility_TransversiumExternal : MonoBehaviour
 		}
 		case MyState.clawDown:
 		{
-			float num = pickupCurve.Evaluate(0f);
+			float radiusScale = pickupCurve.Evaluate(0f);
 			if ((bool)custom_revealSphereRaduisBackToNormalXAxis)
 			{
-				num *= leaveCurve.Evaluate(0f);
+				radiusScale *= leaveCurve.Evaluate(0f);
 			}
-			UpdateDynamicRadiusScale(num);
+			UpdateDynamicRadiusScale(radiusScale);
 			// Any carried orb ends the wait, not only the unlocked one; the bridges come back at
 			// the same moment.
-			if ((Object)Globals.player.GetCarriedOrb() != (Object)null)
+			if (Globals.player.GetCarriedOrb() != null)
 			{
 				myState = MyState.orbPickedUp;
 				stateTimer = 0f;
@@ -151,13 +151,13 @@ public class UnlockAbility_TransversiumExternal : MonoBehaviour
 		}
 		case MyState.orbPickedUp:
 		{
-			float num3 = pickupCurve.Evaluate(stateTimer);
+			float radiusScale = pickupCurve.Evaluate(stateTimer);
 			if ((bool)custom_revealSphereRaduisBackToNormalXAxis)
 			{
 				// Player position on the given transform's local X axis; the leave curve is
 				// evaluated over that distance.
 				float x = custom_revealSphereRaduisBackToNormalXAxis.worldToLocalMatrix.MultiplyPoint(Globals.player.transform.position).x;
-				num3 *= leaveCurve.Evaluate(x);
+				radiusScale *= leaveCurve.Evaluate(x);
 				// With a leave transform, both the pickup curve must be over and the player must
 				// be past the last key of the leave curve before finishing.
 				if (stateTimer > pickupCurve[pickupCurve.length - 1].time)
@@ -174,7 +174,7 @@ public class UnlockAbility_TransversiumExternal : MonoBehaviour
 				myState = MyState.finished;
 				stateTimer = 0f;
 			}
-			UpdateDynamicRadiusScale(num3);
+			UpdateDynamicRadiusScale(radiusScale);
 			break;
 		}
 		case MyState.unlocked:
