@@ -144,28 +144,28 @@ public class UnlockBulletAbility : MonoBehaviour
 
 	private void UpdateCameraLock()
 	{
-		if ((Object)Globals.cameraScript.target != (Object)cameraCustomTarget)
+		if (Globals.cameraScript.target != cameraCustomTarget)
 		{
 			return;
 		}
 		if (cameraLockActive)
 		{
 			lockFrac = zoomInFrac;
-			float magnitude = (Globals.player.transform.position - bulletOrb.transform.position).magnitude;
+			float distanceToOrb = (Globals.player.transform.position - bulletOrb.transform.position).magnitude;
 			// Distance 46 or more gives 0 and 5 or less gives 1, so the camera leans toward the
 			// orb as the player comes close.
-			float num = Mathf.InverseLerp(46f, 5f, magnitude);
-			num = fadeOutLockCamOverDistanceCurve.Evaluate(num);
+			float leanFrac = Mathf.InverseLerp(46f, 5f, distanceToOrb);
+			leanFrac = fadeOutLockCamOverDistanceCurve.Evaluate(leanFrac);
 			// The target moves at most 65% of the way from the player to the orb.
-			Vector3 b = Vector3.Lerp(Globals.player.transform.position, bulletOrb.transform.position, 0.65f * num);
-			cameraCustomTarget.position = Vector3.Lerp(Globals.player.transform.position, b, lockFrac);
+			Vector3 leanTarget = Vector3.Lerp(Globals.player.transform.position, bulletOrb.transform.position, 0.65f * leanFrac);
+			cameraCustomTarget.position = Vector3.Lerp(Globals.player.transform.position, leanTarget, lockFrac);
 			return;
 		}
 		// Once the lock is released the fraction falls by 1 per second, so from 1 it takes about
 		// one second to hand the camera back to the player.
 		lockFrac = Mathf.MoveTowards(lockFrac, 0f, Time.deltaTime * 1f);
-		Vector3 b2 = Vector3.Lerp(Globals.player.transform.position, bulletOrb.transform.position, 0.5f);
-		cameraCustomTarget.position = Vector3.Lerp(Globals.player.transform.position, b2, lockFrac);
+		Vector3 midPoint = Vector3.Lerp(Globals.player.transform.position, bulletOrb.transform.position, 0.5f);
+		cameraCustomTarget.position = Vector3.Lerp(Globals.player.transform.position, midPoint, lockFrac);
 		if (lockFrac <= 0f)
 		{
 			Globals.cameraScript.SetCameraTarget(null);
@@ -178,15 +178,15 @@ public class UnlockBulletAbility : MonoBehaviour
 
 	private void UpdateClawUp()
 	{
-		float value = Mathf.InverseLerp(0.5f, 2.4f, stateTimer);
-		bulletOrb.GetOrbVisuals().SetVolumeLightUnlockAbilityColorLerpValue(0.8f * value, Color.black);
-		float value2 = Mathf.InverseLerp(0.5f, 2.6f, stateTimer);
-		universe.sceneAmbientLightColor = Color.Lerp(ambientLightStartColor, ambientLightStartColor * 0.5f, value2);
-		bulletOrb.pointLight.intensity = Mathf.Lerp(orbStartLightIntensity, orbLightChargedIntensity, value2);
-		float num = Mathf.InverseLerp(0f, 2.8f, stateTimer);
-		num = zoomOutCurve.Evaluate(num);
-		zoomInFrac = num;
-		externalCameraBlendBoxModifier.externalZoom = Mathf.Lerp(startExternalZoom, -0.5f, num);
+		float volumeLightFrac = Mathf.InverseLerp(0.5f, 2.4f, stateTimer);
+		bulletOrb.GetOrbVisuals().SetVolumeLightUnlockAbilityColorLerpValue(0.8f * volumeLightFrac, Color.black);
+		float chargeLightFrac = Mathf.InverseLerp(0.5f, 2.6f, stateTimer);
+		universe.sceneAmbientLightColor = Color.Lerp(ambientLightStartColor, ambientLightStartColor * 0.5f, chargeLightFrac);
+		bulletOrb.pointLight.intensity = Mathf.Lerp(orbStartLightIntensity, orbLightChargedIntensity, chargeLightFrac);
+		float zoomFrac = Mathf.InverseLerp(0f, 2.8f, stateTimer);
+		zoomFrac = zoomOutCurve.Evaluate(zoomFrac);
+		zoomInFrac = zoomFrac;
+		externalCameraBlendBoxModifier.externalZoom = Mathf.Lerp(startExternalZoom, initialZoomInTarget, zoomFrac);
 		if (stateTimer > 2.85f)
 		{
 			myState = MyState.unlockAbility;
@@ -194,7 +194,7 @@ public class UnlockBulletAbility : MonoBehaviour
 			// first 0.45 s dim the charge before the flash at 2.
 			stateTimer = 1.35f;
 			// The zoom-in before the flash starts from the -0.5 that the claw-up zoom finished at.
-			startExternalZoom = -0.5f;
+			startExternalZoom = initialZoomInTarget;
 			// Exposure is read here, after warp-out, so the doubling and return below stay
 			// relative to this value.
 			lightVolumeStartExposure = universe.lightVolume.postExposure;
@@ -203,8 +203,8 @@ public class UnlockBulletAbility : MonoBehaviour
 
 	private void UpdateUnlock()
 	{
-		float value = Mathf.InverseLerp(2f, 2.15f, stateTimer);
-		float value2 = Mathf.InverseLerp(4.5f, 6f, stateTimer);
+		float flashFrac = Mathf.InverseLerp(2f, 2.15f, stateTimer);
+		float settleFrac = Mathf.InverseLerp(4.5f, 6f, stateTimer);
 		// The flag makes the shake, the unlock and the activator calls happen exactly once, about
 		// 0.1 s after the flash starts.
 		if (stateTimer > 2.1f && !cameraShaked)
@@ -219,21 +219,21 @@ public class UnlockBulletAbility : MonoBehaviour
 		}
 		if (stateTimer < 4.5f)
 		{
-			abilityPointLight.intensity = abilityPointLightExlodeIntensity * value;
+			abilityPointLight.intensity = abilityPointLightExlodeIntensity * flashFrac;
 			// Exposure goes up to twice the start value over 2 to 2.15, then comes back down from
 			// 4.5 to 6.
-			universe.lightVolume.postExposure = Mathf.Lerp(lightVolumeStartExposure, lightVolumeStartExposure * 2f, value);
-			bulletOrb.pointLight.intensity = Mathf.Lerp(0f, orbLightChargedIntensity, value);
-			Color color = Color.black;
+			universe.lightVolume.postExposure = Mathf.Lerp(lightVolumeStartExposure, lightVolumeStartExposure * 2f, flashFrac);
+			bulletOrb.pointLight.intensity = Mathf.Lerp(0f, orbLightChargedIntensity, flashFrac);
+			Color flashColor = Color.black;
 			if (stateTimer >= 2f)
 			{
-				float value3 = Mathf.InverseLerp(2f, 3.5f, stateTimer);
-				value3 = lightFlashCurve.Evaluate(value3);
-				color = 0.3f * Color.white * value3;
-				bulletOrb.GetOrbVisuals().SetVolumeLightUnlockAbilityColorLerpValue(Mathf.Lerp(0.8f, 0.25f, value2), color);
-				float value4 = Mathf.InverseLerp(2f, 3.5f, stateTimer);
-				bulletOrb.GetOrbVisuals().cookieLightDown.intensity = Mathf.Lerp(0f, orbStartLightIntensity_cookieLightDown, value4);
-				universe.sceneAmbientLightColor = Color.Lerp(ambientLightStartColor * 0.5f, ambientLightStartColor, value4);
+				float flashCurveValue = Mathf.InverseLerp(2f, 3.5f, stateTimer);
+				flashCurveValue = lightFlashCurve.Evaluate(flashCurveValue);
+				flashColor = 0.3f * Color.white * flashCurveValue;
+				bulletOrb.GetOrbVisuals().SetVolumeLightUnlockAbilityColorLerpValue(Mathf.Lerp(0.8f, 0.25f, settleFrac), flashColor);
+				float cookieLightFrac = Mathf.InverseLerp(2f, 3.5f, stateTimer);
+				bulletOrb.GetOrbVisuals().cookieLightDown.intensity = Mathf.Lerp(0f, orbStartLightIntensity_cookieLightDown, cookieLightFrac);
+				universe.sceneAmbientLightColor = Color.Lerp(ambientLightStartColor * 0.5f, ambientLightStartColor, cookieLightFrac);
 				fadeOutMasterCloakParticles = true;
 			}
 			else
@@ -247,10 +247,10 @@ public class UnlockBulletAbility : MonoBehaviour
 		}
 		else
 		{
-			abilityPointLight.intensity = Mathf.Lerp(abilityPointLightExlodeIntensity, abilityPointLightIntensity, value2);
-			bulletOrb.GetOrbVisuals().SetVolumeLightUnlockAbilityColorLerpValue(Mathf.Lerp(0.8f, 0f, value2), Color.black);
-			bulletOrb.pointLight.intensity = Mathf.Lerp(orbLightChargedIntensity, orbStartLightIntensity, value2);
-			universe.lightVolume.postExposure = Mathf.Lerp(lightVolumeStartExposure * 2f, lightVolumeStartExposure, value2);
+			abilityPointLight.intensity = Mathf.Lerp(abilityPointLightExlodeIntensity, abilityPointLightIntensity, settleFrac);
+			bulletOrb.GetOrbVisuals().SetVolumeLightUnlockAbilityColorLerpValue(Mathf.Lerp(0.8f, 0f, settleFrac), Color.black);
+			bulletOrb.pointLight.intensity = Mathf.Lerp(orbLightChargedIntensity, orbStartLightIntensity, settleFrac);
+			universe.lightVolume.postExposure = Mathf.Lerp(lightVolumeStartExposure * 2f, lightVolumeStartExposure, settleFrac);
 		}
 		if ((bool)buildingAnimator && !buildingOpened && stateTimer > 2f)
 		{
@@ -258,7 +258,7 @@ public class UnlockBulletAbility : MonoBehaviour
 			buildingOpened = true;
 		}
 		// The zoom stops being driven once it reaches the extra-zoom target of 1.5.
-		if (externalCameraBlendBoxModifier.externalZoom < 1.5f)
+		if (externalCameraBlendBoxModifier.externalZoom < extraZoomTarget)
 		{
 			if (stateTimer > 1.25f && stateTimer < 1.65f)
 			{
@@ -270,7 +270,7 @@ public class UnlockBulletAbility : MonoBehaviour
 			{
 				// Frame-rate dependent ease; with deltaTime times 50, each frame at 60 fps covers
 				// most of the remaining gap.
-				externalCameraBlendBoxModifier.externalZoom = Mathf.Lerp(externalCameraBlendBoxModifier.externalZoom, 1.5f, Time.deltaTime * 50f);
+				externalCameraBlendBoxModifier.externalZoom = Mathf.Lerp(externalCameraBlendBoxModifier.externalZoom, extraZoomTarget, Time.deltaTime * 50f);
 			}
 		}
 		// After 6 the lights have returned to their end values and the claw is told to go down.
@@ -298,7 +298,7 @@ public class UnlockBulletAbility : MonoBehaviour
 
 	private void UpdateClawDown()
 	{
-		if ((Object)Globals.player.GetCarriedOrb() == (Object)bulletOrb)
+		if (Globals.player.GetCarriedOrb() == bulletOrb)
 		{
 			myState = MyState.orbPickedUp;
 			stateTimer = 0f;
@@ -313,12 +313,12 @@ public class UnlockBulletAbility : MonoBehaviour
 
 	private void UpdateOrbPickedUp()
 	{
-		Vector3 vector = fadeOutAbilityLightTransformXAxis.worldToLocalMatrix.MultiplyPoint(Globals.player.transform.position);
+		Vector3 localPlayerPos = fadeOutAbilityLightTransformXAxis.worldToLocalMatrix.MultiplyPoint(Globals.player.transform.position);
 		// The light fades over the first 65 units along the transform's local X axis and the
 		// sequence ends at the end of that range.
-		float num = Mathf.InverseLerp(0f, 65f, vector.x);
-		abilityPointLight.intensity = abilityPointLightIntensity * (1f - num);
-		if (num >= 1f)
+		float fadeFrac = Mathf.InverseLerp(0f, 65f, localPlayerPos.x);
+		abilityPointLight.intensity = abilityPointLightIntensity * (1f - fadeFrac);
+		if (fadeFrac >= 1f)
 		{
 			myState = MyState.finished;
 		}
@@ -327,9 +327,9 @@ public class UnlockBulletAbility : MonoBehaviour
 	private void FadeOutMasterParticles()
 	{
 		fadeOutParticlesTimer += Time.deltaTime;
-		// With num at 1 after 7.5 s the flag is cleared; the value is only used as this end check.
-		float num = Mathf.InverseLerp(1.5f, 7.5f, fadeOutParticlesTimer);
-		if (num >= 1f)
+		// With fadeFrac at 1 after 7.5 s the flag is cleared; the value is only used as this end check.
+		float fadeFrac = Mathf.InverseLerp(1.5f, 7.5f, fadeOutParticlesTimer);
+		if (fadeFrac >= 1f)
 		{
 			fadeOutMasterCloakParticles = false;
 		}
@@ -373,7 +373,7 @@ public class UnlockBulletAbility : MonoBehaviour
 		UpdateCameraLock();
 		// Only one unlock request is taken: the global flag is cleared once the current universe's
 		// orb is in this universe and the pedestal holds a bullet orb.
-		if (Globals.abilityUnlockActive && (Object)Globals.warpManager.GetCurrentUniverse().GetOrb().GetParentUniverse() == (Object)universe && (Object)warpPedestal.GetOrbContainer().GetOrb() != (Object)null && warpPedestal.GetOrbContainer().GetOrb().orbAbility == OrbAbility.OrbAbilityTypes.Bullet)
+		if (Globals.abilityUnlockActive && Globals.warpManager.GetCurrentUniverse().GetOrb().GetParentUniverse() == universe && warpPedestal.GetOrbContainer().GetOrb() != null && warpPedestal.GetOrbContainer().GetOrb().orbAbility == OrbAbility.OrbAbilityTypes.Bullet)
 		{
 			PreAbilityUnlock(false);
 			Globals.abilityUnlockActive = false;
@@ -384,7 +384,7 @@ public class UnlockBulletAbility : MonoBehaviour
 	{
 		// Runs only after PreAbilityUnlock, and only when the warp ends in this universe; the flag
 		// is cleared so later warps do not restart it.
-		if (abilityUnlockPrepared && (Object)Globals.warpManager.GetCurrentUniverse() == (Object)universe)
+		if (abilityUnlockPrepared && Globals.warpManager.GetCurrentUniverse() == universe)
 		{
 			myState = MyState.clawUp;
 			clawAnimator.SetTrigger(_startClaw);
@@ -443,7 +443,7 @@ public class UnlockBulletAbility : MonoBehaviour
 
 	private void LateUpdate()
 	{
-		if (myState != MyState.idle && myState != MyState.finished && (Object)bulletOrb != (Object)null)
+		if (myState != MyState.idle && myState != MyState.finished && bulletOrb != null)
 		{
 			abilityPointLight.transform.position = bulletOrb.transform.position;
 		}
