@@ -38,11 +38,11 @@ public class WarpPedestalOcclusion : MonoBehaviour
 			occlusion.transform.rotation = Quaternion.Euler(angle, rotation, 0f);
 			occlusion.transform.position = base.transform.position - occlusion.transform.forward * (distance + radius) + offset;
 			// Distance from the light to the tangent circle of a sphere of this radius, seen from
-			// distance + radius away; num2 is that circle's radius, so the cone just wraps the
+			// distance + radius away; tangentRadius is that circle's radius, so the cone just wraps the
 			// sphere.
-			float num = distance + radius - radius * radius / (distance + radius);
-			float num2 = radius * Mathf.Sqrt(num / (distance + radius));
-			occlusion.spotAngle = (occlusion.innerSpotAngle = FOVForHeightAndDistance(num2, num));
+			float tangentDistance = distance + radius - radius * radius / (distance + radius);
+			float tangentRadius = radius * Mathf.Sqrt(tangentDistance / (distance + radius));
+			occlusion.spotAngle = (occlusion.innerSpotAngle = FOVForHeightAndDistance(tangentRadius, tangentDistance));
 			// Falloff and fade shrink only the inner cone, softening the edge while the outer cone
 			// stays tangent.
 			occlusion.innerSpotAngle *= (1f - falloff) * fade;

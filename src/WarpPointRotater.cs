@@ -37,8 +37,8 @@ public class WarpPointRotater : MonoBehaviour
         {
             this.rotFrac = Mathf.MoveTowards(this.rotFrac, 0f, Time.deltaTime * 0.5f);
         }
-        float num = this.rotationCurve.Evaluate(this.rotFrac);
-        Vector3 euler = new Vector3(0f, 0f, -180f * num);
+        float curvedRotFrac = this.rotationCurve.Evaluate(this.rotFrac);
+        Vector3 euler = new Vector3(0f, 0f, -180f * curvedRotFrac);
         this.rotater.localRotation = Quaternion.Euler(euler);
         // rotFrac starts at 0, so on the first frame the collider is switched to a trigger.
         if (!this.spinCollider.isTrigger && (this.rotFrac >= 1f || this.rotFrac <= 0f))
