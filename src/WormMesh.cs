@@ -74,7 +74,7 @@ public class WormMesh : MonoBehaviour
             {
                 // Hex layout with flat-topped cells: columns step 1.5 * radius (6 with radius 4)
                 // and odd columns shift up half a row; rows step radius * sqrt(3), about 6.93.
-                float3 pos = float3(column * radius * 1.5f, (float)(row + (float)(column % 2) / 2f) * radius * sqrt(3), 0);
+                float3 pos = float3(column * radius * 1.5f, (float)(row + (column % 2) / 2f) * radius * sqrt(3), 0);
                 // Snaps a per-cell hash in [0,1] to one of six steps (0, 1/6 ... 5/6 of a turn),
                 // so tiles rotate only by multiples of 60 degrees and the hex grid still lines up.
                 float angle = math.floor(hash(uint2((uint)column, (uint)row)) * 6.0f) / 6.0f;
@@ -162,7 +162,7 @@ public class WormMesh : MonoBehaviour
         {
             for (int row = 0; row < rows; row++)
             {
-                float3 pos = float3(column * radius * 1.5f, (float)(row + (float)(column % 2) / 2f) * radius * sqrt(3), 0);
+                float3 pos = float3(column * radius * 1.5f, (float)(row + (column % 2) / 2f) * radius * sqrt(3), 0);
                 // Same six-way snap as Awake, expressed in degrees (step * 60) because it feeds
                 // localEulerAngles instead of a quaternion.
                 float angle = math.floor(hash(uint2((uint)column, (uint)row)) * 6.0f) * 60.0f;
@@ -205,7 +205,7 @@ public class WormMesh : MonoBehaviour
         uint n = 1103515245U * ((q.x) ^ (q.y >> 3));
         // Maps the full uint range to [0,1]; the result can reach 1.0, so the floor(x * 6) steps
         // can in rare cases give 6, which is a full turn.
-        return (float)n / (float)0xffffffff;
+        return (float)n / 0xffffffff;
     }
 
     private void LateUpdate()
