@@ -69,10 +69,10 @@ public class WarpPoint : MonoBehaviour, iStompable
 					// group. Each group then fades on its own, and the edited asset materials are
 					// never touched.
 					_material = new Material(off);
-					Renderer[] array = renderers;
-					for (int i = 0; i < array.Length; i++)
+					Renderer[] groupRenderers = renderers;
+					for (int i = 0; i < groupRenderers.Length; i++)
 					{
-						array[i].sharedMaterial = material;
+						groupRenderers[i].sharedMaterial = material;
 					}
 				}
 				return _material;
@@ -382,11 +382,11 @@ public class WarpPoint : MonoBehaviour, iStompable
 			if (ObjectUtils.HasObjectValue(cullingParentTransform))
 			{
 				reflection.transform.parent = cullingParentTransform;
-				MirrorReflection component = reflection.GetComponent<MirrorReflection>();
-				if ((bool)component)
+				MirrorReflection mirrorReflection = reflection.GetComponent<MirrorReflection>();
+				if ((bool)mirrorReflection)
 				{
-					component.isWarpPlatform = true;
-					component.ToggleOnLoad();
+					mirrorReflection.isWarpPlatform = true;
+					mirrorReflection.ToggleOnLoad();
 				}
 			}
 		}
@@ -631,8 +631,8 @@ public class WarpPoint : MonoBehaviour, iStompable
 		{
 			// The slow warp only runs on the first warp, and only when an intro is assigned. The
 			// warp waits for the intro to finish before starting.
-			bool flag = _isFirstWarp && firstWarpIsSlowWarp && (bool)warpOutIntro;
-			if (flag)
+			bool warpWithIntro = _isFirstWarp && firstWarpIsSlowWarp && (bool)warpOutIntro;
+			if (warpWithIntro)
 			{
 				if (!warpOutIntro.IsFinished())
 				{
@@ -647,7 +647,7 @@ public class WarpPoint : MonoBehaviour, iStompable
 					_startWarpOutTimer += Time.deltaTime;
 					if (_startWarpOutTimer > 0.05f)
 					{
-						Globals.warpManager.StartWarpOut(this, flag);
+						Globals.warpManager.StartWarpOut(this, warpWithIntro);
 						SetState(State.WarpOut);
 						_startWarpOut = false;
 						_isFirstWarp = false;
@@ -743,8 +743,8 @@ public class WarpPoint : MonoBehaviour, iStompable
 			warpPointAnimator.Play(Anims.Active);
 			spikeAnimator.Play(Anims.Active);
 		}
-		ParticleSystem[] array = particles;
-		foreach (ParticleSystem particleSystem in array)
+		ParticleSystem[] particleSystems = particles;
+		foreach (ParticleSystem particleSystem in particleSystems)
 		{
 			particleSystem.Play();
 		}
@@ -763,11 +763,11 @@ public class WarpPoint : MonoBehaviour, iStompable
 			// when the point was active, so the inactive animation is not restarted.
 			spikeAnimator.CrossFadeInFixedTime(Anims.Inactive, 0.2f);
 		}
-		ParticleSystem[] array = particles;
-		for (int i = 0; i < array.Length; i++)
+		ParticleSystem[] particleSystems = particles;
+		for (int i = 0; i < particleSystems.Length; i++)
 		{
 			// StopEmitting lets particles already alive finish instead of clearing them.
-			array[i].Stop(withChildren: false, ParticleSystemStopBehavior.StopEmitting);
+			particleSystems[i].Stop(withChildren: false, ParticleSystemStopBehavior.StopEmitting);
 		}
 		_warpPointActive = false;
 		_state = State.Inactive;
@@ -1096,12 +1096,12 @@ public class WarpPoint : MonoBehaviour, iStompable
 			_emissionA[i] = _materialGroupList[i].material.GetColor(Mat.EmissionColor);
 			_emissionB[i] = _materialGroupList[i].GetTargetMaterial(_state).GetColor(Mat.EmissionColor);
 		}
-		StateFloats stateFloats = spotLightIntensity;
-		float currentValue;
+		StateFloats intensityFloats = spotLightIntensity;
+		float startIntensity;
 		// Like the colours, the light's start value is its current intensity, so a new transition
 		// begins from the value reached mid-fade.
-		spotLightIntensity.currentA = (currentValue = spotLight.intensity);
-		stateFloats.currentValue = currentValue;
+		spotLightIntensity.currentA = (startIntensity = spotLight.intensity);
+		intensityFloats.currentValue = startIntensity;
 		if (particlesUseUniverseColor)
 		{
 			Color.RGBToHSV(_universeColor, out var H, out var S, out var _);
@@ -1119,10 +1119,10 @@ public class WarpPoint : MonoBehaviour, iStompable
 		// particles is taken to run at the same simulation speed.
 		if (_particleModules.Length != 0)
 		{
-			StateFloats stateFloats2 = particleSpeed;
-			float currentValue2;
-			particleSpeed.currentA = (currentValue2 = _particleModules[0].simulationSpeed);
-			stateFloats2.currentValue = currentValue2;
+			StateFloats speedFloats = particleSpeed;
+			float startSpeed;
+			particleSpeed.currentA = (startSpeed = _particleModules[0].simulationSpeed);
+			speedFloats.currentValue = startSpeed;
 		}
 		switch (_state)
 		{
@@ -1179,19 +1179,19 @@ public class WarpPoint : MonoBehaviour, iStompable
 			_materialGroupList[i].material.SetColor(Mat.BaseColor, Color.LerpUnclamped(_baseA[i], _baseB[i], t2));
 			_materialGroupList[i].material.SetColor(Mat.EmissionColor, Color.LerpUnclamped(_emissionA[i], _emissionB[i], t2));
 		}
-		float evaluate;
+		float intensityFrac;
 		// On the first hover after being inactive, once the light has reached the Active level,
 		// hover uses its own curve. Its default is a flat 1, which jumps straight to the hover
 		// intensity.
 		if (_state == State.Hover && _isFirstHoverAfterInactive && spotLight.intensity >= spotLightIntensity.active)
 		{
-			evaluate = spotLightHoverCurve.Evaluate(t);
+			intensityFrac = spotLightHoverCurve.Evaluate(t);
 		}
 		else
 		{
-			evaluate = spotLightTransitionCurve.Evaluate(t);
+			intensityFrac = spotLightTransitionCurve.Evaluate(t);
 		}
-		spotLightIntensity.currentValue = Mathf.LerpUnclamped(spotLightIntensity.currentA, spotLightIntensity.currentB, evaluate);
+		spotLightIntensity.currentValue = Mathf.LerpUnclamped(spotLightIntensity.currentA, spotLightIntensity.currentB, intensityFrac);
 		spotLight.intensity = spotLightIntensity.currentValue;
 		float t3 = particleTransitionCurve.Evaluate(t);
 		for (int j = 0; j < _particleModules.Length; j++)
@@ -1203,8 +1203,8 @@ public class WarpPoint : MonoBehaviour, iStompable
 		}
 		if (_state == State.Hover && _isFirstHoverAfterInactive)
 		{
-			ParticleSystem[] array = particles;
-			foreach (ParticleSystem particleSystem in array)
+			ParticleSystem[] particleSystems = particles;
+			foreach (ParticleSystem particleSystem in particleSystems)
 			{
 				ParticleSystem.ExternalForcesModule externalForces = particleSystem.externalForces;
 				// On the first hover the external-forces pull fades linearly from 1 to 0 over the
@@ -1234,14 +1234,14 @@ public class WarpPoint : MonoBehaviour, iStompable
 			// start value and after pulseDuration they hold its end value.
 			float t2 = Mathf.Clamp01(time / pulseDuration);
 			float t3 = curve.Evaluate(t2);
-			Color color = group.GetTargetMaterial(_state).GetColor(Mat.BaseColor);
-			Color color2 = group.pulse.GetColor(Mat.BaseColor);
-			Color color3 = Color.LerpUnclamped(color, color2, t3);
-			group.material.SetColor(Mat.BaseColor, color3);
-			Color color4 = group.GetTargetMaterial(_state).GetColor(Mat.EmissionColor);
-			Color color5 = group.pulse.GetColor(Mat.EmissionColor);
-			Color color6 = Color.LerpUnclamped(color4, color5, t3);
-			group.material.SetColor(Mat.EmissionColor, color6);
+			Color targetBase = group.GetTargetMaterial(_state).GetColor(Mat.BaseColor);
+			Color pulseBase = group.pulse.GetColor(Mat.BaseColor);
+			Color blendedBase = Color.LerpUnclamped(targetBase, pulseBase, t3);
+			group.material.SetColor(Mat.BaseColor, blendedBase);
+			Color targetEmission = group.GetTargetMaterial(_state).GetColor(Mat.EmissionColor);
+			Color pulseEmission = group.pulse.GetColor(Mat.EmissionColor);
+			Color blendedEmission = Color.LerpUnclamped(targetEmission, pulseEmission, t3);
+			group.material.SetColor(Mat.EmissionColor, blendedEmission);
 			if (!playAudio)
 			{
 				return;
