@@ -21,7 +21,7 @@ public class AudioEnvelopeZoneBox : MonoBehaviour {
             // Adds a unit trigger cube when none exists; the box's transform scale sets the zone
             // size.
             if (GetComponent<BoxCollider> () == null) {
-                BoxCollider bc = gameObject.AddComponent<BoxCollider> () as BoxCollider;
+                BoxCollider bc = gameObject.AddComponent<BoxCollider> ();
                 bc.isTrigger = true;
                 bc.size = Vector3.one;
             }
