@@ -36,31 +36,31 @@ public class CornerTest : MonoBehaviour
 
     private void UpdateMovement()
     {
-        Vector3 position = base.transform.position;
-        Vector3 position2 = pivotA.position;
-        Vector3 up = pivotA.up;
-        Vector3 position3 = pivotB.position;
-        Vector3 up2 = pivotB.up;
+        Vector3 cornerCenter = base.transform.position;
+        Vector3 pivotAPosition = pivotA.position;
+        Vector3 pivotAUp = pivotA.up;
+        Vector3 pivotBPosition = pivotB.position;
+        Vector3 pivotBUp = pivotB.up;
         if (showLines)
         {
-            Debug.DrawLine(position2, position2 + up, Color.green);
-            Debug.DrawLine(position3, position3 + up2, Color.red);
+            Debug.DrawLine(pivotAPosition, pivotAPosition + pivotAUp, Color.green);
+            Debug.DrawLine(pivotBPosition, pivotBPosition + pivotBUp, Color.red);
         }
-        Quaternion rotation = pivotA.rotation;
-        Quaternion rotation2 = pivotB.rotation;
-        Quaternion quaternion = Quaternion.Slerp(rotation, rotation2, fraction);
+        Quaternion pivotARotation = pivotA.rotation;
+        Quaternion pivotBRotation = pivotB.rotation;
+        Quaternion blendedRotation = Quaternion.Slerp(pivotARotation, pivotBRotation, fraction);
         if (showLines)
         {
-            Debug.DrawLine(position, position + quaternion * Vector3.up * cornerRadius, Color.yellow);
-            Debug.DrawLine(position, position + rotation * Vector3.up * cornerRadius, Color.red);
-            Debug.DrawLine(position, position + rotation2 * Vector3.up * cornerRadius, Color.green);
+            Debug.DrawLine(cornerCenter, cornerCenter + blendedRotation * Vector3.up * cornerRadius, Color.yellow);
+            Debug.DrawLine(cornerCenter, cornerCenter + pivotARotation * Vector3.up * cornerRadius, Color.red);
+            Debug.DrawLine(cornerCenter, cornerCenter + pivotBRotation * Vector3.up * cornerRadius, Color.green);
         }
-        Vector3 up3 = quaternion * Vector3.up;
+        Vector3 blendedUp = blendedRotation * Vector3.up;
         // The bot's up follows the blended normal, and it sits cornerRadius along that normal,
         // keeping it on a circle.
-        bot.up = up3;
-        Vector3 position4 = position + quaternion * Vector3.up * cornerRadius;
-        bot.position = position4;
+        bot.up = blendedUp;
+        Vector3 botPosition = cornerCenter + blendedRotation * Vector3.up * cornerRadius;
+        bot.position = botPosition;
     }
 
     private void OnDrawGizmos()
