@@ -30,8 +30,8 @@ public class CustomCam_Bul_RemoteEggAndLift : MonoBehaviour
         float x = xPivot.worldToLocalMatrix.MultiplyPoint(eggTransform.position).x;
         // Zero at the pivot and one at blendDist along local x; both the added offset and the
         // authored offset scale with it.
-        float num = Mathf.InverseLerp(0f, blendDist, x);
-        externalCameraBlendBoxModifier.externalOffset = Vector3.forward * offsetZ * num;
-        camPivot.translateOffset2.z = camPivotZTransStartValue * num;
+        float blendFrac = Mathf.InverseLerp(0f, blendDist, x);
+        externalCameraBlendBoxModifier.externalOffset = Vector3.forward * offsetZ * blendFrac;
+        camPivot.translateOffset2.z = camPivotZTransStartValue * blendFrac;
     }
 }
