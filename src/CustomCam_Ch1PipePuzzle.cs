@@ -66,26 +66,26 @@ public class CustomCam_Ch1PipePuzzle : MonoBehaviour
         {
             activeFrac = Mathf.MoveTowards(activeFrac, 0f, Time.deltaTime * 1f);
         }
-        float num = 1f;
+        float blendOutFrac = 1f;
         if (orbCamActive && blendOutPivot_useXAxis != null)
         {
-            Vector3 vector = blendOutPivot_useXAxis.worldToLocalMatrix.MultiplyPoint(Globals.player.transform.position);
+            Vector3 playerInBlendOutPivot = blendOutPivot_useXAxis.worldToLocalMatrix.MultiplyPoint(Globals.player.transform.position);
             // Fades from 1 at the pivot to 0 at blendOutDist along local x; at 0 the camera target
             // is released early.
-            num = 1f - Mathf.InverseLerp(0f, blendOutDist, vector.x);
+            blendOutFrac = 1f - Mathf.InverseLerp(0f, blendOutDist, playerInBlendOutPivot.x);
         }
         if (activeFrac > 0f)
         {
             // The smoothed orb position keeps the lean from snapping as the orb moves quickly
             // through the pipe.
             orbLerpPos = Vector3.Lerp(orbLerpPos, orb.transform.position, 5f * Time.deltaTime);
-            Vector3 vector2 = orbLerpPos - Globals.player.transform.position;
-            float num2 = vector2.magnitude;
-            vector2.Normalize();
+            Vector3 toOrb = orbLerpPos - Globals.player.transform.position;
+            float orbDistance = toOrb.magnitude;
+            toOrb.Normalize();
             // The lean reaches maxCamTranslate when the orb is 12 or more units away, scaled by
             // the blend and the fade.
-            customCamTarget.position = Globals.player.transform.position + vector2 * maxCamTranslate * Mathf.InverseLerp(0f, 12f, num2) * activeFrac * num;
-            if (num <= 0f && Globals.cameraScript.target == customCamTarget)
+            customCamTarget.position = Globals.player.transform.position + toOrb * maxCamTranslate * Mathf.InverseLerp(0f, 12f, orbDistance) * activeFrac * blendOutFrac;
+            if (blendOutFrac <= 0f && Globals.cameraScript.target == customCamTarget)
             {
                 Globals.cameraScript.SetCameraTarget(null);
                 if ((bool)lookAt)
