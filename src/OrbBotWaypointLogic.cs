@@ -58,17 +58,17 @@ public class OrbBotWaypointLogic : MonoBehaviour
 		}
 		if (this.keepTrackingX)
 		{
-			Vector3 position = this.wayPointStartPos;
-			position.x = Globals.player.transform.position.x;
-			this.wayPoint.position = position;
+			Vector3 xTrackedPos = this.wayPointStartPos;
+			xTrackedPos.x = Globals.player.transform.position.x;
+			this.wayPoint.position = xTrackedPos;
 		}
 		// Both flags start from the saved start position, so with both set only the z tracking is
 		// kept.
 		if (this.keepTrackingZ)
 		{
-			Vector3 position2 = this.wayPointStartPos;
-			position2.z = Globals.player.transform.position.z;
-			this.wayPoint.position = position2;
+			Vector3 zTrackedPos = this.wayPointStartPos;
+			zTrackedPos.z = Globals.player.transform.position.z;
+			this.wayPoint.position = zTrackedPos;
 		}
 	}
 
