@@ -45,9 +45,9 @@ public class WingedCreaturesInCave : MonoBehaviour
         {
             this.timer += Time.deltaTime * 0.82f;
             // The duration is fixed at 10 scaled seconds, about 12.2 real seconds.
-            float num = Mathf.InverseLerp(0f, 10f, this.timer);
-            num = Mathf.SmoothStep(0f, 1f, num);
-            base.transform.position = Vector3.Lerp(this.startPos, this.targetPos, num);
+            float travelFrac = Mathf.InverseLerp(0f, 10f, this.timer);
+            travelFrac = Mathf.SmoothStep(0f, 1f, travelFrac);
+            base.transform.position = Vector3.Lerp(this.startPos, this.targetPos, travelFrac);
         }
     }
 
