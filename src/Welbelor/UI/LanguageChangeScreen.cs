@@ -29,23 +29,23 @@ namespace Welbelor.UI
 			int index = 0;
 			for (int i = 0; i < _allLanguages.Count; i++)
 			{
-				string text = _allLanguages[i];
-				if (text == LocalizationManager.CurrentLanguage)
+				string language = _allLanguages[i];
+				if (language == LocalizationManager.CurrentLanguage)
 				{
 					index = i;
 				}
 
 				// Each entry shows its own language name and fonts, so it is readable whatever the
 				// current language is.
-				string text2 = LocalizationManager.GetTermTranslation("language_name", true, 0, true, false, null,
-					text);
-				TMP_FontAsset translatedObject =
+				string languageName = LocalizationManager.GetTermTranslation("language_name", true, 0, true, false, null,
+					language);
+				TMP_FontAsset mainFont =
 					LocalizationManager.GetTranslatedObject<TMP_FontAsset>(
-						LocalizationManager.GetTranslation("font.main", true, 0, true, false, null, text));
-				TMP_FontAsset translatedObject2 =
+						LocalizationManager.GetTranslation("font.main", true, 0, true, false, null, language));
+				TMP_FontAsset boldFont =
 					LocalizationManager.GetTranslatedObject<TMP_FontAsset>(
-						LocalizationManager.GetTranslation("font.bold", true, 0, true, false, null, text));
-				_menu.Add(new UILanguageChangeItem(text, text2, translatedObject, translatedObject2,
+						LocalizationManager.GetTranslation("font.bold", true, 0, true, false, null, language));
+				_menu.Add(new UILanguageChangeItem(language, languageName, mainFont, boldFont,
 					OnLanguageSelected));
 			}
 
@@ -65,11 +65,11 @@ namespace Welbelor.UI
 		private void OnLanguageSelected()
 		{
 			// Menu indices match _allLanguages because every language adds exactly one item.
-			string text = _allLanguages[_menu.HighlightedItemIndex];
-			if (LocalizationManager.HasLanguage(text))
+			string language = _allLanguages[_menu.HighlightedItemIndex];
+			if (LocalizationManager.HasLanguage(language))
 			{
-				LocalizationManager.CurrentLanguage = text;
-				Globals.instance.settingsManager.SetLanguage(text);
+				LocalizationManager.CurrentLanguage = language;
+				Globals.instance.settingsManager.SetLanguage(language);
 			}
 
 			UI.GoBack();
