@@ -57,30 +57,30 @@ public class BulletCheatTrigger : MonoBehaviour
                         // direction.
                         if (translateX && Mathf.Abs(currentDirection.z) > 0.8f)
                         {
-                            Vector3 position = bullet.transform.position;
-                            float num = translateToThisTransform.position.x - position.x;
-                            float num2 = Mathf.Abs(num);
+                            Vector3 bulletPosition = bullet.transform.position;
+                            float gap = translateToThisTransform.position.x - bulletPosition.x;
+                            float gapDistance = Mathf.Abs(gap);
                             // The step is capped at the remaining gap, so the bullet never
                             // overshoots. With speed 0.5 and deltaTime 0.02 it moves at most 0.01
                             // per frame.
-                            position.x += Mathf.Sign(num) * Mathf.Min(num2, translationSpeed * Time.deltaTime);
-                            bullet.transform.position = position;
+                            bulletPosition.x += Mathf.Sign(gap) * Mathf.Min(gapDistance, translationSpeed * Time.deltaTime);
+                            bullet.transform.position = bulletPosition;
                         }
                         if (translateY)
                         {
-                            Vector3 position2 = bullet.transform.position;
-                            float num3 = translateToThisTransform.position.y - position2.y;
-                            float num4 = Mathf.Abs(num3);
-                            position2.y += Mathf.Sign(num3) * Mathf.Min(num4, translationSpeed * Time.deltaTime);
-                            bullet.transform.position = position2;
+                            Vector3 bulletPosition = bullet.transform.position;
+                            float gap = translateToThisTransform.position.y - bulletPosition.y;
+                            float gapDistance = Mathf.Abs(gap);
+                            bulletPosition.y += Mathf.Sign(gap) * Mathf.Min(gapDistance, translationSpeed * Time.deltaTime);
+                            bullet.transform.position = bulletPosition;
                         }
                         if (translateZ && Mathf.Abs(currentDirection.x) > 0.8f)
                         {
-                            Vector3 position3 = bullet.transform.position;
-                            float num5 = translateToThisTransform.position.z - position3.z;
-                            float num6 = Mathf.Abs(num5);
-                            position3.z += Mathf.Sign(num5) * Mathf.Min(num6, translationSpeed * Time.deltaTime);
-                            bullet.transform.position = position3;
+                            Vector3 bulletPosition = bullet.transform.position;
+                            float gap = translateToThisTransform.position.z - bulletPosition.z;
+                            float gapDistance = Mathf.Abs(gap);
+                            bulletPosition.z += Mathf.Sign(gap) * Mathf.Min(gapDistance, translationSpeed * Time.deltaTime);
+                            bullet.transform.position = bulletPosition;
                         }
                     }
                 }
