@@ -93,34 +93,34 @@ public class WaterRipplesFx : MonoBehaviour
 		// pinned to the water surface height.
 		if (Globals.warpManager.GetCurrentUniverse() == myUniverse && !Globals.warpManager.IsWarpActive())
 		{
-			Vector3 position = Globals.player.transform.position;
+			Vector3 followPosition = Globals.player.transform.position;
 			if ((bool)orbBotTransforn)
 			{
-				position = orbBotTransforn.position;
+				followPosition = orbBotTransforn.position;
 			}
-			position.y = waterHeight.position.y;
-			particleSys.transform.position = position;
+			followPosition.y = waterHeight.position.y;
+			particleSys.transform.position = followPosition;
 		}
 		// The player must be 0.1 below the surface before ripples start, to avoid flicker right at
 		// the waterline.
-		float num = waterHeight.position.y - 0.1f;
-		bool flag = Globals.player.transform.position.y < num && !Globals.warpManager.IsWarpActive() && Globals.warpManager.GetCurrentUniverse() == myUniverse;
+		float rippleStartHeight = waterHeight.position.y - 0.1f;
+		bool ripplesWanted = Globals.player.transform.position.y < rippleStartHeight && !Globals.warpManager.IsWarpActive() && Globals.warpManager.GetCurrentUniverse() == myUniverse;
 		if (insideDisableTriggerCounter > 0)
 		{
-			flag = false;
+			ripplesWanted = false;
 		}
 		if (optionalTriggerArea != null && !playerInsideOptionalTrigger)
 		{
-			flag = false;
+			ripplesWanted = false;
 		}
 		// Play and Stop are only called on a change, so running particles are not restarted every
 		// frame.
-		if (!particlesOn && flag)
+		if (!particlesOn && ripplesWanted)
 		{
 			particlesOn = true;
 			particleSys.Play();
 		}
-		else if (particlesOn && !flag)
+		else if (particlesOn && !ripplesWanted)
 		{
 			particlesOn = false;
 			particleSys.Stop();
