@@ -140,12 +140,12 @@ public class OrbVisuals : MonoBehaviour
 				_volumeLightFrac = Mathf.MoveTowards(_volumeLightFrac, _volumeLightTarget, Time.deltaTime / _volumeLightTransitionDuration);
 			}
 			// Eases the linear fraction; 0.25 becomes 0.15625 and 0.5 stays 0.5.
-			float num = Mathf.SmoothStep(0f, 1f, _volumeLightFrac);
+			float easedFrac = Mathf.SmoothStep(0f, 1f, _volumeLightFrac);
 			if (volumeLightMatInstance != null)
 			{
 				// Fades towards clear, so alpha drops as well as RGB. Colours set by the other
 				// setters get overwritten only while a fade is running.
-				volumeLightMatInstance.color = Color.LerpUnclamped(Color.clear, volumeLightStartColor, num);
+				volumeLightMatInstance.color = Color.LerpUnclamped(Color.clear, volumeLightStartColor, easedFrac);
 			}
 		}
 	}
@@ -173,14 +173,14 @@ public class OrbVisuals : MonoBehaviour
 		{
 			_cookieLightFrac = Mathf.MoveTowards(_cookieLightFrac, _cookieLightTarget, Time.deltaTime / _cookieLightTransitionDuration);
 		}
-		float num = Mathf.SmoothStep(0f, 1f, _cookieLightFrac);
+		float easedFrac = Mathf.SmoothStep(0f, 1f, _cookieLightFrac);
 		if (cookieLightUp != null)
 		{
-			cookieLightUp.intensity = Mathf.LerpUnclamped(0f, _cookieLightUpIntensity, num);
+			cookieLightUp.intensity = Mathf.LerpUnclamped(0f, _cookieLightUpIntensity, easedFrac);
 		}
 		if (cookieLightDown != null)
 		{
-			cookieLightDown.intensity = Mathf.LerpUnclamped(0f, _cookieLightDownIntensity, num);
+			cookieLightDown.intensity = Mathf.LerpUnclamped(0f, _cookieLightDownIntensity, easedFrac);
 		}
 	}
 }
