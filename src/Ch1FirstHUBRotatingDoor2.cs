@@ -28,9 +28,9 @@ public class Ch1FirstHUBRotatingDoor2 : MonoBehaviour
 
     private void Update()
     {
-        var fromRot = frac1;
+        var prevFrac1 = frac1;
         var shouldPlayMoveAudLoop = false;
-        var b = 0f;
+        var fracDelta = 0f;
         // A door only speeds up once its hatch is fully shut and has stayed shut for 0.25 s.
         if (leftSwitchActive && hatch1OpenFrac <= 0f && timeHatch1Closed > 0.25f)
         {
@@ -58,7 +58,7 @@ public class Ch1FirstHUBRotatingDoor2 : MonoBehaviour
             frac1 = Mathf.MoveTowards(frac1, 0f, Time.deltaTime / openTime * speedScaler1);
         // Hitting an end flips direction and cuts speed to 10%, so the door ping-pongs with a jolt
         // at each wall.
-        if (frac1 == 1f && fromRot < 1f)
+        if (frac1 == 1f && prevFrac1 < 1f)
         {
             // Feedback is skipped when the door reaches an end while coasting with the switch off.
             if (leftSwitchActive)
@@ -73,7 +73,7 @@ public class Ch1FirstHUBRotatingDoor2 : MonoBehaviour
             speedScaler1 *= 0.1f;
         }
 
-        if (frac1 == 0f && fromRot > 0f)
+        if (frac1 == 0f && prevFrac1 > 0f)
         {
             if (leftSwitchActive)
             {
@@ -87,10 +87,10 @@ public class Ch1FirstHUBRotatingDoor2 : MonoBehaviour
             speedScaler1 *= 0.1f;
         }
 
-        // b sums this frame's movement of both doors and drives the audio speed parameter.
-        b += Mathf.Abs(frac1 - fromRot);
+        // fracDelta sums this frame's movement of both doors and drives the audio speed parameter.
+        fracDelta += Mathf.Abs(frac1 - prevFrac1);
         UpdateHatch1();
-        var fromAngle = frac2;
+        var prevFrac2 = frac2;
         if (rightSwitchActive && hatch2OpenFrac <= 0f && timeHatch2Closed > 0.25f)
         {
             speedScaler2 = Mathf.MoveTowards(speedScaler2, 1f, Time.deltaTime * 1.5f);
@@ -114,7 +114,7 @@ public class Ch1FirstHUBRotatingDoor2 : MonoBehaviour
             frac2 = Mathf.MoveTowards(frac2, 1f, Time.deltaTime / openTime * speedScaler2);
         else
             frac2 = Mathf.MoveTowards(frac2, 0f, Time.deltaTime / openTime * speedScaler2);
-        if (frac2 == 1f && fromAngle < 1f)
+        if (frac2 == 1f && prevFrac2 < 1f)
         {
             if (rightSwitchActive)
             {
@@ -127,7 +127,7 @@ public class Ch1FirstHUBRotatingDoor2 : MonoBehaviour
             moveSign2 = -moveSign2;
             speedScaler2 *= 0.1f;
         }
-        else if (frac2 == 0f && fromAngle > 0f)
+        else if (frac2 == 0f && prevFrac2 > 0f)
         {
             if (rightSwitchActive)
             {
@@ -141,7 +141,7 @@ public class Ch1FirstHUBRotatingDoor2 : MonoBehaviour
             speedScaler2 *= 0.1f;
         }
 
-        b += Mathf.Abs(frac2 - fromAngle);
+        fracDelta += Mathf.Abs(frac2 - prevFrac2);
         UpdateHatch2();
         // Rotation rumble runs on for 0.4 s after a hatch opens, then stops; -1 marks it as
         // handled.
@@ -173,13 +173,13 @@ public class Ch1FirstHUBRotatingDoor2 : MonoBehaviour
 
         // A combined step of 0.01 or more per frame counts as full speed; for example 0.005 sets
         // the parameter to 0.5.
-        var num2 = Mathf.Clamp(b, 0f, maxAudFracDelta);
-        paramSpeed.Set(num2 / maxAudFracDelta);
+        var clampedFracDelta = Mathf.Clamp(fracDelta, 0f, maxAudFracDelta);
+        paramSpeed.Set(clampedFracDelta / maxAudFracDelta);
         // Rotation is written only when the fraction actually changed, leaving the transform alone
         // while at rest.
-        if (!Mathf.Approximately(frac1, fromRot))
+        if (!Mathf.Approximately(frac1, prevFrac1))
             rotatingDoor1.localRotation = Quaternion.Euler(0f, door1StartRot - rotationAngleAmounts * frac1, 0f);
-        if (!Mathf.Approximately(frac2, fromAngle))
+        if (!Mathf.Approximately(frac2, prevFrac2))
             rotatingDoor2.localRotation = Quaternion.Euler(0f, door2StartRot + rotationAngleAmounts * frac2, 0f);
     }
 
@@ -189,14 +189,14 @@ public class Ch1FirstHUBRotatingDoor2 : MonoBehaviour
             hatch1OpenFrac = Mathf.MoveTowards(hatch1OpenFrac, 1f, Time.deltaTime * 2f);
         else
             hatch1OpenFrac = Mathf.MoveTowards(hatch1OpenFrac, 0f, Time.deltaTime * 3f);
-        var num = closeHatchCurve.Evaluate(hatch1OpenFrac);
+        var curvedOpenFrac = closeHatchCurve.Evaluate(hatch1OpenFrac);
         // The hatch halves spread apart by gapBackAngle times (1 - curve), mirrored left and
         // right.
         door1HatchLeft.localRotation =
-            Quaternion.Euler(door1HatchLeftStartRot.x, door1HatchLeftStartRot.y - gapBackAngle * (1f - num),
+            Quaternion.Euler(door1HatchLeftStartRot.x, door1HatchLeftStartRot.y - gapBackAngle * (1f - curvedOpenFrac),
                 door1HatchLeftStartRot.z);
         door1HatchRight.localRotation =
-            Quaternion.Euler(door1HatchRightStartRot.x, door1HatchRightStartRot.y + gapBackAngle * (1f - num),
+            Quaternion.Euler(door1HatchRightStartRot.x, door1HatchRightStartRot.y + gapBackAngle * (1f - curvedOpenFrac),
                 door1HatchRightStartRot.z);
         // Fires once, on the frame the hatch first becomes fully shut.
         if (hatch1OpenFrac <= 0.0 && prevhatch1OpenFrac > 0.0)
@@ -220,13 +220,13 @@ public class Ch1FirstHUBRotatingDoor2 : MonoBehaviour
             hatch2OpenFrac = Mathf.MoveTowards(hatch2OpenFrac, 1f, Time.deltaTime * 2f);
         else
             hatch2OpenFrac = Mathf.MoveTowards(hatch2OpenFrac, 0f, Time.deltaTime * 3f);
-        var num = closeHatchCurve.Evaluate(hatch2OpenFrac);
+        var curvedOpenFrac = closeHatchCurve.Evaluate(hatch2OpenFrac);
         // Same as hatch 1 but spread by gapFrontAngle.
         door2HatchLeft.localRotation =
-            Quaternion.Euler(door2HatchLeftStartRot.x, door2HatchLeftStartRot.y - gapFrontAngle * (1f - num),
+            Quaternion.Euler(door2HatchLeftStartRot.x, door2HatchLeftStartRot.y - gapFrontAngle * (1f - curvedOpenFrac),
                 door2HatchLeftStartRot.z);
         door2HatchRight.localRotation =
-            Quaternion.Euler(door2HatchRightStartRot.x, door2HatchRightStartRot.y + gapFrontAngle * (1f - num),
+            Quaternion.Euler(door2HatchRightStartRot.x, door2HatchRightStartRot.y + gapFrontAngle * (1f - curvedOpenFrac),
                 door2HatchRightStartRot.z);
         if (hatch2OpenFrac <= 0.0 && prevhatch2OpenFrac > 0.0)
         {
