@@ -143,30 +143,30 @@ public class NewWarpTest : MonoBehaviour
         this._timer = 0f;
         Globals.player.Freeze();
         Globals.player.FreezePhysics();
-        Vector3 position = this._playerTransform.position;
+        Vector3 playerPosition = this._playerTransform.position;
         this._startRot = this._playerRotateTransform.localRotation;
         // Angle of the player around this point measured from +Z toward +X, matching the Sin/Cos
         // placement in Update.
-        this._startAngle = Mathf.Atan2(position.x - base.transform.position.x, position.z - base.transform.position.z);
+        this._startAngle = Mathf.Atan2(playerPosition.x - base.transform.position.x, playerPosition.z - base.transform.position.z);
         this._endPosY = warpPoint.playerAtCenterYOffset;
-        Vector3 vector = this._playerTransform.position - base.transform.position;
-        vector.y = 0f;
-        this._startDistance = vector.magnitude;
+        Vector3 flatOffset = this._playerTransform.position - base.transform.position;
+        flatOffset.y = 0f;
+        this._startDistance = flatOffset.magnitude;
         this._key = Globals.player.GetKeyFollowingPlayer();
         if (this._key)
         {
-            Transform transform = this._key.transform;
+            Transform keyTransform = this._key.transform;
             this._enterTransform = warpPedestal.transform;
             this._exitTransform = warpPoint.transform;
-            this._keyStartPos = transform.position;
-            this._keyStartRot = transform.localRotation;
-            this._keyStartYRot = transform.localEulerAngles.y;
+            this._keyStartPos = keyTransform.position;
+            this._keyStartRot = keyTransform.localRotation;
+            this._keyStartYRot = keyTransform.localEulerAngles.y;
             this._keyStartAngle = Mathf.Atan2(this._keyStartPos.x - base.transform.position.x, this._keyStartPos.z - base.transform.position.z);
-            vector = transform.position - base.transform.position;
-            vector.y = 0f;
-            this._keyStartDistance = vector.magnitude;
+            flatOffset = keyTransform.position - base.transform.position;
+            flatOffset.y = 0f;
+            this._keyStartDistance = flatOffset.magnitude;
             // Key height is kept relative to the enter pedestal.
-            this._keyStartPosY = transform.position.y - this._enterTransform.position.y;
+            this._keyStartPosY = keyTransform.position.y - this._enterTransform.position.y;
             this._keyFollowPlayerOffset = Vector3.zero;
             this._key.isWarpingIn = true;
             // Key and camera triggers are set on the same call so both animations start in step
@@ -201,19 +201,19 @@ public class NewWarpTest : MonoBehaviour
     {
         if (this._started)
         {
-            Vector3 position = base.transform.position;
+            Vector3 center = base.transform.position;
             if (!this._finished)
             {
                 if (this._fastWarp)
                 {
                     // The fast warp keeps the start angle and only changes distance; the slow one
                     // orbits.
-                    Vector3 b = position + new Vector3(Mathf.Sin(this._startAngle), 0f, Mathf.Cos(this._startAngle)) * (this._startDistance * this.distanceCurveFast.Evaluate(this._timer));
+                    Vector3 playerPosition = center + new Vector3(Mathf.Sin(this._startAngle), 0f, Mathf.Cos(this._startAngle)) * (this._startDistance * this.distanceCurveFast.Evaluate(this._timer));
                     // Height eases from 0 to the warp point's centre offset over the first second,
                     // plus the curve's extra lift.
-                    b.y = base.transform.position.y + Mathf.SmoothStep(0f, this._endPosY, Mathf.Min(1f, this._timer)) + this.yPosCurveFast.Evaluate(this._timer);
+                    playerPosition.y = base.transform.position.y + Mathf.SmoothStep(0f, this._endPosY, Mathf.Min(1f, this._timer)) + this.yPosCurveFast.Evaluate(this._timer);
                     this._playerRotateTransform.localRotation = Quaternion.Slerp(this._startRot, Quaternion.Euler(0f, 0f, -180f), this.lerpYRotationCurveFast.Evaluate(this._timer));
-                    this._playerTransform.position = b;
+                    this._playerTransform.position = playerPosition;
                     float t = yScaleCurveFast.Evaluate(this._timer);
                     // Stretching Y by t while shrinking X and Z by a quarter of t: t = 0.4 gives
                     // (0.9, 1.4, 0.9).
@@ -222,40 +222,40 @@ public class NewWarpTest : MonoBehaviour
                 else
                 {
                     // One full turn around the centre over the rotation curve's range.
-                    float num = Mathf.Lerp(this._startAngle, this._startAngle + 6.28318548f, this.rotationCurve.Evaluate(this._timer));
-                    Vector3 b2 = position + new Vector3(Mathf.Sin(num), 0f, Mathf.Cos(num)) * (this._startDistance * this.distanceCurve.Evaluate(this._timer));
-                    b2.y = base.transform.position.y + Mathf.SmoothStep(0f, this._endPosY, Mathf.Min(1f, this._timer)) + this.yPosCurve.Evaluate(this._timer);
+                    float orbitAngle = Mathf.Lerp(this._startAngle, this._startAngle + 6.28318548f, this.rotationCurve.Evaluate(this._timer));
+                    Vector3 playerPosition = center + new Vector3(Mathf.Sin(orbitAngle), 0f, Mathf.Cos(orbitAngle)) * (this._startDistance * this.distanceCurve.Evaluate(this._timer));
+                    playerPosition.y = base.transform.position.y + Mathf.SmoothStep(0f, this._endPosY, Mathf.Min(1f, this._timer)) + this.yPosCurve.Evaluate(this._timer);
                     // The flip to -180 on Z finishes after exactly one second, independent of any
                     // curve.
                     this._playerRotateTransform.localRotation = Quaternion.Slerp(this._startRot, Quaternion.Euler(0f, 0f, -180f), Mathf.Clamp01(this._timer));
-                    this._playerTransform.position = b2;
-                    float t2 = yScaleCurve.Evaluate(this._timer);
-                    Globals.player.playerAnimation.pelvisTransform.localScale = new Vector3(1f - t2 * 0.25f, 1f + t2, 1f - t2 * 0.25f);
+                    this._playerTransform.position = playerPosition;
+                    float t = yScaleCurve.Evaluate(this._timer);
+                    Globals.player.playerAnimation.pelvisTransform.localScale = new Vector3(1f - t * 0.25f, 1f + t, 1f - t * 0.25f);
                 }
             }
             if (this._key && this._key.isWarpingIn)
             {
                 // While the player is still moving the key swirls around the pedestal; after the
                 // finish it uses the exit.
-                Transform transform = this._finished ? this._exitTransform : this._enterTransform;
+                Transform swirlCenter = this._finished ? this._exitTransform : this._enterTransform;
                 // The key heads toward whichever camera is active, preferring the render-on-top
                 // one.
-                Transform transform2 = this._onTopCameraTransform.gameObject.activeInHierarchy ? this._onTopCameraTransform : this._cameraTransform;
+                Transform activeCamera = this._onTopCameraTransform.gameObject.activeInHierarchy ? this._onTopCameraTransform : this._cameraTransform;
                 if (this._fastWarp)
                 {
-                    this.dummyKeyTransform.position = Vector3.Lerp(transform.position, transform2.position, this.key_distanceCurveFast.Evaluate(this._timer));
-                    float f = this.key_rotationCurveFast.Evaluate(this._timer) * 0.0174532924f;
-                    this.dummyKeyTransform.position = Vector3.Lerp(this.dummyKeyTransform.position, transform.position + new Vector3(Mathf.Sin(f), 0f, Mathf.Cos(f)) * this.key_swirlDistanceCurveFast.Evaluate(this._timer), this.key_swirlLerpCurveFast.Evaluate(this._timer));
+                    this.dummyKeyTransform.position = Vector3.Lerp(swirlCenter.position, activeCamera.position, this.key_distanceCurveFast.Evaluate(this._timer));
+                    float swirlAngle = this.key_rotationCurveFast.Evaluate(this._timer) * Mathf.Deg2Rad;
+                    this.dummyKeyTransform.position = Vector3.Lerp(this.dummyKeyTransform.position, swirlCenter.position + new Vector3(Mathf.Sin(swirlAngle), 0f, Mathf.Cos(swirlAngle)) * this.key_swirlDistanceCurveFast.Evaluate(this._timer), this.key_swirlLerpCurveFast.Evaluate(this._timer));
                     // Blends from the captured start position toward the computed path, so at
                     // weight 0 the key stays where the warp began.
                     this.dummyKeyTransform.position = Vector3.Lerp(this._keyStartPos, this.dummyKeyTransform.position, this.key_lerpToTargetCurveFast.Evaluate(this._timer));
                     this.dummyKeyTransform.position += Vector3.up * this.key_yPosCurveFast.Evaluate(this._timer);
                     this._key.SetPositionOverride(dummyKeyTransform.position, key_OverrideWeightCurveFast.Evaluate(_timer));
-                    Vector3 forward = _playerTransform.position - _key.transform.position;
-                    forward.y = 0f;
-                    Quaternion rotation = Quaternion.LookRotation(forward, Vector3.up);
+                    Vector3 toPlayer = _playerTransform.position - _key.transform.position;
+                    toPlayer.y = 0f;
+                    Quaternion lookRotation = Quaternion.LookRotation(toPlayer, Vector3.up);
                     // Rotation override weight grows by 0.1 per second of warp.
-                    this._key.SetRotationOverride(rotation, this._timer * 0.1f);
+                    this._key.SetRotationOverride(lookRotation, this._timer * 0.1f);
                     if (this._timer >= this._keyWarpingTimeFast)
                     {
                         this._key.isWarpingIn = false;
@@ -264,27 +264,27 @@ public class NewWarpTest : MonoBehaviour
                         this._started = false;
                         // Zero weights hand position and rotation back to the key's own behaviour.
                         this._key.SetPositionOverride(this.dummyKeyTransform.position, 0f);
-                        this._key.SetRotationOverride(rotation, 0f);
+                        this._key.SetRotationOverride(lookRotation, 0f);
                     }
                 }
                 else
                 {
-                    this.dummyKeyTransform.position = Vector3.Lerp(transform.position, transform2.position, this.key_distanceCurve.Evaluate(this._timer));
-                    float f2 = this.key_rotationCurve.Evaluate(this._timer) * 0.0174532924f;
-                    this.dummyKeyTransform.position = Vector3.Lerp(this.dummyKeyTransform.position, transform.position + new Vector3(Mathf.Sin(f2), 0f, Mathf.Cos(f2)) * this.key_swirlDistanceCurve.Evaluate(this._timer), this.key_swirlLerpCurve.Evaluate(this._timer));
+                    this.dummyKeyTransform.position = Vector3.Lerp(swirlCenter.position, activeCamera.position, this.key_distanceCurve.Evaluate(this._timer));
+                    float swirlAngle = this.key_rotationCurve.Evaluate(this._timer) * Mathf.Deg2Rad;
+                    this.dummyKeyTransform.position = Vector3.Lerp(this.dummyKeyTransform.position, swirlCenter.position + new Vector3(Mathf.Sin(swirlAngle), 0f, Mathf.Cos(swirlAngle)) * this.key_swirlDistanceCurve.Evaluate(this._timer), this.key_swirlLerpCurve.Evaluate(this._timer));
                     this.dummyKeyTransform.position = Vector3.Lerp(this._keyStartPos, this.dummyKeyTransform.position, this.key_lerpToTargetCurve.Evaluate(this._timer));
                     this.dummyKeyTransform.position += Vector3.up * this.key_yPosCurve.Evaluate(this._timer);
                     this._key.SetPositionOverride(dummyKeyTransform.position, key_OverrideWeightCurve.Evaluate(_timer));
-                    Vector3 forward2 = _playerTransform.position - _key.transform.position;
-                    forward2.y = 0f;
-                    Quaternion rotation2 = Quaternion.LookRotation(forward2, Vector3.up);
-                    this._key.SetRotationOverride(rotation2, this._timer * 0.1f);
+                    Vector3 toPlayer = _playerTransform.position - _key.transform.position;
+                    toPlayer.y = 0f;
+                    Quaternion lookRotation = Quaternion.LookRotation(toPlayer, Vector3.up);
+                    this._key.SetRotationOverride(lookRotation, this._timer * 0.1f);
                     if (this._timer >= this._keyWarpingTime)
                     {
                         this._key.isWarpingIn = false;
                         this._started = false;
                         this._key.SetPositionOverride(this.dummyKeyTransform.position, 0f);
-                        this._key.SetRotationOverride(rotation2, 0f);
+                        this._key.SetRotationOverride(lookRotation, 0f);
                     }
                 }
             }
