@@ -276,15 +276,15 @@ public class SunBossPlayerPickup : SunBossObstacle {
 		Vector3 orbitPositionOthers = targetPos;
 		if (orbitObstacle) {
 			Vector3 orbitOthersCenter = orbitObstacle.orbitTarget.transform.position;
-			Vector3 vector1 = orbitObstacle.transform.position - orbitOthersCenter;
-			Vector3 vec1 = Quaternion.AngleAxis(orbitObstacle.GetCurrentOrbitSpeed() * t * 0.5f, Vector3.up) * vector1;
-			orbitPositionOthers = orbitOthersCenter + vec1;
+			Vector3 obstacleOffset = orbitObstacle.transform.position - orbitOthersCenter;
+			Vector3 rotatedObstacleOffset = Quaternion.AngleAxis(orbitObstacle.GetCurrentOrbitSpeed() * t * 0.5f, Vector3.up) * obstacleOffset;
+			orbitPositionOthers = orbitOthersCenter + rotatedObstacleOffset;
 		}
 		
 		float orbitSpeed = GetCurrentOrbitSpeed();
-		Vector3 vector = orbPos - targetPos;
-		Vector3 vec2 = Quaternion.AngleAxis(orbitSpeed * t, Vector3.up) * vector;
-		Vector3 p = orbitPositionOthers + vec2;
+		Vector3 orbOffset = orbPos - targetPos;
+		Vector3 rotatedOrbOffset = Quaternion.AngleAxis(orbitSpeed * t, Vector3.up) * orbOffset;
+		Vector3 p = orbitPositionOthers + rotatedOrbOffset;
 		
 		return p;
 	}
