@@ -62,10 +62,10 @@ public class VolumeGeometryAtlas : MonoBehaviour
 				if (!(guidReference.gameObject == null))
 				{
 					ApplyIndices(i, guidReference.gameObject.GetComponentsInChildren<Renderer>());
-					DynamicSceneLoadingSetup componentInParent = guidReference.gameObject.GetComponentInParent<DynamicSceneLoadingSetup>();
-					if (componentInParent != null)
+					DynamicSceneLoadingSetup loadingSetup = guidReference.gameObject.GetComponentInParent<DynamicSceneLoadingSetup>();
+					if (loadingSetup != null)
 					{
-						componentInParent.OnScenePartInstantiated += HandleDynamicScenePartInstantiated;
+						loadingSetup.OnScenePartInstantiated += HandleDynamicScenePartInstantiated;
 					}
 				}
 			}
@@ -78,10 +78,10 @@ public class VolumeGeometryAtlas : MonoBehaviour
 	/// </summary>
 	private void ApplyIndices(int chartIndex, Renderer[] renderers)
 	{
-		foreach (Renderer obj in renderers)
+		foreach (Renderer renderer in renderers)
 		{
-			obj.realtimeLightmapIndex = 0;
-			obj.realtimeLightmapScaleOffset = new Vector4(1f, 1f, chartIndex + 1, 0f);
+			renderer.realtimeLightmapIndex = 0;
+			renderer.realtimeLightmapScaleOffset = new Vector4(1f, 1f, chartIndex + 1, 0f);
 		}
 	}
 
@@ -91,13 +91,13 @@ public class VolumeGeometryAtlas : MonoBehaviour
 	/// </summary>
 	private void HandleDynamicScenePartInstantiated(GameObject scenePartObj, Transform root)
 	{
-		DynamicScenePart component = scenePartObj.GetComponent<DynamicScenePart>();
-		if (component != null)
+		DynamicScenePart scenePart = scenePartObj.GetComponent<DynamicScenePart>();
+		if (scenePart != null)
 		{
-			int num = FindChartIndexContaining(root.gameObject);
-			if (num >= 0)
+			int chartIndex = FindChartIndexContaining(root.gameObject);
+			if (chartIndex >= 0)
 			{
-				ApplyIndices(num, component.Renderers);
+				ApplyIndices(chartIndex, scenePart.Renderers);
 			}
 		}
 	}
@@ -126,45 +126,44 @@ public class VolumeGeometryAtlas : MonoBehaviour
 	private void Atlas(bool saveObjects = false)
 	{
 		_ = DateTime.Now.Ticks;
-		int3 @int = math.int3(4, 4, 1);
-		// Strides in 4x4x1 blocks: int2.y is one block row, int2.z one block slice, int2.w the
+		int3 blockSize = math.int3(4, 4, 1);
+		// Strides in 4x4x1 blocks: blockStrides.y is one block row, blockStrides.z one block slice, blockStrides.w the
 		// whole volume. For 64x64x8 that is 1, 16, 256, 2048.
-		int4 int2 = math.int4(1, resolution.x / 4, resolution.x * resolution.y / 16, resolution.x * resolution.y * resolution.z / 16);
-		_ = int2.xyz / @int;
-		float4[] array = new float4[int2.w];
+		int4 blockStrides = math.int4(1, resolution.x / 4, resolution.x * resolution.y / 16, resolution.x * resolution.y * resolution.z / 16);
+		_ = blockStrides.xyz / blockSize;
+		float4[] atlasPixels = new float4[blockStrides.w];
 		if ((bool)bc4)
 		{
 			UnityEngine.Object.DestroyImmediate(bc4);
 		}
 		bc4 = new Texture3D(resolution.x, resolution.y, resolution.z, TextureFormat.BC6H, mipChain: false);
-		VolumeGeometryChart[] array2 = charts;
-		foreach (VolumeGeometryChart volumeGeometryChart in array2)
+		foreach (VolumeGeometryChart volumeGeometryChart in charts)
 		{
 			NativeArray<float4> pixelData = volumeGeometryChart.cache.sdf.GetPixelData<float4>(0);
 			// Viewport and chart resolution are in texels; dividing by the 4x4x1 block size turns
 			// them into block offsets, so both should be multiples of 4 in x and y.
-			int3 int3 = volumeGeometryChart.viewport / @int * int2.xyz;
-			int3 int4 = int3 + volumeGeometryChart.resolution / @int * int2.xyz;
-			int num = 0;
-			for (int j = int3.z; j < int4.z; j += int2.z)
+			int3 blockStart = volumeGeometryChart.viewport / blockSize * blockStrides.xyz;
+			int3 blockEnd = blockStart + volumeGeometryChart.resolution / blockSize * blockStrides.xyz;
+			int pixelIndex = 0;
+			for (int j = blockStart.z; j < blockEnd.z; j += blockStrides.z)
 			{
-				for (int k = int3.y + j; k < int4.y + j; k += int2.y)
+				for (int k = blockStart.y + j; k < blockEnd.y + j; k += blockStrides.y)
 				{
-					for (int l = int3.x + k; l < int4.x + k; l++)
+					for (int l = blockStart.x + k; l < blockEnd.x + k; l++)
 					{
 						// Stops reading past the cache, but only leaves the innermost row loop;
 						// the outer loops keep running and break again.
-						if (num >= pixelData.Length)
+						if (pixelIndex >= pixelData.Length)
 						{
 							break;
 						}
-						array[l] = pixelData[num];
-						num++;
+						atlasPixels[l] = pixelData[pixelIndex];
+						pixelIndex++;
 					}
 				}
 			}
 		}
-		bc4.SetPixelData(array, 0);
+		bc4.SetPixelData(atlasPixels, 0);
 		bc4.Apply(updateMipmaps: false);
 		// Kept out of saved assets unless explicitly requested, so a generated atlas does not get
 		// written into the scene.
@@ -198,11 +197,11 @@ public class VolumeGeometryAtlas : MonoBehaviour
 		for (int j = 0; j < charts.Length; j++)
 		{
 			VolumeGeometryChart volumeGeometryChart = charts[j];
-			Matrix4x4 matrix4x = Matrix4x4.TRS(volumeGeometryChart.transform.position + volumeGeometryChart.transform.rotation * volumeGeometryChart.boxOffset, volumeGeometryChart.transform.rotation, volumeGeometryChart.boxSize / 2f);
-			volumeGeometryToWorld[j] = matrix4x;
+			Matrix4x4 chartToWorld = Matrix4x4.TRS(volumeGeometryChart.transform.position + volumeGeometryChart.transform.rotation * volumeGeometryChart.boxOffset, volumeGeometryChart.transform.rotation, volumeGeometryChart.boxSize / 2f);
+			volumeGeometryToWorld[j] = chartToWorld;
 			// Maps world to atlas UVW: inverse box transform to [-1,1], then to [0,1] with y and z
 			// flipped, then scaled and offset into the chart's viewport.
-			worldToVolumeGeometry[j] = Matrix4x4.TRS((float3)volumeGeometryChart.viewport / (float3)resolution, Quaternion.identity, (float3)volumeGeometryChart.resolution / (float3)resolution) * Matrix4x4.TRS(math.float3(0.5f, 0.5f, 0.5f), Quaternion.identity, math.float3(0.5f, -0.5f, -0.5f)) * matrix4x.inverse;
+			worldToVolumeGeometry[j] = Matrix4x4.TRS((float3)volumeGeometryChart.viewport / (float3)resolution, Quaternion.identity, (float3)volumeGeometryChart.resolution / (float3)resolution) * Matrix4x4.TRS(math.float3(0.5f, 0.5f, 0.5f), Quaternion.identity, math.float3(0.5f, -0.5f, -0.5f)) * chartToWorld.inverse;
 			// Min and max are inset half a texel so sampling never bleeds into a neighbouring
 			// chart.
 			volumeGeometryMins[j] = math.float4(((float3)volumeGeometryChart.viewport + 0.5f) / (float3)resolution, 0f);
