@@ -94,7 +94,7 @@ namespace Gameplay.Bosses
                 var direction = (playerPosition - targetPosition).normalized;
                 var distance = Vector3.Distance(targetPosition, playerPosition);
 
-                var screenRatio = (float)Screen.height / (float)Screen.width;
+                var screenRatio = (float)Screen.height / Screen.width;
 
                 var dot = Vector3.Dot(direction, Vector3.forward);
 
