@@ -211,9 +211,9 @@ public static class CompositingUtility
 			for (var index = 0; index < tris.Count / 3; index++)
 			{
 				NDC = ClipPolygonFast(
-					posis[tris[(int)(index * 3 + 0)]],
-					posis[tris[(int)(index * 3 + 1)]],
-					posis[tris[(int)(index * 3 + 2)]],
+					posis[tris[index * 3 + 0]],
+					posis[tris[index * 3 + 1]],
+					posis[tris[index * 3 + 2]],
 					NDC);
 			}
 		}
@@ -242,9 +242,9 @@ public static class CompositingUtility
 			for (var index = 0; index < tris.Count / 3; index++)
 			{
 				NDC = ClipPolygonFast(
-					posis[tris[(int)(index * 3 + 0)]],
-					posis[tris[(int)(index * 3 + 1)]],
-					posis[tris[(int)(index * 3 + 2)]],
+					posis[tris[index * 3 + 0]],
+					posis[tris[index * 3 + 1]],
+					posis[tris[index * 3 + 2]],
 					NDC);
 			}
 		}
