@@ -514,7 +514,7 @@ public class IndirectAtlas : MonoBehaviour
                 IndirectChart c = charts[i];
 
                 Matrix4x4 voronoiToWorld = Matrix4x4.TRS(
-                    c.transform.position + (Vector3) (c.transform.rotation * c.boxOffset),
+                    c.transform.position + (c.transform.rotation * c.boxOffset),
                     c.transform.rotation,
                     c.boxSize / 2);
 
