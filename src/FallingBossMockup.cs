@@ -147,9 +147,9 @@ public class FallingBossMockup : MonoBehaviour
 		int count = 10;
 		for (int i = 0; i < count; i++)
 		{
-			Transform transform = Object.Instantiate(obstacle_orig, Vector3.zero, Quaternion.identity);
-			transform.SetParent(parent);
-			Obstacle obstacle = new Obstacle(transform, maxFallSpeed);
+			Transform obstacleTransform = Object.Instantiate(obstacle_orig, Vector3.zero, Quaternion.identity);
+			obstacleTransform.SetParent(parent);
+			Obstacle obstacle = new Obstacle(obstacleTransform, maxFallSpeed);
 			_obstacles.Add(obstacle);
 		}
 
@@ -172,11 +172,11 @@ public class FallingBossMockup : MonoBehaviour
 		// in 18-degree steps.
 		for (int i = 0; i < 40; i++)
 		{
-			Transform transform = Object.Instantiate(tile_orig, tile_orig.parent);
-			_tiles.Add(transform);
-			transform.localPosition = new Vector3(0f, (float)i * -20f, 0f);
+			Transform tile = Object.Instantiate(tile_orig, tile_orig.parent);
+			_tiles.Add(tile);
+			tile.localPosition = new Vector3(0f, i * -20f, 0f);
 			// The extra rotation on each tile adds variety to the walls.
-			transform.localEulerAngles = new Vector3(0f, (float)(Random.Range(0, 20) * 18), 0f);
+			tile.localEulerAngles = new Vector3(0f, Random.Range(0, 20) * 18, 0f);
 		}
 
 		tile_orig.gameObject.SetActive(false);
@@ -255,14 +255,14 @@ public class FallingBossMockup : MonoBehaviour
 				}
 				for (int i = 0; i < _tiles.Count; i++)
 				{
-					Transform transform = _tiles[i];
+					Transform tile = _tiles[i];
 					// Tiles that rise 100 units above the player move to the bottom, and the next
 					// slot drops 20 units lower, so the column never runs out.
-					if (transform.localPosition.y >= Globals.player.transform.position.y + 100f)
+					if (tile.localPosition.y >= Globals.player.transform.position.y + 100f)
 					{
-						transform.localPosition = new Vector3(0f, (float)_placeTileY, 0f);
+						tile.localPosition = new Vector3(0f, _placeTileY, 0f);
 
-						_lastMovedTile = transform;
+						_lastMovedTile = tile;
 						_placeTileY += -20;
 					}
 				}
@@ -276,9 +276,9 @@ public class FallingBossMockup : MonoBehaviour
 					_obstaclePhase++;
 					for (int k = 0; k < 2; k++)
 					{
-						float startTime = (float)k * 0.5f;
+						float startTime = k * 0.5f;
 						float startDistance = 700f;
-						float attackAngle = (float)k * 90f;
+						float attackAngle = k * 90f;
 						// Each phase fires once; the start times stagger the obstacles, for
 						// example k = 1 starts 0.5 s after k = 0.
 						_obstacles[k].Init(startTime, startDistance, attackAngle);
@@ -289,10 +289,10 @@ public class FallingBossMockup : MonoBehaviour
 					_obstaclePhase++;
 					for (int l = 2; l < 5; l++)
 					{
-						float startTime2 = (float)l * 0.25f;
-						float startDistance2 = 700f;
-						float attackAngle2 = (float)l * 90f + 45f;
-						_obstacles[l].Init(startTime2, startDistance2, attackAngle2);
+						float startTime = l * 0.25f;
+						float startDistance = 700f;
+						float attackAngle = l * 90f + 45f;
+						_obstacles[l].Init(startTime, startDistance, attackAngle);
 					}
 				}
 				else if (_obstaclePhase == 2 && _sequenceStateTimer >= 7f)
@@ -300,18 +300,18 @@ public class FallingBossMockup : MonoBehaviour
 					_obstaclePhase++;
 					for (int m = 5; m < 9; m++)
 					{
-						float startTime3 = (float)m * 0.15f;
-						float startDistance3 = 700f;
-						float attackAngle3;
+						float startTime = m * 0.15f;
+						float startDistance = 700f;
+						float attackAngle;
 						if (m < 7)
 						{
-							attackAngle3 = (float)m * 90f;
+							attackAngle = m * 90f;
 						}
 						else
 						{
-							attackAngle3 = (float)m * 90f + 45f;
+							attackAngle = m * 90f + 45f;
 						}
-						_obstacles[m].Init(startTime3, startDistance3, attackAngle3);
+						_obstacles[m].Init(startTime, startDistance, attackAngle);
 					}
 				}
 				else if (_obstaclePhase == 3 && _sequenceStateTimer >= 13f)
@@ -319,11 +319,11 @@ public class FallingBossMockup : MonoBehaviour
 					_obstaclePhase++;
 					for (int n = 0; n < _obstacles.Count; n++)
 					{
-						float startTime4 = (float)n * 0.3f;
-						float startDistance4 = 700f;
+						float startTime = n * 0.3f;
+						float startDistance = 700f;
 						// Spreads the ten obstacles evenly, 36 degrees apart.
-						float attackAngle4 = (float)n * (360f / (float)_obstacles.Count);
-						_obstacles[n].Init(startTime4, startDistance4, attackAngle4);
+						float attackAngle = n * (360f / _obstacles.Count);
+						_obstacles[n].Init(startTime, startDistance, attackAngle);
 					}
 				}
 				else if (_obstaclePhase == 4 && _sequenceStateTimer >= 21f)
@@ -331,10 +331,10 @@ public class FallingBossMockup : MonoBehaviour
 					_obstaclePhase++;
 					for (int idx = 0; idx < _obstacles.Count; idx++)
 					{
-						float startTime5 = (float)idx * 0.3f;
-						float startDistance5 = 700f;
-						float attackAngle5 = Random.Range(0f, 360f);
-						_obstacles[idx].Init(startTime5, startDistance5, attackAngle5);
+						float startTime = idx * 0.3f;
+						float startDistance = 700f;
+						float attackAngle = Random.Range(0f, 360f);
+						_obstacles[idx].Init(startTime, startDistance, attackAngle);
 					}
 				}
 
@@ -361,13 +361,13 @@ public class FallingBossMockup : MonoBehaviour
 						float y;
 						// Each ring lags the one before it by 0.1 s, giving a ripple as they
 						// switch to the outro distance curve.
-						if (_sequenceStateTimer >= 6f + (float)ring * 0.1f)
+						if (_sequenceStateTimer >= 6f + ring * 0.1f)
 						{
-							y = 1000f + fallOutroDistanceCurve.Evaluate(_sequenceStateTimer - (float)ring * 0.1f);
+							y = 1000f + fallOutroDistanceCurve.Evaluate(_sequenceStateTimer - ring * 0.1f);
 						}
 						else
 						{
-							y = landingeEnvCurve.Evaluate(Mathf.Max(0f, _sequenceStateTimer - (float)ring * 0.1f));
+							y = landingeEnvCurve.Evaluate(Mathf.Max(0f, _sequenceStateTimer - ring * 0.1f));
 						}
 						landingEnvRings[ring].localPosition = new Vector3(0f, y, 0f);
 					}
@@ -465,10 +465,10 @@ public class FallingBossMockup : MonoBehaviour
 			}
 			case SequenceState.OUTRO:
 			{
-				float t2 = cameraOutroTransitionCurve.Evaluate(_sequenceStateTimer);
-				_camera.fieldOfView = Mathf.Lerp(tunnelCamValues.fieldOfView, defaultCamValues.fieldOfView, t2);
+				float t = cameraOutroTransitionCurve.Evaluate(_sequenceStateTimer);
+				_camera.fieldOfView = Mathf.Lerp(tunnelCamValues.fieldOfView, defaultCamValues.fieldOfView, t);
 				Globals.cameraScript.defaultAngle = Mathf.Lerp(tunnelCamValues.defaultAngle, defaultCamValues.defaultAngle, cameraOutroTransitionRotationCurve.Evaluate(_sequenceStateTimer));
-				Globals.cameraScript.fov_zoomScale = Mathf.Lerp(tunnelCamValues.fov_zoomScale, defaultCamValues.fov_zoomScale, t2);
+				Globals.cameraScript.fov_zoomScale = Mathf.Lerp(tunnelCamValues.fov_zoomScale, defaultCamValues.fov_zoomScale, t);
 
 				if (_sequenceStateTimer >= 6f)
 				{
