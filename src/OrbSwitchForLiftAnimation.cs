@@ -324,8 +324,8 @@ public class OrbSwitchForLiftAnimation : MonoBehaviour
         {
             currentFluidAlpha = Mathf.MoveTowards(currentFluidAlpha, 0f, Time.deltaTime * 8f);
         }
-        Color b = Color.Lerp(lastColorInSwitch, Color.white, 0.2f);
-        Color color = Color.Lerp(fluidStartColor, b, currentFluidAlpha);
+        Color tintColor = Color.Lerp(lastColorInSwitch, Color.white, 0.2f);
+        Color color = Color.Lerp(fluidStartColor, tintColor, currentFluidAlpha);
         color.a = currentFluidAlpha * ringAlphaScale;
         fluidMaterialInstance.color = color;
         if (orbOnContainer == null)
@@ -367,21 +367,21 @@ public class OrbSwitchForLiftAnimation : MonoBehaviour
         {
             timer += Time.deltaTime;
             // The centre part sinks over 0.35 s of closing, reaching the full -0.9 offset.
-            float num = Mathf.InverseLerp(0f, 0.35f, timer);
+            float sinkFrac = Mathf.InverseLerp(0f, 0.35f, timer);
             // Light scale follows the cover angle: 0 at 0° up to 1 at 89°, so the orb dims as the
             // cover's rotation changes instead of on a timer.
             float t = Mathf.InverseLerp(0f, 89f, Mathf.Abs(capsuleCoverTransform.localRotation.eulerAngles.x));
-            float num2 = volumeLightScaleCurve.Evaluate(1f - t);
-            if (num2 <= 0f)
+            float volumeLightScale = volumeLightScaleCurve.Evaluate(1f - t);
+            if (volumeLightScale <= 0f)
             {
-                num2 = 0f;
+                volumeLightScale = 0f;
             }
             if ((bool)orbInSwitch)
             {
                 orbInSwitch.pointLight.intensity = start_orbLightIntensity * t;
                 if ((bool)orbInSwitch.GetOrbVisuals().cookieLightUp)
                 {
-                    orbInSwitch.GetOrbVisuals().SetVolumeLightColorScaleInOrbSwitch(num2);
+                    orbInSwitch.GetOrbVisuals().SetVolumeLightColorScaleInOrbSwitch(volumeLightScale);
                 }
                 if ((bool)orbInSwitch.GetOrbVisuals().cookieLightDown)
                 {
@@ -394,7 +394,7 @@ public class OrbSwitchForLiftAnimation : MonoBehaviour
             }
             if (!dontScrollCenterPart)
             {
-                centerPartToTranslate.localPosition = centerPartLocalStartPos + _closedSwitchOffset * num;
+                centerPartToTranslate.localPosition = centerPartLocalStartPos + _closedSwitchOffset * sinkFrac;
             }
             // Zeroing t when an open was requested mid-close lets the close finish once the timer
             // is done, regardless of the cover angle.
@@ -402,7 +402,7 @@ public class OrbSwitchForLiftAnimation : MonoBehaviour
             {
                 t = 0f;
             }
-            if (num >= 1f && t <= 0f)
+            if (sinkFrac >= 1f && t <= 0f)
             {
                 if ((bool)orbInSwitch)
                 {
@@ -415,27 +415,27 @@ public class OrbSwitchForLiftAnimation : MonoBehaviour
         {
             timer += Time.deltaTime;
             // The centre part only starts rising 0.25 s into opening and finishes at 0.5 s.
-            float num3 = Mathf.InverseLerp(0.25f, 0.5f, timer);
-            float num4 = Mathf.InverseLerp(0f, 89f, Mathf.Abs(capsuleCoverTransform.localRotation.eulerAngles.x));
-            float num5 = volumeLightScaleCurve.Evaluate(1f - num4);
+            float riseFrac = Mathf.InverseLerp(0.25f, 0.5f, timer);
+            float coverFrac = Mathf.InverseLerp(0f, 89f, Mathf.Abs(capsuleCoverTransform.localRotation.eulerAngles.x));
+            float volumeLightScale = volumeLightScaleCurve.Evaluate(1f - coverFrac);
             if ((bool)orbInSwitch)
             {
-                orbInSwitch.pointLight.intensity = start_orbLightIntensity * num4;
+                orbInSwitch.pointLight.intensity = start_orbLightIntensity * coverFrac;
                 if ((bool)orbInSwitch.GetOrbVisuals().cookieLightUp)
                 {
-                    orbInSwitch.GetOrbVisuals().SetVolumeLightColorScaleInOrbSwitch(num5);
+                    orbInSwitch.GetOrbVisuals().SetVolumeLightColorScaleInOrbSwitch(volumeLightScale);
                 }
                 if ((bool)orbInSwitch.GetOrbVisuals().cookieLightUp)
                 {
-                    orbInSwitch.GetOrbVisuals().cookieLightUp.intensity = start_cookieLightUpIntensity * num4;
+                    orbInSwitch.GetOrbVisuals().cookieLightUp.intensity = start_cookieLightUpIntensity * coverFrac;
                 }
                 if ((bool)orbInSwitch.GetOrbVisuals().cookieLightDown)
                 {
-                    orbInSwitch.GetOrbVisuals().cookieLightDown.intensity = start_cookieLightDownIntensity * num4;
+                    orbInSwitch.GetOrbVisuals().cookieLightDown.intensity = start_cookieLightDownIntensity * coverFrac;
                 }
                 if ((bool)orbInSwitch.GetOrbVisuals().volumeLightRotParent)
                 {
-                    orbInSwitch.GetOrbVisuals().volumeLightRotParent.transform.localScale = new Vector3(0.01f + 0.99f * num4, 1f, 1f);
+                    orbInSwitch.GetOrbVisuals().volumeLightRotParent.transform.localScale = new Vector3(0.01f + 0.99f * coverFrac, 1f, 1f);
                 }
             }
             if (keepOrbDownWhenOpening)
@@ -444,16 +444,16 @@ public class OrbSwitchForLiftAnimation : MonoBehaviour
             }
             else
             {
-                centerPartToTranslate.localPosition = centerPartLocalStartPos + _closedSwitchOffset * (1f - num3);
+                centerPartToTranslate.localPosition = centerPartLocalStartPos + _closedSwitchOffset * (1f - riseFrac);
             }
             // Pick-up is freed a little early (past 45% of the rise) if the player isn't already
             // carrying an orb.
-            if (num3 > 0.45f && orbContainer.disablePickUp && Globals.player.GetCarriedOrb() == null)
+            if (riseFrac > 0.45f && orbContainer.disablePickUp && Globals.player.GetCarriedOrb() == null)
             {
                 orbContainer.disablePickUp = false;
             }
             // Opening ends only when the rise is done and the cover angle has reached 89°.
-            if (num3 >= 1f && num4 >= 1f)
+            if (riseFrac >= 1f && coverFrac >= 1f)
             {
                 lightA.enabled = false;
                 lightB.enabled = false;
@@ -472,7 +472,7 @@ public class OrbSwitchForLiftAnimation : MonoBehaviour
         }
         // Shares timer with the open/close phases; after opening it has run past 0.5 s, so the
         // close after removal fires almost at once.
-        if (autoCloseActive && (bool)!orbContainer.GetOrb())
+        if (autoCloseActive && !orbContainer.GetOrb())
         {
             timer += Time.deltaTime;
             if (timer > 0.25f)
