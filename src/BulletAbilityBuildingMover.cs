@@ -208,39 +208,39 @@ public class BulletAbilityBuildingMover : MonoBehaviour {
 		startPos = base.transform.position;
 		startRot = base.transform.rotation;
 		attachmentOffsets = new Vector3[attachments.Length];
-		int num = 0;
-		int num2 = attachments.Length;
-		while (num < num2) {
+		int attachmentIndex = 0;
+		int attachmentCount = attachments.Length;
+		while (attachmentIndex < attachmentCount) {
 			// Offsets are taken against the start position before the building moves.
-			attachmentOffsets[num] = attachments[num].position - startPos;
-			num++;
+			attachmentOffsets[attachmentIndex] = attachments[attachmentIndex].position - startPos;
+			attachmentIndex++;
 		}
 		collisionEvents.OnTriggerEnterEvent += CollisionEvents_OnTriggerEnterEvent;
 		collisionEventsExtra.OnTriggerEnterEvent += CollisionEvents_OnTriggerEnterEvent;
-		int num3 = 0;
-		int num4 = clampPair1Animators.Length;
-		while (num3 < num4) {
-			clampPair1Animators[num3].keepAnimatorStateOnDisable = true;
-			num3++;
+		int clamp1Index = 0;
+		int clamp1Count = clampPair1Animators.Length;
+		while (clamp1Index < clamp1Count) {
+			clampPair1Animators[clamp1Index].keepAnimatorStateOnDisable = true;
+			clamp1Index++;
 		}
-		int num5 = 0;
-		int num6 = clampPair2Animators.Length;
-		while (num5 < num6) {
-			clampPair2Animators[num5].keepAnimatorStateOnDisable = true;
-			num5++;
+		int clamp2Index = 0;
+		int clamp2Count = clampPair2Animators.Length;
+		while (clamp2Index < clamp2Count) {
+			clampPair2Animators[clamp2Index].keepAnimatorStateOnDisable = true;
+			clamp2Index++;
 		}
-		int num7 = 0;
-		int num8 = clampPair3Animators.Length;
-		while (num7 < num8) {
-			clampPair3Animators[num7].keepAnimatorStateOnDisable = true;
-			num7++;
+		int clamp3Index = 0;
+		int clamp3Count = clampPair3Animators.Length;
+		while (clamp3Index < clamp3Count) {
+			clampPair3Animators[clamp3Index].keepAnimatorStateOnDisable = true;
+			clamp3Index++;
 		}
-		int num9 = 0;
-		int num10 = stepBlockingColliders.Length;
-		while (num9 < num10) {
+		int colliderIndex = 0;
+		int colliderCount = stepBlockingColliders.Length;
+		while (colliderIndex < colliderCount) {
 			// Blocking colliders start off and come on only once the stairs retract.
-			stepBlockingColliders[num9].SetActive(false);
-			num9++;
+			stepBlockingColliders[colliderIndex].SetActive(false);
+			colliderIndex++;
 		}
 		for (int i = 0; i < _randomRotations.Length; i++) {
 			_randomRotations[i] = new Vector3(Random.Range(-90f, 90f), Random.Range(-90f, 90f), Random.Range(-90f, 90f));
@@ -254,13 +254,13 @@ public class BulletAbilityBuildingMover : MonoBehaviour {
 	/// </summary>
 	private void InitSteps() {
 		_steps = new List<Step>();
-		List<Step> list = new List<Step>();
+		List<Step> holderSteps = new List<Step>();
 		foreach (Transform parent in stepHolders) {
-			Renderer[] componentsInChildren = parent.GetComponentsInChildren<Renderer>();
-			Vector3 vector = Vector3.zero;
-			foreach (Renderer renderer in componentsInChildren) {
+			Renderer[] renderers = parent.GetComponentsInChildren<Renderer>();
+			Vector3 center = Vector3.zero;
+			foreach (Renderer renderer in renderers) {
 				Step step = new Step();
-				list.Add(step);
+				holderSteps.Add(step);
 				step.renderer = renderer;
 				step.transform = step.renderer.transform;
 				// Instancing the material here means the emission blink touches only this step.
@@ -268,26 +268,26 @@ public class BulletAbilityBuildingMover : MonoBehaviour {
 				step.renderer.sharedMaterial = step.material;
 				step.startPosition = step.transform.localPosition;
 				step.direction = Random.onUnitSphere;
-				vector += step.transform.position;
+				center += step.transform.position;
 			}
-			if (list.Count > 0) {
+			if (holderSteps.Count > 0) {
 				// The centre is the mean world position of this holder's steps; an empty holder
 				// skips the divide.
-				vector /= (float) list.Count;
+				center /= holderSteps.Count;
 			}
-			foreach (Step step2 in list) {
-				step2.sqrDistance = Vector3.SqrMagnitude(step2.transform.position - vector);
+			foreach (Step step in holderSteps) {
+				step.sqrDistance = Vector3.SqrMagnitude(step.transform.position - center);
 			}
-			list.Sort((Step x, Step y) => x.sqrDistance.CompareTo(y.sqrDistance));
-			float num = 0f;
-			foreach (Step step3 in list) {
-				step3.delay = num;
+			holderSteps.Sort((Step x, Step y) => x.sqrDistance.CompareTo(y.sqrDistance));
+			float nextDelay = 0f;
+			foreach (Step step in holderSteps) {
+				step.delay = nextDelay;
 				// Each following step starts about 0.04 to 0.0625 seconds later with the default
 				// offset of 0.05.
-				num += animationOffset * Random.Range(0.8f, 1.25f);
+				nextDelay += animationOffset * Random.Range(0.8f, 1.25f);
 			}
-			_steps.AddRange(list);
-			list.Clear();
+			_steps.AddRange(holderSteps);
+			holderSteps.Clear();
 		}
 	}
 
@@ -318,8 +318,8 @@ public class BulletAbilityBuildingMover : MonoBehaviour {
 	public void SetLoad_Finished() {
 		SetLoad_BridgeRetracted();
 		base.transform.position = targetTransform.position;
-		Quaternion quaternion = Quaternion.Slerp(startRot, startRot * Quaternion.Euler(0f, 30f, 0f), 1f);
-		base.transform.rotation = quaternion;
+		Quaternion finalRotation = Quaternion.Slerp(startRot, startRot * Quaternion.Euler(0f, 30f, 0f), 1f);
+		base.transform.rotation = finalRotation;
 		upDoor.enabled = false;
 	}
 
@@ -330,14 +330,14 @@ public class BulletAbilityBuildingMover : MonoBehaviour {
 	public void SetLoad_BridgeRetracted() {
 		bridgeRetractActivated = true;
 		int i = 0;
-		int num = stepBlockingColliders.Length;
-		while (i < num) {
+		int colliderCount = stepBlockingColliders.Length;
+		while (i < colliderCount) {
 			stepBlockingColliders[i].SetActive(true);
 			i++;
 		}
 		bridgeRetractTimer = 1.5f;
-		foreach (Step step3 in _steps) {
-			step3.transform.localScale = stepScaleTarget;
+		foreach (Step step in _steps) {
+			step.transform.localScale = stepScaleTarget;
 		}
 	}
 
@@ -370,8 +370,8 @@ public class BulletAbilityBuildingMover : MonoBehaviour {
 				bulletSwitches_pair1[i].StartDestroy();
 			}
 			int j = 0;
-			int num = clampPair1Animators.Length;
-			while (j < num) {
+			int clampCount = clampPair1Animators.Length;
+			while (j < clampCount) {
 				clampPair1Animators[j].SetTrigger(animDetach);
 				Audio.PlayAtTransform(audClampRelease, clampPair1Animators[j].transform, this);
 				j++;
@@ -390,8 +390,8 @@ public class BulletAbilityBuildingMover : MonoBehaviour {
 				bulletSwitches_pair2[i].StartDestroy();
 			}
 			int j = 0;
-			int num = clampPair2Animators.Length;
-			while (j < num) {
+			int clampCount = clampPair2Animators.Length;
+			while (j < clampCount) {
 				clampPair2Animators[j].SetTrigger(animDetach);
 				Audio.PlayAtTransform(audClampRelease, clampPair2Animators[j].transform, this);
 				j++;
@@ -408,8 +408,8 @@ public class BulletAbilityBuildingMover : MonoBehaviour {
 				bulletSwitches_pair3[i].StartDestroy();
 			}
 			int j = 0;
-			int num = clampPair3Animators.Length;
-			while (j < num) {
+			int clampCount = clampPair3Animators.Length;
+			while (j < clampCount) {
 				clampPair3Animators[j].SetTrigger(animDetach);
 				Audio.PlayAtTransform(audClampRelease, clampPair3Animators[j].transform, this);
 				j++;
@@ -425,25 +425,25 @@ public class BulletAbilityBuildingMover : MonoBehaviour {
 			RetractBridge();
 		}
 		if (isMoving) {
-			float num = timer;
+			float prevTimer = timer;
 			timer += Time.fixedDeltaTime;
-			if (num < 0f && timer >= 0f) {
+			if (prevTimer < 0f && timer >= 0f) {
 				CameraShakeManager.Shake(cameraShake);
 			}
 			// Progress 0..1 over moveTime; InverseLerp clamps, so the negative lead-in holds at
 			// the start pose.
-			float num2 = Mathf.InverseLerp(0f, moveTime, timer);
-			num2 = moveCurve.Evaluate(num2);
-			Vector3 vector = Vector3.Lerp(startPos, targetTransform.position, num2);
-			myRigidBody.MovePosition(vector);
-			Quaternion quaternion = Quaternion.Slerp(startRot, startRot * Quaternion.Euler(0f, 30f, 0f), num2);
-			myRigidBody.MoveRotation(quaternion);
+			float moveFrac = Mathf.InverseLerp(0f, moveTime, timer);
+			moveFrac = moveCurve.Evaluate(moveFrac);
+			Vector3 newPosition = Vector3.Lerp(startPos, targetTransform.position, moveFrac);
+			myRigidBody.MovePosition(newPosition);
+			Quaternion newRotation = Quaternion.Slerp(startRot, startRot * Quaternion.Euler(0f, 30f, 0f), moveFrac);
+			myRigidBody.MoveRotation(newRotation);
 			// Velocity comes from the previous step's position so a carried player follows the
 			// building.
 			movingGround.velocity = (myRigidBody.transform.position - prevPos) / Time.fixedDeltaTime;
 			// At full progress the forced moving ground is released, and the up door collider is
 			// turned off.
-			if (num2 >= 1f) {
+			if (moveFrac >= 1f) {
 				isMoving = false;
 				Globals.player.SetForcedCustomMovingGround(null);
 				if (attachRumble != null) {
@@ -491,8 +491,8 @@ public class BulletAbilityBuildingMover : MonoBehaviour {
 		
 		bridgeRetractActivated = true;
 		int i = 0;
-		int num = stepBlockingColliders.Length;
-		while (i < num) {
+		int colliderCount = stepBlockingColliders.Length;
+		while (i < colliderCount) {
 			stepBlockingColliders[i].SetActive(true);
 			i++;
 		}
