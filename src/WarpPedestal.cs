@@ -245,7 +245,7 @@ public class WarpPedestal : MonoBehaviour, iStompable
 
 	private void UpdateChargeColor()
 	{
-		bool flag = Globals.warpManager.IsWarpActive();
+		bool isWarpActive = Globals.warpManager.IsWarpActive();
 	}
 
 	private void UpdateIdle()
@@ -385,29 +385,29 @@ public class WarpPedestal : MonoBehaviour, iStompable
 		timeSinceChargeStart += Time.deltaTime;
 		// The charge keeps running for the first 0.55 s even if the button is released, and past
 		// 0.8 charge, once the warp has started, or when forced it can no longer be cancelled.
-		if (PlayerInput.GetWarpButton() || chargeFrac > 0.8f || timeSinceChargeStart < 0.55f || warpStarted || forcedChargedWarp)
+		if (PlayerInput.GetWarpButton() || chargeFrac > forceWarpAtFrac || timeSinceChargeStart < 0.55f || warpStarted || forcedChargedWarp)
 		{
 			timeSinceChargeStop = 0f;
 			// Camera charge reaches 1 at chargeFrac 0.8; for example chargeFrac 0.4 gives 0.5.
-			float num = Mathf.InverseLerp(0f, 0.8f, chargeFrac);
-			Globals.cameraScript.SetChargeFrac(num);
+			float camChargeFrac = Mathf.InverseLerp(0f, 0.8f, chargeFrac);
+			Globals.cameraScript.SetChargeFrac(camChargeFrac);
 			orbContainer.GetOrb().SetCharge(Mathf.InverseLerp(0.3f, 1f, chargeAnimCurve.Evaluate(chargeFrac)));
-			num = chargeTakeCamCurve.Evaluate(num);
+			camChargeFrac = chargeTakeCamCurve.Evaluate(camChargeFrac);
 			// The camera moves at most 66% of the way toward the orb, or 80% for fast warps; for
 			// example curve value 0.5 with 0.66 gives 33%.
-			float num2 = 0.66f;
+			float maxCamMoveFrac = 0.66f;
 			if (useFastWarp)
 			{
-				num2 = 0.8f;
+				maxCamMoveFrac = 0.8f;
 			}
-			Vector3 position = Vector3.Lerp(playerPosAtChargeStart, orbContainer.GetOrb().transform.position, num * num2);
-			customCameraTarget.position = position;
+			Vector3 cameraTargetPos = Vector3.Lerp(playerPosAtChargeStart, orbContainer.GetOrb().transform.position, camChargeFrac * maxCamMoveFrac);
+			customCameraTarget.position = cameraTargetPos;
 			if ((bool)externalCameraBlendBoxModifier)
 			{
 				// Pulls the post-warp blend box's angle and zoom offsets back in step with the
 				// charge, so that box starts out neutral once the warp lands.
-				externalCameraBlendBoxModifier.externalAngle = (0f - customCameraBlendBoxActiveAfterWarp.targetAngleOffset) * num * 1f;
-				externalCameraBlendBoxModifier.externalZoom = (0f - customCameraBlendBoxActiveAfterWarp.targetZoomOffset) * num * 1f;
+				externalCameraBlendBoxModifier.externalAngle = (0f - customCameraBlendBoxActiveAfterWarp.targetAngleOffset) * camChargeFrac * 1f;
+				externalCameraBlendBoxModifier.externalZoom = (0f - customCameraBlendBoxActiveAfterWarp.targetZoomOffset) * camChargeFrac * 1f;
 			}
 			if (!Globals.player.IsFrozen())
 			{
@@ -415,19 +415,19 @@ public class WarpPedestal : MonoBehaviour, iStompable
 			}
 			if (!trailerMode)
 			{
-				Vector3 vector = Globals.player.transform.position - orbContainer.transform.position;
-				vector.y = 0f;
-				float magnitude = vector.magnitude;
+				Vector3 toPlayer = Globals.player.transform.position - orbContainer.transform.position;
+				toPlayer.y = 0f;
+				float magnitude = toPlayer.magnitude;
 				// The charge rate scales from 1 at 1.5 units horizontal distance down to 0.9 at 5
 				// units or more. At full rate, 0 to 1 takes about 1.4 s.
-				float num3 = Mathf.Lerp(1f, 0.9f, Mathf.InverseLerp(1.5f, 5f, magnitude));
+				float chargeRateScale = Mathf.Lerp(1f, 0.9f, Mathf.InverseLerp(1.5f, 5f, magnitude));
 				if (!useFastWarp)
 				{
-					chargeFrac = Mathf.MoveTowards(chargeFrac, 1f, Time.deltaTime * 0.71f * num3);
+					chargeFrac = Mathf.MoveTowards(chargeFrac, 1f, Time.deltaTime * 0.71f * chargeRateScale);
 				}
 				else
 				{
-					chargeFrac = Mathf.MoveTowards(chargeFrac, 1f, Time.deltaTime * 0.71f * num3);
+					chargeFrac = Mathf.MoveTowards(chargeFrac, 1f, Time.deltaTime * 0.71f * chargeRateScale);
 				}
 			}
 			else
@@ -556,9 +556,9 @@ public class WarpPedestal : MonoBehaviour, iStompable
 		{
 			Globals.cameraScript.SetCameraTarget(customCameraTarget);
 		}
-		Vector3 vector = base.transform.position - Globals.player.transform.position;
-		vector.y = 0f;
-		float sqrMagnitude = vector.sqrMagnitude;
+		Vector3 toPedestal = base.transform.position - Globals.player.transform.position;
+		toPedestal.y = 0f;
+		float sqrMagnitude = toPedestal.sqrMagnitude;
 		if (cameraTargetGrabbed && Globals.warpManager.IsWarpINActive())
 		{
 			if (Globals.cameraScript.target == customCameraTarget)
@@ -584,15 +584,15 @@ public class WarpPedestal : MonoBehaviour, iStompable
 			}
 			cameraTargetGrabbed = false;
 		}
-		float num = 0.35f;
+		float maxShiftFrac = 0.35f;
 		if (cameraTargetGrabbed)
 		{
-			float num2 = vector.magnitude;
+			float distance = toPedestal.magnitude;
 			// The weight goes from 0 at the take-over distance to 1 at 1.5 units. The target then
 			// shifts up to 35% of the way from the player toward the pedestal.
-			float t = Mathf.InverseLerp(cameraTakeOverDist, 1.5f, num2);
+			float t = Mathf.InverseLerp(cameraTakeOverDist, 1.5f, distance);
 			t = takeOverCamCurve.Evaluate(t);
-			customCameraTarget.position = Globals.player.transform.position + vector * t * num;
+			customCameraTarget.position = Globals.player.transform.position + toPedestal * t * maxShiftFrac;
 		}
 	}
 
