@@ -686,7 +686,7 @@ public class TrailerWarpAnimation : MonoBehaviour {
 		// Only stage E takes overrides. The orb centre is pulled toward finalOrbPlacement by
 		// finalOrbLerp, and with compromise set the orbit distance is pulled toward finalDist.x by
 		// finalDist.y. A zero weight leaves the computed value unchanged.
-		ComputeWarpLayer (e, camE, compE, Mathf.Clamp01 (ELerp), Mathf.Clamp01 (EOpen), Mathf.Clamp01 (EWarp), Mathf.Clamp01 (EBlur), Mathf.Clamp01 (FLerp), finalOrbPlacement ? (float4)new float4 (finalOrbPlacement.position, finalOrbLerp) : new float4 (0f, 0f, 0f, 0f), compromise ? finalDist : new float2(0f, 0f));
+		ComputeWarpLayer (e, camE, compE, Mathf.Clamp01 (ELerp), Mathf.Clamp01 (EOpen), Mathf.Clamp01 (EWarp), Mathf.Clamp01 (EBlur), Mathf.Clamp01 (FLerp), finalOrbPlacement ? new float4 (finalOrbPlacement.position, finalOrbLerp) : new float4 (0f, 0f, 0f, 0f), compromise ? finalDist : new float2(0f, 0f));
 		ComputeWarpLayer (f, camF, compF, Mathf.Clamp01 (FLerp), Mathf.Clamp01 (FOpen), Mathf.Clamp01 (FWarp), Mathf.Clamp01 (FBlur), 0f, 0f, 0f);
 
 		// The stitch clip is sampled at stitchTime each frame and then stitchFade blends the main
