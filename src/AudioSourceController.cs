@@ -779,16 +779,16 @@ public class AudioSourceController : UniverseBehaviour, IEventInstanceController
 
 	static AudioUniverseController GetAudioUniverseController(GameObject go)
 	{
-		AudioGlobals AudioGlobals = AudioGlobals.instance;
+		AudioGlobals audioGlobals = AudioGlobals.instance;
 		AudioUniverseController audioUniverseController = go.GetComponentInParent<AudioUniverseController>();
 
-		if (audioUniverseController == null && AudioGlobals != null)
+		if (audioUniverseController == null && audioGlobals != null)
 		{
 			Universe universe = Universe.GetUniverseInParent(go);
 
 			if (universe != null)
 			{
-				audioUniverseController = AudioGlobals.GetAudioUniverseController(universe);
+				audioUniverseController = audioGlobals.GetAudioUniverseController(universe);
             }
         }
 
@@ -928,20 +928,20 @@ public class AudioSourceController : UniverseBehaviour, IEventInstanceController
 
             // The second output of getParameterByID is the final value, after automation and
             // modulation. That is the value shown here.
-            float val2 = -1;
+            float finalValue = -1;
             float val = 0;
-            evtInstance.getParameterByID(desc.id, out val, out val2);
+            evtInstance.getParameterByID(desc.id, out val, out finalValue);
 
             mstr.Add("\n  ");
             mstr.AddStringFixed(name, 18);
 
             if (desc.flags.HasFlag(PARAMETER_FLAGS.DISCRETE))
             {
-                mstr.AddIntRightJustified((int)val2, 5);
+                mstr.AddIntRightJustified((int)finalValue, 5);
             }
             else
             {
-                mstr.AddFloat(val2, 4, 3);
+                mstr.AddFloat(finalValue, 4, 3);
             }
         }
     }
@@ -1044,8 +1044,8 @@ public class AudioSourceController : UniverseBehaviour, IEventInstanceController
 
             if (path != null)
             {
-                int result = path.LastIndexOf('/'); // -1 if no '/' found
-                shortNameCached = path.Substring(result + 1); // If -1 it will return the full path..
+                int lastSlashIndex = path.LastIndexOf('/'); // -1 if no '/' found
+                shortNameCached = path.Substring(lastSlashIndex + 1); // If -1 it will return the full path..
             }
             else
             {
