@@ -880,12 +880,12 @@ public class SunBossJumpButton : MonoBehaviour, iStompable
 
         // The path is drawn in 100 segments, lifted 0.5 up: red where there is no roll, yellow for
         // positive roll, cyan for negative.
-        int num = 100;
-        for (int segment = 0; segment < num; segment++)
+        int segmentCount = 100;
+        for (int segment = 0; segment < segmentCount; segment++)
         {
-            float f = segment * (1.0f / num);
+            float f = segment * (1.0f / segmentCount);
             Vector3 p = playerPath.GetPosition(f) + (Vector3.up * 0.5f);
-            Vector3 p2 = playerPath.GetPosition((segment + 1) * (1.0f / num)) + (Vector3.up * 0.5f);
+            Vector3 p2 = playerPath.GetPosition((segment + 1) * (1.0f / segmentCount)) + (Vector3.up * 0.5f);
 
             float rollFrac = rollCurve.Evaluate(f);
             Color color;
