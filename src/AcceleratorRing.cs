@@ -187,7 +187,7 @@ public class AcceleratorRing : MonoBehaviour
 			// share that single instance, and OnDestroy frees it.
 			_materialInstance = renderers[0].material;
 			int i = 0;
-			for (int num = renderers.Length; i < num; i++)
+			for (int count = renderers.Length; i < count; i++)
 			{
 				renderers[i].sharedMaterial = _materialInstance;
 				_elements[i] = new Element
@@ -261,30 +261,30 @@ public class AcceleratorRing : MonoBehaviour
 		{
 			if (appearByDistance && _animState == AnimState.Hidden)
 			{
-				Vector3 position = Globals.player.transform.position;
-				Vector3 position2 = activatePivot.position;
-				if (Vector3.SqrMagnitude(position - position2) < appearDistance * appearDistance)
+				Vector3 playerPosition = Globals.player.transform.position;
+				Vector3 pivotPosition = activatePivot.position;
+				if (Vector3.SqrMagnitude(playerPosition - pivotPosition) < appearDistance * appearDistance)
 				{
 					Appear();
 				}
 			}
 			if (!_activated)
 			{
-				Vector3 position3 = Globals.player.transform.position;
-				Vector3 position4 = activatePivot.position;
-				Vector3 vector = position3 - position4;
+				Vector3 playerPosition = Globals.player.transform.position;
+				Vector3 pivotPosition = activatePivot.position;
+				Vector3 toPlayer = playerPosition - pivotPosition;
 				// The player must be inside the radius and on the side the pivot's up axis points
 				// to. This enforces passing through in one direction.
-				if (Vector3.Magnitude(vector) < boostActivationDistance && Vector3.Dot(vector, activatePivot.up) > 0f)
+				if (Vector3.Magnitude(toPlayer) < boostActivationDistance && Vector3.Dot(toPlayer, activatePivot.up) > 0f)
 				{
 					Activate();
 				}
 			}
 			if (_appeared && !_particleEnabled)
 			{
-				Vector3 position5 = Globals.player.transform.position;
-				Vector3 position6 = activatePivot.position;
-				if (Vector3.SqrMagnitude(position5 - position6) < particleEnableDistance * particleEnableDistance)
+				Vector3 playerPosition = Globals.player.transform.position;
+				Vector3 pivotPosition = activatePivot.position;
+				if (Vector3.SqrMagnitude(playerPosition - pivotPosition) < particleEnableDistance * particleEnableDistance)
 				{
 					PlayParticles();
 				}
@@ -334,9 +334,9 @@ public class AcceleratorRing : MonoBehaviour
 		case AnimState.Appear:
 		{
 			IdleAnimation();
-			AnimatorStateInfo currentAnimatorStateInfo2 = animator.GetCurrentAnimatorStateInfo(0);
+			AnimatorStateInfo currentAnimatorStateInfo = animator.GetCurrentAnimatorStateInfo(0);
 			// Returns to Idle only once the Appear clip has finished playing at least once.
-			if (currentAnimatorStateInfo2.shortNameHash == Anims.Appear && currentAnimatorStateInfo2.normalizedTime >= 1f)
+			if (currentAnimatorStateInfo.shortNameHash == Anims.Appear && currentAnimatorStateInfo.normalizedTime >= 1f)
 			{
 				SetIdleAnimState();
 			}
@@ -439,21 +439,20 @@ public class AcceleratorRing : MonoBehaviour
 		{
 			// The curve is sampled by the Boost clip's normalized time, 0 to 1, and scales both
 			// the spin speed and the particle push.
-			float num = boostCurve.Evaluate(currentAnimatorStateInfo.normalizedTime);
-			animator.transform.localRotation *= Quaternion.Euler(0f, 0f, boostSpeed * num * Time.deltaTime);
+			float boostStrength = boostCurve.Evaluate(currentAnimatorStateInfo.normalizedTime);
+			animator.transform.localRotation *= Quaternion.Euler(0f, 0f, boostSpeed * boostStrength * Time.deltaTime);
 			for (int i = 0; i < particles.Length; i++)
 			{
 				ParticleSystem.ExternalForcesModule externalForces = particles[i].externalForces;
 				// Example: cached 0.2, curve 1, multiplier 0.5 gives max(0.2, 0.5) = 0.5.
-				externalForces.multiplier = Mathf.Max(_particleExternalForces[i], num * particleBoostMultiplier);
+				externalForces.multiplier = Mathf.Max(_particleExternalForces[i], boostStrength * particleBoostMultiplier);
 			}
 		}
 	}
 
 	private void PlayParticles()
 	{
-		ParticleSystem[] array = particles;
-		foreach (ParticleSystem particleSystem in array)
+		foreach (ParticleSystem particleSystem in particles)
 		{
 			particleSystem.Play(withChildren: false);
 		}
@@ -462,8 +461,7 @@ public class AcceleratorRing : MonoBehaviour
 
 	private void StopParticles()
 	{
-		ParticleSystem[] array = particles;
-		foreach (ParticleSystem particleSystem in array)
+		foreach (ParticleSystem particleSystem in particles)
 		{
 			particleSystem.Stop(withChildren: true, ParticleSystemStopBehavior.StopEmitting);
 		}
@@ -501,8 +499,8 @@ public class AcceleratorRing : MonoBehaviour
 				return;
 			}
 			// lookAheadFraction is given in percent. 5 looks 0.05 further along the path.
-			Vector3 vector = path.GetPosition(pathFraction + lookAheadFraction / 100f) - position;
-			base.transform.forward = vector.normalized;
+			Vector3 toLookAhead = path.GetPosition(pathFraction + lookAheadFraction / 100f) - position;
+			base.transform.forward = toLookAhead.normalized;
 		}
 	}
 }
