@@ -261,13 +261,13 @@ public class AncestorRoomLogicBullet : MonoBehaviour
 		{
 			return;
 		}
-		Quaternion quaternion = Quaternion.identity;
-		float num = 0f;
+		Quaternion shakeRotation = Quaternion.identity;
+		float fovShake = 0f;
 		if (cameraShakeAnim != null)
 		{
 			cameraShakeAnim.time += Time.deltaTime;
-			quaternion = Quaternion.Euler(cameraShakeAnim.GetRotationValues(cameraShakeAnim.time));
-			num = cameraShakeAnim.GetFovValues(cameraShakeAnim.time);
+			shakeRotation = Quaternion.Euler(cameraShakeAnim.GetRotationValues(cameraShakeAnim.time));
+			fovShake = cameraShakeAnim.GetFovValues(cameraShakeAnim.time);
 		}
 		if (_cameraOverrideFrac > 0f)
 		{
@@ -280,18 +280,18 @@ public class AncestorRoomLogicBullet : MonoBehaviour
 			}
 			else
 			{
-				Vector3 vector = dummyCameraTransform.position;
+				Vector3 targetCameraPos = dummyCameraTransform.position;
 				// Only x is pulled 7.5% toward the live camera, which keeps a little player-driven
 				// sideways motion.
-				vector.x = Mathf.Lerp(vector.x, Globals.cameraScript.transform.position.x, 0.075f);
-				Globals.cameraScript.transform.position = Vector3.Lerp(Globals.cameraScript.transform.position, vector, _cameraOverrideFrac);
-				Globals.cameraScript.transform.rotation = Quaternion.Slerp(Globals.cameraScript.transform.rotation, dummyCameraTransform.rotation, _cameraOverrideFrac) * quaternion;
+				targetCameraPos.x = Mathf.Lerp(targetCameraPos.x, Globals.cameraScript.transform.position.x, 0.075f);
+				Globals.cameraScript.transform.position = Vector3.Lerp(Globals.cameraScript.transform.position, targetCameraPos, _cameraOverrideFrac);
+				Globals.cameraScript.transform.rotation = Quaternion.Slerp(Globals.cameraScript.transform.rotation, dummyCameraTransform.rotation, _cameraOverrideFrac) * shakeRotation;
 				_cachedCameraPos = Globals.cameraScript.transform.position;
 				_cachedCameraRot = Globals.cameraScript.transform.rotation;
 			}
 		}
 		// FOV is the base captured at awakening plus the shake offset. allFinished restores the
 		// base.
-		compositorParams.fieldOfView = cameraShakeAnim.startFov + num;
+		compositorParams.fieldOfView = cameraShakeAnim.startFov + fovShake;
 	}
 }
