@@ -62,7 +62,7 @@ public class AudioDronePool : UniverseBehaviour {
         Vector3 templatePos = audioDroneTemplate.transform.position;
         for (int i = 0; i < poolSize; i++) {
             // Every copy is parented to the pool and starts at the template's position.
-            GameObject droneObj = (GameObject) Object.Instantiate(audioDroneTemplate.gameObject, templatePos, Quaternion.identity, transform);
+            GameObject droneObj = Object.Instantiate(audioDroneTemplate.gameObject, templatePos, Quaternion.identity, transform);
             droneObj.name = string.Format("AudioDrone{0:00}", i);
             AudioBossDrone audioDrone = droneObj.GetComponent<AudioBossDrone>();
             drones[i].audioDrone = audioDrone;
