@@ -207,7 +207,7 @@ public class AudioWindSystem : MonoBehaviour
 
                 // Spreads the prewarmed gusts evenly, for example 4 gusts at 0, 0.25, 0.5 and
                 // 0.75, whatever their direction.
-                windgusts[i].SetFrac((float)i / (float)startWinds);
+                windgusts[i].SetFrac((float)i / startWinds);
             }
         }
     }
