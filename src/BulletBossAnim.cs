@@ -455,7 +455,7 @@ public class BulletBossAnim : MonoBehaviour
 			this._bodySquishJoints[m].localPosition = this._bodySquishJointPositions[m];
 			// Each joint's sine phase is offset by its share of the chain, so the pulse travels
 			// along the body. The scale varies by ±3% at 2.5 cycles per second.
-			float squish = Mathf.Sin((this._squishTimer + (float)m / (float)this._bodySquishJoints.Length) * 3.1415927f * 5f);
+			float squish = Mathf.Sin((this._squishTimer + (float)m / this._bodySquishJoints.Length) * 3.1415927f * 5f);
 			this._bodySquishJoints[m].localScale = Vector3.one + Vector3.one * squish * 0.03f;
 		}
 		this._squishTimer += Time.deltaTime;
@@ -491,7 +491,7 @@ public class BulletBossAnim : MonoBehaviour
 		this.animator.SetLayerWeight(2, this.lerpWeight_layerAdditive.value);
 		// With 4 legs this is 0, and each lost leg adds 0.25. With 2 legs the spin is 150 + 0.5 ×
 		// 150 = 225 degrees per second at full weight, and the wobble is 5 degrees.
-		float lostLegsFrac = 1f - (float)this._legs.Count / 4f;
+		float lostLegsFrac = 1f - this._legs.Count / 4f;
 		this._drillYRot = Mathf.Repeat(this._drillYRot + Time.deltaTime * ((150f + lostLegsFrac * 150f) * this.lerpWeight_drillSpinScalar.value), 360f);
 		float wobble = lostLegsFrac * 10f;
 		for (int piece = 0; piece < this.drillPieces.Length; piece++)
@@ -545,7 +545,7 @@ public class BulletBossAnim : MonoBehaviour
 			{
 				sum += this._legs[j].GetStepFrac();
 			}
-			sum = (sum + (float)this.legStep) / (float)this._legs.Count;
+			sum = (sum + this.legStep) / this._legs.Count;
 			return sum * 2f;
 		}
 		return 0f;
@@ -645,12 +645,12 @@ public class BulletBossAnim : MonoBehaviour
 	{
 		if (!this._legFormationActive || attackIndex == -1)
 		{
-			float halfSpacing = 180f / (float)this._legs.Count;
+			float halfSpacing = 180f / this._legs.Count;
 			for (int i = 0; i < this._legs.Count; i++)
 			{
 				this._legs[i].even = (i % 2 == 0);
 				this._legs[i].index = i;
-				this._legs[i].topTransformTargetAngle = -(halfSpacing + (float)i * (360f / (float)this._legs.Count));
+				this._legs[i].topTransformTargetAngle = -(halfSpacing + i * (360f / this._legs.Count));
 			}
 		}
 		for (int j = 0; j < this._legs.Count; j++)
@@ -802,7 +802,7 @@ public class BulletBossAnim : MonoBehaviour
 		// the gap between legs faces the target.
 		if (!leadWithLeg)
 		{
-			float halfSpacing = 180f / (float)this._legs.Count;
+			float halfSpacing = 180f / this._legs.Count;
 			float side = (Mathf.Abs(current - (rotation + halfSpacing)) < Mathf.Abs(current - (rotation - halfSpacing))) ? 1f : -1f;
 			rotation += halfSpacing * side;
 		}
@@ -1403,9 +1403,9 @@ public class BulletBossAnim : MonoBehaviour
 					this.startPos = this.transform.position;
 				}
 				this.moveTimer += Time.deltaTime;
-				this.transform.position = Vector3.Lerp(this.startPos, this.startPos - Vector3.up * 5f, this.moveTimer / 3f);
+				this.transform.position = Vector3.Lerp(this.startPos, this.startPos - Vector3.up * 5f, this.moveTimer / moveDuration);
 			}
-			if (this.stayTime + 3f < 0f)
+			if (this.stayTime + moveDuration < 0f)
 			{
 				this.isDone = true;
 			}
