@@ -79,9 +79,9 @@ public class Butterfly : MonoBehaviour
 		timer += Random.Range(0f, 5f);
 		// One random offset drives both speeds, so a butterfly that flaps faster also flies
 		// slightly faster, e.g. +0.6 gives flapSpeed 10.6 and moveSpeed 1.56.
-		float num = Random.Range(-1f, 1f);
-		flapSpeed += num;
-		moveSpeed += num * 0.1f;
+		float speedOffset = Random.Range(-1f, 1f);
+		flapSpeed += speedOffset;
+		moveSpeed += speedOffset * 0.1f;
 		if (Random.Range(0, 2) == 1)
 		{
 			wing1.GetComponent<MeshFilter>().mesh = alt_wingMesh1;
@@ -103,46 +103,46 @@ public class Butterfly : MonoBehaviour
 
 	private void UpdateFlapAnimation()
 	{
-		float num = 0f;
+		float restBlend = 0f;
 		if (myState == MyState.land)
 		{
 			// Landing blends the wings from the wide flight sweep to the narrow resting sweep over
 			// four seconds, and onGround uses the resting sweep at quarter speed.
-			num = Mathf.Min(timeInLand * 0.25f, 1f);
+			restBlend = Mathf.Min(timeInLand * 0.25f, 1f);
 		}
-		float num2 = 1f;
+		float flapRate = 1f;
 		if (myState == MyState.onGround)
 		{
-			num = 1f;
-			num2 = 0.25f;
+			restBlend = 1f;
+			flapRate = 0.25f;
 		}
 		// speedBoost runs from 1 to 1.75, so flapping is up to 15% faster right after takeoff.
-		num2 *= Mathf.Lerp(1f, 1.2f, speedBoost);
+		flapRate *= Mathf.Lerp(1f, 1.2f, speedBoost);
 		// Maps the sine into 0..1 so it can drive both the wing angle and the wing bob.
-		float num3 = Mathf.InverseLerp(-1f, 1f, Mathf.Sin(timer * flapSpeed * num2));
-		wing1.transform.localRotation = Quaternion.Euler(0f, 0f, Mathf.Lerp(160f * num3 + 20f, 60f + 15f * num3, num));
-		wing2.transform.localRotation = Quaternion.Euler(0f, 0f, Mathf.Lerp(-(160f * num3 + 20f), -60f - 15f * num3, num));
-		float num4 = 0f;
+		float flapPhase = Mathf.InverseLerp(-1f, 1f, Mathf.Sin(timer * flapSpeed * flapRate));
+		wing1.transform.localRotation = Quaternion.Euler(0f, 0f, Mathf.Lerp(160f * flapPhase + 20f, 60f + 15f * flapPhase, restBlend));
+		wing2.transform.localRotation = Quaternion.Euler(0f, 0f, Mathf.Lerp(-(160f * flapPhase + 20f), -60f - 15f * flapPhase, restBlend));
+		float bobDamping = 0f;
 		if (myState == MyState.land)
 		{
-			num4 = Mathf.Min(timeInLand * 0.4f, 1f);
+			bobDamping = Mathf.Min(timeInLand * 0.4f, 1f);
 		}
 		if (myState == MyState.onGround)
 		{
-			num4 = 1f;
+			bobDamping = 1f;
 		}
-		wing1.transform.localPosition = 0.17f * Vector3.up * Mathf.Lerp(-1f, 1f, num3) * (1f - num4);
-		wing2.transform.localPosition = 0.17f * Vector3.up * Mathf.Lerp(-1f, 1f, num3) * (1f - num4);
+		wing1.transform.localPosition = 0.17f * Vector3.up * Mathf.Lerp(-1f, 1f, flapPhase) * (1f - bobDamping);
+		wing2.transform.localPosition = 0.17f * Vector3.up * Mathf.Lerp(-1f, 1f, flapPhase) * (1f - bobDamping);
 	}
 
 	private void UpdateMoveAround()
 	{
-		Vector3 vector = base.transform.forward;
-		Vector3 vector2 = targetPos - base.transform.position;
+		Vector3 heading = base.transform.forward;
+		Vector3 toTarget = targetPos - base.transform.position;
 		// Turns at most pi * rotateSpeed radians per second toward the target, so the butterfly
 		// curves rather than snapping to it.
-		vector = Vector3.RotateTowards(vector, vector2.normalized, (float)System.Math.PI * Time.deltaTime * rotateSpeed, 1E-06f);
-		base.transform.LookAt(base.transform.position + vector);
+		heading = Vector3.RotateTowards(heading, toTarget.normalized, (float)System.Math.PI * Time.deltaTime * rotateSpeed, 1E-06f);
+		base.transform.LookAt(base.transform.position + heading);
 		base.transform.Translate(base.transform.forward * Time.deltaTime * moveSpeed * speedBoost, Space.World);
 		// Within one unit of the target a new one is picked, so the butterfly never stops while
 		// flying.
@@ -171,8 +171,8 @@ public class Butterfly : MonoBehaviour
 		base.transform.LookAt(base.transform.position + forwardDirWhenLandStart, Vector3.up);
 		// Forward drift fades to zero over the first second of landing while MoveTowards keeps
 		// pulling it onto the target.
-		float num = Mathf.InverseLerp(0f, 1f, timeInLand);
-		base.transform.Translate(base.transform.forward * Time.deltaTime * moveSpeed * (1f - num), Space.World);
+		float landProgress = Mathf.InverseLerp(0f, 1f, timeInLand);
+		base.transform.Translate(base.transform.forward * Time.deltaTime * moveSpeed * (1f - landProgress), Space.World);
 		base.transform.position = Vector3.MoveTowards(base.transform.position, targetPos, Time.deltaTime * moveSpeed * 0.85f);
 		// The landing ends on height alone, within 5 mm of the target's y.
 		if (Mathf.Abs(base.transform.position.y - targetPos.y) < 0.005f)
@@ -190,15 +190,15 @@ public class Butterfly : MonoBehaviour
 		// The first half second on the ground ignores both the player and random takeoff.
 		if (!(timeOnGround < 0.5f))
 		{
-			float num = 7f;
+			float scareDistance = 7f;
 			if (!hasFlied)
 			{
-				num = firstScareDistance;
+				scareDistance = firstScareDistance;
 			}
 			// The player scares it only when grounded and moving faster than 1 unit per second
 			// horizontally within the scare radius; random takeoff has a 50% chance per frame once
 			// more than three seconds have passed.
-			if ((Globals.player.IsOnGround && (Globals.player.GetVelocity().Flattened().sqrMagnitude > 1f && (base.transform.position - Globals.player.transform.position).sqrMagnitude < num * num)) || (hasFlied && timeToConsiderFly > 3f && Random.Range(0f, 1f) > 0.5f))
+			if ((Globals.player.IsOnGround && (Globals.player.GetVelocity().Flattened().sqrMagnitude > 1f && (base.transform.position - Globals.player.transform.position).sqrMagnitude < scareDistance * scareDistance)) || (hasFlied && timeToConsiderFly > 3f && Random.Range(0f, 1f) > 0.5f))
 			{
 				myState = MyState.fly;
 				timeInMoveAround = 0f;
@@ -221,7 +221,7 @@ public class Butterfly : MonoBehaviour
 
 	private void Update()
 	{
-		Vector3 position = base.transform.position;
+		Vector3 frameStartPosition = base.transform.position;
 		timer += Time.deltaTime;
 		// Gives a boost that fades from 1.75 to 1 over the first two seconds after each takeoff.
 		speedBoost = 1f + 0.75f * Mathf.InverseLerp(1f, 0f, timeInMoveAround * 0.5f);
@@ -239,6 +239,6 @@ public class Butterfly : MonoBehaviour
 			UpdateOnGround();
 		}
 		// Stores this frame's total displacement for GetPreviousMoveVector.
-		previousFrameMoveVector = base.transform.position - position;
+		previousFrameMoveVector = base.transform.position - frameStartPosition;
 	}
 }
