@@ -139,24 +139,24 @@ public class Ch1FirstKeyDoorCustomCamera : MonoBehaviour
 				isOnTimer += Time.deltaTime;
 			}
 			// Blends in over 5 s; the curve must reach 1 or terminate never becomes true.
-			float num = Mathf.InverseLerp(0f, 5f, isOnTimer);
-			num = blendInCurve.Evaluate(num);
-			if (num >= 1f)
+			float blend = Mathf.InverseLerp(0f, 5f, isOnTimer);
+			blend = blendInCurve.Evaluate(blend);
+			if (blend >= 1f)
 			{
 				terminate = true;
 			}
-			externalCameraBlendBoxModifier.externalOffset = camOffset * num;
-			externalCameraBlendBoxModifier2.externalOffset = camOffset2 * num;
-			externalCameraBlendBoxModifier.externalZoom = camZoomOffset * num;
-			externalCameraBlendBoxModifier2.externalZoom = camZoomOffset * num;
+			externalCameraBlendBoxModifier.externalOffset = camOffset * blend;
+			externalCameraBlendBoxModifier2.externalOffset = camOffset2 * blend;
+			externalCameraBlendBoxModifier.externalZoom = camZoomOffset * blend;
+			externalCameraBlendBoxModifier2.externalZoom = camZoomOffset * blend;
 			if (keySwitchTrigger.IsTriggerUsed())
 			{
 				keyTriggerTimer += Time.deltaTime;
 			}
 			// Eases in over 3 s once the trigger is in use.
-			num = Mathf.InverseLerp(0f, 3f, keyTriggerTimer);
-			externalCameraBlendBoxModifier.externalOffset += triggerUsedOffset * num;
-			externalCameraBlendBoxModifier2.externalOffset += triggerUsedOffset * num;
+			blend = Mathf.InverseLerp(0f, 3f, keyTriggerTimer);
+			externalCameraBlendBoxModifier.externalOffset += triggerUsedOffset * blend;
+			externalCameraBlendBoxModifier2.externalOffset += triggerUsedOffset * blend;
 		}
 	}
 }

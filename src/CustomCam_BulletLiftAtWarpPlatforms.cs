@@ -46,10 +46,10 @@ public class CustomCam_BulletLiftAtWarpPlatforms : MonoBehaviour
             stateTimer += Time.deltaTime;
             // blendTime must be positive. The offset and zoom scale linearly up to their full
             // values.
-            float num = Mathf.InverseLerp(0f, blendTime, stateTimer);
-            externalModifier.externalOffset = offSetVector * num;
-            externalModifier.externalZoom = offSetZoom * num;
-            if (num >= 1f)
+            float blend = Mathf.InverseLerp(0f, blendTime, stateTimer);
+            externalModifier.externalOffset = offSetVector * blend;
+            externalModifier.externalZoom = offSetZoom * blend;
+            if (blend >= 1f)
             {
                 finished = true;
             }

@@ -34,11 +34,11 @@ public class CustomCam_Ch1PullEmitter : MonoBehaviour
         }
         if (isActive)
         {
-            float num = pullPhysics.GetPullbackForce();
+            float pullStrength = pullPhysics.GetPullbackForce();
             // Lock builds faster under a stronger pullback, reaching full speed at a force of 3;
             // with no force it does not build.
-            num = Mathf.InverseLerp(0f, 3f, num);
-            lockFrac = Mathf.MoveTowards(lockFrac, 1f, Time.deltaTime * num);
+            pullStrength = Mathf.InverseLerp(0f, 3f, pullStrength);
+            lockFrac = Mathf.MoveTowards(lockFrac, 1f, Time.deltaTime * pullStrength);
         }
         else if (!isActive && Globals.cameraScript.target == customCameraPivot)
         {
@@ -54,11 +54,11 @@ public class CustomCam_Ch1PullEmitter : MonoBehaviour
         }
         if (Globals.cameraScript.target == customCameraPivot)
         {
-            Vector3 vector = bridge.position - Globals.player.transform.position;
+            Vector3 toBridge = bridge.position - Globals.player.transform.position;
             // Only the z distance to the bridge is used, and the pivot shifts at most 35% of it.
-            vector.y = 0f;
-            vector.x = 0f;
-            customCameraPivot.position = Globals.player.transform.position + vector * lockFrac * 0.35f;
+            toBridge.y = 0f;
+            toBridge.x = 0f;
+            customCameraPivot.position = Globals.player.transform.position + toBridge * lockFrac * 0.35f;
         }
     }
 }
