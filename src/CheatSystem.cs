@@ -23,7 +23,7 @@ public class CheatSystem : UniverseBehaviour
             {
                 if (this.behaviour != null)
                 {
-                    this.behaviourReference = (this.behaviour as MonoBehaviour);
+                    this.behaviourReference = this.behaviour;
                 }
                 else if (this.reference.gameObject != null)
                 {
@@ -462,7 +462,7 @@ public class CheatSystem : UniverseBehaviour
             }
         }
 
-        if (evt.type == EventType.KeyDown && evt.keyCode != (KeyCode)0)
+        if (evt.type == EventType.KeyDown && evt.keyCode != 0)
         {
             int c = 97 + (evt.keyCode - KeyCode.A);
             if (c == this.password[this.passwordCounter])
@@ -497,13 +497,13 @@ public class CheatSystem : UniverseBehaviour
             if (behaviour != null)
             {
                 var position = behaviour.transform.position;
-                var position2 = cam.WorldToViewportPoint(position);
-                var isInBounds = position2.x < 1.1f && position2.x > -0.1f && position2.y < 1.1f && position2.y > -0.1f;
+                var viewportPos = cam.WorldToViewportPoint(position);
+                var isInBounds = viewportPos.x < 1.1f && viewportPos.x > -0.1f && viewportPos.y < 1.1f && viewportPos.y > -0.1f;
 
                 str += String.Format("{0}:\n  pos_v.x {1,8:N3} pos_v.y {2,8:N3} isInBounds: {3}\n",
                     behaviour.name,
-                    position2.x,
-                    position2.y,
+                    viewportPos.x,
+                    viewportPos.y,
                     isInBounds);
             }
             else
