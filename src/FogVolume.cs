@@ -85,21 +85,21 @@ public class FogVolume : MonoBehaviour
 			this.quad = new Mesh();
 			// 256 slices one unit apart along z, four vertices each: 256 * 4 = 1024 vertices and
 			// indices.
-			Vector3[] array = new Vector3[1024];
+			Vector3[] vertices = new Vector3[1024];
 			for (int i = 0; i < 256; i++)
 			{
-				array[i * 4] = new Vector3(-0.5f, -0.5f, (float)i);
-				array[i * 4 + 1] = new Vector3(-0.5f, 0.5f, (float)i);
-				array[i * 4 + 2] = new Vector3(0.5f, 0.5f, (float)i);
-				array[i * 4 + 3] = new Vector3(0.5f, -0.5f, (float)i);
+				vertices[i * 4] = new Vector3(-0.5f, -0.5f, i);
+				vertices[i * 4 + 1] = new Vector3(-0.5f, 0.5f, i);
+				vertices[i * 4 + 2] = new Vector3(0.5f, 0.5f, i);
+				vertices[i * 4 + 3] = new Vector3(0.5f, -0.5f, i);
 			}
-			this.quad.SetVertices(array);
-			int[] array2 = new int[1024];
+			this.quad.SetVertices(vertices);
+			int[] indices = new int[1024];
 			for (int j = 0; j < 1024; j++)
 			{
-				array2[j] = j;
+				indices[j] = j;
 			}
-			this.quad.SetIndices(array2, MeshTopology.Quads, 0, false);
+			this.quad.SetIndices(indices, MeshTopology.Quads, 0, false);
 			// Bounds stay unit-sized, so culling by the renderer uses the untransformed unit box
 			// scaled by the draw matrix.
 			this.quad.bounds = new Bounds(Vector3.zero, Vector3.one);
@@ -109,14 +109,14 @@ public class FogVolume : MonoBehaviour
 		else
 		{
 			this.quad = new Mesh();
-			Vector3[] array = new Vector3[4]
+			Vector3[] vertices = new Vector3[4]
 			{
 				new Vector3(-0.5f, -0.5f, 0f),
 				new Vector3(-0.5f, 0.5f, 0f),
 				new Vector3(0.5f, 0.5f, 0f),
 				new Vector3(0.5f, -0.5f, 0f)
 			};
-			this.quad.SetVertices(array);
+			this.quad.SetVertices(vertices);
 			this.quad.SetIndices(new int[]{ 0, 1, 2, 3 }, MeshTopology.Quads, 0, false);
 			this.quad.bounds = new Bounds(Vector3.zero, Vector3.one);
 			this.quad.UploadMeshData(true);
@@ -140,20 +140,20 @@ public class FogVolume : MonoBehaviour
 			// all eight corners.
 			Bounds bounds = new Bounds(transform.position, Vector3.zero);
 			Matrix4x4 matrix = transform.localToWorldMatrix;
-			Vector3[] array = new Vector3[4]
+			Vector3[] corners = new Vector3[4]
 			{
 				new Vector3(-0.5f, -0.5f, 0f),
 				new Vector3(-0.5f, 0.5f, 0f),
 				new Vector3(0.5f, 0.5f, 0f),
 				new Vector3(0.5f, -0.5f, 0f)
 			};
-			for (int i = 0, count = array.Length; i < count; i++)
+			for (int i = 0, count = corners.Length; i < count; i++)
 			{
-				Vector3 v = array[i];
-				Vector3 v2 = matrix.MultiplyPoint3x4(v + Vector3.forward * 0.5f);
-				bounds.Encapsulate(v2);
-				Vector3 v3 = matrix.MultiplyPoint3x4(v - Vector3.forward * 0.5f);
-				bounds.Encapsulate(v3);
+				Vector3 v = corners[i];
+				Vector3 frontCorner = matrix.MultiplyPoint3x4(v + Vector3.forward * 0.5f);
+				bounds.Encapsulate(frontCorner);
+				Vector3 backCorner = matrix.MultiplyPoint3x4(v - Vector3.forward * 0.5f);
+				bounds.Encapsulate(backCorner);
 			}
 			this.cullingObject = this.gameObject.GetComponent<CullingObject>();
 			// An existing CullingObject keeps its own tolerance and size; only a newly added one
