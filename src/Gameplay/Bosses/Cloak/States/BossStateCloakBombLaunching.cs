@@ -292,8 +292,8 @@ namespace Gameplay.Bosses.Cloak.States
                     // thruster resets it.
                     if (!waterThruster.IsOverTarget)
                     {
-                        Single num = _bossCloak.GetPlayerDistance() < 6f ? Time.deltaTime * 0.25f : Time.deltaTime;
-                        _reloadTimer += num;
+                        Single reloadStep = _bossCloak.GetPlayerDistance() < 6f ? Time.deltaTime * 0.25f : Time.deltaTime;
+                        _reloadTimer += reloadStep;
                     }
                     
                     if (waterThruster.IsAttacking())
