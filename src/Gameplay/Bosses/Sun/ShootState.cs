@@ -408,7 +408,7 @@ namespace Gameplay.Bosses.Sun
         public float GetBulletChargeFraction() {
 			// Reports 0 while another state is active, the live charge fraction during Charge, and
 			// 1 during Aim and Shooting.
-			if (stateMachine.GetState() != (MiniStateBase<SunBossPlayerMovement>)this) {
+			if (stateMachine.GetState() != this) {
 				return 0;
 			}
 
