@@ -165,13 +165,13 @@ namespace Gameplay.Bosses.Teleport
 			}
 			// At 0.5 per second the sticky blend takes 2 seconds in either direction.
 			this._stickyFrac = Mathf.MoveTowards(this._stickyFrac, this._isSticky ? 1f : 0f, Time.deltaTime * 0.5f);
-			float time = this.stickyFracCurve.Evaluate(this._stickyFrac);
+			float stickyBlend = this.stickyFracCurve.Evaluate(this._stickyFrac);
 			// Lerp clamps, so the scale reaches full size once the blend is 0.2, after 0.4
 			// seconds.
 			this.stickyFloorObject.transform.localScale = Vector3.one * Mathf.Lerp(0.9f, 1f, this._stickyFrac * 5f);
-			this.stickyFloorObject.transform.localPosition = new Vector3(0f, Mathf.Lerp(-0.15f, 0f, time), 0f);
-			this.stickyRenderer2.transform.localPosition = new Vector3(0f, Mathf.Lerp(-0.2f, 0f, time), 0f);
-			this.stickyRenderer2.enabled = (time > 0f);
+			this.stickyFloorObject.transform.localPosition = new Vector3(0f, Mathf.Lerp(-0.15f, 0f, stickyBlend), 0f);
+			this.stickyRenderer2.transform.localPosition = new Vector3(0f, Mathf.Lerp(-0.2f, 0f, stickyBlend), 0f);
+			this.stickyRenderer2.enabled = (stickyBlend > 0f);
 			if (this._stompImpactTimer > 0f)
 			{
 				this._stompImpactTimer -= Time.deltaTime;
@@ -233,7 +233,7 @@ namespace Gameplay.Bosses.Teleport
 			{
 				// Rebuilt tiles rise one after another: with 4 tiles still destroyed, this one
 				// waits 1 second.
-				this.delay = (float)this._bossTeleportArenaHandler.GetDestroyedTilesCount() * 0.25f;
+				this.delay = this._bossTeleportArenaHandler.GetDestroyedTilesCount() * 0.25f;
 			}
 			// At 200 units per second the 60-unit drop takes about 0.3 seconds.
 			this._colliderObjectLocalPosition = (state ? (this._initialLocalPosition + Vector3.down * 60f) : this._initialLocalPosition);
@@ -312,7 +312,7 @@ namespace Gameplay.Bosses.Teleport
 		{
 			// Mathf.Repeat wraps the index so the tiles form a ring: with 12 tiles, tile 0 going
 			// -1 reaches tile 11.
-			return (int)Mathf.Repeat((float)(this.fieldIndex + direction), (float)this._bossTeleportArenaHandler.arenaTiles.Length);
+			return (int)Mathf.Repeat(this.fieldIndex + direction, this._bossTeleportArenaHandler.arenaTiles.Length);
 		}
 
 		public void SetBossDefeated()
