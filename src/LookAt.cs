@@ -161,36 +161,36 @@ public class LookAt : MonoBehaviour
 
 	public bool IsInsideRange(Vector3 headPosition, Vector3 animatorForwardFlat)
 	{
-		Vector3 position = _transformToLookAt.position;
-		Vector3 vector = position - headPosition;
-		float magnitude = vector.magnitude;
-		if (magnitude > distanceThreshold)
+		Vector3 targetPosition = _transformToLookAt.position;
+		Vector3 toTarget = targetPosition - headPosition;
+		float distance = toTarget.magnitude;
+		if (distance > distanceThreshold)
 		{
 			return false;
 		}
 		// Behind-tolerance grows with distance, e.g. at 3.5 units t = 0.5, so with the defaults
-		// num = 1.1 + 0.5·2.4 = 2.3.
-		float t = Mathf.InverseLerp(1.5f, 5.5f, magnitude);
-		float num = Mathf.Lerp(followBehindDistanceMin, followBehindDistanceMax, t);
-		float num2 = Vector3.Angle(animatorForwardFlat, vector);
-		if (!previouslyInsideRange && num2 > attentionAngle)
+		// behindTolerance = 1.1 + 0.5·2.4 = 2.3.
+		float t = Mathf.InverseLerp(1.5f, 5.5f, distance);
+		float behindTolerance = Mathf.Lerp(followBehindDistanceMin, followBehindDistanceMax, t);
+		float angleToTarget = Vector3.Angle(animatorForwardFlat, toTarget);
+		if (!previouslyInsideRange && angleToTarget > attentionAngle)
 		{
 			return false;
 		}
 		// A target at or behind the head's flat forward direction stays tracked only while it is
-		// close to the side plane. It fails when it is farther than num from that plane, or when
+		// close to the side plane. It fails when it is farther than behindTolerance from that plane, or when
 		// it is beyond 155 degrees and more than 0.7 from the plane.
-		if (Vector3.Dot(vector, animatorForwardFlat) <= 0.01f)
+		if (Vector3.Dot(toTarget, animatorForwardFlat) <= 0.01f)
 		{
 			// The small forward offset keeps the projected point just in front of the head.
-			Vector3 vector2 = Vector3.ProjectOnPlane(vector, animatorForwardFlat) + animatorForwardFlat * 0.01f;
-			Vector3 b = headPosition + vector2;
-			float num3 = Vector3.Distance(position, b);
-			if (num3 > num)
+			Vector3 projectedOffset = Vector3.ProjectOnPlane(toTarget, animatorForwardFlat) + animatorForwardFlat * 0.01f;
+			Vector3 projectedPoint = headPosition + projectedOffset;
+			float planeDistance = Vector3.Distance(targetPosition, projectedPoint);
+			if (planeDistance > behindTolerance)
 			{
 				return false;
 			}
-			if (num2 > behindConeAngle && num3 > behindConeDistance)
+			if (angleToTarget > behindConeAngle && planeDistance > behindConeDistance)
 			{
 				return false;
 			}
