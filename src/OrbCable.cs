@@ -241,7 +241,7 @@ public class OrbCable : MonoBehaviour
 			{
 				// Cable k starts k * sequenceTimeBetweenEach seconds after switch-on; with the
 				// default 0.02, cable 10 waits 0.2 s.
-				if (colorIsOnTimer > sequenceTimeBetweenEach * (float)k)
+				if (colorIsOnTimer > sequenceTimeBetweenEach * k)
 				{
 					currentSequenceAlpha[k] = Mathf.Max(0.25f, currentSequenceAlpha[k]);
 					currentSequenceAlpha[k] = Mathf.MoveTowards(currentSequenceAlpha[k], 1f, Time.deltaTime * 4f);
@@ -255,9 +255,9 @@ public class OrbCable : MonoBehaviour
 			{
 				currentSequenceAlpha[k] = Mathf.MoveTowards(currentSequenceAlpha[k], 0f, Time.deltaTime * 8f);
 			}
-			Color color2 = Color.Lerp(Color.white, Color.Lerp(lastColorInSwitch, Color.white, 0.2f), currentSequenceAlpha[k]);
-			color2.a = currentSequenceAlpha[k];
-			matSequenceInstance[k].color = color2;
+			Color color = Color.Lerp(Color.white, Color.Lerp(lastColorInSwitch, Color.white, 0.2f), currentSequenceAlpha[k]);
+			color.a = currentSequenceAlpha[k];
+			matSequenceInstance[k].color = color;
 		}
 	}
 
