@@ -28,8 +28,8 @@ public class PlayerWalkTrigger : MonoBehaviour
             Vector3 vec = base.transform.worldToLocalMatrix.MultiplyPoint(Globals.player.transform.position);
             // Maps local z from -0.5..0.5 (the unit box of this transform) to 0..1; leaving past
             // 0.9 keeps the slow scale, any other exit restores full speed.
-            float b = Mathf.InverseLerp(-0.5f, 0.5f, vec.z);
-            if (b > 0.9f)
+            float depth = Mathf.InverseLerp(-0.5f, 0.5f, vec.z);
+            if (depth > 0.9f)
             {
                 Globals.player.SetStickScale(this.slowWalkScale);
                 return;
@@ -43,15 +43,15 @@ public class PlayerWalkTrigger : MonoBehaviour
         Vector3 vec = base.transform.worldToLocalMatrix.MultiplyPoint(Globals.player.transform.position);
         // Example: local z 0.25 gives 0.75, so with slowWalkScale 0.4 the stick scale is Lerp(1,
         // 0.4, 0.75) = 0.55.
-        float num = Mathf.InverseLerp(-0.5f, 0.5f, vec.z);
+        float slowFactor = Mathf.InverseLerp(-0.5f, 0.5f, vec.z);
         if (this.useDistanceToThisPivot)
         {
-            float magnitude = (Globals.player.transform.position - this.useDistanceToThisPivot.position).magnitude;
+            float pivotDistance = (Globals.player.transform.position - this.useDistanceToThisPivot.position).magnitude;
             // Arguments are reversed, so the factor is 1 at minDistance or closer and 0 at
             // maxDistance or farther (12 and 32 by default).
-            num *= Mathf.InverseLerp(this.maxDistance, this.minDistance, magnitude);
+            slowFactor *= Mathf.InverseLerp(this.maxDistance, this.minDistance, pivotDistance);
         }
-        Globals.player.SetStickScale(Mathf.Lerp(1f, this.slowWalkScale, num));
+        Globals.player.SetStickScale(Mathf.Lerp(1f, this.slowWalkScale, slowFactor));
     }
 
     private void Update()
