@@ -79,15 +79,15 @@ public class RotatingDoubleDoor : MonoBehaviour
 		float desiredAngle = isOpen ? openAngle : closeAngle;
 		// DeltaAngle keeps the direction on the short way round, so 350 to 10 degrees gives +20,
 		// not -340.
-		float num = Mathf.DeltaAngle(currentAngle, desiredAngle);
-		float num2 = Mathf.Sign(num);
-		if (System.Math.Abs(num) < 0.01f)
+		float angleToTarget = Mathf.DeltaAngle(currentAngle, desiredAngle);
+		float pushDirection = Mathf.Sign(angleToTarget);
+		if (System.Math.Abs(angleToTarget) < 0.01f)
 		{
-			num2 = 0f;
+			pushDirection = 0f;
 		}
 		// Acceleration and friction use fixedDeltaTime while position uses deltaTime, so the feel
 		// depends on frame rate.
-		velocity += num2 * acceleration * Time.fixedDeltaTime;
+		velocity += pushDirection * acceleration * Time.fixedDeltaTime;
 		if (Mathf.Abs(velocity) > maxSpeed)
 		{
 			velocity = Mathf.Sign(velocity) * maxSpeed;
@@ -96,57 +96,57 @@ public class RotatingDoubleDoor : MonoBehaviour
 		{
 			velocity -= Mathf.Sign(velocity) * friction * Time.fixedDeltaTime;
 		}
-		float num3 = currentAngle + velocity * Time.deltaTime;
+		float newAngle = currentAngle + velocity * Time.deltaTime;
 		// Hitting openAngle faster than bounceThreshold reverses and scales velocity, e.g. 2 with
 		// bounceOpen 0.5 becomes -1; slower hits stop dead, play the end sound and rumble.
-		if (num3 > openAngle)
+		if (newAngle > openAngle)
 		{
 			if (bounceOpen > 0f && Mathf.Abs(velocity) > bounceThreshold)
 			{
-				num3 = openAngle;
+				newAngle = openAngle;
 				velocity *= 0f - bounceOpen;
 			}
 			else
 			{
-				num3 = openAngle;
+				newAngle = openAngle;
 				velocity = 0f;
 				StopMoveAudio(audOpened);
 				RumbleManager.Rumble(rumbleImpact, rumbleTarget);
 			}
 		}
-		if (num3 < closeAngle)
+		if (newAngle < closeAngle)
 		{
 			if (bounceClose > 0f && Mathf.Abs(velocity) > bounceThreshold)
 			{
-				num3 = closeAngle;
+				newAngle = closeAngle;
 				velocity *= 0f - bounceClose;
 			}
 			else
 			{
-				num3 = closeAngle;
+				newAngle = closeAngle;
 				velocity = 0f;
 				StopMoveAudio(audClosed);
 				RumbleManager.Rumble(rumbleImpact, rumbleTarget);
 			}
 		}
 		// Speeds under 0.01 count as still so the move sound parameter falls to zero.
-		float num4 = Mathf.Clamp(Mathf.Abs(velocity), 0f, maxSpeed);
-		if (num4 < 0.01f)
+		float speed = Mathf.Clamp(Mathf.Abs(velocity), 0f, maxSpeed);
+		if (speed < 0.01f)
 		{
-			num4 = 0f;
+			speed = 0f;
 		}
-		if (num4 > 0f && !isAudMovePlaying)
+		if (speed > 0f && !isAudMovePlaying)
 		{
 			Audio.Play(audMove, this);
 			isAudMovePlaying = true;
 		}
-		paramSpeed.Set(num4 / maxSpeed * audSpeedMultiplier);
-		doorRight.localEulerAngles = new Vector3(0f, num3, 0f);
+		paramSpeed.Set(speed / maxSpeed * audSpeedMultiplier);
+		doorRight.localEulerAngles = new Vector3(0f, newAngle, 0f);
 		if ((bool)doorLeft)
 		{
-			doorLeft.localEulerAngles = new Vector3(0f, 0f - num3, 0f);
+			doorLeft.localEulerAngles = new Vector3(0f, 0f - newAngle, 0f);
 		}
-		currentAngle = num3;
+		currentAngle = newAngle;
 	}
 
 	private void OnOrbDetached()
