@@ -131,10 +131,10 @@ public class SunLiftChargeDevice : MonoBehaviour, iStompable
 	{
 		// Middle ring lights over the first half of the charge and the outer ring over the second:
 		// at 0.75 the middle is full and the outer is 0.5.
-		float num = Mathf.InverseLerp(0f, 0.5f, chargeFrac);
-		float num2 = Mathf.InverseLerp(0.5f, 1f, chargeFrac);
-		middleRing.material.SetColor(EmissionColor, Color.Lerp(Color.black, Color.white, num));
-		outerRing.material.SetColor(EmissionColor, Color.Lerp(Color.black, Color.white, num2));
+		float middleFrac = Mathf.InverseLerp(0f, 0.5f, chargeFrac);
+		float outerFrac = Mathf.InverseLerp(0.5f, 1f, chargeFrac);
+		middleRing.material.SetColor(EmissionColor, Color.Lerp(Color.black, Color.white, middleFrac));
+		outerRing.material.SetColor(EmissionColor, Color.Lerp(Color.black, Color.white, outerFrac));
 	}
 
 	private void UpdateHoverNobs()
@@ -196,7 +196,7 @@ public class SunLiftChargeDevice : MonoBehaviour, iStompable
 			}
 			// Fills at 1/1.8 per second, so a full charge from zero takes 1.8 seconds of held
 			// button.
-			SetCharge(Mathf.MoveTowards(chargeFrac, 1f, Time.deltaTime / 1.8f));
+			SetCharge(Mathf.MoveTowards(chargeFrac, 1f, Time.deltaTime / chargeDuration));
 			if ((bool)externalCameraBlendBoxModifier)
 			{
 				externalCameraBlendBoxModifier.externalZoom = -0.35f * chargeFrac;
@@ -231,16 +231,16 @@ public class SunLiftChargeDevice : MonoBehaviour, iStompable
 				Globals.player.UnFreeze();
 				didUnfreezeDuringUnlock = true;
 			}
-			float a = Mathf.InverseLerp(0f, 0.25f, stateTimer);
+			float liftFrac = Mathf.InverseLerp(0f, 0.25f, stateTimer);
 			// The camera offset eases back to none between 1 and 6.55 seconds into unlock, then
 			// the state ends.
-			float num = Mathf.InverseLerp(1f, 6.55f, stateTimer);
+			float returnFrac = Mathf.InverseLerp(1f, 6.55f, stateTimer);
 			if ((bool)externalCameraBlendBoxModifier)
 			{
 				externalCameraBlendBoxModifier.externalZoom = 0.4f;
-				externalCameraBlendBoxModifier.externalOffset = (lookDir * 2.5f + Vector3.up * (2f * a)) * (1f - num);
+				externalCameraBlendBoxModifier.externalOffset = (lookDir * 2.5f + Vector3.up * (2f * liftFrac)) * (1f - returnFrac);
 			}
-			if (num >= 1f)
+			if (returnFrac >= 1f)
 			{
 				myState = MyState.finished;
 				stateTimer = 0f;
@@ -256,10 +256,10 @@ public class SunLiftChargeDevice : MonoBehaviour, iStompable
 				return;
 			}
 			stateTimer += Time.deltaTime;
-			float num = Mathf.InverseLerp(0f, 6f, stateTimer);
+			float returnFrac = Mathf.InverseLerp(0f, 6f, stateTimer);
 			if ((bool)externalCameraBlendBoxModifier)
 			{
-				externalCameraBlendBoxModifier.externalZoom = 0.4f * (1f - num);
+				externalCameraBlendBoxModifier.externalZoom = 0.4f * (1f - returnFrac);
 			}
 			break;
 		}
