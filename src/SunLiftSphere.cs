@@ -242,7 +242,7 @@ public class SunLiftSphere : MonoBehaviour
             float distSqr = (playerPos - nearestWayPoint).Flattened().sqrMagnitude;
             for (int i = 1; i <= wayPointCount; i++)
             {
-                float wayPointTime = (float)i/(float)wayPointCount;
+                float wayPointTime = (float)i/wayPointCount;
                 Vector3 position = path.GetPosition(wayPointTime);
                 float newDistSqr = (playerPos - position).Flattened().sqrMagnitude;
                 if (newDistSqr < distSqr)
@@ -266,10 +266,10 @@ public class SunLiftSphere : MonoBehaviour
             // that axis check.
             if (fraction > 0.99f)
             {
-                Vector3 vector = (carrierPos - playerPos).Flattened();
-                if (arriveX <= 0f || Mathf.Abs(vector.x) < arriveX)
+                Vector3 toCarrier = (carrierPos - playerPos).Flattened();
+                if (arriveX <= 0f || Mathf.Abs(toCarrier.x) < arriveX)
                 {
-                    if (arriveZ <= 0 || Mathf.Abs(vector.z) < arriveZ)
+                    if (arriveZ <= 0 || Mathf.Abs(toCarrier.z) < arriveZ)
                     {
                         return true;
                     }
