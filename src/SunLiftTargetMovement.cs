@@ -194,7 +194,7 @@ public class SunLiftTargetMovement : MonoBehaviour {
 				// Zoom caps at 3 switches: 0, 1, 2, 3+ lit give offsets 0, 1.33, 2.67, 4, moving
 				// at 6 units per second.
 				if (cnt > 3) cnt = 3;
-				camPivot.zoomOffset = Mathf.MoveTowards(camPivot.zoomOffset, ((float) cnt / 3f) * 4f, Time.deltaTime * 6f);
+				camPivot.zoomOffset = Mathf.MoveTowards(camPivot.zoomOffset, (cnt / 3f) * 4f, Time.deltaTime * 6f);
 			}
 
 			if (camPivot && optional_liftbossToTurnOffCameraZoom != null &&
