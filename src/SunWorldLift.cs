@@ -300,16 +300,16 @@ public class SunWorldLift : MonoBehaviour
         }
         // Move back is allowed only when no orb holder has an orb fully in place, the opposite of
         // the condition that raises the switch.
-        bool flag = true;
+        bool allHoldersEmpty = true;
         for (int i = 0; i < this.orbContainersWithCover.Length; i++)
         {
             if (this.orbContainersWithCover[i].orbContainer.OrbFullyInPlace())
             {
-                flag = false;
+                allHoldersEmpty = false;
                 break;
             }
         }
-        if (coll == Globals.player.collider && flag)
+        if (coll == Globals.player.collider && allHoldersEmpty)
         {
             this.myState = MyState.moveBack;
             this.moveTimer = 0f;
@@ -329,16 +329,16 @@ public class SunWorldLift : MonoBehaviour
         }
         if ((bool)this.bulletSwitch && this.myState == MyState.idle)
         {
-            bool flag = true;
+            bool allHoldersFilled = true;
             for (int i = 0; i < this.orbContainersWithCover.Length; i++)
             {
                 if (!this.orbContainersWithCover[i].orbContainer.OrbFullyInPlace())
                 {
-                    flag = false;
+                    allHoldersFilled = false;
                     break;
                 }
             }
-            if (flag)
+            if (allHoldersFilled)
             {
                 // Rate 0.65 means a full rise from 0 to 1 takes about 1.5 s; emptying a holder
                 // sinks the switch back at the same rate.
@@ -370,10 +370,10 @@ public class SunWorldLift : MonoBehaviour
         if (this.moveOrbSwitchesDown)
         {
             this.moveOrbSwitchesTimer += Time.deltaTime;
-            float t2 = Mathf.InverseLerp(0f, 1f, this.moveOrbSwitchesTimer);
+            float t = Mathf.InverseLerp(0f, 1f, this.moveOrbSwitchesTimer);
             for (int k = 0; k < this.orbContainersWithCover.Length; k++)
             {
-                this.orbContainersWithCover[k].transform.localPosition = this.orbContainersWithCover_startPosistions[k] + Vector3.down * 1.1f * t2;
+                this.orbContainersWithCover[k].transform.localPosition = this.orbContainersWithCover_startPosistions[k] + Vector3.down * 1.1f * t;
             }
         }
     }
@@ -399,8 +399,8 @@ public class SunWorldLift : MonoBehaviour
                     t = this.slamDownCurve.Evaluate(t);
                     // Same 50-unit offset Start applies for startHighUp, so t of 0 matches the
                     // raised position and 1 lands on startPos.
-                    Vector3 vector5 = this.startPos + Vector3.up * (1f - t) * 50f;
-                    this.myRigidBody.MovePosition(vector5);
+                    Vector3 liftPos = this.startPos + Vector3.up * (1f - t) * 50f;
+                    this.myRigidBody.MovePosition(liftPos);
                     // Depends on slamDownCurve reaching at least 1 at its end; otherwise the lift
                     // never leaves this state.
                     if (t >= 1f)
@@ -418,31 +418,31 @@ public class SunWorldLift : MonoBehaviour
             case MyState.moveToCheckPoint:
                 {
                     this.moveTimer += Time.deltaTime;
-                    float num2 = Mathf.InverseLerp(0f, this.upToCheckPointTime, this.moveTimer);
-                    num2 = this.upToCheckpointCurve.Evaluate(num2);
-                    Vector3 vector2 = Vector3.Lerp(this.startPos, this.checkpointTarget.position, num2);
-                    this.myRigidBody.MovePosition(vector2);
+                    float t = Mathf.InverseLerp(0f, this.upToCheckPointTime, this.moveTimer);
+                    t = this.upToCheckpointCurve.Evaluate(t);
+                    Vector3 liftPos = Vector3.Lerp(this.startPos, this.checkpointTarget.position, t);
+                    this.myRigidBody.MovePosition(liftPos);
                     // Velocity is derived from the actual rigidbody position against prevPos,
                     // which FixedUpdate sets last, so riders get the lift's real per-step motion.
                     // Example: 0.2 units in a 0.02 s step gives 10 units per second.
                     this.movingGround.velocity = (this.myRigidBody.transform.position - this.prevPos) / Time.deltaTime;
-                    bool flag = true;
-                    bool flag2 = false;
+                    bool allSwitchesOn = true;
+                    bool anySwitchOn = false;
                     for (int l = 0; l < this.checkpointBulletSwitches.Length; l++)
                     {
                         if (!this.checkpointBulletSwitches[l].IsSwitchOn())
                         {
-                            flag = false;
+                            allSwitchesOn = false;
                         }
                         else
                         {
-                            flag2 = true;
+                            anySwitchOn = true;
                         }
                     }
                     // Failure needs both the travel time plus the grace window to elapse and no
                     // checkpoint switch to be on; one switch still on keeps the lift waiting.
                     // Example: 3 s up plus 4 s gives failure after 7 s.
-                    if (this.moveTimer >= this.upToCheckPointTime + this.timeToHitAllCheckpointTargets && !flag2)
+                    if (this.moveTimer >= this.upToCheckPointTime + this.timeToHitAllCheckpointTargets && !anySwitchOn)
                     {
                         this.moveTimer = 0f;
                         this.myState = MyState.moveDownFromCheckPoint;
@@ -454,9 +454,9 @@ public class SunWorldLift : MonoBehaviour
                         // resets it to zero, so the switches unlock again once no hit has landed
                         // for checkPointSwitchTimeout seconds.
                         this.timeSinceCheckPointSwitchhit += Time.deltaTime;
-                        // flag stays true with no checkpoint switches at all, so an empty array
+                        // allSwitchesOn stays true with no checkpoint switches at all, so an empty array
                         // moves straight on to the final leg.
-                        if (flag)
+                        if (allSwitchesOn)
                         {
                             this.myState = MyState.moving;
                             this.moveTimer = 0f;
@@ -475,12 +475,12 @@ public class SunWorldLift : MonoBehaviour
             case MyState.moveDownFromCheckPoint:
                 {
                     this.moveTimer += Time.deltaTime;
-                    float num = Mathf.InverseLerp(0f, this.downFromCheckPointTime, this.moveTimer);
-                    num = this.downFromCheckpointCurve.Evaluate(num);
-                    // Lerps with 1 - num so the curve runs from the checkpoint back to startPos;
+                    float t = Mathf.InverseLerp(0f, this.downFromCheckPointTime, this.moveTimer);
+                    t = this.downFromCheckpointCurve.Evaluate(t);
+                    // Lerps with 1 - t so the curve runs from the checkpoint back to startPos;
                     // the same endpoints as the way up keep the path identical.
-                    Vector3 vector = Vector3.Lerp(this.startPos, this.checkpointTarget.position, 1f - num);
-                    this.myRigidBody.MovePosition(vector);
+                    Vector3 liftPos = Vector3.Lerp(this.startPos, this.checkpointTarget.position, 1f - t);
+                    this.myRigidBody.MovePosition(liftPos);
                     this.movingGround.velocity = (this.myRigidBody.transform.position - this.prevPos) / Time.deltaTime;
                     if (this.moveTimer >= this.downFromCheckPointTime)
                     {
@@ -506,14 +506,14 @@ public class SunWorldLift : MonoBehaviour
             case MyState.moving:
                 {
                     this.moveTimer += Time.deltaTime;
-                    float t2 = Mathf.InverseLerp(0f, this.moveTime, this.moveTimer);
-                    t2 = this.moveCurve.Evaluate(t2);
-                    Vector3 vector3 = Vector3.Lerp(this.moveStartPos, this.target.position, t2);
-                    this.myRigidBody.MovePosition(vector3);
+                    float t = Mathf.InverseLerp(0f, this.moveTime, this.moveTimer);
+                    t = this.moveCurve.Evaluate(t);
+                    Vector3 liftPos = Vector3.Lerp(this.moveStartPos, this.target.position, t);
+                    this.myRigidBody.MovePosition(liftPos);
                     this.movingGround.velocity = (this.myRigidBody.transform.position - this.prevPos) / Time.deltaTime;
                     // Likewise requires moveCurve to reach 1; the whole throw sequence below runs
                     // exactly once because the state changes here.
-                    if (t2 >= 1f)
+                    if (t >= 1f)
                     {
                         this.myState = MyState.finished;
                         Globals.player.SetForcedCustomMovingGround(null);
@@ -543,12 +543,12 @@ public class SunWorldLift : MonoBehaviour
             case MyState.moveBack:
                 {
                     this.moveTimer += Time.deltaTime;
-                    float num3 = Mathf.InverseLerp(0f, this.moveBackTime, this.moveTimer);
-                    num3 = this.moveCurve.Evaluate(num3);
-                    Vector3 vector4 = Vector3.Lerp(this.target.position, this.startPos, num3);
-                    this.myRigidBody.MovePosition(vector4);
+                    float t = Mathf.InverseLerp(0f, this.moveBackTime, this.moveTimer);
+                    t = this.moveCurve.Evaluate(t);
+                    Vector3 liftPos = Vector3.Lerp(this.target.position, this.startPos, t);
+                    this.myRigidBody.MovePosition(liftPos);
                     this.movingGround.velocity = (this.myRigidBody.transform.position - this.prevPos) / Time.deltaTime;
-                    if (num3 >= 1f)
+                    if (t >= 1f)
                     {
                         this.myState = MyState.finishedBack;
                     }
@@ -569,24 +569,24 @@ public class SunWorldLift : MonoBehaviour
                     }
                     else
                     {
-                        Vector3 vector2 = Globals.player.GetVelocity();
+                        Vector3 playerVelocity = Globals.player.GetVelocity();
                         if (this.finishedTimer < 0.05f)
                         {
-                            vector2.y = this.jumpVelocity.y;
+                            playerVelocity.y = this.jumpVelocity.y;
                         }
                         // A player already moving faster than 2 on x or z keeps a tenth of that
                         // velocity; otherwise a small forward z push is scaled from the throw
                         // height, e.g. jump y of 20 gives z = 1.0.
                         if (Mathf.Abs(this.playerVelocityWhenJumpStart.x) > 2f || Mathf.Abs(this.playerVelocityWhenJumpStart.z) > 2f)
                         {
-                            vector2.x = this.playerVelocityWhenJumpStart.x / 10f;
-                            vector2.z = this.playerVelocityWhenJumpStart.z / 10f;
+                            playerVelocity.x = this.playerVelocityWhenJumpStart.x / 10f;
+                            playerVelocity.z = this.playerVelocityWhenJumpStart.z / 10f;
                         }
                         else
                         {
-                            vector2.z = 1.25f * (this.jumpVelocity.y / 25f);
+                            playerVelocity.z = 1.25f * (this.jumpVelocity.y / 25f);
                         }
-                        Globals.player.GetComponentNoAlloc<Rigidbody>().velocity = vector2;
+                        Globals.player.GetComponentNoAlloc<Rigidbody>().velocity = playerVelocity;
                     }
                     // Landing is only accepted after 0.05 s so the ground the player stood on at
                     // the throw does not count.
