@@ -192,17 +192,17 @@ public class TransversiumBlobField : MonoBehaviour
 
     private void AnimatePattern()
     {
-        Vector3 vector = _center - crystal.position;
-        vector.y = 0f;
-        Vector2 vector2 = new Vector2(vector.x, vector.z);
-        float num = 15f * Time.deltaTime;
+        Vector3 toCenter = _center - crystal.position;
+        toCenter.y = 0f;
+        Vector2 toCenter2D = new Vector2(toCenter.x, toCenter.z);
+        float updateChance = 15f * Time.deltaTime;
 
         // Angle swept around the center since last frame converts to arc length for the rolling
         // spin.
-        float num2 = Vector2.SignedAngle(vector2, new Vector2(_patternPrevAngleVector.x, _patternPrevAngleVector.z));
-        _patternPrevAngleVector = vector;
-        _travelDistance += 3.14159274f * (num2 / 180f) * vector2.magnitude * _rollSpeedFactor;
-        crystal.rotation = Quaternion.LookRotation(vector) * Quaternion.Euler(0f, 0f, _travelDistance * 3.14159274f * blobManager.ballDiameter);
+        float sweptAngle = Vector2.SignedAngle(toCenter2D, new Vector2(_patternPrevAngleVector.x, _patternPrevAngleVector.z));
+        _patternPrevAngleVector = toCenter;
+        _travelDistance += 3.14159274f * (sweptAngle / 180f) * toCenter2D.magnitude * _rollSpeedFactor;
+        crystal.rotation = Quaternion.LookRotation(toCenter) * Quaternion.Euler(0f, 0f, _travelDistance * 3.14159274f * blobManager.ballDiameter);
 
         // Runs once on the frame the 0.7 second intro ends, snapping crystal and spikes to their
         // rest pose.
@@ -210,40 +210,40 @@ public class TransversiumBlobField : MonoBehaviour
         {
             crystal.localPosition = _crystalStartPosition;
             crystal.localScale = _crystalStartScale;
-            Quaternion rotation = spikes[0].parent.rotation;
+            Quaternion parentRotation = spikes[0].parent.rotation;
             for (int i = 0; i < spikes.Length; i++)
             {
-                Quaternion quaternion = rotation * _spikeRotations[i];
-                spikes[i].rotation = quaternion;
+                Quaternion restRotation = parentRotation * _spikeRotations[i];
+                spikes[i].rotation = restRotation;
             }
 
             extendSpikes = false;
         }
         else if (_enabledTime < 0.7f)
         {
-            float num3 = Mathf.InverseLerp(0f, 0.7f, _enabledTime);
+            float introFrac = Mathf.InverseLerp(0f, 0.7f, _enabledTime);
 
             // Intro grow updates only every other frame.
             if (Time.frameCount % 2 == 0)
             { 
-                float num4 = EaseOutCubic(num3);
+                float growEase = EaseOutCubic(introFrac);
                 Vector3 localPosition = crystal.transform.localPosition;
-                localPosition.y = Mathf.Lerp(_crystalStartPosition.y - 1f, _crystalStartPosition.y, num4);
+                localPosition.y = Mathf.Lerp(_crystalStartPosition.y - 1f, _crystalStartPosition.y, growEase);
                 crystal.transform.localPosition = localPosition;
-                crystal.transform.localScale = Vector3.Lerp(new Vector3(0.001f, 0.001f, 0.001f), _crystalStartScale, num4);
+                crystal.transform.localScale = Vector3.Lerp(new Vector3(0.001f, 0.001f, 0.001f), _crystalStartScale, growEase);
             }
 
-            Quaternion rotation2 = Quaternion.LookRotation(Vector3.up, Vector3.forward);
-            Quaternion rotation3 = spikes[0].parent.rotation;
-            float num5 = EaseInOutCubic(num3);
+            Quaternion upRotation = Quaternion.LookRotation(Vector3.up, Vector3.forward);
+            Quaternion parentRotation = spikes[0].parent.rotation;
+            float spikeEase = EaseInOutCubic(introFrac);
             for (int i = 0; i < spikes.Length; i++)
             {
                 var rand = UnityEngine.Random.Range(0f, 1f);
                 // About 30 percent per frame at 60 fps, so spikes settle gradually and unevenly.
-                if (rand >= num * 2.0f) continue;
+                if (rand >= updateChance * 2.0f) continue;
 
-                Quaternion quaternion2 = rotation3 * _spikeRotations[i];
-                spikes[i].rotation = Quaternion.Slerp(rotation2, quaternion2, num5);
+                Quaternion restRotation = parentRotation * _spikeRotations[i];
+                spikes[i].rotation = Quaternion.Slerp(upRotation, restRotation, spikeEase);
             }
 
             extendSpikes = true;
@@ -261,31 +261,31 @@ public class TransversiumBlobField : MonoBehaviour
             _spikeTime = UnityEngine.Random.Range(-5f, -1f);
         }
 
-        float num6 = EaseOutCubic(Mathf.InverseLerp(0f, 0.3f, _spikeTime));
-        float num7 = EaseInOutCubic(Mathf.InverseLerp(0.4f, 1.5f, _spikeTime));
+        float extendEase = EaseOutCubic(Mathf.InverseLerp(0f, 0.3f, _spikeTime));
+        float retractEase = EaseInOutCubic(Mathf.InverseLerp(0.4f, 1.5f, _spikeTime));
         for (int j = 0; j < spikes.Length; j++)
         {
             var rand = UnityEngine.Random.Range(0f, 1f);
             // Each spike updates with probability 15 times deltaTime per frame, about 25 percent
             // at 60 fps, staggering the motion.
-            if (rand >= num) continue;
+            if (rand >= updateChance) continue;
 
             Vector3 localScale = spikes[j].localScale;
             float t = Mathf.Sin(Time.time * 7f + _spikeWaveRandom[j]) * 0.5f + 0.5f;
             // Remaps the wave from 0..1 to 0.8..1.2.
             t = t * (1.2f - 0.8f) + 0.8f;
             // Maps the spike's world up from -1..1 to 0..2, so upward spikes get longer.
-            float num8 = Mathf.Asin(Mathf.Clamp(spikes[j].up.y, -1f, 1f)) / 1.57079637f + 1f;
-            float num9 = EaseOutCubic(num8 * 0.25f) * _spikeScaleRandom[j];
+            float upFactor = Mathf.Asin(Mathf.Clamp(spikes[j].up.y, -1f, 1f)) / 1.57079637f + 1f;
+            float restLength = EaseOutCubic(upFactor * 0.25f) * _spikeScaleRandom[j];
 
             if (_spikeTime > 0f && extendSpikes)
             {
-                float num11 = _spikeTime < 1f ? Mathf.Lerp(num9, 1f, num6) : Mathf.Lerp(1f, num9, num7);
-                localScale.y = num11 * EaseOutCubic(num8 * 0.5f);
+                float extendedLength = _spikeTime < 1f ? Mathf.Lerp(restLength, 1f, extendEase) : Mathf.Lerp(1f, restLength, retractEase);
+                localScale.y = extendedLength * EaseOutCubic(upFactor * 0.5f);
             }
             else
             {
-                localScale.y = num9;
+                localScale.y = restLength;
             }
 
             localScale.y *= t;
@@ -298,19 +298,19 @@ public class TransversiumBlobField : MonoBehaviour
             for (int k = 0; k < blobManager.blobsPerField; k++)
             {
                 var rand = UnityEngine.Random.Range(0f, 1f);
-                if (rand >= num) continue;
+                if (rand >= updateChance) continue;
 
-                Vector3 localScale2 = _blobs[k].transform.localScale;
+                Vector3 blobScale = _blobs[k].transform.localScale;
                 // Each blob sinks until near zero height, then respawns under the crystal at 0.75
                 // tall, leaving a trail.
-                localScale2.y -= 0.22222222f;
-                if (localScale2.y < 0.001f)
+                blobScale.y -= 0.22222222f;
+                if (blobScale.y < 0.001f)
                 {
                     _blobs[k].transform.position = position + new Vector3(UnityEngine.Random.Range(-0.35f, 0.35f), -0.1f, UnityEngine.Random.Range(-0.35f, 0.35f));
-                    localScale2.y = 0.75f;
+                    blobScale.y = 0.75f;
                 }
 
-                _blobs[k].transform.localScale = localScale2;
+                _blobs[k].transform.localScale = blobScale;
             }
         }
     }
@@ -331,24 +331,24 @@ public class TransversiumBlobField : MonoBehaviour
 
     private void AnimateTrail()
     {
-        float num = Mathf.Min(1f, _enabledTime / blobManager.fluidDuration);
-        float final_weight = 1.0f - Mathf.Pow(1f - num, 3f);
-        float num3 = 15f * Time.deltaTime;
+        float fluidFrac = Mathf.Min(1f, _enabledTime / blobManager.fluidDuration);
+        float final_weight = 1.0f - Mathf.Pow(1f - fluidFrac, 3f);
+        float updateChance = 15f * Time.deltaTime;
 
         for (int i = 0; i < blobManager.blobsPerField; i++)
         {
             var rand = UnityEngine.Random.Range(0f, 1f);
-            if (rand >= num3) continue;
+            if (rand >= updateChance) continue;
 
             Vector3 localPosition = transform.InverseTransformPoint(_blobs[i].transform.position);
 
             // Shifts z by half so the fade front runs from -1 to 1 across the field depth.
-            float num6 = localPosition.z * 0.5f + 0.5f;
-            float num7 = 1f - Mathf.Sqrt(localPosition.x * localPosition.x + num6 * num6);
-            float num8 = Mathf.InverseLerp(-1f, 1f, num7 + fadeIn * 2f);
-            float num9 = Mathf.InverseLerp(1f, -1f, 1f - num7 + fadeOut * 2f);
+            float depth = localPosition.z * 0.5f + 0.5f;
+            float closeness = 1f - Mathf.Sqrt(localPosition.x * localPosition.x + depth * depth);
+            float fadeInLevel = Mathf.InverseLerp(-1f, 1f, closeness + fadeIn * 2f);
+            float fadeOutLevel = Mathf.InverseLerp(1f, -1f, 1f - closeness + fadeOut * 2f);
             // Level is positive only where fade-in has passed and fade-out has not.
-            _blobs[i].level = Mathf.Max(0f, num8 + num9 - 1f);
+            _blobs[i].level = Mathf.Max(0f, fadeInLevel + fadeOutLevel - 1f);
             localPosition = _blobs[i].transform.localPosition;
             localPosition.y = (_blobs[i].level - 1f) * 0.15f;
             _blobs[i].transform.localPosition = localPosition;
@@ -358,8 +358,8 @@ public class TransversiumBlobField : MonoBehaviour
             // and freezes.
             if (_enabledTime <= blobManager.fluidDuration)
             {
-                float num10 = _enabledTime * 7f + _spikeWaveRandom[i];
-                _blobs[i].pulse = 3f * (0.5f + 0.5f * Mathf.Sin(num10));
+                float pulsePhase = _enabledTime * 7f + _spikeWaveRandom[i];
+                _blobs[i].pulse = 3f * (0.5f + 0.5f * Mathf.Sin(pulsePhase));
                 _blobs[i].pulse = 1f + Mathf.Lerp(_blobs[i].pulse, GetPseudoRandom(i, 1f, 2f), final_weight);
             }
 
@@ -488,12 +488,12 @@ public class TransversiumBlobField : MonoBehaviour
                 spikes[i].localScale = localScale;
             }
 
-            Vector3 vector = transform.position;
+            Vector3 fieldPosition = transform.position;
             if (enablePatternBlobTrail)
             {
                 for (int j = 0; j < blobManager.blobsPerField; j++)
                 {
-                    _blobs[j].transform.position = vector + new Vector3(0f, -0.05f, 0f);
+                    _blobs[j].transform.position = fieldPosition + new Vector3(0f, -0.05f, 0f);
                     _blobs[j].transform.localRotation = Quaternion.AngleAxis(UnityEngine.Random.Range(-blobManager.rotationVariation, blobManager.rotationVariation), Vector3.right) * Quaternion.AngleAxis(UnityEngine.Random.Range(-blobManager.rotationVariation, blobManager.rotationVariation), Vector3.back) * Quaternion.AngleAxis(UnityEngine.Random.Range(0f, 360f), Vector3.up);
                     _blobs[j].transform.localScale = new Vector3(UnityEngine.Random.Range(blobManager.scaleMinMaxWidth.x, blobManager.scaleMinMaxWidth.y) * 0.75f, UnityEngine.Random.Range(0.001f, 0.75f), UnityEngine.Random.Range(blobManager.scaleMinMaxWidth.x, blobManager.scaleMinMaxWidth.y) * 0.75f);
                 }
