@@ -38,9 +38,9 @@ public class WarpPedestalCharge : MonoBehaviour
 		{
 			return;
 		}
-		for (int num = chargeRingMaterialInstances.Length - 1; num >= 0; num--)
+		for (int i = chargeRingMaterialInstances.Length - 1; i >= 0; i--)
 		{
-			Material material = chargeRingMaterialInstances[num];
+			Material material = chargeRingMaterialInstances[i];
 			if ((bool)material)
 			{
 				Object.Destroy(material);
