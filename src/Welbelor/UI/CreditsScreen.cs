@@ -110,14 +110,14 @@ namespace Welbelor.UI
 
 		private void OnCreditsPrefabLoaded(GameObject obj)
 		{
-			GameObject gameObject = Object.Instantiate(obj, base.transform);
-			if (!gameObject.activeInHierarchy)
+			GameObject creditsObject = Object.Instantiate(obj, base.transform);
+			if (!creditsObject.activeInHierarchy)
 			{
-				gameObject.SetActive(true);
+				creditsObject.SetActive(true);
 			}
 
-			_scrollRect = gameObject.transform as RectTransform;
-			_contentCanvas = gameObject.GetComponent<CanvasGroup>();
+			_scrollRect = creditsObject.transform as RectTransform;
+			_contentCanvas = creditsObject.GetComponent<CanvasGroup>();
 			CalculateTarget();
 			ChangeState(State.FadeIn);
 		}
@@ -125,16 +125,16 @@ namespace Welbelor.UI
 		private void CalculateTarget()
 		{
 			LayoutRebuilder.ForceRebuildLayoutImmediate(_scrollRect);
-			CanvasScaler componentInParent = GetComponentInParent<CanvasScaler>();
+			CanvasScaler canvasScaler = GetComponentInParent<CanvasScaler>();
 			// The scroll stops when the content's bottom reaches the reference-resolution height,
 			// e.g. 3000 tall on a 1080 canvas gives a target of 1920.
-			_targetY = _scrollRect.rect.height - componentInParent.referenceResolution.y;
-			float num = Time.realtimeSinceStartup - _loadStartTime;
-			float num2 = _scrollTotalDuration - num;
+			_targetY = _scrollRect.rect.height - canvasScaler.referenceResolution.y;
+			float loadDuration = Time.realtimeSinceStartup - _loadStartTime;
+			float scrollDuration = _scrollTotalDuration - loadDuration;
 			// Speed is spread over the time left after loading, e.g. 73 s total minus 3 s loading
 			// gives 3000/70 ≈ 42.9 units per second. If loading takes 73 s or more, the divisor is
 			// zero or negative.
-			_scrollingSpeed = _scrollRect.rect.height / num2;
+			_scrollingSpeed = _scrollRect.rect.height / scrollDuration;
 		}
 
 		public override void UpdateScreen()
@@ -155,9 +155,9 @@ namespace Welbelor.UI
 			}
 
 			// Unscaled time keeps the credits running while gameplay time is paused.
-			float num = Time.unscaledDeltaTime * _localTimeScale;
-			_stateTime += num;
-			UpdateState(_currentState, num);
+			float deltaTime = Time.unscaledDeltaTime * _localTimeScale;
+			_stateTime += deltaTime;
+			UpdateState(_currentState, deltaTime);
 			// At game end all UI input is swallowed so the credits cannot be skipped.
 			if (_screenData.IsEndGame)
 			{
@@ -234,11 +234,11 @@ namespace Welbelor.UI
 			UI.secretEndingRef.RevalidateCachedReference();
 			if ((bool)UI.secretEndingRef.gameObject)
 			{
-				StateLoader_Space_SecretEnding component = UI.secretEndingRef.gameObject
+				StateLoader_Space_SecretEnding secretEnding = UI.secretEndingRef.gameObject
 					.GetComponent<StateLoader_Space_SecretEnding>();
-				if ((bool)component)
+				if ((bool)secretEnding)
 				{
-					component.PlayEnding();
+					secretEnding.PlayEnding();
 					UI.GoBack();
 					Globals.uiManager.IsLocked = true;
 					return;
