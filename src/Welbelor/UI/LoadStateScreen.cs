@@ -70,11 +70,11 @@ namespace Welbelor.UI
 			Save.SaveSystem.GameProgressData savedData = Save.SaveSystem.Instance.GameProgressSave.savedData;
 			_menu = new UIMenuModel();
 			_menu.OnTryChangingHighlightedItem += HandleTryChangingHighlightSavePoint;
-			LoadGameStateSystem.GameStates gameStates = savedData.maxGameState;
+			LoadGameStateSystem.GameStates maxState = savedData.maxGameState;
 			// States below intro are raised to intro, so intro is always selectable.
-			if (gameStates < LoadGameStateSystem.GameStates.intro)
+			if (maxState < LoadGameStateSystem.GameStates.intro)
 			{
-				gameStates = LoadGameStateSystem.GameStates.intro;
+				maxState = LoadGameStateSystem.GameStates.intro;
 			}
 
 			for (int i = 0; i < _allStates.Length; i++)
@@ -84,41 +84,41 @@ namespace Welbelor.UI
 					continue;
 				}
 
-				LoadGameStateSystem.GameStates gameStates2 = _allStates[i];
+				LoadGameStateSystem.GameStates gameState = _allStates[i];
 				// The states are assumed to be ordered, so everything after the first state beyond
-				// the maximum is skipped. That leaves flag always true here.
-				if (gameStates2 > gameStates)
+				// the maximum is skipped. That leaves isUnlocked always true here.
+				if (gameState > maxState)
 				{
 					break;
 				}
 
-				bool flag = gameStates2 <= gameStates;
+				bool isUnlocked = gameState <= maxState;
 				System.Action performAction = HandleLoadLevel;
-				if (!flag)
+				if (!isUnlocked)
 				{
 					performAction = HandleTryLoadLockedLevel;
 				}
 
-				CustomSaveVisuals customVisuals = GetCustomVisuals(gameStates2);
+				CustomSaveVisuals customVisuals = GetCustomVisuals(gameState);
 				if (customVisuals == null)
 				{
-					_menu.Add(new UIIconItem(gameStates2.ToString(), null, performAction)
+					_menu.Add(new UIIconItem(gameState.ToString(), null, performAction)
 					{
-						Locked = !flag
+						Locked = !isUnlocked
 					});
 				}
 				else
 				{
-					Sprite iconImage = (flag ? customVisuals.CustomIconUnlocked : customVisuals.CustomIconLocked);
+					Sprite iconImage = (isUnlocked ? customVisuals.CustomIconUnlocked : customVisuals.CustomIconLocked);
 					Sprite iconImageFocused =
-						(flag ? customVisuals.CustomIconUnlockedFocused : customVisuals.CustomIconLockedFocused);
-					UIIconItemControl uIIconItemControl = (flag
+						(isUnlocked ? customVisuals.CustomIconUnlockedFocused : customVisuals.CustomIconLockedFocused);
+					UIIconItemControl customPrefab = (isUnlocked
 						? customVisuals.CustomPrefabUnlocked
 						: customVisuals.CustomPrefabLocked);
-					_menu.Add(new UIIconItem(gameStates2.ToString(), iconImage, iconImageFocused, performAction)
+					_menu.Add(new UIIconItem(gameState.ToString(), iconImage, iconImageFocused, performAction)
 					{
-						CustomPrefab = uIIconItemControl,
-						Locked = !flag
+						CustomPrefab = customPrefab,
+						Locked = !isUnlocked
 					});
 				}
 			}
@@ -126,12 +126,12 @@ namespace Welbelor.UI
 			// The ring gets a point for every visible state, including ones not added as items.
 			_radialControl.SetPointCount(_allStates.Length);
 			int closestStateIndex = LoadGameStateSystem.GetClosestStateIndex(_allStates, savedData.gameState);
-			int closestStateIndex2 = LoadGameStateSystem.GetClosestStateIndex(_allStates, savedData.maxGameState);
-			SetupLockedStatesRing(closestStateIndex2,
+			int maxStateIndex = LoadGameStateSystem.GetClosestStateIndex(_allStates, savedData.maxGameState);
+			SetupLockedStatesRing(maxStateIndex,
 				System.Array.IndexOf(_allStates, LoadGameStateSystem.GameStates.starSeedPuzzleSolved));
 			// Wrap-around is enabled only once the last state is unlocked, so the wheel never
 			// wraps into locked slots.
-			_menu.AllowWrapAround = closestStateIndex2 == _allStates.Length - 1;
+			_menu.AllowWrapAround = maxStateIndex == _allStates.Length - 1;
 			_radialControl.SetMenu(_menu);
 			_radialControl.SetHighlightedItem(closestStateIndex);
 			_lastHighlightedIndex = _radialControl.HighlightedItemIndex;
@@ -143,10 +143,10 @@ namespace Welbelor.UI
 			float gapArcSize = _radialControl.GetGapArcSize();
 			// The fill covers the arc past the last unlocked slot. An opposite-direction gap flips
 			// the sign.
-			float num = (_radialControl.GetAngleForIndex(maxUnlockedStateIndex + 1) + gapArcSize) / 360f;
-			num *= Mathf.Sign(gapArcSize);
+			float lockedArcFrac = (_radialControl.GetAngleForIndex(maxUnlockedStateIndex + 1) + gapArcSize) / 360f;
+			lockedArcFrac *= Mathf.Sign(gapArcSize);
 			_progressBar.transform.localRotation = Quaternion.Euler(0f, 0f, 0f - gapArcSize);
-			_progressBar.fillAmount = 1f - num;
+			_progressBar.fillAmount = 1f - lockedArcFrac;
 			if (maxUnlockedStateIndex == maxOverallStateIndex - 1)
 			{
 				// Just before the final state, a near-empty fill of 0.007 is used rather than a
@@ -162,9 +162,9 @@ namespace Welbelor.UI
 					maxUnlockedStateIndex--;
 				}
 
-				float num2 = _radialControl.GetAngleForIndex(maxUnlockedStateIndex + 1) / 360f;
-				num2 *= Mathf.Sign(gapArcSize);
-				_progressBarComplement.fillAmount = num2;
+				float complementFill = _radialControl.GetAngleForIndex(maxUnlockedStateIndex + 1) / 360f;
+				complementFill *= Mathf.Sign(gapArcSize);
+				_progressBarComplement.fillAmount = complementFill;
 			}
 		}
 
@@ -201,9 +201,9 @@ namespace Welbelor.UI
 					{
 						_currentState = State.Loading;
 						Save.SaveSystem.Instance.GameProgressSave.savedData.ClearSwitches();
-						LoadGameStateSystem.GameStates gameStates = _allStates[_menu.HighlightedItemIndex];
+						LoadGameStateSystem.GameStates selectedState = _allStates[_menu.HighlightedItemIndex];
 						UI.TimeManager.PrepareForGameReload();
-						_mainScene = LoadUtils.ReloadGame(gameStates, false, false, true, false);
+						_mainScene = LoadUtils.ReloadGame(selectedState, false, false, true, false);
 					}
 
 					break;
@@ -228,7 +228,7 @@ namespace Welbelor.UI
 
 			if (_radialControl.HighlightedItemIndex != _lastHighlightedIndex)
 			{
-				LoadGameStateSystem.GameStates gameStates2 = _allStates[_menu.HighlightedItemIndex];
+				LoadGameStateSystem.GameStates highlightedState = _allStates[_menu.HighlightedItemIndex];
 				_lastHighlightedIndex = _menu.HighlightedItemIndex;
 				if (_menu.HighlightedItem.Locked)
 				{
@@ -236,7 +236,7 @@ namespace Welbelor.UI
 				}
 				else
 				{
-					RefreshIndicators(gameStates2);
+					RefreshIndicators(highlightedState);
 				}
 			}
 
@@ -303,14 +303,14 @@ namespace Welbelor.UI
 
 			if (changed)
 			{
-				LoadGameStateSystem.GameStates gameStates = _allStates[_menu.HighlightedItemIndex];
+				LoadGameStateSystem.GameStates highlightedState = _allStates[_menu.HighlightedItemIndex];
 				if (_menu.HighlightedItem.Locked)
 				{
 					ShowLockedIndicators();
 				}
 				else
 				{
-					RefreshIndicators(gameStates);
+					RefreshIndicators(highlightedState);
 				}
 			}
 		}
