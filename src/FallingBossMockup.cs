@@ -554,9 +554,9 @@ public class FallingBossMockup : MonoBehaviour
 
 				case ObstacleState.ATTACKING:
 					// Rotates toward the attack angle for 0.83 s, then holds that angle.
-					if (!(_stateTimer >= 0.83f))
+					if (!(_stateTimer >= COPY_ATTACK_ATTACH_TIME))
 					{
-						float angle = Mathf.SmoothStep(0f, _attackTargetRot, (_stateTimer + _sequenceOffset) / 0.83f);
+						float angle = Mathf.SmoothStep(0f, _attackTargetRot, (_stateTimer + _sequenceOffset) / COPY_ATTACK_ATTACH_TIME);
 						_parentTransform.localEulerAngles = new Vector3(0f, angle, 0f);
 					}
 					break;
