@@ -180,7 +180,7 @@ public class UnlockTeleportAbility : MonoBehaviour
         float zoomFrac = Mathf.InverseLerp(0f, 2.8f, stateTimer);
         zoomFrac = zoomOutCurve.Evaluate(zoomFrac);
         zoomInFrac = zoomFrac;
-        externalCameraBlendBoxModifier.externalZoom = Mathf.Lerp(startExternalZoom, -0.5f, zoomFrac);
+        externalCameraBlendBoxModifier.externalZoom = Mathf.Lerp(startExternalZoom, initialZoomInTarget, zoomFrac);
         // The unlock state starts at 1.35 s, so the zoom-in and darkening keys below (1.35 to 1.8,
         // and 2 onward) begin right away rather than after an idle gap.
         if (!(stateTimer > 2.85f))
@@ -191,7 +191,7 @@ public class UnlockTeleportAbility : MonoBehaviour
         stateTimer = 1.35f;
         // The zoom-in before the flash lerps from the value reached at the end of claw-up, which
         // is the -0.5 target.
-        startExternalZoom = -0.5f;
+        startExternalZoom = initialZoomInTarget;
         // Exposure and sun colour are captured here, before the flash changes them, so later lerps
         // can return to them.
         lightVolumeStartExposure = universe.lightVolume.postExposure;
@@ -277,7 +277,7 @@ public class UnlockTeleportAbility : MonoBehaviour
         }
         // Once the zoom reaches 0.75 it is no longer driven. Approaching exponentially at a rate
         // of 50 stops it just short of that, so the check keeps zoom control running until then.
-        if (!(externalCameraBlendBoxModifier.externalZoom < 0.75f))
+        if (!(externalCameraBlendBoxModifier.externalZoom < extraZoomTarget))
         {
             return;
         }
@@ -288,7 +288,7 @@ public class UnlockTeleportAbility : MonoBehaviour
         }
         else if (!(stateTimer <= 2.1f))
         {
-            externalCameraBlendBoxModifier.externalZoom = Mathf.Lerp(externalCameraBlendBoxModifier.externalZoom, 0.75f, Time.deltaTime * 50f);
+            externalCameraBlendBoxModifier.externalZoom = Mathf.Lerp(externalCameraBlendBoxModifier.externalZoom, extraZoomTarget, Time.deltaTime * 50f);
         }
     }
 
