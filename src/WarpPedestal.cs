@@ -389,7 +389,7 @@ public class WarpPedestal : MonoBehaviour, iStompable
 		{
 			timeSinceChargeStop = 0f;
 			// Camera charge reaches 1 at chargeFrac 0.8; for example chargeFrac 0.4 gives 0.5.
-			float camChargeFrac = Mathf.InverseLerp(0f, 0.8f, chargeFrac);
+			float camChargeFrac = Mathf.InverseLerp(0f, forceWarpAtFrac, chargeFrac);
 			Globals.cameraScript.SetChargeFrac(camChargeFrac);
 			orbContainer.GetOrb().SetCharge(Mathf.InverseLerp(0.3f, 1f, chargeAnimCurve.Evaluate(chargeFrac)));
 			camChargeFrac = chargeTakeCamCurve.Evaluate(camChargeFrac);
@@ -406,8 +406,8 @@ public class WarpPedestal : MonoBehaviour, iStompable
 			{
 				// Pulls the post-warp blend box's angle and zoom offsets back in step with the
 				// charge, so that box starts out neutral once the warp lands.
-				externalCameraBlendBoxModifier.externalAngle = (0f - customCameraBlendBoxActiveAfterWarp.targetAngleOffset) * camChargeFrac * 1f;
-				externalCameraBlendBoxModifier.externalZoom = (0f - customCameraBlendBoxActiveAfterWarp.targetZoomOffset) * camChargeFrac * 1f;
+				externalCameraBlendBoxModifier.externalAngle = (0f - customCameraBlendBoxActiveAfterWarp.targetAngleOffset) * camChargeFrac * fadeOutAngleAndZoomFrac;
+				externalCameraBlendBoxModifier.externalZoom = (0f - customCameraBlendBoxActiveAfterWarp.targetZoomOffset) * camChargeFrac * fadeOutAngleAndZoomFrac;
 			}
 			if (!Globals.player.IsFrozen())
 			{
