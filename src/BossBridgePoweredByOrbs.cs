@@ -471,11 +471,11 @@ public class BossBridgePoweredByOrbs : MonoBehaviour
         if (coll == Globals.player.collider && !bridgeTriggersDisabled)
         {
             playerInside = false;
-            Transform position = trigger.transform;
+            Transform triggerTransform = trigger.transform;
             // A negative local z on the trigger means the player exited backward, so every part
             // retracts at once, skipping the end delay.
-            float playerInsideBridge = position.InverseTransformPoint(Globals.player.transform.position).z;
-            if (playerInsideBridge < 0f)
+            float playerLocalZ = triggerTransform.InverseTransformPoint(Globals.player.transform.position).z;
+            if (playerLocalZ < 0f)
             {
                 for (int i = 0, length = parts.Length; i < length; i++)
                 {
@@ -555,9 +555,8 @@ public class BossBridgePoweredByOrbs : MonoBehaviour
         {
             if (allowBridgeRetract && extend)
             {
-                Transform position = triggerPoint;
-                float playerInsideBridge = position.InverseTransformPoint(Globals.player.transform.position).z;
-                if (playerInsideBridge < 0f)
+                float playerLocalZ = triggerPoint.InverseTransformPoint(Globals.player.transform.position).z;
+                if (playerLocalZ < 0f)
                 {
                     SetExtend(false, true, false);
                 }
