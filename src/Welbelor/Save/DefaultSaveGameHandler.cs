@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading.Tasks;
@@ -20,7 +21,7 @@ namespace Welbelor.Save
             string filePath = GetFilePath(fileName);
             if (File.Exists(filePath))
             {
-                var binaryFormatter = new BinaryFormatter();
+                var binaryFormatter = new BinaryFormatter { Binder = new SaveTypesBinder() };
                 if (File.Exists(filePath))
                 {
                     FileStream targetFile = null;
@@ -81,6 +82,24 @@ namespace Welbelor.Save
             }
 
             onDone?.Invoke(error);
+        }
+
+        /// <summary>
+        /// A save file is read back only into the save's own types (the game's assembly); a file that
+        /// names any other type fails to load, as a broken file does.
+        /// </summary>
+        protected sealed class SaveTypesBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Assembly saveAssembly = typeof(SaveData<>).Assembly;
+                Type type = new AssemblyName(assemblyName).Name == saveAssembly.GetName().Name ? saveAssembly.GetType(typeName) : null;
+                if (type == null || Array.Exists(type.GetGenericArguments(), argument => argument.Assembly != saveAssembly))
+                {
+                    throw new SerializationException("#SaveSystem# type not allowed in a save: " + typeName);
+                }
+                return type;
+            }
         }
     }
     
@@ -152,7 +171,7 @@ namespace Welbelor.Save
                     await fileStream.ReadAsync(buffer, 0, (int) fileStream.Length);
                     using (var memoryStream = new MemoryStream(buffer))
                     {
-                        var formatter = new BinaryFormatter();
+                        var formatter = new BinaryFormatter { Binder = new SaveTypesBinder() };
                         var loaded = formatter.Deserialize(memoryStream) as SaveData<T>;
                         return loaded;
                     }
