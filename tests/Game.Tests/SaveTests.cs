@@ -43,6 +43,18 @@ namespace Game.Tests
 			Assert.Equal(settings, File.ReadAllText(SettingsFile)); // a file that loaded is not written back
 		}
 
+		[Fact]
+		public void LoadAllData_CallsBackOnTheFrameLoopThread()
+		{
+			BootToFirstScreen();
+			int loopThread = System.Environment.CurrentManagedThreadId, doneThread = -1;
+
+			SaveSystem.Instance.LoadAllData(() => doneThread = System.Environment.CurrentManagedThreadId);
+			Run(() => doneThread != -1, "the load never called back");
+
+			Assert.Equal(loopThread, doneThread); // as the saves call back: engine calls belong on the main thread
+		}
+
 		static SaveSystem FindSaveSystem(UnityEngine.SceneManagement.Scene boot)
 		{
 			foreach (GameObject root in boot.GetRootGameObjects())

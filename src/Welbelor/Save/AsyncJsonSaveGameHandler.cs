@@ -42,7 +42,7 @@ namespace Welbelor.Save
                     {
                         onDone?.Invoke(null);
                     }
-                });
+                }, _mainScheduler);
             });
         }
 

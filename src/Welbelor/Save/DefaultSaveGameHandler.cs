@@ -140,7 +140,7 @@ namespace Welbelor.Save
                     {
                         onDone?.Invoke(null);
                     }
-                });
+                }, _mainScheduler);
             });
         }
 
