@@ -151,6 +151,7 @@ namespace Welbelor.Save
             {
                 return SaveAsync(data).ContinueWith(
                     HandleSaveResult,
+                    onDone,
                     _mainScheduler);
             });
         }
@@ -235,14 +236,15 @@ namespace Welbelor.Save
 
         void HandleSaveResult(Task<string> task, object result)
         {
+            var saveCallback = (Action<string>)result;
             if (task.Exception != null)
             {
-                _saveCallback?.Invoke(task.Exception.GetBaseException().Message);
+                saveCallback?.Invoke(task.Exception.GetBaseException().Message);
                 throw task.Exception.GetBaseException();
             }
             else
             {
-                _saveCallback?.Invoke(task.Result);
+                saveCallback?.Invoke(task.Result);
             }
         }
     }
