@@ -109,10 +109,10 @@ namespace Welbelor.Save
                     Directory.CreateDirectory(directory);
                 }
 
+                byte[] targetBytes = SaveSerializer.SerializeSaveDataToBytes(data, ShouldEncryptSave && !skipEncryption);
+
                 using (var stream = File.Create(filePath))
                 {
-                    byte[] targetBytes = SaveSerializer.SerializeSaveDataToBytes(data, ShouldEncryptSave && !skipEncryption);
-
                     await stream.WriteAsync(targetBytes, 0, targetBytes.Length);
                 }
 

@@ -71,8 +71,10 @@ namespace Welbelor.Save
             {
                 try
                 {
+                    var mStream = new MemoryStream();
+                    binaryFormatter.Serialize(mStream, data);
                     var targetFile = File.Create(GetFilePath(data.fileName));
-                    binaryFormatter.Serialize(targetFile, data);
+                    mStream.WriteTo(targetFile);
                     targetFile.Close();
                 }
                 catch (Exception ex)
