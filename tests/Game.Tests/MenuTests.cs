@@ -138,6 +138,29 @@ namespace Game.Tests
 			Assert.Equal(GameStates.firstDoor, ReadProgress().savedData.gameState);
 		}
 
+		[Fact]
+		public void KeyMappingItem_MenuAudioWithoutGlobalAudio_RebindShowsTheNewKey()
+		{
+			// The keyboard menu's list with its audio component, in a scene that holds no global audio.
+			var list = Object.Instantiate(Scenes.ScreenPrefab(UIScreenType.KeyboardSettings)).GetComponentInChildren<UIMenuListControl>();
+			Scenes.Set(list, "_menuAudio", list.gameObject.AddComponent<UIMenuListAudio>());
+			InControl.PlayerAction action = PlayerInputActions.CreateWithDefaultBindings().Action;
+			var menu = new UIMenuModel();
+			menu.Items.Add(new UIKeyMappingItem("action", "action", action));
+			list.SetMenu(menu);
+			EngineLoop.RunFrame();
+
+			action.ListenForBindingReplacing(action.Bindings[0]); // the item chosen
+			EngineLoop.RunFrame();
+			action.ReplaceBinding(action.Bindings[0], new InControl.KeyBindingSource(InControl.Key.Z)); // the key found
+			action.StopListeningForBinding();
+			EngineLoop.RunFrame();
+
+			var control = list.GetComponentInChildren<UIMenuKeyMappingControl>();
+			Assert.Equal("Z", BossHelpers.Get<TMPro.TextMeshProUGUI>(control, "_keyText").text);
+			Assert.Empty(EngineLoop.LoggedExceptions);
+		}
+
 		/// <summary>Boots to the title menu and opens its "load" item.</summary>
 		static UIRadialListControl OpenLoadWheel()
 		{

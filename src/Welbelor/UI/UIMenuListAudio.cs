@@ -15,7 +15,7 @@ namespace Welbelor.UI
         }
 
         /// <summary>
-        /// Nothing is subscribed when no audio UI exists; the handlers assume audUI is set.
+        /// Nothing is subscribed when no audio UI exists; the controls' own calls then play nothing.
         /// </summary>
         public void Hook(UIMenuListControl list)
         {
@@ -31,12 +31,12 @@ namespace Welbelor.UI
 
         public void HandleExitSubmenu()
         {
-            audUI.OnExitItemAudio();
+            audUI?.OnExitItemAudio();
         }
 
         public void HandleEnterSubmenu()
         {
-            audUI.OnEnterItemAudio();
+            audUI?.OnEnterItemAudio();
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace Welbelor.UI
 
         public void HandleItemValueModified()
         {
-            audUI.OnChangeItemAudio();
+            audUI?.OnChangeItemAudio();
         }
     }
 }
