@@ -167,7 +167,7 @@ public class Orb : MonoBehaviour
             {
                 PullOrbGFX.SetActive(true);
                 usedOrbVisuals = PullOrbGFX.GetComponent<OrbVisuals>();
-                pointLight.enabled = false;
+                if (pointLight) pointLight.enabled = false;
 
                 // Pull orbs find their container at Start by a downward sphere cast.
                 findOrbContainer = true;
@@ -293,8 +293,8 @@ public class Orb : MonoBehaviour
 
         player = Globals.player;
         player.AddOrbToList(this);
-        // Reads intensity before the null check below, so pointLight must be assigned.
-        pointLightStartIntensity = pointLight.intensity;
+        // An orb without a point light keeps a start intensity of 0.
+        pointLightStartIntensity = pointLight ? pointLight.intensity : 0f;
 
         if (pointLight)
         {

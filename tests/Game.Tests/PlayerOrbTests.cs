@@ -247,6 +247,19 @@ namespace Game.Tests
 			Assert.Empty(EngineLoop.LoggedExceptions);
 		}
 
+		[Fact]
+		public void Orb_WithoutAPointLightStartsAndIsPickedUp()
+		{
+			Orb orb = null;
+			World w = WorldHelpers.BuildWorld(x =>
+			{
+				orb = PuzzleHelpers.OrbAtHand(x);
+				orb.pointLight = null;
+			});
+			PuzzleHelpers.PickUp(w, orb);
+			Assert.Empty(EngineLoop.LoggedExceptions);
+		}
+
 		[Theory]
 		[InlineData(0f, 1.5f, 0f, 60)]   // the button held, not a short release
 		[InlineData(0f, 3.5f, 0f, 2)]    // out of reach (radius 2.5, z offsets shortened to 80%)
