@@ -111,7 +111,7 @@ public class PeristalticPipe : MonoBehaviour {
             if (lookAt) {
                 lookAt.ActivateLookAt();
             }
-            lookAtActive = true;
+            lookAtActive = lookAt != null;
 
             if (pipeEntranceCloser) {
                 pipeEntranceCloser.SetTrigger(_closePipe);

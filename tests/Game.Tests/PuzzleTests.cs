@@ -129,6 +129,35 @@ namespace Game.Tests
 			NoErrors();
 		}
 	
+		[Fact]
+		public void PeristalticPipe_WithoutALookAtCarriesTheOrbToItsEndContainer()
+		{
+			PeristalticPipe pipe = null;
+			Orb orb = null;
+			BuildWorld(x =>
+			{
+				OrbContainer start = NewContainer("PipeStart", x.Root, new Vector3(6f, 0f, 0f), "pipe_start");
+				orb = NewOrb("Orb", x.Root, new Vector3(6f, 1f, 0f), null, "pipe_start");
+				pipe = At<PeristalticPipe>("PeristalticPipe", x.Root, new Vector3(6f, 0f, 0f));
+				pipe.orbContainerStart = start;
+				pipe.orbContainerEnd = NewContainer("PipeEnd", x.Root, new Vector3(12f, 0f, 0f));
+				pipe.pipeAnimator = pipe.gameObject.AddComponent<Animator>();
+				pipe.orbTargetTransform = Node("OrbTarget", pipe.transform, Vector3.up);
+				pipe.ringParentTransform = Node("Rings", pipe.transform, Vector3.zero);
+				Child<Animator>("Ring", pipe.ringParentTransform);
+				pipe.orbScaleCurveStart = pipe.orbScaleCurveEnd = Scenes.One();
+				pipe.travelAud = Child<AudioSourceController>("TravelAudio", pipe.transform);
+			});
+			Assert.True(EngineLoop.RunUntil(() => pipe.orbContainerStart.GetOrb() == null, 60), "the trip did not start");
+			// The travel animation carries the target through the pipe and the orb rides on it, keeping its speed.
+			pipe.orbTargetTransform.position = new Vector3(10f, 1f, 0f);
+			EngineLoop.Run(1);
+			Assert.Equal(pipe.orbTargetTransform.position, orb.transform.position);
+			pipe.AnimEvent_OrbEndTransition();
+			Assert.True(EngineLoop.RunUntil(() => pipe.orbContainerEnd.GetOrb() == orb, 300), "the orb did not reach the end");
+			NoErrors();
+		}
+
 		/// <summary>A bullet hits the switch (its target takes the impact, as a flying bullet's ray hit does).</summary>
 		static void Hit(Gameplay.BulletSwitch sw)
 		{
