@@ -197,16 +197,14 @@ public class KeyHiveWithAmber : UniverseBehaviour
             if (acivationCounter == 1)
             {
                 // Second pole of a cyclic run: if it is the entry just before the starting one in
-                // requiredOrder, the player is going backwards. correctOrder is cleared here, so a
-                // cyclic reverse run never opens the hive and is reset. Mathf.Repeat wraps the
-                // offset, e.g. offset 0 with 4 entries gives index 3.
+                // requiredOrder, the player is going backwards and the reverse check below takes
+                // over. Mathf.Repeat wraps the offset, e.g. offset 0 with 4 entries gives index 3.
                 var index = (int)Mathf.Repeat(_passwordIndexOffset - 1, requiredOrder.Count);
                 if (acceptReverseOrder)
                 {
                     if (flagPoles[requiredOrder[index]] == pole)
                     {
                         reversedOrderActive = true;
-                        correctOrder = false;
                     }
                 }
             }

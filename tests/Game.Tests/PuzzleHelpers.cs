@@ -277,17 +277,7 @@ namespace Game.Tests
 			hive.keyHiveCollider = Box("HiveCollider", h, at + Vector3.up, new Vector3(2f, 2f, 2f));
 			hive.topPartAnimationCurve = Ramp();
 
-			GameObject gfxPrefab = EngineLoop.NewPrefab("FlagPoleGfx");
-			var gfx = gfxPrefab.AddComponent<KeyFlagPoleGfx>();
-			gfx.anim = gfxPrefab.AddComponent<Animator>();
-			gfx.circleRenderer = R("Circle", gfxPrefab.transform);
-			gfx.circleDotRenderer = R("Dot", gfxPrefab.transform);
-			gfx.circleDotRenderer_copy = R("DotCopy", gfxPrefab.transform).transform;
-			pole = At<KeyHiveFlagPole>("FlagPole", parent, poleAt);
-			pole.gameObject.AddComponent<MeshRenderer>();
-			pole.gameObject.AddComponent<BoxCollider>().isTrigger = true;
-			pole.poleRenderer = R("PoleGfx", pole.transform);
-			pole.prefabs.Add(gfxPrefab);
+			pole = FlagPole(parent, poleAt);
 			hive.flagPoles.Add(pole);
 
 			key.keyHive = hive;
@@ -308,6 +298,89 @@ namespace Game.Tests
 			key.pointerScaleFar = new Vector3(0.1f, 0.1f, 3f);
 			key.pointerScaleNear = new Vector3(0.1f, 0.1f, 1f);
 			return key;
+		}
+
+		// A flag pole (a player trigger) at `at` whose antenna graphics are instantiated from a prefab.
+		static KeyHiveFlagPole FlagPole(Transform parent, Vector3 at)
+		{
+			GameObject gfxPrefab = EngineLoop.NewPrefab("FlagPoleGfx");
+			var gfx = gfxPrefab.AddComponent<KeyFlagPoleGfx>();
+			gfx.anim = gfxPrefab.AddComponent<Animator>();
+			gfx.circleRenderer = R("Circle", gfxPrefab.transform);
+			gfx.circleDotRenderer = R("Dot", gfxPrefab.transform);
+			gfx.circleDotRenderer_copy = R("DotCopy", gfxPrefab.transform).transform;
+			var pole = At<KeyHiveFlagPole>("FlagPole", parent, at);
+			pole.gameObject.AddComponent<MeshRenderer>();
+			pole.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			pole.poleRenderer = R("PoleGfx", pole.transform);
+			pole.prefabs.Add(gfxPrefab);
+			return pole;
+		}
+
+		// A key hive with an amber at `at`, opened by `poleCount` flag poles in a row behind it, in list order
+		// (requiredOrder 0, 1, ...); once open, the amber (its graphics, wobble, doodads, fake key, lights and
+		// sounds) flies to the key spawn pad at `padAt`, where the player charges it. Its charge rings start
+		// black. The key stays hidden inside, handed to the hive as its Awake does.
+		public static KeyHiveWithAmber AmberHive(Transform parent, Vector3 at, Vector3 padAt, int poleCount)
+		{
+			Transform h = Node("AmberHive", parent, Vector3.zero);
+			h.gameObject.SetActive(false);
+			h.position = at;
+			var hive = h.gameObject.AddComponent<KeyHiveWithAmber>();
+			hive.anim = h.gameObject.AddComponent<Animator>();
+			hive.flyCurve = Ramp();
+			hive.chargeRingsChargeCurve = Ramp();
+			hive.chargeRings.Add(R("ChargeRing", h));
+			hive.chargeRings[0].sharedMaterial.color = Color.black;
+			for (int i = 0; i < poleCount; i++)
+			{
+				hive.flagPoles.Add(FlagPole(parent, at + new Vector3(3f * i - 1.5f * (poleCount - 1), 0f, 4f)));
+				hive.requiredOrder.Add(i);
+			}
+
+			Transform a = Node("Amber", parent, Vector3.zero);
+			a.gameObject.SetActive(false);
+			a.position = at + Vector3.up * 2f;
+			var amber = a.gameObject.AddComponent<KeyAmber>();
+			amber.pointLight = Child<Light>("PointLight", a);
+			amber.volumeLightTransform = R("VolumeLight", a).transform;
+			amber.amberRenderer = R("AmberGfx", a);
+			amber.fakeKeyInAmber = R("FakeKey", a).gameObject;
+			amber.gfx = Child<KeyAmberGfx>("Gfx", a);
+			amber.gfx.myRenderer = amber.gfx.gameObject.AddComponent<MeshRenderer>();
+			amber.gfx.myRenderer.sharedMaterial = Mat("Amber/Gfx");
+			amber.gfx.chargeColorsCurve = Ramp();
+			amber.amberWobble = Child<AmberWobble>("Wobble", a);
+			amber.amberWobble.gameObject.AddComponent<SkinnedMeshRenderer>().sharedMaterial = Mat("Amber/Wobble");
+			amber.amberWobble.spherifyCurve = amber.amberWobble.amplitudeCurve = amber.amberWobble.frequencyCurve = Ramp();
+			amber.amberWobble.audAmberWobble = Child<AudioSourceController>("WobbleAudio", a);
+			amber.doodadScript = Child<AmberDoodads>("Doodads", a);
+			amber.doodadScript.ambers = new Renderer[0];
+			amber.chargeScaleCurve = amber.lightexpandCurve = Ramp();
+			amber.soundCharge = Child<AudioSourceController>("ChargeAudio", a);
+			amber.soundShatter = Child<AudioSourceController>("ShatterAudio", a);
+			hive.amber = amber;
+
+			Transform p = Node("KeySpawnPoint", parent, Vector3.zero);
+			p.gameObject.SetActive(false);
+			p.position = padAt;
+			var pad = p.gameObject.AddComponent<KeySpawnPoint>();
+			pad.chargeRings.Add(R("PadRing", p));
+			pad.cellsRenderer = R("Cells", p);
+			pad.chargeRingsChargeCurve = pad.chargeAnimCurve = Ramp();
+			pad.trigger = pad.triggerExit = TriggerBox("PadTrigger", p, Vector3.zero, new Vector3(3f, 2f, 3f));
+			pad.audioCharge = Child<AudioSourceController>("PadAudio", p);
+			hive.keySpawnPoint = pad;
+
+			var key = Node("Key", parent, Vector3.zero).gameObject;
+			key.SetActive(false);
+			var k = key.AddComponent<Key>();
+			k.keyHiveWithAmber = hive;
+			a.gameObject.SetActive(true);
+			p.gameObject.SetActive(true);
+			h.gameObject.SetActive(true);
+			hive.AddKeyToHive(k);
+			return hive;
 		}
 
 		// A key switch at `at` (guid `guid`) whose receiver lights a tile path to a key door trigger at `doorAt`; the

@@ -279,6 +279,32 @@ namespace Game.Tests
 			NoErrors();
 		}
 	
+		[Fact]
+		public void AmberHive_CyclicPasswordOpensForARunInReverseFromAnyPole_AWrongRunResets()
+		{
+			KeyHiveWithAmber hive = null;
+			BuildWorld(x => hive = AmberHive(x.Root, new Vector3(0f, 0f, 14f), new Vector3(6f, 0f, 6f), 4));
+			hive.cyclicPassword = true;
+			EngineLoop.Run(2);
+			int resets = 0;
+			hive.onReset += () => resets++;
+			// A pole lights once its ring turns white; the hive counts it then.
+			void Light(params int[] poles)
+			{
+				foreach (int i in poles)
+					hive.flagPoles[i].SendPoleActivatedEvent();
+			}
+
+			Light(2, 1, 3, 0);
+			Assert.Equal(1, resets);
+			Assert.False(hive.IsOpenOrOpening());
+			Light(2, 1, 0, 3);
+			Assert.Equal(1, resets);
+			Assert.True(hive.IsOpenOrOpening());
+			EngineLoop.Run(10);
+			NoErrors();
+		}
+
 		static DeepWaterZone Water(Transform parent, Vector3 at, Vector3 size)
 		{
 			Box("Water", parent, at, size, true);
