@@ -408,10 +408,8 @@ public class KeyHiveWithAmber : UniverseBehaviour
         }
 
         // Once the amber reaches the spawn point its position, light and camera offsets stay at
-        // their final values, but the charge-ring colour below stops updating too.
-        if (amberAtSpawnPoint) { return; }
-
-        if (!_isClosed)
+        // their final values; the charge-ring colour below keeps following the charge.
+        if (!_isClosed && !amberAtSpawnPoint)
         {
             _openTimer += Time.deltaTime;
 

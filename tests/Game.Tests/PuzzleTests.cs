@@ -305,6 +305,30 @@ namespace Game.Tests
 			NoErrors();
 		}
 
+		[Fact]
+		public void AmberHive_TheAmberFliesToThePadWhereItsChargeLightsTheHiveRings()
+		{
+			KeyHiveWithAmber hive = null;
+			World w = BuildWorld(x => hive = AmberHive(x.Root, new Vector3(0f, 0f, 14f), new Vector3(6f, 0f, 6f), 1));
+			EngineLoop.Run(2);
+			Material rings = hive.chargeRings[0].sharedMaterial;
+			hive.flagPoles[0].SendPoleActivatedEvent();
+			Assert.True(hive.IsOpenOrOpening());
+			Assert.True(EngineLoop.RunUntil(() => hive.GetAmberFlyFrac() >= 1f, 700), "the amber did not fly out");
+			Assert.True(Vector3.Distance(hive.GetTargetAmberPos(), hive.amber.transform.position) < 0.3f, "the amber does not hover above the pad");
+			Assert.Equal(Color.black, rings.color);
+
+			// The player stands on the pad and holds the button: the amber charges and the hive's rings follow.
+			WalkTo(w, new Vector3(6f, 0f, 6f));
+			Action(true);
+			EngineLoop.Run(60);
+			float charge = hive.amber.GetChargeFrac();
+			Action(false);
+			Assert.InRange(charge, 0.3f, 0.7f);
+			Assert.InRange(rings.color.r, charge - 0.05f, charge + 0.05f);
+			NoErrors();
+		}
+
 		static DeepWaterZone Water(Transform parent, Vector3 at, Vector3 size)
 		{
 			Box("Water", parent, at, size, true);
