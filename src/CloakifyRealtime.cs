@@ -88,7 +88,7 @@ public class CloakifyRealtime : MonoBehaviour
         Dispose();
     }
 
-    private Mesh meshInstance;
+    private readonly Dictionary<Mesh, Mesh> meshInstances = new Dictionary<Mesh, Mesh>();
 
     // sets up required resources
     void Setup()
@@ -122,14 +122,16 @@ public class CloakifyRealtime : MonoBehaviour
                     materials[materials.Length - 1] = UniverseRendererFeatures.cloakTransitionB;
                     renderer.sharedMaterials = materials;
 
-                    // Only one mesh instance is kept, copied from the first valid entry, and every
-                    // listed renderer is pointed at it, even when its own mesh differs.
+                    // One mesh instance is kept per serialized mesh, so renderers sharing a mesh
+                    // share its copy and every renderer keeps its own geometry.
+                    meshInstances.TryGetValue(cr.mesh, out var meshInstance);
                     if (meshInstance == null)
                     {
                         meshInstance = Instantiate(cr.mesh);
                         // subMeshCount++ passes the old count as the index and then grows the
                         // mesh, so the whole triangle list is added as one new last submesh.
                         meshInstance.SetTriangles(meshInstance.triangles, meshInstance.subMeshCount++);
+                        meshInstances[cr.mesh] = meshInstance;
                     }
 
                     if (renderer is SkinnedMeshRenderer smr) smr.sharedMesh = meshInstance;
@@ -178,7 +180,7 @@ public class CloakifyRealtime : MonoBehaviour
             }
         }
 
-        if (meshInstance != null) Destroy(meshInstance);
+        foreach (var meshInstance in meshInstances.Values) if (meshInstance != null) Destroy(meshInstance);
     }
 
     private struct VoxelSource

@@ -476,6 +476,37 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void CloakifyRealtime_EachRendererKeepsItsOwnMeshWithTheFullMeshSubmesh_RestoredOnDisable()
+		{
+			var go = new GameObject("Cloakify");
+			go.SetActive(false);
+			var cloakify = go.AddComponent<CloakifyRealtime>();
+			cloakify.resolution = Unity.Mathematics.math.int3(8, 8, 8);
+			var quad = new Mesh { vertices = new Vector3[4], triangles = new[] { 0, 1, 2, 0, 2, 3 } };
+			var triangle = new Mesh { vertices = new Vector3[3], triangles = new[] { 0, 1, 2 } };
+			// A renderer with its mesh filter, listed with its serialized mesh and materials.
+			CloakifyRealtime.CloakRenderer Part(string name, Mesh mesh)
+			{
+				var renderer = WorldHelpers.Renderer<MeshRenderer>(name, go.transform);
+				renderer.gameObject.AddComponent<MeshFilter>().sharedMesh = mesh;
+				return new CloakifyRealtime.CloakRenderer { renderer = renderer, mesh = mesh, materials = new[] { renderer.sharedMaterial } };
+			}
+			cloakify.claokRenderers = new[] { Part("Quad", quad), Part("Triangle", triangle) };
+			MeshFilter a = cloakify.claokRenderers[0].renderer.GetComponent<MeshFilter>();
+			MeshFilter b = cloakify.claokRenderers[1].renderer.GetComponent<MeshFilter>();
+			go.SetActive(true);
+			EngineLoop.Run(1);
+
+			Assert.Equal(4, a.sharedMesh.vertexCount);
+			Assert.Equal(3, b.sharedMesh.vertexCount);
+			Assert.Equal(new[] { 0, 1, 2 }, b.sharedMesh.GetTriangles(triangle.subMeshCount));
+			go.SetActive(false);
+			Assert.Same(quad, a.sharedMesh);
+			Assert.Same(triangle, b.sharedMesh);
+			Assert.Empty(EngineLoop.LoggedExceptions);
+		}
+
+		[Fact]
 		public void DirectChart_CulledOutWhileBakedShadowLoads_LoadStoppedCleanly()
 		{
 			var go = new GameObject("DirectChart");
