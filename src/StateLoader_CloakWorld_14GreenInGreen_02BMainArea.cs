@@ -30,8 +30,9 @@ public class StateLoader_CloakWorld_14GreenInGreen_02BMainArea : MonoBehaviour
                 // route.
                 cloakShiftPosition.LoadIntoPosition(secondRoute: false, targetIndex: 3);
                 break;
-            // The complete state does not repeat the cloak shift placement done by reachedKeyHive.
+            // The complete state repeats the cloak shift placement done by reachedKeyHive.
             case MyState.areaComplete:
+                cloakShiftPosition.LoadIntoPosition(secondRoute: false, targetIndex: 3);
 
                 keyBarrier1.SetLoad_RemovedByKey();
                 keyBarrier2.SetLoad_RemovedByKey();

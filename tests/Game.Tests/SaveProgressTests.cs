@@ -166,6 +166,44 @@ namespace Game.Tests
 			Assert.Equal(0f, moon.GetChargeFrac());
 		}
 
+		/// <summary>A key barrier cluster with no pieces (already prepared), its glow material and enter trigger.</summary>
+		static KeyBarrierCluster EmptyBarrier(string name, Transform parent)
+		{
+			var cluster = WorldHelpers.Child<KeyBarrierCluster>(name, parent);
+			cluster.parent_allKeyBarriers = WorldHelpers.Node("Pieces", cluster.transform, Vector3.zero);
+			WorldHelpers.Set(cluster, "isPrepared", true);
+			cluster.glowMat = PuzzleHelpers.Mat("KeyBarrierGlow");
+			cluster.trigger = WorldHelpers.Child<CollisionEvents>("Trigger", cluster.transform);
+			cluster.moveUpRequireTheseOrbsInSection_refs = new GuidReference[0];
+			return cluster;
+		}
+
+		[Fact]
+		public void MainAreaComplete_LoadsTheCloakShiftAtTheKeyHiveRoutePoint_AndClearsTheArea()
+		{
+			StateLoader_CloakWorld_14GreenInGreen_02BMainArea area = null;
+			WorldHelpers.BuildWorld(w =>
+			{
+				area = WorldHelpers.Child<StateLoader_CloakWorld_14GreenInGreen_02BMainArea>("MainArea", w.Root);
+				area.cloakShiftPosition = WorldHelpers.Child<CloakShiftPosition>("CloakShift", area.transform);
+				area.cloakShiftPosition.targets = new Transform[4];
+				for (int i = 0; i < 4; i++)
+					area.cloakShiftPosition.targets[i] = WorldHelpers.Node("Target" + i, area.transform, new Vector3(5f * i, 0f, 10f));
+				area.keyBarrier1 = EmptyBarrier("Barrier1", area.transform);
+				area.keyBarrier2 = EmptyBarrier("Barrier2", area.transform);
+				area.keyKiller = WorldHelpers.Child<KeyKiller>("KeyKiller", area.transform);
+				area.liftMoveBackTrigger = WorldHelpers.Node("LiftMoveBackTrigger", area.transform, Vector3.zero).gameObject;
+			});
+
+			area.LoadSceneState(StateLoader_CloakWorld_14GreenInGreen_02BMainArea.MyState.areaComplete);
+			EngineLoop.Run(1);
+
+			Assert.Equal(area.cloakShiftPosition.targets[3].position, area.cloakShiftPosition.transform.position);
+			Assert.False(area.keyKiller.gameObject.activeSelf);
+			Assert.False(area.liftMoveBackTrigger.activeSelf);
+			Assert.Empty(EngineLoop.LoggedExceptions);
+		}
+
 		[Fact]
 		public void SecretsAndSwitches_SetOneBitEach_SaveOnce_ReloadClearsOnlySwitches()
 		{
