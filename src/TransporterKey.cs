@@ -152,10 +152,36 @@ public class TransporterKey : MonoBehaviour
         }
         _wayPoints = new List<WayPoint>();
         // The loop runs Count + 1 times, so _wayPoints holds one more entry than
-        // wayPointTransforms.
+        // wayPointTransforms: the last is the docking station's wait target for this key's slot.
         for (int i = 0; i <= wayPointTransforms.Count; i++)
         {
             WayPoint waypoint = new WayPoint();
+            if (i < wayPointTransforms.Count)
+            {
+                // The waypoint's triggers report its index, and its TransporterKeyWaypoint sets its speed.
+                waypoint.transform = wayPointTransforms[i];
+                waypoint.triggers = waypoint.transform.GetComponentsInChildren<CollisionEvents>();
+                foreach (CollisionEvents trigger in waypoint.triggers)
+                {
+                    trigger.id = i;
+                    trigger.OnTriggerEnterEventWithId += OnWayPointTriggerEnter;
+                }
+                TransporterKeyWaypoint settings = waypoint.transform.GetComponent<TransporterKeyWaypoint>();
+                if (settings != null)
+                {
+                    waypoint.moveSpeed = settings.moveSpeed;
+                }
+            }
+            else
+            {
+                waypoint.transform = transporterEngineSlot switch
+                {
+                    EngineSlot.NorthWest => dockingStation.northWestTarget,
+                    EngineSlot.NorthEast => dockingStation.northEastTarget,
+                    EngineSlot.SouthEast => dockingStation.southEastTarget,
+                    _ => dockingStation.southWestTarget,
+                };
+            }
             _wayPoints.Add(waypoint);
         }
         SetState(State.DORMANT);

@@ -211,6 +211,39 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TransporterKey_LaunchedFollowsItsWaypoints_WaitsForThePlayersTrigger_ThenGoesToItsDock()
+		{
+			TransporterKey key = null;
+			Transform pedestalTop = null, waitForPlayer = null, dockTarget = null;
+			World w = WorldHelpers.BuildWorld(x =>
+			{
+				pedestalTop = WorldHelpers.Node("PedestalTop", WorldHelpers.Node("KeyPedestal", x.Root, new Vector3(0f, 1f, 6f)), Vector3.up);
+				key = WorldHelpers.Child<TransporterKey>("TransporterKey", pedestalTop);
+				key.animator = key.gameObject.AddComponent<Animator>();
+				key.followDummy = WorldHelpers.Renderer<MeshRenderer>("FollowDummy", key.transform).transform;
+				Transform first = WorldHelpers.Node("Waypoint0", x.Root, new Vector3(0f, 3f, 10f));
+				first.gameObject.AddComponent<TransporterKeyWaypoint>().moveSpeed = 2f;
+				// The second waypoint waits for the player to walk through its trigger, on the ground at x = 10.
+				waitForPlayer = WorldHelpers.Node("Waypoint1", x.Root, new Vector3(8f, 3f, 10f));
+				WorldHelpers.TriggerBox("PlayerTrigger", waitForPlayer, new Vector3(2f, -2f, -10f), new Vector3(2f, 2f, 4f));
+				key.wayPointTransforms = new System.Collections.Generic.List<Transform> { first, waitForPlayer };
+				key.dockingStation = WorldHelpers.Child<TransporterDockingStation>("DockingStation", x.Root);
+				key.dockingStation.isAwakeningStation = true;
+				dockTarget = key.dockingStation.northWestTarget = WorldHelpers.Node("NorthWestTarget", x.Root, new Vector3(14f, 3f, 10f));
+			});
+
+			key.ActiveKey(pedestalTop);
+			Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(key.transform.position, waitForPlayer.position) < 1f, 600), "the key never came to the second waypoint");
+			EngineLoop.Run(60);
+			Assert.True(Vector3.Distance(key.transform.position, waitForPlayer.position) < 1f, "the key went on before the player's trigger");
+
+			PuzzleHelpers.WalkTo(w, new Vector3(10f, 0f, 0f));
+			Assert.False(waitForPlayer.gameObject.activeSelf);
+			Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(key.transform.position, dockTarget.position) < 1f, 600), "the key never came to its dock");
+			Assert.Empty(EngineLoop.LoggedExceptions);
+		}
+
+		[Fact]
 		public void Orb_PickUpCarryAndPutDown()
 		{
 			OrbContainer a = null, b = null;
