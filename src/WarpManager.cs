@@ -707,8 +707,6 @@ public class WarpManager : MonoBehaviour {
 
     #region WARPOUT
     public bool StartWarpOut(WarpPoint warpPoint, bool warpWithIntro = false, bool isBossThrowOut = false) {
-        // Change light bar color
-        PlatformManager.Instance.ChangeLightBarColor(GetWarpTargetUniverse().type);
         Universe oldUni = currentUniverse;
 
         Globals.player.ClearAllStompables();
@@ -730,6 +728,8 @@ public class WarpManager : MonoBehaviour {
         if (currentUniverse == null) {
             currentUniverse = warpPoint.GetOrbContaingMe().GetUniverse();
         }
+        // Change light bar color
+        PlatformManager.Instance.ChangeLightBarColor(GetWarpTargetUniverse().type);
         this.orbWarpingOutOf = currentUniverse.GetOrb();
 
         OrbContainer orbrOutOfPedestral = this.orbWarpingOutOf.GetCurrentOrbContainer();

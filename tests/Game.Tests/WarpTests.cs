@@ -144,6 +144,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void WarpOut_BeforeTheCurrentUniverseIsKnownTakesItFromTheWarpPoint()
+		{
+			OrbWorld o = BuildOrbWorld(InnerAt + Vector3.back * 3f);
+			World w = o.W;
+			WalkOntoWarpPoint(w);
+			// As in a scene where the player's start found no universe under it.
+			w.Warp.SetCurrentUniverse(null);
+			WorldHelpers.TapAction();
+			Assert.True(EngineLoop.RunUntil(() => w.Warp.IsWarpOUTActive(), 60), "the stomp never started the warp out");
+			Assert.True(EngineLoop.RunUntil(() => !w.Warp.IsWarpOUTActive(), 200), "the warp out never finished");
+			Assert.Same(w.Universe, w.Warp.GetCurrentUniverse());
+			Assert.Empty(EngineLoop.LoggedExceptions);
+		}
+
+		[Fact]
 		public void WarpOut_NotFromADisabledWarpPoint()
 		{
 			OrbWorld o = BuildOrbWorld(InnerAt + Vector3.back * 3f);
