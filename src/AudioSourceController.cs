@@ -564,7 +564,7 @@ public class AudioSourceController : UniverseBehaviour, IEventInstanceController
 
 					if (inst.isValid())
 					{
-                        StartEvtInstance(transformUpdateMode, time, inst);
+                        StartEvtInstance(transformUpdateMode, time, inst, nextEvtInstanceRoundRobinIdx);
                         evtInstances[nextEvtInstanceRoundRobinIdx].maybePlaying = true;
 					}
 
@@ -583,7 +583,7 @@ public class AudioSourceController : UniverseBehaviour, IEventInstanceController
 
 						if (playbackState == PLAYBACK_STATE.STOPPED)
 						{
-                            StartEvtInstance(transformUpdateMode, time, instState.instance);
+                            StartEvtInstance(transformUpdateMode, time, instState.instance, i);
                             evtInstances[i].maybePlaying = true;
                             break;
 						}
@@ -601,7 +601,7 @@ public class AudioSourceController : UniverseBehaviour, IEventInstanceController
         playScheduledAtPosition = false;
     }
 
-    void StartEvtInstance(EvtInstanceState.TransformUpdateMode transformUpdateMode, float time, EventInstance evtInstance)
+    void StartEvtInstance(EvtInstanceState.TransformUpdateMode transformUpdateMode, float time, EventInstance evtInstance, int idx)
     {
         if (materialSelector != null)
         {
@@ -616,7 +616,7 @@ public class AudioSourceController : UniverseBehaviour, IEventInstanceController
         Audio.CheckError(evtInstance.start(), this);
 
         // Set transform update mode
-        evtInstances[nextEvtInstanceRoundRobinIdx].transformUpdateMode = transformUpdateMode;
+        evtInstances[idx].transformUpdateMode = transformUpdateMode;
 
         if (transformUpdateMode == EvtInstanceState.TransformUpdateMode.Fixed)
         {

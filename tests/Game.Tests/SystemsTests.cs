@@ -23,7 +23,7 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// Dynamic loading, asset preloading, debug menu, platform layer, memory-release
-	/// scene, trailer and screenshot tools.
+	/// scene, trailer and screenshot tools, audio sources.
 	/// </summary>
 	public class SystemsTests : EngineTest
 	{
@@ -513,6 +513,40 @@ namespace Game.Tests
 			SystemsHelpers.Press(KeyCode.M);
 			EngineLoop.Run(1);
 			Assert.Equal(assist.transform.position, w.Camera.transform.position);
+		}
+
+		// ---- audio sources ----
+
+		static Vector3 At(AudioSourceController asc, int slot)
+		{
+			asc.GetEventInstance(slot).get3DAttributes(out FMOD.ATTRIBUTES_3D a);
+			return new Vector3(a.position.x, a.position.y, a.position.z);
+		}
+
+		[Fact]
+		public void AudioSource_AFreeSlotPlayedAtAPlaceStaysThere_TheBusySlotFollowsTheSource()
+		{
+			AudioSourceController shots = null;
+			Transform hit = null;
+			World w = WorldHelpers.BuildWorld(x =>
+			{
+				SystemsHelpers.AddAudio();
+				shots = SystemsHelpers.Source("event:/sfx/shot", x.Root, new Vector3(2f, 0f, 0f));
+				shots.preallocatedInstances = 2;
+				hit = WorldHelpers.Node("Hit", x.Root, new Vector3(-4f, 0f, 6f));
+			});
+			Audio.PlayIfAvailable(shots, w.Player);
+			EngineLoop.Run(3);
+			// Slot 0 is busy: the sound at the hit takes slot 1.
+			Audio.PlayAtTransformIfInstanceAvailable(shots, hit, w.Player);
+			EngineLoop.Run(3);
+			Assert.Equal(FMOD.Studio.PLAYBACK_STATE.PLAYING, SystemsHelpers.Playback(shots, 0));
+			Assert.Equal(FMOD.Studio.PLAYBACK_STATE.PLAYING, SystemsHelpers.Playback(shots, 1));
+
+			shots.transform.position = new Vector3(8f, 0f, 0f);
+			EngineLoop.Run(2);
+			Assert.Equal(new Vector3(8f, 0f, 0f), At(shots, 0));
+			Assert.Equal(hit.position, At(shots, 1));
 		}
 	}
 }
