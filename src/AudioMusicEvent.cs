@@ -28,13 +28,21 @@ public class AudioMusicEvent : UniverseBehaviour
   bool isStartedButNotStopped = false;
 
   /// <summary>
-  /// The handler is never removed, and universeEvent must be assigned when this type is chosen.
+  /// The handler is removed at destroy, and universeEvent must be assigned when this type is chosen.
   /// </summary>
   void Start()
   {
     if (triggerType == TriggerType.UniverseEvent)
     {
       universeEvent.TryAddHandler(HandleUniverseEvent);
+    }
+  }
+
+  void OnDestroy()
+  {
+    if (triggerType == TriggerType.UniverseEvent && universeEvent != null)
+    {
+      universeEvent.RemoveHandler(HandleUniverseEvent);
     }
   }
 
