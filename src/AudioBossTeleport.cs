@@ -124,6 +124,29 @@ public class AudioBossTeleport : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        // Releases what Init added; with no arena found, nothing was added.
+        if (bossAnim == null)
+            return;
+        bossAnim.evtArmorBreak.RemoveHandler(HandleArmorBreak);
+        bossAnim.evtArmorCharge.RemoveHandler(HandleArmorCharge);
+        bossAnim.evtArmorHit.RemoveHandler(HandleArmorHit);
+        bossAnim.evtEmerge.RemoveHandler(HandleEmerge);
+        bossAnim.evtPhaseTwo.RemoveHandler(HandlePhaseTwo);
+        bossAnim.evtPhaseThree.RemoveHandler(HandlePhaseThree);
+        bossAnim.evtSpinAttack.RemoveHandler(HandleSpinStart);
+        bossAnim.evtSpinStop.RemoveHandler(HandleSpinStop);
+        bossAnim.evtStompAttack.RemoveHandler(HandleStompAttack);
+        bossAnim.evtStompCharge.RemoveHandler(HandleStompCharge);
+        bossAnim.evtTeleportCharge.RemoveHandler(HandleTeleportCharge);
+        bossAnim.evtTeleportHit.RemoveHandler(HandleTeleportHit);
+        bossAnim.evtDeath.RemoveHandler(HandleDeath);
+        bossAnim.evtEject.RemoveHandler(HandleEject);
+        torpedo.evtHit.RemoveHandler(HandleTorpedoHit);
+        teleportOrb.evtSnap.RemoveHandler(HandleOrbSnap);
+    }
+
     void HandleEject(Object source, Object evtId)
     {
         Audio.Play(audEject, this);
