@@ -266,7 +266,6 @@ public class BulletBossAnim : MonoBehaviour
 				this._legs[i].GetComponentInChildren<SkinnedMeshRenderer>().enabled = false;
 			}
 		}
-		this.InitializeNewLegCount();
 		for (int j = 0; j < this.drillArmors.Length; j++)
 		{
 			this.drillArmors[j].startParent = this.drillArmors[j].midJoint.parent;
@@ -277,6 +276,7 @@ public class BulletBossAnim : MonoBehaviour
 			this.drillArmors[j].armorAudio = this.drillArmors[j].midJoint.GetComponent<AudioBulletBossArmor>();
 			this.drillArmors[j].armorAudio.SetBossAI(this.BossAI);
 		}
+		this.InitializeNewLegCount();
 		this.bodyCollisionEvent.OnTriggerEnterEvent += newBossAI.OnPlayerTriggerEvent;
 		this._partsToRemove = new List<BulletBossAnim.PartToRemove>();
 		this._obscureColliderLayerMask = LayerMask.GetMask(new string[]

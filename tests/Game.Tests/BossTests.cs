@@ -284,6 +284,26 @@ namespace Game.Tests
 		}
 	
 		[Fact]
+		public void BulletBoss_TheFirstStartKeepsTheArmourPlatesOnTheBody()
+		{
+			WorldHelpers.BuildWorld();
+			BossBulletLevelHandler level = BossHelpers.BulletArena(new Vector3(0, 0, 10), 4, new Vector3(0, 0, 1.5f));
+			BulletBossAnim anim = level.chaseBoss.animInterface;
+			Vector3 at = anim._bodyParent.position + Vector3.up;
+			var plate = BossHelpers.Add<BoxCollider>("ArmorPlate", anim._bodyParent, at); // a drill plate as the rig holds it
+			plate.gameObject.AddComponent<Rigidbody>();
+			plate.gameObject.AddComponent<AudioBulletBossArmor>();
+			anim.drillArmors = new[] { new BulletBossAnim.DrillArmor { midJoint = plate.transform, mesh = BossHelpers.Add<SkinnedMeshRenderer>("ArmorMesh", plate.transform) } };
+
+			BossHelpers.Activate(level); // the animator's leg count starts below the boss's four legs
+			EngineLoop.Run(2);
+
+			Assert.Empty(EngineLoop.LoggedExceptions);
+			Assert.Same(anim._bodyParent, plate.transform.parent);
+			Assert.True(Vector3.Distance(at, plate.transform.position) < 0.01f);
+		}
+
+		[Fact]
 		public void BulletBoss_ADashIntoALegThatIsNotVulnerableBreaksNothingTheLegCatchesThePlayer()
 		{
 			World w = WorldHelpers.BuildWorld();
