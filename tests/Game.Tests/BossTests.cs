@@ -304,6 +304,29 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void BulletBoss_AKeyInItsReceiverReportsItsActivationOnce()
+		{
+			BossBulletAmberTarget amber = null;
+			World w = WorldHelpers.BuildWorld(x =>
+			{
+				amber = BossHelpers.Add<BossBulletAmberTarget>("AmberTarget", x.Root, new Vector3(0, 2, 0));
+				amber.key = BossHelpers.Add<KeyBulletBoss>("Key", amber.transform);
+				BossHelpers.Wire(x.Root, new Component[] { amber, amber.key });
+			});
+			var hole = BossHelpers.Add<Transform>("KeyHole", w.Root, new Vector3(3, 1, 0));
+			BossHelpers.Set(amber, "_keyTarget", new BossBulletWakeUpTarget.KeyReceiver { keyHoleObject = hole.gameObject,
+				lightMaterial = new Material(Shader.Find("Standard")), lightRodMaterial = new Material(Shader.Find("Standard")) });
+			amber.key.SetKeyAudio(amber.audKeys); // as the smash that freed the key gave it
+			int activations = 0;
+
+			amber.KeyDeactivateBossAmor(a => activations++); // the wake-up target sends the circling key into its receiver
+			Assert.True(EngineLoop.RunUntil(() => amber.currentState == BossBulletAmberTarget.State.ActivationFinished, 900), "the key did not reach its receiver");
+			EngineLoop.Run(2);
+
+			Assert.Equal(1, activations);
+		}
+
+		[Fact]
 		public void BulletBoss_ADashIntoALegThatIsNotVulnerableBreaksNothingTheLegCatchesThePlayer()
 		{
 			World w = WorldHelpers.BuildWorld();

@@ -370,9 +370,6 @@ namespace Gameplay.Bosses.Bullet
                 case State.DeactivateBossAmor:
                     if (key.hasMovedToKeyReceiver)
                     {
-                        // The callback fires here and again on entering ActivationFinished, so
-                        // listeners receive it twice per key.
-                        _onKeyActivatedTarget?.Invoke(this);
                         SetActiveState(false);
                         ChangeState(State.ActivationFinished);
                     }
