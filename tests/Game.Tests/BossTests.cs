@@ -327,6 +327,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void BulletBoss_AKeyCirclingThePlatformBobsUpAndDown()
+		{
+			KeyBulletBoss key = null;
+			WorldHelpers.BuildWorld(x => key = BossHelpers.Wire(BossHelpers.Add<KeyBulletBoss>("Key", x.Root, new Vector3(4, 0, 0)), x.Root));
+			key.StartMoveInCircle(); // around the platform at the origin, on the circle's first slot
+			float start = Time.time, highest = 0;
+
+			while (Time.time - start < 7f)
+			{
+				EngineLoop.RunFrame();
+				if (Time.time - start > 4.5f) highest = Mathf.Max(highest, Mathf.Abs(key.transform.position.y)); // settled on its slot
+			}
+
+			Assert.True(highest > 0.4f, "the key bobbed by " + highest);
+		}
+
+		[Fact]
 		public void BulletBoss_ADashIntoALegThatIsNotVulnerableBreaksNothingTheLegCatchesThePlayer()
 		{
 			World w = WorldHelpers.BuildWorld();

@@ -348,9 +348,8 @@ namespace Gameplay.Bosses.Bullet {
 					Mathf.SmoothStep(0, 1, _moveInCircleTime / CircleSpeedSmall));
 			}
 
-			// The previous bob offset is removed before the new one is added, so the sine bob of
-			// ±0.5 does not accumulate over frames.
-			position.y -= _moveInCircleY;
+			// The position above is worked out without the bob, so the sine bob of ±0.5 is added
+			// on top of it each frame.
 			_moveInCircleY = 0.5f * Mathf.Sin(_moveInCircleTime * 2 * Mathf.PI * _circleUpDownFrequency);
 			position.y += _moveInCircleY;
 
