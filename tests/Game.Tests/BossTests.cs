@@ -284,6 +284,21 @@ namespace Game.Tests
 		}
 	
 		[Fact]
+		public void CloakBoss_AGrabBeforeItHasCloakedHoldsThePlayer()
+		{
+			World w = WorldHelpers.BuildWorld();
+			BossCloak boss = BossHelpers.CloakArena(new Vector3(0, 0, 8), 2, new Vector3(0, 0, 5.5f));
+			BossHelpers.Activate(boss);
+			EngineLoop.Run(30); // rising in the final phase: it cloaks when the chase starts
+			Assert.False(boss.isCloaked);
+
+			boss.ChangeState<BossStateCloakGrabPlayer>(); // as its dash catches the player
+			EngineLoop.Run(10);
+
+			Assert.True(Vector3.Distance(boss.cloakBossAnimInterface.playerHolderTransform.position, w.Player.transform.position) < 0.01f, "the player was not held");
+		}
+
+		[Fact]
 		public void BulletBoss_TheFirstStartKeepsTheArmourPlatesOnTheBody()
 		{
 			WorldHelpers.BuildWorld();

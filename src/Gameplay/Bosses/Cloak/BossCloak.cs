@@ -633,6 +633,18 @@ namespace Gameplay.Bosses.Cloak
 
         private void LateUpdate()
         {
+            // Recorded after movement so that GetPlayerVelocity returns the player's displacement
+            // over one frame.
+            _oldPlayerPosition = Globals.player.transform.position;
+
+            // While grabbed, the player is snapped to the holder every LateUpdate so it overrides
+            // the player's own movement in that frame.
+            if (playerIsGrabbed)
+            {
+                Globals.player.transform.position = cloakBossAnimInterface.playerHolderTransform.position;
+                Globals.player.playerAnimation.transform.rotation = cloakBossAnimInterface.playerHolderTransform.rotation;
+            }
+
             //Just update the other renderers if you are using the cloaking material
             if (!_useCloakMaterial)
                 return;
@@ -677,18 +689,6 @@ namespace Gameplay.Bosses.Cloak
                 }
 
                 rend.SetPropertyBlock(propertyBlock);
-            }
-
-            // Recorded after movement so that GetPlayerVelocity returns the player's displacement
-            // over one frame.
-            _oldPlayerPosition = Globals.player.transform.position;
-
-            // While grabbed, the player is snapped to the holder every LateUpdate so it overrides
-            // the player's own movement in that frame.
-            if (playerIsGrabbed)
-            {
-                Globals.player.transform.position = cloakBossAnimInterface.playerHolderTransform.position;
-                Globals.player.playerAnimation.transform.rotation = cloakBossAnimInterface.playerHolderTransform.rotation;
             }
         }
         
