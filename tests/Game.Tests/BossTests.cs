@@ -271,6 +271,27 @@ namespace Game.Tests
 		}
 	
 		[Fact]
+		public void SunBoss_TheTeleportButtonStartsTheFightBeforeTheArenaHasWelcomedThePlayer()
+		{
+			Orb orb = null;
+			World w = WorldHelpers.BuildWorld(x =>
+			{
+				orb = PuzzleHelpers.AbilityOrb(x.Root, new Vector3(0, 0, 1.5f), "sun_bulletSocket", OrbAbility.OrbAbilityTypes.Bullet, Orb.GfxStyles.Bullet);
+				PuzzleHelpers.BulletAbility(x.Root, orb);
+			});
+			PuzzleHelpers.PickUp(w, orb);
+			SunBossArenaHandler arena = BossHelpers.SunArena(Vector3.zero, GameStates.sunBossPart1Complete);
+			BossHelpers.Activate(arena);
+			EngineLoop.Run(2);
+			Assert.Null(SunBossArenaHandler.Instance); // still inactive: the bridge is off, so no welcome has shown the arena
+
+			arena.teleportButton.activated(); // the player's super jump from the teleport button
+			Assert.True(EngineLoop.RunUntil(() => BossHelpers.Get<SunBossArenaHandler.State>(arena, "state") == SunBossArenaHandler.State.Fighting, 900),
+				"the fight did not start: " + BossHelpers.Get<SunBossArenaHandler.State>(arena, "state"));
+			Assert.Same(arena, SunBossArenaHandler.Instance);
+		}
+
+		[Fact]
 		public void CloakBoss_AHitBeforeTheFinalPhaseOnlyHurtsIt()
 		{
 			World w = WorldHelpers.BuildWorld();

@@ -168,8 +168,8 @@ namespace Gameplay.Bosses.Sun
 
             innerDamage.gameObject.SetActive(false);
 
-            // The arena starts hidden and only becomes visible once the welcome or auto start
-            // runs.
+            // The arena starts hidden and only becomes visible once the welcome, the teleport's
+            // intro or auto start runs.
             CullingToggle(false);
 
             SetInactiveState();
@@ -247,6 +247,8 @@ namespace Gameplay.Bosses.Sun
 
         public void SetIntroSequenceState()
         {
+            CullingToggle(true);
+
             if(!Globals.player.GetCarriedOrb())
             {
                 // Index 3 is taken as it stands. The fight assumes the player carries an orb, so
